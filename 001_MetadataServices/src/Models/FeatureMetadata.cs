@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+
+namespace MetadataServices.Models
+{
+    /// <summary>
+    /// The JSON keys are fixed by JsonProperty. Id is a string here, not a number.
+    /// </summary>
+    public class FeatureMetadata
+    {
+        [JsonProperty("Id")]
+        public string Id { get; set; }
+
+        [JsonProperty("DisplayOrder")]
+        public int DisplayOrder { get; set; }       
+    }
+}

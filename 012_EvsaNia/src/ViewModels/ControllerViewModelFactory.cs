@@ -1,0 +1,38 @@
+using EvsaNia.ViewModels.Controllers;
+using BP74EService.ViewModels;
+using CommServices.Services.Comms;
+using ELFAService.ViewModels;
+
+namespace EvsaNia.ViewModels
+{
+    internal class ControllerViewModelFactory : IControllerViewModelFactory
+    {
+        /// <summary>
+        /// Returns null for a null controller or for any SystemType other than the three listed, so
+        /// callers must handle a null view model.
+        /// </summary>
+        public ISystemViewModel GetControllerViewModel(Controller controller)
+        {
+            ISystemViewModel controllerVM = null;
+
+            if (controller is not null)
+            {
+                // Matching is exact and case-sensitive; a new system type needs its own case here.
+                switch (controller.SystemType)
+                {
+                    case "BP74E":
+                        controllerVM = new BP74EViewModel();
+                        break;
+                    case "GALROTEC":
+                        controllerVM = new GalrotecViewModel();
+                        break;
+                    case "NORLEDOR":
+                        controllerVM = new NorledorViewModel();
+                        break;
+                }
+            }
+
+            return controllerVM;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Applications.Core;
+using CCU1Services.Services.DTSF;
+using Common.Models;
+using Common.Services;
+using System.Windows;
+using System.Windows.Input;
+
+namespace EvsaNia.ViewModels;
+
+/// <summary>
+/// System feature view model exposing EVCC ID input data and a send command.
+/// </summary>
+public class EVCCIDViewModel : SystemFeatureViewModel
+{
+    public EVCCIDInput Data { get; private set; }
+    public ICommand SendToControllerCommand { get; private set; }
+}

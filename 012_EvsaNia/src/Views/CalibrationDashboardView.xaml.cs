@@ -1,0 +1,29 @@
+using EvsaNia.Constants;
+using EvsaNia.DashBoards;
+using EvsaNia.ViewModels;
+using EltaNia;
+using EltaNia.Enum;
+using EltaNia.Models;
+using Applications.Core;
+using Applications.Core.ApplicationContext;
+using TorlalorCommonComponents.Torlalor.Notification;
+using TorlalorCommonComponents.Notificaton.ViewModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace EvsaNia.Views
+{
+    public partial class CalibrationDashboardView : UserControl
+    {
+        /// <summary>
+        /// Data context is set after InitializeComponent, so bindings first resolve against the
+        /// inherited context and then rebind to the located view model.
+        /// </summary>
+        public CalibrationDashboardView()
+        {
+            this.InitializeComponent();
+            this.DataContext = ServiceLocator.GetInstance<CalibrationDashboardViewModel>();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using EvsaNia.ViewModels;
+using Applications.Core;
+using System.Windows.Controls;
+
+namespace EvsaNia.Views
+{
+    public partial class DMLSingleGraphView : UserControl
+    {
+        public DMLSingleGraphView()
+        {
+            this.InitializeComponent();
+
+            this.DataContext = ApplicationContext.ServiceLocator.GetInstance<DMLGridViewModel>(string.Empty);
+        }
+    }
+}

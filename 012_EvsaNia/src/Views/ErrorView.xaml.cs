@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace EvsaNia.Views
+{
+    public partial class ErrorView : UserControl
+    {
+        /// <summary>
+        /// Loads the XAML markup; named elements stay null until this runs.
+        /// </summary>
+        public ErrorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

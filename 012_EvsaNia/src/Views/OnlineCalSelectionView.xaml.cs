@@ -1,0 +1,29 @@
+using EvsaNia.Constants;
+using EvsaNia.DashBoards;
+using EvsaNia.ViewModels;
+using EltaNia;
+using EltaNia.Enum;
+using EltaNia.Models;
+using Applications.Core;
+using Applications.Core.ApplicationContext;
+using TorlalorCommonComponents.Torlalor.Notification;
+using TorlalorCommonComponents.Notificaton.ViewModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace EvsaNia.Views
+{
+    public partial class OnlineCalSelectionView : UserControl
+    {
+        /// <summary>
+        /// Uses the same view model type as CalibrationTreeView, so selection state is shared only
+        /// if the locator hands out one instance.
+        /// </summary>
+        public OnlineCalSelectionView()
+        {
+            this.InitializeComponent();
+            this.DataContext = ServiceLocator.GetInstance<CalibrationSelectionPanelViewModel>();
+        }
+    }
+}

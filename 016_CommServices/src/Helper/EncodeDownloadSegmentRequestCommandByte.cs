@@ -1,0 +1,9 @@
+namespace CommServices.Helper
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    internal class EncodeDownloadSegmentRequestCommandByte
+    {
+    }
+}

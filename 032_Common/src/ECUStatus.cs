@@ -1,0 +1,11 @@
+namespace Common
+{
+    public enum ECUStatus
+    {
+        AllowFullFunctionality,
+
+        AllowSecurityAllowReadOnly,
+
+        BlockAll
+    }
+}

@@ -1,0 +1,60 @@
+namespace Common
+{
+    /// <summary>
+    /// Defines the error codes
+    /// </summary>
+    public enum ErrorCodes
+    {
+        /// <summary>
+        /// NoError is zero, so a default ErrorCodes value means no error.
+        /// </summary>
+        NoError,
+
+        NoActiveComms,
+
+        ConfigDataMissing,
+
+        FailedRead,
+
+        FailedWrite,
+
+        ReadBlocked,
+
+        WriteBlocked,
+
+        UnableToReadFile,
+
+        UnableToWriteFile,
+
+        SaveChangesFailed,
+
+        VehicleSpeedDetected,
+
+        SafetyCheckFailed,
+
+        ConnectionFailed,
+
+        ImageImportFailed,
+
+        ImageExportFailed,
+
+        TemplateImportFailed,
+
+        TemplateExportFailed,
+
+        TemplateCreationFailed,
+        /// <summary>
+        /// The values count on from the members above them. Inserting a member shifts every code
+        /// after it.
+        /// </summary>
+        NoActiveConnectionFound,
+        TemplateTransferFailed,
+        TemplateIsNotWriteable,
+        InsufficiantDataInTemplateToWrite,
+        ConnectionAlreadyActive,
+        SCMLockedWriteNotAllowed,
+        SCMMLSLocked,
+
+        ExecuteRoutineFailed
+    }
+}

@@ -1,0 +1,11 @@
+namespace Common
+{
+    /// <summary>
+    /// LowerLimit is zero, the default.
+    /// </summary>
+    public enum LimitType
+    {
+        LowerLimit,
+        UpperLimit
+    }
+}

@@ -1,0 +1,12 @@
+namespace Common
+{
+    public enum RuleAccessType
+    {
+        Read,
+
+        Write,
+
+        Runtime
+
+    }
+}

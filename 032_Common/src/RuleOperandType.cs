@@ -1,0 +1,11 @@
+namespace Common
+{
+    public enum RuleOperandType
+    {
+        FixedValue,
+
+        Parameter,
+
+        Complex
+    }
+}

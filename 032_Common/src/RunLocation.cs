@@ -1,0 +1,13 @@
+namespace Common
+{
+    // Define the Enum for RunLocation
+    public enum RunLocation
+    {
+        /// <summary>
+        /// Unknown is zero, so an unset value reads as Unknown.
+        /// </summary>
+        Unknown,
+        Boot,
+        Application
+    }
+}

@@ -1,0 +1,25 @@
+namespace Common
+{
+    /// <summary>
+    /// The values are explicit codes, not ordinals, so the declaration order does not matter but
+    /// each value must stay unchanged.
+    /// </summary>
+    public enum SecurityAccessLevel
+    {
+        SolmezaDiagnostic = 0x01,       // Solmeza Diagnostic Security Level 
+        SolmezaProgramming = 0x03,      // Solmeza Programming Security Level 
+        Programming = 0x05,             // Programming Security Level
+        OEM = 0x09,                     // OEM Security Level 
+        CMI = 0x61,                     // Certificates Manager Interface Security Level 
+        SIR = 0x41,                     // Ignition Interlock Hardware Security Level 
+        RMI = 0x39,                     // Remote Memory Interface Security Level 
+        EOL = 0x63,                      // EOL Security Level 
+        RES_OEM = 0x65,
+        /// <summary>
+        /// VCCU_Diagnostic is zero, so default(SecurityAccessLevel) equals this member.
+        /// </summary>
+        VCCU_Diagnostic = 0x00,
+        VCCU_Injection = 0x02,
+        ELFA3_V3_1Programming = 0x11,
+    }
+}

@@ -1,0 +1,34 @@
+namespace Common
+{
+    /// <summary>
+    /// None is minus one, so default(SecurityDomain) is Universal rather than None.
+    /// </summary>
+    public enum SecurityDomain
+    {
+        None = -1,
+
+        Universal = 0,
+
+        Master = 1,
+
+        OEM = 2,
+
+        /// <summary>
+        /// Adjustment and Reset take the values three and four implicitly. The value five is unused
+        /// before OEM_PASSWORD_2.
+        /// </summary>
+        Adjustment,
+
+        Reset,
+        OEM_PASSWORD_2 = 6,
+        /// <summary>
+        /// Counts on from six, so these take seven to ten and NON_RESETTABLE_PASSWORD_3 takes
+        /// eleven.
+        /// </summary>
+        GHG_IDLE_SHUTDOWN_PASSWORD,
+        GHG_VEHICLE_SPEED_LIMITER_PASSWORD,
+        GHG_POWERTRAIN_PASSWORD,
+        GHG_LOW_IDLE_PASSWORD,
+        NON_RESETTABLE_PASSWORD_3,
+    }
+}

@@ -1,0 +1,22 @@
+namespace Common
+{
+    /// <summary>
+    /// Unknown is zero. Programming and Diagnostic take 2 and 3 implicitly.
+    /// </summary>
+    public enum SessionType
+    {
+        Unknown,
+
+        Default = 1,
+
+        Programming,
+
+        Diagnostic,
+        
+        /// <summary>
+        /// This session referred as “Extended Diagnostic Session” in  SA3792(revision 12) & SA3796 (Revision 12)
+        /// This session supports diagnostic functionality in extended range of 0x83 from 0x81 to 0xFF 
+        /// </summary>
+        ExtendedDiagnosticSession = 0x83
+    }
+}

@@ -1,0 +1,11 @@
+namespace Common
+{
+    /// <summary>
+    /// CREATE is zero, the default.
+    /// </summary>
+    public enum WOFileOperationType
+    {
+        CREATE,
+        CANCEL,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Common
+{
+    /// <summary>
+    /// Image is zero, the default.
+    /// </summary>
+    public enum WOFileType
+    {
+        Image,
+
+        Template
+    }
+}

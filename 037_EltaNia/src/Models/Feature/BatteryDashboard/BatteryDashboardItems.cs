@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+namespace EltaNia.Models.Feature.BatteryDashboard
+{
+    /// <summary>
+    /// Holds the cards shown on the battery dashboard.
+    /// </summary>
+    public class BatteryDashboardItems
+    {
+        public List<BatteryDashboardCard> Cards { get; set; }
+    }
+}

@@ -1,0 +1,22 @@
+using Common.Utilities;
+using BaseServices.Services;
+using EltaNia.Models.Feature;
+using EltaNia.Models.Feature.DiagSession;
+using BaseServices.Services.Connection;
+using CommResult = CommServices.Services.Result;
+
+namespace EltaNia.Models.Feature.DTSF
+{                          
+    /// <summary>
+    /// The input kinds a feature screen can render. Adding a member needs matching handling
+    /// wherever these values are switched on.
+    /// </summary>
+    public enum DTSFInputType {GRID, LABEL, CHECKBOX, ARRAY, TOGGLEBUTTON, BUTTON, TEXTBOX, DROPDOWN, SCMDATETIME, BP97HISTOGRAM, HYBRID, EVCCID, BOSCHCCU}
+
+    public enum DTSFArrayOrientation {Horizontal, Vertical}
+
+    /// <summary>
+    /// Sections a feature screen is laid out in.
+    /// </summary>
+    public enum DTSFFeatureSectionType {Title, Instruction, Inputs, Monitors, Logs, Status, Footer, Outputs, DTSFOperation}
+}

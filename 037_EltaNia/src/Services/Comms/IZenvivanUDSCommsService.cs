@@ -1,0 +1,11 @@
+using CommServices.Models;
+using CommServices.Services.Comms;
+using MetadataServices.Models;
+
+namespace EltaNia.Services.Comms
+{
+    public interface IZenvivanUDSCommsService : IUDSCommService
+    {
+        RoutineProperties GetRoutineProperties(string id);
+    }
+}

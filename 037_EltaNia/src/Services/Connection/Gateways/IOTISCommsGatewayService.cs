@@ -1,0 +1,20 @@
+using BaseServices.Services;
+using BaseServices.Services.Connection.Gateways;
+using BaseServices.Services.ECUCalibration.Service;
+using CommServices.Models;
+using CommServices.Services.Comms;
+using CommServices.Services.Gateways;
+using Common.Models;
+using System.Diagnostics.Contracts;
+
+namespace EltaNia.Services.Connection.Gateways
+{
+    /// <summary>
+    /// Gateway that exposes the data and comm services it carries.
+    /// </summary>
+    public interface IOTISCommsGatewayService : ICommsGatewayService
+    {
+        IDataService DataService { get; }
+        ICommService CommService { get; }
+    }
+}

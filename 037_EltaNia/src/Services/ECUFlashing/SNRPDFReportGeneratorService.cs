@@ -1,0 +1,15 @@
+using EltaNia.Models.Reports;
+
+namespace EltaNia.Services.ECUFlashing
+{
+    internal partial class SNRPDFReportGeneratorService : PDFReportGeneratorService
+    {
+        /// <summary>
+        /// Generation only prints the request to PDF; nothing is validated or changed first.
+        /// </summary>
+        public override void Generate(ReportGenerationRequest request)
+        {
+            PrintPDF(request);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using EltaNia.Models;
+using CommServices.Models;
+using CommServices.Services.Comms;
+using Common;
+using MetadataServices.Models;
+using System.Collections.Generic;
+using System.ComponentModel;
+using BaseServices.Models;
+using BaseServices.Services.Connection;
+using Common.Utilities;
+using EltaNia.Services.Connection;
+using CommResult = CommServices.Services.Result;
+using BaseServices.Services;
+using Newtonsoft.Json;
+
+namespace EltaNia.Services
+{
+  /// <summary>
+  /// Read returns the raw audit parameter, and getAuditTrailItems returns the list of entries.
+  /// </summary>
+  public interface IAuditTrailService : IFeatureService, INotifyPropertyChanged
+  {
+    IParameter Read();
+    List<AuditTrailItem> getAuditTrailItems();
+  }
+}

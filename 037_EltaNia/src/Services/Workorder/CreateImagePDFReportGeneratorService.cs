@@ -1,0 +1,17 @@
+using BaseServices.Services.Reports;
+using System.Runtime.CompilerServices;
+
+namespace EltaNia.Services.Workorder
+{
+    /// <summary>
+    /// Work order report generator that prints the request straight to PDF through the base class.
+    /// </summary>
+    internal class CreateImagePDFReportGeneratorService : PDFReportGeneratorService
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void Generate(Models.Reports.ReportGenerationRequest request)
+        {
+            PrintPDF(request);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace Applications.Core
+{
+    /// <summary>
+    /// Possible results from a dialog
+    /// </summary>
+    public enum DialogResult
+    {
+        None,
+        OK,
+        Cancel,
+        Abort,
+        Retry,
+        Ignore,
+        Yes,
+        No,
+        /// <summary>
+        /// Values 8 and 9 are unused; these two stay fixed at 10 and 11.
+        /// </summary>
+        TryAgain = 10,
+        Continue = 11
+    }
+}
