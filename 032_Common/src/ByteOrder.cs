@@ -7,6 +7,9 @@ namespace Common
     {
         LSB,
 
-        MSB
+        MSB,
+
+        // Other names the parts use for these values.
+        BigEndian = MSB, LittleEndian = LSB, MOTOROLA = MSB, INTEL = LSB, LITTLE_ENDIAN = LSB, Intel = LSB, MostSignificant = MSB
     }
 }

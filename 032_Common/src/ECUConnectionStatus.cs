@@ -15,6 +15,12 @@ namespace Common
 
         Resumed,
 
-        ConnectionLost
+        ConnectionLost,
+
+        // Other names the parts use for these values.
+        DISCONNECTED = Disconnected, GoodConnection = Connected, BadConnection = Disconnected,
+        BroadcastMode = Suspended, ResumeSuccess = Resumed, ResumeFail = ConnectionLost,
+        CONNECTED = Connected, CONNECTION_SUCCESS = Connected, CONNECTIONOPENED = Connected, CONNECTION_LOST = ConnectionLost,
+        CONNECTIONCLOSED = Disconnected, Closed = Disconnected, PAUSED = Suspended
     }
 }

@@ -23,6 +23,9 @@ namespace Common
         /// <summary>
         /// Japanese
         /// </summary>
-        JP
+        JP,
+
+        // Other names the parts use for these values.
+        US_English = EN, English = EN, en = EN, FrFR = FR, EsES = ES, JaJP = JP
     }
 }

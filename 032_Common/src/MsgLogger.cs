@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -222,8 +223,17 @@ namespace Common
             }
         }
 
+        //-- Write a message without a level: the level that Conversions.BuildLogMsg wrote into it
+        //-- decides, and a message that names none counts as Information.
+        public void WriteLine(string message)
+        {
+            var match = Regex.Match(message ?? string.Empty, "\"msgLogLevel\":\"(\\w+)\"");
+            WriteLine(message, match.Success && Enum.TryParse(match.Groups[1].Value, out LogLevel logLevel) ? logLevel : LogLevel.Information);
+        }
+
         //-- Check the message log level with current log level.
-        public bool CanLogMsg(LogLevel logLevel)
+        //-- Without a level: whether any message can be logged.
+        public bool CanLogMsg(LogLevel logLevel = LogLevel.Critical)
         {
             // Levels compare by numeric order: a message is kept when its level is at or below the
             // current level, and NON is never logged.

@@ -4,6 +4,9 @@ namespace Common
     {
         Determinate,
 
-        Indeterminate
+        Indeterminate,
+
+        // Other names the parts use for these values.
+        DETERMINATE = Determinate, INDETERMINATE = Indeterminate
     }
 }

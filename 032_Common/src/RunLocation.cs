@@ -8,6 +8,9 @@ namespace Common
         /// </summary>
         Unknown,
         Boot,
-        Application
+        Application,
+
+        // Other names the parts use for these values.
+        BootLoader = Boot, Bootloader = Boot, BOOTLOADER = Boot, BOOT = Boot
     }
 }

@@ -17,6 +17,13 @@ namespace Common
         /// This session referred as “Extended Diagnostic Session” in  SA3792(revision 12) & SA3796 (Revision 12)
         /// This session supports diagnostic functionality in extended range of 0x83 from 0x81 to 0xFF 
         /// </summary>
-        ExtendedDiagnosticSession = 0x83
+        ExtendedDiagnosticSession = 0x83,
+
+        // Other names the parts use for these values.
+        Extended = ExtendedDiagnosticSession, ExtendedDiagnostic = ExtendedDiagnosticSession,
+        EXTENDED_DIAGNOSTIC_SESSION = ExtendedDiagnosticSession, PROGRAMMING_SESSION = Programming, DEFAULT_SESSION = Default,
+        EXTDIAGNOSTICSESSION = ExtendedDiagnosticSession, ExtendedSession = ExtendedDiagnosticSession, kExtended = ExtendedDiagnosticSession,
+        ProgrammingSession = Programming, REPROGRAMMING_SESSION = Programming, ECU_PROGRAMMING_SESSION = Programming,
+        Default_Session = Default
     }
 }

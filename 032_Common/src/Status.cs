@@ -19,6 +19,12 @@ namespace Common
 
         RuleBlocked,
 
-        InvalidOperation
+        InvalidOperation,
+
+        // A read or write that failed, where the parts do not say which.
+        FAILED,
+
+        // Other names the parts use for these values.
+        OK = NoError
     }
 }

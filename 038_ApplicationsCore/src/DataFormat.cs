@@ -9,6 +9,7 @@ namespace Applications.Core
         /// Values are explicit, so reordering the members leaves the stored numbers unchanged.
         /// </summary>
         JSON = 0,
-        CSV = 1
+        CSV = 1,
+        Json = JSON
     }
 }

@@ -32,6 +32,11 @@ namespace Applications.Core
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public DialogContext() : this(string.Empty)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public DialogContext(string message, MessageType messageType = MessageType.None, ResultSelectionOptions options = ResultSelectionOptions.None, DialogResult defaultResult = DialogResult.None)
         {
             // Initializa events

@@ -17,6 +17,12 @@ namespace Applications.Core
         /// Values 8 and 9 are unused; these two stay fixed at 10 and 11.
         /// </summary>
         TryAgain = 10,
-        Continue = 11
+        Continue = 11,
+
+        // Other names the parts use for these values.
+        Ok = OK, NONE = None, YES = Yes, Unknown = None, Empty = None, NA = None, ResultNotSet = None, Unselected = None,
+        OKButton = OK, OKButtonClicked = OK, YesButton = Yes, YesButtonClicked = Yes,
+        NO = No, NoButton = No, NoButtonClicked = No,
+        CANCEL = Cancel, Canceled = Cancel, Cancelled = Cancel, Cancle = Cancel
     }
 }

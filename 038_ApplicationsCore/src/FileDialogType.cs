@@ -7,6 +7,9 @@ namespace Applications.Core
     {
         Open,
         Save,
-        SaveAs
+        SaveAs,
+
+        // Other names the parts use for these values.
+        OpenFileDialog = Open, OpenFile = Open, SaveFileDialog = Save
     }
 }

@@ -255,7 +255,7 @@ namespace Applications.Core
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected ValidationResult SetPropertyValue<T>(ref T target, T value, bool notifyOnPropertyChange = false, [CallerMemberName] string propertyName = null, bool trackDirtyState = false)
+        protected ValidationResult SetPropertyValue<T>(ref T target, T value, bool notifyOnPropertyChange = true, [CallerMemberName] string propertyName = null, bool trackDirtyState = false)
         {
             ValidationResult validationResult = null;
 

@@ -99,5 +99,10 @@ namespace Common.Exceptions
         DISK_ACCESS_DENIED = 0x0E_000202,
 
         #endregion Workorder
+
+        /// <summary>
+        /// Name used where loading a metadata file fails.
+        /// </summary>
+        FILE_NOT_FOUND = FailedToLoadMetadata,
     }
 }

@@ -308,10 +308,10 @@ namespace Common.Models
         public static string ExtractStringFromDatFile(string baseDatFileDataPath, string extension)
         {
             string result = null;
-            string[] parts = baseDatFileDataPath.Split(new[] { '\\' });
+            string[] parts = baseDatFileDataPath.Split(new[] { '\\', Path.DirectorySeparatorChar });
             string outDir = "";
             for (int i = 0; i < parts.Length - 1; i++)
-                outDir += parts[i] + "\\";
+                outDir += parts[i] + Path.DirectorySeparatorChar;
             outDir += @"data";
             Directory.CreateDirectory(outDir);
 
@@ -568,6 +568,78 @@ namespace Common.Models
             }
 
             return result;
+        }
+
+        #endregion
+
+        #region Log texts
+
+        public const string MethodEntry = "Entered";
+        public const string MethodExit = "Exiting";
+        public const string MsgTraceProcessing = "Processing";
+        public const string EnteringMethodMsg = "Entering";
+        public const string ExitingMethodMsg = "Exiting";
+
+        // Type names written into the log's argument entries.
+        public const string SystemGuidType = "System.Guid";
+        public const string SystemUlidType = "System.Ulid";
+        public const string SecurityAuthTokenType = "Security.AuthToken";
+        public const string MetadataServicesModelsDiagnosticsDataRecordType = "MetadataServices.Models.DiagnosticsDataRecord";
+        public const string MetadataServicesInterfacesIDiagnosticsDataSyncClientType = "MetadataServices.Interfaces.IDiagnosticsDataSyncClient";
+
+        /// <summary>
+        /// Name of the calling method, for its entry and exit messages; callers are not inlined.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string RecordMethodEntry()
+        {
+            return new System.Diagnostics.StackFrame(1).GetMethod()?.Name;
+        }
+
+        /// <summary>
+        /// Return value entry for the log; a ReturnValue holds no name, so name is not kept.
+        /// </summary>
+        public static ReturnValue BuildReturnValue(string name, Type type, object value)
+        {
+            return new ReturnValue { Type = type?.Name, Value = value };
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string CurrentMethodName()
+        {
+            return new System.Diagnostics.StackFrame(1).GetMethod()?.Name;
+        }
+
+        public static string FormatClassNameInfo(string namespaceName, string className)
+        {
+            return string.IsNullOrEmpty(namespaceName) ? className : namespaceName + "." + className;
+        }
+
+        /// <summary>
+        /// Type name as written in C#, e.g. "List<String>" rather than "List`1".
+        /// </summary>
+        public static string GetFriendlyTypeName(Type type)
+        {
+            if (type == null || !type.IsGenericType)
+            {
+                return type?.Name;
+            }
+            return type.Name.Substring(0, type.Name.IndexOf('`')) + "<" + string.Join(", ", type.GetGenericArguments().Select(GetFriendlyTypeName)) + ">";
+        }
+
+        public static bool ListObjectHasNullValue<T>(IEnumerable<T> list) where T : class
+        {
+            return list != null && list.Any(item => item == null);
+        }
+
+        public static void RemoveNullValueFromList<T>(ref List<T> list) where T : class
+        {
+            list?.RemoveAll(item => item == null);
+        }
+
+        public static string GetListTypeNameFromStringList(List<string> list)
+        {
+            return "List<string>";
         }
 
         #endregion

@@ -14,7 +14,7 @@ namespace Common.Models
         [JsonProperty("timestamp")]
         public string Timestamp { get; set; }
 
-        [JsonProperty("msgLogLevel")]
+        [JsonProperty("msgLogLevel"), JsonConverter(typeof(LogLevelConverter))]
         public LogLevel MsgLogLevel { get; set; }
 
         [JsonProperty("className")]

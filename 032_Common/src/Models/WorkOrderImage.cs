@@ -13,6 +13,11 @@ namespace Common.Models
         public const string ImageNameErrorEmptyMnemonic = "IMAGE_NAME_CANNOT_BE_EMPTY";
         public const string ImageNameErrorInvalidCharactersMnemonic = "IMAGE_NAME_INVALID_CHARACTER";
 
+        public static class PropertyNames
+        {
+            public const string IName = nameof(WorkOrderImage.IName);
+        }
+
         public string WOID { get; set; }
 
         public string ECMName { get; set; }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using Applications.Core.ViewModels;
 
 namespace Applications.Core.DataModel
 {

@@ -6,7 +6,7 @@ namespace Applications.Core.DataModel
   /// <summary>
   /// Message that can be displayed to the user.
   /// </summary>
-  public class Message : ViewModels.ObservableObject
+  public class Message : ObservableObject
   {
     #region Fields
 

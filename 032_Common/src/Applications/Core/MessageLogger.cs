@@ -148,7 +148,7 @@ namespace Applications.Core
 
             }
 
-            this.WriteLogMessage(logMessage.LogLevel.ToString(), logMsgText);
+            this.WriteLogMessage(Common.Models.LogLevelConverter.NameOf(logMessage.LogLevel), logMsgText);
         }
 
 

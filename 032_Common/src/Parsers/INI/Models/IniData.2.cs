@@ -5,7 +5,7 @@ namespace Common.Parsers.INI.Models
     /// <summary>
     /// The Entries dictionary is not initialised here, so it is null until it is set.
     /// </summary>
-    public class IniData
+    public partial class IniData
     {
         public Dictionary<string, string> Entries { get; set; }
     }

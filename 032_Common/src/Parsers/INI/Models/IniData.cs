@@ -4,7 +4,7 @@ using Common.Parsers.INI.Models;
 
 namespace Common.Parsers.INI.Models
 {
-    public class IniData
+    public partial class IniData
     {
         private readonly Dictionary<string, Dictionary<string, IniValue>> data;
 

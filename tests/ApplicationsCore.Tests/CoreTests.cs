@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Applications.Core;
+using Xunit;
+
+public class CoreTests
+{
+    private class Probe { }
+
+    [Fact]
+    public void ServiceLocatorRegistersByTypeAndKeyAndRaisesChanges()
+    {
+        var locator = ApplicationContext.ServiceLocator;
+        var changes = new List<ServiceChangedEventArgs>();
+        EventHandler<ServiceChangedEventArgs> handler = (s, e) => changes.Add(e);
+        locator.ServiceChanged += handler;
+        var first = new Probe();
+        var second = new Probe();
+        locator.Register("a", first);
+        locator.Register("a", second);
+        locator.ServiceChanged -= handler;
+
+        Assert.Same(second, locator.GetInstance<Probe>("a"));
+        Assert.Null(locator.GetInstance<Probe>());
+        Assert.Equal(new[] { ServiceChangeType.Added, ServiceChangeType.Updated }, new[] { changes[0].ChangeType, changes[1].ChangeType });
+        Assert.Same(first, changes[1].OldService);
+        Assert.Same(second, changes[1].NewService);
+    }
+
+    [Fact]
+    public void ConsoleDialogFromLocatorPromptsUntilAListedAnswerAndEchoesMessages()
+    {
+        var service = ApplicationContext.ServiceLocator.GetInstance<IDialogService>();
+        var context = new DialogContext("Proceed?", MessageType.None, ResultSelectionOptions.YesNo);
+        var output = new StringWriter();
+        TextWriter oldOut = Console.Out;
+        TextReader oldIn = Console.In;
+        Console.SetOut(output);
+        Console.SetIn(new StringReader("maybe\nNo\n"));
+        try
+        {
+            Assert.IsType<ConsoleDialogService>(service);
+            var dialog = service.CreateDialog(context);
+            Assert.Equal(DialogResult.Yes, dialog.ShowDialog());
+            dialog.Show();
+            context.Message = "Saved";
+            dialog.Close();
+            context.Message = "Unseen";
+        }
+        finally
+        {
+            Console.SetOut(oldOut);
+            Console.SetIn(oldIn);
+        }
+
+        Assert.Equal(DialogResult.No, context.Result);
+        Assert.Contains("Saved", output.ToString());
+        Assert.DoesNotContain("Unseen", output.ToString());
+        string prompt = "Proceed? ([yes]/no)";
+        Assert.Equal(2, output.ToString().Split(new[] { prompt }, StringSplitOptions.None).Length - 1);
+    }
+}

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using System.IO;
+using Applications.Core;
+using Common;
+using Common.Models;
+using Xunit;
+
+public class LogTests
+{
+    [Fact]
+    public void MessagesAtOrAboveTheLevelReachTheFileOthersDoNot()
+    {
+        string path = Path.GetTempFileName();
+        var writer = new StreamWriter(new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
+        MsgLogger.Instance.Initialize(writer, LogLevel.Warning);
+        foreach (var level in new[] { LogLevel.ERROR, LogLevel.WARN, LogLevel.DEBUG, LogLevel.Info })
+        {
+            if (MsgLogger.Instance.CanLogMsg(level))
+            {
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(level, "msg-" + (int)level, "LogTests", "Run",
+                    new List<Argument> { new Argument { Name = "x", Value = 1, Type = "int" } }, new ReturnValue { Value = true, Type = "bool" }), level);
+            }
+        }
+        // Without a level, the level inside the built message decides.
+        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Failure, "plain-error", "LogTests", "Run"));
+        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "plain-trace", "LogTests", "Run"));
+        Assert.True(MsgLogger.Instance.Flush(5000));
+
+        string text;
+        using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+        {
+            text = reader.ReadToEnd();
+        }
+        Assert.Contains("\"msgLogLevel\":\"Error\"", text);
+        Assert.Contains("\"message\":\"msg-2\"", text);
+        Assert.Contains("\"message\":\"msg-3\"", text);
+        Assert.Contains("\"return_value\":{\"value\":true", text);
+        Assert.DoesNotContain("msg-5", text);
+        Assert.DoesNotContain("msg-4", text);
+        Assert.Contains("plain-error", text);
+        Assert.DoesNotContain("plain-trace", text);
+        Assert.False(MsgLogger.Instance.CanLogMsg(LogLevel.NON));
+    }
+}
