@@ -268,7 +268,7 @@ namespace Applications.Core
             ICollectionItemViewModel current,
             ICollectionItemViewModel proposed)
         {
-            return new ValidationResult();
+            return new ValidationResult(null);
         }
 
         protected virtual void OnActiveItemChanged(ICollectionItemViewModel current)
@@ -294,7 +294,7 @@ namespace Applications.Core
 
                 var currentMode = (CollectionItemsSelectionMode) currentValue;
                 var proposedMode = (CollectionItemsSelectionMode) proposedValue;
-                validationResult = new ValidationResult();
+                validationResult = new ValidationResult(null);
                 // Going from Multiple to Single leaves only the active item selected; this happens
                 // during validation, before the new mode is stored.
                 if (CollectionItemsSelectionMode.Multiple == currentMode

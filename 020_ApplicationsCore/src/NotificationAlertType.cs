@@ -12,6 +12,12 @@ namespace Applications.Core
         Error,
         Success,
         Question,
-        Confirmation
+        Confirmation,
+        Non_Error,
+        Non_Critical_Error,
+        ErrorCancel,
+        ErrorDismiss,
+        InfoAuthorisation,
+        SoftwareUpdate
     }
 }

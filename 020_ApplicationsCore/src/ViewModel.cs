@@ -127,6 +127,14 @@ namespace Applications.Core
         }
 
         /// <summary>
+        /// Raises PropertyChanged for the property named by a lambda such as () => this.ActiveItem.
+        /// </summary>
+        protected void NotifyPropertyChanged<T>(System.Linq.Expressions.Expression<System.Func<T>> propertyExpression)
+        {
+            this.NotifyPropertyChanged(Common.PropertySupport.ExtractPropertyName(propertyExpression));
+        }
+
+        /// <summary>
         /// Look for an element with the given name inside a dependencyObject and its parent tree
         /// </summary>
         /// <param name="dependencyObject">The element to start the search from</param>

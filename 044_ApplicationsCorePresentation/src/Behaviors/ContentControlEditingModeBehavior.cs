@@ -61,7 +61,7 @@ namespace Applications.Core.Presentation.Behaviors
             // that handles Return first stops the exit.
             AssociatedObject.KeyDown += this.AssociatedObject_PreviewKeyDown;
             AssociatedObject.MouseDoubleClick += this.AssociatedObject_MouseDoubleClick;
-            AssociatedObject.LostFocus += AssociatedObject_LostFocus;
+            AssociatedObject.LostFocus += AssociatedObject_OnLostFocus;
         }
 
         private void AssociatedObject_PreviewKeyDown(object d, System.Windows.Input.KeyEventArgs e)
@@ -72,7 +72,7 @@ namespace Applications.Core.Presentation.Behaviors
             }
         }
 
-        private void AssociatedObject_LostFocus(object d, RoutedEventArgs e)
+        protected virtual void AssociatedObject_OnLostFocus(object d, RoutedEventArgs e)
         {
             // LostFocus bubbles, so focus leaving any child inside the control also ends edit
             // mode.
@@ -85,8 +85,19 @@ namespace Applications.Core.Presentation.Behaviors
             AssociatedObject.ContentTemplate = this.Template;
         }
 
+        /// <summary>
+        /// Asked on each double click before the editing template is set; false keeps the control
+        /// as it is.
+        /// </summary>
+        protected virtual bool AssociatedObject_CanSetEditingTemplate(object sender, MouseButtonEventArgs e) => true;
+
         private void AssociatedObject_MouseDoubleClick(object d, MouseButtonEventArgs e)
         {
+            if (!AssociatedObject_CanSetEditingTemplate(d, e))
+            {
+                return;
+            }
+
             this.IsInEditMode = true;
             var dataTemplate = this.EditingTemplate;
             // The selector, when set, overrides EditingTemplate; a null result leaves the control
@@ -105,7 +116,7 @@ namespace Applications.Core.Presentation.Behaviors
         {
             AssociatedObject.KeyDown -= this.AssociatedObject_PreviewKeyDown;
             AssociatedObject.MouseDoubleClick -= this.AssociatedObject_MouseDoubleClick;
-            AssociatedObject.LostFocus -= AssociatedObject_LostFocus;
+            AssociatedObject.LostFocus -= AssociatedObject_OnLostFocus;
             base.OnDetaching();
         }
     }
