@@ -12,6 +12,9 @@ namespace DiagnosticsDataStore
         #region Globals
 
         private readonly string componentName;
+        private const string MethodEnterMsg = "Enter";
+        private const string MethodLeaveMsg = "Leave";
+        private const string BooleanDataType = "bool";
         private bool isRegistered;
         /// <summary>
         /// Reading .Value here builds and registers the instance while the type initializes, so the

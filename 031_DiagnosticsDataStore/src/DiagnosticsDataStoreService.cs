@@ -99,6 +99,9 @@ namespace DiagnosticsDataStore
                 context.WorkingDirectoryPath,
                 context.DatabaseFileName
                 );
+            // Once the store is open, later changes reach OnConnectionStatusChanged from the
+            // checker's monitoring thread.
+            _connChecker.StartMonitoringConnectivity(5000, 3000);
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, string.Empty, _serviceName, methodName));
         }

@@ -20,11 +20,15 @@ public event System.EventHandler<InternetStateChangedEventArgs>ConnectionStatusC
 /// </summary>
 /// <param name="state">Optional state object to pass to results.</param>
 /// <param name="requestURIs">List of URIs to check for connectivity. If null, default URIs are used.</param>
-public InternetConnectionChecker(object state=null,System.Collections.Generic.List<string>requestURIs=null):base(state){requestUris=requestURIs??new System.Collections.Generic.List<string>{Resources.StringTable.H9agSgf5tv(54),Resources.StringTable.H9agSgf5tv(94),Resources.StringTable.H9agSgf5tv(138),Resources.StringTable.H9agSgf5tv(172)};
+public InternetConnectionChecker(object state=null,System.Collections.Generic.List<string>requestURIs=null):base(state){requestUris=requestURIs??ConfiguredUris()??new System.Collections.Generic.List<string>{Resources.StringTable.H9agSgf5tv(54),Resources.StringTable.H9agSgf5tv(94),Resources.StringTable.H9agSgf5tv(138),Resources.StringTable.H9agSgf5tv(172)};
 // The handler raises ConnectionStatusChanged only when the result differs from the last stored
 // state, so repeated identical results stay silent. Because isConnected starts false, a first
 // successful check fires the event, while a first failed check fires nothing.
 this.OnResultReceived+=(sender,result)=>{bool connected=(bool)result;if(connected!=isConnected){isConnected=connected;ConnectionStatusChanged?.Invoke(this,new InternetStateChangedEventArgs{State=_state,IsConnected=isConnected});}};}/// <summary>
+/// The setting that points the default check at other URIs, such as a server on this machine: the
+/// environment variable INTERNET_CHECK_URIS, a list separated by ';'. Null when it is not set.
+/// </summary>
+private static System.Collections.Generic.List<string>ConfiguredUris(){string uris=System.Environment.GetEnvironmentVariable("INTERNET_CHECK_URIS");return string.IsNullOrEmpty(uris)?null:new System.Collections.Generic.List<string>(uris.Split(';'));}/// <summary>
 /// Checks whether the device has internet connectivity by making HTTP requests to predefined URIs.
 /// </summary>
 /// <param name="requestTimeoutMs">Timeout in milliseconds for each HTTP request. Default is 3000.</param>

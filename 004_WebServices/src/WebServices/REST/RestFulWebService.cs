@@ -146,6 +146,9 @@ namespace WebServices.REST
                 case RequestMethod.PUT:
                     return new HttpRequestMessage(HttpMethod.Put, fullEndPointUri) { Content = webServiceRequestInput.HttpPayloadContent };
 
+                case RequestMethod.DELETE:
+                    return new HttpRequestMessage(HttpMethod.Delete, fullEndPointUri);
+
                 default:
                     // This exception is caught by ExecuteAPI and reported as error code 408,
                     // because no response exists yet.
