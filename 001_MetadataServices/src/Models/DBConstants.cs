@@ -54,7 +54,7 @@ namespace MetadataServices.Models
                                                     " FROM " + UnitEntity.TableName + " INNER JOIN "+ 
                                                     UnitEntity.UFTableName + " ON " +
                                                     UnitFamilyEntity.TableName + "." + UnitFamilyEntity.Id + " = " +
-                                                    UnitEntity.UFTableName + "." + UnitFamilyEntity.Id;
+                                                    UnitEntity.TableName + "." + UnitEntity.UnitFamilyId;
 
         /// <summary>
         /// The family name comes back under the ConversionTableUnitFamilyName alias, so readers

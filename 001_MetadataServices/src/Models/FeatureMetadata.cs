@@ -7,6 +7,9 @@ namespace MetadataServices.Models
     /// </summary>
     public class FeatureMetadata
     {
+        /// <summary>Id of the DTC feature.</summary>
+        public const string DTCFeature = "DTCs";
+
         [JsonProperty("Id")]
         public string Id { get; set; }
 

@@ -19,6 +19,9 @@ namespace MetadataServices.Models
         [JsonProperty("Id")]
         public String Id { get; set; }
 
+        [JsonProperty("Index")]
+        public int Index { get; set; }
+
         [JsonProperty("DID")]
         public String DID { get; set; }
         [JsonProperty("OverrideDID")]

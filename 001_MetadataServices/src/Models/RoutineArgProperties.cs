@@ -38,6 +38,9 @@ namespace MetadataServices.Models
 		public string Unit { get; set; }
 
 
+		[JsonProperty("Persistence")]
+		public short Persistence { get; set; }
+
 		[JsonProperty("Args")]
 		public List<RoutineArg> Args { get; set; }
 

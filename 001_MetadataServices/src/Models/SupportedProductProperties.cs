@@ -161,6 +161,12 @@ namespace MetadataServices.Models
 
         [JsonProperty("Overrideable")]
         public string Overrideable { get; set; }
+
+        [JsonProperty("Name")]
+        public string Name { get; set; }
+
+        [JsonProperty("Readbyidentifier")]
+        public bool Readbyidentifier { get; set; }
     }
 
     public class CommunicationGateway

@@ -139,7 +139,8 @@ public partial class AppProfileDBService : DBService
             try
             {
                 OpenConnection();
-                int num = ExecuteNonQuery(DBConstants.SaveAppTokenQuery, new SQLiteParameter("@TokenType", token.TokenType), new SQLiteParameter("@TokenValue", token.TokenValue), new SQLiteParameter("@CreationTime", token.CreationTime), new SQLiteParameter("@ExpirationTime", token.ExpirationTime));
+                ExecuteNonQuery("DELETE FROM AppTokens WHERE clientId = @clientId", new SQLiteParameter("@clientId", token.TokenType));
+                int num = ExecuteNonQuery(DBConstants.SaveAppTokenQuery, new SQLiteParameter("@clientId", token.TokenType), new SQLiteParameter("@redirectUri", ""), new SQLiteParameter("@accessToken", token.TokenValue), new SQLiteParameter("@refreshToken", token.CreationTime), new SQLiteParameter("@expiresIn", token.ExpirationTime));
                 // True when at least one row was affected.
                 flag |= 0 < num;
                 CloseConnection();

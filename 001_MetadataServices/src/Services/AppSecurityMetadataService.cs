@@ -21,7 +21,7 @@ namespace MetadataServices.Services
         {
             // Each service instance owns its own database service bound to the given working
             // directory.
-            appProfileDBSvc = new AppProfileDBService(workingDir);
+            appProfileDBSvc = new AppProfileDBService(workingDir, DBConstants.AppProfileDatabase);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

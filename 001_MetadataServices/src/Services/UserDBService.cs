@@ -53,8 +53,8 @@ namespace MetadataServices.Services
             /// <summary>
             /// Logs a message which has specified log level.
             /// </summary>
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.DEBUG, "Entering", className: ClassName, 
-                currentMethod: methodName, args: null), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.DEBUG, "Entering", className: ClassName, 
+                methodName: methodName, argList: null), LogLevel.DEBUG);
 
             // Exactly one branch runs. A migrated database skips CreateTablesIfNotExists, so
             // MigrateOldData has to leave all three tables in place by itself.
@@ -81,8 +81,8 @@ namespace MetadataServices.Services
                 CreateTablesIfNotExists();
             }
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.DEBUG, "Exiting", className: ClassName, 
-                currentMethod: methodName, args: null), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.DEBUG, "Exiting", className: ClassName, 
+                methodName: methodName, argList: null), LogLevel.DEBUG);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -91,7 +91,7 @@ namespace MetadataServices.Services
             string methodName = MethodInfo.GetCurrentMethod().Name;
             // The argument list is built only when VERBOSE logging is enabled, so the cost is paid
             // only when the list is used. The Entering line itself is written at DEBUG level.
-            if (MsgLogger.Instance.CanLogMsg(level: LogLevel.VERBOSE))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.VERBOSE))
             {
                 List<Argument> methodArgs = new List<Argument>
                 {
@@ -103,14 +103,14 @@ namespace MetadataServices.Services
                     }
                 };
 
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.DEBUG, "Entering", className: ClassName, 
-                    currentMethod: methodName,args: methodArgs), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.DEBUG, "Entering", className: ClassName, 
+                    methodName: methodName,argList: methodArgs), LogLevel.DEBUG);
             }
 
             /// <summary>
             /// Writes a log message to the message logger instance with the specified logging level.
             /// </summary>
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.DEBUG, "Exiting", className: ClassName, currentMethod: methodName, args: null, returnValue: new ReturnValue
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.DEBUG, "Exiting", className: ClassName, methodName: methodName, argList: null, returnValue: new ReturnValue
             {
                 Type = nameof(Boolean),
                 Value = File.Exists(dbFilePath)
@@ -131,7 +131,7 @@ namespace MetadataServices.Services
             string methodName = MethodInfo.GetCurrentMethod().Name;
             // As in DatabaseExists, the argument list is built only when VERBOSE logging is
             // enabled.
-            if (MsgLogger.Instance.CanLogMsg(level: LogLevel.VERBOSE))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.VERBOSE))
             {
                 /// <summary>
                 /// Initializes a new instance of the List class that can hold Argument objects.
@@ -146,15 +146,15 @@ namespace MetadataServices.Services
                     }
                 };
 
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.DEBUG, "Entering", 
-                    className: ClassName, currentMethod: methodName, args: methodArgs), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.DEBUG, "Entering", 
+                    className: ClassName, methodName: methodName, argList: methodArgs), LogLevel.DEBUG);
             }
 
             // This is reached only from the branch where DatabaseExists returned false. The new
             // file is empty, and the tables are added afterwards by CreateTablesIfNotExists.
             SQLiteConnection.CreateFile(dbFilePath);
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.DEBUG, "Exiting", 
-                className: ClassName, currentMethod: methodName, args: null), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.DEBUG, "Exiting", 
+                className: ClassName, methodName: methodName, argList: null), LogLevel.DEBUG);
 
         }
 
@@ -163,8 +163,8 @@ namespace MetadataServices.Services
         {
             string methodName = MethodInfo.GetCurrentMethod().Name;
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.DEBUG, "Entering", className: ClassName, 
-                currentMethod: methodName, args: null), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.DEBUG, "Entering", className: ClassName, 
+                methodName: methodName, argList: null), LogLevel.DEBUG);
 
             // All three table queries share one open connection, which is closed after the last
             // one. The order is custom live data groups, then user preferences, then vehicle
@@ -175,8 +175,8 @@ namespace MetadataServices.Services
             ExecuteNonQuery(DBConstants.CreateUserVehicleAccessSessionsTableQuery);
             CloseConnection();
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.DEBUG, "Exiting", 
-                className: ClassName, currentMethod: methodName, args: null), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.DEBUG, "Exiting", 
+                className: ClassName, methodName: methodName, argList: null), LogLevel.DEBUG);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -186,7 +186,7 @@ namespace MetadataServices.Services
             
             // The argument list, which wraps the whole preferences object, is built only when
             // VERBOSE logging is on.
-            if (MsgLogger.Instance.CanLogMsg(level: LogLevel.VERBOSE))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.VERBOSE))
             {
                 List<Argument> methodArgs = new List<Argument>
                 {
@@ -198,8 +198,8 @@ namespace MetadataServices.Services
                     }
                 };
 
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Entering", 
-                    className: ClassName, currentMethod: methodName, args: methodArgs), LogLevel.VERBOSE);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Entering", 
+                    className: ClassName, methodName: methodName, argList: methodArgs), LogLevel.VERBOSE);
             }
 
             // Unlike table creation, which calls OpenConnection without an argument, every
@@ -214,8 +214,8 @@ namespace MetadataServices.Services
             // therefore opens and closes its own connection.
             CloseConnection();
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Exiting", 
-                className: ClassName, currentMethod: methodName, args: null, 
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Exiting", 
+                className: ClassName, methodName: methodName, argList: null, 
                 returnValue: new Common.Models.ReturnValue
                 {
                     Type = nameof(Boolean),
@@ -229,7 +229,7 @@ namespace MetadataServices.Services
         {
             string methodName = MethodInfo.GetCurrentMethod().Name;
             
-            if (MsgLogger.Instance.CanLogMsg(level: LogLevel.VERBOSE))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.VERBOSE))
             {
                 List<Argument> methodArgs = new List<Argument>
                 {
@@ -241,8 +241,8 @@ namespace MetadataServices.Services
                     }
                 };
 
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Entering", 
-                    className: ClassName, currentMethod: methodName, args: methodArgs), LogLevel.VERBOSE);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Entering", 
+                    className: ClassName, methodName: methodName, argList: methodArgs), LogLevel.VERBOSE);
             }
 
             /// <summary>
@@ -257,8 +257,8 @@ namespace MetadataServices.Services
             flag = GetUserPreferences(userName);
             CloseConnection();
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Exiting", className: ClassName, 
-                currentMethod: methodName, args: null, returnValue: new Common.Models.ReturnValue
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Exiting", className: ClassName, 
+                methodName: methodName, argList: null, returnValue: new Common.Models.ReturnValue
                 {
                     Type = nameof(UserPreferences),
                     Value = flag
@@ -276,14 +276,14 @@ namespace MetadataServices.Services
         {
             string methodName = MethodInfo.GetCurrentMethod().Name;
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Entering", className: ClassName, 
-                currentMethod: methodName, args: null), LogLevel.VERBOSE);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Entering", className: ClassName, 
+                methodName: methodName, argList: null), LogLevel.VERBOSE);
 
             // Only the data migration runs here. The table-creation step is not run on this path.
             MigrateOldData();
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Exiting", className: ClassName, 
-                currentMethod: methodName, args: null), LogLevel.VERBOSE);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Exiting", className: ClassName, 
+                methodName: methodName, argList: null), LogLevel.VERBOSE);
         }
 
         /// <summary>
@@ -295,16 +295,16 @@ namespace MetadataServices.Services
         {
             string methodName = MethodInfo.GetCurrentMethod().Name;
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Entering", className: ClassName, 
-                currentMethod: methodName, args: null), LogLevel.VERBOSE);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Entering", className: ClassName, 
+                methodName: methodName, argList: null), LogLevel.VERBOSE);
 
             /// <summary>
             /// Retrieves the boolean value indicating whether the database is an old version.
             /// </summary>
             bool flag = IsOldDatabase();
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Exiting", className: ClassName, 
-                currentMethod: methodName, args: null, returnValue: new Common.Models.ReturnValue
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Exiting", className: ClassName, 
+                methodName: methodName, argList: null, returnValue: new Common.Models.ReturnValue
                 {
                     Type = nameof(Boolean),
                     Value = flag
@@ -324,7 +324,7 @@ namespace MetadataServices.Services
         {
             string methodName = MethodInfo.GetCurrentMethod().Name;
             
-            if (MsgLogger.Instance.CanLogMsg(level: LogLevel.VERBOSE))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.VERBOSE))
             {
                 /// <summary>
                 /// Represents a list of arguments for a method.
@@ -341,8 +341,8 @@ namespace MetadataServices.Services
                     }
                 };
 
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Entering", 
-                    className: ClassName, currentMethod: methodName, args: methodArgs), LogLevel.VERBOSE);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Entering", 
+                    className: ClassName, methodName: methodName, argList: methodArgs), LogLevel.VERBOSE);
             }
 
             // The base implementation does the actual write. This override only adds the profile
@@ -352,8 +352,8 @@ namespace MetadataServices.Services
             var flag = base.AddOrUpdateUserVehicleAccessSession(userVehicleAccessSession, userName);
             CloseConnection();
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Exiting", 
-                className: ClassName, currentMethod: methodName, args: null, 
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Exiting", 
+                className: ClassName, methodName: methodName, argList: null, 
                 returnValue: new Common.Models.ReturnValue
                 {
                     Type = nameof(Boolean),
@@ -372,7 +372,7 @@ namespace MetadataServices.Services
         {
             string methodName = MethodInfo.GetCurrentMethod().Name;
             
-            if (MsgLogger.Instance.CanLogMsg(level: LogLevel.VERBOSE))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.VERBOSE))
             {
                 /// <summary>
                 /// Represents a list of arguments for a method.
@@ -387,8 +387,8 @@ namespace MetadataServices.Services
                     }
                 };
 
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Entering", 
-                    className: ClassName, currentMethod: methodName, args: methodArgs), LogLevel.VERBOSE);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Entering", 
+                    className: ClassName, methodName: methodName, argList: methodArgs), LogLevel.VERBOSE);
             }
 
             // This can stay null when no sessions are stored for userName.
@@ -399,8 +399,8 @@ namespace MetadataServices.Services
             flag = GetUserVehicleAccessSessions(userName);
             CloseConnection();
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: LogLevel.VERBOSE, "Exiting", 
-                className: ClassName, currentMethod: methodName, args: null, returnValue: new Common.Models.ReturnValue
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.VERBOSE, "Exiting", 
+                className: ClassName, methodName: methodName, argList: null, returnValue: new Common.Models.ReturnValue
                 {
                     Type = nameof(UserVehicleAccessSession),
                     Value = flag

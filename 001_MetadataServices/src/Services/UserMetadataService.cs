@@ -33,7 +33,7 @@ namespace MetadataServices.Services
             // same source.
             _logSource = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11904);
             // This instance creates its own storage helper from the working directory given.
-            _dbService = new UserDBService(workingDir);
+            _dbService = new UserDBService(workingDir, DBConstants.TorlalorProfileDB);
         }
 
         /// <summary>

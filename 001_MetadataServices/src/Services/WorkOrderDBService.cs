@@ -32,6 +32,8 @@ namespace MetadataServices.Services
             InitTorlalorDB();
         }
 
+        public WorkOrderDBService(string workingDir) : this(workingDir, WorkOrderDBConstants.WorkOrderDatabase) { }
+
         /// <summary>
         /// Doubles single quotes so a value can sit inside a quoted SQL literal that is built with
         /// string.Format. For example, O'Brien becomes O''Brien. A null value stays null, and

@@ -20,6 +20,8 @@ namespace MetadataServices.Services
         /// </summary>
         readonly string className = MethodBase.GetCurrentMethod().DeclaringType.Name;
 
+        public ZenvivanDBService(string workingDir) : base(workingDir, DBConstants.ZenvivanDatabase) { }
+
         /// <summary>
         /// NoInlining keeps GetCurrentMethod returning this method's own name for logging, instead
         /// of the caller's after inlining.

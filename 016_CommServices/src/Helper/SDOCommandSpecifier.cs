@@ -17,6 +17,15 @@ namespace CommServices.Helper
         BlockUploadRequest = 0x08,
         BlockUploadResponse = 0x09,
         BlockDownloadRequest = 0x0A,
-        BlockDownloadResponse = 0x0B
+        BlockDownloadResponse = 0x0B,
+
+        // Names the other parts use.
+        SDOInitiateDownloadRequest = DownloadRequest,
+        Initiate_DownloadResponse = DownloadResponse,
+        Initiate_UploadResponse = UploadResponse,
+        Download_SegmentRequest = DownloadSegmentRequest,
+        Download_SegmentResponse = DownloadSegmentResponse,
+        BLO_Zero = BlockDownloadRequest,
+        BlockTransfer = BlockDownloadResponse
     }
 }

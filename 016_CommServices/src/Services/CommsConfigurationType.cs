@@ -9,6 +9,21 @@ namespace CommServices.Services
 
         SecurityConfiguration,
 
-        CustomConfiguration
+        CustomConfiguration,
+
+        Controller,
+
+        J1939,
+
+        Language,
+
+        RPCConfig,
+
+        SecurityAccess,
+
+        SECURITY_DIAG,
+
+        // Standard is the name under which the factory hands the connection configuration.
+        Standard = ConnectionConfiguration
     }
 }

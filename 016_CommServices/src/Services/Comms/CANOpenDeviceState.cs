@@ -11,6 +11,18 @@ namespace CommServices.Services.Comms
         OPERATIONAL = 5,
         PRE_OPERATIONAL = 127,
         INACTIVE = 0x7FFF,
-        UNKNOWN = 0xFFFF
+        UNKNOWN = 0xFFFF,
+        // Names the other parts use.
+        BootUp = BOOTUP,
+        Bootup = BOOTUP,
+        Stopped = STOPPED,
+        Operational = OPERATIONAL,
+        Unknown = UNKNOWN,
+        Undefined = 0x10000,
+        Invalid,
+        TimedOut,
+        Reset,
+        Resetting,
+        Reflashing
     }
 }

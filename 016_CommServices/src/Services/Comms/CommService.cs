@@ -1289,7 +1289,7 @@ namespace CommServices.Services.Comms
             // Little-endian data is reversed so the returned bytes are most significant first.
             if (properties.ByteOrder == ByteOrder.LITTLE_ENDIAN)
             {
-                data = data.Reverse().ToArray();
+                data = Enumerable.Reverse(data).ToArray();
             }
 
             counter += dataByteLength;

@@ -1,16 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Applications.Core.Model.Process;
 using Common;
 using Common.Models;
-using CommServices.Common;
-using CommServices.Services.Simulation;
 using CommServices.Services.VCIs;
 using MetadataServices.Models;
-using MetadataServices.Providers;
-using CommServices.Model;
-using Diagnostics.Communications.Interop.Response;
-using Applications.Core.Model;
 
 namespace CommServices.Services.Comms
 {

@@ -53,6 +53,15 @@ namespace CommServices.Services.Comms
         /// <returns>Key value.</returns>
         protected abstract byte[] CalculateKey(int accessLevel, string publicKey, byte[] seed);
 
+        /// <summary>
+        /// Calculates the Key for the security level; by default the level's code goes to the
+        /// integer variant.
+        /// </summary>
+        protected virtual byte[] CalculateKey(SecurityAccessLevel accessLevel, string publicKey, byte[] seed)
+        {
+            return CalculateKey((int)accessLevel, publicKey, seed);
+        }
+
         #endregion Public and Protected methods
         #region Constructors and Destructor
 
@@ -881,6 +890,42 @@ namespace CommServices.Services.Comms
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.CRITICAL, SubEvent.Exception, _className, "ParseSingleReadResponse", null, null, null), LogLevel.CRITICAL);
             return null;
+        }
+
+        /// <summary>
+        /// Parses the response to a ReadDataByIdentifier request for several DIDs: each value
+        /// follows its 2-byte DID echo, in the order of the request.
+        /// </summary>
+        protected virtual List<ParameterValue> ParseGroupReadResponse(byte[] payload, List<string> ids)
+        {
+            var values = new List<ParameterValue>();
+            if (payload != null && payload.Length > 0 && payload[0] == Response.Positive + Request.ReadDataByIdentifier)
+            {
+                var payloadList = payload.ToList();
+                var position = 1;
+                foreach (var id in ids)
+                {
+                    position += 2;
+                    values.Add(BuildParameterValue(GetProperties(id), ref position, payloadList));
+                }
+            }
+
+            return values;
+        }
+
+        /// <summary>
+        /// Parses the response to a single ReadDataByIdentifier request; a negative response
+        /// carries its code at byte 2.
+        /// </summary>
+        protected virtual IParameterReadResult ParseSingleReadResponseEx(byte[] payload, string id)
+        {
+            if (payload != null && payload.Length > 2 && payload[0] == Response.Negative)
+            {
+                return new ParameterReadResult(id, Common.Status.FAILED, payload[2], null);
+            }
+
+            var value = ParseSingleReadResponse(payload, id);
+            return new ParameterReadResult(id, value != null ? Common.Status.OK : Common.Status.FAILED, 0, value);
         }
 
         /// <summary>
@@ -1837,12 +1882,12 @@ namespace CommServices.Services.Comms
             switch (o)
             {
                 case SessionType.Extended:
-                    // Session sub-functions are 0x01 default, 0x02 extended and 0x03 programming.
+                    // Session sub-functions are 0x01 default, 0x02 programming and 0x03 extended.
                     // Any unknown SessionType falls back to default.
-                    request.Add(0x02);
+                    request.Add(0x03);
                     break;
                 case SessionType.Programming:
-                    request.Add(0x03);
+                    request.Add(0x02);
                     break;
                 case SessionType.Default:
                 default:

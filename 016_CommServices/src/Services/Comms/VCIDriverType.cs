@@ -10,6 +10,7 @@ namespace CommServices.Services.Comms
         /// to it.
         /// </summary>
         UNKNOW,
-        RP1210C
+        RP1210C,
+        PassThru = RP1210C
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Collections.Generic;
 using System.Text;
+using Applications.Core;
 using Common;
 using Common.Models;
 using MetadataServices.Metadata;

@@ -13,6 +13,35 @@ namespace CommServices.Services.VCIs
     /// </summary>
     public class CANOpenMessage : CANMessageEx
     {
+        public CANOpenMessage()
+        {
+        }
+
+        /// <summary>
+        /// Decodes a received frame: the COB-ID gives the function code (bits 10..7) and node (bits
+        /// 6..0); an SDO carries command, index, sub-index and 4 payload bytes, a heartbeat the
+        /// device state.
+        /// </summary>
+        public CANOpenMessage( CANMessageEx message )
+            : base( message.Id, message.Data, message.IsExtendedMessage )
+        {
+            this.COBId = message.Id;
+            this.NodeId = (byte)( message.Id & 0x7F );
+            this.SetMessageFunctionCode( (byte)( ( message.Id >> 7 ) & 0x0F ) );
+            if( this.IsServiceDataObject && message.Data != null && message.Data.Length >= 8 )
+            {
+                this.Command = message.Data[0];
+                this.Index = (UInt32)( message.Data[1] | message.Data[2] << 8 );
+                this.SubIndex = message.Data[3];
+                this.Payload = new byte[] { message.Data[4], message.Data[5], message.Data[6], message.Data[7] };
+                this.SetMessageCommandSpecifier( message.Data[0], this.FunctionCode );
+            }
+            else if( this.IsHeartbeatMessage && message.Data != null && message.Data.Length > 0 )
+            {
+                this.DeviceState = (CANOpenDeviceState)( message.Data[0] & 0x7F );
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void BuildSDORequest( byte nodeId, byte command, UInt16 index, byte subIndex, Byte[] data )
         {

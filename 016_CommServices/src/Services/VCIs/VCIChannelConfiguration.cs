@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 
 namespace CommServices.Services.VCIs
@@ -6,7 +7,7 @@ namespace CommServices.Services.VCIs
     /// Key-value store for per-channel settings where a missing key is an error rather than a
     /// default value.
     /// </summary>
-    public class VCIChannelConfiguration<TKey, TValue>
+    public class VCIChannelConfiguration<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
     {
         private readonly Dictionary<TKey, TValue> _configurations;
         public VCIChannelConfiguration()
@@ -45,6 +46,18 @@ namespace CommServices.Services.VCIs
                     _configurations.Add(config.Key, config.Value);
                 }
             }
+        }
+        public void Add(TKey key, TValue value)
+        {
+            _configurations.Add(key, value);
+        }
+        public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
+        {
+            return _configurations.GetEnumerator();
+        }
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }

@@ -109,7 +109,7 @@ namespace CommServices.Services.VCIs
                     }
                     else
                     {
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exiting", className, methodName, ex: new ArgumentException($"{vciDriverType}")), LogLevel.ERROR);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exiting", className, methodName, exception: new ArgumentException($"{vciDriverType}")), LogLevel.ERROR);
                         // Thrown inside the try, so the catch below logs it again and the caller
                         // only sees false.
                         throw new ArgumentException($"{vciDriverType}");
@@ -117,12 +117,12 @@ namespace CommServices.Services.VCIs
                 }
                 catch (Exception ex)
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exiting", className, methodName, ex: ex), LogLevel.ERROR);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exiting", className, methodName, exception: ex), LogLevel.ERROR);
                 }
             }
             else
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exiting", className, methodName, ex: new ArgumentException($"{nameof(_initialized)} is null")), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exiting", className, methodName, exception: new ArgumentException($"{nameof(_initialized)} is null")), LogLevel.ERROR);
                 throw new ArgumentException($"{nameof(_initialized)} is null");
             }
 

@@ -8,5 +8,7 @@ namespace CommServices.Services.VCIs.RP1210c
     {
         NATIVE = 1,
         ZENVONIA_DPDU = 0,
+        KPIT_DPDU = ZENVONIA_DPDU,
+        Default = NATIVE,
     }
 }

@@ -7,7 +7,6 @@ namespace CommServices.Services.VCIs.RP1210c
     using System.Threading;
     using System.Threading.Tasks;
     using Applications.Core;
-    using CommServices.Services.VCIs.Base;
     using Common;
     using Common.Models;
     using Diagnostics.Communications;
@@ -447,9 +446,8 @@ namespace CommServices.Services.VCIs.RP1210c
             }
 
             // Only an exact match with the KPIT_DPDU enum name selects D-PDU. A missing key, a
-            // non-string value or any other text falls back to NATIVE. The indexer is read
-            // directly, so a missing key follows the dictionary type's indexer behaviour.
-            if ((channelConfiguration[CommonConstants.VCI_MODE_KEY_NAME] as string ?? string.Empty) == VCIModeValue.KPIT_DPDU.ToString())
+            // non-string value or any other text falls back to NATIVE.
+            if (channelConfiguration.ContainsKey(CommonConstants.VCI_MODE_KEY_NAME) && (channelConfiguration[CommonConstants.VCI_MODE_KEY_NAME] as string ?? string.Empty) == VCIModeValue.KPIT_DPDU.ToString())
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Exit", this.className, mName, null, new ReturnValue { Value = MediatorType.KPIT_DPDU, Type = mName }), LogLevel.Trace);
                 return MediatorType.KPIT_DPDU;

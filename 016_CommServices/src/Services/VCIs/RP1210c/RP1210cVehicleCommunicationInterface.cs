@@ -1,6 +1,4 @@
 using Applications.Core;
-using CommServices.Diagnostics;
-using CommServices.Diagnostics.Vehicles;
 using CommServices.Services.VCIs.SimulationVCI;
 using Common;
 using Common.Models;

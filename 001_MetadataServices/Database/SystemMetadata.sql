@@ -1,0 +1,31 @@
+-- System metadata (each "<system id or category>_Metadata.db"): every family's system, its features, parameters
+-- with units, rules, and the unit families, units and conversions. Run once into an empty file on first use.
+CREATE TABLE Products (ID TEXT PRIMARY KEY, Metadata TEXT);
+CREATE TABLE Features (ID TEXT PRIMARY KEY, Metadata TEXT);
+CREATE TABLE ProductFeatures (ProductId TEXT, FeatureId TEXT);
+CREATE TABLE Parameters (ID TEXT PRIMARY KEY, Metadata TEXT, Pgn INTEGER, Spn INTEGER, FeatureId TEXT);
+CREATE TABLE Rules (ID TEXT PRIMARY KEY, Metadata TEXT, Name TEXT, Enabled INTEGER, ProductId TEXT, ConditionForDeviceRetorque TEXT, OutofBound TEXT,
+  APModeId TEXT, EngineSpeedCheck TEXT, DefaultMessageRate INTEGER, FaultLengthModifier TEXT);
+CREATE TABLE Routines (ID TEXT PRIMARY KEY, Name TEXT, Isa95EquipmentType TEXT, TestId TEXT);
+CREATE TABLE UnitFamilies (Id INTEGER PRIMARY KEY, unit_family TEXT, usa_unit TEXT, uk_unit TEXT, metric_unit TEXT, latin_american_unit TEXT);
+CREATE TABLE Units (Id INTEGER PRIMARY KEY, unit TEXT, unitMnemonic TEXT, Scale REAL, Offset REAL, UnitFamilyId INTEGER);
+CREATE TABLE UOMConversions (id INTEGER PRIMARY KEY, source_unit TEXT, dest_unit TEXT, scaler REAL, offset REAL);
+
+INSERT INTO Products SELECT column1, json_object('Id', column1, 'SupportedFeatures', json_array('LIVEDATA', 'DTCs', 'SNR'),
+  'productconfiguration', json_object('WORKORDERCONFIG', json_object('SUPPORTS_TEMPLATE_TRANSFER', json('true'), 'SUPPORTS_TEMPLATE_CREATION', json('true')))) FROM (VALUES
+  ('TELMERIO'), ('Norledor'), ('Galrotec'), ('BMS'), ('MSCM'), ('CYLADOR'), ('GEN45'), ('ZENVAZA'), ('ELFA3'), ('CANY2'), ('BP 74E'),
+  ('VCCU'), ('CCU2'), ('CCU1 (ZENVAZA)'), ('GTIS5'), ('Coolant Heater (PWM)'), ('Nexus'));
+
+INSERT INTO Features VALUES ('LIVEDATA', '{"Id":"LIVEDATA","DisplayOrder":1}'), ('DTCs', '{"Id":"DTCs","DisplayOrder":2}'), ('SNR', '{"Id":"SNR","DisplayOrder":3}');
+INSERT INTO ProductFeatures SELECT ID, 'SNR' FROM Products;
+
+INSERT INTO Parameters VALUES
+  ('COOLANT_TEMP', '{"Id":"COOLANT_TEMP","NameMnemonic":"COOLANT_TEMP","UnitMnemonic":"degC","UnitFamily":"TEMPERATURE","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":-40,"Min":-40,"Max":210,"Rules":["COOLANT_TEMP_RANGE"]}', 65262, 110, 'LIVEDATA'),
+  ('VEHICLE_DISTANCE', '{"Id":"VEHICLE_DISTANCE","NameMnemonic":"VEHICLE_DISTANCE","UnitMnemonic":"km","UnitFamily":"DISTANCE","StartBit":0,"BitLength":32,"ScalarMultiplier":0.125,"Offset":0,"Min":0,"Max":526385151.9}', 65248, 245, 'LIVEDATA'),
+  ('ENGINE_HOURS', '{"Id":"ENGINE_HOURS","NameMnemonic":"ENGINE_HOURS","UnitMnemonic":"h","UnitFamily":"TIME","StartBit":0,"BitLength":32,"ScalarMultiplier":0.05,"Offset":0,"Min":0,"Max":210554060.75}', 65260, 247, 'SNR');
+
+INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES ('COOLANT_TEMP_RANGE', '{"Id":"COOLANT_TEMP_RANGE","Type":"Range","Rule":"COOLANT_TEMP >= -40 && COOLANT_TEMP <= 150"}', 'COOLANT_TEMP_RANGE', 1);
+
+INSERT INTO UnitFamilies VALUES (1, 'TEMPERATURE', 'degF', 'degC', 'degC', 'degC'), (2, 'DISTANCE', 'mi', 'mi', 'km', 'km'), (3, 'TIME', 'h', 'h', 'h', 'h');
+INSERT INTO Units VALUES (1, 'degC', 'UNIT_DEGC', 1, 0, 1), (2, 'degF', 'UNIT_DEGF', 1.8, 32, 1), (3, 'km', 'UNIT_KM', 1, 0, 2), (4, 'mi', 'UNIT_MI', 0.621371192, 0, 2), (5, 'h', 'UNIT_HOUR', 1, 0, 3);
+INSERT INTO UOMConversions VALUES (1, 'degC', 'degF', 1.8, 32), (2, 'degF', 'degC', 0.5555555556, -17.7777777778), (3, 'km', 'mi', 0.621371192, 0), (4, 'mi', 'km', 1.609344, 0);

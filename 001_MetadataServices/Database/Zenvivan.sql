@@ -1,0 +1,26 @@
+-- Application metadata (the "Zenvivan" database): the product categories, one product per family, and the
+-- parameters offered to diagnostic-session OTA uploads. Run once into an empty file on first use.
+CREATE TABLE Categories (Id INTEGER PRIMARY KEY, SymbolicName TEXT, Name TEXT, QualifierW TEXT, ConnectionType TEXT, Protocol TEXT);
+CREATE TABLE Products (ID TEXT PRIMARY KEY, Metadata TEXT);
+CREATE TABLE SupportedDiagSessionOTAParameters (Id TEXT PRIMARY KEY, OrderNumber INTEGER);
+
+-- Family: category name (the system type the comm factory switches on) and system type (the system factory's key).
+CREATE TEMP TABLE Family (Category TEXT, SystemType TEXT, Protocol TEXT);
+INSERT INTO Family VALUES
+  ('TELMERIO', 'Telmerio DCP/SCP', 'UDS'), ('Norledor', 'ADOBE-M2', 'UDS'), ('Galrotec', 'ADOBE-M3', 'UDS'),
+  ('BMS', 'BMS', 'UDS'), ('MSCM', 'MSCM', 'UDS'), ('CYLADOR', 'CYLADOR1', 'UDS'), ('GEN45', 'Tesla GEN4.5', 'UDS'),
+  ('ZENVAZA', 'ADUCMTG', 'UDS'), ('ELFA3', 'Tesla AM03', 'UDS'), ('CANY2', 'Can2.0B', 'UDS'), ('BP 74E', 'E2EVA 2.0', 'CAN'),
+  ('VCCU', 'VCCU', 'UDS'), ('CCU2', 'CMU Invertor', 'UDS'), ('CCU1 (ZENVAZA)', 'CCU1', 'UDS'), ('GTIS5', 'GTIS 5.0', 'UDS'),
+  ('Coolant Heater (PWM)', 'CoolantHeater', 'UDS'), ('Nexus', 'Nexus', 'UDS');
+
+INSERT INTO Categories (SymbolicName, Name, QualifierW, ConnectionType, Protocol)
+  SELECT upper(replace(Category, ' ', '_')), Category, '', 'CAN', Protocol FROM Family;
+
+INSERT INTO Products SELECT Category, json_object('Id', Category, 'TitleMnemonic', upper(replace(Category, ' ', '_')) || '_TITLE',
+  'SubTitleMnemonic', upper(replace(Category, ' ', '_')) || '_SUBTITLE', 'SystemType', SystemType, 'ProductCategory', Category,
+  'ProductId', Category, 'ProductType', 'ECU', 'SupportsSimulator', 'true', 'IsHidden', 'false',
+  'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', Protocol, 'RequestCANID', 2016, 'ResponseCANID', 2024),
+  'IsSystemRecoverySupported', 'false') FROM Family;
+
+INSERT INTO SupportedDiagSessionOTAParameters VALUES ('ENGINE_HOURS', 1), ('COOLANT_TEMP', 2), ('VEHICLE_DISTANCE', 3);
+DROP TABLE Family;

@@ -1,0 +1,256 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Common;
+using Common.Models;
+using CommServices.Helper;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.J1939;
+using CommServices.Services.RawCAN;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
+using MetadataServices.Models;
+using Xunit;
+
+namespace CommServices.Tests
+{
+    [Collection("adapter")]
+    public class AdapterTests
+    {
+        [Fact]
+        public void ListsTheAdaptersAndMakesOneActive()
+        {
+            var vci = Bench.Adapter();
+            Assert.Same(vci, VCIServiceRegistry.Instance.ActiveVCI);
+            Assert.Equal("Stand-in", vci.VCIDetails.VendorName);
+            Assert.Same(vci.DefaultChannel, vci.GetChannel(vci.DefaultChannel.Id));
+            Assert.DoesNotContain(vci.SimulationChannel, vci.Channels);
+            Assert.False(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.UNKNOW));
+        }
+
+        [Fact]
+        public async Task ChannelExchangesRequestsWithTheEcu()
+        {
+            var ecu = new Bench.UdsEcu();
+            Bench.Wire.Ecu = ecu.Answer;
+            var channel = Bench.Adapter().DefaultChannel;
+            var result = await channel.Connect(Bench.Channel());
+            Assert.True(result.IsSuccess);
+            Assert.Equal(new byte[] { 0x62, 0xF1, 0x90, 0x56, 0x49, 0x4E }, channel.ExecuteRawRequest(result.ConnectionID, new byte[] { 0x22, 0xF1, 0x90 }, 100));
+            Assert.True(channel.Ping(result.ConnectionID));
+            Bench.Wire.Ecu = (id, request) => new byte[] { 0x7F, request[0], 0x22 };
+            Assert.False(channel.Ping(result.ConnectionID));
+            Assert.True(channel.Disconnect(result.ConnectionID));
+            Assert.False(channel.IsConnectionActive(result.ConnectionID));
+            Assert.Empty(channel.ExecuteRawRequest(result.ConnectionID, new byte[] { 0x22, 0xF1, 0x90 }));
+        }
+
+        [Fact]
+        public async Task FunctionalRequestReachesEachMappedEcuThroughDPDU()
+        {
+            Bench.Wire.Ecu = (id, request) => id == 0x7E1 ? null : new byte[] { 0x62, (byte)id };
+            var channel = Bench.Adapter().DefaultChannel;
+            var configuration = Bench.Channel(VCIModeValue.KPIT_DPDU.ToString());
+            configuration[CommonConstants.UDS_REGEN_MAPPING_KEY_NAME] = new List<SubsystemAddressMapping>
+            {
+                new SubsystemAddressMapping { MappingId = 1, RequestCanId = 0x7E0 },
+                new SubsystemAddressMapping { MappingId = 2, RequestCanId = 0x7E1 },
+                new SubsystemAddressMapping { MappingId = 3, RequestCanId = 0x7E2 },
+            };
+            var result = await channel.Connect(configuration);
+            var answers = channel.ExecuteFunctionalRawRequest(result.ConnectionID, new byte[] { 0x22, 0xF1, 0x90 }, 100);
+            Assert.Equal(new uint[] { 1, 3 }, answers.Keys.OrderBy(k => k));
+            Assert.Equal(0xE2, answers[3][1]);
+            channel.Disconnect(result.ConnectionID);
+        }
+
+        [Fact]
+        public async Task ConnectWithoutModeGoesNativeAndFailsOnAnUnknownProtocol()
+        {
+            var channel = Bench.Adapter().DefaultChannel;
+            var noMode = await channel.Connect(new VCIChannelConfiguration<string, object>());
+            Assert.True(noMode.IsSuccess && channel.Disconnect(noMode.ConnectionID));
+            var badProtocol = Bench.Channel();
+            badProtocol[CommonConstants.PROTOCOL_KEY_NAME] = "K-LINE";
+            Assert.Equal(CommsErrorCode.OpenConnectionFailed, (await channel.Connect(badProtocol)).ErrorCode);
+            Assert.False(channel.IsConnected);
+        }
+
+        [Fact]
+        public async Task SimulatorChannelOpensPingsAndCloses()
+        {
+            var simulator = Bench.Adapter().SimulationChannel;
+            var result = await simulator.Connect(new VCIChannelConfiguration<string, object>());
+            Assert.True(result.IsSuccess);
+            Assert.True(simulator.IsConnected && simulator.Ping(result.ConnectionID));
+            Assert.True(simulator.Disconnect(result.ConnectionID));
+            Assert.False(simulator.IsConnected);
+            var aborted = await simulator.Connect(new VCIChannelConfiguration<string, object>(), new CancellationToken(true));
+            Assert.Equal(CommsErrorCode.ConnectionRequestAborted, aborted.ErrorCode);
+        }
+    }
+
+    [Collection("adapter")]
+    public class UdsTests
+    {
+        private sealed class EcuService : UDSCommService
+        {
+            public EcuService() : base(Bench.Dir, Bench.Connection()) { }
+            protected override string GetPublicKey() => "";
+            protected override byte[] CalculateKey(int accessLevel, string publicKey, byte[] seed) => seed.Select(b => (byte)(b ^ accessLevel)).ToArray();
+            protected override ParameterProperties ReadProperties(string id) =>
+                new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.STRING, BitLength = 24 };
+            public RoutineResponse Run(int routine) => ExecuteRoutine(new RoutineProperties
+            {
+                InputArgs = new List<RoutineArg> { new RoutineArg { Type = RoutineArgType.CodedValue, CodedValue = routine, BitLength = 32 } },
+            }, new Dictionary<string, ParameterValue>());
+        }
+
+        private static async Task<EcuService> Open(Bench.UdsEcu ecu, IVCIChannel channel = null)
+        {
+            Bench.Wire.Ecu = ecu.Answer;
+            Bench.Adapter();
+            var service = new EcuService();
+            Assert.True((await service.OpenConnection(Bench.Controller(channel: channel))).IsSuccess);
+            return service;
+        }
+
+        [Fact]
+        public async Task SwitchesSessionUnlocksKeepsAliveAndResets()
+        {
+            var ecu = new Bench.UdsEcu();
+            var uds = await Open(ecu);
+            Assert.True(uds.SetSession(SessionType.Extended));
+            Assert.Equal(0x03, ecu.Session);
+            Assert.True(uds.EnableSecurity(SecurityAccessLevel.SolmezaDiagnostic));
+            Assert.True(ecu.Unlocked);
+            Assert.True(uds.EnableSecurity(SecurityAccessLevel.SolmezaDiagnostic));
+            Assert.Equal(new byte[] { 0x27, 0x01 }, ecu.Requests.Last());
+            Assert.True(uds.SendTesterPresent(false) && uds.PingController());
+            Assert.True(uds.ExecuteCommunicationControl(0x00, 0x01) && uds.ExecuteControlDTCSettings(0x02) && uds.ECUReset(0x01));
+            Assert.Equal(LanguageCode.FR, uds.LanguageCode);
+            uds.CloseConnection();
+            Assert.False(uds.IsConnected);
+        }
+
+        [Fact]
+        public async Task WrongKeyKeepsTheEcuLocked()
+        {
+            var ecu = new Bench.UdsEcu();
+            ecu.KeyLevelOffset = 1;
+            var uds = await Open(ecu);
+            Assert.False(uds.EnableSecurity(SecurityAccessLevel.Programming));
+            Assert.False(ecu.Unlocked);
+            Assert.Equal(new byte[] { 0x27, 0x06, 0x12 ^ 0x05 }, ecu.Requests.Last().Take(3));
+        }
+
+        [Fact]
+        public async Task ReadsAndWritesByIdentifier()
+        {
+            var ecu = new Bench.UdsEcu();
+            var uds = await Open(ecu);
+            Assert.Equal("VIN", uds.Read("F190").Value);
+            Assert.Equal("VIN", uds.Read(new List<string> { "F190" }).Single().Value);
+            Assert.Equal("F190", uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
+            uds.EnableSecurity(SecurityAccessLevel.SolmezaDiagnostic);
+            Assert.Null(uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
+            Assert.Equal("ABC", uds.ReadEx("F190").Value.Value);
+            var missing = uds.ReadEx("F18C");
+            Assert.Equal(Status.FAILED, missing.OperationStatus);
+            Assert.Equal(0x31, missing.ErrorCode);
+        }
+
+        [Fact]
+        public async Task RunsRoutinesAndReportsTheirRefusal()
+        {
+            var uds = await Open(new Bench.UdsEcu());
+            Assert.True(uds.Run(0x3101FF00).IsSuccesful);
+            var refused = uds.Run(0x3101FF01);
+            Assert.False(refused.IsSuccesful);
+            Assert.Equal(0x22, refused.ReturnCode);
+        }
+
+        [Fact]
+        public async Task OpensAndClosesThroughTheSimulatorChannel()
+        {
+            var uds = await Open(new Bench.UdsEcu(), VCIServiceRegistry.Instance.ActiveVCI?.SimulationChannel ?? Bench.Adapter().SimulationChannel);
+            Assert.True(uds.IsConnected && uds.PingController());
+            uds.CloseConnection();
+            Assert.False(uds.Controller.VCIChannel.IsConnected);
+        }
+    }
+
+    [Collection("adapter")]
+    public class FrameTests
+    {
+        [Fact]
+        public async Task J1939RequestGetsTheTransportedAnswer()
+        {
+            Bench.Wire.Bus = frame => frame.Data[0] == 0xEB && frame.Data[1] == 0xFE
+                ? new[] { new CANMessageWrapper { Id = 0x18FEEB00, IsExtended = true, Data = Enumerable.Range(1, 20).Select(i => (byte)i).ToArray(), Protocol = CANProtocol.J1939 } }
+                : new CANMessageWrapper[0];
+            Bench.Adapter();
+            var j1939 = new J1939CommService(Bench.Dir, Bench.Connection());
+            var received = new TaskCompletionSource<CANMessageEx>();
+            j1939.MessageReceived += (s, e) => received.TrySetResult(e.Message);
+            Assert.True((await j1939.OpenConnection(Bench.Controller(RP1210Channel.Protocol_J1939))).IsSuccess);
+            j1939.Read(0x18EA00F9, 1, new byte[] { 0xEB, 0xFE, 0x00 });
+            Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(5000)));
+            var answer = new J1939Message(received.Task.Result);
+            Assert.Equal(0xFEEBu, answer.PGN);
+            Assert.True(received.Task.Result.IsMultiFrameData);
+            j1939.CloseConnection();
+        }
+
+        [Fact]
+        public async Task RawCanFramesGoOutAndComeBack()
+        {
+            Bench.Wire.Bus = frame => new[] { new CANMessageWrapper { Id = frame.Id + 1, Data = frame.Data.Reverse().ToArray() } };
+            Bench.Adapter();
+            var can = new RawCANCommService(Bench.Dir, Bench.Connection());
+            var received = new TaskCompletionSource<CANMessageEx>();
+            can.MessageReceived += (s, e) => received.TrySetResult(e.Message);
+            Assert.True((await can.OpenConnection(Bench.Controller())).IsSuccess);
+            can.Write(0x123, 0, new byte[] { 1, 2, 3 });
+            Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(5000)));
+            Assert.Equal(0x124u, received.Task.Result.Id);
+            Assert.Equal(new byte[] { 3, 2, 1 }, received.Task.Result.Data);
+            can.CloseConnection();
+        }
+    }
+
+    public class SdoTests
+    {
+        private readonly CANOpenCommandByteHelper helper = new CANOpenCommandByteHelper();
+
+        [Fact]
+        public void EncodesRequestsAndDecodesResponses()
+        {
+            Assert.Equal(0x2B, helper.EncodeSDOCommandByte(new CommandByteData { CommandSpecifier = SDOCommandSpecifier.DownloadRequest, IsExpedited = true, IsSizeIndicated = true, BytesCount = 2 }));
+            Assert.Equal(0x15, helper.EncodeSDOCommandByte(new CommandByteData { CommandSpecifier = SDOCommandSpecifier.DownloadSegmentRequest, ToggleBit = true, IsLastSegment = true, BytesCount = 5 }));
+            var upload = helper.DecodeCommandByte(0x4F);
+            Assert.True(upload.CommandSpecifier == SDOCommandSpecifier.UploadResponse && upload.IsExpedited && upload.BytesCount == 1);
+            var segment = helper.DecodeCommandByte(0x0B);
+            Assert.True(segment.CommandSpecifier == SDOCommandSpecifier.UploadSegmentResponse && segment.IsLastSegment && segment.BytesCount == 2);
+        }
+
+        [Fact]
+        public void ReceivedFramesDecodeAsSdoAndHeartbeat()
+        {
+            var sdo = new CANOpenMessage(new CANMessageEx(0x585, new byte[] { 0x43, 0x18, 0x10, 0x01, 0x78, 0x56, 0x34, 0x12 }));
+            Assert.True(sdo.NodeId == 5 && sdo.IsServiceDataObject && sdo.Index == 0x1018 && sdo.SubIndex == 1);
+            Assert.Equal(CANOpenCommandSpecifier.SDOExpeditedUpload, sdo.CommandSpecifier);
+            Assert.Equal(new byte[] { 0x78, 0x56, 0x34, 0x12 }, sdo.Payload);
+            Assert.Equal(CANOpenDeviceState.Operational, new CANOpenMessage(new CANMessageEx(0x705, new byte[] { 0x05 })).DeviceState);
+        }
+
+        [Fact]
+        public void AbortAndUnknownBlockStepsDecodeToNothing()
+        {
+            Assert.Null(helper.DecodeCommandByte(0x80));
+            Assert.Null(helper.DecodeCommandByte(0xA3));
+        }
+    }
+}
