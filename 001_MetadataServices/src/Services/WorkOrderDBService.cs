@@ -34,16 +34,6 @@ namespace MetadataServices.Services
 
         public WorkOrderDBService(string workingDir) : this(workingDir, WorkOrderDBConstants.WorkOrderDatabase) { }
 
-        /// <summary>
-        /// Doubles single quotes so a value can sit inside a quoted SQL literal that is built with
-        /// string.Format. For example, O'Brien becomes O''Brien. A null value stays null, and
-        /// string.Format renders it as an empty string.
-        /// </summary>
-        private static string SqlEscape(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitTorlalorDB()
         {
@@ -52,11 +42,11 @@ namespace MetadataServices.Services
             OpenConnection();
             // string.Format with no arguments returns the format text unchanged, except that any
             // doubled braces are collapsed to single ones.
-            string sql = string.Format(WorkOrderDBConstants.CreateWorkOrdersTableQuery);
+            string sql = string.Format(WorkOrderDBConstants.CreateWOTableSql);
             ExecuteNonQuery(sql);
-            sql = string.Format(WorkOrderDBConstants.CreateImagesTableQuery);
+            sql = string.Format(WorkOrderDBConstants.CreateImageTableSql);
             ExecuteNonQuery(sql);
-            sql = string.Format(WorkOrderDBConstants.CreateTemplatesTableQuery);
+            sql = string.Format(WorkOrderDBConstants.CreateTemplateTableSql);
             ExecuteNonQuery(sql);
             CloseConnection();
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting", THIS, mn), LogLevel.INFO);
@@ -75,8 +65,9 @@ namespace MetadataServices.Services
             {
                 OpenConnection();
                 // Any row returned means the work order exists. Column values are not inspected.
-                using (SQLiteCommand command = new SQLiteCommand(string.Format(WorkOrderDBConstants.IsWOworkordersPresentQuery, SqlEscape(woId)), _connection))
+                using (SQLiteCommand command = new SQLiteCommand(WorkOrderDBConstants.SelectWOByIdSql, _connection))
                 {
+                    command.Parameters.AddWithValue("@WOID", woId);
                     // If the query throws, the catch below logs the error and the method reports
                     // false, the same result as when no row is found.
                     var reader = command.ExecuteReader();
@@ -109,7 +100,7 @@ namespace MetadataServices.Services
             // The column upgrade must run before the SELECT, because the mapping below reads
             // IsTemplateCreationSupported. On an older Images table that column would not exist.
             CheckImageAndUpdateWorkOrderDB();
-            using (SQLiteCommand command = new SQLiteCommand(WorkOrderDBConstants.SelectImageEntriesQuery, _connection))
+            using (SQLiteCommand command = new SQLiteCommand(WorkOrderDBConstants.SelectAllImagesSql, _connection))
             {
                 var reader = command.ExecuteReader();
                 while (reader.Read())
@@ -173,7 +164,7 @@ namespace MetadataServices.Services
                         SetActiveWorkOrderStatus(mostRecentWO.WOID);
                     }
                 }
-                query = string.Format(WorkOrderDBConstants.SelectSpecificWOworkordersQuery, SqlEscape(systemTypeName));
+                query = WorkOrderDBConstants.SelectWOBySystemTypeSql;
             }
             else
             {
@@ -190,6 +181,7 @@ namespace MetadataServices.Services
                     OpenConnection();
                 using (SQLiteCommand command = new SQLiteCommand(query, _connection))
                 {
+                    command.Parameters.AddWithValue("@SystemTypeName", systemTypeName);
                     var reader = command.ExecuteReader();
                     while (reader.Read())
                     {
@@ -257,7 +249,7 @@ namespace MetadataServices.Services
                 {
                     // The column name is placed into the ALTER template through string.Format.
                     // That template is also expected to take a column name.
-                    using (SQLiteCommand command2 = new SQLiteCommand(string.Format(WorkOrderDBConstants.AddColumnWordkordersQuery, "CustomerUnitNumber"), _connection))
+                    using (SQLiteCommand command2 = new SQLiteCommand(string.Format(WorkOrderDBConstants.AddWOColumnSql, "CustomerUnitNumber"), _connection))
                     {
                         command2.ExecuteNonQuery();
                     }
@@ -293,7 +285,7 @@ namespace MetadataServices.Services
                 reader.Close();
                 if (!columnFound)
                 {
-                    using (SQLiteCommand command2 = new SQLiteCommand(WorkOrderDBConstants.AddColumnTemplateCreationSupportedToImagesQuery, _connection))
+                    using (SQLiteCommand command2 = new SQLiteCommand(WorkOrderDBConstants.AddTemplateCreationSupportedToImageTableSql, _connection))
                     {
                         command2.ExecuteNonQuery();
                     }
@@ -320,8 +312,8 @@ namespace MetadataServices.Services
             SetAllWorkOrdersStatusAsInActive();
             OpenConnection();
             // If the ID matches no row, every work order ends up inactive and no error is raised.
-            string query = string.Format(WorkOrderDBConstants.UpdateWOStatusQuery, WorkOrderDBConstants.ActiveWorkOrderStatus, SqlEscape(WOID));
-            ExecuteNonQuery(query);
+            string query = WorkOrderDBConstants.UpdateWOStatusByIdSql;
+            ExecuteNonQuery(query, new SQLiteParameter("@Status", WorkOrderDBConstants.ActiveWorkOrderStatus), new SQLiteParameter("@WOID", WOID));
             CloseConnection();
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, mn), LogLevel.VERBOSE);
         }
@@ -334,8 +326,8 @@ namespace MetadataServices.Services
             OpenConnection();
             // Runs with no WHERE filter, so it changes every work order regardless of its system
             // type.
-            string query = string.Format(WorkOrderDBConstants.UpdateAllWOStatusQuery, WorkOrderDBConstants.InActiveWorkOrderStatus);
-            ExecuteNonQuery(query);
+            string query = WorkOrderDBConstants.UpdateAllWOStatusSql;
+            ExecuteNonQuery(query, new SQLiteParameter("@Status", WorkOrderDBConstants.InActiveWorkOrderStatus));
             CloseConnection();
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, mn), LogLevel.VERBOSE);
         }
@@ -354,8 +346,9 @@ namespace MetadataServices.Services
             }
             WorkOrder mostRecentWO = null;
             OpenConnection();
-            using (SQLiteCommand command = new SQLiteCommand(string.Format(WorkOrderDBConstants.SelectMostRecentWOQuery, SqlEscape(systemTypeName)), _connection))
+            using (SQLiteCommand command = new SQLiteCommand(WorkOrderDBConstants.SelectMostRecentWOBySystemTypeSql, _connection))
             {
+                command.Parameters.AddWithValue("@SystemTypeName", systemTypeName);
                 var reader = command.ExecuteReader();
                 // Each row read overwrites the previous one, so if the query returns several rows
                 // the last row read wins. The query's ordering, or a limit of one row, therefore
@@ -411,7 +404,7 @@ namespace MetadataServices.Services
             // system type. Any other value filters by that type.
             if (!string.IsNullOrEmpty(systemTypeName) && !systemTypeName.Equals(SCConstants.STNPRE))
             {
-                query = string.Format(WorkOrderDBConstants.SelectTemplateEntriesQuery, SqlEscape(systemTypeName));
+                query = WorkOrderDBConstants.SelectTemplatesBySystemTypeSql;
             }
             else
             {
@@ -419,6 +412,7 @@ namespace MetadataServices.Services
             }
             using (SQLiteCommand command = new SQLiteCommand(query, _connection))
             {
+                command.Parameters.AddWithValue("@SystemTypeName", systemTypeName);
                 var reader = command.ExecuteReader();
                 while (reader.Read())
                 {
@@ -465,7 +459,7 @@ namespace MetadataServices.Services
                 // back.
                 using (var transaction = _connection.BeginTransaction())
                 {
-                    command.CommandText = WorkOrderDBConstants.InsertTemplateEntryQuery;
+                    command.CommandText = WorkOrderDBConstants.InsertTemplateSql;
                     command.Parameters.Clear();
                     command.Parameters.AddWithValue(null, newWorkOrderTemplate.TID);
                     command.Parameters.AddWithValue(null, newWorkOrderTemplate.TName);
@@ -503,8 +497,8 @@ namespace MetadataServices.Services
             }
             OpenConnection();            
             // Deletes by template name, so every template that shares this name is removed.
-            string query = string.Format(WorkOrderDBConstants.DeleteTemplateEntryQuery, SqlEscape(templateName));
-            ExecuteNonQuery(query);
+            string query = WorkOrderDBConstants.DeleteTemplateByNameSql;
+            ExecuteNonQuery(query, new SQLiteParameter("@TName", templateName));
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, thisMethodName), LogLevel.VERBOSE);
             CloseConnection();
         }
@@ -524,8 +518,8 @@ namespace MetadataServices.Services
             // always comes before the insert.
             if (workOrder.WOStatus == WorkOrderDBConstants.ActiveWorkOrderStatus)
             {
-                string updateWORecordStatusInDB = string.Format(WorkOrderDBConstants.UpdateWorkorderQuery, SqlEscape(workOrder.SystemTypeName));
-                ExecuteNonQuery(updateWORecordStatusInDB);
+                string updateWORecordStatusInDB = WorkOrderDBConstants.UpdateWOStatusBySystemTypeSql;
+                ExecuteNonQuery(updateWORecordStatusInDB, new SQLiteParameter("@Status", WorkOrderDBConstants.InActiveWorkOrderStatus), new SQLiteParameter("@SystemTypeName", workOrder.SystemTypeName));
             }
             using (var command = new SQLiteCommand(_connection))
             {
@@ -534,7 +528,7 @@ namespace MetadataServices.Services
                     // Positional binding applies here as well. These 24 values must follow the
                     // column order of InsertWOEntryQuery. That order differs from the order of the
                     // model's properties: for example, CustomerUnitNumber comes last.
-                    command.CommandText = WorkOrderDBConstants.InsertWOEntryQuery;
+                    command.CommandText = WorkOrderDBConstants.InsertWOSql;
                     command.Parameters.Clear();
                     command.Parameters.AddWithValue(null, workOrder.WOID);
                     command.Parameters.AddWithValue(null, workOrder.WOName);
@@ -590,8 +584,8 @@ namespace MetadataServices.Services
                 // insert.
                 if (workOrderImage.ImageStatus == WorkOrderDBConstants.ActiveWorkOrderStatus)
                 {
-                    string updateImageStatusInDB = string.Format(WorkOrderDBConstants.UpdateImageStatusQuery, SqlEscape(workOrderImage.WOID));
-                    ExecuteNonQuery(updateImageStatusInDB);
+                    string updateImageStatusInDB = WorkOrderDBConstants.UpdateImageStatusOfWOSql;
+                    ExecuteNonQuery(updateImageStatusInDB, new SQLiteParameter("@Status", WorkOrderDBConstants.InActiveWorkOrderStatus), new SQLiteParameter("@WOID", workOrderImage.WOID));
                 }
                 using (SQLiteCommand command = new SQLiteCommand(_connection))
                 {
@@ -599,7 +593,7 @@ namespace MetadataServices.Services
                     {
                         // The 16 positional values must follow the column order of
                         // InsertImageEntryQuery.
-                        command.CommandText = WorkOrderDBConstants.InsertImageEntryQuery;
+                        command.CommandText = WorkOrderDBConstants.InsertImageSql;
                         command.Parameters.Clear();
                         command.Parameters.AddWithValue(null, workOrderImage.IName);
                         command.Parameters.AddWithValue(null, workOrderImage.ECMName);
@@ -654,7 +648,7 @@ namespace MetadataServices.Services
             {
                 using (var transaction = _connection.BeginTransaction())
                 {
-                    command.CommandText = WorkOrderDBConstants.UpdateWOLastModifiedDateQuery;
+                    command.CommandText = WorkOrderDBConstants.UpdateWOLastModifiedDateByIdSql;
                     command.Parameters.Clear();
                     // The parameters are named, so their order does not matter here. The value is
                     // bound as DbType.Date.
@@ -681,9 +675,10 @@ namespace MetadataServices.Services
             OpenConnection();
             // If no image rows match the ID, nothing is appended to the list, but the work order
             // is still deleted.
-            string query = string.Format(WorkOrderDBConstants.SelectImageNamesByWOIDQuery, SqlEscape(WOID));
+            string query = WorkOrderDBConstants.SelectImageNamesOfWOSql;
             using (SQLiteCommand command = new SQLiteCommand(query, _connection))
             {
+                command.Parameters.AddWithValue("@WOID", WOID);
                 var reader = command.ExecuteReader();
                 while (reader.Read())
                 {
@@ -692,8 +687,8 @@ namespace MetadataServices.Services
             }
             // Only the work-order record is deleted here. The image names are returned so the
             // caller can act on them.
-            query = string.Format(WorkOrderDBConstants.DeleteWorkOrderQuery, SqlEscape(WOID));
-            ExecuteNonQuery(query);
+            query = WorkOrderDBConstants.DeleteWOByIdSql;
+            ExecuteNonQuery(query, new SQLiteParameter("@WOID", WOID));
             CloseConnection();
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, thisMethodName, returnValue: new ReturnValue() { Type = "List<string>", Value = imageNames }), LogLevel.VERBOSE);
             return imageNames;
@@ -710,8 +705,8 @@ namespace MetadataServices.Services
             }
             OpenConnection();
             // Deleting an ID that matches no row changes nothing and raises no error.
-            string query = string.Format(WorkOrderDBConstants.DeleteWorkOrderQuery, SqlEscape(WOID));
-            ExecuteNonQuery(query);
+            string query = WorkOrderDBConstants.DeleteWOByIdSql;
+            ExecuteNonQuery(query, new SQLiteParameter("@WOID", WOID));
             CloseConnection();
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, thisMethodName), LogLevel.VERBOSE);
         }
@@ -728,8 +723,8 @@ namespace MetadataServices.Services
             OpenConnection();
             // Deletes by image name, so every image that shares this name is removed, whichever
             // work order it belongs to.
-            string query = string.Format(WorkOrderDBConstants.DeleteImageByImageNameQuery, SqlEscape(IName));
-            ExecuteNonQuery(query);
+            string query = WorkOrderDBConstants.DeleteImageByNameSql;
+            ExecuteNonQuery(query, new SQLiteParameter("@IName", IName));
             CloseConnection();
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, thisMethodName), LogLevel.VERBOSE);
         }
