@@ -87,7 +87,7 @@ namespace EllaVex.J1939
                 double vehSpd = (double)(data[i + 11] | (data[i + 12] << 8));  // resolution = 1/256 km/h per bit
                 vehSpd /= 256.0;
 
-                J1939.DM4_FreezeFrame dm4 = new DM4_FreezeFrame();
+                DM4_FreezeFrame dm4 = new DM4_FreezeFrame();
                 dm4.Dtc = new DTC() { Source = src, SPN = spn, FMI = fmi, OccCnt = occ };
                 dm4.EngTorqueMode = engTorqueMode;
                 dm4.Boost = boost;

@@ -50,6 +50,18 @@ namespace Torlalor.Utilities
 				}
 			}
 		}
+		/// <summary>
+		/// The four key words that answer the device's seed, one per handshake step.
+		/// </summary>
+		public unsafe uint[] GetSessionKey()
+		{
+			uint[] key = new uint[4];
+			fixed (uint* ptr = key)
+			{
+				NativeModule.GetSessionKey(_session, ptr, (uint)key.Length);
+			}
+			return key;
+		}
 		private unsafe void ReleaseSession()
 		{
 			Session* session = _session;

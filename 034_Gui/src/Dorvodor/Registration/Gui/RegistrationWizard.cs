@@ -24,6 +24,16 @@ namespace Dorvodor.Registration.Gui
         private static string appName;
 
         public static event EventHandler RegistrationCompleted;
+
+        /// <summary>
+        /// Releases this tool's licence; a refusal from the licensing API is thrown with its message.
+        /// </summary>
+        public static void Deactivate()
+        {
+            RegistrationAccess.RegistrationResult result = RegistrationAccess.Deactivate();
+            if (!result.Success)
+                throw new InvalidRegistrationException(result.Message);
+        }
         internal class RegistrationEventArgs : EventArgs
         {
             private readonly bool wasUpdated;
@@ -34,6 +44,7 @@ namespace Dorvodor.Registration.Gui
     [Serializable]
     public class InvalidRegistrationException : Exception
     {
+        public InvalidRegistrationException(string message) { Message = message; }
         public override string Message { get; }
     }
 }

@@ -1,0 +1,47 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Dorvodor.Registration.Api;
+using Dorvodor.Registration.Gui;
+using Xunit;
+
+public class RegistrationTests
+{
+    // WinForms needs an X display: without one, a private Xvfb is started and is stopped once this process ends.
+    static RegistrationTests()
+    {
+        if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+            return;
+        int pid = Process.GetCurrentProcess().Id;
+        string display = ":" + (100 + pid % 800);
+        string script = "Xvfb " + display + " -nolisten tcp >/dev/null 2>&1 & x=$!; while kill -0 " + pid + " 2>/dev/null; do sleep 1; done; kill $x";
+        Process.Start(new ProcessStartInfo("sh", "-c \"" + script + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
+        Thread.Sleep(1500);
+        Environment.SetEnvironmentVariable("DISPLAY", display);
+    }
+
+    [Fact]
+    public void Deactivate_ReportsLicensingRefusal()
+    {
+        var ex = Assert.Throws<InvalidRegistrationException>(() => RegistrationWizard.Deactivate());
+        Assert.Equal(RegistrationAccess.RefusedMessage, ex.Message);
+    }
+
+    // RegistrationForm is not opened here: its layout takes font units and alignments from the hidden
+    // number table, whose placeholders (the keys) are no valid values.
+    [Fact]
+    public void CodeForm_Opens_AndCancelClosesIt()
+    {
+        using (var form = new RegistrationForm2())
+        {
+            form.Show();
+            Assert.True(form.Visible);
+            var cancel = (Button)typeof(RegistrationForm2).GetField("CancelButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            cancel.PerformClick();
+            Assert.Equal(DialogResult.Cancel, form.DialogResult);
+            Assert.False(form.Visible);
+        }
+    }
+}
