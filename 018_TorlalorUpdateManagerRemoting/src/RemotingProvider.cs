@@ -5,6 +5,7 @@ using System.ServiceProcess;
 using System.Threading;
 using Torlalor.UpdateManager.Errors;
 using Torlalor.UpdateManager.Utilities;
+using Torlalor.UpdateManager.Contracts;
 
 namespace Torlalor.UpdateManager.Remoting
 {

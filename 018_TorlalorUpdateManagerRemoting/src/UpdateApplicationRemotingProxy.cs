@@ -4,6 +4,7 @@ using System.Security.Principal;
 using Torlalor.UpdateManager.Errors;
 using System.Globalization;
 using Torlalor.UpdateManager.Utilities;
+using Torlalor.UpdateManager.Contracts;
 
 namespace Torlalor.UpdateManager.Remoting
 {

@@ -58,7 +58,7 @@ namespace Torlalor.UpdateManager.PushLib
         public static T RunInStaThread<T>(Func<T> func)
         {
             T result = default(T);
-            RunInStaThread(() => result = func());
+            RunInStaThread(() => { result = func(); });
             return result;
         }
     }

@@ -15,7 +15,7 @@ namespace UpdateMangerHost
 
         private object LogSyncRoot { get; set; }
         private bool IsLogging { get; set; }
-        private LoggerSettings LoggerSetting { get; set; }
+        private LoggerSettings LoggerSetting;
         private uint LoggerCount { get; set; }
         private string OriginalLogPath { get; set; }
         private static IntPtr hmod;

@@ -172,7 +172,7 @@ namespace Torlalor.UpdateManager.UpdateServiceHost
                     this.actualAppDomain.SetupInformation.ApplicationBase,
                     "UpdateManager.dll");
 
-                string serviceTypeName = "Torlalor.UpdateManager.UpdateManager";
+                string serviceTypeName = "Torlalor.UpdateManager.UpdateService.UpdateService";
                 // The full assembly name is read from the file on disk so that
                 // CreateInstanceAndUnwrap binds to exactly the version present in ApplicationBase.
                 string serviceAssemblyName = AssemblyName.GetAssemblyName(serviceTypeAssemblyPath).FullName;

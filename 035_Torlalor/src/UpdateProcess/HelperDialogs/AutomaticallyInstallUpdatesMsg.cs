@@ -6,6 +6,7 @@ using Torlalor.UpdateManager;
 using Torlalor.UpdateManager.Localization;
 using Torlalor.UpdateManager.Remoting;
 using Torlalor.UpdateManager.UpdateProcess;
+using Torlalor.UpdateManager.Model;
 using System.Drawing;
 
 namespace Torlalor.UpdateProcess.HelperDialogs

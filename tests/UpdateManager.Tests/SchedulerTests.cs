@@ -1,0 +1,70 @@
+using System;
+using System.Threading;
+using Torlalor.UpdateManager.UpdateService;
+using Xunit;
+
+namespace UpdateManager.Tests
+{
+    public class SchedulerTests
+    {
+        [Fact]
+        public void UpdateAndPushSchedulersFire()
+        {
+            using (var check = new ManualResetEventSlim())
+            using (var restart = new ManualResetEventSlim())
+            using (var push = new ManualResetEventSlim())
+            using (var updateScheduler = new UpdateScheduler())
+            using (var pushScheduler = new PushScheduler())
+            {
+                updateScheduler.ScheduleElapsed += (s, e) => check.Set();
+                updateScheduler.RestartScheduleElapsed += (s, e) => restart.Set();
+                pushScheduler.ScheduleElapsed += (s, e) => push.Set();
+
+                updateScheduler.Start();
+                Assert.True(check.Wait(5000), "a machine that never checked checks at once");
+                updateScheduler.RestartDelayNotification(TimeSpan.FromMilliseconds(100));
+                Assert.True(updateScheduler.RestartDelayed);
+                Assert.True(restart.Wait(5000));
+                Assert.False(updateScheduler.RestartDelayed);
+
+                pushScheduler.Delay = TimeSpan.FromMilliseconds(100);
+                pushScheduler.Start();
+                Assert.True(push.Wait(5000));
+            }
+        }
+
+        [Fact]
+        public void StoppedOrDelayedSchedulerDoesNotFire()
+        {
+            using (var check = new ManualResetEventSlim())
+            using (var updateScheduler = new UpdateScheduler())
+            {
+                updateScheduler.ScheduleElapsed += (s, e) => check.Set();
+                updateScheduler.DelayNotification(TimeSpan.FromHours(1));
+                updateScheduler.Start();
+                Assert.False(check.Wait(300));
+                updateScheduler.Stop();
+                updateScheduler.ResumeSchedule();
+                Assert.False(check.Wait(300));
+            }
+        }
+
+        [Fact]
+        public void SchedulerStateSurvivesRestartThroughSettingsFile()
+        {
+            var scheduler = new UpdateScheduler();
+            scheduler.AppRunningDelayNotification(TimeSpan.FromHours(2));
+            scheduler.AppRunningDelayedAttempts = 7;
+            scheduler.SaveSettings();
+            Torlalor.UpdateManager.UpdateService.Properties.Settings.Default.Reload();
+
+            var restarted = new UpdateScheduler();
+            restarted.LoadSettings();
+            Assert.True(restarted.AppRunningDelayed);
+            Assert.Equal(7, restarted.AppRunningDelayedAttempts);
+            restarted.AppRunningResumeSchedule();
+            restarted.AppRunningDelayedAttempts = 3;
+            restarted.SaveSettings();
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.IO;
+using Torlalor.UpdateManager.UpdateModel;
+using Torlalor.UpdateManager.UpdateService;
+using Xunit;
+
+namespace UpdateManager.Tests
+{
+    public class UpdateTests
+    {
+        private static string NewDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        [Fact]
+        public void UpdateAppliesByVersionListRangeAndWildcard()
+        {
+            var update = new Update();
+            Assert.True(update.TargetProductUpdateApplies("", "1.2.3"));
+            Assert.True(update.TargetProductUpdateApplies("1.0.0-2.0.0", "1.5.0"));
+            Assert.True(update.TargetProductUpdateApplies("3.x-4.0,1.2.x", "1.2.7"));
+            Assert.False(update.TargetProductUpdateApplies("1.0.0-1.4.0,1.3.x", "1.5.0"));
+            Assert.Equal("", update.isinstalled("/no/such/product.exe"));
+            Assert.False(update.DependantVersionUpdateApplies("1.x", "/no/such/product.exe"));
+        }
+
+        [Fact]
+        public void InstallsFileUpdateAndExecutableUpdate()
+        {
+            string dir = NewDir();
+            File.WriteAllText(dir + "rules.dat", "new rules");
+            var installer = new UpdateInstaller();
+            var installed = new List<Update>();
+            installer.UpdateInstalled += (s, e) => installed.Add(e.Update);
+
+            var fileUpdate = new FileUpdate { LocalDirectory = dir, PrimaryFile = new FileInformation { FileName = "rules.dat" }, DestinationFileName = dir + "target/rules.dat" };
+            Assert.Equal(UpdateResult.Success, installer.InstallUpdate(fileUpdate, out _));
+            Assert.Equal("new rules", File.ReadAllText(dir + "target/rules.dat"));
+
+            File.WriteAllText(dir + "setup.sh", "#!/bin/sh\necho \"$1\" > \"$(dirname \"$0\")/installed.txt\"\nexit 3\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + dir + "setup.sh").WaitForExit();
+            var exeUpdate = new ExecutableUpdate { LocalDirectory = dir, PrimaryFile = new FileInformation { FileName = "setup.sh" }, InstallArguments = "/quiet" };
+            Assert.Equal(UpdateResult.ILSTAHInstallerError, installer.InstallUpdate(exeUpdate, out int returnCode));
+            Assert.Equal(3, returnCode);
+            Assert.Equal("/quiet", File.ReadAllText(dir + "installed.txt").Trim());
+            Assert.Equal(new Update[] { fileUpdate, exeUpdate }, installed);
+        }
+
+        [Fact]
+        public void InstallReportsMissingSourceAndUnsupportedUpdates()
+        {
+            string dir = NewDir();
+            var installer = new UpdateInstaller();
+            var missing = new FileUpdate { LocalDirectory = dir, PrimaryFile = new FileInformation { FileName = "absent.dat" }, DestinationFileName = dir + "x.dat" };
+            Assert.Equal(UpdateResult.DestinationFileNotFound, installer.InstallUpdate(missing, out _));
+            var noDestination = new FileUpdate { LocalDirectory = dir, PrimaryFile = new FileInformation { FileName = "absent.dat" } };
+            Assert.Equal(UpdateResult.DestinationFileNotSpecified, installer.InstallUpdate(noDestination, out _));
+            Assert.Equal(UpdateResult.UnspecifiedError, installer.InstallUpdate(new Update(), out _));
+        }
+    }
+}
