@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using Applications.Core;
+using EvsaNia.Presentation;
+using EvsaNia.ViewModels;
 namespace EvsaNia
 {
     /// <summary>

@@ -12,6 +12,7 @@ namespace EvsaNia
     public class ApplicationContentViewModel : TabControlViewModel<CollectionItemViewModel>
     {
         private string _className = "ApplicationContentViewModel";
+        private const string BEGIN_METHOD = "Entered ", END_METHOD = "Exiting ";
         public ApplicationContentViewModel() : base() { }
 
         private bool _isInitialized = false;
@@ -28,7 +29,7 @@ namespace EvsaNia
                     }
                 };
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, BEGIN_METHOD + _className, methodName, argsList, null, null), LogLevel.Trace);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, BEGIN_METHOD, _className, methodName, argsList, null, null), LogLevel.Trace);
             }
 
             // Base handling runs before the one-time flag is set.
@@ -44,7 +45,7 @@ namespace EvsaNia
                     _isInitialized = true;
                 }
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, END_METHOD + _className, methodName), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, END_METHOD, _className, methodName), LogLevel.Trace);
         }
     }
 }

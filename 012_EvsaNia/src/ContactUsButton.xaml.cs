@@ -44,7 +44,7 @@ namespace EvsaNia
         {
             string methodName = "Execute_ContactUsCommand";
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Entered ", _className, methodName), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Entered ", _className, methodName), LogLevel.Verbose);
 
             // A new view model and dialog service are built on every click, so no dialog state
             // carries over between openings.
@@ -55,7 +55,7 @@ namespace EvsaNia
             // only after it is dismissed.
             dialogService.CreateDialog(dialogViewmodel).ShowDialog();
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, methodName), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, methodName), LogLevel.Verbose);
         }
 
     }

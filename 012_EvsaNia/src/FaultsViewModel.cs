@@ -194,7 +194,7 @@ namespace EvsaNia
         /// </summary>
         private void ConnectionViewModel_ConnectionChanged(object sender, ConnectionStatusChangedEventArgs e)
         {
-            if (e.CurrentStatus != ConnectionStatus.Connected)
+            if (e.CurrentStatus != ViewModels.ConnectionStatus.Connected)
                 _isInitialized = false;
         }
     }

@@ -645,7 +645,7 @@ namespace EvsaNia
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.LOG_INFO, "Entered ", this._className, functionName, methodArguments, (global::Common.Models.ReturnValue)null, (Exception)null), LogLevel.LOG_INFO);
             }
             // Any status other than Connected, and null event args, are handled as a disconnect.
-            if (eventArgs != null && eventArgs.CurrentStatus == ConnectionStatus.Connected)
+            if (eventArgs != null && eventArgs.CurrentStatus == ViewModels.ConnectionStatus.Connected)
             {
                 var currentConnectedItem = eventArgs.CurrentItem;
                 if (currentConnectedItem != null && currentConnectedItem.System != null)

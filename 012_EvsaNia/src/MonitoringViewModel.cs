@@ -1,4 +1,3 @@
-using Zenvivan.Framework.Communication;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

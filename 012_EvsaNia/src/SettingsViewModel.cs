@@ -2,8 +2,6 @@ using EvsaNia.ViewModels;
 using Applications.Core;
 using Common;
 using Common.Models;
-using MSCM.BSS.ApplicationContext;
-using MSCM.BSS.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

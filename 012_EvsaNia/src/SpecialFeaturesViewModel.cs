@@ -289,7 +289,7 @@ namespace EvsaNia
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Function, "Entered ", _className, MethodName, argList, null, null), LogLevel.Function);
             }
 
-            if (ConnectionStatus.Connected != e.CurrentStatus)
+            if (ViewModels.ConnectionStatus.Connected != e.CurrentStatus)
             {
                 foreach (var service in _activeSFServices)
                 {

@@ -281,7 +281,7 @@ namespace EvsaNia
 
             // Any status other than Connected shuts down all services and clears the tabs, so
             // reselecting the tab rebuilds them.
-            if (e.CurrentStatus != ConnectionStatus.Connected)
+            if (e.CurrentStatus != ViewModels.ConnectionStatus.Connected)
             {
                 // Shut down the active DT services
                 foreach (var service in _activeDTServices)

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Applications.Core.DataModel;
 using Applications.Core.Presentation.Behaviors;
+using DynamicDataGridColumnMetadata = Applications.Core.Presentation.Behaviors.DynamicDataGridColumnMetadata;
 
 namespace EvsaNia.Behaviors
 {

@@ -1,5 +1,4 @@
 using EvsaNia.ViewModels;
-using VelriVex.ViewModels;
 using Microsoft.Xaml.Behaviors;
 using System.Linq;
 using System.Windows.Controls;

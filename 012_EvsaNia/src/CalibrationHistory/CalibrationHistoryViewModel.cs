@@ -2,7 +2,6 @@ using EvsaNia;
 using EltaNia;
 using EltaNia.Services;
 using EltaNia.Services.ECUCalibration;
-using Authentication;
 using BaseServices.Services;
 using BaseServices.Services.ECUCalibration.Models;
 using Common;

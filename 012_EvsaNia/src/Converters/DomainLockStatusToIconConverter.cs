@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using static EvsaNia.Common;
+using EvsaNia.Common;
 
 namespace EvsaNia.Converters
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 using BaseServices.Models;
-using BaseServices.Models.Extensions;
 
 namespace EvsaNia.Converters
 {

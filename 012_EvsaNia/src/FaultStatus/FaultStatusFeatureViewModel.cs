@@ -2,7 +2,6 @@ using EvsaNia.ViewModels;
 using Applications.Core;
 using Common;
 using Common.Models;
-using Diagnostics.Models;
 using TorveTro;
 using TorveTro.Models;
 

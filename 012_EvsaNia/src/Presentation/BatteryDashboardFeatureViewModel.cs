@@ -1,30 +1,20 @@
 using EvsaNia.Services;
 using EvsaNia.Services.Interfaces;
-using EvsaNia.Services.SGM;
 using EvsaNia.Views;
-using EvsaNia.Views.Torlalor.BatteryDashboard;
 using Applications.Core;
-using Applications.Core.ObjectModels;
 using Applications.Core.Presentation;
 using BaseServices.Services;
-using BMSServices.Services.Feature;
 using Common;
 using Common.Exceptions;
 using Common.Models;
-using VelriVex.DataLog;
 using EvsaNia.ViewModels;
 using EvsaNia.ViewModels.Torlalor.BatteryDashboard;
 using TorlalorCommonComponents;
-using TorlalorCommonComponents.ValueObjects;
 using MetadataServices;
-using Microsoft.Xaml.Behaviors.Media;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using BaseServices.Services.MetaData;
 using EventType = BaseServices.Services.MetaData.EventType;
-using EvsaNia.ViewModels.BP2.DCDCConvertor;
-using EvsaNia.Presentation.ViewModels;
 
 namespace EvsaNia.Presentation
 {
@@ -85,7 +75,7 @@ namespace EvsaNia.Presentation
             string functionName = "OnIsSelectedChanged";
             if (MsgLogger.Instance.CanLogMsg(LogLevel.FINE))
             {
-                List<Common.Models.Argument> argumentList = new List<Common.Models.Argument>() { new Common.Models.Argument { Name = "currentIsSelectedValue", Value = currentIsSelectedValue, Type = "bool" } };
+                List<global::Common.Models.Argument> argumentList = new List<global::Common.Models.Argument>() { new global::Common.Models.Argument { Name = "currentIsSelectedValue", Value = currentIsSelectedValue, Type = "bool" } };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, "Entered ", _className, functionName, argumentList));
             }
             try

@@ -31,7 +31,7 @@ namespace EvsaNia.ViewModels
                     // The field and change notification are updated before the adapter is
                     // activated, so if SetActiveVCI throws, the property still holds the new
                     // value.
-                    SetPropertyValue(ref _selectedVCI, value, PropertyChanged);
+                    SetPropertyValue(ref _selectedVCI, value);
                     DiagnosticAPIs.Instance.ConnectionService.SetActiveVCI(value);
                     // A null value fails here on VCIDetails, which lands in the catch and shows
                     // the error dialog.
@@ -62,7 +62,7 @@ namespace EvsaNia.ViewModels
             get { return _preferredVci; }
             set
             {
-                SetPropertyValue(ref _preferredVci, value, PropertyChanged);
+                SetPropertyValue(ref _preferredVci, value);
                 // Setting the preferred adapter also routes through SelectedVCI, so it activates
                 // the connection, logs, and on failure shows the dialog.
                 SelectedVCI = value;

@@ -2,8 +2,6 @@ using Applications.Core;
 using Common;
 using Common.Models;
 using EvsaNia.Common;
-using EvsaNia.Common.Models;
-using EvsaNia.StateMachine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,7 +76,7 @@ namespace EvsaNia.ViewModels
                             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Settings", message, string.Format("{0}", alertMessageViewModel.ErrorCode));
 
                             ZenvivanDialogService alertService = new ZenvivanDialogService();
-                            ZenvivanDialogView enterPasswordDialog = alertService.CreateDialog(alertMessageViewModel);
+                            IDialog enterPasswordDialog = alertService.CreateDialog(alertMessageViewModel);
                             enterPasswordDialog.ShowDialog();
                         }
                     }
@@ -127,7 +125,7 @@ namespace EvsaNia.ViewModels
 
                     //Opens up popup informing user the operation has failed
                     ZenvivanDialogService alertService = new ZenvivanDialogService();
-                    ZenvivanDialogView enterPasswordDialog = alertService.CreateDialog(alertMessageViewModel);
+                    IDialog enterPasswordDialog = alertService.CreateDialog(alertMessageViewModel);
                     enterPasswordDialog.ShowDialog();
 
                     //Writing into log file
@@ -147,7 +145,7 @@ namespace EvsaNia.ViewModels
 
                     //Opens up popup informing user the operation has failed
                     ZenvivanDialogService alertService = new ZenvivanDialogService();
-                    ZenvivanDialogView enterPasswordDialog = alertService.CreateDialog(alertMessageViewModel);
+                    IDialog enterPasswordDialog = alertService.CreateDialog(alertMessageViewModel);
                     enterPasswordDialog.ShowDialog();
 
                     //Writing into log file
@@ -193,7 +191,7 @@ namespace EvsaNia.ViewModels
                 // message reaching the logger.
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Settings", informationDialog.Message ?? string.Empty, null);
                 ZenvivanDialogService alertService = new ZenvivanDialogService();
-                ZenvivanDialogView enterPasswordDialog = alertService.CreateDialog(informationDialog);
+                IDialog enterPasswordDialog = alertService.CreateDialog(informationDialog);
                 enterPasswordDialog.ShowDialog();
             }
             else
@@ -210,7 +208,7 @@ namespace EvsaNia.ViewModels
 
                 //Opens up popup informing user the operation has failed
                 ZenvivanDialogService alertService = new ZenvivanDialogService();
-                ZenvivanDialogView enterPasswordDialog = alertService.CreateDialog(alertMessageViewModel);
+                IDialog enterPasswordDialog = alertService.CreateDialog(alertMessageViewModel);
                 enterPasswordDialog.ShowDialog();
             }
             // The cached status changes only on success; after a failure it keeps its earlier

@@ -14,8 +14,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Input;
-using EltaNia.Common;
-using EvsaNia.Helper_Functions;
 
 namespace EvsaNia.ViewModels
 {
@@ -128,7 +126,7 @@ namespace EvsaNia.ViewModels
         public AuditTrailDashboardViewModel()
         {
             string functionName = "AuditTrailDashboardViewModel";
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Entered ", _className, functionName, null, null, null), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Entered ", _className, functionName, null, null, null), LogLevel.Verbose);
 
             IConnectionViewModel _connViewModel;
             if (ApplicationContext.ServiceLocator.TryGetInstance<IConnectionViewModel>(out _connViewModel))
@@ -146,7 +144,7 @@ namespace EvsaNia.ViewModels
             // already populated when a system is connected.
             GetAuditTrailData();
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, functionName, null, null, null), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, functionName, null, null, null), LogLevel.Verbose);
         }
 
         /// <summary>
@@ -209,7 +207,7 @@ namespace EvsaNia.ViewModels
                 ToolFamilyColumnVisibility = System.Windows.Visibility.Collapsed;
             }
             string functionName = "GetAuditTrailData";
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Entered ", _className, functionName, null, null, null), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Entered ", _className, functionName, null, null, null), LogLevel.Verbose);
             try
             {
                 if (_connectionViewModel != null && _connectionViewModel.ConnectedItem != null)
@@ -249,7 +247,7 @@ namespace EvsaNia.ViewModels
                         HasAuditRecords = AuditData != null && AuditData.Count > 0;
                     }
                 }
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, functionName, null, null, null), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, functionName, null, null, null), LogLevel.Verbose);
 
             }
             catch (DiagnosticException ex)
@@ -263,7 +261,7 @@ namespace EvsaNia.ViewModels
                 Applications.Core.ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("AuditTrail", errorMessage, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService dialogService2 = new ZenvivanDialogService();
                 dialogService2.CreateDialog(contxt).ShowDialog();
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Error, "Exception occurred ", _className, functionName, null, null, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Error, "Exception occurred ", _className, functionName, null, null, ex), LogLevel.Error);
             }
             catch (Exception ex)
             {
@@ -276,7 +274,7 @@ namespace EvsaNia.ViewModels
                 Applications.Core.ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("AuditTrail", errorMessage, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService dialogService2 = new ZenvivanDialogService();
                 dialogService2.CreateDialog(contxt).ShowDialog();
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Error, "Exception occurred ", _className, functionName, null, null, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Error, "Exception occurred ", _className, functionName, null, null, ex), LogLevel.Error);
             }
         }
 

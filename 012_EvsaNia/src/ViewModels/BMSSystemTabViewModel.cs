@@ -62,7 +62,7 @@ namespace EvsaNia.ViewModels
             #region Method member
             string methodName = "PopulateRowSection";
             #endregion
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
             // If two sections share an ID, the later one wins because each match replaces the
             // panel.
             foreach (NorledorFeatureSection section in SelectedFeature.Sections)
@@ -85,7 +85,7 @@ namespace EvsaNia.ViewModels
                         break;
                 }
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
         }
         #endregion
     }

@@ -9,7 +9,6 @@ using BraviMex.Services.Feature;
 using BraviMex.Models;
 using Common;
 using Common.Models;
-using VelriVex.DataLog;
 using Common.Exceptions;
 
 namespace EvsaNia.ViewModels

@@ -3,10 +3,10 @@ namespace EvsaNia.ViewModels
   using Applications.Core;
   using Applications.Core.DataModel;
   using Applications.Core.Presentation.Behaviors;
-  using EvsaNia.Security;
+  using DynamicDataGridColumnMetadata = Applications.Core.Presentation.Behaviors.DynamicDataGridColumnMetadata;
   using EvsaNia.Views;
-  using Common;
-  using Common.Models;
+  using global::Common;
+  using global::Common.Models;
   using BraviMex.Models;
   using BraviMex.Services.Feature;
   using System;

@@ -1,8 +1,8 @@
 namespace EvsaNia.ViewModels
 {
   using Applications.Core;
-  using Common;
-  using Common.Models;
+  using global::Common;
+  using global::Common.Models;
   using BraviMex.Models;
   using BraviMex.Services.Feature;
   using System;

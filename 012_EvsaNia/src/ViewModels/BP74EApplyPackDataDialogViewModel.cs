@@ -7,7 +7,6 @@ using BraviMex.Models;
 using Common;
 using Common.Models;
 using Common.Exceptions;
-using VelriVex.DataLog;
 
 namespace EvsaNia.ViewModels
 {
@@ -94,7 +93,7 @@ namespace EvsaNia.ViewModels
             string functionName = "OnExecute_CancelCommand";
             if (MsgLogger.Instance.CanLogMsg(LogLevel.FINE))
             {
-                List<Common.Models.Argument> argumentList = new List<Common.Models.Argument>() { new Common.Models.Argument { Name = "commandParameter", Value = commandParameter, Type = "object" } };
+                List<global::Common.Models.Argument> argumentList = new List<global::Common.Models.Argument>() { new global::Common.Models.Argument { Name = "commandParameter", Value = commandParameter, Type = "object" } };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, "Entered ", _className, functionName, argumentList));
             }
             base.OnExecute_CancelCommand(commandParameter);
@@ -110,7 +109,7 @@ namespace EvsaNia.ViewModels
             string functionName = "OnExecute_OKCommand";
             if (MsgLogger.Instance.CanLogMsg(LogLevel.FINE))
             {
-                List<Common.Models.Argument> argumentList = new List<Common.Models.Argument>() { new Common.Models.Argument { Name = "commandParameter", Value = commandParameter, Type = "object" } };
+                List<global::Common.Models.Argument> argumentList = new List<global::Common.Models.Argument>() { new global::Common.Models.Argument { Name = "commandParameter", Value = commandParameter, Type = "object" } };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, "Entered ", _className, functionName, argumentList));
             }
 

@@ -2,8 +2,8 @@ namespace EvsaNia.ViewModels
 {
   using Applications.Core;
   using Applications.Core.DataModel;
-  using Common;
-  using Common.Models;
+  using global::Common;
+  using global::Common.Models;
   using BraviMex.Models;
   using System;
   using System.Collections.Generic;

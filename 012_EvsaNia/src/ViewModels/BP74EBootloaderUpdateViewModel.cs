@@ -42,7 +42,7 @@ namespace EvsaNia.ViewModels
             {
                 // allowSetWithNoChange lets a re-pick of the same file still raise the change
                 // notification for the bound text.
-                SetPropertyValue(ref _xmc1404CustomFirmware, value, allowSetWithNoChange: true, nameof(XMC1404CustomFirmware));
+                SetPropertyValue(ref _xmc1404CustomFirmware, value, notifyOnPropertyChange: true, nameof(XMC1404CustomFirmware));
             }
         }
 
@@ -52,7 +52,7 @@ namespace EvsaNia.ViewModels
             get { return _xmc4400CustomFirmware; }
             set
             {
-                SetPropertyValue(ref _xmc4400CustomFirmware, value, allowSetWithNoChange: true, nameof(XMC4400CustomFirmware));
+                SetPropertyValue(ref _xmc4400CustomFirmware, value, notifyOnPropertyChange: true, nameof(XMC4400CustomFirmware));
             }
         }
 
@@ -112,7 +112,7 @@ namespace EvsaNia.ViewModels
         {
             string functionName = nameof(OnIsSelectedChanged);
 
-            if (MsgLogger.Instance.CanLogMsg(applicationLogLevel: LogLevel.DEBUG))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.DEBUG))
             {
                 List<Argument> functionParams = new List<Argument>
                 {
@@ -170,7 +170,7 @@ namespace EvsaNia.ViewModels
         {
             string functionName = nameof(Execute_SelectXMC1404FirmwareCommand);
 
-            if (MsgLogger.Instance.CanLogMsg(applicationLogLevel: LogLevel.DEBUG))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.DEBUG))
             {
                 List<Argument> functionParams = new List<Argument>
                     {
@@ -221,7 +221,7 @@ namespace EvsaNia.ViewModels
         {
             string functionName = nameof(Execute_SelectXMC4400FirmwareCommand);
 
-            if (MsgLogger.Instance.CanLogMsg(applicationLogLevel: LogLevel.DEBUG))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.DEBUG))
             {
                 List<Argument> functionParams = new List<Argument>
                     {
@@ -277,7 +277,7 @@ namespace EvsaNia.ViewModels
         {
             string functionName = nameof(Execute_ReflashCommand);
 
-            if (MsgLogger.Instance.CanLogMsg(applicationLogLevel: LogLevel.DEBUG))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.DEBUG))
             {
                 List<Argument> functionParams = new List<Argument>
                     {

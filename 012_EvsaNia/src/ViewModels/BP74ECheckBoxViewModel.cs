@@ -26,7 +26,7 @@ namespace EvsaNia.ViewModels
             // Set before logging because ViewModelType is used as the function name in the entry
             // message.
             ViewModelType = nameof(BP74ECheckBoxViewModel);
-            if (MsgLogger.Instance.CanLogMsg(applicationLogLevel: LogLevel.DEBUG))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.DEBUG))
             {
                 List<Argument> functionParams = new List<Argument>
                 {

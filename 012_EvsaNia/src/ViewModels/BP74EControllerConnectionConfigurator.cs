@@ -1,7 +1,5 @@
 using Applications.Core;
 using Applications.Core.ViewModels;
-using BP74EService.ViewModels;
-using BP74EService.ViewModels.Networks;
 using Common;
 using Common.Models;
 using CommServices.Services.Comms;

@@ -32,7 +32,7 @@ namespace EvsaNia.ViewModels
             // Set first because the entry log uses ViewModelType as the function name.
             ViewModelType = nameof(BP74EDisplaySectionViewModel);
 
-            if (MsgLogger.Instance.CanLogMsg(applicationLogLevel: LogLevel.DEBUG))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.DEBUG))
             {
                 List<Argument> functionParams = new List<Argument>
                 {

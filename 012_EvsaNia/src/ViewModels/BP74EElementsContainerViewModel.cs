@@ -90,7 +90,7 @@ namespace EvsaNia.ViewModels
         {
             string functionName = nameof(OnIsSelectedChanged);
 
-            if (MsgLogger.Instance.CanLogMsg(applicationLogLevel: LogLevel.DEBUG))
+            if (MsgLogger.Instance.CanLogMsg(logLevel: LogLevel.DEBUG))
             {
                 List<Argument> functionParams = new List<Argument>
                 {

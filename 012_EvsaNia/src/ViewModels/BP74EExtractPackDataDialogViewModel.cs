@@ -1,5 +1,4 @@
 using Applications.Core;
-using EltaNia.ViewModels;
 using Common;
 using Common.Exceptions;
 using Common.Models;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using System;
 using System.Windows;
 using VCCUServices.Models;
-using FendeDex.ViewModels;
 
 namespace EvsaNia.ViewModels
 {

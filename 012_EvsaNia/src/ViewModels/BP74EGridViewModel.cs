@@ -7,6 +7,7 @@ using BraviMex.Models;
 using System.Collections.Generic;
 using System;
 using Applications.Core.Presentation.Behaviors;
+using DynamicDataGridColumnMetadata = Applications.Core.Presentation.Behaviors.DynamicDataGridColumnMetadata;
 using System.Collections.ObjectModel;
 
 namespace EvsaNia.ViewModels

@@ -1,5 +1,4 @@
 using Applications.Core;
-using EvsaNia.ViewModels.Features.FeatureDetail;
 using System.Windows.Input;
 using BraviMex.Services.Feature;
 using System.Collections.Generic;

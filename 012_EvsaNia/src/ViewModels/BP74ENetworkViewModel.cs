@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BaseServices.Services.Connection;
 using Common;
 using Common.Models;
-using Common.TranslationServices2;
 using BraviMex.Services.Feature;
 using Applications.Core;
 using System;

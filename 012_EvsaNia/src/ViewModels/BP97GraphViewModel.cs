@@ -5,6 +5,7 @@ using System.Linq;
 using Applications.Core;
 
 using Common;
+using Common.Models;
 
 namespace EvsaNia.ViewModels
 {
@@ -44,12 +45,12 @@ namespace EvsaNia.ViewModels
                 {
                     new Argument(){ Name = nameof(imagePath), Value = imagePath, Type = "string" }
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
             }
 
             ImagePath = imagePath;
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
         }
         #endregion
     }

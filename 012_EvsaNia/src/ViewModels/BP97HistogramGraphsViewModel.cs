@@ -8,6 +8,7 @@ using Applications.Core;
 using BMSServices.Services.Features.DTSF;
 
 using Common;
+using Common.Models;
 
 namespace EvsaNia.ViewModels
 {
@@ -64,7 +65,7 @@ namespace EvsaNia.ViewModels
                 {
                     new Argument(){ Name = nameof(data), Value = data, Type = "BP97Histogram" }
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
             }
 
             Data = data;
@@ -81,7 +82,7 @@ namespace EvsaNia.ViewModels
             // Two graph images per page.
             Images.ItemsPerPage = 2;
             Images.IsPaginated = true;
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
         }
         #endregion
 
@@ -95,7 +96,7 @@ namespace EvsaNia.ViewModels
                 {
                     new Argument(){ Name = nameof(currentIsSelectedValue), Value = currentIsSelectedValue, Type = "bool" }
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
             }
 
             base.OnIsSelectedChanged(currentIsSelectedValue);
@@ -129,7 +130,7 @@ namespace EvsaNia.ViewModels
                 Images.IsPaginated = true;
             }
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
         }
     }
 }

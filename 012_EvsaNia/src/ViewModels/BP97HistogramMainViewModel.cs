@@ -137,7 +137,7 @@ namespace EvsaNia.ViewModels
                 {
                     new Argument(){ Name = nameof(commandParameter), Value = commandParameter, Type = "object" }
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
             }
 
             // Graph loading runs on a worker thread so the UI stays responsive; a failure is
@@ -155,7 +155,7 @@ namespace EvsaNia.ViewModels
                 }
                 catch (Exception e)
                 {
-                    MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Error, "Exception occurred ", _className, functionName, exception: e), LogLevel.Error);
+                    MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Error, "Exception occurred ", _className, functionName, exception: e), LogLevel.Error);
                 }
 
                 return true;
@@ -168,7 +168,7 @@ namespace EvsaNia.ViewModels
                 _switchToGraphsViewCommand.Execute(null);
             }
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
         }
         #endregion
     }

@@ -7,6 +7,7 @@ using Applications.Core;
 using BMSServices.Services.Features.DTSF;
 
 using Common;
+using Common.Models;
 
 namespace EvsaNia.ViewModels
 {
@@ -49,7 +50,7 @@ namespace EvsaNia.ViewModels
                 {
                     new Argument(){ Name = nameof(histogram), Value = histogram, Type = "BP97Histogram" }
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
             }
 
             Data = histogram;
@@ -73,7 +74,7 @@ namespace EvsaNia.ViewModels
 
             ViewModelType = "BP97HistogramViewModel";
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
         }
         #endregion
 
@@ -87,7 +88,7 @@ namespace EvsaNia.ViewModels
                 {
                     new Argument(){ Name = nameof(commandParameter), Value = commandParameter, Type = "object" }
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Entered ", _className, functionName, arguments), LogLevel.Max);
             }
 
             // Only the two owned children may become active; any other parameter, including null,
@@ -97,7 +98,7 @@ namespace EvsaNia.ViewModels
                 ActiveItem = commandParameter as DisplayElementViewModel;
             }
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max, "Exiting ", _className, functionName), LogLevel.Max);
         }
     }
 }

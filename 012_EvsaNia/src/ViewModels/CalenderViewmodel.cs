@@ -13,10 +13,10 @@ namespace EvsaNia.ViewModels
         public CalenderViewmodel(string message = "", MessageType messageType = MessageType.None, DialogResult defaultResult = DialogResult.None) : base(message, messageType, ResultSelectionOptions.Ok, defaultResult)
         {
             ViewModelType = this.GetType().FullName;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Entered ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Entered ", _className, ViewModelType));
             this.SendToScmCommand = new RelayCommand(Execute_SendToScmCommand);
             this.CancleCommand = new RelayCommand(Execute_CancleCommand);
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting ", _className, ViewModelType));
 
         }
 

@@ -7,7 +7,6 @@ using System.Data;
 using System.Linq;
 using System.Windows.Input;
 using EltaNia.Services;
-using Applications.Core.Models;
 
 namespace EvsaNia.ViewModels
 {

@@ -2,7 +2,6 @@ using EvsaNia.Views;
 using Applications.Core;
 using Common;
 using Common.Models;
-using Common.Resources;
 using EltaNia;
 using EltaNia.Services;
 using EltaNia.Services.ECUCalibration;

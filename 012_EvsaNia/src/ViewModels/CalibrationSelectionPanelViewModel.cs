@@ -1,11 +1,8 @@
 using System;
 using EvsaNia.Views;
-using VelriVex.Operations;
-using VelriVex.Service;
 using EltaNia.Models;
 using EltaNia.Services;
 using EltaNia.Services.ECUCalibration;
-using EltaNia.Services.SpeedMessaging.Applicability.Models.Certificates;
 using Applications.Core;
 using System.Collections.Generic;
 using BaseServices.Services.ECUCalibration.Models;
@@ -20,22 +17,14 @@ using System.Windows.Media;
 using System.Collections.ObjectModel;
 using Common.Models;
 using global::Common;
-using Applications.Core.ApplicationStates;
 using EvsaNia.Models;
 using System.Windows.Media.Animation;
-using Common.Models.MetadataModel;
 using System.Windows.Input;
 using System.Diagnostics;
-using VelriVex.Views;
-using Applications.Core.Security;
-using CommServices.Services.Activity;
-using SecurityServices.Services;
 using BaseServices.Models;
 using EltaNia.Services.ECUCalibration.Models;
 using BaseServices.Services.ECUCalibration;
-using SecurityServices.Services.Security.Models;
 using CommServices.Services.Comms;
-using VelriVex.Components;
 using System.Windows.Threading;
 
 namespace EvsaNia.ViewModels
@@ -324,7 +313,7 @@ namespace EvsaNia.ViewModels
             get => _selectedIndex;
             set
             {
-                SetPropertyValue(ref _selectedIndex, value, notify: true);
+                SetPropertyValue(ref _selectedIndex, value, notifyOnPropertyChange: true);
                 if(_selectedIndex != -1)
                 {
                     ExecuteGridViewLocalCalFiles_MouseClickCommand(_selectedIndex);

@@ -12,14 +12,12 @@ namespace EvsaNia.ViewModels
     using EltaNia.Services;
 
     using Applications.Core;
-    using Applications.Core.DataObjects;
     using Applications.Core.Presentation;
-    using Applications.Core.Presentation.Commands;
 
     using BaseServices.Services;
 
-    using Common;
-    using Common.Models;
+    using global::Common;
+    using global::Common.Models;
 
     /// <summary>
     /// The template properties are set from XAML resources; a template left unset makes

@@ -4,7 +4,6 @@ using Common.Models;
 using BraviMex.Models;
 using System;
 using System.Collections.Generic;
-using EltaNia.ViewModels;
 using Applications.Core.Presentation.Behaviors;
 
 namespace EvsaNia.ViewModels

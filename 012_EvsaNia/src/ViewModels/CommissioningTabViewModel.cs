@@ -102,7 +102,7 @@ namespace EvsaNia.ViewModels
             #region Method member
             string methodName = "PopulateRowSection";
             #endregion
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
 
             // Section IDs here contain spaces, unlike the other tabs, and must match the feature
             // data exactly, including case.
@@ -130,7 +130,7 @@ namespace EvsaNia.ViewModels
                         break;
                 }
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
         }
 
         #endregion
@@ -153,7 +153,7 @@ namespace EvsaNia.ViewModels
                     new Argument { Name = "sender", Value = sender, Type = "object" },
                     new Argument { Name = nameof(updatedValueParameter), Value = updatedValueParameter, Type = "Dictionary<string, object>" }
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName, inputParameters: args), Applications.Core.LogLevel.TRACE);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName, argList: args), Applications.Core.LogLevel.TRACE);
             }
             // An empty dictionary skips the write; a null dictionary would throw on Count.
             if (updatedValueParameter.Count > 0)
@@ -166,7 +166,7 @@ namespace EvsaNia.ViewModels
                     commissioningService.WriteCommissioningData(updatedValueParameter);
                 }
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
         }
         #endregion 
     }

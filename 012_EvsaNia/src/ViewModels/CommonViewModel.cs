@@ -2,8 +2,8 @@ namespace EvsaNia.ViewModels
 {
     using Applications.Core;
     using System.Collections.ObjectModel;
-    using Common;
-    using Common.Models;
+    using global::Common;
+    using global::Common.Models;
     using EvsaNia.Models;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using EvsaNia.ViewModels.Controllers;
 using Applications.Core;
 using Applications.Core.ViewModels;
 using BaseServices.Services.Connection;
@@ -7,7 +6,6 @@ using Common.Models;
 using CommServices.Services.Comms;
 using CommServices.Services.VCIs;
 using MetadataServices.Models;
-using EvsaNiaLib.Resources.i18n;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using EvsaNia.Views.Connection;
 using Applications.Core;
 using BaseServices.Services.Connection;
 using CommServices.Services;
 using CommServices.Services.VCIs;
 using Common;
-using Common.Controllers;
 using Common.Models;
 
 
@@ -144,7 +142,7 @@ namespace EvsaNia.ViewModels
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN, "Exception occurred ", _className, nameof(SetDialogTitle), ex: ex));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN, "Exception occurred ", _className, nameof(SetDialogTitle), exception: ex));
             }
         }
 

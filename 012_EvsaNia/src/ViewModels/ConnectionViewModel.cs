@@ -183,9 +183,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _items, value, 
-                trackUndo: true, 
+                notifyOnPropertyChange: true, 
                 propertyName: "Items",
-                updateChangesOnly: false);
+                trackDirtyState: false);
             }
         }
 
@@ -207,9 +207,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _images, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "Images",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
 
@@ -228,9 +228,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _adapterViewModel, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "AdapterVM",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
 
@@ -249,9 +249,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _filterViewModel, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "FilterVM",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
 
@@ -274,9 +274,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _resultStatus, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "ResultStatus",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
 
@@ -299,9 +299,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _progressStatus, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "ProgressStatus",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
 
@@ -324,9 +324,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _currentAutoScanState, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "CurrentAutoScanState",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
 
@@ -361,9 +361,9 @@ namespace EvsaNia.ViewModels
             private set
             {
                 SetPropertyValue(ref _connectedItem, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "ConnectedItem",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
                 // Must run after the field is set, because the registration depends on the new
                 // item's connection state and CommType.
                 UpdateConnectionStatusRegistration(value);
@@ -396,9 +396,9 @@ namespace EvsaNia.ViewModels
                 if (_isSimulatorModeChecked != value)
                 {
                     SetPropertyValue(ref _isSimulatorModeChecked, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "IsSimulatorModeChecked",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
                 
                     // GlobalData.DemoMode must be updated before the refresh, because
                     // RefreshConnectableItems reads it to choose Simulator or Actual.
@@ -428,9 +428,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _isSimulatorModeEnabled, value,
-                trackUndo: false,
+                notifyOnPropertyChange: false,
                 propertyName: "IsSimulatorModeEnabled",
-                updateChangesOnly: false);
+                trackDirtyState: false);
             }
         }
 
@@ -454,9 +454,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _isAutoScanInProgress, value,
-                trackUndo: true,
+                notifyOnPropertyChange: true,
                 propertyName: "IsAutoScanInProgress",
-                updateChangesOnly: false);
+                trackDirtyState: false);
             }
         }
         #endregion
@@ -579,9 +579,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _currentAutoscanStatus, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "CurrentAutoscanStatus",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
 
@@ -781,9 +781,9 @@ namespace EvsaNia.ViewModels
             private set
             {
                 SetPropertyValue(ref _manualConnectionPaneRowSpan, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "ManualConnectionPaneRowSpan",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
 
@@ -806,9 +806,9 @@ namespace EvsaNia.ViewModels
             private set
             {
                 SetPropertyValue(ref _backgroundImageColumnSpan, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "BackgroundImageColumnSpan",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
 
@@ -831,9 +831,9 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref _isAutoScannedSystemsPaneVisible, value,
-                    trackUndo: true,
+                    notifyOnPropertyChange: true,
                     propertyName: "IsAutoScannedSystemsPaneVisible",
-                    updateChangesOnly: false);
+                    trackDirtyState: false);
             }
         }
         #endregion
@@ -1524,7 +1524,7 @@ namespace EvsaNia.ViewModels
                         connectibleItem.TrySetAttachedPropertyValue(
                             IsSilentAttachedPropertyName,
                             isSilentConnection,
-                            trackUndo: true);
+                            addIfNotExist: true);
                         _connectedItems.Add(connectibleItem);
 
                         var activityLog = ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>() as ActivityLogger;

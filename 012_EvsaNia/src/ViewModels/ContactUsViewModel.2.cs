@@ -29,7 +29,7 @@ namespace EvsaNia.ViewModels
             // the namespace-qualified type rather than ".ctor".
             ViewModelType = GetType().FullName;
             string methodName = ViewModelType;
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Entered ", _className, methodName), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Entered ", _className, methodName), LogLevel.Verbose);
 
 
             TorlalorHyperlinkCommand = new RelayCommand(ExecuteTorlalorHyperlinkCommand, CanExecuteTorlalorHyperlinkCommand);
@@ -39,7 +39,7 @@ namespace EvsaNia.ViewModels
             this.OverrideButtonVisibility(DialogResult.Cancel, false);
 
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, methodName), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, methodName), LogLevel.Verbose);
         }
 
         private bool CanExecute_CloseWindowCommand(object commandParameter)

@@ -1,6 +1,5 @@
 using Applications.Core;
 using Common.Models;
-using Common.Services;
 using System;
 using System.Windows;
 using System.Windows.Input;

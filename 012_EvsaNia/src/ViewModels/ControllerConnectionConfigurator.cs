@@ -1,11 +1,9 @@
 using Applications.Core;
 using Applications.Core.ViewModels;
-using BaseServices.Services.Adapters;
 using Common;
 using Common.Models;
 using CommServices.Services.Comms;
 using CommServices.Services.VCIs;
-using EvsaNiaLib.Resources.i18n;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using EvsaNia.FeatureViews;
 
 using EltaNia.Models.Feature.ControllerHealthMonitor;
 using EltaNia.Services;
@@ -83,7 +82,7 @@ namespace EvsaNia.ViewModels
         public ControllerHeathMonitorViewModel()
         {
             string functionName = "ControllerHeathMonitorViewModel";
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
                 "Entered ", _className, functionName), LogLevel.Max);
 
             if (ApplicationContext.ServiceLocator.TryGetInstance<IConnectionViewModel>(out IConnectionViewModel connection))
@@ -92,7 +91,7 @@ namespace EvsaNia.ViewModels
                 _connectionViewModel.ConnectionChanged += ConnectionViewModel_ConnectionChanged;
             }
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
                 "Exiting ", _className, functionName), LogLevel.Max);
         }
 
@@ -127,7 +126,7 @@ namespace EvsaNia.ViewModels
         private void ConnectionViewModel_ConnectionChanged(object sender, ConnectionStatusChangedEventArgs e)
         {
             string functionName = "ConnectionViewModel_ConnectionChanged";
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
                 "Entered ", _className, functionName), LogLevel.Max);
 
             // Monitoring applies only to J1939 controllers; every other status or comm type goes
@@ -172,14 +171,14 @@ namespace EvsaNia.ViewModels
 
                 ClearHealthMessage();
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
                 "Exiting ", _className, functionName), LogLevel.Max);
         }
 
         private void ClearHealthMessage()
         {
             string functionName = "ClearHealthMessage";
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
                 "Entered ", _className, functionName), LogLevel.Max);
 
 
@@ -188,7 +187,7 @@ namespace EvsaNia.ViewModels
             HealthMessages = null;
 
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Max,
                 "Exiting ", _className, functionName), LogLevel.Max);
         }
     }

@@ -1,7 +1,4 @@
-using EvsaNia.ViewModels.Controllers;
-using BP74EService.ViewModels;
 using CommServices.Services.Comms;
-using ELFAService.ViewModels;
 
 namespace EvsaNia.ViewModels
 {

@@ -23,7 +23,7 @@ namespace EvsaNia.ViewModels
                 Applications.Core.DialogResult.Cancel)
         {
             ViewModelType = "CreateImageFailedParamDialogContext";
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, "Entered ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, "Entered ", _className, ViewModelType));
             // OK is relabelled as the save-report action and Cancel as close, so only the OK path
             // writes a report.
             OverrideButtonDisplayText(Applications.Core.DialogResult.OK, Application.Current.Resources["SAVEREPORT"].ToString().ToUpper());
@@ -40,7 +40,7 @@ namespace EvsaNia.ViewModels
             // The image name is passed as the format argument of the localized success text, so
             // the resource should hold a {0} placeholder.
             ImageCreationMessage = string.Format(Application.Current.Resources["IMAGE_CREATION_SUCCESSFULL"].ToString(), iName);
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, "Exiting ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, "Exiting ", _className, ViewModelType));
         }
 
         /// <summary>

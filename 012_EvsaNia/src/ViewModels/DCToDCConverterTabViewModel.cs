@@ -69,7 +69,7 @@ namespace EvsaNia.ViewModels
             #region Method member
             string methodName = "PopulateRowSection";
             #endregion
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
             // Unmatched section IDs are skipped; panels without a matching section keep their
             // previous contents.
             foreach (NorledorFeatureSection section in SelectedFeature.Sections)
@@ -96,7 +96,7 @@ namespace EvsaNia.ViewModels
                         break;
                 }
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
         }
         #endregion
     }

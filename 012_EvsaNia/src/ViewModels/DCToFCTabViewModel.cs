@@ -145,7 +145,7 @@ namespace EvsaNia.ViewModels
             #region Method member
             string methodName = "PopulateRowSection";
             #endregion
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
 
             foreach (NorledorFeatureSection section in SelectedFeature.Sections)
             {
@@ -201,7 +201,7 @@ namespace EvsaNia.ViewModels
                         break;
                 }
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
         }
         #endregion
     }

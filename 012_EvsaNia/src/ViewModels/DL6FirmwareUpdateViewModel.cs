@@ -1,8 +1,8 @@
 namespace EvsaNia.ViewModels
 {
     using System.Collections.ObjectModel;
-    using Common;
-    using Common.Models;
+    using global::Common;
+    using global::Common.Models;
     using Applications.Core;
     using Microsoft.Win32;
 

@@ -399,7 +399,7 @@ namespace EvsaNia.ViewModels
                             ZenvivanDialogContextViewModel alertdialog = new ZenvivanDialogContextViewModel(error, MessageType.Error, ResultSelectionOptions.OkCancel, DialogResult.Cancel);
                             alertdialog.DialogTitle = System.Windows.Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();
                             alertdialog.OverrideButtonDisplayText(DialogResult.Cancel, System.Windows.Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                            alertdialog.ErrorCode = ErrorCode.E50405378;
+                            alertdialog.ErrorCode = (int)DMLErrorCodes.ReadFailed;
 
                             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("DML", error, alertdialog.ErrorCode.ToString());
 
@@ -502,7 +502,7 @@ namespace EvsaNia.ViewModels
                     ZenvivanDialogContextViewModel alertdialog = new ZenvivanDialogContextViewModel(alert, MessageType.Error, ResultSelectionOptions.YesNo, DialogResult.No);
                     ZenvivanDialogService dg = new ZenvivanDialogService();
                     alertdialog.DialogTitle = System.Windows.Application.Current.Resources["GROUP_NAME_EXITS"].ToString();
-                    alertdialog.ErrorCode = ErrorCode.E50405635;
+                    alertdialog.ErrorCode = (int)DMLErrorCodes.GroupNameExists;
 
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("DML", alert, alertdialog.ErrorCode.ToString());
 
@@ -541,7 +541,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogContextViewModel alertdialog = new ZenvivanDialogContextViewModel(error, MessageType.Error, ResultSelectionOptions.OkCancel, DialogResult.Cancel);
                 alertdialog.DialogTitle = System.Windows.Application.Current.Resources["GROUPING_FAILED"].ToString();
                 alertdialog.OverrideButtonDisplayText(DialogResult.Cancel, System.Windows.Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                alertdialog.ErrorCode = ErrorCode.E50405633;
+                alertdialog.ErrorCode = (int)DMLErrorCodes.GroupingFailed;
 
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("DML", error, alertdialog.ErrorCode.ToString());
 
@@ -760,7 +760,7 @@ namespace EvsaNia.ViewModels
                     alert = System.Windows.Application.Current.Resources["NAMEALREADYINUSEANDOVRRIDE"].ToString();
                     ZenvivanDialogContextViewModel alertdialog = new ZenvivanDialogContextViewModel(alert, MessageType.Error, ResultSelectionOptions.YesNo, DialogResult.No);
                     alertdialog.DialogTitle = System.Windows.Application.Current.Resources["GROUP_NAME_EXITS"].ToString();
-                    alertdialog.ErrorCode = ErrorCode.E50405635;
+                    alertdialog.ErrorCode = (int)DMLErrorCodes.GroupNameExists;
 
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("DML", alert, alertdialog.ErrorCode.ToString());
 
@@ -898,7 +898,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogContextViewModel alertdialog = new ZenvivanDialogContextViewModel(error, MessageType.Error, ResultSelectionOptions.OkCancel, DialogResult.Cancel);
                 alertdialog.DialogTitle = System.Windows.Application.Current.Resources["GROUPING_FAILED"].ToString();
                 alertdialog.OverrideButtonDisplayText(DialogResult.Cancel, System.Windows.Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                alertdialog.ErrorCode = ErrorCode.E50405633;
+                alertdialog.ErrorCode = (int)DMLErrorCodes.GroupingFailed;
 
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("DML", error, alertdialog.ErrorCode.ToString());
 
@@ -1217,7 +1217,7 @@ namespace EvsaNia.ViewModels
                                 alert = System.Windows.Application.Current.Resources["NAMEALREADYINUSEANDOVRRIDE"].ToString();
                                 ZenvivanDialogContextViewModel alertdialog = new ZenvivanDialogContextViewModel(alert, MessageType.Error, ResultSelectionOptions.YesNo, DialogResult.No);
                                 alertdialog.DialogTitle = System.Windows.Application.Current.Resources["GROUP_NAME_EXITS"].ToString();
-                                alertdialog.ErrorCode = ErrorCode.E50405635;
+                                alertdialog.ErrorCode = (int)DMLErrorCodes.GroupNameExists;
 
                                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("DML", alert, alertdialog.ErrorCode.ToString());
 
@@ -1264,7 +1264,7 @@ namespace EvsaNia.ViewModels
                             ZenvivanDialogContextViewModel alertdialog = new ZenvivanDialogContextViewModel(error, MessageType.Error, ResultSelectionOptions.OkCancel, DialogResult.Cancel);
                             alertdialog.DialogTitle = System.Windows.Application.Current.Resources["IMPORT_FAILED_TITLE"].ToString();
                             alertdialog.OverrideButtonDisplayText(DialogResult.Cancel, System.Windows.Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                            alertdialog.ErrorCode = ErrorCode.E50405634;
+                            alertdialog.ErrorCode = (int)DMLErrorCodes.GroupImportFailed;
 
                             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("DML", error, alertdialog.ErrorCode.ToString());
 
@@ -1280,7 +1280,7 @@ namespace EvsaNia.ViewModels
                         ZenvivanDialogContextViewModel alertdialog = new ZenvivanDialogContextViewModel(error, MessageType.Error, ResultSelectionOptions.OkCancel, DialogResult.Cancel);
                         alertdialog.DialogTitle = System.Windows.Application.Current.Resources["IMPORT_FAILED_TITLE"].ToString();
                         alertdialog.OverrideButtonDisplayText(DialogResult.Cancel, System.Windows.Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        alertdialog.ErrorCode = ErrorCode.E50405634;
+                        alertdialog.ErrorCode = (int)DMLErrorCodes.GroupImportFailed;
 
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("DML", error, alertdialog.ErrorCode.ToString());
 
@@ -1311,7 +1311,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogContextViewModel alertdialog = new ZenvivanDialogContextViewModel(error, MessageType.Error, ResultSelectionOptions.OkCancel, DialogResult.Cancel);
                 alertdialog.DialogTitle = System.Windows.Application.Current.Resources["IMPORT_FAILED_TITLE"].ToString();
                 alertdialog.OverrideButtonDisplayText(DialogResult.Cancel, System.Windows.Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                alertdialog.ErrorCode = ErrorCode.E50405634;
+                alertdialog.ErrorCode = (int)DMLErrorCodes.GroupImportFailed;
 
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("DML", error, alertdialog.ErrorCode.ToString());
 

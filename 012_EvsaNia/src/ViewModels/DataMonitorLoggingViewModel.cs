@@ -427,7 +427,7 @@ namespace EvsaNia.ViewModels
             }
             catch (Exception e)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: e), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: e), LogLevel.Warning);
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, _functionName), LogLevel.Verbose);
@@ -556,7 +556,7 @@ namespace EvsaNia.ViewModels
                 }
                 catch (Exception exception)
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: exception), LogLevel.Warning);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: exception), LogLevel.Warning);
                 }
             }
             else if (_contentToDisplay == _dMLGraphDashboard)
@@ -804,7 +804,7 @@ namespace EvsaNia.ViewModels
                                     //Add error +ve log to Activity log
                                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                                     _dialogService.CreateDialog(contxt).ShowDialog();
-                                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: ex), LogLevel.Warning);
+                                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: ex), LogLevel.Warning);
                                     waitDialog.Close();
                                     if (CSVreader != null) CSVreader.Close();
                                     if (!string.IsNullOrWhiteSpace(convertedRecordedFile)) File.Delete(convertedRecordedFile);
@@ -1177,7 +1177,7 @@ namespace EvsaNia.ViewModels
                         dialog = _dialogService.CreateDialog(contxt);
                         dialog.ShowDialog();
 
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, functionName, ex: ex, caption: "Generic Exception"), LogLevel.Warning);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, functionName, exception: ex), LogLevel.Warning);
                     }
                 }
                 finally
@@ -1412,7 +1412,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                 _dialogService.CreateDialog(contxt).ShowDialog();
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: ioException, caption: "DiskFullException Exception"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: ioException), LogLevel.Warning);
             }
             catch (IOException ioException)
             {
@@ -1427,7 +1427,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                 _dialogService.CreateDialog(contxt).ShowDialog();
                 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: ioException, caption: "Generic IOException"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: ioException), LogLevel.Warning);
             }
             catch (UnauthorizedAccessException authEx)
             {
@@ -1442,11 +1442,11 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                 _dialogService.CreateDialog(contxt).ShowDialog();
                 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: authEx, caption: "UnauthorizedAccessException Exception"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: authEx), LogLevel.Warning);
             }
             catch (Exception exception)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: exception, caption: "Generic Exception"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: exception), LogLevel.Warning);
             }
             finally
             {
@@ -1494,7 +1494,7 @@ namespace EvsaNia.ViewModels
             }
             catch(Exception e1)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: e1, caption: "Generic Exception"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: e1), LogLevel.Warning);
                 timeDelay = 1000;
             }
 
@@ -1550,7 +1550,7 @@ namespace EvsaNia.ViewModels
             }
             catch (OperationCanceledException ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, functionName, ex: ex, caption: "OperationCanceledException"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, functionName, exception: ex), LogLevel.Warning);
             }
             Application.Current.Dispatcher.Invoke(StopPlayback);
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, functionName), LogLevel.Verbose);
@@ -1562,7 +1562,7 @@ namespace EvsaNia.ViewModels
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entered ", _className, _functionName, new List<Argument> { new Argument { Name = nameof(index), Value = index, Type = "int" } }), LogLevel.Verbose);
 
-            foreach (var parameter in _dMLGridViewVM.MonitoringParameters)
+            foreach (DMLParameterViewModel parameter in _dMLGridViewVM.MonitoringParameters)
             {
                 if (!parameter.IsMonitoring)
                 {
@@ -2010,7 +2010,7 @@ namespace EvsaNia.ViewModels
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                 _dialogService.CreateDialog(contxt).ShowDialog();
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: ioException, caption: "DiskFullException Exception"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: ioException), LogLevel.Warning);
             }
             catch (IOException ioException)
             {
@@ -2025,7 +2025,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                 _dialogService.CreateDialog(contxt).ShowDialog();
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: ioException, caption: "Generic IOException"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: ioException), LogLevel.Warning);
             }
             catch (UnauthorizedAccessException ex)
             {//Add file disk Error log to Activity log
@@ -2040,11 +2040,11 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                 _dialogService.CreateDialog(contxt).ShowDialog();
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: ex, caption: "UnauthorizedAccessException Exception"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: ex), LogLevel.Warning);
             }
             catch (Exception e)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: e, caption: "Generic Exception"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: e), LogLevel.Warning);
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, _functionName), LogLevel.Verbose);
         }
@@ -2161,7 +2161,7 @@ namespace EvsaNia.ViewModels
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, ex: ex, caption: "Generic Exception"), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: ex), LogLevel.Warning);
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exiting ", _className, _functionName), LogLevel.Verbose);

@@ -1,5 +1,4 @@
 using EvsaNia.Common;
-using EltaNia.Services.ConnectionServices;
 using Applications.Core;
 using CommServices.Services.VCIs;
 using System;
@@ -25,13 +24,13 @@ namespace EvsaNia.ViewModels
         public AdapterViewModel AdapterVM
         {
             get => this.adapterVM;
-            set => SetPropertyValue(ref this.adapterVM, value, PropertyChanged);
+            set => SetPropertyValue(ref this.adapterVM, value);
         }
         private IVehicleCommunicationInterface _selectedVci;
         public IVehicleCommunicationInterface SelectedVCI
         {
             get { return _selectedVci; }
-            set { SetPropertyValue(ref _selectedVci, value, PropertyChanged); }
+            set { SetPropertyValue(ref _selectedVci, value); }
         }
 
         public ICommand SelectVCICommand { get; private set; }

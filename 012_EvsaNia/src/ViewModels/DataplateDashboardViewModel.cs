@@ -1,5 +1,4 @@
 using EltaNia.Services;
-using BaseServices.Models.ECUCalibration;
 using Common;
 using Applications.Core;
 using System;
@@ -12,10 +11,8 @@ using System.Windows.Input;
 using Common.Models;
 using BaseServices.Models;
 using CommServices.Services.Comms;
-using BaseServices.FaultLog;
 using System.Web;
 using SkiaSharp;
-using BaseServices.Resources;
 using EltaNia;
 
 namespace EvsaNia.ViewModels
@@ -446,7 +443,7 @@ namespace EvsaNia.ViewModels
                 var diaIDialog = new ZenvivanDialogService().CreateDialog(dialogContext);
                 diaIDialog.ShowDialog();
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, functionName, ex: ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, functionName, exception: ex), LogLevel.ERROR);
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting ", _className, functionName), LogLevel.INFO);
@@ -619,7 +616,7 @@ namespace EvsaNia.ViewModels
                 var diaIDialog = new ZenvivanDialogService().CreateDialog(dialogContext);
                 diaIDialog.ShowDialog();
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, functionName, ex: ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, functionName, exception: ex), LogLevel.ERROR);
             }
         }
 
@@ -740,7 +737,7 @@ namespace EvsaNia.ViewModels
             }
             catch (Exception exception)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred " + "Error while showing battery pack serial number information to the user.", _className, functionName, ex: exception), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred " + "Error while showing battery pack serial number information to the user.", _className, functionName, exception: exception), LogLevel.ERROR);
             }
             finally
             {

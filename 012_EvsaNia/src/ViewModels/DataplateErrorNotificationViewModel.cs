@@ -1,7 +1,6 @@
 using Applications.Core;
 using Common;
 using Common.Models;
-using Common.Services;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;

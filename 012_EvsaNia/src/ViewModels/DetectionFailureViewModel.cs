@@ -20,10 +20,10 @@ namespace EvsaNia.ViewModels
         public DetectionFailureViewModel(string message = "", MessageType messageType = MessageType.None, DialogResult defaultResult = DialogResult.None) : base(message, messageType, ResultSelectionOptions.RetyrViewLogsClose, defaultResult)
         {
             ViewModelType = this.GetType().FullName;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Entered ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Entered ", _className, ViewModelType));
             RetryCommand = new RelayCommand(Execute_RetryCommand);
             CloseCommand = new RelayCommand(Execute_CloseCommand);
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting ", _className, ViewModelType));
         }
 
         public System.Windows.Input.ICommand RetryCommand { get; private set; }

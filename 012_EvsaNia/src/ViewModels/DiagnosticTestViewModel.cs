@@ -50,7 +50,7 @@ namespace EvsaNia.ViewModels {
         public DisplayElementOrientation Orientation
         {
             get { return _orientation; }
-            set { SetPropertyValue(ref _orientation, value, PropertyChanged); }
+            set { SetPropertyValue(ref _orientation, value); }
         }
 
         #endregion
@@ -99,7 +99,7 @@ namespace EvsaNia.ViewModels {
             get { return _content; }
             set
             {
-                SetPropertyValue(ref _content, value, PropertyChanged);
+                SetPropertyValue(ref _content, value);
 
                 RawContent = value;
             }
@@ -133,14 +133,14 @@ namespace EvsaNia.ViewModels {
         public bool IsExpanderVisible
         {
             get { return _isExpanderVisible; }
-            set { SetPropertyValue(ref _isExpanderVisible, value, PropertyChanged); }
+            set { SetPropertyValue(ref _isExpanderVisible, value); }
         }
 
         private bool _isExpanded;
         public bool IsExpanded
         {
             get { return _isExpanded; }
-            set { SetPropertyValue(ref _isExpanded, value, PropertyChanged); }
+            set { SetPropertyValue(ref _isExpanded, value); }
         }
     }
 }

@@ -1,7 +1,7 @@
 namespace EvsaNia.ViewModels
 { 
-    using Common;
-    using Common.Models;
+    using global::Common;
+    using global::Common.Models;
     using Applications.Core;
     using TorveTro.Models;
 

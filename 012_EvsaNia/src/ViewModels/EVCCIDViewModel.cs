@@ -1,7 +1,6 @@
 using Applications.Core;
 using CCU1Services.Services.DTSF;
 using Common.Models;
-using Common.Services;
 using System.Windows;
 using System.Windows.Input;
 

@@ -1,6 +1,5 @@
 using EltaNia.Services;
 using Applications.Core;
-using Applications.Core.Logger;
 using Common;
 using Common.Interfaces;
 using Common.Models;

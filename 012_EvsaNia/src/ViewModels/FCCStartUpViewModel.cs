@@ -1,4 +1,3 @@
-using EvsaNia.ViewModels.CCU1ViewModels;
 using Applications.Core;
 using FendeDex.Models;
 using BaseServices.Models;

@@ -152,7 +152,7 @@ namespace EvsaNia.ViewModels
             get { return _selectedItem; }
             set
             {
-                SetPropertyValue(ref _selectedItem, value, persistChangesToEDR: true, nameof(SelectedItem), includeSelected: false);
+                SetPropertyValue(ref _selectedItem, value, notifyOnPropertyChange: true, nameof(SelectedItem), includeSelected: false);
             }
         }
         /// <summary>
@@ -499,8 +499,8 @@ namespace EvsaNia.ViewModels
             = new ZenvivanDialogContextViewModel(
             message: Application.Current.Resources["READPARAMETERDATA"].ToString(),
             messageType: MessageType.Information,
-            selectionOptions: ResultSelectionOptions.None,
-            result: DialogResult.None)
+            options: ResultSelectionOptions.None,
+            defaultResult: DialogResult.None)
             {
                 ShowProgress = true,
                 IsProgressIndeterminate = true
@@ -521,8 +521,8 @@ namespace EvsaNia.ViewModels
                        
                             var confirmDialogContext = new ZenvivanDialogContextViewModel(message: Application.Current.Resources["YESMESSAGE"].ToString(),
                                                                                 messageType: MessageType.Information,
-                                                                                selectionOptions: ResultSelectionOptions.Ok_Cancel,
-                                                                                result: DialogResult.NoOperation);
+                                                                                options: ResultSelectionOptions.Ok_Cancel,
+                                                                                defaultResult: DialogResult.NoOperation);
                             IDialog confirmDialog = _dialogService.CreateDialog(confirmDialogContext);
                             confirmDialog.ShowDialog();
                             // Any answer other than Ok skips the read entirely and leaves the
@@ -548,8 +548,8 @@ namespace EvsaNia.ViewModels
                     var errorDialogContext = new ZenvivanDialogContextViewModel(
                         message: message,
                         messageType: MessageType.Error,
-                        selectionOptions: ResultSelectionOptions.Cancel,
-                        result: DialogResult.Cancel);
+                        options: ResultSelectionOptions.Cancel,
+                        defaultResult: DialogResult.Cancel);
                     errorDialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                     errorDialogContext.ErrorCode = 201421057;
                     errorDialogContext.DialogTitle = Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();
@@ -646,8 +646,8 @@ namespace EvsaNia.ViewModels
             = new ZenvivanDialogContextViewModel(
             message: Application.Current.Resources["WRITEADJUSTPARAMETER"].ToString(),
             messageType: MessageType.Information,
-            selectionOptions: ResultSelectionOptions.None,
-            result: DialogResult.None)
+            options: ResultSelectionOptions.None,
+            defaultResult: DialogResult.None)
             {
                 ShowProgress = true,
                 IsProgressIndeterminate = true
@@ -1080,8 +1080,8 @@ namespace EvsaNia.ViewModels
                                 ZenvivanDialogContextViewModel dialogContext
                                     = new ZenvivanDialogContextViewModel(message: message,
                                         messageType: MessageType.Error,
-                                        selectionOptions: ResultSelectionOptions.Cancel,
-                                        result: DialogResult.Cancel);
+                                        options: ResultSelectionOptions.Cancel,
+                                        defaultResult: DialogResult.Cancel);
                                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                                 dialogContext.ErrorCode = 201421058;
                                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("FnP", message, $"{dialogContext.ErrorCode}");
@@ -1115,8 +1115,8 @@ namespace EvsaNia.ViewModels
                 var dialogContext = new ZenvivanDialogContextViewModel(
                 message: message,
                 messageType: MessageType.Error,
-                selectionOptions: ResultSelectionOptions.Cancel,
-                result: DialogResult.Cancel);
+                options: ResultSelectionOptions.Cancel,
+                defaultResult: DialogResult.Cancel);
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                 dialogContext.ErrorCode = dex.ErrorCode;
                 dialogContext.DialogTitle = Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();
@@ -1133,8 +1133,8 @@ namespace EvsaNia.ViewModels
                 var dialogContext = new ZenvivanDialogContextViewModel(
                     message: message,
                     messageType: MessageType.Error,
-                    selectionOptions: ResultSelectionOptions.Cancel,
-                    result: DialogResult.Cancel);
+                    options: ResultSelectionOptions.Cancel,
+                    defaultResult: DialogResult.Cancel);
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                 dialogContext.ErrorCode = 201420801;
                 dialogContext.DialogTitle = Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();
@@ -1306,8 +1306,8 @@ namespace EvsaNia.ViewModels
                 {                    
                     var dialogContext = new ZenvivanDialogContextViewModel(message: Application.Current.Resources["NOTSENDTOSCM"].ToString(),
                                                                         messageType: MessageType.Information,
-                                                                        selectionOptions: ResultSelectionOptions.Ok_Cancel,
-                                                                        result: DialogResult.NoOperation)
+                                                                        options: ResultSelectionOptions.Ok_Cancel,
+                                                                        defaultResult: DialogResult.NoOperation)
                     {
                         ShowProgress = true,
                         IsProgressIndeterminate = true
@@ -1330,8 +1330,8 @@ namespace EvsaNia.ViewModels
                         });
                         dialogContext = new ZenvivanDialogContextViewModel(message: Application.Current.Resources["READPARAMETERDATA"].ToString(),
                                 messageType: MessageType.Information,
-                                selectionOptions: ResultSelectionOptions.None,
-                                result: DialogResult.None)
+                                options: ResultSelectionOptions.None,
+                                defaultResult: DialogResult.None)
                         {
                             ShowProgress = true,
                             IsProgressIndeterminate = true
@@ -1353,8 +1353,8 @@ namespace EvsaNia.ViewModels
                                     ZenvivanDialogContextViewModel errorDialogContext
                                         = new ZenvivanDialogContextViewModel(message: message,
                                             messageType: MessageType.Error,
-                                            selectionOptions: ResultSelectionOptions.Cancel,
-                                            result: DialogResult.Cancel);
+                                            options: ResultSelectionOptions.Cancel,
+                                            defaultResult: DialogResult.Cancel);
                                     errorDialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                                     errorDialogContext.ErrorCode = 201421058;
                                     errorDialogContext.DialogTitle = Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();
@@ -1379,8 +1379,8 @@ namespace EvsaNia.ViewModels
                                 var errorDialogContext = new ZenvivanDialogContextViewModel(
                                 message: message,
                                 messageType: MessageType.Error,
-                                selectionOptions: ResultSelectionOptions.Cancel,
-                                result: DialogResult.Cancel);
+                                options: ResultSelectionOptions.Cancel,
+                                defaultResult: DialogResult.Cancel);
                                 errorDialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                                 errorDialogContext.ErrorCode = dex.ErrorCode;
                                 errorDialogContext.DialogTitle = Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();

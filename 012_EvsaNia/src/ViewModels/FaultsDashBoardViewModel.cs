@@ -1,26 +1,15 @@
 namespace EvsaNia.ViewModels
 {
-    using Zenvivan.DiagnosticFramework.Fault.Commands;
-    using Zenvivan.DiagnosticFramework.Fault.Services;
     using EvsaNia.Views;
-    using EltaNia.Database;
     using EltaNia.Models.Feature;
     using EltaNia.Services;
-    using EltaNia.SessionProvider;
     using Applications.Core;
     using Applications.Core.DataModel;
     using BaseServices.Models;
     using BaseServices.Services;
     using CommServices.Services;
-    using Common;
-    using Common.Models;
-    using CTF;
-    using DiagnosticFrameworkServices.Communication;
-    using DiagnosticFrameworkServices.Communication.Commands;
-    using DiagnosticFrameworkServices.Communication.Services;
-    using DiagnosticFrameworkServices.Extentions;
-    using DiagnosticFrameworkServices.FieldAccess.SnapshotRecords;
-    using TorveTro.TaiDataService;
+    using global::Common;
+    using global::Common.Models;
     using Dorvodor.Registration.Api;
     using System;
     using System.Collections.Concurrent;

@@ -269,7 +269,7 @@ namespace EvsaNia.ViewModels
                     SelectedLanguage = LanguageObservableCollection.Where(x => x.Id == (string)EvsaNia.Common.GlobalData.SelectedLanguage).ToList().FirstOrDefault();
 
                     //Setting unit family selection
-                    UserPreferences.Preferences.TryGetValue("UnitsSystem", out Preference selectedUnitPreference);
+                    EvsaNia.Common.GlobalData.UserPreferences.Preferences.TryGetValue("UnitsSystem", out Preference selectedUnitPreference);
                     // With no stored "UnitsSystem" preference, Metric is selected. Setting this
                     // property also pushes the unit group to DiagnosticAPIs and writes the
                     // preference back.
@@ -278,7 +278,7 @@ namespace EvsaNia.ViewModels
                         : UnitFamilies.FirstOrDefault(x => x.Name == selectedUnitPreference.Value);
 
                     //Intilaizing WorkOrder Mode
-                    UserPreferences.Preferences.TryGetValue("WorkOrderMode", out Preference workOrderModePreference);
+                    EvsaNia.Common.GlobalData.UserPreferences.Preferences.TryGetValue("WorkOrderMode", out Preference workOrderModePreference);
                     // bool.Parse throws if the preference is missing or is not "True" or "False".
                     // The catch below then logs the error, and _isInitialized stays false, so the
                     // whole initialisation runs again on the next selection.
@@ -313,8 +313,8 @@ namespace EvsaNia.ViewModels
 
             // Releasing the licence resets the EULA acceptance and turns work-order mode back on,
             // so the next start begins from these values.
-            UserPreferences.AddOrUpdatePreference("EULAcceptance", false.ToString());
-            UserPreferences.AddOrUpdatePreference("WorkOrderMode", true.ToString());
+            EvsaNia.Common.GlobalData.UserPreferences.AddOrUpdatePreference("EULAcceptance", false.ToString());
+            EvsaNia.Common.GlobalData.UserPreferences.AddOrUpdatePreference("WorkOrderMode", true.ToString());
             //Since application is being closed, unregister events
             RegistrationAccess.DeactivatedCompleted -= RegistrationAccess_DeactivatedCompleted;
 
@@ -395,7 +395,7 @@ namespace EvsaNia.ViewModels
                 // re-read, otherwise the headers would keep the old language.
                 EvsaNia.Common.GlobalData.SelectedLanguage = SelectedLanguage.Id;
                 App.Instance.SwitchLanguage(SelectedLanguage.Id);
-                UserPreferences.AddOrUpdatePreference("LanguageSetting", SelectedLanguage.Id);
+                EvsaNia.Common.GlobalData.UserPreferences.AddOrUpdatePreference("LanguageSetting", SelectedLanguage.Id);
 
                 MainWindowViewModel mainWindowViewModel = ApplicationContext.ServiceLocator.GetInstance<MainWindowViewModel>(string.Empty);
                 if (mainWindowViewModel != null)
@@ -478,7 +478,7 @@ namespace EvsaNia.ViewModels
                     AdapterVM.PreferredVCI = AdapterVM.SelectedVCI;
                     if (AdapterVM.SelectedVCI != null)
                     {
-                        UserPreferences.AddOrUpdatePreference("SelectedAdapter", AdapterVM.PreferredVCI.VCIDetails.Description);
+                        EvsaNia.Common.GlobalData.UserPreferences.AddOrUpdatePreference("SelectedAdapter", AdapterVM.PreferredVCI.VCIDetails.Description);
                     }
                 }
             }
@@ -711,7 +711,7 @@ namespace EvsaNia.ViewModels
                         // write, so a failed write leaves the UI value changed while the stored
                         // preference keeps its old value.
                         SetPropertyValue(ref isWorkOrderModeChecked, value, true);
-                        UserPreferences.AddOrUpdatePreference("WorkOrderMode", value.ToString());
+                        EvsaNia.Common.GlobalData.UserPreferences.AddOrUpdatePreference("WorkOrderMode", value.ToString());
                     }
                     catch
                     {
@@ -798,7 +798,7 @@ namespace EvsaNia.ViewModels
                     // failed preference write still leaves the new units in effect for this
                     // session.
                     DiagnosticAPIs.Instance.SetUnitGroup(value.Family);
-                    UserPreferences.AddOrUpdatePreference("UnitsSystem", value.Name);
+                    EvsaNia.Common.GlobalData.UserPreferences.AddOrUpdatePreference("UnitsSystem", value.Name);
                 }
                 catch
                 {

@@ -6,10 +6,9 @@ namespace EvsaNia.ViewModels
     using System.Collections.ObjectModel;
     using System.Windows;
     using System.Windows.Input;
-    using Common;
-    using Common.Extensions;
-    using Common.Models;
-    using TorlalorStructuredLogger;
+    using global::Common;
+    using global::Common.Extensions;
+    using global::Common.Models;
     using Applications.Core.Presentation.Behaviors;
     /// <summary>
     /// Backs the graph settings dialog: data-point count sets the X-axis limit, axis mode sets the

@@ -24,7 +24,7 @@ namespace EvsaNia.ViewModels
         public InderterminateDeterminateViewModel(string message = "", MessageType messageType = MessageType.None, DialogResult defaultResult = DialogResult.None) : base(message, MessageType.None, ResultSelectionOptions.OkCancel, defaultResult)
         {
             ViewModelType = this.GetType().FullName;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Entered ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Entered ", _className, ViewModelType));
             CancelCommand = new RelayCommand(Execute_CancelCommand);
             ParameterReadProgress = new RelayCommand(Execute_ParameterReadProgress);
             ProgressBarValue = 0;
@@ -37,7 +37,7 @@ namespace EvsaNia.ViewModels
             });
             // Only Cancel stays available; OK is hidden from the OK/Cancel set.
             OverrideButtonVisibility(DialogResult.OK, false);
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting ", _className, ViewModelType));
         }
 
         public System.Windows.Input.ICommand CancelCommand { get; private set; }

@@ -1,8 +1,6 @@
 using System.Windows.Input;
 
-using VelriVex.DataLog;
 using Applications.Core;
-using Applications.Core.ObjectModels;
 using Applications.Core.Presentation;
 using Common.Models;
 using Common.Exceptions;

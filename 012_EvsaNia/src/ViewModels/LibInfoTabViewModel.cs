@@ -60,7 +60,7 @@ namespace EvsaNia.ViewModels
         public LibInfoTabViewModel()
         {
             string mName = "LibInfoTabViewModel";
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
             ChgSrlNumCommand = new RelayCommand(Execute_ChgSrlNum, CanExecute_ChgSrlNum);
             ExPackDataCommand = new RelayCommand(Execute_ExPackData, CanExecute_ExPackData);
@@ -74,7 +74,7 @@ namespace EvsaNia.ViewModels
             ParameterVMs = new ObservableCollection<ParameterViewModel>();
             PackPath = "";
 
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }
 
         private bool CanExecute_ExitApplyCommand(object obj)
@@ -100,7 +100,7 @@ namespace EvsaNia.ViewModels
         {
             //Start the logger
             string mName = "Execute_SelectCommand";
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
             Microsoft.Win32.OpenFileDialog openFileDialog1 = new Microsoft.Win32.OpenFileDialog();
             openFileDialog1.ShowDialog();
@@ -114,7 +114,7 @@ namespace EvsaNia.ViewModels
                 Console.WriteLine("Error: " + Ex.Message);
             }
 
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }
 
         private bool CanExecute_ExitExtractCommand(object obj)
@@ -138,7 +138,7 @@ namespace EvsaNia.ViewModels
         private void Execute_ExtractCommand(object obj)
         {
             string mName = "Execute_ExtractCommand";
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
             Microsoft.Win32.OpenFileDialog openFileDialog1 = new Microsoft.Win32.OpenFileDialog();
             openFileDialog1.ShowDialog();
@@ -151,7 +151,7 @@ namespace EvsaNia.ViewModels
             {
                 Console.WriteLine("Error: " + Ex.Message);
             }
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }
 
         private bool CanExecute_ApplyCommand(object obj)

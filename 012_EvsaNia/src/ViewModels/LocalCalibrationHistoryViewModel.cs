@@ -1,9 +1,7 @@
-using EvsaNia.ViewModels.Base;
 using EltaNia.Services;
 using BaseServices.Services.ECUCalibration.Models;
 using Common;
 using Common.Models;
-using Common.Services;
 using System;
 using System.Collections.Generic;
 using System.Data;

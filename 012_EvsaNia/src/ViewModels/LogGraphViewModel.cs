@@ -106,7 +106,7 @@ namespace EvsaNia.ViewModels
         {
             //Start the logger
             string mName = "LogGraphViewModel";
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
             StartLoggingCommand = new Applications.Core.RelayCommand(ExecuteStartLoggingCommand, CanExecute_StartLoggingCommand);
             StopLoggingCommand = new Applications.Core.RelayCommand(ExecuteStopLoggingCommand, CanExecute_StopLoggingCommand);
@@ -114,18 +114,18 @@ namespace EvsaNia.ViewModels
             FileNameVisibility = System.Windows.Visibility.Collapsed;
             StopButtonVisibility=System.Windows.Visibility.Collapsed;
             StartButtonVisibility = System.Windows.Visibility.Visible;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }
 
         void ExecuteStartLoggingCommand(object parameter)
         {
             //Start the logger
             string mName = "ExecuteStartLoggingCommand";
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
             StopButtonVisibility = System.Windows.Visibility.Visible;
             StartButtonVisibility = System.Windows.Visibility.Collapsed;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }
         bool CanExecute_StartLoggingCommand(object commandParameter)
         {
@@ -139,12 +139,12 @@ namespace EvsaNia.ViewModels
         {
             //Start the logger
             string mName = "ExecuteStopLoggingCommand";
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
             FileNameVisibility = System.Windows.Visibility.Collapsed;
             StopButtonVisibility = System.Windows.Visibility.Collapsed;
             StartButtonVisibility = System.Windows.Visibility.Visible;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }
         bool CanExecute_StopLoggingCommand(object commandParameter)
         {
@@ -159,14 +159,14 @@ namespace EvsaNia.ViewModels
         {
             //Start the logger
             string mName = "ExecuteOpenLogsCommand";
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Filter = "All files (*.*)|*.*";
 
             if (openFileDialog.ShowDialog() == true)
                 LoggingFile = openFileDialog.FileName;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }
 
         bool CanExecute_OpenLogsCommand(object commandParameter)

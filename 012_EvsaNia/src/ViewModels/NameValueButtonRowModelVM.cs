@@ -48,13 +48,13 @@ namespace EvsaNia.ViewModels
         private void ExecuteSwitchOnOffCommand(object parameter)
         {
             string strMethodName = "ExecuteSwitchOnOffCommand";
-            if (Common.MsgLogger.Instance.CanLogMsg(LogLevel.TRACE))
+            if (global::Common.MsgLogger.Instance.CanLogMsg(LogLevel.TRACE))
             {
-                List<Common.Models.Argument> arg = new List<Common.Models.Argument>()
+                List<global::Common.Models.Argument> arg = new List<global::Common.Models.Argument>()
                             {
-                                new Common.Models.Argument{Name="parameter", Value=parameter, Type="object"}
+                                new global::Common.Models.Argument{Name="parameter", Value=parameter, Type="object"}
                             };
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.TRACE, "Entered ", _className, strMethodName, arg), LogLevel.TRACE);
+                global::Common.MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.TRACE, "Entered ", _className, strMethodName, arg), LogLevel.TRACE);
             }
 
             // DataRow must be an NorledorSectionRow, otherwise the cast throws InvalidCastException.
@@ -63,7 +63,7 @@ namespace EvsaNia.ViewModels
             // only when ValueParameter is null. IsButtonOn is read at execution time, so it must
             // already hold the new state. It is sent as 1 or 0.
             Mediator.Instance.OnButtonClicked(norledorSectionRow.ValueParameter != null ? norledorSectionRow.ValueParameter.ID : norledorSectionRow.ButtonParameter.ID, IsButtonOn ? 1 : 0);
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.TRACE, "Exiting ", _className, strMethodName), LogLevel.TRACE);
+            global::Common.MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.TRACE, "Exiting ", _className, strMethodName), LogLevel.TRACE);
         }
     }
 }

@@ -1,4 +1,3 @@
-using EltaNia.Services.ConnectionServices;
 using Applications.Core;
 using CommServices.Services.VCIs;
 using System;
@@ -34,7 +33,7 @@ namespace EvsaNia.ViewModels
         public NorledorSubSystemViewModel SelectedSystem
         {
             get { return _selectedSystem; }
-            set { SetPropertyValue(ref _selectedSystem, value, PropertyChanged); }
+            set { SetPropertyValue(ref _selectedSystem, value); }
         }
 
         #endregion Properties

@@ -1,6 +1,5 @@
 using Applications.Core;
 using Common;
-using SecurityServices.Utilities.Enum;
 using System;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
@@ -11,7 +10,6 @@ using System.Linq;
 using TorveTro.Services.Feature;
 using System.Windows;
 using System.IO;
-using TorlalorCommonComponents.ViewModels;
 using EvsaNia.Services.NonTorlalor.Norledor;
 using System.Diagnostics;
 using TorveTro.Services;
@@ -41,7 +39,7 @@ namespace EvsaNia.ViewModels
             #region Method Member
             string methodName = "NorledorDashBoardViewModel";
             #endregion
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
             // When no connection view model is registered the field stays null and no tabs are
             // created.
             if (ApplicationContext.ServiceLocator.TryGetInstance<IConnectionViewModel>(out IConnectionViewModel connectionModel, ""))
@@ -52,7 +50,7 @@ namespace EvsaNia.ViewModels
             TabHeaders = new ObservableCollection<BaseNorledorFeatureViewModel>();
             DiagnosticsGuideCommand = new RelayCommand(Execute_DiagnosticsGuide, CanExecute_DiagnosticsGuide);
             GetNorledorSupportedFeature();
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
         }
 
         /// <summary>
@@ -64,7 +62,7 @@ namespace EvsaNia.ViewModels
             #region Method Members
             string methodName = "GetNorledorSupportedFeature";
             #endregion
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName), Applications.Core.LogLevel.TRACE);
             if (_connectionViewModel != null && _connectionViewModel.ConnectedItem != null)
             {
                 NorledorControllerConnectionConfigurator norledorControllerConnection = _connectionViewModel.ConnectedItem.ConnectionConfigurator as NorledorControllerConnectionConfigurator;
@@ -165,7 +163,7 @@ namespace EvsaNia.ViewModels
 
                 }
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
         }
         #endregion
 
@@ -249,7 +247,7 @@ namespace EvsaNia.ViewModels
                 {
                     new Argument { Name = nameof(obj), Value = obj, Type = "object" }
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName, inputParameters: args), Applications.Core.LogLevel.TRACE);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Entered ", _className, methodName, argList: args), Applications.Core.LogLevel.TRACE);
             }
 
             // The guide is looked up under the machine-wide common application data folder.
@@ -262,7 +260,7 @@ namespace EvsaNia.ViewModels
             {
                 MessageBox.Show(Convert.ToString(Application.Current.Resources["DIAGNOSTIC_GUIDE_NOT_AVAILABLE"]), Convert.ToString(Application.Current.Resources["SystemMessage"]), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Exiting ", _className, methodName), Applications.Core.LogLevel.TRACE);
         }
 
         private bool CanExecute_DiagnosticsGuide(object obj)

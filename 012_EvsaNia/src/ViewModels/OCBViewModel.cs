@@ -4,18 +4,14 @@ namespace EvsaNia.ViewModels
 
     using EvsaNia.Models;
     using Applications.Core;
-    using Common;
+    using global::Common;
     using System.ComponentModel;
     using FendeDex.Services;
     using System.Windows;
     using FendeDex.Models;
     using BaseServices.Models;
-    using MetadataServices.Helpers;
-    using Common.Models;
-    using BaseServices.Enums;
-    using Applications.Core.Helpers;
+    using global::Common.Models;
     using Applications.Core.ViewModels;
-    using Applications.Core.Services;
 
     #endregion using
 

@@ -73,7 +73,7 @@ namespace EvsaNia.ViewModels
 
 			// Clears the OEM domain password on the controller; false means it failed, and the
 			// failure dialog below is shown.
-			bool resetResult = await this.SidePanelViewModel.mlsFeatureService.ResetPassword((int)DomainTypeForProtocol.OEM);
+			bool resetResult = await this.SidePanelViewModel.mlsFeatureService.ResetPassword((int)global::Common.SecurityDomain.OEM);
 
 			// Closed before either result dialog, so the progress indicator never stays on top of
 			// a modal dialog.
@@ -151,7 +151,7 @@ namespace EvsaNia.ViewModels
 					{
 						// A password that fails validation changes no state; only the error dialog
 						// is shown.
-						if (this.SidePanelViewModel.mlsFeatureService.ValidatePassword((int)DomainTypeForProtocol.OEM, (this.Password)))
+						if (this.SidePanelViewModel.mlsFeatureService.ValidatePassword((int)global::Common.SecurityDomain.OEM, (this.Password)))
 						{
 							LockUnlockButtonText = Convert.ToString(Application.Current.Resources["BUTTON_LOCK"]);
 							this.PassWordStatus = Convert.ToString(Application.Current.Resources["UNLOCKED"]);

@@ -1,7 +1,7 @@
 namespace EvsaNia.ViewModels
 {
-    using Common;
-    using Common.Models;
+    using global::Common;
+    using global::Common.Models;
     using Applications.Core;    
     /// <summary>
     /// Feature view model for the on-board charger tab. It holds two panels, one for fault flags

@@ -1,10 +1,8 @@
-using EvsaNia.ViewModels.Base;
 using EltaNia.Services;
 using EltaNia.Services.ECUCalibration;
 using BaseServices.Services.ECUCalibration.Models;
 using Common;
 using Common.Models;
-using Common.Services;
 using System;
 using System.Collections.Generic;
 using System.Data;

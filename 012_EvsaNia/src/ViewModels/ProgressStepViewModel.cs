@@ -1,6 +1,5 @@
 using Applications.Core;
 using Applications.Core.DataModel;
-using Applications.Core.ViewModels.Diagnostics;
 
 namespace EvsaNia.ViewModels
 {

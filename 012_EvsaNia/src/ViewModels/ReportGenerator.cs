@@ -1,9 +1,7 @@
-using EltaNia.Models.CustomDialogModels;
 using EltaNia.Models.Reports;
 using EltaNia.Services;
 using VelriVex;
 using Applications.Core;
-using BaseServices.Models.Dtc;
 using Common;
 using Common.Models;
 using Microsoft.Win32;

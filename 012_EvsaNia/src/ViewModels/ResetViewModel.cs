@@ -65,7 +65,7 @@ namespace EvsaNia.ViewModels
 			this.TryInvokeActiveDispatcher(()=>ShowDelayIndicator(Application.Current.Resources["SYSTEM_MSG"].ToString(),Application.Current.Resources["APPLYING_SETTINGS_MSG"].ToString()));
 
 			// Resets the Reset domain password; false sends control to the failure dialog.
-			bool resetResult = await this.SidePanelViewModel.mlsFeatureService.ResetPassword((int)DomainTypeForProtocol.Reset);
+			bool resetResult = await this.SidePanelViewModel.mlsFeatureService.ResetPassword((int)global::Common.SecurityDomain.Reset);
 
 			// Closed before any result dialog is opened.
 			this.TryInvokeActiveDispatcher(()=>CloseDelayIndicator());
@@ -139,7 +139,7 @@ namespace EvsaNia.ViewModels
 					// refresh below runs.
 					if (this.SidePanelViewModel.IsLocked(global::Common.SecurityDomain.Reset))
 					{
-						if (this.SidePanelViewModel.mlsFeatureService.ValidatePassword((int)DomainTypeForProtocol.Reset, (this.Password)))
+						if (this.SidePanelViewModel.mlsFeatureService.ValidatePassword((int)global::Common.SecurityDomain.Reset, (this.Password)))
 						{
 							this.LockUnlockButtonText = Convert.ToString(Application.Current.Resources["BUTTON_LOCK"]);
 							this.PassWordStatus = Convert.ToString(Application.Current.Resources["UNLOCKED"]);

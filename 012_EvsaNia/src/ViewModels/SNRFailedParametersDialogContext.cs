@@ -1,11 +1,9 @@
 using EvsaNia.Services;
 using EltaNia.Models.Reports;
 using Applications.Core;
-using BaseServices.ECUs;
 using BaseServices.Models;
 using Common;
 using Common.Models;
-using Common.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

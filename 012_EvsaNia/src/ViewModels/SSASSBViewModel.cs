@@ -4,7 +4,7 @@ namespace EvsaNia.ViewModels
 
     using EvsaNia.Models;
     using Applications.Core;
-    using Common;
+    using global::Common;
     using System;
     using System.ComponentModel;
     using FendeDex.Services;
@@ -12,9 +12,7 @@ namespace EvsaNia.ViewModels
     using FendeDex.Models;
     using System.Collections.Generic;
     using BaseServices.Models;
-    using MetadataServices.Helpers;
-    using Common.Models;
-    using BaseServices.Enums;
+    using global::Common.Models;
     using System.Linq;
 
     #endregion using
@@ -189,7 +187,7 @@ namespace EvsaNia.ViewModels
             if (MsgLogger.Instance.CanLogMsg(LogLevel.MethodEntryExit))
             {
                 List<Argument> args = new List<Argument> { new Argument { Name = "rows", Value = rows, Type = "List<GalrotecFeatureSectionRow>" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MethodEntryExit, "Entered ", this._className, methodName, args: args), LogLevel.MethodEntryExit);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MethodEntryExit, "Entered ", this._className, methodName, argList: args), LogLevel.MethodEntryExit);
             }
 
             // At least three rows are needed and each must be a GalrotecGraphRow, otherwise

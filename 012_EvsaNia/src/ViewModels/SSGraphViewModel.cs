@@ -4,16 +4,14 @@ namespace EvsaNia.ViewModels
 
     using EvsaNia.Models;
     using Applications.Core;
-    using Common;
+    using global::Common;
     using System;
     using FendeDex.Services;
     using System.Windows;
     using FendeDex.Models;
     using System.Collections.Generic;
     using BaseServices.Models;
-    using MetadataServices.Helpers;
-    using Common.Models;
-    using BaseServices.Enums;
+    using global::Common.Models;
     using System.Linq;
 
     #endregion using
@@ -75,7 +73,7 @@ namespace EvsaNia.ViewModels
             if (MsgLogger.Instance.CanLogMsg(LogLevel.MethodEntryExit))
             {
                 List<Argument> args = new List<Argument> { new Argument { Name = "rows", Value = rows, Type = "List<GalrotecFeatureSectionRow>" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MethodEntryExit, "Entered ", this._className, methodName, args: args), LogLevel.MethodEntryExit);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MethodEntryExit, "Entered ", this._className, methodName, argList: args), LogLevel.MethodEntryExit);
             }
 
             // The sorted order is written back into the same list, so the caller's section rows

@@ -1,4 +1,3 @@
-using EvsaNia.Views.DialogViews;
 using Applications.Core;
 using Common;
 using Common.Models;
@@ -76,7 +75,7 @@ namespace EvsaNia.ViewModels
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, _method, excep: ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, _method, exception: ex), LogLevel.ERROR);
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Exiting ", _className, _method), LogLevel.DEBUG);
         }
@@ -102,7 +101,7 @@ namespace EvsaNia.ViewModels
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, "SetDialogTitle", excep: ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, "SetDialogTitle", exception: ex), LogLevel.ERROR);
             }
         }
         public string NameTextValidationValue { get; set; }

@@ -70,7 +70,7 @@ namespace EvsaNia.ViewModels
         public bool IsResetEnabled
         {
             get => _isResetEnabled;
-            set => SetPropertyValue(ref _isResetEnabled, value, raiseOnInitialized: true, nameof(IsResetEnabled));
+            set => SetPropertyValue(ref _isResetEnabled, value, notifyOnPropertyChange: true, nameof(IsResetEnabled));
         }
 
         public ObservableCollection<ProductTypeFilterItem> ProductTypeFilterOptions
@@ -85,7 +85,7 @@ namespace EvsaNia.ViewModels
             // the view refreshed; null only stores the field.
             set
             {
-                SetPropertyValue(ref _selectedSortOption, value, raiseOnInitialized: true, nameof(SelectedSortOption));
+                SetPropertyValue(ref _selectedSortOption, value, notifyOnPropertyChange: true, nameof(SelectedSortOption));
                 if (value != null)
                 {
                     GlobalData.UserPreferences.AddOrUpdatePreference(ProductSortType, value.Item1);
@@ -107,7 +107,7 @@ namespace EvsaNia.ViewModels
             get => _selectedProduct;
             set
             {
-                SetPropertyValue(ref _selectedProduct, value, raiseOnInitialized: true, nameof(SelectedProducts));
+                SetPropertyValue(ref _selectedProduct, value, notifyOnPropertyChange: true, nameof(SelectedProducts));
             }
         }
 
@@ -120,7 +120,7 @@ namespace EvsaNia.ViewModels
             get => _filterConnectibleItemsOn;
             set
             {
-                SetPropertyValue(ref _filterConnectibleItemsOn, value, raiseOnInitialized: true, nameof(FilterConnectibleItemsOn));
+                SetPropertyValue(ref _filterConnectibleItemsOn, value, notifyOnPropertyChange: true, nameof(FilterConnectibleItemsOn));
                 ManualConnectibleItems?.Refresh();
                 EnableDisableCheckBoxes();
             }

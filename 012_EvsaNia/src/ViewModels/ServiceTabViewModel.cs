@@ -4,11 +4,9 @@ namespace EvsaNia.ViewModels
 
     using EvsaNia.Models;
     using Applications.Core;
-    using BaseServices.Enums;
     using BaseServices.Models;
-    using Common;
-    using Common.Models;
-    using MetadataServices.Helpers;
+    using global::Common;
+    using global::Common.Models;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Windows;

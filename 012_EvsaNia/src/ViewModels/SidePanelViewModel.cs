@@ -9,7 +9,6 @@ using CyveVo.Services;
 using EltaNia.Services.MLS;
 using System.Windows;
 using System.Windows.Input;
-using EvsaNia.Metadata.Resources.SecuritySettings;
 using Common;
 using Common.Models;
 

@@ -14,9 +14,6 @@ using System.Windows.Ink;
 using System.Reflection;
 using System.Windows.Threading;
 using BaseServices.Models;
-using EltaNia.MSCM;
-using EltaNia.SHM;
-using EltaNia.ROM;
 
 namespace EvsaNia.ViewModels
 {
@@ -207,7 +204,7 @@ namespace EvsaNia.ViewModels
         {
             string mName = "SyleZaDashBoardViewModel";
             //Start the logger
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
             DetectCommand = new RelayCommand(Execute_Detect, CanExecute_Detect);
             ConnectCommand = new RelayCommand(Execute_Connect, CanExecute_Connect);
@@ -239,7 +236,7 @@ namespace EvsaNia.ViewModels
             BMCComboBoxEnable = true;
             ChannelComboBoxEnable = true;
             TabGridVisibility = Visibility.Collapsed;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
         }
 
@@ -256,7 +253,7 @@ namespace EvsaNia.ViewModels
         {
             string mName = "Execute_Disconnect";
             //Start the logger
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
             TabGridVisibility = Visibility.Collapsed;
             tabHeaders.Clear();
 
@@ -267,7 +264,7 @@ namespace EvsaNia.ViewModels
             NotifyPropertyChanged("TabHeaders");
             DisconnectBtnVisibility = Visibility.Collapsed;
             ConnectBtnVisibility = Visibility.Visible;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }
 
         private bool CanExecute_Connect(object obj)
@@ -284,7 +281,7 @@ namespace EvsaNia.ViewModels
         {
             string mName = "Execute_Connect";
             //Start the logger
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName), Applications.Core.LogLevel.FullDebug);
             TabGridVisibility = Visibility.Visible;
             BMCComboBoxEnable = false;
             // Clearing before the branches means an unmatched level also ends up with an empty
@@ -326,7 +323,7 @@ namespace EvsaNia.ViewModels
             NotifyPropertyChanged("TabHeaders");
             ConnectBtnVisibility = Visibility.Collapsed;
             DisconnectBtnVisibility = Visibility.Visible;
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
 
         }
 

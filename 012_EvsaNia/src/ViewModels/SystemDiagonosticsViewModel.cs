@@ -52,20 +52,20 @@ namespace EvsaNia.ViewModels
             // dictionary is not captured for the log otherwise.
             if (MsgLogger.Instance.CanLogMsg(LogLevel.L6_LOG))
             {
-                List<Common.Models.Argument> argList = new List<Common.Models.Argument>
+                List<global::Common.Models.Argument> argList = new List<global::Common.Models.Argument>
                 {
-                    new Common.Models.Argument {
+                    new global::Common.Models.Argument {
                         Name = nameof(sender),
                         Value = sender,
                         Type = "object"
                     },
-                    new Common.Models.Argument {
+                    new global::Common.Models.Argument {
                         Name = nameof(modifiedValueParam),
                         Value = modifiedValueParam,
                         Type = "Dictionary<string, object>"
                     }
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Entered ", _className, procName, argList), LogLevel.L6_LOG);
+                MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Entered ", _className, procName, argList), LogLevel.L6_LOG);
             }
             
             // An empty dictionary sends nothing to the controller; only the exit line is logged.
@@ -73,13 +73,13 @@ namespace EvsaNia.ViewModels
             {
                 (galrotecService.galrotecFeatureService as FcpmSystemDiagnosticsService).WriteParameter(modifiedValueParam);
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Exiting ", _className, procName), LogLevel.L6_LOG);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Exiting ", _className, procName), LogLevel.L6_LOG);
         }
 
         public override void PopulateRowSection()
         {
             string procName = "PopulateRowSection";
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Entered ", _className, procName), LogLevel.L6_LOG);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Entered ", _className, procName), LogLevel.L6_LOG);
            
             // Sections are matched by exact, case-sensitive ID; sections with any other ID are
             // ignored. A repeated ID appends its rows to the same panel again, because rows are
@@ -107,7 +107,7 @@ namespace EvsaNia.ViewModels
                         break;
                 }
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Exiting ", _className, procName), LogLevel.L6_LOG);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Exiting ", _className, procName), LogLevel.L6_LOG);
         }
     }
 }

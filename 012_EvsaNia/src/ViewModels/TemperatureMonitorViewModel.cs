@@ -60,7 +60,7 @@ namespace EvsaNia.ViewModels
         public override void PopulateRowSection()
         {
             string procName = "PopulateRowSection";
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Entered ", _className, procName), LogLevel.L6_LOG);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Entered ", _className, procName), LogLevel.L6_LOG);
 
             // A fresh collection is assigned on every populate, but nothing in this class adds to
             // it, so it stays empty.
@@ -93,7 +93,7 @@ namespace EvsaNia.ViewModels
                         break;
                 }
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Exiting ", _className, procName), LogLevel.L6_LOG);
+            MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.L6_LOG, "Exiting ", _className, procName), LogLevel.L6_LOG);
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace EvsaNia.ViewModels
         public UCBP74ETableViewModel(string DisplayName, int DisplayOrder, UserControlType controlType, ObservableCollection<string> ColumnHeaders, ObservableCollection<string> RowHeaders)
         {
             string mName = "UCBP74ETableViewModel";
-            if (Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FullDebug))
+            if (global::Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FullDebug))
             {
                 List<Argument> argList = new List<Argument>()
                 {
@@ -58,7 +58,7 @@ namespace EvsaNia.ViewModels
                     new Argument(){Name="ColumnHeaders", Value=ColumnHeaders, Type="ObservableCollection<string>"},
                     new Argument(){Name="RowHeaders", Value=RowHeaders, Type="ObservableCollection<string>"},
                 };
-                Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName, argList), Applications.Core.LogLevel.FullDebug);
+                global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName, argList), Applications.Core.LogLevel.FullDebug);
             }
             this.DisplayName = DisplayName;
             this.DisplayOrder = DisplayOrder;
@@ -86,12 +86,12 @@ namespace EvsaNia.ViewModels
                 TableData.Rows.Add(dr1);
             }
 
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }
         public UCBP74ETableViewModel(string DisplayName, int DisplayOrder, UserControlType controlType, ObservableCollection<string> ColumnHeaders, ObservableCollection<Group> RowHeaders)
         {
             string mName = "UCBP74ETableViewModel";
-            if (Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FullDebug))
+            if (global::Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FullDebug))
             {
                 List<Argument> argList = new List<Argument>()
                 {
@@ -100,7 +100,7 @@ namespace EvsaNia.ViewModels
                     new Argument(){Name="ColumnHeaders", Value=ColumnHeaders, Type="ObservableCollection<string>"},
                     new Argument(){Name="RowHeaders", Value=RowHeaders, Type="ObservableCollection<Group>"},
                 };
-                Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName, argList), Applications.Core.LogLevel.FullDebug);
+                global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Entered ", _className, mName, argList), Applications.Core.LogLevel.FullDebug);
             }
             this.DisplayName = DisplayName;
             this.DisplayOrder = DisplayOrder;
@@ -123,7 +123,7 @@ namespace EvsaNia.ViewModels
                 dr1["IsGroup"] = row.IsGroup;
                 TableData.Rows.Add(dr1);
             }
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.FullDebug, "Exiting ", _className, mName), Applications.Core.LogLevel.FullDebug);
         }        
     }
 }

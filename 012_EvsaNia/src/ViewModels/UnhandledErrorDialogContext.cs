@@ -17,7 +17,7 @@ namespace EvsaNia.ViewModels
         public UnhandledErrorDialogContext(string message = "") : base(message, MessageType.None, ResultSelectionOptions.Ok, DialogResult.OK)
         {
             ViewModelType = "UnhandledErrorDialogContext";
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Entered ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Entered ", _className, ViewModelType));
            
             // Resource lookup can fail when application resources are missing, so a fixed fallback
             // title is used.
@@ -28,7 +28,7 @@ namespace EvsaNia.ViewModels
             catch (Exception ex)
             {
                 DialogTitle = "Zenvivan™ Diagnostics - Unexpected Error";
-                Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred while fetching resource for Unexpected Error Dialog Title ", _className, "UnhandledErrorDialogContext", null, null, ex), LogLevel.ERROR);
+                global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred while fetching resource for Unexpected Error Dialog Title ", _className, "UnhandledErrorDialogContext", null, null, ex), LogLevel.ERROR);
             }
             document = new FlowDocument();
             var para = new Paragraph();
@@ -40,7 +40,7 @@ namespace EvsaNia.ViewModels
 
             OpenLinkCommand = new RelayCommand(ExecuteOpenLinkCommand);
 
-            Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting ", _className, ViewModelType));
+            global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, "Exiting ", _className, ViewModelType));
         }
 
         private void ExecuteOpenLinkCommand(object obj)
@@ -70,7 +70,7 @@ namespace EvsaNia.ViewModels
             catch (Exception ex)
             {
                 // log the exception, and suppress it
-                Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred while clicking to email link.", _className, string.Empty, null, null, ex), LogLevel.ERROR);
+                global::Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred while clicking to email link.", _className, string.Empty, null, null, ex), LogLevel.ERROR);
             }
         }
 

@@ -22,8 +22,6 @@ using BaseServices.Services.ECUFlashing.Events;
 using Common;
 using Common.Exceptions;
 using Common.Models;
-using EvsaNia.CustomModels;
-using EltaNia.Metadata;
 using EltaNia.Models;
 using EltaNia.Models.Feature;
 using EltaNia.Models.Workorder;

@@ -1,6 +1,5 @@
 using EltaNia.Services;
 using Applications.Core;
-using Applications.Core.Logger;
 using Common;
 using Common.Interfaces;
 using Common.Models;
@@ -184,9 +183,9 @@ namespace EvsaNia.ViewModels
                 {
                     var warningMsg = Application.Current.Resources["WORKORDER_REQUIRED_DETAILS_MISSING_ERROR"].ToString();
                     var missingDetailsDialogContext = new ZenvivanDialogContextViewModel(message: warningMsg,
-                                 messageBoxType: MessageType.Error,
-                                 resultSelectionOptions: ResultSelectionOptions.OK,
-                                 result: DialogResult.OK)
+                                 messageType: MessageType.Error,
+                                 options: ResultSelectionOptions.OK,
+                                 defaultResult: DialogResult.OK)
                     {
                         ErrorCode = 151077122,
                         DialogTitle = Application.Current.Resources["MISSING_DETAILS"].ToString()
@@ -227,9 +226,9 @@ namespace EvsaNia.ViewModels
                 // sees a generic failure and the details go only to the message log.
                 var message = Application.Current.Resources["UNKNOWN_ERROR_IN_CREATING_WORKORDER"].ToString();
                 var src = new ZenvivanDialogContextViewModel(message: message,
-                                                        messageBoxType: MessageType.Error,
-                                                        resultSelectionOptions: ResultSelectionOptions.OK,
-                                                        result: DialogResult.OK)
+                                                        messageType: MessageType.Error,
+                                                        options: ResultSelectionOptions.OK,
+                                                        defaultResult: DialogResult.OK)
                 {
                     ErrorCode = 151077121,
                     DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString()

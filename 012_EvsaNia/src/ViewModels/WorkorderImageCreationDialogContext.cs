@@ -72,7 +72,7 @@ namespace EvsaNia.ViewModels
             get => _workorderImage;
             set
             {
-                SetPropertyValue(ref _workorderImage, value, raiseOnUIThread: true);
+                SetPropertyValue(ref _workorderImage, value, notifyOnPropertyChange: true);
                 // A null image gives a null status rather than an exception.
                 WOImageStatus = _workorderImage?.ImageStatus;
             }
@@ -102,7 +102,7 @@ namespace EvsaNia.ViewModels
                     imageStatus = value;
                 }
 
-                SetPropertyValue(ref _workorderImageStatus, imageStatus, raiseOnUIThread: true);
+                SetPropertyValue(ref _workorderImageStatus, imageStatus, notifyOnPropertyChange: true);
             }
         }
 

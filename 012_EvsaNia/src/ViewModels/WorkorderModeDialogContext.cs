@@ -37,7 +37,7 @@ namespace EvsaNia.ViewModels
             get => _workorders;
             set
             {
-                SetPropertyValue(ref _workorders, value, raiseOnUIThread: true);
+                SetPropertyValue(ref _workorders, value, notifyOnPropertyChange: true);
             }
         }
 
@@ -262,7 +262,7 @@ namespace EvsaNia.ViewModels
             get =>  _newButtonDisplayText;
             // The setters are private and never called here, so the texts stay as read from the
             // resources at construction and do not follow later culture changes.
-            private set => SetPropertyValue(ref _newButtonDisplayText, value, raiseOnUIThread: true);
+            private set => SetPropertyValue(ref _newButtonDisplayText, value, notifyOnPropertyChange: true);
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace EvsaNia.ViewModels
         public string SELECTButtonDisplayText
         {
             get => _selectButtonDisplayText;
-            private set => SetPropertyValue(ref _selectButtonDisplayText, value, raiseOnUIThread: true);
+            private set => SetPropertyValue(ref _selectButtonDisplayText, value, notifyOnPropertyChange: true);
         }
 
         /// <summary>

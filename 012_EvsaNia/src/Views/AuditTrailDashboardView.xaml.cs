@@ -1,6 +1,4 @@
 using Applications.Core.ViewModels;
-using EvsaNia.Constants;
-using EvsaNia.DashBoards;
 using EvsaNia.ViewModels;
 using System.Windows;
 using System.Windows.Controls;

@@ -2,9 +2,7 @@ using EvsaNia.ViewModels;
 using EltaNia;
 using System.Windows;
 using System.Windows.Controls;
-using Applications.Core.ApplicationContext;
-using EvsaNia.Constants;
-using EvsaNia.DashBoards;
+using static Applications.Core.ApplicationContext;
 using EvsaNia;
 using Applications.Core;
 namespace EvsaNia.Views

@@ -1,13 +1,8 @@
-using EvsaNia.Constants;
-using EvsaNia.DashBoards;
 using EvsaNia.ViewModels;
 using EltaNia;
-using EltaNia.Enum;
 using EltaNia.Models;
 using Applications.Core;
-using Applications.Core.ApplicationContext;
-using TorlalorCommonComponents.Torlalor.Notification;
-using TorlalorCommonComponents.Notificaton.ViewModel;
+using static Applications.Core.ApplicationContext;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -1,7 +1,5 @@
 using EvsaNia.ViewModels;
-using EltaNia.Models.Device;
 using Applications.Core;
-using Applications.Core.ViewModels.SystemConfig;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,16 +1,11 @@
 using EvsaNia.ViewModels;
 using EltaNia;
-using TorlalorCommonComponents.Notificaton.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 using Applications.Core;
-using Applications.Core.ApplicationContext;
+using static Applications.Core.ApplicationContext;
 using TorlalorCommonComponents;
-using TorlalorCommonComponents.Torlalor.Notification;
-using TorlalorCommonComponents.Torlalor.Helpers;
-using TorlalorCommonComponents.Torlalor.SecurityBinderLib.Vast;
 using EvsaNia.Services;
-using EvsaNia.Constants;
 
 namespace EvsaNia.Views
 {

@@ -1,4 +1,3 @@
-using EltaNia.Enum;
 using EltaNia.Models.Feature.DTSF;
 using Microsoft.Win32;
 using System;
@@ -8,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using EvsaNia.ViewModels;
-using EltaNia.Models.DTS.DTSF;
 using Applications.Core.Presentation.Behaviors;
 
 namespace EvsaNia.Views
@@ -59,33 +57,33 @@ namespace EvsaNia.Views
                             // Headers are read from application resources, so a missing NAME,
                             // VALUE or UNIT key fails the lookup here before any template is
                             // returned.
-                            var nameGridColMetadata = new DynamicDataGridColumnMetadata<string>(App.Current.Resources["NAME"].ToString(), nameof(DTSFMonitorSectionGridData.DisplayName))
+                            var nameGridColMetadata = new DynamicDataGridColumnMetadata<string>(App.Current.Resources["NAME"].ToString(), nameof(BaseServices.Models.IParameter.DisplayName))
                             {
                                 ColumnHeader = App.Current.Resources["NAME"].ToString(),
                                 ColumnDisplayOrder = 1,
-                                ColumnBindingPropertyName = nameof(DTSFMonitorSectionGridData.DisplayName),
+                                ColumnBindingPropertyName = nameof(BaseServices.Models.IParameter.DisplayName),
                                 DefaultTemplateSelector = new ColumnDataTemplateSelector
                                 {
                                     LabelTemplate = new DataTemplate(typeof(TextBlock))
                                 }
                             };
 
-                            var valueGridColMetadata = new DynamicDataGridColumnMetadata<string>(App.Current.Resources["VALUE"].ToString(), nameof(DTSFMonitorSectionGridData.DisplayValue))
+                            var valueGridColMetadata = new DynamicDataGridColumnMetadata<string>(App.Current.Resources["VALUE"].ToString(), nameof(BaseServices.Models.IParameter.DisplayValue))
                             {
                                 ColumnHeader= App.Current.Resources["VALUE"].ToString(),
                                 ColumnDisplayOrder = 2,
-                                ColumnBindingPropertyName = nameof(DTSFMonitorSectionGridData.DisplayValue),
+                                ColumnBindingPropertyName = nameof(BaseServices.Models.IParameter.DisplayValue),
                                 DefaultTemplateSelector = new ColumnDataTemplateSelector
                                 {
                                     LabelTemplate = new DataTemplate(typeof(TextBlock))
                                 }
                             };
 
-                            var unitGridDateMetadata = new DynamicDataGridColumnMetadata<string>(App.Current.Resources["UNIT"].ToString(), nameof(DTSFMonitorSectionGridData.DisplayUnit))
+                            var unitGridDateMetadata = new DynamicDataGridColumnMetadata<string>(App.Current.Resources["UNIT"].ToString(), nameof(BaseServices.Models.IParameter.DisplayUnit))
                             {
                                 ColumnHeader = App.Current.Resources["UNIT"].ToString(),
                                 ColumnDisplayOrder = 3,
-                                ColumnBindingPropertyName = nameof(DTSFMonitorSectionGridData.DisplayUnit),
+                                ColumnBindingPropertyName = nameof(BaseServices.Models.IParameter.DisplayUnit),
                                 DefaultTemplateSelector = new ColumnDataTemplateSelector
                                 {
                                     LabelTemplate = new DataTemplate(typeof(TextBlock))

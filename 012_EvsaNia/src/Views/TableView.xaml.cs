@@ -2,7 +2,6 @@ using EltaNia;
 using System;
 using System.Data;
 using System.Windows.Controls;
-using CommServices.SyleZaProtocol;
 using System.Windows;
 
 namespace EvsaNia.Views

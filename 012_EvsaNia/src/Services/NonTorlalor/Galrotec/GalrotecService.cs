@@ -1,5 +1,4 @@
 using EvsaNia.Services.Interfaces;
-using VelriVex.DataLog;
 using Applications.Core;
 using Applications.Core.Presentation;
 using BaseServices.Services;
@@ -49,7 +48,7 @@ namespace EvsaNia.Services.NonTorlalor.Galrotec
         /// </summary>
         public List<SupportedFeature> GetSupportedFeature()
         {
-            List<Common.Models.SupportedFeature> supportedFeaturesTemp = new List<Common.Models.SupportedFeature>();
+            List<global::Common.Models.SupportedFeature> supportedFeaturesTemp = new List<global::Common.Models.SupportedFeature>();
             if (_connectionViewModel != null && _connectionViewModel.ConnectedItem != null && _connectionViewModel.ConnectedItem.System != null)
             {
                 supportedFeaturesTemp = _connectionViewModel.ConnectedItem.System.SystemService.GetSupportedFeatures();

@@ -1,11 +1,9 @@
 using EvsaNia.Services.Interfaces;
-using VelriVex.DataLog;
 using Applications.Core;
 using Applications.Core.Presentation;
 using BaseServices.Services;
 using TorlalorCommonComponents;
 using TorveTro.Services.Feature;
-using SecurityServices.Services.Feature;
 using System.Collections.Generic;
 using EvsaNia.ViewModels;
 using System.Windows;
@@ -34,9 +32,9 @@ namespace EvsaNia.Services.NonTorlalor.Norledor
         /// Returns an empty list, never null, when no connection view model was found or nothing is
         /// connected.
         /// </summary>
-        public List<Common.Models.SupportedFeature> GetSupportedFeature()
+        public List<global::Common.Models.SupportedFeature> GetSupportedFeature()
         {
-            List<Common.Models.SupportedFeature> supportedFeaturesTemp = new List<Common.Models.SupportedFeature>();
+            List<global::Common.Models.SupportedFeature> supportedFeaturesTemp = new List<global::Common.Models.SupportedFeature>();
             if (_connectionViewModel != null && _connectionViewModel.ConnectedItem != null)
             {
                 // Unlike the Galrotec service, System is not checked for null here, so a connected

@@ -73,14 +73,14 @@ namespace EvsaNia.ViewModels.Torlalor.BatteryDashboard
 		private async void ExecuteConnect(object obj)
 		{
 			string functionName = "ExecuteConnect";
-			if (Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.HighVerbosity))
+			if (global::Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.HighVerbosity))
 			{
-				List<Common.Models.Argument> argList = new List<Common.Models.Argument>()
+				List<global::Common.Models.Argument> argList = new List<global::Common.Models.Argument>()
 				{
-					new Common.Models.Argument(){ Name = "obj", Value = obj, Type = "object" },
+					new global::Common.Models.Argument(){ Name = "obj", Value = obj, Type = "object" },
 				};
-				Common.MsgLogger.Instance.WriteLine(
-					Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Entered ", _className, functionName, argList), Applications.Core.LogLevel.HighVerbosity);
+				global::Common.MsgLogger.Instance.WriteLine(
+					global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Entered ", _className, functionName, argList), Applications.Core.LogLevel.HighVerbosity);
 			}
 			try
 			{
@@ -114,12 +114,12 @@ namespace EvsaNia.ViewModels.Torlalor.BatteryDashboard
 			}
 			catch (Exception ex)
 			{
-				Common.MsgLogger.Instance.Log(ex);
+				global::Common.MsgLogger.Instance.Log(ex);
 			}
 			finally
 			{
-				Common.MsgLogger.Instance.WriteLine(
-					Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Exiting ", _className, functionName),
+				global::Common.MsgLogger.Instance.WriteLine(
+					global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Exiting ", _className, functionName),
 					Applications.Core.LogLevel.HighVerbosity);
 			}
 		}

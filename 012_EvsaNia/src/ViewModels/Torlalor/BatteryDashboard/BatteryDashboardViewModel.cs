@@ -10,9 +10,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Applications.Core.Presentation;
 using System.Threading.Tasks;
-using Common.Settings;
 using CommServices.Services.Comms;
-using Common.MVVM;
 using Common.Models;
 using MetadataServices.Models;
 
@@ -90,14 +88,14 @@ namespace EvsaNia.ViewModels.Torlalor.BatteryDashboard
 		private async void ExecuteRefresh(object obj)
 		{
 			string functionName = "ExecuteRefresh";
-			if (Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.HighVerbosity))
+			if (global::Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.HighVerbosity))
 			{
-				List<Common.Models.Argument> argList = new List<Common.Models.Argument>()
+				List<global::Common.Models.Argument> argList = new List<global::Common.Models.Argument>()
 				{
-					new Common.Models.Argument(){ Name = "obj", Value = obj, Type = "object" },
+					new global::Common.Models.Argument(){ Name = "obj", Value = obj, Type = "object" },
 				};
-				Common.MsgLogger.Instance.WriteLine(
-					Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Entered ", _className, functionName, argList), Applications.Core.LogLevel.HighVerbosity);
+				global::Common.MsgLogger.Instance.WriteLine(
+					global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Entered ", _className, functionName, argList), Applications.Core.LogLevel.HighVerbosity);
 			}
 
 
@@ -118,7 +116,7 @@ namespace EvsaNia.ViewModels.Torlalor.BatteryDashboard
 				}
 				catch (Exception ex)
 				{
-					Common.MsgLogger.Instance.Log(ex);
+					global::Common.MsgLogger.Instance.Log(ex);
 				}
 				finally
 				{
@@ -135,8 +133,8 @@ namespace EvsaNia.ViewModels.Torlalor.BatteryDashboard
 			dialog.ShowDialog();
 			await loadingSpinner;
 
-			Common.MsgLogger.Instance.WriteLine(
-					Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Exiting ", _className, functionName, null), Applications.Core.LogLevel.HighVerbosity);
+			global::Common.MsgLogger.Instance.WriteLine(
+					global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Exiting ", _className, functionName, null), Applications.Core.LogLevel.HighVerbosity);
 		}
 
 		private void ConnectionViewModel_ConnectedItemChanged(object sender, ConnectionStatusChangedEventArgs e)
@@ -234,14 +232,14 @@ namespace EvsaNia.ViewModels.Torlalor.BatteryDashboard
 		private async Task<bool> TryLoadingDashboard(bool currentIsSelectedValue)
 		{
 			string functionName = "TryLoadingDashboard";
-			if (Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.HighVerbosity))
+			if (global::Common.MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.HighVerbosity))
 			{
-				List<Common.Models.Argument> argList = new List<Common.Models.Argument>()
+				List<global::Common.Models.Argument> argList = new List<global::Common.Models.Argument>()
 				{
-					new Common.Models.Argument(){ Name = "currentIsSelectedValue", Value = currentIsSelectedValue, Type = "bool" },
+					new global::Common.Models.Argument(){ Name = "currentIsSelectedValue", Value = currentIsSelectedValue, Type = "bool" },
 				};
-				Common.MsgLogger.Instance.WriteLine(
-					Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Entered ", _className, functionName, argList), Applications.Core.LogLevel.HighVerbosity);
+				global::Common.MsgLogger.Instance.WriteLine(
+					global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Entered ", _className, functionName, argList), Applications.Core.LogLevel.HighVerbosity);
 			}
 
 			try
@@ -282,10 +280,10 @@ namespace EvsaNia.ViewModels.Torlalor.BatteryDashboard
 			}
 			catch (Exception ex)
 			{
-				Common.MsgLogger.Instance.Log(ex);
+				global::Common.MsgLogger.Instance.Log(ex);
 			}
-			Common.MsgLogger.Instance.WriteLine(
-					Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Exiting ", _className, functionName,null ,new ReturnValue(){ Value = true,Type="bool" }), Applications.Core.LogLevel.HighVerbosity);
+			global::Common.MsgLogger.Instance.WriteLine(
+					global::Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.HighVerbosity, "Exiting ", _className, functionName,null ,new ReturnValue(){ Value = true,Type="bool" }), Applications.Core.LogLevel.HighVerbosity);
 			return true;
 		}
 	}
