@@ -68,6 +68,11 @@ namespace SelviTia.Interfaces
         /// accompanied by a "MessageEventArgs" 
         /// event with more information.
         /// </summary>
-        ERROR
+        ERROR,
+
+        // Names the MSCM reflash (041) uses for these states, in its order: Idle, Connecting, PreparingToReflash,
+        // Reflashing, EraseMemory, Boot, Started, Resetting, VerifyingECU; Failed and Error end it.
+        Idle = NOT_SET, Connecting = CONNECTING, PreparingToReflash = INITIALIZING, Reflashing = BEGIN, EraseMemory = ERASING,
+        Boot = SOFTBOOT, Started = APPLICATION, Resetting = SHUTTINGDOWN, VerifyingECU = VERIFICATION, Error = ERROR, Failed = ERROR
     }
 }

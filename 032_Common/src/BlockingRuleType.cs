@@ -20,6 +20,10 @@ namespace Common
 
         SecurityDomainRule,
 
-        StringLengthRule
+        StringLengthRule,
+        ToolUnlock, ZenvivanServiceWriteRule, InvalidInput, Regex, Required,
+        TISReadRule = TISRule, ServiceReadRule = ServiceRule, LIMITRULE = LimitRule, LOWERLIMITRULE = LowerLimit,
+        UPPERLIMITRULE = UpperLimit, STRINGLENGTHRULE = StringLengthRule, ALLOWEDSTRINGLENGTHRULE = LengthLimit,
+        MIN_INCLUSIVE = LowerLimit, MAX_INCLUSIVE = UpperLimit, MAX_STRING_LENGTH = StringLengthRule
     }
 }

@@ -13,6 +13,8 @@ namespace Common
 
         Baud_500k,
 
-        Baud_1M
+        Baud_1M,
+
+        DEFAULTBAUDRATE = Auto
     }
 }

@@ -16,11 +16,16 @@ namespace Common
         Resumed,
 
         ConnectionLost,
+        SuspendGateway, ResumeGateway, ConnectedNegotiatedSession,
+        // A reconnect is under way; the connection is being made to the vehicle (022).
+        INPROGRESS, ConnectingToVin,
 
         // Other names the parts use for these values.
         DISCONNECTED = Disconnected, GoodConnection = Connected, BadConnection = Disconnected,
         BroadcastMode = Suspended, ResumeSuccess = Resumed, ResumeFail = ConnectionLost,
         CONNECTED = Connected, CONNECTION_SUCCESS = Connected, CONNECTIONOPENED = Connected, CONNECTION_LOST = ConnectionLost,
-        CONNECTIONCLOSED = Disconnected, Closed = Disconnected, PAUSED = Suspended
+        CONNECTIONCLOSED = Disconnected, Closed = Disconnected, PAUSED = Suspended,
+        Open = Connected,
+        ConnectEnd = Suspended, ConnectReady = Resumed, StartFail = ConnectionLost
     }
 }

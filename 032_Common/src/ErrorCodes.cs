@@ -55,6 +55,11 @@ namespace Common
         SCMLockedWriteNotAllowed,
         SCMMLSLocked,
 
-        ExecuteRoutineFailed
+        ExecuteRoutineFailed,
+        // Further names 037 uses.
+        fail, GENERIC_ERROR, FEATURE_NOT_PRESENT, notEnoughSpace, SERVICE_FAIL, NOT_VALID_STATE, INFO_PASSWORD_REQUIRED_TO_WRITE, CalibratonIncompatible, CalibrationNotFound, EcuCommunicationError,
+        SUCCESS = NoError, success = NoError, INFO_0_OPERATIONSUCCEEDED = NoError, notAllowedtoWrite = WriteBlocked,
+        templateImportFailed = TemplateImportFailed, templateExportFailed = TemplateExportFailed,
+        ImportImageFilesFailed = ImageImportFailed, ExportImageFilesFailed = ImageExportFailed, None = NoError
     }
 }

@@ -6,6 +6,7 @@ namespace Common
     public enum LimitType
     {
         LowerLimit,
-        UpperLimit
+        UpperLimit,
+        Low = LowerLimit, High = UpperLimit
     }
 }

@@ -20,6 +20,8 @@ namespace Common
         public event EventHandler StreamWriterResetRequested = delegate { };
         public bool IsWriterResetRequested { get; private set; }
         public static MsgLogger Instance { get; private set; }
+        //-- Call type named in the prefix of a method's trace messages.
+        public const string EXECUTE = "Execute";
 
         static MsgLogger()
         {
@@ -230,6 +232,9 @@ namespace Common
             var match = Regex.Match(message ?? string.Empty, "\"msgLogLevel\":\"(\\w+)\"");
             WriteLine(message, match.Success && Enum.TryParse(match.Groups[1].Value, out LogLevel logLevel) ? logLevel : LogLevel.Information);
         }
+
+        //-- Log an exception raised in the named method of the named class.
+        public static void Exception(string className, string methodName, Exception ex) => Instance?.WriteLine(Models.Conversions.BuildLogMsg(LogLevel.Error, ex?.Message, className, methodName, null, null, ex), LogLevel.Error);
 
         //-- Check the message log level with current log level.
         //-- Without a level: whether any message can be logged.

@@ -25,5 +25,9 @@ namespace Common
         // Import the FreeLibrary function from kernel32.dll
         [DllImport("kernel32.dll")]
         public static extern bool FreeLibrary(IntPtr hModule);
+
+        public static class Resources { public const string HEX_PREFIX = "X2"; }
+        // Names of the data-link channels a BP74E comm service is bound to (BP74EEnumsAndConstants.DLChannel).
+        public static class Constants { public const string CAN0 = "DL3", CAN1 = "DL5", CAN2 = "DL6"; }
     }
 }

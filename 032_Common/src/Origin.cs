@@ -7,6 +7,7 @@ namespace Common
     {
         Unknwon,
         AutoScan,
-        ManualSelection
+        ManualSelection,
+        Ecu
     }
 }

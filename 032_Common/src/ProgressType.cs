@@ -6,7 +6,10 @@ namespace Common
 
         Indeterminate,
 
+        None,
+
         // Other names the parts use for these values.
-        DETERMINATE = Determinate, INDETERMINATE = Indeterminate
+        DETERMINATE = Determinate, INDETERMINATE = Indeterminate, StepProgress = Determinate, MINOR = Determinate, MAJOR = Determinate,
+        FromZeroTo100 = Determinate, FromZeroTo0 = Indeterminate
     }
 }

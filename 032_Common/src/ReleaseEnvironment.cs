@@ -8,6 +8,7 @@ namespace Common
         NotSet = 0,
         Development,
         Staging,
-        Production
+        Production,
+        RC, UAT, Test
     }
 }

@@ -6,6 +6,7 @@ namespace Common
 
         Parameter,
 
-        Complex
+        Complex,
+        Constant = FixedValue, ComplexRules = Complex
     }
 }

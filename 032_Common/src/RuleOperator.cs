@@ -10,6 +10,8 @@ namespace Common
         LessThanEqual,
         GreaterThanEqual,
         NotEqual,
-        Equal
+        Equal,
+        // Other names the parts use for these values.
+        GreaterThanOrEqual = GreaterThanEqual, LowerThan = LessThan, LowerThanOrEqual = LessThanEqual
     }
 }

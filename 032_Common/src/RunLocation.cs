@@ -9,8 +9,13 @@ namespace Common
         Unknown,
         Boot,
         Application,
+        TESTCELL,
+        Vehicle,
+        Manufacturing,
+        // Where the connection check finds the unit (022).
+        TESTING_FACILITY, PHYSICAL_BENCH, UNSUPPORTED,
 
         // Other names the parts use for these values.
-        BootLoader = Boot, Bootloader = Boot, BOOTLOADER = Boot, BOOT = Boot
+        BootLoader = Boot, Bootloader = Boot, BOOTLOADER = Boot, BOOT = Boot, ApplicationLoader = Application
     }
 }

@@ -21,5 +21,8 @@ namespace Common
         VCCU_Diagnostic = 0x00,
         VCCU_Injection = 0x02,
         ELFA3_V3_1Programming = 0x11,
+        Calibration = 0x07,
+        SA_LEVEL5 = Programming, Level5 = Programming, Level17 = ELFA3_V3_1Programming,
+        WriteCalibration = Calibration, Level0x61 = CMI, SADBL = CMI,
     }
 }

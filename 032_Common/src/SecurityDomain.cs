@@ -30,5 +30,7 @@ namespace Common
         GHG_POWERTRAIN_PASSWORD,
         GHG_LOW_IDLE_PASSWORD,
         NON_RESETTABLE_PASSWORD_3,
+        // The MLS password domains of 037.
+        Vehicle, Controller, Service, Torlalor, Dorvodor,
     }
 }

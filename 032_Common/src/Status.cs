@@ -24,7 +24,13 @@ namespace Common
         // A read or write that failed, where the parts do not say which.
         FAILED,
 
+        // The controller does not support the item; no value (041).
+        NotSupported, NA,
+        // Access to the item was refused; the controller did not answer in time (022).
+        Accessdenied, Timeout,
+
         // Other names the parts use for these values.
-        OK = NoError
+        OK = NoError, SUCCESS = NoError, Success = NoError, Failed = FAILED, OperationFailed = FAILED, Passed = NoError,
+        FAIL = FAILED, GOOD = NoError, Ok = NoError
     }
 }

@@ -48,12 +48,19 @@ namespace Common
         SIGNED, UNSIGNED, ENUMERATED, MATH_ALIAS, DISCRETE, RATIONAL, MAPPED, ID_REFERENCE,
         BYTE, Int, Long, LongInverted, LongInverted2, LongIntel, LongMotorola,
         ULong, ULongInverted, ULongInverted2, ULongIntel, ULongMotorola,
+        Multiplex, Collection,
+        GROUP, LIST, PHYSICAL_LIST, BIT, UINT, DTC_STRING, DTC_ID, UTC, ST_Enum, FLOAT64, FLOAT32, CHAR,
+        DTRaw, ARRAYOFCOMPOSITES,
+        CHAR_ARRAY, ASCII, Time, Clob, Short, SI_Double, SI_Float, SI_Integer, SAE_ENCODED_VALUE, VALUE_CONTAINER, ENUM_ARRAY, FloatArray, UInt32Array,
 
         // Other names the parts use for the values above.
         Undefined = UNKNOWN, String = STRING, Double = DOUBLE, FLOAT = SINGLE, Float = SINGLE,
         Int16 = INT16, Int32 = INT32, Int64 = INT64, SByte = INT8,
         Byte = BYTE, UInt8 = UINT8, UInt16 = UINT16, UInt32 = UINT32, UInt64 = UINT64,
         Array = ARRAY, Structure = STRUCTURE, ENUM = ENUMERATION, Enum = ENUMERATION, Enumeration = ENUMERATION,
-        ByteArray = BYTEARRAY, BYTE_ARRAY = BYTEARRAY, BYTE_FIELD = BYTEFIELD, Bool = BOOLEAN, Boolean = BOOLEAN
+        ByteArray = BYTEARRAY, BYTE_ARRAY = BYTEARRAY, BYTE_FIELD = BYTEFIELD, Bool = BOOLEAN, Boolean = BOOLEAN,
+        INT = Int, LONG = Long, ULONG = ULong, Float64 = FLOAT64, Float32 = FLOAT32, Char = CHAR, TYPE_STRING = STRING, DATA_TYPE_INT = INT32, TEXT = STRING,
+        SignedInteger = SIGNED, StringType = STRING,
+        SINT8 = INT8, SINT16 = INT16, SINT32 = INT32, SINT64 = INT64, REAL = DOUBLE, Unknown = UNKNOWN, Complex = STRUCTURE, UBYTE_ARRAY = BYTEARRAY
     }
 }

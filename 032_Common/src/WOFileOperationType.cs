@@ -7,5 +7,6 @@ namespace Common
     {
         CREATE,
         CANCEL,
+        Create = CREATE, Cancel = CANCEL
     }
 }

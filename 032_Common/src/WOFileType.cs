@@ -7,6 +7,8 @@ namespace Common
     {
         Image,
 
-        Template
+        Template,
+
+        XML
     }
 }

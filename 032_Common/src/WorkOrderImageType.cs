@@ -7,6 +7,7 @@ namespace Common
     {
         Initial = 1,
         User = 2,
-        Final = 3
+        Final = 3,
+        Normal, Template
     }
 }

@@ -10,6 +10,8 @@ namespace Applications.Core
         OpenOrCreate,
         Truncate,
         Append,
+        Overwrite,
+        Browse,
     }
     
 }

@@ -254,6 +254,8 @@ namespace Applications.Core
             this.NotifyPropertyChanged(nameof(this.HasError));
         }
 
+        protected ValidationResult SetPropertyValue<T>(ref T target, T value, string propertyName) => this.SetPropertyValue(ref target, value, true, propertyName);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected ValidationResult SetPropertyValue<T>(ref T target, T value, bool notifyOnPropertyChange = true, [CallerMemberName] string propertyName = null, bool trackDirtyState = false)
         {

@@ -13,6 +13,8 @@ namespace Applications.Core
         YesNo,
         RetryCancel,
         CancelTryContinue,
+        Abort,
+        CancelOnly,
         /// <summary>
         /// Fixed at 65535, well clear of the sequential presets 0 to 7.
         /// </summary>

@@ -79,9 +79,7 @@ namespace CommServices.Helper
                 Type = dataConversionProperties.DataType,
             };
 
-            // Big-endian bytes are reversed here, and ExtractValueByteArray may reverse the same
-            // array again, so the final byte order depends on both steps and on the host's
-            // endianness.
+            // Big-endian bytes are reversed here, so ExtractValueByteArray gets them least significant first.
             if (dataConversionProperties.ByteOrder == ByteOrder.BigEndian)
             {
                 Array.Reverse(value);
@@ -114,16 +112,10 @@ namespace CommServices.Helper
             var size = System.Runtime.InteropServices.Marshal.SizeOf<T>();
             byte[] rv = new byte[size];
 
-            // This reverses the caller's array in place, so the caller sees the change.
-            if (isBigEndian == BitConverter.IsLittleEndian)
-            {
-                Array.Reverse(val);
-            }
-
             // If the input is longer than eight bytes, only the first eight are used.
             Array.Copy(val, offset, rv, 0, Math.Min(val.Length - offset, size));
 
-            if (isBigEndian != BitConverter.IsLittleEndian)
+            if (!BitConverter.IsLittleEndian)
             {
                 Array.Reverse(rv);
             }

@@ -56,6 +56,7 @@ namespace CommServices.Services
         FAILURE_NO_RESPONSE_EXT, FailedToOpenChannelDrewTech, FailedToOpenChannelDrewTechLiNK2, FailedToOpenChannelPassThru,
         FailedToOpenSessionDrewTech, FailedToOpenSessionDrewTechLiNK2, FailedToOpenSessionPassThru, IsInRunState, MODULE_DISCOVERY_FAILED,
         MetadataForControllerNotFound, OperationFailed, SystemIdentificationFailed, SystemIdentificationMissmatchOverride, SystemInApplication,
-        UNABLE_TO_IDENTIFY_SYSTEM, UnableToReadGateway, VCIChannelScanFailed
+        UNABLE_TO_IDENTIFY_SYSTEM, UnableToReadGateway, VCIChannelScanFailed,
+        COMMSRESULTOK = None, CONNECTFAILED = OpenConnectionFailed
     }
 }

@@ -2,6 +2,7 @@ using BaseServices.ExpressionEvaluator.Expressions;
 using BaseServices.ExpressionEvaluator.ExpressionEvaluator.Expressions;
 using Common;
 using Common.ExpressionEvaluator.Expressions;
+using MetadataServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +58,7 @@ namespace BaseServices.ExpressionEvaluator
         };
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public IExpression BuildExpression(string identifier, IExpression leftOperand, IExpression rightOperand, bool isDID = false, LiteralType literalType = LiteralType.Float)
+        public IExpression BuildExpression(string identifier, IExpression leftOperand, IExpression rightOperand, bool isDID = false, LiteralType literalType = LiteralType.DefaultLiteral)
         {
             // Operator symbols are checked before anything else, so "[]" with operands becomes an
             // indexing node, not an array literal.
@@ -86,13 +87,13 @@ namespace BaseServices.ExpressionEvaluator
             {
                 // The literal type chooses whether that name is read as a structure, an array or a
                 // single value.
-                if (literalType == LiteralType.Structure)
+                if (literalType == LiteralType.StructureLiteral)
                 {
                     // If the token ends fewer than five characters after the separator, Substring
                     // throws.
                     return new StructureLiteral(identifier.Substring(index + 5));
                 }
-                else if(literalType == LiteralType.Array)
+                else if(literalType == LiteralType.ArrayLiteral)
                 {
                     return new ArrayLiteral(identifier.Substring(index + 5));
                 }

@@ -12,7 +12,7 @@ namespace BaseServices.Models
         public ValidationResult Result { get; set; }
         public object ProposedValue { get; private set; }
 
-        public ParameterValueValidationEventArgs(object proposedValue, ValidationResult result)
+        public ParameterValueValidationEventArgs(object proposedValue, ValidationResult result = null)
         {
             ProposedValue = proposedValue;
             Result = result;

@@ -23,13 +23,13 @@ namespace BaseServices.Services {
                             Value = input,
                             Type = "vyWk8yhBLWUzymTnavwM8g==",
                         });
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", NcVlpcRkE, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", _className, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
             }
             // A byte array is returned as the same instance, not copied, so changes the caller
             // makes to it reach whoever supplied it.
             bytes = (input as byte[]);
             if ((bytes != null)) {
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", _className, methodName, null, new Common.Models.ReturnValue() {
                                     Value = bytes,
                                     Type = "JNNrLBXLxeRIlLQhid2Ruw==",
                                 }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
@@ -41,7 +41,7 @@ namespace BaseServices.Services {
                     // "/0A//1B/" still gives two bytes and an empty string gives an empty array
                     // rather than null. Each part is read as base 16, so "1B" is 27.
                     byte[] parsedBytes = input.ToString().Split("/".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries).Select(part => System.Convert.ToByte(part, 16)).ToArray();
-                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", _className, methodName, null, new Common.Models.ReturnValue() {
                                         Value = parsedBytes,
                                         Type = "JNNrLBXLxeRIlLQhid2Ruw==",
                                     }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
@@ -50,11 +50,11 @@ namespace BaseServices.Services {
                 catch (System.FormatException ex) {
                     // A part that is not hex is logged as a warning and the method falls through
                     // to return null; nothing is thrown to the caller.
-                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "Zv7ot7YwZequTyTxSDdwzg==", NcVlpcRkE, methodName, null, null, ex), Applications.Core.LogLevel.LOG_LEVEL_INFO);
+                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "Zv7ot7YwZequTyTxSDdwzg==", _className, methodName, null, null, ex), Applications.Core.LogLevel.LOG_LEVEL_INFO);
                 }
             }
             else {
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "eEUhx2U/Li62Ev7qmsCXyg==", NcVlpcRkE, methodName, null, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "eEUhx2U/Li62Ev7qmsCXyg==", _className, methodName, null, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
             }
             // This is reached both for a non-string input and for a string that failed to parse,
             // so callers must handle null.
@@ -78,7 +78,7 @@ namespace BaseServices.Services {
                             Value = displayFormat,
                             Type = "ewAGlSYPZd2OZEEBLUvt7A==",
                         });
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", NcVlpcRkE, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", _className, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
             }
             // The value is parsed before the format is checked, so text that is not a number
             // throws even when the format would have returned it untouched. Parsing uses the
@@ -108,7 +108,7 @@ namespace BaseServices.Services {
                     }
                 }
             }
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==", _className, methodName, null, new Common.Models.ReturnValue() {
                                 Value = result,
                                 Type = "ewAGlSYPZd2OZEEBLUvt7A==",
                             }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
@@ -138,7 +138,7 @@ namespace BaseServices.Services {
                             Value = parameter,
                             Type = "AfO+qARoFY3Wfz9S6vwXlg==",
                         });
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", NcVlpcRkE, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", _className, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
             }
             // The base date comes from six fields of the class, so every value is an offset from
             // the same point in time.
@@ -167,7 +167,7 @@ namespace BaseServices.Services {
             if ((parameter != null)) {
                 parameter.DisplayUnit = parameter.Properties.DisplayFormat;
             }
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==", _className, methodName, null, new Common.Models.ReturnValue() {
                                 Value = result,
                                 Type = "ewAGlSYPZd2OZEEBLUvt7A==",
                             }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
@@ -196,7 +196,7 @@ namespace BaseServices.Services {
                             Value = parameter,
                             Type = "AfO+qARoFY3Wfz9S6vwXlg==",
                         });
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", NcVlpcRkE, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", _className, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
             }
             // The long and ulong casts below cut off the fraction toward zero. For example, 5430
             // seconds gives TotalHours 1.508 shown as 1, Minutes 30 and Seconds 30.
@@ -243,7 +243,7 @@ namespace BaseServices.Services {
             if ((parameter != null)) {
                 parameter.DisplayUnit = parameter.Properties.DisplayFormat;
             }
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==", _className, methodName, null, new Common.Models.ReturnValue() {
                                 Value = result,
                                 Type = "ewAGlSYPZd2OZEEBLUvt7A==",
                             }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
@@ -262,11 +262,11 @@ namespace BaseServices.Services {
                             Value = displayValue,
                             Type = "ewAGlSYPZd2OZEEBLUvt7A==",
                         });
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", NcVlpcRkE, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", _className, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
             }
             value = System.Convert.ToDouble(displayValue);
             result = (100 - value);
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==", _className, methodName, null, new Common.Models.ReturnValue() {
                                 Value = result.ToString(),
                                 Type = "ewAGlSYPZd2OZEEBLUvt7A==",
                             }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
@@ -296,7 +296,7 @@ namespace BaseServices.Services {
                             Value = InputData,
                             Type = "9tA8KMBh28J4PloKyXXDOA==",
                         });
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", NcVlpcRkE, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", _className, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
             }
             // All integer, byte and floating types share the decimal builder, so adding a numeric
             // type means adding a case here as well.
@@ -313,28 +313,28 @@ namespace BaseServices.Services {
                 case Common.ValueDataType.FLOAT:
                 case Common.ValueDataType.REAL:
                     parameterValue = BuildDecimalInputArgParameterValue(routineArg, ref counter, InputData);
-                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==" + string.Format("AykwHWPnYk8Pgrt9hcoLBA==", routineArg.Properties.DataType), NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "Dq3nSdpCBmkjAgsYP83Wnw==" + string.Format("AykwHWPnYk8Pgrt9hcoLBA==", routineArg.Properties.DataType), _className, methodName, null, new Common.Models.ReturnValue() {
                                         Value = parameterValue,
                                         Type = "Q+i3qRzmVvVBx9b17gNNBw==",
                                     }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
                     return parameterValue;
                 case Common.ValueDataType.STRUCTURE:
                     parameterValue = BuildStructureInputArgParameterValue(routineArg, ref counter, InputData);
-                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "P/3hQjU0zluX24/O0mHggg==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "P/3hQjU0zluX24/O0mHggg==", _className, methodName, null, new Common.Models.ReturnValue() {
                                         Value = parameterValue,
                                         Type = "Q+i3qRzmVvVBx9b17gNNBw==",
                                     }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
                     return parameterValue;
                 case Common.ValueDataType.ARRAY:
                     parameterValue = BuildArrayInputArgParameterValue(routineArg, ref counter, InputData);
-                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "EamBu93xVEC5dLcg9y30mg==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "EamBu93xVEC5dLcg9y30mg==", _className, methodName, null, new Common.Models.ReturnValue() {
                                         Value = parameterValue,
                                         Type = "Q+i3qRzmVvVBx9b17gNNBw==",
                                     }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
                     return parameterValue;
                 case Common.ValueDataType.STRING:
                     parameterValue = BuildStringInputArgParameterValue(routineArg, ref counter, InputData);
-                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "LaPoZOdyxKSW7at643WuRA==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "LaPoZOdyxKSW7at643WuRA==", _className, methodName, null, new Common.Models.ReturnValue() {
                                         Value = parameterValue,
                                         Type = "Q+i3qRzmVvVBx9b17gNNBw==",
                                     }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
@@ -342,7 +342,7 @@ namespace BaseServices.Services {
                 // An unknown data type logs a warning and returns null without moving counter, so
                 // the next argument reads the same entry.
                 default:
-                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "X4V43BfQlHB5PAVDa7vB8Q==", NcVlpcRkE, methodName, null, null, null), Applications.Core.LogLevel.LOG_LEVEL_WARNING);
+                    Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "X4V43BfQlHB5PAVDa7vB8Q==", _className, methodName, null, null, null), Applications.Core.LogLevel.LOG_LEVEL_WARNING);
                     break;
             }
             return null;
@@ -363,7 +363,7 @@ namespace BaseServices.Services {
                             Value = InputData,
                             Type = "9tA8KMBh28J4PloKyXXDOA==",
                         });
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", NcVlpcRkE, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_INFO, "CbQyfEpqk7jZkAh5BXnnGg==", _className, methodName, arguments, null, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
             }
             // A null argument returns null and leaves counter unchanged.
             if ((routineArgProperty != null)) {
@@ -380,13 +380,13 @@ namespace BaseServices.Services {
                         };
                 // The success result is logged at warning level, unlike the other methods, which
                 // log their results at info level.
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "Dq3nSdpCBmkjAgsYP83Wnw==", NcVlpcRkE, methodName, null, new Common.Models.ReturnValue() {
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "Dq3nSdpCBmkjAgsYP83Wnw==", _className, methodName, null, new Common.Models.ReturnValue() {
                                     Value = parameterValue,
                                     Type = "Q+i3qRzmVvVBx9b17gNNBw==",
                                 }, null), Applications.Core.LogLevel.LOG_LEVEL_WARNING);
                 return parameterValue;
             }
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "X4V43BfQlHB5PAVDa7vB8Q==", NcVlpcRkE, methodName, null, null, null), Applications.Core.LogLevel.LOG_LEVEL_WARNING);
+            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "X4V43BfQlHB5PAVDa7vB8Q==", _className, methodName, null, null, null), Applications.Core.LogLevel.LOG_LEVEL_WARNING);
             return null;
         }
     }

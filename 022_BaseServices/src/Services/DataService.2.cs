@@ -43,7 +43,7 @@ namespace BaseServices.Services
                 var args = new List<Argument>();
                 args.Add(new Argument { Name = /*mh?∀R*/"dids", Value = dids, Type = /*mh?∀R*/"List<string>" });
                 args.Add(new Argument { Name = /*mh?∀R*/"flags", Value = flags, Type = /*mh?∀R*/"ReadWriteFlags" });
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", NcVlpcRkE, msg, args), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", _className, msg, args), LogLevel.Verbose);
             }
 
             List<string> uncachedIds = new List<string>();
@@ -75,7 +75,7 @@ namespace BaseServices.Services
             {
                 uncachedIds.AddRange(dids);
             }
-            MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Value = uncachedIds, Type = /*mh?∀R*/"List<string>" }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Value = uncachedIds, Type = /*mh?∀R*/"List<string>" }), LogLevel.Verbose);
             return uncachedIds;
         }
 
@@ -96,7 +96,7 @@ namespace BaseServices.Services
                 var args = new List<Argument>();
                 args.Add(new Argument { Name = /*mh?∀R*/"id", Value = id, Type = /*mh?∀R*/"string" });
                 args.Add(new Argument { Name = /*mh?∀R*/"flags", Value = flags, Type = /*mh?∀R*/"ReadWriteFlags" });
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", NcVlpcRkE, msg, args), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", _className, msg, args), LogLevel.Verbose);
             }
 
             try
@@ -108,7 +108,7 @@ namespace BaseServices.Services
                     // value. It honours the caller's updateCache, while the failure paths below
                     // always pass true.
                     var parameter = BuildAndUpdateCachedParameter(GetProperties(id), null, new ReadWriteStatus() { Status = Status.Accessdenied }, updateCache);
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit With Error", NcVlpcRkE, msg, null, new ReturnValue { Value = parameter, Type = /*mh?∀R*/"IParameter" }), LogLevel.Error);
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit With Error", _className, msg, null, new ReturnValue { Value = parameter, Type = /*mh?∀R*/"IParameter" }), LogLevel.Error);
                     return parameter;
                 }
 
@@ -126,7 +126,7 @@ namespace BaseServices.Services
                 if (pv != null)
                 {
                     var p = BuildAndUpdateCachedParameter(GetProperties(id), pv, updateCache);
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }), LogLevel.Verbose);
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }), LogLevel.Verbose);
                     return p;
                 }
                 else
@@ -134,7 +134,7 @@ namespace BaseServices.Services
                     // When the controller returns nothing, a Failed parameter is built and cached
                     // regardless of updateCache.
                     var p = BuildAndUpdateCachedParameter(GetProperties(id), pv, new ReadWriteStatus() { Status = Status.Failed }, true);
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }), LogLevel.Error);
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }), LogLevel.Error);
                     return p;
                 }
             }
@@ -143,7 +143,7 @@ namespace BaseServices.Services
                 // Any exception, including cancellation raised further down, becomes a Failed
                 // parameter instead of propagating.
                 var parameter = BuildAndUpdateCachedParameter(GetProperties(id), null, new ReadWriteStatus() { Status = Status.Failed }, true);
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Value = parameter, Type = /*mh?∀R*/"IParameter" }, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Value = parameter, Type = /*mh?∀R*/"IParameter" }, ex), LogLevel.Error);
                 return parameter;
             }
         }
@@ -163,7 +163,7 @@ namespace BaseServices.Services
                 var args = new List<Argument>();
                 args.Add(new Argument { Name = /*mh?∀R*/"id", Value = id, Type = /*mh?∀R*/"string" });
                 args.Add(new Argument { Name = /*mh?∀R*/"flags", Value = flags, Type = /*mh?∀R*/"ReadWriteFlags" });
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", NcVlpcRkE, msg, args), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", _className, msg, args), LogLevel.Verbose);
             }
 
             try
@@ -174,7 +174,7 @@ namespace BaseServices.Services
                     // In this method a blocked read is reported as Failed rather than
                     // Accessdenied, both in the cache and in the result.
                     var parameter = BuildAndUpdateCachedParameter(GetProperties(id), null, new ReadWriteStatus() { Status = Status.Failed }, true);
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit With Error", NcVlpcRkE, msg, null, new ReturnValue { Value = parameter, Type = /*mh?∀R*/"IParameter" }), LogLevel.Error);
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit With Error", _className, msg, null, new ReturnValue { Value = parameter, Type = /*mh?∀R*/"IParameter" }), LogLevel.Error);
                     return new ParameterReadResult(id, Status.Failed, 0, null);
                 }
 
@@ -192,13 +192,13 @@ namespace BaseServices.Services
                     // The cache is always updated here; there is no updateCache option in this
                     // path.
                     var p = BuildAndUpdateCachedParameter(GetProperties(id), pv.Value, true);
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }), LogLevel.Verbose);
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }), LogLevel.Verbose);
                     return new ParameterReadResult(id, pv.OperationStatus, pv.ErrorCode, pv.Value);
                 }
                 else
                 {
                     var p = BuildAndUpdateCachedParameter(GetProperties(id), null, new ReadWriteStatus() { Status = Status.Failed }, true);
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }), LogLevel.Error);
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }), LogLevel.Error);
                     return new ParameterReadResult(id, pv.OperationStatus, pv.ErrorCode, null);
                 }
             }
@@ -207,7 +207,7 @@ namespace BaseServices.Services
                 // The result mirrors the Failed parameter just cached, so the caller gets its
                 // status and raw value with error code 0.
                 var p = BuildAndUpdateCachedParameter(GetProperties(id), null, new ReadWriteStatus() { Status = Status.Failed }, true);
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Value = p, Type = /*mh?∀R*/"IParameter" }, ex), LogLevel.Error);
                 return new ParameterReadResult(id, p.ReadStatus.Status, 0, p.RawValue);
             }
         }
@@ -230,7 +230,7 @@ namespace BaseServices.Services
                     new Argument {Name = /*mh?∀R*/"parameterProperties", Value = parameterProperties, Type = /*mh?∀R*/"ParameterProperties"},
                     new Argument {Name = /*mh?∀R*/"flags", Value = flags, Type = /*mh?∀R*/"ReadWriteFlags"}
                 };
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", NcVlpcRkE, msg, args), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", _className, msg, args), LogLevel.Verbose);
             }
 
             IParameter returnParameter = null;
@@ -239,7 +239,7 @@ namespace BaseServices.Services
             {
                 if (parameterProperties == null)
                 {
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", NcVlpcRkE, msg, null,
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", _className, msg, null,
                         new ReturnValue { Type = /*mh?∀R*/"IParameter", Value = returnParameter }), LogLevel.Error);
                     // An unknown parameter yields null rather than an exception.
                     return returnParameter; // don't know this parameter so can't handle it
@@ -249,7 +249,7 @@ namespace BaseServices.Services
                 // parameter again and recurse. It returns null instead.
                 if (parameterProperties.ReadExp.ExpParameters.Values.Contains(parameterProperties.Id))
                 {
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null,
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", _className, msg, null,
                         new ReturnValue { Type = /*mh?∀R*/"IParameter", Value = returnParameter }), LogLevel.Verbose);
                     return returnParameter;
                 }
@@ -293,11 +293,11 @@ namespace BaseServices.Services
             {
                 // Errors are logged and swallowed, so the caller gets null, or the parameter if it
                 // was built before the failure.
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", NcVlpcRkE, msg, null, null, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", _className, msg, null, null, ex), LogLevel.Error);
             }
 
 
-            MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Type = /*mh?∀R*/"IParameter", Value = returnParameter }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Type = /*mh?∀R*/"IParameter", Value = returnParameter }), LogLevel.Verbose);
             return returnParameter;
         }
 
@@ -318,7 +318,7 @@ namespace BaseServices.Services
                     new Argument {Name = /*mh?∀R*/"did", Value = did, Type = /*mh?∀R*/"string"},
                     new Argument {Name = /*mh?∀R*/"blockingRule", Value = blockingRule, Type = /*mh?∀R*/"string"}
                 };
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", NcVlpcRkE, msg, args), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", _className, msg, args), LogLevel.Verbose);
             }
 
             bool ret = false;
@@ -334,7 +334,7 @@ namespace BaseServices.Services
                         IRule rule = GetRule(ruleName);
                         if (rule != null)
                         {
-                            if (rule.RuleAccessType == RuleAccessType.Read && rule.Type == RuleType.Simple )
+                            if (rule.RuleAccessType == RuleAccessType.Read && rule.Type == RuleType.SimpleRule )
                             {
                                 string BlockingValue = /*mh?∀R*/"";
                                 // Rules always read their dependencies with UseCached, whatever
@@ -345,7 +345,7 @@ namespace BaseServices.Services
                                     // name is passed back. Rules that do not exist or are not
                                     // simple read rules are skipped.
                                     blockingRule = ruleName;
-                                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = true }), LogLevel.Verbose);
+                                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = true }), LogLevel.Verbose);
                                     return true;
                                 }
                             }
@@ -353,13 +353,13 @@ namespace BaseServices.Services
                     }
                 }
 
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Verbose);
             }
             catch (Exception ex)
             {
                 // An exception while checking leaves ret false, so the read is treated as not
                 // blocked.
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", NcVlpcRkE, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }, ex), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", _className, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }, ex), LogLevel.Verbose);
             }
 
             return ret;
@@ -384,7 +384,7 @@ namespace BaseServices.Services
                     new Argument {Name = /*mh?∀R*/"rule", Value = rule, Type = /*mh?∀R*/"Common.Models.SimpleRule"},
                     new Argument {Name = /*mh?∀R*/"flags", Value = flags, Type = /*mh?∀R*/"ReadWriteFlags"}
                 };
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", NcVlpcRkE, msg, args), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Entry", _className, msg, args), LogLevel.Verbose);
             }
             bool ret = false;
             try
@@ -396,12 +396,12 @@ namespace BaseServices.Services
 
                 if(p == null)
                 {
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", NcVlpcRkE, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Error);
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", _className, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Error);
                     return ret;
                 }
                 if (p.ReadStatus.Status == Status.Failed)
                 {
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", NcVlpcRkE, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Error);
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", _className, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Error);
                     // A failed dependency read counts as the rule being met, so the guarded
                     // parameter is blocked when its dependency cannot be read. The exit log still
                     // records false.
@@ -409,7 +409,7 @@ namespace BaseServices.Services
                 }
                 if (p.ReadStatus.Status != Status.Success)
                 {
-                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", NcVlpcRkE, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Error);
+                    MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", _className, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Error);
                     // Any other non-Success status, such as Accessdenied, makes the rule not
                     // block.
                     return ret;
@@ -459,9 +459,9 @@ namespace BaseServices.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", NcVlpcRkE, msg, null, null, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Error, /*mh?∀R*/"Exit with Error", _className, msg, null, null, ex), LogLevel.Error);
             }
-            MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", NcVlpcRkE, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(BuildLogMsg(LogLevel.Verbose, /*mh?∀R*/"Exit", _className, msg, null, new ReturnValue { Type = /*mh?∀R*/"bool", Value = ret }), LogLevel.Verbose);
             return ret;
         }
 

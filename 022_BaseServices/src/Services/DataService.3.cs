@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BaseServices.ExpressionEvaluator.ExpressionEvaluator.Expressions;
 using BaseServices.Models;
-using BaseServices.SecurityServices;
 using MetadataServices.Models;
 using Common;
 using Newtonsoft.Json;
@@ -23,7 +22,7 @@ namespace BaseServices.Services
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.DEBUG))
             {
                 List<Argument> arguments = new List<Argument> { new Argument { Name = nameof(Parameter), Value = parameter, Type = nameof(Parameter) } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", NcVlpcRkE, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", _className, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             ParameterValue returnValue = null;
@@ -38,7 +37,7 @@ namespace BaseServices.Services
                 returnValue = parameter.RawValue;
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Type = nameof(ParameterValue), Value = returnValue }), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Type = nameof(ParameterValue), Value = returnValue }), Applications.Core.LogLevel.DEBUG);
             return returnValue;
         }
 
@@ -54,7 +53,7 @@ namespace BaseServices.Services
                     new Argument { Name = nameof(condition), Value = condition, Type = nameof(RuleOperator)},
                     new Argument { Name = nameof(compareWith), Value = compareWith, Type = nameof(Double)}
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", NcVlpcRkE, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", _className, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             bool returnValue = false;
@@ -79,11 +78,11 @@ namespace BaseServices.Services
                 // NotImplementedException.
                 default:
                     Exception ex = new NotImplementedException();
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, $"Exit from {MethodName}", _className, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
                     throw ex;
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Type = nameof(Boolean), Value = returnValue }), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Type = nameof(Boolean), Value = returnValue }), Applications.Core.LogLevel.DEBUG);
             return returnValue;
         }
 
@@ -97,14 +96,14 @@ namespace BaseServices.Services
                 {
                     new Argument { Name = nameof(ruleId), Value = ruleId, Type = nameof(String)}
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", NcVlpcRkE, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", _className, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             // Rules are cached by id after their first successful load. Later calls return the
             // cached instance without asking the metadata service again.
             if (Rules.ContainsKey(ruleId))
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Type = nameof(IRule), Value = Rules[ruleId] }), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Type = nameof(IRule), Value = Rules[ruleId] }), Applications.Core.LogLevel.DEBUG);
                 return Rules[ruleId];
             }
 
@@ -133,7 +132,7 @@ namespace BaseServices.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while getting the rule from the metadata service", NcVlpcRkE, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while getting the rule from the metadata service", _className, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
                 returnValue = null;
             }
             // Null results are not cached. An unknown or broken rule is therefore looked up again
@@ -143,7 +142,7 @@ namespace BaseServices.Services
                 Rules.Add(ruleId, returnValue);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Type = nameof(IRule), Value = returnValue }), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Type = nameof(IRule), Value = returnValue }), Applications.Core.LogLevel.DEBUG);
             return returnValue;
         }
 
@@ -154,7 +153,7 @@ namespace BaseServices.Services
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.DEBUG))
             {
                 List<Argument> arguments = new List<Argument> { new Argument { Name = nameof(parameterValue), Value = parameterValue, Type = nameof(ParameterValue) } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", NcVlpcRkE, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", _className, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             RuleParameterValue returnValue = new RuleParameterValue();
@@ -195,7 +194,7 @@ namespace BaseServices.Services
                     break;
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Type = nameof(RuleParameterValue), Value = returnValue }), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Type = nameof(RuleParameterValue), Value = returnValue }), Applications.Core.LogLevel.DEBUG);
             return returnValue;
         }
 
@@ -208,7 +207,7 @@ namespace BaseServices.Services
                 List<Argument> arguments = new List<Argument>();
                 arguments.Add(new Argument { Name = nameof(values), Value = values, Type = nameof(Dictionary<string, object>) });
                 arguments.Add(new Argument { Name = nameof(flags), Value = flags, Type = nameof(ReadWriteFlags) });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", NcVlpcRkE, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", _className, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             try
@@ -258,12 +257,12 @@ namespace BaseServices.Services
                     }
                 }
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Value = returnValue, Type = nameof(List<string>) }), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Value = returnValue, Type = nameof(List<string>) }), Applications.Core.LogLevel.DEBUG);
                 return returnValue;
             }
             catch (DiagnosticException ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", NcVlpcRkE, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", _className, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
                 // A DiagnosticException with error code 17 is passed on to the caller. Any other
                 // exception is logged and swallowed, and the method then returns an empty list,
                 // which callers cannot tell apart from "every write succeeded".
@@ -274,10 +273,10 @@ namespace BaseServices.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", NcVlpcRkE, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", _className, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Value = new List<string>(), Type = nameof(List<string>) }), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Value = new List<string>(), Type = nameof(List<string>) }), Applications.Core.LogLevel.DEBUG);
             return new List<string>();
         }
 
@@ -290,7 +289,7 @@ namespace BaseServices.Services
                 List<Argument> arguments = new List<Argument>();
                 arguments.Add(new Argument { Name = nameof(values), Value = values, Type = nameof(Dictionary<string, object>) });
                 arguments.Add(new Argument { Name = nameof(flags), Value = flags, Type = nameof(ReadWriteFlags) });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", NcVlpcRkE, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", _className, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             try
@@ -314,7 +313,7 @@ namespace BaseServices.Services
                 var returnValue = CommService.WriteEx(valuesDictionary);
                 foreach (var id in valuesDictionary.Keys)
                 {
-                    IParameterOperationResult res = returnValue.Find(r => r.Parameter.Id == id);
+                    IParameterOperationResult res = returnValue.Find(r => r.Id == id);
                     // A parameter missing from the result list, or one with a status other than
                     // OK, leaves its cached copy as it was.
                     if (res != null && res.OperationStatus == Status.OK)
@@ -327,19 +326,19 @@ namespace BaseServices.Services
                     }
                 }
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Value = returnValue, Type = nameof(List<IParameterOperationResult>) }), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Value = returnValue, Type = nameof(List<IParameterOperationResult>) }), Applications.Core.LogLevel.DEBUG);
                 return returnValue;
             }
             catch (DiagnosticException ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", NcVlpcRkE, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", _className, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", NcVlpcRkE, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", _className, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Value = new List<string>(), Type = nameof(List<IParameterOperationResult>) }), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Value = new List<string>(), Type = nameof(List<IParameterOperationResult>) }), Applications.Core.LogLevel.DEBUG);
             // Every exception ends here, including DiagnosticException, since none are rethrown in
             // this overload. The caller receives an empty result list rather than the exception.
             return new List<IParameterOperationResult>();
@@ -355,7 +354,7 @@ namespace BaseServices.Services
                 arguments.Add(new Argument { Name = nameof(id), Value = id, Type = nameof(String) });
                 arguments.Add(new Argument { Name = nameof(value), Value = value, Type = nameof(Object) });
                 arguments.Add(new Argument { Name = nameof(flags), Value = flags, Type = nameof(ReadWriteFlags) });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", NcVlpcRkE, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Enter into {MethodName}", _className, MethodName, arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             try
@@ -385,15 +384,15 @@ namespace BaseServices.Services
                     }
                 }
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Value = returnValue, Type = nameof(String) }), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Value = returnValue, Type = nameof(String) }), Applications.Core.LogLevel.DEBUG);
                 return returnValue;
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameter value", NcVlpcRkE, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameter value", _className, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", NcVlpcRkE, MethodName, null, new ReturnValue { Value = id, Type = nameof(String) }), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Value = id, Type = nameof(String) }), Applications.Core.LogLevel.DEBUG);
             // When anything throws, the parameter id itself is returned instead of an empty
             // string. Callers treat any non-blank result as failed, so the id marks the failure.
             return id;

@@ -6,7 +6,6 @@ namespace BaseServices.Services
     using Applications.Core;
 
     using Common;
-    using Common.Constants;
     using Common.Extensions;
     using Common.Models;
 
@@ -31,7 +30,7 @@ namespace BaseServices.Services
                                    new Argument { Name = "value", Value = value, Type = ARGUMENT_TYPE_OBJECT },
                                    new Argument { Name = "flags", Value = flags, Type = ARGUMENT_TYPE_READWRITEFLAGS }
                                };
-                string msg_ = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this.NcVlpcRkE, methodName, args, null, null);
+                string msg_ = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this._className, methodName, args, null, null);
 
                 MsgLogger.Instance.WriteLine(msg_, LogLevel.VERBOSE);
             }
@@ -63,16 +62,16 @@ namespace BaseServices.Services
                 }
 
                 MsgLogger.Instance.WriteLine(
-                    Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = parameterOperationResult, Type = ARGUMENT_TYPE_IPARAMETER_OPERATION_RESULT }, null), LogLevel.VERBOSE);
+                    Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = parameterOperationResult, Type = ARGUMENT_TYPE_IPARAMETER_OPERATION_RESULT }, null), LogLevel.VERBOSE);
                 return parameterOperationResult;
             }
             catch (Exception ex_)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "1", this.NcVlpcRkE, methodName, null, null, ex_), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "1", this._className, methodName, null, null, ex_), LogLevel.ERROR);
             }
 
             MsgLogger.Instance.WriteLine(
-                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = id, Type = ARGUMENT_TYPE_STRING }, null), LogLevel.VERBOSE);
+                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = id, Type = ARGUMENT_TYPE_STRING }, null), LogLevel.VERBOSE);
             // Any exception in lookup, conversion or the write is logged and turned into a FAIL
             // result with 0, so callers never see the exception.
             return new ParameterWriteResult(id, Status.FAIL, 0);
@@ -90,7 +89,7 @@ namespace BaseServices.Services
                 args_.Add(new Argument { Name = "args", Value = args, Type = ARGUMENT_TYPE_DICTIONARY_STRING_OBJECT });
                 args_.Add(new Argument { Name = "SaveChangesNeeded", Value = SaveChangesNeeded, Type = ARGUMENT_TYPE_BOOLEAN });
 
-                string msg_ = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this.NcVlpcRkE, methodName, args_, null, null);
+                string msg_ = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this._className, methodName, args_, null, null);
 
                 MsgLogger.Instance.WriteLine(msg_, LogLevel.VERBOSE);
             }
@@ -118,7 +117,7 @@ namespace BaseServices.Services
             var routineResponse = this.CommService.Execute(id, parameters);
 
             MsgLogger.Instance.WriteLine(
-                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = routineResponse, Type = ARGUMENT_TYPE_ROUTINERESPONSE }, null), LogLevel.VERBOSE);
+                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = routineResponse, Type = ARGUMENT_TYPE_ROUTINERESPONSE }, null), LogLevel.VERBOSE);
             return routineResponse;
         }
 
@@ -133,7 +132,7 @@ namespace BaseServices.Services
                 args.Add(new Argument { Name = "id", Value = id, Type = ARGUMENT_TYPE_STRING });
                 args.Add(new Argument { Name = "value", Value = value, Type = ARGUMENT_TYPE_OBJECT });
 
-                string msg_ = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this.NcVlpcRkE, methodName, args, null, null);
+                string msg_ = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this._className, methodName, args, null, null);
 
                 MsgLogger.Instance.WriteLine(msg_, LogLevel.VERBOSE);
             }
@@ -166,14 +165,14 @@ namespace BaseServices.Services
                     {
                         var ruleResult = new RuleEvaluationResult { IsBlocking = true, BlockingRuleType = BlockingRuleType.MIN_INCLUSIVE };
                         MsgLogger.Instance.WriteLine(
-                            Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = ruleResult, Type = ARGUMENT_TYPE_OPERATIONRESULT }, null), LogLevel.VERBOSE);
+                            Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = ruleResult, Type = ARGUMENT_TYPE_OPERATIONRESULT }, null), LogLevel.VERBOSE);
                         return ruleResult;
                     }
                     else if (Convert.ToDouble(val.ToString().FormatDecimal(prop.DisplayFormat)) > prop.Max)
                     {
                         var ruleResult = new RuleEvaluationResult { IsBlocking = true, BlockingRuleType = BlockingRuleType.MAX_INCLUSIVE };
                         MsgLogger.Instance.WriteLine(
-                            Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = ruleResult, Type = ARGUMENT_TYPE_OPERATIONRESULT }, null), LogLevel.VERBOSE);
+                            Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = ruleResult, Type = ARGUMENT_TYPE_OPERATIONRESULT }, null), LogLevel.VERBOSE);
                         return ruleResult;
                     }
                 }
@@ -186,7 +185,7 @@ namespace BaseServices.Services
                     {
                         var ruleResult = new RuleEvaluationResult { IsBlocking = true, BlockingRuleType = BlockingRuleType.MAX_STRING_LENGTH };
                         MsgLogger.Instance.WriteLine(
-                            Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = ruleResult, Type = ARGUMENT_TYPE_OPERATIONRESULT }, null), LogLevel.VERBOSE);
+                            Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = ruleResult, Type = ARGUMENT_TYPE_OPERATIONRESULT }, null), LogLevel.VERBOSE);
 
                         return ruleResult;
                     }
@@ -199,7 +198,7 @@ namespace BaseServices.Services
 
             var result = new RuleEvaluationResult { IsBlocking = false };
             MsgLogger.Instance.WriteLine(
-                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = result, Type = ARGUMENT_TYPE_OPERATIONRESULT }, null), LogLevel.VERBOSE);
+                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = result, Type = ARGUMENT_TYPE_OPERATIONRESULT }, null), LogLevel.VERBOSE);
             return result;
         }
 
@@ -215,7 +214,7 @@ namespace BaseServices.Services
                                    new Argument { Name = "id", Value = id, Type = ARGUMENT_TYPE_STRING },
                                    new Argument { Name = "unsavedValue", Value = unsavedValue, Type = ARGUMENT_TYPE_OBJECT }
                                };
-                string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this.NcVlpcRkE, methodName, args, null, null);
+                string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this._className, methodName, args, null, null);
 
                 MsgLogger.Instance.WriteLine(msg, LogLevel.VERBOSE);
             }
@@ -248,7 +247,7 @@ namespace BaseServices.Services
                 this.UpdateDisplayValue((BaseServices.Models.Parameter)param);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, null, null), LogLevel.VERBOSE);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, null, null), LogLevel.VERBOSE);
         }
 
         public void ClearUnsavedValue(string id)
@@ -263,7 +262,7 @@ namespace BaseServices.Services
                     var args = new List<Argument>();
                     args.Add(new Argument { Name = "id", Value = id, Type = ARGUMENT_TYPE_STRING });
 
-                    string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this.NcVlpcRkE, methodName, args, null, null);
+                    string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this._className, methodName, args, null, null);
 
                     MsgLogger.Instance.WriteLine(msg, LogLevel.VERBOSE);
                 }
@@ -280,10 +279,10 @@ namespace BaseServices.Services
             {
                 // Failures are written at VERBOSE level even though the message is built as ERROR,
                 // so they appear only when verbose logging is on.
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "1", this.NcVlpcRkE, methodName, null, null, ex), LogLevel.VERBOSE);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "1", this._className, methodName, null, null, ex), LogLevel.VERBOSE);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, null, null), LogLevel.VERBOSE);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, null, null), LogLevel.VERBOSE);
         }
 
         public virtual List<string> GetKeyCycleTimeParameterDIDs()
@@ -299,7 +298,7 @@ namespace BaseServices.Services
             if ((MsgLogger.Instance.CanLogMsg(LogLevel.VERBOSE)) == true)
             {
                 var args = new List<Argument> { new Argument { Name = "paramId", Value = paramId, Type = ARGUMENT_TYPE_STRING } };
-                string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this.NcVlpcRkE, methodName, args, null, null);
+                string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this._className, methodName, args, null, null);
 
                 MsgLogger.Instance.WriteLine(msg, LogLevel.VERBOSE);
             }
@@ -319,7 +318,7 @@ namespace BaseServices.Services
             }
 
             MsgLogger.Instance.WriteLine(
-                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = properties, Type = ARGUMENT_TYPE_PARAMETERPROPERTIES }, null), LogLevel.VERBOSE);
+                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = properties, Type = ARGUMENT_TYPE_PARAMETERPROPERTIES }, null), LogLevel.VERBOSE);
             return properties;
         }
 
@@ -331,14 +330,14 @@ namespace BaseServices.Services
             if ((MsgLogger.Instance.CanLogMsg(LogLevel.VERBOSE)) == true)
             {
                 var args = new List<Argument> { new Argument { Name = "paramId", Value = paramId, Type = ARGUMENT_TYPE_STRING } };
-                string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this.NcVlpcRkE, methodName, args, null, null);
+                string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this._className, methodName, args, null, null);
 
                 MsgLogger.Instance.WriteLine(msg, LogLevel.VERBOSE);
             }
 
             var properties = this.MetadataService.SystemMetadata.GetParameterProperties<ParameterProperties>(paramId);
             MsgLogger.Instance.WriteLine(
-                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = properties, Type = ARGUMENT_TYPE_PARAMETERPROPERTIES }, null), LogLevel.VERBOSE);
+                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = properties, Type = ARGUMENT_TYPE_PARAMETERPROPERTIES }, null), LogLevel.VERBOSE);
             return properties;
         }
 
@@ -355,7 +354,7 @@ namespace BaseServices.Services
                                    new Argument { Name = "value", Value = value, Type = ARGUMENT_TYPE_PARAMETERVALUE },
                                    new Argument { Name = "updateCache", Value = updateCache, Type = ARGUMENT_TYPE_BOOLEAN }
                                };
-                string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this.NcVlpcRkE, methodName, args, null, null);
+                string msg = Conversions.BuildLogMsg(LogLevel.VERBOSE, "0", this._className, methodName, args, null, null);
 
                 MsgLogger.Instance.WriteLine(msg, LogLevel.VERBOSE);
             }
@@ -371,7 +370,7 @@ namespace BaseServices.Services
                 updateCache);
 
             MsgLogger.Instance.WriteLine(
-                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this.NcVlpcRkE, methodName, null, new ReturnValue() { Value = parameter, Type = ARGUMENT_TYPE_IPARAMETER }, null), LogLevel.VERBOSE);
+                Conversions.BuildLogMsg(LogLevel.VERBOSE, "1", this._className, methodName, null, new ReturnValue() { Value = parameter, Type = ARGUMENT_TYPE_IPARAMETER }, null), LogLevel.VERBOSE);
             return parameter;
         }
     }

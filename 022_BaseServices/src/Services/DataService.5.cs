@@ -10,7 +10,6 @@ using Common;
 using Common.Models;
 using DiagnosticFrameworkStateMachine;
 using MetadataServices.Models;
-using SecurityServices.Services;
 
 namespace BaseServices.Services
 {
@@ -31,12 +30,12 @@ namespace BaseServices.Services
                 args.Add(new Argument { Name = "value", Value = value, Type = "ParameterValue" });
                 args.Add(new Argument { Name = "nodeId", Value = nodeId, Type = "byte" });
                 args.Add(new Argument { Name = "updateCache", Value = updateCache, Type = "bool" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
             }
             // Both statuses default to GOOD here; use a status-taking overload when a read or
             // write has failed.
             IParameter retval = BuildAndUpdateCachedParameter(properties, value, nodeId, new ReadWriteStatus { Status = Status.GOOD }, new ReadWriteStatus { Status = Status.GOOD }, updateCache);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
             return retval;
         }
 
@@ -56,12 +55,12 @@ namespace BaseServices.Services
                 args.Add(new Argument { Name = "value", Value = value, Type = "ParameterValue" });
                 args.Add(new Argument { Name = "readStatus", Value = readStatus, Type = "ReadWriteStatus" });
                 args.Add(new Argument { Name = "updateCache", Value = updateCache, Type = "bool" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
             }
 
             IParameter retval = BuildAndUpdateCachedParameter(properties, value, 0, readStatus, new ReadWriteStatus() { Status = Status.GOOD }, updateCache);
             
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
             
             return retval;
         }
@@ -81,12 +80,12 @@ namespace BaseServices.Services
                 args.Add(new Argument { Name = "nodeId", Value = nodeId, Type = "byte" });
                 args.Add(new Argument { Name = "readStatus", Value = readStatus, Type = "ReadWriteStatus" });
                 args.Add(new Argument { Name = "updateCache", Value = updateCache, Type = "bool" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
             }
 
             IParameter retval = BuildAndUpdateCachedParameter(properties, value, nodeId, readStatus, new ReadWriteStatus() { Status = Status.GOOD }, updateCache);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
 
             return retval;
         }
@@ -108,14 +107,14 @@ namespace BaseServices.Services
                 args.Add(new Argument { Name = "readStatus", Value = readStatus, Type = "ReadWriteStatus" });
                 args.Add(new Argument { Name = "writeStatus", Value = writeStatus, Type = "ReadWriteStatus" });
                 args.Add(new Argument { Name = "updateCache", Value = updateCache, Type = "bool" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
             }
 
             // Node 0 is passed explicitly; callers that need a real node must use the overload
             // taking nodeId.
             IParameter retval = BuildAndUpdateCachedParameter(properties, value, 0, readStatus, writeStatus, updateCache);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
             
             return retval;
         }
@@ -138,7 +137,7 @@ namespace BaseServices.Services
                 args.Add(new Argument { Name = "readStatus", Value = readStatus, Type = "ReadWriteStatus" });
                 args.Add(new Argument { Name = "writeStatus", Value = writeStatus, Type = "ReadWriteStatus" });
                 args.Add(new Argument { Name = "updateCache", Value = updateCache, Type = "bool" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
             }
 
             IParameter parameter = BuildDisposableParameter(properties, value, readStatus, writeStatus);
@@ -155,10 +154,10 @@ namespace BaseServices.Services
                 // If the lookup finds nothing under this ID, the newly built parameter is returned
                 // instead, so a failed cache read never yields null for a non-null build.
                 IParameter retval = cached ?? parameter;
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
                 return retval;
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, null, new ReturnValue() { Value = parameter, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, null, new ReturnValue() { Value = parameter, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
             return parameter;
         }
 
@@ -175,10 +174,10 @@ namespace BaseServices.Services
                 List<Argument> args = new List<Argument>();
                 args.Add(new Argument { Name = "properties_id", Value = properties?.Id, Type = "uint32_t" });
                 args.Add(new Argument { Name = "value", Value = value, Type = "ParameterValue" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
             }
             IParameter retval = BuildDisposableParameter(properties, value, new ReadWriteStatus() { Status = Status.GOOD }, new ReadWriteStatus() { Status = Status.GOOD });
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
             return retval;
         }
 
@@ -195,10 +194,10 @@ namespace BaseServices.Services
                 args.Add(new Argument { Name = "properties_id", Value = properties?.Id, Type = "uint32_t" });
                 args.Add(new Argument { Name = "value", Value = value, Type = "ParameterValue" });
                 args.Add(new Argument { Name = "readStatus", Value = readStatus, Type = "ReadWriteStatus" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
             }
             IParameter retval = BuildDisposableParameter(properties, value, readStatus, new ReadWriteStatus() { Status = Status.GOOD });
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, null, new ReturnValue() { Value = retval, Type = "IParameter" }, null), LogLevel.L6_SERVICE_LOG);
             return retval;
         }
 
@@ -216,7 +215,7 @@ namespace BaseServices.Services
             {
                 List<Argument> args = new List<Argument>();
                 args.Add(new Argument { Name = "parameter", Value = parameter, Type = "Parameter" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, args, null, null), LogLevel.L6_SERVICE_LOG);
             }
 
             if (parameter.DataType == ValueDataType.SAE_ENCODED_VALUE)
@@ -251,7 +250,7 @@ namespace BaseServices.Services
                 parameter.DisplayValue = GetDisplayValueFromDisplayFormat(parameter.Properties.DisplayFormat, inputValue, parameter);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, CLASS_NAME, functionName, null, null, null), LogLevel.L6_SERVICE_LOG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6_SERVICE_LOG, Process.Application, _className, functionName, null, null, null), LogLevel.L6_SERVICE_LOG);
             return;
         }
         #region ArrayHelper

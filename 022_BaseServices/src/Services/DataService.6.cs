@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Applications.Core;
-using Applications.Core.Utilities;
 using BaseServices.Models;
-using CommServices.Communication;
 using Common;
 using Common.Models;
 using MetadataServices.Models;
@@ -199,7 +197,7 @@ namespace BaseServices.Services
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Debug))
             {
                 List<Argument> inputArguments = new List<Argument> { new Argument { Name = nameof(parameter), Value = parameter, Type = "Parameter" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, NcVlpcRkE, methodName, inputArguments), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, _className, methodName, inputArguments), LogLevel.Debug);
             }
 
             // Numeric types are range-checked after conversion to base units; enums are checked
@@ -241,19 +239,19 @@ namespace BaseServices.Services
                             parameter.RawValue.Value = rawValue;
                         }
 
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodSuccess, NcVlpcRkE, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Debug);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodSuccess, _className, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Debug);
                         return parameter.RawValue;
                     }
                     else
                     {
                         // Out-of-range input is only logged; execution continues to the common
                         // exit and returns null.
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warn, LogMsgType.MethodExit + $"Value: {parameter.RawValue.Value} is out of range for {parameter.Properties.Id}.", NcVlpcRkE, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Warn);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warn, LogMsgType.MethodExit + $"Value: {parameter.RawValue.Value} is out of range for {parameter.Properties.Id}.", _className, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Warn);
                     }
                 }
                 else
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warn, LogMsgType.MethodExit + $"Value: {parameter.RawValue.Value} is invalid for {parameter.Properties.Id}.", NcVlpcRkE, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Warn);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warn, LogMsgType.MethodExit + $"Value: {parameter.RawValue.Value} is invalid for {parameter.Properties.Id}.", _className, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Warn);
                 }
             }
             else if (parameter.Properties.DataType == ValueDataType.Enum)
@@ -265,16 +263,16 @@ namespace BaseServices.Services
                     // Stores the plain int key, replacing whatever form the raw value had when it
                     // was entered.
                     parameter.RawValue.Value = parameter.Properties.Enumerations.FirstOrDefault(e => e.Key == parameter.RawValueAs<int>()).Key;
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodSuccess, NcVlpcRkE, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Debug);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodSuccess, _className, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Debug);
                     return parameter.RawValue;
                 }
                 else
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warn, LogMsgType.MethodExit + $"Value: {parameter.RawValue.Value} is invalid for {parameter.Properties.Id}.", NcVlpcRkE, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Warn);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warn, LogMsgType.MethodExit + $"Value: {parameter.RawValue.Value} is invalid for {parameter.Properties.Id}.", _className, methodName, null, new ReturnValue { Value = parameter.RawValue, Type = "ParameterValue" }), LogLevel.Warn);
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, NcVlpcRkE, methodName), LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, _className, methodName), LogLevel.Debug);
             // Null means the value was rejected or its type is not validated here; callers must
             // treat it as invalid.
             return null;
@@ -288,7 +286,7 @@ namespace BaseServices.Services
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Debug))
             {
                 List<Argument> inputArguments = new List<Argument> { new Argument { Name = nameof(id), Value = id, Type = "string" }, new Argument { Name = nameof(properties), Value = properties, Type = "ParameterProperties" }, new Argument { Name = nameof(value), Value = value, Type = "object" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, NcVlpcRkE, methodName, inputArguments), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, _className, methodName, inputArguments), LogLevel.Debug);
             }
 
             // Without properties or an id the value is returned unchanged, with no conversion.
@@ -301,12 +299,12 @@ namespace BaseServices.Services
                 }
 
                 UoMService.ConvertToBase(value, properties.UnitMnemonic, defaultUnit, out object convertedValue);
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, NcVlpcRkE, methodName, null, new ReturnValue { Value = convertedValue, Type = "object" }), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, _className, methodName, null, new ReturnValue { Value = convertedValue, Type = "object" }), LogLevel.Debug);
                 return convertedValue;
             }
 
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodSuccessNotNeeded, NcVlpcRkE, methodName, null, new ReturnValue { Value = value, Type = "object" }), LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodSuccessNotNeeded, _className, methodName, null, new ReturnValue { Value = value, Type = "object" }), LogLevel.Debug);
             return value;
         }
 
@@ -318,12 +316,12 @@ namespace BaseServices.Services
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Debug))
             {
                 List<Argument> inputArguments = new List<Argument> { new Argument { Name = nameof(parameter), Value = parameter, Type = "IParameter" }, new Argument { Name = nameof(nodeId), Value = nodeId, Type = "byte" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, NcVlpcRkE, methodName, inputArguments), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, _className, methodName, inputArguments), LogLevel.Debug);
             }
 
             ParametersCache.AddOrUpdate(parameter);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, NcVlpcRkE, methodName), LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, _className, methodName), LogLevel.Debug);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -334,7 +332,7 @@ namespace BaseServices.Services
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Debug))
             {
                 List<Argument> inputArguments = new List<Argument> { new Argument { Name = nameof(properties.Id), Value = properties?.Id, Type = "string" }, new Argument { Name = nameof(value), Value = value, Type = "ParameterValue" }, new Argument { Name = nameof(readStatus), Value = readStatus, Type = "ReadWriteStatus" }, new Argument { Name = nameof(writeStatus), Value = writeStatus, Type = "ReadWriteStatus" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, NcVlpcRkE, methodName, inputArguments), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, _className, methodName, inputArguments), LogLevel.Debug);
             }
 
             // A parameter is always returned, even when properties or value is null, so callers
@@ -361,7 +359,7 @@ namespace BaseServices.Services
             disposableParameter.ReadStatus = readStatus;
             disposableParameter.WriteStatus = writeStatus;
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, NcVlpcRkE, methodName, null, new ReturnValue { Value = disposableParameter, Type = "Parameter" }), LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, _className, methodName, null, new ReturnValue { Value = disposableParameter, Type = "Parameter" }), LogLevel.Debug);
             return disposableParameter;
         }
 
@@ -371,13 +369,13 @@ namespace BaseServices.Services
         {
             string methodName = nameof(Teardown);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, NcVlpcRkE, methodName), LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, _className, methodName), LogLevel.Debug);
             // The metadata connection is closed before the service is marked uninitialized.
             MetadataService.SystemMetadata.CloseConnection();
 
             IsInitialized = false;
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, NcVlpcRkE, methodName), LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, _className, methodName), LogLevel.Debug);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -388,7 +386,7 @@ namespace BaseServices.Services
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Debug))
             {
                 List<Argument> inputArguments = new List<Argument> { new Argument { Name = nameof(parameter), Value = parameter, Type = "Parameter" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, NcVlpcRkE, methodName, inputArguments), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodEntry, _className, methodName, inputArguments), LogLevel.Debug);
             }
 
             var value = string.Empty;
@@ -402,7 +400,7 @@ namespace BaseServices.Services
             value = GetDisplayValueFromDisplayFormat(parameter.Properties.DisplayFormat, value, parameter);
             parameter.DisplayValue = value;
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, NcVlpcRkE, methodName), LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, _className, methodName), LogLevel.Debug);
         }
     }
 }

@@ -10,7 +10,6 @@ namespace BaseServices.Services
     using System.Linq;
     using System.Text;
     using System.Text.RegularExpressions;
-    using MetadataService;
     using MetadataServices.Metadata;
 
 
@@ -34,7 +33,7 @@ namespace BaseServices.Services
         public string GetDisplayValueFromDisplayFormat(string displayFormat, string displayValue, Models.Parameter parameter)
         {
             string CurrentMethod = Globals.GetCurrentMethod().GetFriendlyName();
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this.NcVlpcRkE, CurrentMethod), LogLevel.Info);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this._className, CurrentMethod), LogLevel.Info);
 
             string returnValue = string.Empty;
             if (displayFormat != null)
@@ -57,7 +56,7 @@ namespace BaseServices.Services
                     // "12.50%".
                     double displayValueCalc = Convert.ToDouble(displayValue);
                     returnValue = string.Format("{0:" + displayFormatDecimalPlaces + "}" + "%", displayValueCalc);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
 
                     return returnValue;                    
                 }
@@ -82,38 +81,38 @@ namespace BaseServices.Services
                 case "yyyy-MM-dd HH:mm:ss":
                 case "yyyy-MM-dd HH:mm:ss.f":
                     returnValue = FormatTimeSpan(displayValue, displayFormat,parameter);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
                     return returnValue;
                 case "d-MMM-yyyy HH:mm:ss":
                 case "d-MMM-yyyy HH:mm:ss.f":
                     returnValue = FormatDateTime(displayValue, displayFormat, parameter);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
                     return returnValue;
                 case "Binary Coded Decimal":
                     returnValue = FormatBCD(parameter);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
                     return returnValue;
                 case "Binary Coded Decimal with Slashed":
                     returnValue = FormatBCDSlash(parameter);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
                     return returnValue;
                 case "Unsigned integer version number with Slashed":
                     returnValue = FormatUIntVersionSlash(parameter);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
                     return returnValue;
                 case "Decimal ASCII":
                 case "Decimal Hex ASCII":
                 case "HexASCII":
                     returnValue = FormatDecimalHexAscii(parameter, displayFormat);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
                     return returnValue;
                 case "InvertPercentage":
                     returnValue = FormatInvertPercentage(displayValue);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
                     return returnValue;
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = displayValue, Type = SText.AsString }), LogLevel.Info);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = displayValue, Type = SText.AsString }), LogLevel.Info);
             return displayValue;
         }
         /// <summary>
@@ -135,7 +134,7 @@ namespace BaseServices.Services
                     new Common.Models.Argument { Name = "parameter", Value = parameter, Type = "object" },
                     new Common.Models.Argument { Name = "displayFormat", Value = displayFormat, Type = SText.AsString }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this.NcVlpcRkE, CurrentMethod, msgLogArgs), LogLevel.Info);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this._className, CurrentMethod, msgLogArgs), LogLevel.Info);
             }
             // The raw value must be a byte array, or the cast throws. The offset is truncated to
             // an int before it is used as an index.
@@ -208,10 +207,10 @@ namespace BaseServices.Services
             if (displayFormat == "HexASCII" || displayFormat == "Decimal ASCII")
             {
                 string returnTrimmedValue = returnValue.Remove(returnValue.Length - 1, 1);
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnTrimmedValue, Type = SText.AsString }), LogLevel.Info);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnTrimmedValue, Type = SText.AsString }), LogLevel.Info);
                 return returnTrimmedValue;
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
             return returnValue;
         }
 
@@ -230,7 +229,7 @@ namespace BaseServices.Services
                 {
                     new Common.Models.Argument { Name = "parameter", Value = parameter, Type = "object" }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this.NcVlpcRkE, CurrentMethod, msgLogArgs), LogLevel.Info);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this._className, CurrentMethod, msgLogArgs), LogLevel.Info);
             }
             string unParsedVersion = "";
 
@@ -268,7 +267,7 @@ namespace BaseServices.Services
             }
             // Drops the final "." separator. An empty result (count 0) would make Remove throw.
             string returnValue = unParsedVersion.Remove(unParsedVersion.Length - 1, 1);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = returnValue, Type = SText.AsString }), LogLevel.Info);
             return returnValue;
         }
 
@@ -292,7 +291,7 @@ namespace BaseServices.Services
                 {
                     new Common.Models.Argument { Name = "parameter", Value = parameter, Type = "object" }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this.NcVlpcRkE, CurrentMethod, msgLogArgs), LogLevel.Info);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this._className, CurrentMethod, msgLogArgs), LogLevel.Info);
             }
             byte[] Byte = (byte[])parameter.RawValue.Value;
             string bcdString = "";
@@ -320,7 +319,7 @@ namespace BaseServices.Services
             // Removes the last "." separator. If no byte was read, the string is empty and Remove
             // throws.
             bcdString = bcdString.Remove(bcdString.Length - 1, 1);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = bcdString, Type = SText.AsString }), LogLevel.Info);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = bcdString, Type = SText.AsString }), LogLevel.Info);
             return bcdString;
         }
 
@@ -340,7 +339,7 @@ namespace BaseServices.Services
                 {
                     new Common.Models.Argument { Name = "parameter", Value = parameter, Type = "object" }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this.NcVlpcRkE, CurrentMethod, msgLogArgs), LogLevel.Info);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Enter, this._className, CurrentMethod, msgLogArgs), LogLevel.Info);
             }
             
             // Unlike the other formatters, the raw value goes through ExtractByteArray instead of
@@ -365,7 +364,7 @@ namespace BaseServices.Services
                 bcdBuilder.Append(tempByte.ToString());
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this.NcVlpcRkE, CurrentMethod, null, new ReturnValue { Value = bcdBuilder.ToString(), Type = SText.AsString }), LogLevel.Info);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = bcdBuilder.ToString(), Type = SText.AsString }), LogLevel.Info);
             return bcdBuilder.ToString();
         }
 

@@ -8,9 +8,7 @@ using System.Reflection;
 using Common.Models;
 using BaseServices.Models;
 using System.Runtime.CompilerServices;
-using Common.Serializer;
 using Applications.Core;
-using Serializer = Common.Serializer.Serializer;
 namespace BaseServices.Services
 {
     ///<summary>
@@ -20,6 +18,9 @@ namespace BaseServices.Services
     ///</summary>
     public partial class DataService : IDataService
     {
+
+        /// <summary>Parts of the base date that seconds-since-epoch values count from.</summary>
+        private static int iyKN9lCKa, mpHEYMKet, tBN6elhD0, TYKuL0BC7, qfWw3JA4D, HLK8lUkf6;
 
         #region Methods
 
@@ -59,7 +60,7 @@ namespace BaseServices.Services
                 List<Common.Models.Argument> DebugInput = new List<Common.Models.Argument>();
                 DebugInput.Add(new Argument() { Name = "routineArgProperty", Value = routineArgProperty, Type = "RoutineArg" });
                 DebugInput.Add(new Argument() { Name = "InputData", Value = InputData, Type = "List<object>" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, NcVlpcRkE, MethodBase, DebugInput, null), LogLevel.DETAIL_LVL);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, _className, MethodBase, DebugInput, null), LogLevel.DETAIL_LVL);
             }
             // Elements always starts as an empty list. When the argument has no nested
             // definitions, an empty array is returned rather than null.
@@ -84,7 +85,7 @@ namespace BaseServices.Services
                     inArg.Elements.Add(BuildInputArgParameterValue(struArgProperty, ref counter, InputData));
                 }
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, NcVlpcRkE, MethodBase, null,
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, _className, MethodBase, null,
                 new ReturnValue() { Value = inArg, Type= "ParameterValue" }), LogLevel.DETAIL_LVL);
             return inArg;
         }
@@ -106,7 +107,7 @@ namespace BaseServices.Services
                 List<Common.Models.Argument> DebugInput = new List<Common.Models.Argument>();
                 DebugInput.Add(new Argument() { Name = "routineArgProperty", Value = routineArgProperty, Type = "RoutineArg" });
                 DebugInput.Add(new Argument() { Name = "InputData", Value = InputData, Type = "List<object>" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, NcVlpcRkE, MethodBase, DebugInput, null), LogLevel.DETAIL_LVL);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, _className, MethodBase, DebugInput, null), LogLevel.DETAIL_LVL);
             }
             ParameterValue inArg = new ParameterValue(null)
             {
@@ -128,7 +129,7 @@ namespace BaseServices.Services
                     inArg.Elements.Add(BuildInputArgParameterValue(nestedArg, ref counter, InputData));
                 }
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, NcVlpcRkE, MethodBase, null,
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, _className, MethodBase, null,
                 new ReturnValue() { Value = inArg, Type = "ParameterValue" }), LogLevel.DETAIL_LVL);
             return inArg;
         }          
@@ -149,7 +150,7 @@ namespace BaseServices.Services
                 List<Common.Models.Argument> DebugInput = new List<Common.Models.Argument>();
                 DebugInput.Add(new Argument() { Name = "routineArg", Value = routineArg, Type = "RoutineArg" });
                 DebugInput.Add(new Argument() { Name = "InputData", Value = InputData, Type = "List<object>" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, NcVlpcRkE, MethodBase, DebugInput, null), LogLevel.DETAIL_LVL);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, _className, MethodBase, DebugInput, null), LogLevel.DETAIL_LVL);
             }
             long inputargument;
             // Exactly one entry is taken at the counter position. GetRange throws if the counter
@@ -165,7 +166,7 @@ namespace BaseServices.Services
                 Type = routineArg.Properties.DataType,
                 Value = inputargument
             };
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, NcVlpcRkE, MethodBase, null,
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, _className, MethodBase, null,
                 new ReturnValue() { Value = decinArg, Type = "ParameterValue" }), LogLevel.DETAIL_LVL);
             return decinArg;
         }
@@ -198,7 +199,7 @@ namespace BaseServices.Services
                 List<Common.Models.Argument> DebugInput = new List<Common.Models.Argument>();
                 DebugInput.Add(new Argument() { Name = "id", Value = id, Type = "string" });
                 DebugInput.Add(new Argument() { Name = "flags", Value = flags, Type = "ReadWriteFlags" });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, NcVlpcRkE, MethodBase, DebugInput, null), LogLevel.DETAIL_LVL);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, _className, MethodBase, DebugInput, null), LogLevel.DETAIL_LVL);
             }
             try
             {
@@ -207,7 +208,7 @@ namespace BaseServices.Services
                 // rather than an exception.
                 if (CheckReadRules(id, ref errorMsg))
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN_LVL, LocationMsgString, NcVlpcRkE, MethodBase, null, null), LogLevel.WARN_LVL);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN_LVL, LocationMsgString, _className, MethodBase, null, null), LogLevel.WARN_LVL);
                     return new Dictionary<uint, IParameter>();
                 }
 
@@ -234,7 +235,7 @@ namespace BaseServices.Services
                         result[parampair.Key] = param;
                     }
                 }
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, NcVlpcRkE, MethodBase, null, null), LogLevel.DETAIL_LVL);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DETAIL_LVL, LocationMsgString, _className, MethodBase, null, null), LogLevel.DETAIL_LVL);
 
                 return result;
             }
@@ -242,7 +243,7 @@ namespace BaseServices.Services
             {
                 // Any failure is logged as a warning and yields an empty dictionary. Callers
                 // cannot tell a failure apart from a broadcast that had no values.
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN_LVL, LocationMsgString, NcVlpcRkE, MethodBase, null, null, e), LogLevel.WARN_LVL);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN_LVL, LocationMsgString, _className, MethodBase, null, null, e), LogLevel.WARN_LVL);
                 return new Dictionary<uint, IParameter>();
             }
         }

@@ -9,7 +9,6 @@ namespace BaseServices.Services
     using Common;
     using Common.Extensions;
     using Common.Models;
-    using Common.Validators;
     using CommServices.Services.Comms;
     using MetadataServices.Metadata;
     using MetadataServices.Models;
@@ -23,6 +22,11 @@ namespace BaseServices.Services
         /// Class name used in log messages.
         /// </summary>
         private readonly string _className = nameof(DataService);
+
+        /// <summary>
+        /// Id of the serial-number parameter of a node.
+        /// </summary>
+        public const string RF_ID_SERIAL_NUMBERTAG = "RF_ID_SERIAL_NUMBERTAG";
 
         #region Properties
 
@@ -377,7 +381,7 @@ namespace BaseServices.Services
                         // already added above for a bad status and ones removed by the filter.
                         // Such an ID can appear twice in failedParameters, and blocked IDs are
                         // reported here as a timeout.
-                        if (parameters.Any(p => p.Properties.Definition.Id == id) == false)
+                        if (parameters.Any(p => p.Properties.Id == id) == false)
                         {
                             failedParameters.Add(id);
 

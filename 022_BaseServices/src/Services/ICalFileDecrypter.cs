@@ -1,6 +1,5 @@
 using MetadataServices.Metadata;
 using MetadataServices.Models;
-using MetadataServices.ParameterRules;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

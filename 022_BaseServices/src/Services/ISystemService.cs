@@ -18,5 +18,10 @@ namespace BaseServices.Services
         /// Service for one supported feature.
         /// </summary>
         IFeatureService GetFeatureService(string featureId);
+
+        /// <summary>
+        /// Communication link of the system's main controller.
+        /// </summary>
+        ICommService CommService { get; }
     }
 }

@@ -23,6 +23,8 @@ namespace BaseServices.Services
         protected Dictionary<string, ICommService> _subSystemCommServices;
         protected Controller _controller;
         protected ICommService _commService;
+
+        public ICommService CommService => _commService;
         protected IDataService _dataService;
         protected IFeatureFactory _featureFactory;
         protected readonly Dictionary<string, IFeatureService> _features;

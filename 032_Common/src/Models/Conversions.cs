@@ -419,6 +419,10 @@ namespace Common.Models
         /// <returns>
         /// JSON string containing fields: timestamp, level, class, method, msg, exception, threadId, arguments, return.
         /// </returns>
+        /// <summary>Builds the log message and writes it at its level (the form the GTIS5 flash states call).</summary>
+        public static void WriteLine(LogLevel logLevel, string myName = null, string methodName = null, List<Argument> args = null, ReturnValue returnvalue = null, string additionalText = null)
+            => MsgLogger.Instance.WriteLine(BuildLogMsg(logLevel, additionalText, myName, methodName, args, returnvalue), logLevel);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string BuildLogMsg(LogLevel logLevel, string msg, string className, string methodName, List<Argument> argList = null, ReturnValue returnValue = null, Exception exception = null)
         {
@@ -609,6 +613,12 @@ namespace Common.Models
         {
             return new System.Diagnostics.StackFrame(1).GetMethod()?.Name;
         }
+
+        /// <summary>
+        /// Hidden-string accessor: the program keeps some of its strings as byte values. No decoding:
+        /// returns a neutral placeholder made from the key (the bytes as hex text).
+        /// </summary>
+        public static string CreateStringFromBytes(byte[] key) => key == null ? string.Empty : BitConverter.ToString(key).Replace("-", "");
 
         public static string FormatClassNameInfo(string namespaceName, string className)
         {

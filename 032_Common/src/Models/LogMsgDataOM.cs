@@ -61,6 +61,9 @@ namespace Common.Models
 
         [JsonProperty("type")]
         public string Type { get; set; }
+
+        /// <summary>Type names the logs give for arguments and return values.</summary>
+        public static class ArgType { public const string Ref = "Ref", BOOL = "bool", CommService = "CommService"; }
     }
 
     public class ReturnValue

@@ -23,6 +23,7 @@ namespace WebServices.REST
 	{
 		Blob,
 		String,
-		FileStream
+		FileStream,
+		JSON = String, FILE = FileStream
 	}
 }

@@ -630,6 +630,9 @@ namespace CommServices.Services.Comms
         /// <param name="adjustForHostEndianness">Indicates whether the extracted array should be converted to the host system's endianness.</param>
         /// <returns>The extracted bytes.</returns>
         /// <exception cref="ArgumentException"></exception>
+        /// <summary>Bytes of a big-endian (UDS) payload, in host order.</summary>
+        protected byte[] ExtractBytes(byte[] payload, int bytePosition, int byteCount) => ExtractBytes(payload, bytePosition, byteCount, false);
+
         protected byte[] ExtractBytes(byte[] payload, int bytePosition, int byteCount, bool isValueLittleEndian, bool adjustForHostEndianness = true)
         {
             // The whole range must lie inside the payload, and a zero count is rejected rather
@@ -716,6 +719,9 @@ namespace CommServices.Services.Comms
         /// <param name="bytePosition">Entry byte position.</param>
         /// <param name="isLittleEndian">Value type isLittleEndian?</param>
         /// <returns>Aggregated value.</returns>
+        /// <summary>Value of bytes in host order (as ExtractBytes gives them).</summary>
+        protected T ConvertTo<T>(byte[] byteArray) where T : struct => ConvertTo<T>(byteArray, 0, BitConverter.IsLittleEndian);
+
         protected T ConvertTo<T>(byte[] byteArray, int bytePosition, bool isLittleEndian) where T : struct
         {
             ulong unsignedValue = 0;

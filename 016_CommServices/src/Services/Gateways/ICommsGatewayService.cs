@@ -29,5 +29,20 @@ namespace CommServices.Services.Gateways
         void SuspendGatewayInterface();
 
         void CloseGateway();
+
+        /// <summary>The comm service that talks to the vehicle through this gateway.</summary>
+        ICommService VehicleCommService { get; }
+
+        /// <summary>The last connection status the gateway reported.</summary>
+        Common.ECUConnectionStatus ConnectionStatus { get; }
+
+        /// <summary>
+        /// Opens the gateway again over the comm service and controller it was opened with; Item1
+        /// tells success, Item2 gives the error code.
+        /// </summary>
+        Task<Tuple<bool, CommsErrorCode>> Open(CommType commType, Controller controller, System.Threading.CancellationToken token);
+
+        /// <summary>Marks the gateway connection as complete (Connected).</summary>
+        void SetConnectionComplete();
     }
 }

@@ -28,6 +28,8 @@ namespace CommServices.Services.VCIs
 
         bool IsConnected { get; }
 
+        VCIChannelProperties ChannelProperties { get; }
+
         /// <summary>
         /// waitTillRead decides whether the call blocks until a message arrives.
         /// </summary>

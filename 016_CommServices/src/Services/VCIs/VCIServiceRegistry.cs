@@ -147,11 +147,38 @@ namespace CommServices.Services.VCIs
         public void SetActiveVCI(IVehicleCommunicationInterface vehicleCommunicationInterface)
         {
             // Not checked against the loaded interfaces; null clears the active interface.
+            // Only the active VCI's channels are typed: its default channel and its other channels.
+            foreach (var channel in (_activeVCI?.Channels ?? Enumerable.Empty<IVCIChannel>()).Concat(new[] { _activeVCI?.DefaultChannel }).Where(c => c != null))
+            {
+                channel.ChannelProperties.VciChannelType = null;
+            }
             _activeVCI = vehicleCommunicationInterface;
+            foreach (var channel in (_activeVCI?.Channels ?? Enumerable.Empty<IVCIChannel>()).Where(c => c != null))
+            {
+                channel.ChannelProperties.VciChannelType = VCIChannelType.ACTIVE_MULTIPLE_CHANNEL;
+            }
+            if (_activeVCI?.DefaultChannel != null)
+            {
+                _activeVCI.DefaultChannel.ChannelProperties.VciChannelType = VCIChannelType.ACTIVE_DEFAULT_CHANNEL;
+            }
         }
         public IVehicleCommunicationInterface ActiveVCI
         {
             get { return _activeVCI; }
         }
+
+        /// <summary>
+        /// The active VCI, keyed by its name and id.
+        /// </summary>
+        public Dictionary<string, IVehicleCommunicationInterface> MasterVCIs =>
+            (_activeVCI == null ? new IVehicleCommunicationInterface[0] : new[] { _activeVCI }).ToDictionary(VCIKey);
+
+        /// <summary>
+        /// The loaded VCIs other than the active one, keyed by their names and ids.
+        /// </summary>
+        public Dictionary<string, IVehicleCommunicationInterface> SecondaryVCIs =>
+            GetVehicleCommunicationInterfaces().Where(o => o != _activeVCI).GroupBy(VCIKey).ToDictionary(g => g.Key, g => g.First());
+
+        private static string VCIKey(IVehicleCommunicationInterface vci) => vci.VCIDetails?.Name + "#" + vci.VCIDetails?.Id;
     }
 }

@@ -103,6 +103,14 @@ namespace BaseServices.Services.Connection
             }
             return null;
         }
+
+        /// <summary>
+        /// The communication service that talks to the vehicle through the given gateway.
+        /// </summary>
+        public ICommService GetGatewayCommService(ICommsGatewayService commsGatewayService)
+        {
+            return commsGatewayService?.VehicleCommService;
+        }
         #endregion
     }
 }

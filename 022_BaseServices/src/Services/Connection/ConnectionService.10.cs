@@ -2,16 +2,12 @@ using Applications.Core;
 using BaseServices.Factory;
 using Common;
 using Common.Models;
-using CommServices.Communication;
-using CommServices.Protocols;
 using CommServices.Services;
 using CommServices.Services.Comms;
-using CommServices.Services.EventArgs;
-using CommServices.Services.Exceptions;
 using CommServices.Services.VCIs;
 using MetadataServices.Models;
 using MetadataServices.Metadata;
-using SecurityServices.SeedKey;
+using IConnectionCognostic = CommServices.Services.Comms.ICommService;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,7 +44,7 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = nameof(controller), Value = controller },
                     new Argument { Name = nameof(vciChannel), Value = vciChannel }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LOG_SOURCE, LOG_CLASS, logContext, arguments), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LOG_SOURCE, _classname, logContext, arguments), LogLevel.Debug);
             }
 
             // Returned on every path, including both catch blocks; only CommsResult is always set.
@@ -58,13 +54,13 @@ namespace BaseServices.Services.Connection
             try
             {
                 // Signal "Scanning"
-                if (connProgressListener != null)
+                if (_connectionProgressHandler != null)
                 {
-                    connProgressListener.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Scanning);
+                    _connectionProgressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Scanning);
                 }
 
                 // Obtain connection cognostic, and configure communication
-                connectionCognostic = resources.FactoryProvider.CommFactory.Get(controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, false);
+                connectionCognostic = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, false);
                 // The channel is attached to the controller before Connect runs, even when the
                 // cognostic could not be obtained.
                 controller.VCIChannel = vciChannel;
@@ -73,23 +69,22 @@ namespace BaseServices.Services.Connection
                     // Execution continues after this log, so a null cognostic makes the Connect
                     // call below throw, which the general catch turns into
                     // ConnectionFailedCauseOfInvalidComMode.
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Unable to get connection cognostic.", LOG_CLASS, logContext), LogLevel.Error);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Unable to get connection cognostic.", _classname, logContext), LogLevel.Error);
                 }
 
                 // Run this on another thread to provide support for cancellationToken to break out and return from it as this code block
                 // initiates and uses different/slow NativeAPI calls
                 ICommsResult connectionResult_CommsResult = await Task.Factory.StartNew(() =>
                 {
-                    // The connected controller from the out parameter is discarded; later steps
-                    // keep using the controller passed in.
-                    return connectionCognostic.Connect(startTesterPresent, out Controller connectedController, cancellationToken);
+                    // Later steps keep using the controller passed in.
+                    return connectionCognostic.OpenConnection(controller, startTesterPresent, cancellationToken).Result;
 
                 }, cancellationToken);
 
                 // Recorded before the success check so a failed connect returns the comms result
                 // from Connect itself.
                 connectionResult.CommsResult = connectionResult_CommsResult;
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LOG_SOURCE, LOG_CLASS, logContext, ReturnValue: new ReturnValue { Value = connectionResult_CommsResult, Type = nameof(ICommsResult) }), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LOG_SOURCE, _classname, logContext, returnValue: new ReturnValue { Value = connectionResult_CommsResult, Type = nameof(ICommsResult) }), LogLevel.Debug);
 
                 if (!connectionResult_CommsResult.IsSuccess)
                 {
@@ -106,25 +101,25 @@ namespace BaseServices.Services.Connection
                     return connectionResult;
                 }
 
-                if (connProgressListener != null)
+                if (_connectionProgressHandler != null)
                 {
-                    connProgressListener.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Identifying);
+                    _connectionProgressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Identifying);
                 }
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Attempting system termination...", LOG_CLASS, logContext), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Attempting system termination...", _classname, logContext), LogLevel.Debug);
                 // System identifications are processed first so the run location check sees the
                 // updated controller state.
                 ProcessStateSystemIdentifications(controller, connectionCognostic);
                 RunLocation runLocation = GetControllerRunLocation(controller, connectionCognostic);
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, $"System run location: {runLocation}", LOG_CLASS, logContext), LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, $"System run location: {runLocation}", _classname, logContext), LogLevel.Debug);
 
                 switch (runLocation)
                 {
                     case RunLocation.BootLoader:
                         {
-                            if (connProgressListener != null)
+                            if (_connectionProgressHandler != null)
                             {
-                                connProgressListener.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Identified);
+                                _connectionProgressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Identified);
                             }
 
                             // Boot code counts as a failure, so the connection is closed before
@@ -136,9 +131,9 @@ namespace BaseServices.Services.Connection
                         }
                     case RunLocation.ApplicationLoader:
                         {
-                            if (connProgressListener != null)
+                            if (_connectionProgressHandler != null)
                             {
-                                connProgressListener.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Identified);
+                                _connectionProgressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Identified);
                             }
 
                             // Application code counts as a success and the connection stays open
@@ -163,9 +158,9 @@ namespace BaseServices.Services.Connection
                                     // keeps the Connect result unchanged.
                                     if (systemIdentifierMatchResult == SystemIdentifierMatchResult.Mismatched)
                                     {
-                                        if (connProgressListener != null)
+                                        if (_connectionProgressHandler != null)
                                         {
-                                            connProgressListener.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.IdentificationFailed);
+                                            _connectionProgressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.IdentificationFailed);
                                         }
 
                                         connectionCognostic.CloseConnection();
@@ -176,14 +171,14 @@ namespace BaseServices.Services.Connection
                                     }
                                     else if (overrideIfUnableToIdentify && systemIdentifierMatchResult == SystemIdentifierMatchResult.MatchOverrode)
                                     {
-                                        if (connProgressListener != null)
+                                        if (_connectionProgressHandler != null)
                                         {
-                                            connProgressListener.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Identified);
+                                            _connectionProgressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Identified);
                                         }
                                         connectionResult.CommsResult = new CommsResult(true, CommsErrorCode.SystemIdentificationMissmatchOverride);
                                     }
 
-                                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, $"System identification complete.", LOG_CLASS, logContext), LogLevel.Debug);
+                                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, $"System identification complete.", _classname, logContext), LogLevel.Debug);
                                 }
                             }
                             break;
@@ -201,7 +196,7 @@ namespace BaseServices.Services.Connection
 
                 connectionResult.CommsResult = new CommsResult(CommsErrorCode.ConnectionCancelledByUser);
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LOG_SOURCE, LOG_CLASS, logContext, Exception: cancelEx), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LOG_SOURCE, _classname, logContext, exception: cancelEx), LogLevel.Error);
             }
             catch (Exception ex)
             {
@@ -213,10 +208,10 @@ namespace BaseServices.Services.Connection
                 // Every unexpected exception maps to this one error code, whatever its cause.
                 connectionResult.CommsResult = new CommsResult(CommsErrorCode.ConnectionFailedCauseOfInvalidComMode);
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LOG_SOURCE, LOG_CLASS, logContext, Exception: ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LOG_SOURCE, _classname, logContext, exception: ex), LogLevel.Error);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LOG_SOURCE, LOG_CLASS, logContext, ReturnValue: new ReturnValue { Value = connectionResult, Type = nameof(ControllerConnectionResult) }), LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LOG_SOURCE, _classname, logContext, returnValue: new ReturnValue { Value = connectionResult, Type = nameof(ControllerConnectionResult) }), LogLevel.Debug);
             return connectionResult;
         }
     }

@@ -1,9 +1,6 @@
 using Applications.Core;
-using Applications.Core.Interop;
-using BaseServices.Metadata.Response;
-using BaseServices.Services.Connection.ConnectionMethods;
-using BaseServices.Services.Environment;
 using BaseServices.Services.SystemRecovery;
+using CommServices.Services;
 using CommServices.Services.Comms;
 using CommServices.Services.Gateways;
 using Common;
@@ -37,31 +34,31 @@ namespace BaseServices.Services.Connection
                 {
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10106), Value = commType, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10126) }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), cGP3CPLdjZ, methodName, arguments, null, null), LogLevel.Trace);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), _classname, methodName, arguments, null, null), LogLevel.Trace);
             }
 
             // Cache hit. The list is keyed only by comm type, so metadata changes after the first
             // build are not picked up.
-            if (G9g3LEZ0HN.ContainsKey(commType))
+            if (_supportedVehicleSystems.ContainsKey(commType))
             {
                 if (MsgLogger.Instance.CanLogMsg(LogLevel.Trace))
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10146), cGP3CPLdjZ, methodName, null, new ReturnValue
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10146), _classname, methodName, null, new ReturnValue
                     {
-                        Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10246), Value = G9g3LEZ0HN[commType]
+                        Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10246), Value = _supportedVehicleSystems[commType]
                     }, null), LogLevel.Trace);
                 }
 
                 // Returns the cached instance itself, not a copy.
-                return G9g3LEZ0HN[commType];
+                return _supportedVehicleSystems[commType];
             }
 
             var vehicleSystems = new List<IVehicleSystem>();
-            foreach (var system in O0U3jChY3u)
+            foreach (var system in _supportedProducts)
             {
                 // The subtitle translation is looked up before the system object is built so it
                 // can be compared with its own mnemonic when the description is set.
-                var systemTitle = d1e3OJmnZo.TranslationMetadataService.Get(system.SubTitleMnemonic, TargetMetadataType.vehicleinfo);
+                var systemTitle = _diagnosticFrameworkServices.TranslationMetadataService.Get(system.SubTitleMnemonic, TargetMetadataType.vehicleinfo);
                 // The controller starts as Disconnected with the default baud rate and no VCI
                 // channel. The scan only picks up systems still in the Disconnected state, so this
                 // initial value is what makes a new system eligible for connection.
@@ -96,7 +93,7 @@ namespace BaseServices.Services.Connection
                 var systemObject = new VehicleSystem()
                 {
                     Id = system.Id,
-                    Title = d1e3OJmnZo.TranslationMetadataService.Get(system.TitleMnemonic, TargetMetadataType.vehicleinfo),
+                    Title = _diagnosticFrameworkServices.TranslationMetadataService.Get(system.TitleMnemonic, TargetMetadataType.vehicleinfo),
                     Description = systemTitle == system.SubTitleMnemonic ? String.Empty : systemTitle,
                     Controller = currentECU,
                     ProductType = system.ProductType,
@@ -133,7 +130,7 @@ namespace BaseServices.Services.Connection
             // type rebuilds from metadata.
             if (vehicleSystems.Count <= 0)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10302), cGP3CPLdjZ, methodName, null, null, null), LogLevel.Info);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10302), _classname, methodName, null, null, null), LogLevel.Info);
 
                 return new List<IVehicleSystem>();
             }
@@ -142,14 +139,14 @@ namespace BaseServices.Services.Connection
             ArrangeVehiclesystemHierarchy(ref vehicleSystems);
             // Dictionary.Add throws on an existing key. The method reaches this point only after
             // the ContainsKey check above found no entry for this comm type.
-            G9g3LEZ0HN.Add(commType, vehicleSystems);
+            _supportedVehicleSystems.Add(commType, vehicleSystems);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(46), cGP3CPLdjZ, methodName, null, new ReturnValue
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(46), _classname, methodName, null, new ReturnValue
                 {
-                    Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10246), Value = G9g3LEZ0HN[commType]
+                    Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10246), Value = _supportedVehicleSystems[commType]
                 }, null), LogLevel.Trace);
 
-            return G9g3LEZ0HN[commType];
+            return _supportedVehicleSystems[commType];
         }
 
         /// <summary>
@@ -165,14 +162,14 @@ namespace BaseServices.Services.Connection
                 MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(9591), () => new List<Argument>
                 {
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10106), Value = commType, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10126) }
-                }, cGP3CPLdjZ, methodName);
+                }, _classname, methodName);
 
                 await ScanPrimarySystems(commType, cancellationToken);
                 await ScanSecondarySystems(commType, cancellationToken);
                 MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), () => new List<Argument>
                 {
                     { new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10288), Value = methodName, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10296) } }
-                }, cGP3CPLdjZ, methodName);
+                }, _classname, methodName);
             }
             return executeTask();
         }
@@ -190,14 +187,14 @@ namespace BaseServices.Services.Connection
 
                 await Task.Delay(0);
                 var isConnectionSuccess = false;
-                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10398) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10444), cGP3CPLdjZ, methodName);
+                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10398) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10444), _classname, methodName);
 
-                if (G9g3LEZ0HN.ContainsKey(commType))
+                if (_supportedVehicleSystems.ContainsKey(commType))
                 {
                     // This is a snapshot taken once. Status changes made during the loop do not
                     // add or remove entries, and only systems that were Disconnected at this point
                     // are visited.
-                    var SortedSystemBasedOnPriority = G9g3LEZ0HN[commType].Where(sys => sys.ConnectionStatus == ECUConnectionStatus.Disconnected)
+                    var SortedSystemBasedOnPriority = _supportedVehicleSystems[commType].Where(sys => sys.Controller.ConnectionStatus == ECUConnectionStatus.Disconnected)
                                                      .OrderBy(item => item.ConnectionPriority).ToList();
                     // Every path through the body either removes the head entry or breaks out of
                     // the loop, which is what guarantees the loop ends.
@@ -210,12 +207,12 @@ namespace BaseServices.Services.Connection
                             // A null gateway service skips the gateway step, and the system is
                             // then connected without one. A gateway that is already open is reused
                             // without being opened again.
-                            var gatewayService = ODA3039G0Y.GetCommsGatewayService(vehicleSystem.Controller);
+                            var gatewayService = _commsGatewayRegistry.GetCommsGatewayService(vehicleSystem.Controller);
                             var isGatewayOpened = false;
 
                             if (gatewayService?.IsOpen == false)
                             {
-                                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10452) + methodName, cGP3CPLdjZ, methodName);
+                                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10452) + methodName, _classname, methodName);
 
                                 // The handler is subscribed before Open, so status changes raised
                                 // while opening reach this service. It is unsubscribed only where
@@ -223,7 +220,7 @@ namespace BaseServices.Services.Connection
                                 gatewayService.GatewayConnectionStatusChanged += GatewayConnectionStatusChanged;
                                 
                                 //Need to notify subscribers that connection status update from connection service
-                                TriggerConnectionStatusChangedEvent(gatewayService.ConnectionStatus, ODA3039G0Y.GetGatewayCommService(gatewayService), vehicleSystem);
+                                TriggerConnectionStatusChangedEvent(gatewayService.ConnectionStatus, _commsGatewayRegistry.GetGatewayCommService(gatewayService), vehicleSystem);
 
                                 // Item1 of the result is the success flag. The cancellation token
                                 // is passed through, so a cancelled open surfaces from this await.
@@ -235,17 +232,17 @@ namespace BaseServices.Services.Connection
                                     // that was already open.
                                     isGatewayOpened = true;
                                     //gateway connection sucess
-                                    MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10498) + methodName, cGP3CPLdjZ, methodName);
+                                    MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10498) + methodName, _classname, methodName);
                                     // The gateway is marked complete before Connected is reported,
                                     // so subscribers never see Connected on a gateway that has not
                                     // finished connecting.
                                     gatewayService.SetConnectionComplete();
 
-                                    TriggerConnectionStatusChangedEvent(ECUConnectionStatus.Connected, ODA3039G0Y.GetGatewayCommService(gatewayService), vehicleSystem);
+                                    TriggerConnectionStatusChangedEvent(ECUConnectionStatus.Connected, _commsGatewayRegistry.GetGatewayCommService(gatewayService), vehicleSystem);
                                 }
                                 else
                                 {
-                                    MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10516) + methodName, cGP3CPLdjZ, methodName);
+                                    MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10516) + methodName, _classname, methodName);
 
                                     // gateway connection failed, continue with next core system
                                     TriggerConnectionStatusChangedEvent(ECUConnectionStatus.Disconnected, null, vehicleSystem, CommsErrorCode.CONNECTFAILED);
@@ -257,17 +254,17 @@ namespace BaseServices.Services.Connection
                             }
 
                             IVehicleSystem? vehicle_System = vehicleSystem;
-                            MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10552) + vehicle_System?.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10574) + methodName, cGP3CPLdjZ, methodName);
+                            MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10552) + vehicle_System?.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10574) + methodName, _classname, methodName);
                             // found a connected core system on the selected comms, try getting connected service
-                            var connectedService = d1e3OJmnZo.FactoryProvider.CommFactory.Get(vehicle_System?.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, false);
+                            var connectedService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(vehicle_System?.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, false);
                             if (connectedService != null)
                             {
                                 // The tester is stopped before the service is wrapped and reported
                                 // as connected.
-                                ujA3B2lHCx.StopTester(connectedService);
-                                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10642) + vehicle_System?.Id, cGP3CPLdjZ, methodName);
+                                _connectionTesterService.StopTester(connectedService);
+                                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10642) + vehicle_System?.Id, _classname, methodName);
                                 // add system and ECU details
-                                vehicle_System.SystemService = new SystemService(connectedService);
+                                (vehicle_System as VehicleSystem).SystemService = _diagnosticFrameworkServices.FactoryProvider.SystemFactory.Get(vehicle_System.Controller.SystemType, connectedService, AppSettingsHandler.Instance.CurrentSettings.UnitGroup);
                                 TriggerConnectionStatusChangedEvent(ECUConnectionStatus.Connected, connectedService, vehicle_System);
                                 // One success is enough for the method to return true, even if
                                 // other primaries fail.
@@ -275,13 +272,13 @@ namespace BaseServices.Services.Connection
                             }
                             else // failed
                             {
-                                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10676) + vehicle_System?.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10442), cGP3CPLdjZ, methodName);
+                                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10676) + vehicle_System?.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10442), _classname, methodName);
 
                                 // according to current logic, this should rarely happen, only when there is a mismatch in the metadata configuration
                                 // close gateway if it is opened
                                 if (isGatewayOpened && gatewayService != null)
                                 {
-                                    MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10790) + methodName, cGP3CPLdjZ, methodName);
+                                    MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10790) + methodName, _classname, methodName);
 
                                     if (gatewayService != null && gatewayService.IsOpen)
                                     {
@@ -311,10 +308,10 @@ namespace BaseServices.Services.Connection
                 {
                     // Without a cached list for this comm type there is nothing to scan, so
                     // GetAllSupportedSystems must have produced a non-empty list first.
-                    MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10872) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10946), cGP3CPLdjZ, methodName);
+                    MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10872) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10946), _classname, methodName);
                 }
 
-                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10398) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), cGP3CPLdjZ, methodName);
+                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10398) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), _classname, methodName);
 
                 return isConnectionSuccess;
             }
@@ -332,14 +329,14 @@ namespace BaseServices.Services.Connection
             {
                 var methodName = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(3032);
 
-                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10398) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10444), cGP3CPLdjZ, methodName);
+                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10398) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10444), _classname, methodName);
 
                 // Connect all other than the core systems
                 System.Threading.Tasks.Task<bool> primarySystemLogic() => ScanPrimarySystems(commType, cancellationToken);
 
                 await primarySystemLogic();
                 
-                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10368) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), cGP3CPLdjZ, methodName);
+                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10368) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), _classname, methodName);
             }
             return executeTask();
         }
@@ -360,43 +357,15 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10880), Value = system, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10898) },
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10920), Value = connectThroughGateway, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(1374) },
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10288), Value = methodName, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10296) },
-                }, cGP3CPLdjZ, methodName);
+                }, _classname, methodName);
 
-                // The flag alone picks the strategy. Only the gateway method gets this service and
-                // the event handler, so only that path can raise connection events through them.
+                // The flag alone picks the gateway or the direct connection.
                 var connectionResult = await (connectThroughGateway switch
                 {
-                    true => new GatewayConnectionMethod(d1e3OJmnZo, this, RRq31JIXOt, ODA3039G0Y, ujA3B2lHCx).ConnectSystem(system, cancellationToken),
-                    false => new DirectConnectionMethod(d1e3OJmnZo).ConnectSystem(system, cancellationToken),
+                    true => ConnectSystemController(system, cancellationToken),
+                    false => ConnectSystem(system, cancellationToken),
                 });
-                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10940) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), cGP3CPLdjZ, methodName);
-
-                return connectionResult;
-            }
-
-            return executeTask();
-        }
-
-        /// <summary>
-        /// Attempts recovery of one system. Progress is reported through OnRecoveryStatusUpdate
-        /// while the attempt runs.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public Task<BaseServices.SystemRecovery.ISystemRecoveryResult> TryRecoverSystemAsync(IVehicleSystem system, CancellationToken cancellationToken = default)
-        {
-            async Task<BaseServices.SystemRecovery.ISystemRecoveryResult> executeTask()
-            {
-                var methodName = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(9484);
-
-                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), () => new List<Argument>
-                {
-                    new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10880), Value = system, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10898) },
-                    new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10288), Value = methodName, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10296) },
-                }, cGP3CPLdjZ, methodName);
-
-                var connectionResult = await new RecoveryConnectionMethod(d1e3OJmnZo).ConnectSystem(system, OnRecoveryStatusUpdate, cancellationToken);
-
-                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10940) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), cGP3CPLdjZ, methodName);
+                MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10940) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), _classname, methodName);
 
                 return connectionResult;
             }
@@ -408,7 +377,7 @@ namespace BaseServices.Services.Connection
         private void OnRecoveryStatusUpdate(object sender, IRecoveryStatusEventArgs eventArgs)
         {
             // Forwards recovery progress unchanged, with the original sender and arguments.
-            ST932qLqVG(sender, eventArgs);
+            RecoveryStatusUpdated(sender, eventArgs);
         }
 
         /// <summary>
@@ -428,20 +397,20 @@ namespace BaseServices.Services.Connection
                     {
                         new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10420), Value = vehicleSystem }
                     };
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), cGP3CPLdjZ, methodName, arguments, null, null), LogLevel.Trace);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), _classname, methodName, arguments, null, null), LogLevel.Trace);
                 }
 
                 // The comm service is fetched again here rather than taken from SystemService.
-                var vehicleSystemCommService = d1e3OJmnZo.FactoryProvider.CommFactory.Get(vehicleSystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
+                var vehicleSystemCommService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(vehicleSystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
 
                 // stop tester
-                ujA3B2lHCx.StopTester(vehicleSystemCommService);
+                _connectionTesterService.StopTester(vehicleSystemCommService);
 
                 // close service
                 (vehicleSystem.SystemService as SystemService).CloseService();
 
                 // close gateway
-                var gatewayService = ODA3039G0Y.GetCommsGatewayService(vehicleSystem.Controller);
+                var gatewayService = _commsGatewayRegistry.GetCommsGatewayService(vehicleSystem.Controller);
                 // The gateway is closed only if it is open. The handler removal pairs with the
                 // subscription made when the gateway was opened.
                 if (gatewayService != null && gatewayService.IsOpen)
@@ -454,7 +423,7 @@ namespace BaseServices.Services.Connection
                 // been closed above.
                 TriggerConnectionStatusChangedEvent(ECUConnectionStatus.Disconnected, null, vehicleSystem);
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(46), cGP3CPLdjZ, methodName, null, null, null), LogLevel.Trace);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(46), _classname, methodName, null, null, null), LogLevel.Trace);
             }
         }
 
@@ -474,21 +443,21 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10880), Value = system, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10898) },
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10920), Value = connectThroughGateway, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(1374) },
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10288), Value = methodName, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10296) },
-                }, cGP3CPLdjZ, methodName);
+                }, _classname, methodName);
 
                 // An already open comm service is reused, so no second connection is made to the
                 // same system.
-                if (system?.SystemService?.CommService != null && system.SystemService.CommService.IsOpen)
+                if (system?.SystemService?.CommService != null && system.SystemService.CommService.IsConnected)
                 {
                     MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10978) + system.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11018) + system.SystemService.CommService.GetHashCode() + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11228) + methodName,
-                        cGP3CPLdjZ, methodName);
+                        _classname, methodName);
 
-                    return new BaseServices.Services.ECUFlashing.ECUFlashServices.ECUFlashService(system.SystemService.CommService);
+                    return _diagnosticFrameworkServices.FactoryProvider.ECUFlashFactory.Get(system, system.SystemService.CommService, _diagnosticFrameworkServices.FactoryProvider, AppSettingsHandler.Instance.CurrentSettings.UnitGroup);
                 }
                 else
                 {
                     MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11264) + system?.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11304) + system?.SystemService?.CommService?.GetHashCode() + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11480) + methodName,
-                        cGP3CPLdjZ, methodName);
+                        _classname, methodName);
 
                     try
                     {
@@ -496,15 +465,15 @@ namespace BaseServices.Services.Connection
                         var connectionResult = await ConnectSystemAsync(system, connectThroughGateway, cancellationToken);
 
                         // if connection successful, return the new service
-                        if (connectionResult?.Success == true)
+                        if (connectionResult?.IsSuccess == true)
                         {
-                            MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11516) + methodName, cGP3CPLdjZ, methodName);
-                            return new BaseServices.Services.ECUFlashing.ECUFlashServices.ECUFlashService(connectionResult.VehicleSystem.SystemService.CommService);
+                            MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11516) + methodName, _classname, methodName);
+                            return _diagnosticFrameworkServices.FactoryProvider.ECUFlashFactory.Get(system, system.SystemService.CommService, _diagnosticFrameworkServices.FactoryProvider, AppSettingsHandler.Instance.CurrentSettings.UnitGroup);
                         }
                     }
                     catch (Exception ex)
                     {
-                        MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10478) + system?.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11652), cGP3CPLdjZ, methodName, () => new List<Argument>
+                        MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10478) + system?.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11652), _classname, methodName, () => new List<Argument>
                         {
                             new Argument { Name = nameof(ex), Value = ex, Type = ex.GetType().ToString() }
                         });
@@ -530,12 +499,12 @@ namespace BaseServices.Services.Connection
         {
             var methodName = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10450);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), cGP3CPLdjZ, methodName, null, null, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), _classname, methodName, null, null, null), LogLevel.Trace);
 
             // Adding again with the same gateway type updates the registered service.
-            ODA3039G0Y.AddOrUpdateGatewayService(gatewayServiceType, commsGatewayService);
+            _commsGatewayRegistry.AddOrUpdateGatewayService(gatewayServiceType, commsGatewayService);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(46), cGP3CPLdjZ, methodName, null, null, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(46), _classname, methodName, null, null, null), LogLevel.Trace);
         }
 
         /// <summary>
@@ -594,7 +563,7 @@ namespace BaseServices.Services.Connection
                     }
                     else
                     {
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10504) + systemForCEModule.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10538), cGP3CPLdjZ, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10718), null, null, null), LogLevel.Trace);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10504) + systemForCEModule.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10538), _classname, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10718), null, null, null), LogLevel.Trace);
                     }
                 }
             }
@@ -609,15 +578,15 @@ namespace BaseServices.Services.Connection
         {
             var methodName = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10780);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), cGP3CPLdjZ, methodName, null, null, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), _classname, methodName, null, null, null), LogLevel.Trace);
             // trigger gateway connection status changed event
             if (e == ECUConnectionStatus.Connected)
             {
                 // gateway connection sucess
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10844), cGP3CPLdjZ, methodName, null, null, null), LogLevel.Info);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10844), _classname, methodName, null, null, null), LogLevel.Info);
                 TriggerConnectionStatusChangedEvent(e, null, null);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(46), cGP3CPLdjZ, methodName, null, null, null), LogLevel.Info);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(46), _classname, methodName, null, null, null), LogLevel.Info);
         }
 
         /// <summary>
@@ -626,7 +595,7 @@ namespace BaseServices.Services.Connection
         /// lookup.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void TriggerConnectionStatusChangedEvent(ECUConnectionStatus connectionStatus, ICommService? commService, IVehicleSystem? vehicleSystem, CommsErrorCode errorCode = CommsErrorCode.COMMSRESULTOK)
+        private void TriggerConnectionStatusChangedEvent(ECUConnectionStatus connectionStatus, ICommService? commService = null, IVehicleSystem? vehicleSystem = null, CommsErrorCode errorCode = CommsErrorCode.COMMSRESULTOK)
         {
             var methodName = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10876);
 
@@ -638,18 +607,18 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10420), Value = vehicleSystem, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10986) },
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11018), Value = errorCode, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(11040) }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), cGP3CPLdjZ, methodName, arguments, null, null), LogLevel.Trace);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), _classname, methodName, arguments, null, null), LogLevel.Trace);
             }
 
             // Nothing is raised when there are no subscribers. Handlers run synchronously on the
             // caller's thread, so the scan waits for them.
-            RRq31JIXOt?.Invoke(this, new ConnectionEventArgs(connectionStatus,
+            ConnectionStatusChanged?.Invoke(this, new ConnectionEventArgs(connectionStatus,
                                                              commService,
                                                              vehicleSystem,
                                                              errorCode,
-                                                             ODA3039G0Y.GetCommsGatewayService(vehicleSystem?.Controller)));
+                                                             _commsGatewayRegistry.GetCommsGatewayService(vehicleSystem?.Controller)));
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), cGP3CPLdjZ, methodName, null, null, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(26), _classname, methodName, null, null, null), LogLevel.Trace);
         }
     }
 }

@@ -1,27 +1,13 @@
 using Applications.Core;
 using BaseServices.Services;
-using BaseServices.Services.Configuration;
-using BaseServices.Services.Connection.SystemScanners;
-using BaseServices.Services.Connection.SystemScanners.Interfaces;
-using BaseServices.Services.Gui;
-using BaseServices.SupportingFiles;
-using ClientApplications.Core.Services.BaseServices;
-using ClientApplications.Core.Services.BaseServices.ClientController;
-using ClientApplications.Core.Services.IncallServices;
 using Common;
 using Common.Models;
 using CommServices.Services;
 using CommServices.Services.Comms;
-using CommServices.Services.DTCs;
 using CommServices.Services.Gateways;
-using CommServices.Services.Helpers;
 using CommServices.Services.VCIs;
-using DiagnosticFramework.Helpers;
 using MetadataServices.Models;
-using MetadataServices.QueryHandlers;
 using MetadataServices.Services;
-using SecurityServices.Services;
-using SecurityServices.Services.Seedkeys;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -46,12 +32,12 @@ namespace BaseServices.Services.Connection
         private void HandleOnReflashCompleted(object sender, Controller e)
         {
             var sourceMethod = "HandleOnReflashCompleted";
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod));
 
             TriggerConnectionStatusChangedEvent(ECUConnectionStatus.INPROGRESS);
 
             //Fetch the comms gateway service related to device controller            
-            var commsGatewayService = ODA3039G0Y.GetCommsGatewayService(e);
+            var commsGatewayService = _commsGatewayRegistry.GetCommsGatewayService(e);
 
             //Close comms gateway and unregister event            
             if (commsGatewayService != null && commsGatewayService.IsOpen)
@@ -70,7 +56,7 @@ namespace BaseServices.Services.Connection
                 TriggerConnectionStatusChangedEvent(ECUConnectionStatus.CONNECTION_SUCCESS);
             });
 
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
         }
 
         /// <summary>
@@ -81,12 +67,12 @@ namespace BaseServices.Services.Connection
         private void ConnectionProgressHandler_ConnectionStatusUpdate(object sender, IConnectionStatusEventArgs e)
         {
             var sourceMethod = "ConnectionProgressHandler_ConnectionStatusUpdate";
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod));
 
             //Forward the events from Progress Handler to all subscribers
-            WqI340Fgbv(sender, e);
+            ConnectionStatusUpdate(sender, e);
 
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
         }
 
         /// <summary>
@@ -97,11 +83,11 @@ namespace BaseServices.Services.Connection
         private void ConnectionTesterService_OnConnectionLost(object sender, EventArgs e)
         {
             var sourceMethod = "ConnectionTesterService_OnConnectionLost";
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod));
 
             TriggerConnectionStatusChangedEvent(ECUConnectionStatus.CONNECTION_LOST);
 
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
         }
 
         /// <summary>
@@ -111,11 +97,11 @@ namespace BaseServices.Services.Connection
         {
 
             var sourceMethod = "TriggerVehicleSystemScanStatusChangedEvent";
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod));
 
-            ryO3WPhRnG?.Invoke(this, new VehicleSystemScanStatusEventArgs(status, errorCode, detectedSystems));
+            VehicleSystemScanStatusChanged?.Invoke(this, new VehicleSystemScanStatusEventArgs(status, errorCode, detectedSystems));
 
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
         }
 
         /// <summary>
@@ -125,11 +111,11 @@ namespace BaseServices.Services.Connection
         private async Task<Tuple<IVehicleSystem, RunLocation>> FindPrimarySystemAsync(IEnumerable<IVehicleSystem> primarySystems, CancellationToken cancellationToken = default)
         {
             var sourceMethod = "FindPrimarySystemAsync";
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod));
 
             // Try connecting to each system until one succeeds in connection and identification
             // Connect and identify primary system using primary scanner
-            var controllerGroupedByVci = primarySystems.GroupBy(x => x.Controller.VCIChannel.Channel).ToDictionary(group => group.Key, group => group.ToList());
+            var controllerGroupedByVci = primarySystems.GroupBy(x => (int)x.Controller.VCIChannel.Id).ToDictionary(group => group.Key, group => group.ToList());
 
             // Only the first system's controller in each channel group is connected; every system
             // in that group is assumed to share the same controller, so one connection attempt per
@@ -158,7 +144,7 @@ namespace BaseServices.Services.Connection
             }
 
             // Unable to find and connect to a detected primary system
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
             // Reached only when every VCI channel group failed to yield a primary system; callers
             // must treat null as no primary system found, not as a bench run.
             return null;
@@ -185,7 +171,7 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = nameof(systemGroup), Value = systemGroup },
                 };
 
-                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod, methodParams));
+                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod, methodParams));
             }
 
             // A successful connection is closed right away so the chosen system can be connected
@@ -194,23 +180,23 @@ namespace BaseServices.Services.Connection
             if (controllerConnectionResult?.CommsResult?.IsSuccess == true)
             {
                 //Disconnect as it can be reconnected again
-                var vciCommunicationService = d1e3OJmnZo.FactoryProvider.CommFactory.Get(systemGroup.Value[0].Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode);
+                var vciCommunicationService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(systemGroup.Value[0].Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode);
                 vciCommunicationService?.CloseConnection();
 
                 //Check if single system present
                 if (controllerConnectionResult.CommsResult.ErrorCode == CommsErrorCode.SUCCESS)
                 {
-                    MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+                    MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
                     // PrimarySystem is set only for the single-system and identifier-match
                     // outcomes; the multiple-system outcome leaves it unchanged and reports a
                     // bench run so the location can be chosen later.
-                    ODA3039G0Y.PrimarySystem = systemGroup.Value[0];
+                    _commsGatewayRegistry.PrimarySystem = systemGroup.Value[0];
                     return new Tuple<IVehicleSystem, RunLocation>(systemGroup.Value[0], RunLocation.TESTING_FACILITY);
                 }
                 else if (controllerConnectionResult.CommsResult.ErrorCode == CommsErrorCode.FAILURE_IDENTIFY_MULTIPLE_SYSTEM)
                 {
                     //Multiple system present hence ask the user to specify the location
-                    MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+                    MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
                     // Success with FAILURE_IDENTIFY_MULTIPLE_SYSTEM still counts as a detection;
                     // the first system in the group is returned with PHYSICAL_BENCH. A success
                     // with any other error code falls through to return null.
@@ -220,7 +206,7 @@ namespace BaseServices.Services.Connection
             //Unable to identify the system, try to use the identifiers obtained through $1A 9A service call
             else if (controllerConnectionResult?.CommsResult?.ErrorCode == CommsErrorCode.UNABLE_TO_IDENTIFY_SYSTEM)
             {
-                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Warning, CoreConstants.SUB_ENTRY, cGP3CPLdjZ, sourceMethod), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Warning, CoreConstants.SUB_ENTRY, _classname, sourceMethod), LogLevel.Warning);
 
                 // The detected identifiers are matched only against this channel group's systems,
                 // but the matching system is then looked up in the full primarySystems list by
@@ -232,17 +218,17 @@ namespace BaseServices.Services.Connection
                 // returns null so the caller moves on to the next channel group.
                 if (!string.IsNullOrEmpty(matchingIdentifier))
                 {
-                    primarySystem = primarySystems.FirstOrDefault(vehicleSystem => vehicleSystem.Identifier == matchingIdentifier);
+                    primarySystem = primarySystems.FirstOrDefault(vehicleSystem => vehicleSystem.Id == matchingIdentifier);
                 }
 
                 if (primarySystem != null)
                 {
-                    ODA3039G0Y.PrimarySystem = primarySystem;
+                    _commsGatewayRegistry.PrimarySystem = primarySystem;
                     return new Tuple<IVehicleSystem, RunLocation>(primarySystem, RunLocation.TESTING_FACILITY);
                 }
             }
 
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
             return null;
         }
 
@@ -254,10 +240,10 @@ namespace BaseServices.Services.Connection
         private async Task ScanIndividualSystemsAsync(IEnumerable<IVehicleSystem> individualSystems, CancellationToken cancellationToken = default)
         {
             var sourceMethod = "ScanIndividualSystemsAsync";
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod));
 
             //Connect to each system using Common Athentication Approach
-            var controllerGroupedByVci = individualSystems.GroupBy(x => x.Controller.VCIChannel.Channel).ToDictionary(group => group.Key, group => group.ToList());
+            var controllerGroupedByVci = individualSystems.GroupBy(x => x.Controller.VCIChannel.Id).ToDictionary(group => group.Key, group => group.ToList());
 
             foreach (var systemGroup in controllerGroupedByVci)
             {
@@ -310,13 +296,13 @@ namespace BaseServices.Services.Connection
                 else
                 {
                     //unable to establish connection to controller need not to contact each system directly
-                    var message = CommonConversions.BuildLogMsg(LogLevel.Error, "Controller Connection Error", cGP3CPLdjZ, sourceMethod);
+                    var message = CommonConversions.BuildLogMsg(LogLevel.Error, "Controller Connection Error", _classname, sourceMethod);
                     // Any other controller outcome, including a null result, aborts the whole scan
                     // with an exception, so groups after the failing one are never tried.
                     throw new CommunicationException((uint)CommunicationException.ExceptionDefines.NODE_CONNECTION_FAILURE_EXCEPTION, message);
                 }
             }
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
         }
 
         /// <summary>
@@ -329,7 +315,7 @@ namespace BaseServices.Services.Connection
         {
             var sourceMethod = "ConnectDirectSystem";
 
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod));
 
             // Cancellation is checked before the connection attempt starts, so a cancelled token
             // throws instead of returning a result.
@@ -345,202 +331,12 @@ namespace BaseServices.Services.Connection
                                                             cancellationToken: cancellationToken
                                                             );
 
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
 
 
             // ControllerConnectionResult is returned as ISystemConnectionResult; it may be null
             // when no channel could be used.
             return controllerConnectionResult;
-        }
-
-        /// <summary>
-        /// Handles the Connection through Secure Gateway event
-        /// </summary>
-        /// <param name="system">System whose subsystems need to be connected through secure gateway</param>
-        /// <param name="cancellationToken">cancellation token if caller wants to cancel the task</param>
-        /// <returns>Connection result object</returns>
-        private async Task<Dictionary<string, ICommService>> HandleSubSystemConnections(IVehicleSystem system, CancellationToken cancellationToken)
-        {
-            // Retrieving the hashkey for subSystems and loop through each subsystem to connect these subsystems through Secure Gateway 
-            var subSystemCommunicationServices = new Dictionary<string, ICommService>();
-
-            // Get list of blobs corresponding to subSystem from system metadata
-            List<IdentificationBlob> subSystemIdBlobs = await MetadataQueryServices.Instance.GetIdentificationBlobForSubSystems(system);
-
-            // Loop through each subsystem and connect it through Secure Gateway 
-            foreach (var subSystemIdBlob in subSystemIdBlobs)
-            {
-                // Retrieving the SecureConnectionMode, Backdoor Identifiers 
-                bool isSupportSecureGateway = DiagnosticFrameworkHelpers.Instance.IsHeaderPresent(
-                    subSystemIdBlob.FunctionalRequestHeaderId,
-                    DiagnosticFrameworkHelpers.Instance.StringToHeaderConversion(CommServicesConstants.REQ_HDR_SECUREGWY));
-
-                // Each subsystem gets its own Controller built from its identification blob, but
-                // it reuses the parent system's VCI channel, so all subsystem traffic goes over
-                // the parent's channel.
-                var controllerSecureGw = new Controller
-                {
-                    Name = subSystemIdBlob.Name,
-                    CANIdRequest = subSystemIdBlob.PhysicalRequestId.ConvertHexStringToValue(),
-                    CANIdResponse = subSystemIdBlob.PhysicalResponseId.ConvertHexStringToValue(),
-                    DelayBeforeNextRequest = subSystemIdBlob.DiagnosticSessionTypes.DelayBeforeNextRequest,
-                    DiagnosticSessionType = subSystemIdBlob.DiagnosticSessionTypes.DiagnosticSessionType,
-                    CommType = subSystemIdBlob.CommType,
-                    SecuredDiagSupport = isSupportSecureGateway,
-                    VCIChannel = system.Controller.VCIChannel,
-                };
-
-                // The request IDs are combined by bitwise OR with the target-address flag and the
-                // response IDs with the source-address flag, so the blob's hex IDs must leave
-                // those flag bits clear or the flags will merge into the ID.
-                var secureGatewayWithSubSystem = new SecureGatewayWithSubSystem
-                {
-                    Controller = controllerSecureGw,
-                    FunctionalAddressingIdRequest = subSystemIdBlob.FunctionalRequestId.ConvertHexStringToValue() | CommServicesConstants.TARGET_ADDRESS_NETWORK_16,
-                    FunctionalAddressingIdResponse = subSystemIdBlob.FunctionalResponseId.ConvertHexStringToValue() | CommServicesConstants.SOURCE_ADDRESS_NETWORK_16,
-                    PhysicalAddressingIdRequest = subSystemIdBlob.PhysicalRequestId.ConvertHexStringToValue() | CommServicesConstants.TARGET_ADDRESS_NETWORK_16,
-                    PhysicalAddressingIdResponse = subSystemIdBlob.PhysicalResponseId.ConvertHexStringToValue() | CommServicesConstants.SOURCE_ADDRESS_NETWORK_16
-                };
-
-                // For CAN FD, all four addressing IDs are switched to the extended address format
-                // with a fixed 8-byte message length, whatever length the subsystem actually
-                // supports.
-                if (secureGatewayWithSubSystem.Controller.CommType == CommType.CAN_FD)
-                {
-                    // Default to 8 bytes for now.
-                    secureGatewayWithSubSystem.FunctionalAddressingIdRequest = AddressHandler.SetExtendedAddressFormat(secureGatewayWithSubSystem.FunctionalAddressingIdRequest, (int)CanMessageLength.Length_8);
-                    secureGatewayWithSubSystem.FunctionalAddressingIdResponse = AddressHandler.SetExtendedAddressFormat(secureGatewayWithSubSystem.FunctionalAddressingIdResponse, (int)CanMessageLength.Length_8);
-                    secureGatewayWithSubSystem.PhysicalAddressingIdRequest = AddressHandler.SetExtendedAddressFormat(secureGatewayWithSubSystem.PhysicalAddressingIdRequest, (int)CanMessageLength.Length_8);
-                    secureGatewayWithSubSystem.PhysicalAddressingIdResponse = AddressHandler.SetExtendedAddressFormat(secureGatewayWithSubSystem.PhysicalAddressingIdResponse, (int)CanMessageLength.Length_8);
-                }
-
-                // SubSystem Connection through Secure Gateway
-                var connectionResult = await ConnectSubSystem(system, secureGatewayWithSubSystem, cancellationToken);
-                // Only subsystems that connect with SUCCESS are added; failed ones are skipped
-                // silently. A duplicate controller Identifier would make Dictionary.Add throw and
-                // end the whole loop.
-                if (connectionResult.CommsResult.ErrorCode == CommsErrorCode.SUCCESS)
-                {
-                    // store communication service specific to subsystem against its identifier
-                    subSystemCommunicationServices.Add(secureGatewayWithSubSystem.Controller.Identifier, connectionResult.VciCommService);
-                }
-            }
-
-            // An empty dictionary means either no subsystem blobs were found or none of them
-            // connected.
-            return subSystemCommunicationServices;
-        }
-
-        /// <summary>
-        /// Connect to system through the gateway
-        /// </summary>
-        /// <param name="system"> System to Connect </param>
-        /// <param name="cancellationToken"> cancellation token </param>
-        /// <returns></returns>
-        private async Task<ISystemConnectionResult> ConnectSystemThroughGateway(IVehicleSystem system, CancellationToken cancellationToken = default)
-        {
-            var sourceMethod = "ConnectSystemThroughGateway";
-            MsgLogger.Instance.WriteLine(CoreConstants.DEV_TRACE, CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
-
-            cancellationToken.ThrowIfCancellationRequested();
-
-            var controller = system.Controller;
-
-            // Get the communication service specific to this controller
-            var vciCommunicationService = d1e3OJmnZo.FactoryProvider.CommFactory.Get(controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode);
-
-            // Get the gateway service specific to this controller
-            var commsGatewayService = ODA3039G0Y.GetCommsGatewayService(controller);
-
-            // Loop until the gateway connection status is success. 
-            CommsResult result;
-            // The loop only ends when EstablishConnection reports CONNECTION_SUCCESS; with any
-            // other status it retries straight away with no delay, limit or cancellation check, so
-            // a gateway that never connects keeps this thread spinning.
-            do
-            {
-                CommsResult commsResult = commsGatewayService.EstablishConnection();
-                if (ECUConnectionStatus.CONNECTION_SUCCESS == commsResult.ConnectionStatus)
-                {
-                    // result is set from identification only on success, so the null check below
-                    // can only be false if StartIdentification itself returns null.
-                    result = vciCommunicationService.StartIdentification(cancellationToken);
-                    break;
-                }
-
-                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
-                result = commsResult;
-            }
-            while (true);
-
-            ISystemConnectionResult systemConnectionresult = null;
-
-            // Connection success
-            if (result != null)
-            {
-                systemConnectionresult = new SystemConnectionResult
-                {
-                    System = system,
-                    IsConnected = result.ErrorCode == CommsErrorCode.SUCCESS,
-                    VciCommService = vciCommunicationService
-                };
-
-                // System enable is sent before the success check on identification, so it is
-                // attempted even when identification returned an error; a failed enable returns
-                // early with IsSystemEnableSuccess false and the exception set.
-                if( system.MultipleDTCSupport == true)
-                {
-                    IRequestResponse requestResponse = vciCommunicationService.SetSystemEnable((byte)SystemAction.SET_SYSTEM_ENABLE_ALL, cancellationToken);
-                    if (requestResponse.CommsResult.ErrorCode == CommsErrorCode.SUCCESS)
-                    {
-                        systemConnectionresult.IsSystemEnableSuccess = true;
-                        MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
-                    }
-                    else
-                    {
-                        systemConnectionresult.IsSystemEnableSuccess = false;
-                        systemConnectionresult.Exception = new CommunicationException((uint)CommunicationException.ExceptionDefines.CONNECTION_FAILURE_EXCEPTION, Browser.Services.ReportFaultServices.ReportFaultHelper.GetMessageFromSystemScanStatus(SystemScanStatus.UNKNOWN));
-                        return systemConnectionresult;
-                    }
-                }
-                // Connection success
-                if (result.ErrorCode == CommsErrorCode.SUCCESS)
-                {
-                    // Authentication runs only after identification succeeded and only for
-                    // controllers flagged for secured diagnostics; an authentication failure
-                    // returns early with the seed-key mismatch message as the exception.
-                    if(controller.SecuredDiagSupport == true)
-                    {
-                        var ecuConnectionResult = CompleteController.Instance.ConnectSingleECUControllerWithAuthAndVerify(controller);
-                        if (ecuConnectionResult.IsSuccesful)
-                        {
-                            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
-                            systemConnectionresult.IsAuthenticationSuccess = true;
-                        }
-                        else
-                        {
-                            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
-                            systemConnectionresult.IsAuthenticationSuccess = false;
-                            systemConnectionresult.Exception = new CommunicationException((uint)CommunicationException.ExceptionDefines.CONNECTION_FAILURE_EXCEPTION, Browser.Services.ReportFaultServices.ReportFaultHelper.GetMessageFromSystemScanStatus(SystemScanStatus.SEEDKEY_RESPONSE_WONT_MATCH));
-                            return systemConnectionresult;
-                        }
-                    }
-                    
-                }
-               
-                else
-                {
-                    // A failed identification clears all three flags, overwriting an
-                    // IsSystemEnableSuccess of true that may have been set above.
-                    systemConnectionresult.IsConnected = false;
-                    systemConnectionresult.IsAuthenticationSuccess = false;
-                    systemConnectionresult.IsSystemEnableSuccess = false;
-                }
-
-            }
-
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
-            return systemConnectionresult;
         }
 
         /// <summary>
@@ -579,14 +375,14 @@ namespace BaseServices.Services.Connection
         /// <param name="cancellationToken">Operation cancellation token</param>
         /// <returns>Controller connection result</returns>
         private async Task<ControllerConnectionResult> ConnectSystemController(Controller controller,
-                                                                               bool startTesterPresent,
-                                                                               bool identifySystem,
-                                                                               bool overrideIfUnableToIdentify,
+                                                                               bool startTesterPresent = false,
+                                                                               bool identifySystem = true,
+                                                                               bool overrideIfUnableToIdentify = false,
                                                                                CancellationToken cancellationToken = default)
         {
 
             var sourceMethod = "ConnectSystemController";
-            MsgLogger.Instance.WriteLine(CoreConstants.DEV_TRACE, CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CoreConstants.DEV_TRACE, CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod));
 
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -595,7 +391,7 @@ namespace BaseServices.Services.Connection
             var connectionChannels = VCIServiceRegistry.Instance.SecondaryVCIs.Values.Select(x => x.DefaultChannel).ToList();
             foreach(var value in  VCIServiceRegistry.Instance.MasterVCIs.Values)
             {
-                foreach(var val in value.AllChannels)
+                foreach(var val in value.Channels)
                 {
                     connectionChannels.Add(val);
                 }
@@ -683,7 +479,7 @@ namespace BaseServices.Services.Connection
                 result = null;
             }
 
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod));
 
             return result;
         }
@@ -756,7 +552,7 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = nameof(result), Value = resultSecondaryChannel },
                 };
 
-                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod, methodParams));
+                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod, methodParams));
             }
 
             // The secondary CommsResult overwrites the primary one. Identifiers are appended only
@@ -786,147 +582,6 @@ namespace BaseServices.Services.Connection
             }
         }
 
-        /// <summary>
-        /// Connects and identifies the controller and primary system using the given gateway channel.
-        /// </summary>
-        /// <param name="controller">Controller to be connected</param>
-        /// <param name="vciChannel">VCI channel to be used for connection</param>
-        /// <param name="startTesterPresent">Flag to indicate whether tester present should be started after connect and identify</param>
-        /// <param name="identifySystem">Flag to indicate whether system identification needs to be done</param>
-        /// <param name="overrideIfUnableToIdentify">Flag to indicate whether identifaction has to be overriden if unable to identify system</param>
-        /// <param name="cancellationToken">Operation cancellation token</param>
-        /// <returns></returns>
-        private async Task<ControllerConnectionResult> ConnectSystemControllerOnGivenChannel(Controller controller,
-                                                                            IVCIChannel vciChannel,
-                                                                            bool startTesterPresent,
-                                                                            bool identifySystem,
-                                                                            bool overrideIfUnableToIdentify,
-                                                                            CancellationToken cancellationToken = default)
-        {
-            var sourceMethod = "ConnectSystemControllerOnGivenChannel";
-            MsgLogger.Instance.WriteLine(CoreConstants.DEV_TRACE, CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
-
-            cancellationToken.ThrowIfCancellationRequested();
-
-            // Get the communication service specific to this controller
-            var vciCommService = d1e3OJmnZo.FactoryProvider.CommFactory.Get(controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode);
-
-            // Get the gateway service specific to this controller
-            var gatewayService = ODA3039G0Y.GetCommsGatewayService(vciCommService, vciChannel);
-
-            // If request is for immobilization disable tasks.
-            var immobilisationDisableTasks = IdentifierScannerHandler.Instance.TryGetImmobilisationDisableTasks(controller);
-
-            // Connection and Identification
-            Common.Models.CommsResult result = null;
-            // A new ScannerHandler is built for every call, so DetectedIdentifiers and
-            // BackDoorIdentificationState in the returned result come only from this attempt and
-            // are empty when identification did not run.
-            ScannerHandler scannerHandler = new ScannerHandler(CompleteController.Instance, VCIServiceRegistry.Instance);
-
-            /*****
-             * Fix for Messed up connection, during project work. Controller Identification was going for a toss. This code is being modified to get the connection successful for many controllers allocated in VCI.
-             * Protocol	Controller Name / Functionality	Request Address	Response Address
-                DOIP 	Controller 1	0xDC0 	0xDE0
-                CAN 	Controller 3/8	0x7DF 	0x6DF 
-                CAN 	Controller 4/14 Timeout in Response ECU Reset  statement( Postpone this to after the Management System Identification)
-                CAN 	Controller 6/7	0x7DF 	0x6DF 
-                CAN 	Controller 10/17	0x7DF 	0x6DF 
-                CAN 	Controller 16	0x7DF 	0x6DF 
-                CAN 	Controller 2	Not Included in the VCI
-                CAN 	Controller 11	Not Included in the VCI
-                CAN 	Controller 23	Not Included in the VCI
-                CAN 	Controller 41	Not Included in the VCI
-                CAN 	Controller 45	Not Included in the VCI
-                CAN 	Controller 1         Not Included in the VCI
-                Should be done only when secondary Channels do not work. It would require $1003 Service and $1001 Service for the default channel.
-            */
-
-            // Get the channel from where the request has arrived.
-            while (vciChannel.IsConnected)
-            {
-                CommsResult commsResult = gatewayService.EstablishConnection();
-
-                // The negative response codes are copied onto the shared controller on every
-                // attempt, so they replace whatever a previous channel attempt stored there.
-                controller.IsNegativeResponseCodes = gatewayService.GetAllNegativeResponseCodes();
-                controller.IsNegativeResponseCodes.ForEach(nrc => MsgLogger.Instance.LogMeassage($"Adding negative response to the controller {nrc}", MethodBase.GetCurrentMethod().Name, MethodBase.GetCurrentMethod().DeclaringType.Name, LogLevel.Info));
-                controller.AreNegativeResponseCodesPresent = gatewayService.IsNegativeResponseCodePresent();
-                //Check if connection is successful.
-                if (ECUConnectionStatus.CONNECTION_SUCCESS == commsResult.ConnectionStatus)
-                {
-                    // The first identification runs even when identifySystem is false;
-                    // identifySystem only decides whether the authentication and scanner
-                    // identification steps that follow are run.
-                    result = vciCommService.StartIdentification(cancellationToken);
-                    if (identifySystem)
-                    {
-                        // If request is for immobilization disable tasks, send the default command instead of backdoor identification.
-                        if (immobilisationDisableTasks != null)
-                        {
-                            scannerHandler.SetScanner(immobilisationDisableTasks);
-                        }
-
-                        bool ControllerAuthenticationComplete = true;
-                        if (result.IsSuccess == true)
-                        {
-                            // Security access runs only on CAN, CAN FD and CAN FD BRS controllers
-                            // that have secured diagnostics enabled and only after a successful
-                            // first identification; a failure marks the result with the seed-key
-                            // mismatch status.
-                            if ((controller.CommType == CommType.CAN || controller.CommType == CommType.CAN_FD || controller.CommType == CommType.CAN_FD_BRS) &&  true == controller.SecuredDiagSupport )
-                            {
-                                // Perform Security Access before execute telegrams
-
-                                var ecuConnectionResult = CompleteController.Instance.ConnectSingleECUControllerWithAuthAndVerify(controller);
-                                if (!ecuConnectionResult.IsSuccesful)
-                                {
-                                    ControllerAuthenticationComplete = false;
-                                    result.SetCommsResult(SystemScanStatus.SEEDKEY_RESPONSE_WONT_MATCH);
-                                }
-                            }
-                        }
-                        // Authentication failure skips scanner identification, so the seed-key
-                        // status is kept. Otherwise the scanner result replaces the first
-                        // identification result, whether that succeeded or failed.
-                        if (ControllerAuthenticationComplete == true)
-                        {
-                            // Connect and Identify using primary scanner.
-                            result = scannerHandler.StartIdentification(vciCommService.VCIDevice, vciCommService.VehicleCommunicationProtocol, cancellationToken);
-                        }
-                    }
-
-                    break;
-                }
-
-                // Do detailed VCI Diagnostic only if it fails to connect.
-                // This allows Connect or Disconnect even though the vci channel has failed.
-                if (vciChannel.IsConnected)
-                {
-                    // This is to over come issue where topics are reconnected after few ms without completion of detailed VCI diagnostics.
-                    // so the current detailed VCI diagnostics will be killed and retriggered with valid topic channel.
-
-                    vciCommService.StartVciBenchDiagnostics(controller, vciChannel);
-                }
-
-
-                // The failure result carries only the error code from EstablishConnection, not the
-                // connection status.
-                result = new Common.Models.CommsResult(commsResult.ErrorCode);
-
-                break;
-            }
-
-            var resultData = new ControllerConnectionResult
-            {
-                CommsResult = result,
-                VciCommService = vciCommService,
-                DetectedIdentifiers = scannerHandler.DetectedIdentifiers,
-                BackDoorIdentificationState = scannerHandler.BackDoorIdentificationState
-            };
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod));
-            return resultData;
-        }
 
         /// <summary>
         /// Gets the run location based on controller system state identification
@@ -946,13 +601,13 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = nameof(commService), Value = commService },
                 };
 
-                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod, methodParams));
+                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod, methodParams));
             }
 
             //Check if system state identification exists and CAN protocol is supported
             if (controller.SystemStateIdentifications is not null && controller.CommType == CommType.CAN)
             {
-                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, cGP3CPLdjZ, sourceMethod));
+                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.ENTRY, _classname, sourceMethod));
 
                 // Get identifier based on Physical bench value
                 var benchIdentifier = controller.SystemStateIdentifications.Identifiers.FirstOrDefault(x => x.Name == GenericConstants.SYSTEM_STATE_RESULT_ON_BENCH);
@@ -1001,11 +656,11 @@ namespace BaseServices.Services.Connection
             }
             else
             {
-                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod, methodParams: null, returnValue: new ReturnValue { Value = RunLocation.TESTING_FACILITY, Type = "RunLocation" }));
+                MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod, argList: null, returnValue: new ReturnValue { Value = RunLocation.TESTING_FACILITY, Type = "RunLocation" }));
                 return RunLocation.TESTING_FACILITY;
             }
 
-            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, cGP3CPLdjZ, sourceMethod, returnValue: new ReturnValue { Value = runLocation, Type = "RunLocation" }));
+            MsgLogger.Instance.WriteLine(CommonConversions.BuildLogMsg(LogLevel.Info, CoreConstants.EXIT, _classname, sourceMethod, returnValue: new ReturnValue { Value = runLocation, Type = "RunLocation" }));
             return runLocation;
         }
     }

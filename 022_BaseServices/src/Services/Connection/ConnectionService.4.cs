@@ -5,11 +5,9 @@ using System.Runtime.CompilerServices;
 using Applications.Core;
 using CommServices.Services.Comms;
 using CommServices.Services.VCIs;
-using CommServices.Telemetery;
 using Common;
 using Common.Exceptions;
 using Common.Models;
-using Common.SecurityServices;
 using MetadataServices.Models;
 using Newtonsoft.Json;
 
@@ -40,7 +38,7 @@ namespace BaseServices.Services.Connection
                 Argument arg3 = new Argument() { Name = "commService", Value = commService };
                 arguments.Add(arg3);
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE,
-                    MethodBase.GetCurrentMethod().ToString(), cGP3CPLdjZ, methodName, arguments), LogLevel.VERBOSE);
+                    MethodBase.GetCurrentMethod().ToString(), _classname, methodName, arguments), LogLevel.VERBOSE);
             }
             #endregion
             try
@@ -59,13 +57,13 @@ namespace BaseServices.Services.Connection
                         2000, 0, 1000))
                     {
                         MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE,
-                            "Component is in expected location.", cGP3CPLdjZ, methodName), LogLevel.VERBOSE);
+                            "Component is in expected location.", _classname, methodName), LogLevel.VERBOSE);
                         return expectedRunLocation;
                     }
                     else
                     {
                         MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE,
-                            "Failed to get the RunLocation in sesion mode.", cGP3CPLdjZ, methodName), LogLevel.VERBOSE);
+                            "Failed to get the RunLocation in sesion mode.", _classname, methodName), LogLevel.VERBOSE);
                         return RunLocation.BOOTLOADER;
                     }
                 }
@@ -78,20 +76,20 @@ namespace BaseServices.Services.Connection
                 if (result == 0)
                 {
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE,
-                        "Component is in expected location.", cGP3CPLdjZ, methodName), LogLevel.VERBOSE);
+                        "Component is in expected location.", _classname, methodName), LogLevel.VERBOSE);
                     return expectedRunLocation;
                 }
                 else
                 {
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE,
-                        "Failed to compare the state identifier comes with the expected identifiers.", cGP3CPLdjZ, methodName), LogLevel.VERBOSE);
+                        "Failed to compare the state identifier comes with the expected identifiers.", _classname, methodName), LogLevel.VERBOSE);
                     return RunLocation.BOOTLOADER;
                 }
             }
             catch (Exception exception)
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE,
-                    MethodBase.GetCurrentMethod().ToString(), cGP3CPLdjZ, methodName,
+                    MethodBase.GetCurrentMethod().ToString(), _classname, methodName,
                     null, null, exception), LogLevel.VERBOSE);
             }
             // Reached only after an exception, so any failure while probing is reported as
@@ -118,7 +116,7 @@ namespace BaseServices.Services.Connection
                     Argument arg2 = new Argument() { Name = "commService", Value = commService };
                     arguments.Add(arg2);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE,
-                        MethodBase.GetCurrentMethod().ToString(), cGP3CPLdjZ, methodName, arguments), LogLevel.VERBOSE);
+                        MethodBase.GetCurrentMethod().ToString(), _classname, methodName, arguments), LogLevel.VERBOSE);
                 }
 
                 #endregion
@@ -154,17 +152,17 @@ namespace BaseServices.Services.Connection
                             else
                             {
                                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN,
-                                    "Couldn't read the parameter.", cGP3CPLdjZ, methodName), LogLevel.WARN);
+                                    "Couldn't read the parameter.", _classname, methodName), LogLevel.WARN);
                             }
                         }
                         else
                         {
                             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN,
-                                "Not a DID type and skipped.", cGP3CPLdjZ, methodName), LogLevel.WARN);
+                                "Not a DID type and skipped.", _classname, methodName), LogLevel.WARN);
                         }
                     }
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE,
-                        "Exited.", cGP3CPLdjZ, methodName), LogLevel.VERBOSE);
+                        "Exited.", _classname, methodName), LogLevel.VERBOSE);
                 }
             }
             catch (Exception exception)
@@ -172,7 +170,7 @@ namespace BaseServices.Services.Connection
                 // A failure on one identifier ends the loop for all remaining identifiers and is
                 // only logged as a warning, so the table may be partly updated.
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN,
-                    MethodBase.GetCurrentMethod().ToString(), cGP3CPLdjZ, methodName,
+                    MethodBase.GetCurrentMethod().ToString(), _classname, methodName,
                     null, null, exception), LogLevel.WARN);
             }
         }

@@ -48,20 +48,20 @@ namespace BaseServices.Services.Connection
                 Type = EncryptedStrings.Get(21536)
             }
         };
-        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(26), _className, methodName, arguments), Applications.Core.LogLevel.DEBUG);
+        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(26), _classname, methodName, arguments), Applications.Core.LogLevel.DEBUG);
         // DoIP controllers can only be recovered here when the system supports the simulator. The
         // cast assumes a DoIP system is a VehicleSystem. Any other type makes the cast null and
         // throws before the try block, so the caller sees the exception.
         if ((system != null) && (system.Controller != null) && (system.Controller.CommType == CommType.DoIP) && !(system as VehicleSystem).SupportsSimulator)
         {
             result = new SystemRecoveryResult(false, 0x01010003);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(20988), _className, methodName, null, new ReturnValue
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(20988), _classname, methodName, null, new ReturnValue
             {
                 Value = result, 
                 Type = EncryptedStrings.Get(21574)
             }), Applications.Core.LogLevel.WARN);
             IRecoveryStatusEventArgs simulatorEventArgs = new RecoveryStatusEventArgs(system.Controller.VCIChannel, result);
-            this.RecoveryStatusUpdatedHandler?.Invoke(this, simulatorEventArgs);
+            RecoveryStatusUpdated?.Invoke(this, simulatorEventArgs);
             return result;
         }
 
@@ -72,10 +72,10 @@ namespace BaseServices.Services.Connection
             // Check if a VCI has been selected / connected
             if (VCIServiceRegistry.Instance.ActiveVCI == null)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(20894), _className, methodName), Applications.Core.LogLevel.WARN);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(20894), _classname, methodName), Applications.Core.LogLevel.WARN);
                 result = new SystemRecoveryResult(false, 0x0101000C);
                 IRecoveryStatusEventArgs noVciEventArgs = new RecoveryStatusEventArgs(system.Controller.VCIChannel, result);
-                this.RecoveryStatusUpdatedHandler?.Invoke(this, noVciEventArgs);
+                RecoveryStatusUpdated?.Invoke(this, noVciEventArgs);
                 return result;
             }
 
@@ -101,15 +101,15 @@ namespace BaseServices.Services.Connection
             // supporting match.
             if (recoverySubSystem == null)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(21620), _className, methodName), Applications.Core.LogLevel.WARN);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(21620), _classname, methodName), Applications.Core.LogLevel.WARN);
                 result = new SystemRecoveryResult(false, 0x0101000A);
                 IRecoveryStatusEventArgs noSubSystemEventArgs = new RecoveryStatusEventArgs(system.Controller.VCIChannel, result);
-                this.RecoveryStatusUpdatedHandler?.Invoke(this, noSubSystemEventArgs);
+                RecoveryStatusUpdated?.Invoke(this, noSubSystemEventArgs);
                 return result;
             }
 
             // Get the required service for the controller's communication type the sub-system is relying on
-            ICommService commService = this._serviceContext.FactoryProvider.CommFactory.Get(recoverySubSystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, false);
+            ICommService commService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(recoverySubSystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, false);
 
             // Recovery runs over the sub-system's comm service, not the parent's. A null comm
             // service also fails this type check and takes the not-recoverable path.
@@ -117,20 +117,20 @@ namespace BaseServices.Services.Connection
             {
                 // On this path no status event is raised here. The event args are only raised for
                 // early refusals in this method.
-                result = await this._systemRecoveryService.TryRecoverSystemAsync(commService, cancellationToken);
+                result = await _systemRecoverer.TryRecoverSystemAsync(commService, cancellationToken);
             }
             else
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(21724), _className, methodName), Applications.Core.LogLevel.WARN);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(21724), _classname, methodName), Applications.Core.LogLevel.WARN);
                 result = new SystemRecoveryResult(false, 0x0101000D);
                 IRecoveryStatusEventArgs notRecoverableEventArgs = new RecoveryStatusEventArgs(system.Controller.VCIChannel, result);
-                this.RecoveryStatusUpdatedHandler?.Invoke(this, notRecoverableEventArgs);
+                RecoveryStatusUpdated?.Invoke(this, notRecoverableEventArgs);
                 return result;
             }
         }
         catch (Exception ex)
         {
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(21854), _className, methodName, null, null, ex), Applications.Core.LogLevel.WARN);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(21854), _classname, methodName, null, null, ex), Applications.Core.LogLevel.WARN);
             // A cancelled token turns any failure into the cancelled code instead of the general
             // failure code. This includes a failure that was not caused by the cancellation.
             if (cancellationToken.IsCancellationRequested)
@@ -139,7 +139,7 @@ namespace BaseServices.Services.Connection
             }
             return new SystemRecoveryResult(false, 0x01010001);
         }
-        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(46), _className, methodName, null, new ReturnValue
+        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(46), _classname, methodName, null, new ReturnValue
         {
             Type = EncryptedStrings.Get(21574), 
             Value = result
@@ -159,7 +159,7 @@ namespace BaseServices.Services.Connection
         // Initial data logging
         if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.DEBUG))
         {
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(26), _className, methodName, new List<Argument>
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(26), _classname, methodName, new List<Argument>
             {
                 new Argument
                 {
@@ -178,32 +178,32 @@ namespace BaseServices.Services.Connection
         try
         {
             // Try and connect via a comms gateway
-            ICommsGatewayService gatewayService = this._vehicleManager.GetCommsGatewayService(system.Controller);
+            ICommsGatewayService gatewayService = _commsGatewayRegistry.GetCommsGatewayService(system.Controller);
             if (gatewayService != null && connectThroughGateway)
             {
                 // Opening the gateway blocks on .Result inside a worker task, so the awaiting
                 // caller's context is not blocked.
                 ICommsResult gatewayResult = await Task.Factory.StartNew(() =>
                 {
-                    ICommService primaryCommService = this._serviceContext.FactoryProvider.CommFactory.Get(this._vehicleManager.PrimarySystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
+                    ICommService primaryCommService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(_commsGatewayRegistry.PrimarySystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
                     // The handler is subscribed before the gateway is opened, so status changes
                     // raised while opening are seen. Each failure path below that closes the
                     // gateway also unsubscribes it.
                     gatewayService.GatewayConnectionStatusChanged += GatewayConnectionStatusChanged;
-                    return gatewayService.OpenGateway(primaryCommService, this._vehicleManager.PrimarySystem.Controller).Result;
+                    return gatewayService.OpenGateway(primaryCommService, _commsGatewayRegistry.PrimarySystem.Controller).Result;
                 }, cancellationToken);
                 // A null gatewayResult is not treated as a failure, so the method goes on to
                 // connect.
                 if (gatewayResult?.IsSuccess == false)
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(22144), _className, methodName), Applications.Core.LogLevel.WARN);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(22144), _classname, methodName), Applications.Core.LogLevel.WARN);
                     // The gateway is not closed on this path, and the handler stays subscribed.
                     return flashService;
                 }
             }
             else
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(22210), _className, methodName), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(22210), _classname, methodName), Applications.Core.LogLevel.DEBUG);
             }
 
             // The cancellation token only stops the task from starting. Once
@@ -212,19 +212,19 @@ namespace BaseServices.Services.Connection
             ControllerConnectionResult connectionResult = await Task.Factory.StartNew(() => this.ConnectSystemController(system.Controller, false, true, true, cancellationToken).Result, cancellationToken);
             if (connectionResult?.CommsResult?.IsSuccess == true)
             {
-                ICommService commService = this._serviceContext.FactoryProvider.CommFactory.Get(system.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
+                ICommService commService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(system.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
                 // A null comm service is only logged. The flash factory is still asked for a
                 // service with a null comm service.
                 if (commService == null)
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(22312), _className, methodName), Applications.Core.LogLevel.WARN);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(22312), _classname, methodName), Applications.Core.LogLevel.WARN);
                 }
 
-                flashService = this._serviceContext.FactoryProvider.ECUFlashFactory.Get(system, commService, this._serviceContext.FactoryProvider, AppSettingsHandler.Instance.CurrentSettings.UnitGroup);
+                flashService = _diagnosticFrameworkServices.FactoryProvider.ECUFlashFactory.Get(system, commService, _diagnosticFrameworkServices.FactoryProvider, AppSettingsHandler.Instance.CurrentSettings.UnitGroup);
 
                 if (flashService == null)
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(22354), _className, methodName), Applications.Core.LogLevel.WARN);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(22354), _classname, methodName), Applications.Core.LogLevel.WARN);
                     // Closing the connection and the gateway keeps a failed attempt from leaving
                     // the controller or gateway open.
                     commService?.CloseConnection();
@@ -253,10 +253,10 @@ namespace BaseServices.Services.Connection
         {
             // On an exception the gateway and the connection are left as they are, and null is
             // returned.
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(22518), _className, methodName, null, null, ex), Applications.Core.LogLevel.WARN);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.WARN, EncryptedStrings.Get(22518), _classname, methodName, null, null, ex), Applications.Core.LogLevel.WARN);
         }
 
-        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(46), _className, methodName, null, new ReturnValue
+        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, EncryptedStrings.Get(46), _classname, methodName, null, new ReturnValue
         {
             Type = EncryptedStrings.Get(22596), 
             Value = flashService

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Applications.Core;
-using BaseServices.Events;
 using Common;
-using Common.Database.Tables;
 using Common.Exceptions;
 using Common.Models;
 using CommServices.Services;
@@ -43,14 +41,14 @@ namespace BaseServices.Services.Connection
                 };
                 // @formatter:on
                 MsgLogger.Instance.WriteLine(
-                    Conversions.BuildLogMsg(LogLevel.Debug, "Method called.", className, methodName,
+                    Conversions.BuildLogMsg(LogLevel.Debug, "Method called.", _classname, methodName,
                         inputArguments), LogLevel.Debug);
             }
 
             var systemGroups = VehicleSystemIdentifierValidator.Instance.GroupSystemsByIdentifiers(primarySystems);
 
             // Clear detected primary system here.
-            detectedSystemInfo.PrimarySystem = null;
+            _commsGatewayRegistry.PrimarySystem = null;
 
             foreach (var systemGroup in systemGroups)
             {
@@ -77,7 +75,7 @@ namespace BaseServices.Services.Connection
                 if (connectionResult?.CommsResult?.ErrorCode == CommsErrorCode.CommunicationAdapterIsBusy)
                 {
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Communication adapter is busy.",
-                        className, methodName), LogLevel.Error);
+                        _classname, methodName), LogLevel.Error);
                     throw new DiagnosticException(DiagnosticErrorCodes.CommunicationAdapterIsBusy,
                         connectionResult.CommsResult.ErrorCode.ToString());
                 }
@@ -89,8 +87,8 @@ namespace BaseServices.Services.Connection
                 if (primarySystem != null)
                 {
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Primary vehicle system is detected.",
-                        className, methodName,
-                        outputValue: new ReturnValue { Value = primarySystem, Type = nameof(Tuple) }), LogLevel.Debug);
+                        _classname, methodName,
+                        returnValue: new ReturnValue { Value = primarySystem, Type = nameof(Tuple) }), LogLevel.Debug);
                     return primarySystem;
                 }
 
@@ -100,7 +98,7 @@ namespace BaseServices.Services.Connection
                 {
                     // @formatter:off
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Scanning is aborted by user.",
-                        className, methodName), LogLevel.Debug);
+                        _classname, methodName), LogLevel.Debug);
                     // @formatter:on
 
                     throw new OperationCanceledException(cancellationToken);
@@ -111,7 +109,7 @@ namespace BaseServices.Services.Connection
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "No vehicle system is detected.",
-                className, methodName), LogLevel.Debug);
+                _classname, methodName), LogLevel.Debug);
 
             return null;
         }
@@ -137,7 +135,7 @@ namespace BaseServices.Services.Connection
                 };
                 // @formatter:on
                 MsgLogger.Instance.WriteLine(
-                    Conversions.BuildLogMsg(LogLevel.Debug, "Method called.", className, methodName,
+                    Conversions.BuildLogMsg(LogLevel.Debug, "Method called.", _classname, methodName,
                         inputArguments), LogLevel.Debug);
             }
 
@@ -157,7 +155,7 @@ namespace BaseServices.Services.Connection
                 if (connectionResult?.CommsResult?.IsSuccess == true)
                 {
                     var commService =
-                        appContext.FactoryProvider.CommFactory.Get(system.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode);
+                        _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(system.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode);
                     if (connectionResult.CommsResult.ErrorCode == CommsErrorCode.AllOk)
                     {
                         TriggerVehicleSystemScanStatusChangedEvent(
@@ -174,7 +172,7 @@ namespace BaseServices.Services.Connection
                 {
                     // @formatter:off
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Scanning is aborted by user.",
-                        className, methodName), LogLevel.Error);
+                        _classname, methodName), LogLevel.Error);
                     // @formatter:on
 
                     throw new OperationCanceledException(cancellationToken);
@@ -206,7 +204,7 @@ namespace BaseServices.Services.Connection
                     };
                     // @formatter:on
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Method called.",
-                        className, methodName, inputArguments), LogLevel.Debug);
+                        _classname, methodName, inputArguments), LogLevel.Debug);
                 }
 
 
@@ -222,9 +220,9 @@ namespace BaseServices.Services.Connection
                     // @formatter:off
                     // This case is not normal. No result returned from ConnectSystemController method.
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "No connection result is returned.",
-                        className, methodName), LogLevel.Debug);
+                        _classname, methodName), LogLevel.Debug);
                     var result = new SystemConnectionResult(CommsErrorCode.UnknownError);
-                    ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect, result);
+                    _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect, result);
                     return result;
                     // @formatter:on
                 }
@@ -240,11 +238,11 @@ namespace BaseServices.Services.Connection
                         new SystemConnectionResult(connectionResult.CommsResult.ErrorCode);
                     (systemConnectionResult as SystemConnectionResult).DetectedIdentifiers =
                         connectionResult.DetectedIdentifiers;
-                    ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(
+                    _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(
                         ConnectionProgressStatus.FailedToConnect, systemConnectionResult);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Failed to connect to the controller.",
-                        className, methodName,
-                        outputValue: new ReturnValue { Value = systemConnectionResult, Type = nameof(ISystemConnectionResult) }), LogLevel.Debug);
+                        _classname, methodName,
+                        returnValue: new ReturnValue { Value = systemConnectionResult, Type = nameof(ISystemConnectionResult) }), LogLevel.Debug);
                     return systemConnectionResult;
                 }
 
@@ -255,19 +253,19 @@ namespace BaseServices.Services.Connection
                 if ((int) connectionResult.CommsResult.ErrorCode == (int) CommsErrorCode.CommunicationConnectionOverwritten)
                 {
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Connection is overwritten.",
-                        className, methodName), LogLevel.Debug);
+                        _classname, methodName), LogLevel.Debug);
                     ISystemConnectionResult systemConnectionResult = new SystemConnectionResult(connectionResult.CommsResult.ErrorCode);
-                    ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(
+                    _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(
                         ConnectionProgressStatus.ConnectionRequestAborted, systemConnectionResult);
                     return systemConnectionResult;
                 }
 
-                ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Connecting);
+                _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Connecting);
 
-                systemCommService = appContext.FactoryProvider.CommFactory.Get(system.Controller,
+                systemCommService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(system.Controller,
                     AppSettingsHandler.Instance.CurrentSettings.LanguageCode);
 
-                var systemServiceInstance = appContext.FactoryProvider.SystemFactory.Get(
+                var systemServiceInstance = _diagnosticFrameworkServices.FactoryProvider.SystemFactory.Get(
                     system.Controller.SystemType, systemCommService, AppSettingsHandler.Instance.CurrentSettings.UnitGroup);
 
                 // The comm service obtained above is closed here because no system service was
@@ -278,10 +276,10 @@ namespace BaseServices.Services.Connection
                     // This case is only happening if we fail to create one of the service layers.
                     // This is a fatal error and there is nothing we can do in the software level
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Failed to create the system service.",
-                        className, methodName), LogLevel.Error);
+                        _classname, methodName), LogLevel.Error);
                     var result = new SystemConnectionResult(CommsErrorCode.CannotCreateSystemService);
                     systemCommService.CloseConnection();
-                    ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect, result);
+                    _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect, result);
                     return result;
                     // @formatter:on
                 }
@@ -293,15 +291,15 @@ namespace BaseServices.Services.Connection
                     // released before any subsystem connections are started.
                     systemCommService?.CloseConnection();
                     ISystemConnectionResult systemConnectionResult = new SystemConnectionResult(CommsErrorCode.CommunicationConnectionOverwritten);
-                    ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.ConnectionRequestAborted, systemConnectionResult);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Scanning is aborted by user.", className, methodName), LogLevel.Debug);
+                    _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.ConnectionRequestAborted, systemConnectionResult);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Scanning is aborted by user.", _classname, methodName), LogLevel.Debug);
                     return systemConnectionResult;
                 }
                 // @formatter:on
 
                 // @formatter:off
                 var subSystemConnectionResults =
-                    await HandleSubSystemConnections(system, cancellationToken);
+                    await ConnectSubsytemControllers(system, cancellationToken);
 
                 // A successful open keeps the adapter's original error code rather than the one
                 // from OpenService, so a success variant from the comms layer reaches the caller.
@@ -313,7 +311,7 @@ namespace BaseServices.Services.Connection
                         connectionResult.CommsResult.ErrorCode;
                     (connectServiceResult as SystemConnectionResult).DetectedIdentifiers =
                         connectionResult.DetectedIdentifiers;
-                    ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Connected,
+                    _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Connected,
                         connectServiceResult);
                 }
                 else
@@ -329,13 +327,13 @@ namespace BaseServices.Services.Connection
                         }
                     }
 
-                    ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect,
+                    _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect,
                         connectServiceResult);
                 }
 
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Method returned.",
-                    className, methodName,
-                    outputValue: new ReturnValue { Value = connectServiceResult, Type = nameof(ISystemConnectionResult) }), LogLevel.Debug);
+                    _classname, methodName,
+                    returnValue: new ReturnValue { Value = connectServiceResult, Type = nameof(ISystemConnectionResult) }), LogLevel.Debug);
                 return connectServiceResult;
                 // @formatter:on
             }
@@ -347,8 +345,8 @@ namespace BaseServices.Services.Connection
                 // same overwritten code as a takeover.
                 systemCommService?.CloseConnection();
                 ISystemConnectionResult connectionResult = new SystemConnectionResult(CommsErrorCode.CommunicationConnectionOverwritten);
-                ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.ConnectionRequestAborted, connectionResult);
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Connection request is aborted.", className, methodName, outputValue: new ReturnValue { Value = connectionResult, Type = nameof(ISystemConnectionResult) }, exception: ex), LogLevel.Error);
+                _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.ConnectionRequestAborted, connectionResult);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Connection request is aborted.", _classname, methodName, returnValue: new ReturnValue { Value = connectionResult, Type = nameof(ISystemConnectionResult) }, exception: ex), LogLevel.Error);
                 return connectionResult;
             }
 
@@ -359,10 +357,10 @@ namespace BaseServices.Services.Connection
                 // before the exception are not closed here.
                 systemCommService?.CloseConnection();
                 ISystemConnectionResult connectionResult = new SystemConnectionResult(CommsErrorCode.UnknownError);
-                ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect,
+                _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect,
                     connectionResult);
                 MsgLogger.Instance.WriteLine(
-                    Conversions.BuildLogMsg(LogLevel.Error, "Unexpected error.", className, methodName,
+                    Conversions.BuildLogMsg(LogLevel.Error, "Unexpected error.", _classname, methodName,
                         exception: exception), LogLevel.Error);
                 return connectionResult;
             }

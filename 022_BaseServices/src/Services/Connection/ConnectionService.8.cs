@@ -1,11 +1,8 @@
-using Applications.BaseServices.Constants;
 using Applications.Core;
 using Common;
 using CommServices.Services;
 using CommServices.Services.Comms;
-using CommServices.Services.ECUs;
 using CommServices.Services.Gateways;
-using CommServices.Services.Helpers;
 using CommServices.Services.VCIs;
 using Common.Models;
 using System;
@@ -28,7 +25,7 @@ namespace BaseServices.Services.Connection
             string methodName = nameof(ConnectSubsytemControllers);
             Dictionary<string, ICommService> subsystemICommMap = new Dictionary<string, ICommService>();
 
-            if (MsgLogger.Instance.CanLogMsg(LogLevel.Trace)) MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, Resources.MethodsInput, this.thisTypeName, methodName, new List<Argument>
+            if (MsgLogger.Instance.CanLogMsg(LogLevel.Trace)) MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, Resources.MethodsInput, this._classname, methodName, new List<Argument>
             {
                 new Argument {Name="system", Value= system}
             }), LogLevel.Trace);
@@ -36,15 +33,15 @@ namespace BaseServices.Services.Connection
             try
             {
 
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, "system.SubSystems " + system.SubSystems?.Count, this.thisTypeName, methodName, null), LogLevel.Trace);
+                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, "system.SubSystems " + system.SubSystems?.Count, this._classname, methodName, null), LogLevel.Trace);
                 // The null-conditional makes a null SubSystems list compare false, so it is
                 // skipped like an empty one.
                 if (system.SubSystems?.Count > 0)
                 {
                     foreach (VehicleSystem subsystem in system.SubSystems)
                     {
-                        MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, "SubsystemConnectionMode: " + subsystem.SubSystemConnectionMode, this.thisTypeName, methodName, null), LogLevel.Trace);
-                        ICommService subICommSvc = this.CommServiceProvider.FactoryProvider.CommFactory.Get(subsystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
+                        MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, "SubsystemConnectionMode: " + subsystem.SubSystemConnectionMode, this._classname, methodName, null), LogLevel.Trace);
+                        ICommService subICommSvc = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(subsystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
                         // for now only direct mode are possible
                         if (subsystem.SubSystemConnectionMode == "Direct" && subICommSvc != null)
                         {
@@ -55,7 +52,7 @@ namespace BaseServices.Services.Connection
                             // The open result is only logged. A failed subsystem connection does
                             // not stop the loop or drop the subsystem from the map.
                             ICommsResult subSystemOpenConnectionResult = await Task.Factory.StartNew(() => subICommSvc.OpenConnection(subsystem.Controller, false, cancellationToken).Result, cancellationToken);
-                            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, $"subSystemOpenConnectionResult: {subSystemOpenConnectionResult.IsSuccess}, ID : {subSystemOpenConnectionResult.ConnectionID}, ERROR: {subSystemOpenConnectionResult.ErrorCode}", this.thisTypeName, methodName, null), LogLevel.Trace);
+                            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, $"subSystemOpenConnectionResult: {subSystemOpenConnectionResult.IsSuccess}, ID : {subSystemOpenConnectionResult.ConnectionID}, ERROR: {subSystemOpenConnectionResult.ErrorCode}", this._classname, methodName, null), LogLevel.Trace);
                         }
                         // Every subsystem is added, including non-direct ones and those whose comm
                         // service is null. A duplicate Id makes Add throw, which ends the loop in
@@ -66,10 +63,10 @@ namespace BaseServices.Services.Connection
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Error, Resources.MethodsException, this.thisTypeName, methodName, null, null, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Error, Resources.MethodsException, this._classname, methodName, null, null, ex), LogLevel.Error);
             }
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, Resources.MethodsOutput, this.thisTypeName, methodName), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, Resources.MethodsOutput, this._classname, methodName), LogLevel.Trace);
             return subsystemICommMap;
         }
 
@@ -84,33 +81,33 @@ namespace BaseServices.Services.Connection
 
             try
             {
-                if (MsgLogger.Instance.CanLogMsg(LogLevel.Trace)) MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, Resources.MethodsInput, this.thisTypeName, methodName, new List<Argument>
+                if (MsgLogger.Instance.CanLogMsg(LogLevel.Trace)) MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, Resources.MethodsInput, this._classname, methodName, new List<Argument>
                 {
                     new Argument {Name="system", Value= system}
                 }), LogLevel.Trace);
 
-                ICommsGatewayService commsGateway = this.VehicleService.GetCommsGatewayService(system.Controller);
+                ICommsGatewayService commsGateway = _commsGatewayRegistry.GetCommsGatewayService(system.Controller);
 
                 if (commsGateway != null)
                 {
                     // Scanning is only reported on the gateway path. A direct connection without a
                     // gateway raises no Scanning status here.
-                    this.ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Scanning);
+                    _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Scanning);
 
                     ICommsResult gatewayOpenResult = await Task.Factory.StartNew(() =>
                     {
                         // The gateway is opened with the primary system's controller, not the
                         // controller of the system being connected.
-                        ICommService commService = this.CommServiceProvider.FactoryProvider.CommFactory.Get(this.VehicleService.PrimarySystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
+                        ICommService commService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(_commsGatewayRegistry.PrimarySystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, true);
                         // A null comm service is only logged and is still passed to OpenGateway.
                         if (commService == null)
                         {
-                            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, "Failed to establish ICommService on EV-Gateway.", this.thisTypeName, methodName), LogLevel.Trace);
+                            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, "Failed to establish ICommService on EV-Gateway.", this._classname, methodName), LogLevel.Trace);
                         }
                         // The handler is subscribed before OpenGateway so that status changes
                         // raised while the gateway opens are received.
                         commsGateway.GatewayConnectionStatusChanged += this.GatewayConnectionStatusChanged;
-                        return commsGateway.OpenGateway(commService, this.VehicleService.PrimarySystem.Controller).Result;
+                        return commsGateway.OpenGateway(commService, _commsGatewayRegistry.PrimarySystem.Controller).Result;
                     }, cancellationToken);
 
                     // Only a non-null failed result aborts. A null result falls through to the
@@ -120,8 +117,8 @@ namespace BaseServices.Services.Connection
                         CommsErrorCode gwDidErrorCode = gatewayOpenResult?.ErrorCode ?? CommsErrorCode.UnableToReadGateway;
 
                         result = new SystemConnectionResult(gwDidErrorCode);
-                        this.ConnectionEvents?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect, result);
-                        MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, "The job to open gateway service has failed ", this.thisTypeName, methodName, null, new ReturnValue { Value = gatewayOpenResult, Type = "boolean" }), LogLevel.Trace);
+                        _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.FailedToConnect, result);
+                        MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Trace, "The job to open gateway service has failed ", this._classname, methodName, null, new ReturnValue { Value = gatewayOpenResult, Type = "boolean" }), LogLevel.Trace);
                         // Returns before ConnectDirectSystem, so no controller connection is
                         // attempted behind a gateway that failed to open.
                         return result;
@@ -129,26 +126,26 @@ namespace BaseServices.Services.Connection
 
                     // Once the gateway is open, the controller connects the same way as without a
                     // gateway.
-                    result = await Task.Factory.StartNew(() => this.ConnectDirectSystem(system, cancellationToken).Result, cancellationToken);
+                    result = await Task.Factory.StartNew(() => this.ConnectSystem(system, cancellationToken).Result, cancellationToken);
                 }
                 else
                 {
-                    result = await Task.Factory.StartNew(() => this.ConnectDirectSystem(system, cancellationToken).Result, cancellationToken);
+                    result = await Task.Factory.StartNew(() => this.ConnectSystem(system, cancellationToken).Result, cancellationToken);
                 }
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Error, Resources.MethodsException + "" + methodName, this.thisTypeName, methodName, null, null, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Error, Resources.MethodsException + "" + methodName, this._classname, methodName, null, null, ex), LogLevel.Error);
             }
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Error, Resources.MethodsOutput, this.thisTypeName, methodName, null, new ReturnValue { Value = result, Type = "boolean" }), LogLevel.Error);
+            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Error, Resources.MethodsOutput, this._classname, methodName, null, new ReturnValue { Value = result, Type = "boolean" }), LogLevel.Error);
 
             return result;
         }
 
         public async Task<ControllerConnectionResult> ConnectSystemControllerOnGivenChannel(Controller controller, IVCIChannel vciDeviceChannel, bool startTesterPresent, bool identifySystem, bool overrideIfUnableToIdentify, CancellationToken cancellationToken)
         {
-            ControllerConnectionResult controllerConnectionResult = await Task.Factory.StartNew(() => this.ConnectSystemControllerOnGivenChannel(controller, vciDeviceChannel, startTesterPresent, identifySystem, overrideIfUnableToIdentify, cancellationToken).Result, cancellationToken);
+            ControllerConnectionResult controllerConnectionResult = await Task.Factory.StartNew(() => this.ScanAsync(controller, vciDeviceChannel, startTesterPresent, identifySystem, cancellationToken, overrideIfUnableToIdentify).Result, cancellationToken);
             return controllerConnectionResult;
         }
     }

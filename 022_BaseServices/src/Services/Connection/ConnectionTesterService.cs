@@ -11,6 +11,8 @@ namespace BaseServices.Services.Connection
     internal partial class ConnectionTesterService
     {
         #region Fields
+        private const string LOG_CLASS = nameof(ConnectionTesterService);
+        private const string LOG_CONTEXT = "TesterService";
 
         /// <summary>
         /// Indicates whether the Tester Present is stopped

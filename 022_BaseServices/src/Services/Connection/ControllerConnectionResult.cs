@@ -7,10 +7,16 @@ namespace BaseServices.Services.Connection
     /// Result of one ScanAsync call; DetectedIdentifiers is set only when identification
     /// mismatches.
     /// </summary>
-    internal class ControllerConnectionResult
+    public class ControllerConnectionResult : ISystemConnectionResult
     {
         internal ICommsResult CommsResult { get; set; }
-        internal List<string> DetectedIdentifiers { get; set; }
+        public List<string> DetectedIdentifiers { get; internal set; }
+
+        public bool IsSuccess => CommsResult?.IsSuccess == true;
+
+        public CommsErrorCode ErrorCode => CommsResult?.ErrorCode ?? CommsErrorCode.UnknownError;
+
+        public int ClientSpecificErrorCode { get; set; }
 
         public ControllerConnectionResult()
         {

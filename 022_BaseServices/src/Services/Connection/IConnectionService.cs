@@ -16,7 +16,9 @@ namespace BaseServices.Services.Connection
         Connected,
         Failed,
         Disconnected,
-        InProgress
+        InProgress,
+        // The state is not known.
+        Unknown = 4,
     }
 
     /// <summary>

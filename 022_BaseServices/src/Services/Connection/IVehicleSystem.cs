@@ -42,6 +42,21 @@ namespace BaseServices.Services.Connection
         ISystemService SystemService { get; }
 
         /// <summary>
+        /// A primary system belongs under no other system.
+        /// </summary>
+        bool IsSystemPrimary { get; }
+
+        /// <summary>
+        /// Order in which the primary scan tries the systems, lowest first.
+        /// </summary>
+        int ConnectionPriority { get; }
+
+        /// <summary>
+        /// True while the system's communication is open.
+        /// </summary>
+        bool IsActive();
+
+        /// <summary>
         /// Children, Parents and SubSystems link systems in the hierarchy.
         /// </summary>
         List<IVehicleSystem> Children { get; }

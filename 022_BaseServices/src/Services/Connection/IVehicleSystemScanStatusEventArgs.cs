@@ -85,5 +85,9 @@ namespace BaseServices.Services.Connection
         /// The scan failed.
         /// </summary>
         ScanningFailed,
+        // States the parts report that none of the above stands for.
+        CloudConnectionFailed = 13, CloudConnectionInProgress = 14, CloudConnectionSucceeded = 15, IndividualSystemScanCompletedInProgressFalse = 16, IndividualSystemScanCompletedInProgressTrue = 17, ModuleConnectionFailed = 18,
+        // Other names the parts use for the values above.
+        NoIndividualSystemFound = NoIndividualSystemDetected, NoSystemFound = NoVehicleSystemDetected, RequestAborted = ScannigAborted, ScanningVehicleSystemStarts = ScanningVehicleSystemStarted, None = NotScanning, SystemScanCompleted = ScannigFinished,
     }
 }

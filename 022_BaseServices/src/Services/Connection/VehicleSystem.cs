@@ -160,6 +160,12 @@ namespace BaseServices.Services.Connection
             set;
         }
 
+        public bool IsSystemPrimary => ParentSystemIds.Count == 0;
+
+        public int ConnectionPriority { get; set; }
+
+        public bool IsActive() => SystemService?.CommService?.IsConnected == true;
+
         /// <summary>
         /// Get a value to indicate whether the system is hidden
         /// </summary>

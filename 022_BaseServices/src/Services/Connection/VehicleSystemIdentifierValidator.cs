@@ -7,12 +7,10 @@ using DiagnosticFrameworkStateMachine.Enums;
 using DiagnosticFrameworkStateMachine.Interface;
 using DiagnosticFrameworkStateMachine.Models;
 using MetadataServices;
-using MetadataServices.Helpers;
 using MetadataServices.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Common.ConstantParameter;
 
 namespace BaseServices.Services.Connection
 {
@@ -325,7 +323,7 @@ namespace BaseServices.Services.Connection
         /// <param name="identifier">The Identifier to compare with the ParameterValue.</param>
         /// <param name="parameterValue">The ParameterValue to compare with the Identifier.</param>
         /// <returns>A SystemIdentifierMatchResult that indicates the identification result.</returns>
-        public SystemIdentifierMatchResult CompareIdentifier(Identifier identifier, ParameterValue parameterValue, bool overrideIfUnableToIdentify)
+        public SystemIdentifierMatchResult CompareIdentifier(Identifier identifier, ParameterValue parameterValue, bool overrideIfUnableToIdentify = false)
         {
             string _logMsg = Constants.MI_CompareIdentifier;
 

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Applications.Core;
-using BaseServices.Validation;
 using CommServices.Services.Comms;
 using CommServices.Services.Gateways;
 using CommServices.Services;
 using BaseServices.Services.Connection;
-using BaseServices.BindingContext;
 using MetadataServices.Metadata;
 
 namespace BaseServices.Services.DialogService

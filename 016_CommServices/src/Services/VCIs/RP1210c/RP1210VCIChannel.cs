@@ -14,6 +14,8 @@ namespace CommServices.Services.VCIs.RP1210c
 
     internal class RP1210VCIChannel : IVCIChannel
     {
+        public VCIChannelProperties ChannelProperties { get; } = new VCIChannelProperties();
+
         /// <summary>
         /// Holds the declaring type's name, which every log message from this class is tagged with.
         /// </summary>

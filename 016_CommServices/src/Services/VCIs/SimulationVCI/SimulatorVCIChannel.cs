@@ -17,6 +17,8 @@ namespace CommServices.Services.VCIs.SimulationVCI
     internal class SimulatorVCIChannel :
         IVCIChannel
     {
+        public VCIChannelProperties ChannelProperties { get; } = new VCIChannelProperties();
+
         private readonly String tagName;
         private readonly UInt32 channelID;
         private Boolean isOpen;

@@ -16,6 +16,14 @@ namespace BaseServices.Services.ECUCalibration.Models
         /// <summary>
         /// Both local storage and the server.
         /// </summary>
-        Both
+        Both,
+        /// <summary>
+        /// The address mapping (the default scan source of a calibration details context).
+        /// </summary>
+        addrMapping,
+        // Sources the parts name that none of the above stands for.
+        ECM = 4, TorlalorDexter = 5, Unknown = 6,
+        // Other names the parts use for the values above.
+        FromOnline = Server, Online = Server, LocalStoredCopy = Local, UnknownCalibrationSource = Unknown,
     }
 }

@@ -25,6 +25,13 @@ namespace BaseServices.Services.ECUFlashing.DataServices
         /// The CRC is checked last.
         /// </summary>
         CRCCheck,
+        // Steps of the family transfers that none of the above stands for.
+        Start = 5, PreDownload = 6, ModuleSettings = 7, DataCheck = 8, TransferStateSuccessful = 9, InvalidElfFile = 10,
+        ClearingSPRAMifrefused = 11, EnablingNormalCommunicationMessages = 12, EnablingSuppressPositiveResponse = 13, Unknown = 14, transferDataBlockRequestFailed = 15, transferDataInProgress = 16,
+        transferExitRequestFailed = 17,
+        // Other names the parts use for the values above.
+        Downloading = RequestDownload, TransferRequest = RequestDownload, RequestingDownload = RequestDownload, DataTransfer = TransferData, Transferring = TransferData,
+        TransferringData = TransferData, TransferExit = RequestTransferExit,
     };
 
     /// <summary>

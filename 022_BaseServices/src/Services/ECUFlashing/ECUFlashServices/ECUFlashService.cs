@@ -58,7 +58,7 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashServices
                   new Argument { Name = "WorkingDirectoryPath",Value = ecuFlashServiceContext.WorkingDirectoryPath,Type = "string"},
                   new Argument { Name = "FactoryProvider", Value = ecuFlashServiceContext.FactoryProvider, Type = "Abstract Factory" }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Entering, arguments, __classname, __methodname));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Entering, "Enter", __classname, __methodname, arguments));
             }
             #endregion Instrumentation Entry
 
@@ -73,7 +73,7 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashServices
             _workingDirPath = ecuFlashServiceContext.WorkingDirectoryPath;
 
             #region Instrumentation Exit
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Exiting, __classname, __methodname));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Exiting, "Exit", __classname, __methodname));
             #endregion Instrumentation Exit
         }
         public abstract Task<IActionData> Reflash(string flashFilePath = "");
@@ -92,11 +92,11 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashServices
             string __methodname = "ECUFlashService";
 
             #region Instrumentation Entry
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, __classname, __methodname));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Error", __classname, __methodname));
             #endregion Instrumentation Entry
 
 
-            throw new DiagnosticException() { ErrorCode = FlashServiceErrorCodes.FLASH_PREPARATION_INTERNAL_EXCEPTION };
+            throw new DiagnosticException() { ErrorCode = (int)FlashServiceErrorCodes.FLASH_PREPARATION_INTERNAL_EXCEPTION };
 
 
         }
@@ -115,10 +115,10 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashServices
                 arguments.Add(new Argument { Name = "flashFilePath", Value = flashFilePath, Type = "string" });
                 arguments.Add(new Argument { Name = "forceStart", Value = forceStart, Type = "bool" });
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Entering,
-                    arguments,
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Entering, "Enter",
                     __classname,
-                    __methodname));
+                    __methodname,
+                    arguments));
             }
             #endregion Instrumentation Entry
 
@@ -137,15 +137,15 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashServices
             }
             catch
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, __classname, __methodname));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Error", __classname, __methodname));
 
                 retCode = false;
             }
 
             #region Instrumentation Exit
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Exiting,
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Exiting, "Exit",
                 __classname,
-                __methodname,
+                __methodname, null,
             new ReturnValue
             {
                 Value = retCode,
@@ -165,7 +165,7 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashServices
             #region Instrumentation Entry
             string __methodname = "GetFlashingSteps";
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Entering, __classname, __methodname));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Entering, "Enter", __classname, __methodname));
             #endregion Instrumentation Entry
 
             List<IFlashingStep>retVal = null;
@@ -190,7 +190,7 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashServices
             }
 
             #region Instrumentation Exit
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Exiting, __classname, __methodname, new ReturnValue() { Value = retVal, Type = "List<IFlashingStep"}));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Exiting, "Exit", __classname, __methodname, null, new ReturnValue() { Value = retVal, Type = "List<IFlashingStep"}));
             #endregion Instrumentation Exit
 
             return retVal;

@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using BaseServices.Models;
+using BaseServices.Services;
+using Common;
+using Common.Models;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using MetadataServices.Metadata;
+using MetadataServices.Models;
+using Xunit;
+
+namespace BaseServices.Tests
+{
+    /// <summary>
+    /// Reads and writes parameters of a simulated ECU through DataService, with the parameter
+    /// definitions a system's data service supplies.
+    /// </summary>
+    public class DataTests
+    {
+        internal sealed class SimulatedEcuComm : CommService
+        {
+            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
+            public SimulatedEcuComm() : base(System.IO.Path.GetTempPath()) { }
+
+            public override Task<ICommsResult> OpenConnection(Controller controller, bool startTesterPresent = true, CancellationToken cancellationToken = default)
+                => Task.FromResult<ICommsResult>(new CommsResult(true));
+
+            public override List<ParameterValue> Read(List<string> ids)
+            {
+                var values = new List<ParameterValue>();
+                foreach (string id in ids)
+                {
+                    if (Values.TryGetValue(id, out object value)) { values.Add(new ParameterValue { Id = id, Type = ValueDataType.UINT16, Value = value }); }
+                }
+                return values;
+            }
+
+            public override ParameterValue Read(string id, bool useCachedIfAvailable = true) => Read(new List<string> { id }).FirstOrDefault();
+
+            public override string Write(string id, ParameterValue value)
+            {
+                Values[id] = value.Value;
+                return null;
+            }
+        }
+
+        private sealed class Metadata : IMetadataService
+        {
+            public string ProductId => "ECU";
+            public ITranslationMetadataService TranslationMetadata { get; } = new TranslationMetadataService(System.IO.Path.GetTempPath());
+            public ITranslationMetadataService UnitTranslationMetadata => TranslationMetadata;
+            public ISystemMetadataService SystemMetadata => null;
+        }
+
+        internal sealed class EcuDataService : DataService
+        {
+            public EcuDataService(ICommService comm) : base(comm, new Metadata(), UnitGroup.UnitGroupUK, null) { }
+
+            // Initialised as a system's data service is, without a metadata database.
+            public override void Initialize(Dictionary<string, ICommService> subSystemCommServices = null) => IsInitialized = true;
+
+            protected override ParameterProperties ReadProperties(string paramId) =>
+                paramId == "Speed" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Min = 0, Max = 250 }
+                : paramId == "Doubled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3) * 2", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
+                : null;
+
+            // Computed parameters are read as the system data services read them.
+            public IParameter ReadComputed(string id) => InternalReadNonStandardParameter(GetProperties(id), ReadWriteFlags.None);
+        }
+
+        [Fact]
+        public void ReadsAndWritesThroughTheCommServiceAndKeepsTheCacheInStep()
+        {
+            var comm = new SimulatedEcuComm();
+            comm.Values["Speed"] = 42;
+            var data = new EcuDataService(comm);
+
+            IParameter speed = Assert.Single(data.Read(new List<string> { "Speed", "Unknown" }, ReadWriteFlags.None));
+            Assert.Equal(42, speed.RawValue.Value);
+
+            data.Write("Speed", new ParameterValue { Id = "Speed", Type = ValueDataType.UINT16, Value = 50 }, ReadWriteFlags.None);
+
+            Assert.Equal(50, comm.Values["Speed"]);
+            Assert.Equal(50, speed.RawValue.Value);
+        }
+
+        [Fact]
+        public void ComputedParameterEvaluatesItsExpressionOverTheReadValues()
+        {
+            var comm = new SimulatedEcuComm();
+            comm.Values["Speed"] = 40;
+
+            IParameter doubled = new EcuDataService(comm).ReadComputed("Doubled");
+
+            Assert.Equal(86.0, doubled.RawValue.Value);
+        }
+    }
+}
