@@ -24,6 +24,10 @@ namespace Common
         ToolUnlock, ZenvivanServiceWriteRule, InvalidInput, Regex, Required,
         TISReadRule = TISRule, ServiceReadRule = ServiceRule, LIMITRULE = LimitRule, LOWERLIMITRULE = LowerLimit,
         UPPERLIMITRULE = UpperLimit, STRINGLENGTHRULE = StringLengthRule, ALLOWEDSTRINGLENGTHRULE = LengthLimit,
-        MIN_INCLUSIVE = LowerLimit, MAX_INCLUSIVE = UpperLimit, MAX_STRING_LENGTH = StringLengthRule
+        MIN_INCLUSIVE = LowerLimit, MAX_INCLUSIVE = UpperLimit, MAX_STRING_LENGTH = StringLengthRule,
+        // TELMERIO (027): complex runtime rules, enable rules, step limits; the rest are other names of the rules above.
+        Runtime, EnableRule, StepRefLibRule,
+        Security = SecurityDomainRule, SecurityDomain = SecurityDomainRule, CONTROL = SecurityDomainRule, CONTROL_TIS = TISRule, SERVICE = ServiceRule,
+        LimitMinRefLibRule = LowerLimit, LimitMaxRefLibRule = UpperLimit, StringLengthLimitRefLibRule = StringLengthRule
     }
 }

@@ -26,6 +26,8 @@ namespace Common
         CONNECTED = Connected, CONNECTION_SUCCESS = Connected, CONNECTIONOPENED = Connected, CONNECTION_LOST = ConnectionLost,
         CONNECTIONCLOSED = Disconnected, Closed = Disconnected, PAUSED = Suspended,
         Open = Connected,
-        ConnectEnd = Suspended, ConnectReady = Resumed, StartFail = ConnectionLost
+        ConnectEnd = Suspended, ConnectReady = Resumed, StartFail = ConnectionLost,
+        // The CAN repeater gateway reports these (027).
+        Aborted, Connecting
     }
 }

@@ -60,6 +60,7 @@ namespace Common
         fail, GENERIC_ERROR, FEATURE_NOT_PRESENT, notEnoughSpace, SERVICE_FAIL, NOT_VALID_STATE, INFO_PASSWORD_REQUIRED_TO_WRITE, CalibratonIncompatible, CalibrationNotFound, EcuCommunicationError,
         SUCCESS = NoError, success = NoError, INFO_0_OPERATIONSUCCEEDED = NoError, notAllowedtoWrite = WriteBlocked,
         templateImportFailed = TemplateImportFailed, templateExportFailed = TemplateExportFailed,
-        ImportImageFilesFailed = ImageImportFailed, ExportImageFilesFailed = ImageExportFailed, None = NoError
+        ImportImageFilesFailed = ImageImportFailed, ExportImageFilesFailed = ImageExportFailed, None = NoError,
+        DueToCameraError, FailedToReadParameter
     }
 }

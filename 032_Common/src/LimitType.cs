@@ -7,6 +7,7 @@ namespace Common
     {
         LowerLimit,
         UpperLimit,
-        Low = LowerLimit, High = UpperLimit
+        Low = LowerLimit, High = UpperLimit,
+        LOWER_LIMIT = LowerLimit, UPPER_LIMIT = UpperLimit, Minimum = LowerLimit, Maximum = UpperLimit
     }
 }

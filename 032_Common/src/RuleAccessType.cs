@@ -6,7 +6,9 @@ namespace Common
 
         Write,
 
-        Runtime
+        Runtime,
+        All, ALWAYS, AUTHORIZED_ONLY,
+        READ = Read, SERVICE = Write, Service = Write
 
     }
 }

@@ -7,6 +7,7 @@ namespace Common
         Parameter,
 
         Complex,
-        Constant = FixedValue, ComplexRules = Complex
+        Constant = FixedValue, ComplexRules = Complex,
+        CONSTANT = FixedValue, Value = FixedValue, PARAMETER = Parameter, EXPRESSION = Complex
     }
 }

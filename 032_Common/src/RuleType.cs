@@ -18,6 +18,8 @@ namespace Common
         /// <summary>
         /// Defines the limit rule with a operand on either side 
         /// </summary>
-        LimitRule
+        LimitRule,
+        ParameterActionRule,
+        SIMPLE = SimpleRule, COMPLEX = ComplexRule, LIMITS = LimitRule
     }
 }

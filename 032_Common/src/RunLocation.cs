@@ -16,6 +16,7 @@ namespace Common
         TESTING_FACILITY, PHYSICAL_BENCH, UNSUPPORTED,
 
         // Other names the parts use for these values.
-        BootLoader = Boot, Bootloader = Boot, BOOTLOADER = Boot, BOOT = Boot, ApplicationLoader = Application
+        BootLoader = Boot, Bootloader = Boot, BOOTLOADER = Boot, BOOT = Boot, ApplicationLoader = Application,
+        OEM
     }
 }

@@ -24,5 +24,7 @@ namespace Common
         Calibration = 0x07,
         SA_LEVEL5 = Programming, Level5 = Programming, Level17 = ELFA3_V3_1Programming,
         WriteCalibration = Calibration, Level0x61 = CMI, SADBL = CMI,
+        // TELMERIO (027): its own function-set level, and other names of the levels above.
+        TtcFuncSet = 0x0B, L9 = OEM, Unprotected = VCCU_Diagnostic, Manufacturing = EOL, Configuration = Calibration,
     }
 }

@@ -32,5 +32,8 @@ namespace Common
         NON_RESETTABLE_PASSWORD_3,
         // The MLS password domains of 037.
         Vehicle, Controller, Service, Torlalor, Dorvodor,
+        // The TELMERIO MLS password domains and access domains (027).
+        BA_YOPE, TECHNICIAN_PRIVILEGED, FACTORY, TECHNICIAN, PASSENGER, MainBoard, Control, ECUFlashing, HallOP, ODX, ODXST3, TestData,
+        NONE = None
     }
 }

@@ -24,6 +24,7 @@ namespace Common
         EXTENDED_DIAGNOSTIC_SESSION = ExtendedDiagnosticSession, PROGRAMMING_SESSION = Programming, DEFAULT_SESSION = Default,
         EXTDIAGNOSTICSESSION = ExtendedDiagnosticSession, ExtendedSession = ExtendedDiagnosticSession, kExtended = ExtendedDiagnosticSession,
         ProgrammingSession = Programming, REPROGRAMMING_SESSION = Programming, ECU_PROGRAMMING_SESSION = Programming,
-        Default_Session = Default, FixedNormalSession = Default, TYPE3 = Diagnostic
+        Default_Session = Default, FixedNormalSession = Default, TYPE3 = Diagnostic,
+        FBL = Programming
     }
 }

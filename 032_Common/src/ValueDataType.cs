@@ -61,6 +61,9 @@ namespace Common
         ByteArray = BYTEARRAY, BYTE_ARRAY = BYTEARRAY, BYTE_FIELD = BYTEFIELD, Bool = BOOLEAN, Boolean = BOOLEAN,
         INT = Int, LONG = Long, ULONG = ULong, Float64 = FLOAT64, Float32 = FLOAT32, Char = CHAR, TYPE_STRING = STRING, DATA_TYPE_INT = INT32, TEXT = STRING,
         SignedInteger = SIGNED, StringType = STRING,
-        SINT8 = INT8, SINT16 = INT16, SINT32 = INT32, SINT64 = INT64, REAL = DOUBLE, Unknown = UNKNOWN, Complex = STRUCTURE, UBYTE_ARRAY = BYTEARRAY
+        SINT8 = INT8, SINT16 = INT16, SINT32 = INT32, SINT64 = INT64, REAL = DOUBLE, Unknown = UNKNOWN, Complex = STRUCTURE, UBYTE_ARRAY = BYTEARRAY,
+        // TELMERIO (027) parameter and routine argument types.
+        ARRAY_INT8, ARRAY_INT32, BITMASK, BUFFER, CODED, MultiValue, SynthesisArray, VARIANT_COLL, VT_NULLABLE_INT_ARRAY, VT_NULLABLE_UINT_ARRAY,
+        Group = GROUP, Int8 = INT8
     }
 }

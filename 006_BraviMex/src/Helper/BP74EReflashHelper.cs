@@ -1,5 +1,4 @@
 using BaseServices.Services;
-using CommServices.Helpers;
 using CommServices.Services.VCIs;
 using BraviMex.Models;
 using BraviMex.Services;

@@ -26,6 +26,21 @@ namespace BraviMex.Models
 {
     public class ApplyPackDataDialogContext : DialogContext
     {
+        internal ApplyPackDataDialogContext(BP74EDataService dataService, IMetadataService metadataService)
+        {
+            _compName = nameof(ApplyPackDataDialogContext);
+            bp74EDataService = dataService;
+            _metadataService = metadataService;
+            ApplicationContext.ServiceLocator.TryGetInstance<IDialogService>(out _dialogService);
+            _columnBindingMetadatas = new List<ColumnBindingMetadata>();
+            ColumnBindings = _columnBindingMetadatas.AsReadOnly();
+            _BP74ENodeRows = new ObservableCollection<BP74ENodeRow>((dataService?.NodesCache.Values ?? Enumerable.Empty<BP74ENode>()).Select(n => new BP74ENodeRow { Node = n }));
+            Rows = new ReadOnlyObservableCollection<BP74ENodeRow>(_BP74ENodeRows);
+            _parametersFailedToWrite = new ObservableDictionary<string, object>();
+            _parametersWrittenSuccessfully = new ObservableDictionary<string, object>();
+            ApplyPackDataCommand = new RelayCommandBase<object>(Execute_ApplyPackDataCommand, CanExecutePackData);
+        }
+
         #region fields
 
         private readonly string _compName;

@@ -5,6 +5,9 @@ namespace BraviMex.Models
 {
     public class BP74EBLUpdateConfig : Applications.Core.ObservableObject
     {
+        // Folders and RAM bootstrap loader files of the bootloader update under the application data folder.
+        public const string BOOTLOADER_UPDATE = "BOOTLOADER_UPDATE", MISC = "MISC", RAMBSL1_BIN = "RAMBSL1.bin", RAMBSL2_BIN = "RAMBSL2.bin";
+
         /// <summary>
         /// Simple constructor. The target and the bootloader file paths start out empty
         /// </summary>

@@ -58,7 +58,7 @@ namespace BraviMex.Models
         // every assignment.
         if (mExecutionMode != value)
         {
-          SetPropertyValue(ref mExecutionMode, value, raisePropertyChanged: true);
+          SetPropertyValue(ref mExecutionMode, value, notifyOnPropertyChange: true);
           ExecutionModeChanged(this, value);
         }
       }
@@ -147,7 +147,7 @@ namespace BraviMex.Models
       get { return mIsDetected; }
       internal set
       {
-        SetPropertyValue(ref mIsDetected, value, raisePropertyChanged: true);
+        SetPropertyValue(ref mIsDetected, value, notifyOnPropertyChange: true);
         // DetectionStateChanged fires on every assignment, even when the value is the same.
         this.DetectionStateChanged(this, new EventArgs());
       }
@@ -284,7 +284,7 @@ namespace BraviMex.Models
           // holds the state immediately before the latest change.
           this.PreviousState = mDeviceState;
 
-          SetPropertyValue(ref mDeviceState, value, raisePropertyChanged: true);
+          SetPropertyValue(ref mDeviceState, value, notifyOnPropertyChange: true);
 
           DeviceStateChanged(this, new CANOpenDeviceStateChangedEventArgs(this.Id, value));
 

@@ -1,4 +1,3 @@
-using Common.Interfaces;
 using Common.Models;
 using MetadataServices;
 using System;

@@ -8,6 +8,12 @@ namespace BraviMex.Models
     /// </summary>
     public class BP74EEnumsAndConstants
     {
+        /// <summary>The DTC feature (the factory's id of BP74EDL3DTCService), whose metadata lists the DTCs by SPN and FMI.</summary>
+        public const string J1939DTCsFeatureId = "BP74E_DL3DTC_SVC";
+        // Keys of the J1939 channel settings and the extended-id mask filter mode.
+        public const string BaudRate = Diagnostics.Communications.CommonConstants.BAUD_RATE_KEY_NAME, RxBufferSize = "RX_BUFFER_SIZE", UseGlobalReception = "USE_GLOBAL_RECEPTION";
+        public const string RxFilterArgs = "RX_FILTER_ARGS", RxFilterCode = "RX_FILTER_CODE", RxFilterMode = "RX_FILTER_MODE", FilterMaskExtendedMode = "MASK_EXTENDED";
+
         /// <summary>
         /// Diagnostic link channels; the log graph feature keys below follow the same DL3, DL5 and
         /// DL6 naming.

@@ -23,7 +23,8 @@ namespace BraviMex.Models
     {
         LeftJustified,
         Distributed,
-        RightJustified
+        RightJustified,
+        Left, Center, Right, Top, Bottom
     }
 
     public enum ArrayRowOrientation

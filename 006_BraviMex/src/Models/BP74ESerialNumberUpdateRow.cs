@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using Applications.Core;
 using Applications.Core.DataModel;
 using MetadataServices.Metadata;
+using BaseServices.Services;
 
 namespace BraviMex.Models
 {

@@ -8,11 +8,24 @@ using Applications.Core.DataModel;
 using Common;
 using BraviMex.Services;
 using MetadataServices.Metadata;
+using BaseServices.Services;
 
 namespace BraviMex.Models
 {
     public class BP74ESerialNumbersUpdateContext : DialogContext
     {
+        internal BP74ESerialNumbersUpdateContext(BP74EDataService dataService, IMetadataService metadataService)
+        {
+            this.dataService = dataService;
+            this.metadataService = metadataService;
+            ApplicationContext.ServiceLocator.TryGetInstance<IDialogService>(out dialogService);
+            columnMetadata = new List<ColumnBindingMetadata>();
+            ColumnBindings = columnMetadata.AsReadOnly();
+            rows = new ObservableCollection<BP74ESerialNumberUpdateRow>((dataService?.NodesCache.Values ?? Enumerable.Empty<BP74ENode>()).Select(n => new BP74ESerialNumberUpdateRow(metadataService) { Node = n }));
+            Rows = new ReadOnlyObservableCollection<BP74ESerialNumberUpdateRow>(rows);
+            ChangeSerialNumberCommand = new RelayCommandBase<object>(OnExecuteChangeSerialNumberCommand, CanExecuteChangeSerialNumberCommand);
+        }
+
         private readonly IDialogService dialogService;
         private readonly BP74EDataService dataService;
 

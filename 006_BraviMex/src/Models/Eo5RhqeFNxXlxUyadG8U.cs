@@ -25,9 +25,6 @@ namespace BraviMex.Models
     /// moves where data is written.
     /// </summary>
     public enum RamBSLStartAddress { XMC4400_BSL = 0x08000000, XMC4400_PSRAM = 0x1FFFC000, XMC4400_APP = 0x08010000, XMC1404_BSL = 0x10001000, XMC1404_RAMBSL = 0x20000000, XMC1404_APP = 0x10005000 };
-    public enum ArrayItemType { CheckBox, Button };
-    public enum ArrayRowOrientation { Horizontal, Vertical };
-    public enum BP74EFeatureRowType { NameValue, Grid, Array };
     /// <summary>
     /// NotImplemented is explicitly -1 so it sits outside the zero-based range that starts at
     /// Unknown.
@@ -58,9 +55,9 @@ namespace BraviMex.Models
     {
         Unknown,
         Bootloader,
-        Application
+        Application,
+        CANOpen
     }
-    public enum RowAlignment { Left, Center, Right, Top, Bottom };
     /// <summary>
     /// Unknown is pinned to zero so a default-initialised field reads as Unknown.
     /// </summary>

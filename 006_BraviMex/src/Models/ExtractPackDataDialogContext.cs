@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
@@ -24,6 +25,21 @@ namespace BraviMex.Models
     /// </summary>
     public class ExtractPackDataDialogContext : DialogContext
     {
+        internal ExtractPackDataDialogContext(BP74EDataService dataService, IMetadataService metadataService)
+        {
+            className = nameof(ExtractPackDataDialogContext);
+            this.dataService = dataService;
+            this.metadataService = metadataService;
+            ApplicationContext.ServiceLocator.TryGetInstance<IDialogService>(out dialogService);
+            columnBindings = new List<ColumnBindingMetadata>();
+            ColumnBindings = columnBindings.AsReadOnly();
+            rows = new ObservableCollection<BP74ENodeRow>((dataService?.NodesCache.Values ?? System.Linq.Enumerable.Empty<BP74ENode>()).Select(n => new BP74ENodeRow { Node = n }));
+            Rows = new ReadOnlyObservableCollection<BP74ENodeRow>(rows);
+            parametersFailedToRead = new ObservableDictionary<string, object>();
+            parametersReadSuccessfully = new ObservableDictionary<string, object>();
+            ExtractPackDataCommand = new RelayCommandBase<object>(Execute_ExtractPackDataCommand, CanExecute_ExtractPackDataCommand);
+        }
+
         #region --> Private Data Members <--
 
         /// <summary>

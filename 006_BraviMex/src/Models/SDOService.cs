@@ -4,7 +4,6 @@ using Applications.Core.DataModel;
 using CommServices;
 using CommServices.Services;
 using CommServices.Services.VCIs;
-using MetadataServices.DataModel;
 using MetadataServices.Models;
 using Newtonsoft.Json;
 

@@ -270,7 +270,7 @@ namespace BraviMex.Services
         #endregion
 
         #region IBP74EDataService Methods
-        public IParameter Read(string id, byte nodeId, ReadWriteFlags flags)
+        public IParameter Read(string id, byte nodeId, ReadWriteFlags flags = ReadWriteFlags.None)
         {
             try
             {
@@ -291,7 +291,7 @@ namespace BraviMex.Services
             return BuildAndUpdateCachedParameter(GetProperties(id), null, nodeId, new ReadWriteStatus() { Status = Common.Status.OperationFailed }, true);
         }
 
-        public bool Write(string id, byte nodeId, byte[] data, ReadWriteFlags flags)
+        public bool Write(string id, byte nodeId, byte[] data, ReadWriteFlags flags = ReadWriteFlags.None)
         {
             try
             {

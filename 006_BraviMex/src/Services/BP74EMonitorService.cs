@@ -3,7 +3,6 @@ using BaseServices.Services;
 using Common;
 using Common.Models;
 using BraviMex.Services.Comms;
-using MetadataServices.Helpers;
 using MetadataServices.Models;
 using System;
 using System.Collections.Generic;

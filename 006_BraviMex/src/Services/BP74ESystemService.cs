@@ -68,11 +68,11 @@ namespace BraviMex.Services
                     Conversions.BuildLogMsg(LogLevel.Debug, ReflectionInfo.GetCurrentLocation(), _className, methodName, args, null), LogLevel.Debug);
             }
 
-            // Without a DataLogChannel argument, _dlChannel keeps its earlier value, which on
+            // Without a DL_Channel argument, _dlChannel keeps its earlier value, which on
             // first open is the enum default.
-            if (controller.AdditionalArgs != null && controller.AdditionalArgs.ContainsKey("DataLogChannel"))
+            if (controller.AdditionalArgs != null && controller.AdditionalArgs.ContainsKey("DL_Channel"))
             {
-                string dlChannel = controller.AdditionalArgs["DataLogChannel"];
+                string dlChannel = controller.AdditionalArgs["DL_Channel"];
                 // Comparison is exact and case-sensitive; any value other than DL3 or DL5,
                 // including dl3, selects DL6.
                 if (dlChannel.Equals("DL3"))

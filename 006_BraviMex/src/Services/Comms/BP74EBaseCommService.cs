@@ -49,17 +49,16 @@ namespace BraviMex.Services.Comms
                 // A null value clears the properties but leaves Channel unchanged.
                 if (value != null)
                 {
-                    // Each Id comparison is against the same literal, so only the first branch can
-                    // match. When nothing matches, Channel keeps its previous value.
-                    if (value.Id == "")
+                    // When nothing matches, Channel keeps its previous value.
+                    if (value.Id == "DL3")
                     {
                         Channel = BP74EEnumsAndConstants.DLChannel.DL3;
                     }
-                    else if (value.Id == "")
+                    else if (value.Id == "DL5")
                     {
                         Channel = BP74EEnumsAndConstants.DLChannel.DL5;
                     }
-                    else if (value.Id == "")
+                    else if (value.Id == "DL6")
                     {
                         Channel = BP74EEnumsAndConstants.DLChannel.DL6;
                     }
@@ -117,14 +116,14 @@ namespace BraviMex.Services.Comms
             NotifyActiveNodeServicesChanged();
 
             // The system metadata is looked up by the controller's system type name. A missing
-            // entry, missing channels, missing args or an unknown CHANNEL_ID all leave
+            // entry, missing channels, missing args or an unknown DL_Channel all leave
             // ExpectedNodes empty.
             BP74ESystemProperties systemProperties = MetadataService.SystemMetadata.GetSystemMetadata<BP74ESystemProperties>(_controller.SystemType.ToString());
             if(systemProperties != null && systemProperties.Channels != null)
             {
                 if(_controller.AdditionalArgs != null)
                 {
-                    if(_controller.AdditionalArgs.TryGetValue("CHANNEL_ID", out string channelId))
+                    if(_controller.AdditionalArgs.TryGetValue("DL_Channel", out string channelId))
                     {
                         // Find returns null when no channel has this Id, which also leaves Channel
                         // as it was.

@@ -55,6 +55,17 @@ namespace BraviMex.Services.Comms
         /// </summary>
         public event EventHandler<CANOpenMessage> PDOMessageReceived = delegate { };
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public BP74ECANOpenNodeService(byte nodeId, IBP74ECommService commService) : base(nodeId, commService, new BP74ECANOpenNode { Id = nodeId })
+        {
+            NodeId = nodeId;
+            _parameterValueHelper = new ParameterValueHelper();
+            _standardTransport = new CANOpenTransport(nodeId, commService as IBP74ECANOpenCommService);
+            _primaryTransport = _standardTransport;
+            Node.ExecutionModeChanged += _commService_MCUExecutionModeChanged;
+            Node.DiagnosticSessionRequested += Node_BP74EDiagnosticSessionRequested;
+        }
+
         /// <summary>
         /// private
         /// Handle state machine transitions

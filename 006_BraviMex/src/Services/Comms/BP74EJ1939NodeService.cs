@@ -17,6 +17,13 @@ namespace BraviMex.Services.Comms
         private readonly J1939Transport _j1939Transport;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public BP74EJ1939NodeService(byte id, IBP74EJ1939CommService commService) : base(id, commService, new BP74ENode { Id = id })
+        {
+            J1939AppParameterValueManager = new BraviMex.Helper.BP74EParameterValueHelper();
+            _j1939Transport = new J1939Transport(commService);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnMessageReceived(CANMessageEx messageEx)
         { 
             var message = messageEx as J1939Message;

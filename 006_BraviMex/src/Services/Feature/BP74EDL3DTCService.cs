@@ -94,7 +94,7 @@ namespace BraviMex.Services.Feature
             // Rows[0].
             BP74EFeatureSection section = BuildSection(sectionId, displayOrder);
             
-            BP74EFeatureGridRow gridRow = new BP74EFeatureGridRow(true, true);
+            BP74EFeatureGridRow gridRow = new BP74EFeatureGridRow(true, true, 0);
             int columnDisplayOrder = 0;
             
             // Active and inactive lists share this five-column layout, numbered 0 through 4.
@@ -119,7 +119,7 @@ namespace BraviMex.Services.Feature
             // The freeze-frame grid uses its own column titles even where the signal matches the
             // DTC grids.
             BP74EFeatureSection section = BuildSection(SectionIdConstants.SectionFreezeFrame, displayOrder);
-            BP74EFeatureGridRow gridRow = new BP74EFeatureGridRow(true, true);
+            BP74EFeatureGridRow gridRow = new BP74EFeatureGridRow(true, true, 0);
             
             int columnDisplayOrder = 0;
             

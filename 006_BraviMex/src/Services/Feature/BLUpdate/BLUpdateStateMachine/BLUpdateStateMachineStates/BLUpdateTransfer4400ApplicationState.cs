@@ -1,10 +1,8 @@
 using BaseServices;
 using BaseServices.Services;
 using DiagnosticFrameworkStateMachine;
-using BraviMex.Code.StateMachine;
 using BraviMex.Models;
 using BraviMex.Services.Feature.BLUpdate;
-using BraviMex.Services.Utilities.Logger;
 using MetadataServices.Metadata;
 using System;
 using System.Collections.Generic;

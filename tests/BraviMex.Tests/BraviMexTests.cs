@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BaseServices.Models;
+using BraviMex.Models;
+using BraviMex.Services;
+using BraviMex.Services.Comms;
+using BraviMex.Services.Feature;
+using Common;
+using Common.Exceptions;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
+using MetadataServices.Metadata;
+using Xunit;
+
+namespace BraviMex.Tests
+{
+    /// <summary>A BP74E pack on the adapter stand-in, on the DL3 channel, connected as the program does it.</summary>
+    public class BraviMexTests : IDisposable
+    {
+        private const uint RequestToPack = 0x18EAF3FA; // J1939 request (PF 0xEA) from the tool (250) to node 243
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bp74e" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public void Dispose() => Directory.Delete(_dir, true);
+
+        private static Controller Controller(string protocol) => new Controller
+        {
+            SystemType = "E2EVA 2.0", SystemId = "E2EVA 2.0", SystemCategory = "BP 74E", BaudRate = RP1210Channel.Baud_250K,
+            AdditionalArgs = new Dictionary<string, string> { { BP74EClientConfig.SUPPORTED_PROTOCOL_TYPE, protocol }, { "DL_Channel", "DL3" } },
+        };
+
+        private static List<ICommsConfiguration> Configs() => new List<ICommsConfiguration>
+        {
+            new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
+        };
+
+        /// <summary>The pack: CANopen node 5 (heartbeat on NMT start, SDO objects, 0x2000 holding 0x1234); J1939 node 243 (address claim, DM1 with SPN 520 FMI 3, empty DM2 and DM4, PGN 0xFF00).</summary>
+        private readonly Dictionary<int, byte[]> _objects = new Dictionary<int, byte[]> { { 0x2000, new byte[] { 0x34, 0x12, 0, 0 } } };
+
+        private IEnumerable<CANMessageWrapper> Pack(CANMessageWrapper frame)
+        {
+            if (frame.Id == 0) return new[] { new CANMessageWrapper { Id = 0x705, Data = new byte[] { 0x05 } } };
+            if (frame.Id == 0x605)
+            {
+                // Expedited SDO: an upload (0x40) answers the object's 4 bytes, a download (0x2n) stores its bytes.
+                int index = frame.Data[2] << 8 | frame.Data[1];
+                if (frame.Data[0] != 0x40) _objects[index] = frame.Data.Skip(4).Take(4 - (frame.Data[0] >> 2 & 3)).Concat(new byte[4]).Take(4).ToArray();
+                var answer = frame.Data[0] == 0x40 ? new byte[] { 0x43 }.Concat(frame.Data.Skip(1).Take(3)).Concat(_objects[index]) : new byte[] { 0x60 }.Concat(frame.Data.Skip(1).Take(7));
+                return new[] { new CANMessageWrapper { Id = 0x585, Data = answer.ToArray() } };
+            }
+            if (frame.Id != RequestToPack) return new CANMessageWrapper[0];
+            byte[] data;
+            switch (frame.Data[1] << 8 | frame.Data[0])
+            {
+                case 0xEE00: data = new byte[8]; break;
+                case 0xFECA: data = new byte[] { 0x00, 0xFF, 0x08, 0x02, 0x03, 0x01, 0xFF, 0xFF }; break;
+                case 0xFECB: data = new byte[] { 0x00, 0xFF }; break;
+                case 0xFECD: data = new byte[] { 0x00 }; break;
+                case 0xFF00: data = new byte[] { 0x01, 0x02, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }; break;
+                default: return new CANMessageWrapper[0];
+            }
+            uint pgn = (uint)(frame.Data[1] << 8 | (frame.Data[1] < 0xF0 ? 0xFF : frame.Data[0]));
+            return new[] { new CANMessageWrapper { Id = 0x18000000u | pgn << 8 | 0xF3, IsExtended = true, Data = data } };
+        }
+
+        /// <summary>Connects the pack as the program does (comm factory, system service) with its metadata: system E2EVA 2.0, DL3 channel serving the features.</summary>
+        private async Task<BP74ESystemService> Connect(string protocol, byte node, string feature, string rows)
+        {
+            var db = new DBService(_dir, "E2EVA 2.0_Metadata.db");
+            db.OpenConnection();
+            db.ExecuteNonQuery("INSERT INTO Products VALUES ('E2EVA 2.0', '{\"Id\":\"E2EVA 2.0\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":" + node + ",\"MustPresent\":true}],\"SupportedFeatures\":[\"" + feature + "\"]}]}');" + rows);
+            db.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Bus = Pack;
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+
+            var controller = Controller(protocol);
+            var comm = (BP74EBaseCommService)BP74ECommService.GetCommService(controller, _dir, Configs());
+            // The pack answers the tool's address-claim request (J1939) or NMT start (CANopen) while the comm service waits for nodes.
+            var open = Task.Run(() => comm.OpenConnection(controller));
+            var wake = protocol == "J1939" ? new CANMessageEx(RequestToPack, new byte[] { 0x00, 0xEE, 0x00 }, true) : new CANMessageEx(0, new byte[] { 0x01, 0x00 });
+            for (; !open.IsCompleted; await Task.Delay(200))
+                if (comm.IsConnected) comm.SendRequest(wake);
+            Assert.True((await open).IsSuccess);
+            var system = new BP74ESystemService(comm, _dir, UnitGroup.UnitGroupMetric);
+            Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
+            Assert.Equal(feature, system.GetSupportedFeatures().Single().Id);
+            return system;
+        }
+
+        private static string Parameter(string id, int index) => "INSERT INTO Parameters VALUES ('" + id + "', '{\"Id\":\"" + id +
+            "\",\"DataType\":\"UINT16\",\"BitLength\":16,\"ScalarMultiplier\":1,\"RequestType\":\"SDO\",\"ObjectIndex\":" + index + ",\"SubIndex\":1}', NULL, NULL, NULL);";
+
+        [Fact]
+        public async Task DtcFeatureShowsTheActiveFaultOfTheJ1939Pack()
+        {
+            var system = await Connect("J1939", 243, "BP74E_DL3DTC_SVC",
+                "INSERT INTO Features VALUES ('BP74E_DL3DTC_SVC', '{\"Id\":\"BP74E_DL3DTC_SVC\",\"Mnemonic\":\"DTC\",\"DTCs\":[{\"Id\":\"P0520\",\"SPN\":520,\"FMI\":3,\"DescMnemonic\":\"D520\"}]}');");
+            var feature = ((IBP74EFeatureService)system.GetFeatureService("BP74E_DL3DTC_SVC")).ReadInitialState();
+            BP74EFeatureGridRow Grid(string section) => (BP74EFeatureGridRow)feature.Sections.Single(s => s.Id == section).Rows[0];
+            var dtc = ((BP74EDTCRow)Grid(SectionIdConstants.SectionActiveDTC).Rows.Single()).DTC;
+            Assert.Equal((520, 3, "P0520"), (dtc.SPN, dtc.FMI, dtc.FaultCode));
+            Assert.Empty(Grid(SectionIdConstants.SectionInactiveDTC).Rows);
+            Assert.Empty(Grid(SectionIdConstants.SectionFreezeFrame).Rows);
+            system.CloseService();
+        }
+
+        [Fact]
+        public async Task LogGraphWritesTheSampledParameterOfTheChannel()
+        {
+            var system = await Connect("J1939", 243, "BP74E_LOGGRAPH_SVC",
+                "INSERT INTO Products VALUES ('BP74_HMI_Beta_0.2', '{\"Id\":\"BP74_HMI_Beta_0.2\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":243,\"ParameterIds\":[\"StrVAL16_B0\"]}]}]}');" +
+                "INSERT INTO Parameters VALUES ('StrVAL16_B0', '{\"Id\":\"StrVAL16_B0\",\"NameMnemonic\":\"V\",\"DataType\":\"UINT16\",\"ScalarMultiplier\":1,\"PGN\":65280}', 65280, NULL, NULL);");
+            var logGraph = (IBP74ELogGraphService)system.GetFeatureService("BP74E_LOGGRAPH_SVC");
+            var folder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Torlalor Inc.\InsiteData\", "BP7Data"));
+            Assert.True(logGraph.StartStopLogging("1", "DL3"));
+            await Task.Delay(1500);
+            Assert.False(logGraph.StartStopLogging("1", "DL3"));
+            var log = folder.GetFiles("BP7.*.log").OrderBy(f => f.LastWriteTimeUtc).Last();
+            var lines = File.ReadAllLines(log.FullName);
+            log.Delete();
+            Assert.StartsWith("Time", lines[0]);
+            Assert.Contains("258", lines[1]);
+            system.CloseService();
+        }
+
+        [Fact]
+        public async Task FeatureRowsShowTheCanOpenParameterOfTheNode()
+        {
+            var system = await Connect("CANopen", 5, "BP74E_PACK",
+                @"INSERT INTO Features VALUES ('BP74E_PACK', '{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}]}]}');" + Parameter("SOC", 0x2000));
+            var feature = ((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState();
+            var row = (BP74ENameValueRow)feature.Sections.Single().Rows.Single();
+            Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
+            system.CloseService();
+        }
+
+        [Fact]
+        public async Task LibraryInfoWritesAndReadsBackTheSerialNumber()
+        {
+            var system = await Connect("CANopen", 5, "BP74E_DL5INFO_SVC", Parameter(BP74EFlashParameters.DL5AssyNumberId, 0x2101));
+            var info = (IDL5LIBINFOService)system.GetFeatureService("BP74E_DL5INFO_SVC");
+            Assert.True(info.WriteSerialNumber(5, "12"));
+            Assert.Equal((ulong)('2' << 8 | '1'), Convert.ToUInt64(info.ReadSerialNumber(5).RawValue.Value));
+            system.CloseService();
+        }
+
+        [Fact]
+        public void ProtocolArgumentPicksTheCommServiceAndJ1939RefusesSessions()
+        {
+            Assert.IsType<BP74ECANOpenCommService>(BP74ECommService.GetCommService(Controller("CANopen"), _dir, Configs()));
+            var j1939 = (IBP74ECommService)BP74ECommService.GetCommService(Controller(BP74EClientConfig.SUPPORTED_PROTOCOL_TYPE_J1939), _dir, Configs());
+            Assert.IsType<BP74EJ1939CommService>(j1939);
+            Assert.Equal((int)DiagnosticErrorCodes.InvalidArgument, Assert.Throws<DiagnosticException>(() => j1939.EnterDiagnosticSessionForAllNodes()).ErrorCode);
+        }
+    }
+}
