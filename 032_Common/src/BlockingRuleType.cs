@@ -26,7 +26,7 @@ namespace Common
         UPPERLIMITRULE = UpperLimit, STRINGLENGTHRULE = StringLengthRule, ALLOWEDSTRINGLENGTHRULE = LengthLimit,
         MIN_INCLUSIVE = LowerLimit, MAX_INCLUSIVE = UpperLimit, MAX_STRING_LENGTH = StringLengthRule,
         // TELMERIO (027): complex runtime rules, enable rules, step limits; the rest are other names of the rules above.
-        Runtime, EnableRule, StepRefLibRule,
+        Runtime = Required + 1, EnableRule, StepRefLibRule,
         Security = SecurityDomainRule, SecurityDomain = SecurityDomainRule, CONTROL = SecurityDomainRule, CONTROL_TIS = TISRule, SERVICE = ServiceRule,
         LimitMinRefLibRule = LowerLimit, LimitMaxRefLibRule = UpperLimit, StringLengthLimitRefLibRule = StringLengthRule
     }

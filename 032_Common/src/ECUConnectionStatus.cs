@@ -28,6 +28,6 @@ namespace Common
         Open = Connected,
         ConnectEnd = Suspended, ConnectReady = Resumed, StartFail = ConnectionLost,
         // The CAN repeater gateway reports these (027).
-        Aborted, Connecting
+        Aborted = ConnectingToVin + 1, Connecting
     }
 }

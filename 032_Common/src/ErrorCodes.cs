@@ -61,6 +61,6 @@ namespace Common
         SUCCESS = NoError, success = NoError, INFO_0_OPERATIONSUCCEEDED = NoError, notAllowedtoWrite = WriteBlocked,
         templateImportFailed = TemplateImportFailed, templateExportFailed = TemplateExportFailed,
         ImportImageFilesFailed = ImageImportFailed, ExportImageFilesFailed = ImageExportFailed, None = NoError,
-        DueToCameraError, FailedToReadParameter
+        DueToCameraError = EcuCommunicationError + 1, FailedToReadParameter
     }
 }

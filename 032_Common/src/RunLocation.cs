@@ -17,6 +17,6 @@ namespace Common
 
         // Other names the parts use for these values.
         BootLoader = Boot, Bootloader = Boot, BOOTLOADER = Boot, BOOT = Boot, ApplicationLoader = Application,
-        OEM
+        OEM = UNSUPPORTED + 1
     }
 }

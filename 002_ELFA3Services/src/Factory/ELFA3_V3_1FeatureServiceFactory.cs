@@ -93,6 +93,16 @@ namespace ELFA3Services.Factory
                         rtn = new ELFA3_V3_1WorkorderService(dataService, metadataService);
                         break;
 
+                    // The DTSF container of 013 (ELFA3_V3_1Services) and its work order id; neither is cached.
+                    case "DtsfContainer":
+                    case "DTSFContainer":
+                        rtn = new ELFA3_V3_1Services.Services.Features.ELFA3_V3_1DTSFContainerService(featureId, dataService, metadataService);
+                        break;
+
+                    case "WorkorderID":
+                        rtn = new ELFA3V31WorkorderService(dataService, metadataService);
+                        break;
+
                     default:
                         // Nothing is cached for an unknown id, so every later request with that id
                         // throws again.

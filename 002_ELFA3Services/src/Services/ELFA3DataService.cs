@@ -79,7 +79,7 @@ namespace ELFA3Services.Services
 
             var resp = CommService.Execute(id, parameterValues);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, ret: new ReturnValue() { Value = resp, Type = "RoutineResponse" }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = resp, Type = "RoutineResponse" }), LogLevel.DEBUG);
 
             return resp;
         }
@@ -134,13 +134,13 @@ namespace ELFA3Services.Services
                     }
                 }
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, ret: new ReturnValue() { Value = retV, Type = "List<DTCFreezeFrameRecord>" }), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = retV, Type = "List<DTCFreezeFrameRecord>" }), LogLevel.DEBUG);
 
                 return retV;
             }
 
             // A comm service of any other type yields an empty list, never null.
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, ret: new ReturnValue() { Value = new List<DTCFreezeFrameRecord>(), Type = "List<DTCFreezeFrameRecord>" }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = new List<DTCFreezeFrameRecord>(), Type = "List<DTCFreezeFrameRecord>" }), LogLevel.DEBUG);
 
             return new List<DTCFreezeFrameRecord>();
         }
@@ -179,7 +179,7 @@ namespace ELFA3Services.Services
 
             var parameters = base.Read(ids, ref failedParameters, flags, updateCache, cancellationToken);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, ret: new ReturnValue() { Value = parameters, Type = "IParameterGroup" }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = parameters, Type = "IParameterGroup" }), LogLevel.DEBUG);
 
             return parameters;
         }
@@ -216,7 +216,7 @@ namespace ELFA3Services.Services
             // updateCache is always passed as true here, whatever the caller asked for.
             var param = base.Read(id, flags, true);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, ret: new ReturnValue() { Value = param, Type = "IParameter" }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = param, Type = "IParameter" }), LogLevel.DEBUG);
 
             return param;
         }
@@ -293,7 +293,7 @@ namespace ELFA3Services.Services
                         }
                     }
 
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, ret: new ReturnValue() { Value = resp, Type = "List<string>" }), LogLevel.DEBUG);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = resp, Type = "List<string>" }), LogLevel.DEBUG);
 
                     return resp;
                 }
@@ -312,12 +312,12 @@ namespace ELFA3Services.Services
             }
             catch (Exception e)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, $"Exiting ", _className, methodName, ex: e), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, $"Exiting ", _className, methodName, exception: e), LogLevel.ERROR);
             }
 
             // Only reached after an exception. It returns an empty list, which callers cannot tell
             // apart from "all written".
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, $"Exiting ", _className, methodName, ret: new ReturnValue() { Value = new List<string>(), Type = "List<string>" }), LogLevel.ERROR);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = new List<string>(), Type = "List<string>" }), LogLevel.ERROR);
 
             return new List<string>();
         }

@@ -15,6 +15,7 @@ namespace ELFA3Services.Services
     internal class ELFA3V31WorkorderService : WorkorderService
     {
         private string _serviceClassName;
+        private const string _methodEntry = Conversions.MethodEntry, _methodExit = Conversions.MethodExit;
 
         public ELFA3V31WorkorderService(IDataService dataService, IMetadataService metadataService)
             : base(dataService, metadataService)
@@ -52,11 +53,11 @@ namespace ELFA3Services.Services
 
                 // Per-parameter read errors come back in errors and are ignored; a failed
                 // parameter simply ends up with an empty value.
-                return _dataService.Read(parameterIds, out errors);
+                return _dataService.Read(parameterIds, ref errors, BaseServices.Models.ReadWriteFlags.None);
             }
             catch (global::System.Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, ex, _serviceClassName, methodName));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, ex.Message, _serviceClassName, methodName, exception: ex));
                 // Every failure is rethrown as a DiagnosticException with error code 0, so callers
                 // see only the message text.
                 throw new DiagnosticException { ErrorCode = 0, ErrorDesc = ex.Message };

@@ -4,22 +4,14 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using EltaNia.Services;
-using EltaNia.Enums;
 using EltaNia.Services.ECUCalibration;
-using EltaNia.Services.ViewModels;
-using EltaNia.Utilities;
-using BaseServices.Frameworks.Services.Registration;
 using BaseServices.Helpers;
 using BaseServices.Models;
 using BaseServices.Services;
-using BaseServices.Services.Comms;
-using BaseServices.Services.DID;
 using BaseServices.Services.ECUCalibration;
-using BaseServices.Services.ECUFlashing.BusinessProcess;
 using BaseServices.Services.ECUFlashing.DataServices;
 using BaseServices.Services.ECUFlashing.MemoryModels;
 using BaseServices.Services.ECUFlashing.Readers;
-using BaseServices.Services.ECUFlashing.TypeDefs;
 using Common.Models;
 using CommServices.Services;
 using CommServices.Services.Comms;
@@ -37,6 +29,7 @@ namespace ELFA3Services.Services
     internal class ELFA3_V3_1DataService : UDSDataService, IELFA3_V3_1DataService, IEcuCalibrationDataService
     {
         private const string className = "ELFA3_V3_1DataService";
+        private static string GetType(object value) => value?.GetType().Name;
         private uint minWaitBeforeLastMsg;
         private uint crcVal;
         private static uint[] crcTable = new uint[256];
@@ -370,7 +363,7 @@ namespace ELFA3Services.Services
                                 // A resize makes every block in this configuration request and
                                 // send EffectiveFlashSize bytes instead of its own size; shorter
                                 // block data is padded with zero bytes by Array.Resize below.
-                                ulong effectiveResizeLength = memoryBlock.Size;
+                                ulong effectiveResizeLength = (ulong)memoryBlock.Size;
                                 if (flashData.ResizeRequired)
                                 {
                                     effectiveResizeLength = flashData.EffectiveFlashSize;

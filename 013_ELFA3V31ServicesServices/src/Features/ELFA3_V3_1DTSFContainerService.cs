@@ -3,12 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using ELFA3_V3_1Services.Services.Features.DTSF;
-using EltaNia.Services.DTC.DTSF;
 using EltaNia.Models.Feature.DTSF;
 using BaseServices.Services;
 using MetadataServices.Metadata;
 using EltaNia.Services.DTSF;
-using EltaNia.Services.Features;
+using ELFA3Services.Services;
 using Common;
 using Applications.Core;
 using Common.Models;
@@ -86,13 +85,13 @@ namespace ELFA3_V3_1Services.Services.Features
             }
 
             List<SupportedDTSF> returnValue = new List<SupportedDTSF>();
-            // DTSFs with an FTIS are kept only when the data service is an ELFA3_V3_1DataService;
+            // DTSFs with an FTIS are kept only when the data service is an ELFA3 V3.1 data service;
             // entries without an FTIS are always kept.
             foreach (SupportedDTSF dtsf in metadata.SupportedDTSFs)
             {
                 if (dtsf.FTIS != null)
                 {
-                    if (_dataService is ELFA3_V3_1DataService)
+                    if (_dataService is IELFA3_V3_1DataService)
                     {
                         returnValue.Add(dtsf);
                     }

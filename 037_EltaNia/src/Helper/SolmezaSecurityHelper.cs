@@ -92,12 +92,12 @@ namespace EltaNia.Helper
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, ConstantsLocal.LOG_MSG_EXCEPTION, mModuleName, methodName, ex), Applications.Core.LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, ConstantsLocal.LOG_MSG_EXCEPTION, mModuleName, methodName, exception: ex), Applications.Core.LogLevel.Error);
             }
 
             // The exit message is written even without the Detailed check used on entry, after
             // both success and failure.
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.Detailed, ConstantsLocal.LOG_MSG_METHOD_EXIT, mModuleName, methodName, new Common.Models.ReturnValue() { Type = ConstantsLocal.BOOL_DATA_TYPE, Value = retval }), Applications.Core.LogLevel.Detailed);
+            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.Detailed, ConstantsLocal.LOG_MSG_METHOD_EXIT, mModuleName, methodName, returnValue: new Common.Models.ReturnValue() { Type = ConstantsLocal.BOOL_DATA_TYPE, Value = retval }), Applications.Core.LogLevel.Detailed);
             return retval;
         }
         #endregion

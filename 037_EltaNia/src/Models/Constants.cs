@@ -57,7 +57,9 @@ namespace EltaNia.Models
     Locked,
     UpperLimit,
     LowerLimit,
-    LengthLimit
+    LengthLimit,
+    Information,
+    Maximum = UpperLimit, Minimum = LowerLimit
   }
 
   public enum WriteAdjustmentStatus
@@ -66,7 +68,8 @@ namespace EltaNia.Models
     PartialFailed,
     Success,
     ServiceNotSupportedAllFailed,
-    VehicleSpeedDetected
+    VehicleSpeedDetected,
+    PasswordRequired
   }
 
   /// <summary>

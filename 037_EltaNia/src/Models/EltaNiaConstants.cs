@@ -29,5 +29,22 @@ namespace EltaNia.Models
         /// </summary>
         public static readonly string FnPTooltipIncorrectLengthVIN = "The entered VIN larger than 17 character lengh.";
         public static readonly string FnPTooltipInvalidVIN = "The entered VIN is not a valid VIN. Valid characters are uppercase alphabets and numbers (0-9).";
+            public static readonly string FnPServiceName = "FnPService";
+        public static readonly string DefaultFeatureType = "FNP";
+        public static readonly string ErrorFnPMatadataNotFound = "FnP metadata not found";
+        public static readonly string FnPElementFullPathSeperator = "/";
+        public static readonly string FnPUnsupportedFeatureTranslationKey = "FnPUnsupportedFeature";
+        public static readonly string FnPUnsupportedParameterTranslationKey = "FnPUnsupportedParameter";
+        public static readonly string ParamReadFailedTooltipFeatureTranslationKey = "ParamReadFailedTooltipFeature";
+        public static readonly string ParamReadFailedTooltipParameterTranslationKey = "ParamReadFailedTooltipParameter";
+        // Translation ids of the parameters whose written text is compared without localizing it.
+        public static readonly string SerialNumberLocalizationID = "SerialNumber";
+        public static readonly string ClerCodeLocalizationID = "ClerCode";
+        public static readonly string CylinderPassCodeLocalizationID = "CylinderPassCode";
+        public static readonly string FleetIdLocalizationID = "FleetId";
+        public static readonly string LocationIdLocalizationID = "LocationId";
+        public static readonly string SourceIdLocalizationID = "SourceId";
+        public static readonly string SourceLocationLocalizationID = "SourceLocation";
+        public static readonly string AssetLocationTimeLocalizationID = "AssetLocationTime";
     }
 }

@@ -7,7 +7,6 @@ using EltaNia.Services;
 using Common;
 using Common.Models;
 using MetadataServices.Models;
-using MetadataServices.Security;
 using SecurityServices;
 
 namespace EltaNia.Security

@@ -33,6 +33,13 @@ namespace EltaNia.Services
 
         private IAppSecurityMetadataService _appSecurityMetadataService;
 
+        public ADPWebServiceWrapper(BaseServices.Services.IWebServiceConfiguration configuration, IAppSecurityMetadataService appSecurityMetadataService)
+            : base(Guid.Empty, configuration, new WebServices.REST.RestFulWebservice())
+        {
+            _className = nameof(ADPWebServiceWrapper);
+            _appSecurityMetadataService = appSecurityMetadataService;
+        }
+
         /// <summary>
         /// API to push Diagnosis session
         /// </summary>
@@ -187,7 +194,7 @@ namespace EltaNia.Services
             catch (Exception ex)
             {
                 Common.MsgLogger.Instance.WriteLine(
-                Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, "Exception", _className, logSource, ex: ex), Applications.Core.LogLevel.Error);
+                Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, "Exception", _className, logSource, exception: ex), Applications.Core.LogLevel.Error);
             }
             finally
             {

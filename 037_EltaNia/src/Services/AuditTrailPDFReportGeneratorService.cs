@@ -8,6 +8,8 @@ namespace EltaNia.Services
     /// </summary>
     internal class AuditTrailPDFReportGeneratorService : PDFReportGeneratorService
     {
+        public AuditTrailPDFReportGeneratorService(EltaNia.Models.Reports.ReportGenerationRequest request, MetadataServices.Metadata.ITranslationMetadataService translationMetadataService) : base(request.Data, translationMetadataService) { }
+
         /// <summary>
         /// Generate a report.  The type of the report is
         /// determined by the additional properties on the request object.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using EltaNia.Models.Feature.BatteryDashboard;
-using EltaNia.Models.Message.BatteryDashboard;
 using EltaNia.Models.Metadata;
 using Applications.Core;
 using BaseServices.Models;

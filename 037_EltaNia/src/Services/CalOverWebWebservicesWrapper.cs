@@ -25,6 +25,11 @@ namespace EltaNia.Services
         /// </summary>
         private readonly SemaphoreSlim _requestLock;
 
+        internal CalOverWebWebservicesWrapper(IWebServiceConfiguration configuration) : base(Guid.Empty, configuration, new RestFulWebservice())
+        {
+            this._requestLock = new SemaphoreSlim(1, 1);
+        }
+
         /// <summary>
         /// Returns the parsed response, or null when the request fails, the response is
         /// unsuccessful or has no data, or anything in the try block throws.

@@ -21,6 +21,7 @@ namespace EltaNia.Services
         /// Used as the log location for every trace entry written by this service.
         /// </summary>
         private string _location = nameof(ControllerHealthMonitorService);
+        private const string _LT = "<", _GT = ">", _LTE = "<=", _GTE = ">=", _PARAM_VALUE_PLACEHOLDER = "{value}", _PARAM_UNIT_PLACEHOLDER = "{unit}";
 
         private readonly IMonitorService _monitor;
 

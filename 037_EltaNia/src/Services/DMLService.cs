@@ -1,4 +1,5 @@
 using EltaNia.Models.Metadata;
+using static EltaNia.Models.Constants;
 using Applications.Core;
 using BaseServices.Models;
 using BaseServices.Services;

@@ -11,6 +11,8 @@ namespace EltaNia.Services
     /// </summary>
     internal class DTCExcelReportGeneratorService : ExcelReportGeneratorService
     {
+        public DTCExcelReportGeneratorService(EltaNia.Models.Reports.ReportGenerationRequest request, MetadataServices.Metadata.ITranslationMetadataService translationMetadataService) : base(request.Data, translationMetadataService) { }
+
         /// <summary>
         /// Overrides Generate() method of base class
         /// To Generate DTC Excel report

@@ -7,6 +7,8 @@ namespace EltaNia.Services
     /// </summary>
     internal class DTCPDFReportGeneratorService : PDFReportGeneratorService
     {
+        public DTCPDFReportGeneratorService(EltaNia.Models.Reports.ReportGenerationRequest request, MetadataServices.Metadata.ITranslationMetadataService translationMetadataService) : base(request.Data, translationMetadataService) { }
+
         /// <summary>
         /// Overrides Generate() method of base class
         /// To Generate DTC PDF report

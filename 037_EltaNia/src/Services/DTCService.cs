@@ -51,7 +51,7 @@ namespace EltaNia.Services
                 DTCMetadata dtcMetadata = _metadataService.SystemMetadata.GetFeatureMetadata<DTCMetadata>(_featureType);
                 if (dtcMetadata == null)
                 {
-                    throw new DiagnosticException() { ErrorCode = ErrorCodes.FEATURE_NOT_PRESENT };
+                    throw new DiagnosticException() { ErrorCode = (int)ErrorCodes.FEATURE_NOT_PRESENT };
                 }
 
                 if (_dataService is UDSDataService)
@@ -165,7 +165,7 @@ namespace EltaNia.Services
             }
             catch (Exception e)
             {
-                DiagnosticException dex = new DiagnosticException() { ErrorCode = ErrorCodes.GENERIC_ERROR, ErrorDesc = e.Message };
+                DiagnosticException dex = new DiagnosticException() { ErrorCode = (int)ErrorCodes.GENERIC_ERROR, ErrorDesc = e.Message };
 
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.SEVERE, "", CLASS_NAME, METHOD_NAME, null, null, dex), LogLevel.SEVERE);
 
@@ -272,7 +272,7 @@ namespace EltaNia.Services
                 DTCMetadata dtcMetadata = _metadataService.SystemMetadata.GetFeatureMetadata<DTCMetadata>(_featureType);
                 if (dtcMetadata == null)
                 {
-                    throw new DiagnosticException() { ErrorCode = ErrorCodes.FEATURE_NOT_PRESENT };
+                    throw new DiagnosticException() { ErrorCode = (int)ErrorCodes.FEATURE_NOT_PRESENT };
                 }
 
                 // Functional request: one reply entry per responding address, and a null list
@@ -312,7 +312,7 @@ namespace EltaNia.Services
             }
             catch (Exception e)
             {
-                DiagnosticException dex = new DiagnosticException() { ErrorCode = ErrorCodes.GENERIC_ERROR, ErrorDesc = e.Message };
+                DiagnosticException dex = new DiagnosticException() { ErrorCode = (int)ErrorCodes.GENERIC_ERROR, ErrorDesc = e.Message };
 
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.SEVERE, "", CLASS_NAME, METHOD_NAME, null, null, dex), LogLevel.SEVERE);
 

@@ -4,6 +4,8 @@ namespace EltaNia.Services
 {
     internal class FnPPDFReportGeneratorService : PDFReportGeneratorService
     {
+        public FnPPDFReportGeneratorService(EltaNia.Models.Reports.ReportGenerationRequest request, MetadataServices.Metadata.ITranslationMetadataService translationMetadataService) : base(request.Data, translationMetadataService) { }
+
         /// <summary>
         /// This override only passes the request on to PrintPDF.
         /// </summary>

@@ -238,7 +238,7 @@ namespace EltaNia.Services
                                 // The written value is converted to the base unit so that it can
                                 // be compared with the raw read-back value, which is held in base
                                 // units.
-                                _dataService.UoMService.ConvertToBase(writeValue, parameter.Properties.UnitMnemonic, unitTransaltionId, ref unitConverted);
+                                _dataService.UoMService.ConvertToBase(writeValue, parameter.Properties.UnitMnemonic, unitTransaltionId, out unitConverted);
 
                                 switch (parameter.DataType)
                                 {

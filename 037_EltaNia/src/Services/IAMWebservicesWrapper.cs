@@ -1,4 +1,3 @@
-using BaseServices.Security;
 using BaseServices.Services;
 using Common;
 using Newtonsoft.Json;
@@ -15,6 +14,8 @@ namespace EltaNia.Services
 	{
 		// 🔒 One single instance only
 		private readonly SemaphoreSlim _semaphore_lock = new SemaphoreSlim(1, 1);
+
+		internal IAMWebservicesWrapper(IWebServiceConfiguration configuration) : base(Guid.Empty, configuration, new RestFulWebservice()) { }
 
 		internal async System.Threading.Tasks.Task<Dictionary<string, string>> RequestClientCredAuthorizationToken()
 		{

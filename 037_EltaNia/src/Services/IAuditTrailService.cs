@@ -7,9 +7,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using BaseServices.Models;
 using BaseServices.Services.Connection;
-using Common.Utilities;
 using EltaNia.Services.Connection;
-using CommResult = CommServices.Services.Result;
 using BaseServices.Services;
 using Newtonsoft.Json;
 

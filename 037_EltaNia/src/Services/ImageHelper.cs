@@ -18,7 +18,7 @@ using System.Threading;
 
 namespace EltaNia.Services
 {
-    class ImageHelper
+    public partial class ImageServices
     {
         internal event EventHandler<ISCMImageCreationEventArgs> ImageCreationStatus = delegate { };
 
@@ -88,7 +88,7 @@ namespace EltaNia.Services
         {
             XmlDocument concertedFile = null;
             var source = "";
-            var tempPath = Path.GetTempPath() + @"\SCMImageFiles";
+            var tempPath = Path.Combine(Path.GetTempPath(), "SCMImageFiles");
             try
             {
                 var extractedtofile = false;

@@ -9,11 +9,9 @@ using EltaNia.Models.Workorder.Image;
 using EltaNia.Services.Connection;
 using EltaNia.Services.DTSF;
 using BaseServices.Models;
-using BaseServices.Models.Feature;
 using BaseServices.Services;
 using BaseServices.Services.Connection;
 using BaseServices.Services.ECUCalibration.Models;
-using BaseServices.Services.ECUCalibration.Service;
 using CommServices.Models;
 using CommServices.Services.Comms;
 using CommServices.Services.Gateways;
@@ -28,7 +26,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
-using VerificationApp.Services.Connection;
 
 namespace EltaNia.Services
 {
@@ -149,7 +146,8 @@ namespace EltaNia.Services
   {
     Original,
     Replacement,
-    None
+    None,
+    LOCAL_CAL, FETCH_NO_CAL = None
   }
 
   public enum CalSelectionDataOMType

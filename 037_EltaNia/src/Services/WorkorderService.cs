@@ -20,18 +20,13 @@ using Common;
 using EltaNia.Models.Metadata;
 using Common.Exceptions;
 using MetadataServices.Models;
-using BaseServices.Services.DatalinkResponseProcessor;
 using MetadataServices.Services;
 using EltaNia.Models.Workorder;
 using EltaNia.Models.Workorder.Image;
 using EltaNia.Models.Feature;
 using System.Threading.Tasks;
-using EltaNia.Services.DatalinkResponseProcessor;
 using Applications.Core;
-using Applications.Core.Commands;
 using MetadataServices.Metadata;
-using MetadataServices.Models.Properties;
-using EltaNia.Services.VehicleSubsystem;
 
 namespace EltaNia.Services
 {
@@ -223,6 +218,26 @@ namespace EltaNia.Services
         protected virtual IParameterGroup GetParameterValues()
         {
             return new ParameterGroup();
+        }
+
+        /// <summary>
+        /// A new work order for the selected system, with the serial and product numbers that
+        /// GetParameterValues reads; families give their own reads.
+        /// </summary>
+        public virtual WorkOrder BuildNewWorkOrderProperties()
+        {
+            var workOrder = new WorkOrder();
+            foreach (var parameter in GetParameterValues())
+            {
+                if (parameter.ID == "ECMSN") workOrder.ECMSN = parameter.DisplayValue;
+                else if (parameter.ID == "ProductId") workOrder.ProductId = parameter.DisplayValue;
+            }
+            workOrder.WOID = Guid.NewGuid().ToString();
+            workOrder.WOName = "Session_" + DateTime.Now.ToString("MMddyyyy_HHmmss");
+            workOrder.StartRepairDate = workOrder.LastModifiedDate = DateTime.Now;
+            workOrder.ECMName = SelectedSystem?.Title;
+            workOrder.SystemTypeName = GetWorkorderSystemTypeName();
+            return workOrder;
         }
 
         public WorkOrderImage BuildNewImageProperties(WorkOrder workOrder)

@@ -1,7 +1,6 @@
 using EltaNia.Models.Feature.DTSF;
 using Applications.Core;
 using BaseServices.Services;
-using BaseServices.Services.Configuration;
 using Common;
 using Common.Models;
 using Newtonsoft.Json;
@@ -31,6 +30,8 @@ namespace EltaNia.Services
         /// one of these methods from inside another would wait forever on this count of one.
         /// </summary>
         private readonly SemaphoreSlim _wrapperSemaphore = new SemaphoreSlim(1, 1);
+
+        internal ZenvivanDigitalWebservicesWrapper(IWebServiceConfiguration configuration) : base(Guid.Empty, configuration, new RestFulWebservice()) { }
 
         #endregion
 

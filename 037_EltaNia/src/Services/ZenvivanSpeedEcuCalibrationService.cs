@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using EltaNia.Models.ZenvivanComm;
 using EltaNia.Models.Metadata;
 using EltaNia.Services.ECUCalibration;
 using EltaNia.Services.Security;
@@ -15,7 +14,6 @@ using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.ECUCalibration;
 using BaseServices.Services.ECUCalibration.Models;
-using CalOverWebWebservices;
 using Common;
 using Common.Models;
 using Ionic.Zip;
@@ -1111,6 +1109,28 @@ namespace EltaNia.Services
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// The history table of the server's answer: one row per object, the first object's
+        /// property names as the headers. No array gives no history.
+        /// </summary>
+        private CalibrationHistoryDataOM ParseJSONResponse(JArray jsonRows)
+        {
+            if (jsonRows == null)
+            {
+                return null;
+            }
+            var history = new CalibrationHistoryDataOM();
+            foreach (JObject row in jsonRows.OfType<JObject>())
+            {
+                if (history.TableHeaders.Count == 0)
+                {
+                    history.TableHeaders.AddRange(row.Properties().Select(p => p.Name));
+                }
+                history.TableRows.Add(new CalibrationHistoryTableRow(history.TableHeaders.Select(h => row[h]?.ToString() ?? string.Empty).ToList()));
+            }
+            return history;
         }
 
         private string GetAccessTokenFromDB(AuthToken authToken)

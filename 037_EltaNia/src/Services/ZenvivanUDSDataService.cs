@@ -540,6 +540,26 @@ namespace EltaNia.Services
 			return true;
 		}
 
+		/// <summary>
+		/// Turns off the password of the domain on the controller; the family that knows the
+		/// controller's routine for it overrides this, and without one nothing is reset.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public virtual bool ResetPassword(int domain)
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// Sets the password of the domain on the controller; as ResetPassword, the family's
+		/// routine does the work.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public virtual bool SetUserPassword(int domain, string password)
+		{
+			return false;
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override ParameterValue GetDirtyValue(Parameter parameter)
 		{
@@ -551,6 +571,31 @@ namespace EltaNia.Services
 			{
 				return parameter.RawValue;
 			}
+		}
+
+		/// <summary>
+		/// The parameter metadata here names no TIS, so no TIS blocks; families whose metadata
+		/// does override this.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		protected virtual bool IsTISReadRulesBlocking(string id)
+		{
+			return false;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		protected virtual bool CheckServiceWriteRules(string pid, ref string blockingRule, ref string blockingValue)
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// The limit rules among the rules that the parameter's metadata names.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		protected virtual List<LimitRule> GetLimitRules(string paramId)
+		{
+			return (GetProperties(paramId)?.Rules ?? new List<string>()).Select(GetRule).OfType<LimitRule>().ToList();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -7,7 +7,6 @@ using CommServices.Services.VCIs;
 using Common.Models;
 using Diagnostics.Services;
 using MetadataServices.Models;
-using SecurityServices.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -386,7 +385,7 @@ namespace ELFA3Services.Services.Comms
                 // The 24-bit offset skips the three header bytes, so the parameter's StartBit
                 // counts from the first data byte. For example, StartBit 4 becomes absolute bit
                 // 28.
-                var result = ByteArrayHelper.WriteBytes(tempPrepend, prop.StartBit + 24, prop.BitLength, valueInBytes.ToArray());
+                var result = ByteArrayHelper.WriteBytes(tempPrepend, prop.StartBit + 24, prop.BitLength, valueInBytes.ToArray(), ByteOrder.LittleEndian, ByteOrder.LittleEndian);
 
                 //comms logging is very verbose. Not enough to meric logging at lower levels when messages should almost always be sent.
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, $"Exiting {methodName} method.", source,

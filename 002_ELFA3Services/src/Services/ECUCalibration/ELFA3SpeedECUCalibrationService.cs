@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using BaseServices.Services.ECUCalibration;
-using BaseServices.Services.SDS;
 using Common;
 using Common.Models;
 using System.Runtime.CompilerServices;

@@ -3,7 +3,6 @@ using EltaNia.Models.Feature.DTSF;
 using EltaNia.Services.DTSF;
 using BaseServices.Services;
 using MetadataServices.Metadata;
-using EltaNia.Services.ProgrammingMode;
 using Common;
 using Applications.Core;
 using Common.Models;

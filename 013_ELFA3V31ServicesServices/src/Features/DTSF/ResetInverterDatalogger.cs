@@ -19,6 +19,7 @@ namespace ELFA3_V3_1Services.Services.Features.DTSF
     class ResetInverterDatalogger : DTSFService
     {
         string className;
+        const string ClassNameInfo_ForLogPurpose = "ClassNameInfo";
         public ResetInverterDatalogger(string featureId, IDataService dataService, IMetadataService metadataService) : base (featureId, dataService, metadataService)
         {
             MethodBase methodBase = MethodBase.GetCurrentMethod();

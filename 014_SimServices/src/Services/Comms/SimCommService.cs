@@ -312,6 +312,15 @@ namespace SimServices.Services.Comms
             return parameterValue;
         }
 
+        /// <summary>
+        /// The simulated system is the only sender: its stored value, keyed by its response CAN id.
+        /// </summary>
+        public Dictionary<uint, ParameterValue> ReadBroadcast(string id, bool useCachedIfAvailable = true)
+        {
+            var value = this.Read(id, useCachedIfAvailable);
+            return value == null ? new Dictionary<uint, ParameterValue>() : new Dictionary<uint, ParameterValue> { { this._controller?.ResponseCANID ?? 0, value } };
+        }
+
         public List<ParameterValue> Read(List<string> ids)
         {
             var result = new List<ParameterValue>();

@@ -361,6 +361,14 @@ namespace SimServices.Services.Comms
         }
 
         /// <summary>
+        /// Functional read: the simulated system answers alone, keyed by its response CAN id.
+        /// </summary>
+        public Dictionary<uint, List<DTCValue>> ReadDTCsFunctional(byte statusMask)
+        {
+            return new Dictionary<uint, List<DTCValue>> { { this.Controller?.ResponseCANID ?? 0, this.ReadDTCs(statusMask) } };
+        }
+
+        /// <summary>
         /// Reads the DTC extended data record for a specific DTC.
         /// </summary>
         /// <param name="dTCValue">The numeric value of the DTC for which to read the extended data record.</param>

@@ -5,7 +5,6 @@ using BaseServices.Services;
 using Common;
 using CommServices.Services.Comms;
 using MetadataServices.Models;
-using MetadataServices.Utilities;
 using SecurityServices;
 using System;
 using System.ComponentModel;

@@ -8,11 +8,9 @@ namespace EltaNia.Models.Feature
     /// <summary>
     /// This interface contains the basic members a FnP Tree must support
     /// </summary>
-    public interface IFnPTree : ICollection<IFnPElement>
+    public partial interface IFnPTree : ICollection<IFnPElement>
     {
         IFnPElement this[string name] { get; }
-
-        IFnPElement Get(string parameterID);
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ namespace EltaNia.Models.Feature
     /// Collection of tree nodes keyed by parameter ID. It raises change events so a bound view can
     /// follow adds and removes.
     /// </summary>
-    public interface IFnPTree : ICollection<IFnPElement>, INotifyPropertyChanged, INotifyCollectionChanged
+    public partial interface IFnPTree : ICollection<IFnPElement>, INotifyPropertyChanged, INotifyCollectionChanged
     {
         void Add(IFnPElement element);
         /// <summary>

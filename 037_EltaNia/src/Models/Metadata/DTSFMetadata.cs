@@ -147,6 +147,9 @@ namespace EltaNia.Models.Metadata
 
     public class StatusInfoMetadata
     {
+        /// <summary>Status mnemonics the DTSF tests show while and after they run.</summary>
+        public const string STATUS_COMPLETED = "DT_STATUS_COMPLETED", STATUS_IN_PROGRESS = "DT_STATUS_INPROGRESS", STATUS_UNKNOWN_ERROR = "DT_STATUS_UNKNOWN";
+
         /// <summary>
         /// Key is an integer status code; each entry maps one code to the mnemonic shown for it.
         /// </summary>

@@ -1,11 +1,4 @@
-using EltaNia.Interfaces;
-using EltaNia.Models.Devices;
-using EltaNia.Models.REF;
-using EltaNia.Models.Tools.ToolCommunication.ResponseProtocol;
 using EltaNia.Services;
-using EltaNia.Services.Society.Repository;
-using EltaNia.Services.Tools.ResponseCommunication;
-using EltaNia.Services.WebServices;
 using Ionic.Zip;
 using System;
 using System.Collections.Generic;

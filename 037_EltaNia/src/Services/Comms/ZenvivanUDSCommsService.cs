@@ -7,7 +7,6 @@ using CommServices.Services;
 using CommServices.Services.Comms;
 using Applications.Core;
 using Diagnostics.Services;
-using CommServices.Services.Communication;
 using Common.Exceptions;
 using MetadataServices.Models;
 using Newtonsoft.Json;

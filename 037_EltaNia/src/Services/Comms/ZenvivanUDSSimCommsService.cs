@@ -164,7 +164,7 @@ namespace EltaNia.Services.Comms
             // Fixed sample record so callers can exercise lamp and count handling without a
             // controller.
             return new DTCExtendedDataRecord()
-            { DTCCount = 0x2, LampColor = LampColor.LampColorAmber, LampStatus = 0x1};
+            { DTCCount = 0x2, LampColor = LampColor.Amber, LampStatus = 0x1};
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -178,6 +178,26 @@ namespace EltaNia.Services.Comms
         public List<DTCValue> ReadDTCs()
         {
             return new List<DTCValue>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Dictionary<uint, List<DTCValue>> ReadDTCsFunctional(byte statusMask)
+        {
+            // The simulated system answers alone, keyed by its response CAN id.
+            return new Dictionary<uint, List<DTCValue>> { { this.Controller?.ResponseCANID ?? 0, this.ReadDTCs(statusMask) } };
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Dictionary<int, List<ParameterValue>> ReadFreezeFrameData(DTCValue dTCValue, byte occurenceCounter = 0xFF)
+        {
+            return new Dictionary<int, List<ParameterValue>>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ulong RequestDownload(byte dataFormatIdentifier, byte addressAndLengthFormatID, ulong memoryAddress, ulong memorySize, short timeoutMilliSeconds = 100)
+        {
+            // No controller to download to: 0 is the contract's failed request.
+            return 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

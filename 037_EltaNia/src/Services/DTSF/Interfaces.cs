@@ -1,4 +1,3 @@
-using EltaNia.Security.Models;
 using BaseServices.Models;
 using System.Collections.Generic;
 using System.ComponentModel;

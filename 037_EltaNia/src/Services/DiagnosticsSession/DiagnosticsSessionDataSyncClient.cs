@@ -1,5 +1,4 @@
 using Applications.Core;
-using Applications.Core.Utils;
 using Common;
 using Common.Models;
 using DiagnosticsDataStore;

@@ -10,7 +10,6 @@ using EltaNia.Services.Security;
 using EltaNia.Models.Feature.DTSF;
 using System.Threading.Tasks;
 using EltaNia.Services.DTSF;
-using EltaNia.Models.Digital.Campaign;
 
 namespace EltaNia.Services.DigitalServices
 {
@@ -23,6 +22,7 @@ namespace EltaNia.Services.DigitalServices
         /// Identifies this class. Used for logging
         /// </summary>
         private string identity = "ZenvivanDigitalServices";
+        private string className = nameof(ZenvivanDigitalServices);
 
         private WebServiceWrapper _WebWebServiceWrapper;
 

@@ -1,7 +1,4 @@
 using BaseServices.Services.ECUCalibration.Models;
-using BaseServices.Services.ECUCalibration.UI;
-using MetadataServices.Models.CalMetadata;
-using BaseServices.Services.ECUCalibration.Service;
 
 namespace EltaNia.Services.ECUCalibration
 {

@@ -7,20 +7,14 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using EltaNia.Resources;
-using EltaNia.Services.ECUCalibration.Interfaces;
 using Applications.Core;
-using Applications.Core.Models;
 using BaseServices.Services.ECUCalibration.Models;
-using BaseServices.Services.ECUCalibration.SpeedCAL;
 using Common;
 using Common.Models;
-using Common.Services;
-using Diagnostics.DiagnosticsDataStore;
 using Diagnostics.Services;
 using MetadataServices;
 using MetadataServices.Metadata;
 using MetadataServices.Models;
-using Utility = EltaNia.Services.Utility;
 
 namespace EltaNia.Services.ECUCalibration
 {

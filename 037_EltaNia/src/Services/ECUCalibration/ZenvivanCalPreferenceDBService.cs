@@ -59,9 +59,9 @@ namespace EltaNia.Services.ECUCalibration
 
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FINEST))
             {
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                                , class_name: _className
-                                                                                , method_name: _currentMethodName), level: Applications.Core.LogLevel.FINEST);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                                , msg: "", className: _className
+                                                                                , methodName: _currentMethodName), logLevel: Applications.Core.LogLevel.FINEST);
             }
 
             // The result stays null when the preference row does not exist, so callers must handle
@@ -84,10 +84,10 @@ namespace EltaNia.Services.ECUCalibration
                 }
             }
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                        , class_name: _className
-                                                                        , method_name: _currentMethodName
-                                                                        , return_value: new ReturnValue { Type = @"List<string>", Value = preferenceData }), level: Applications.Core.LogLevel.FINEST);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                        , msg: "", className: _className
+                                                                        , methodName: _currentMethodName
+                                                                        , returnValue: new ReturnValue { Type = @"List<string>", Value = preferenceData }), logLevel: Applications.Core.LogLevel.FINEST);
             return preferenceData;
         }
 
@@ -97,13 +97,13 @@ namespace EltaNia.Services.ECUCalibration
             var _currentMethodName = @"HasCalPreferences";
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FINEST))
             {
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                , class_name: _className
-                                                                , method_name: _currentMethodName
-                                                                , args: new List<Argument>
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                , msg: "", className: _className
+                                                                , methodName: _currentMethodName
+                                                                , argList: new List<Argument>
                                                                 {
                                                                     new Argument { Name = @"calSelecionPreference", Value = calSelecionPreference, Type = @"string" },
-                                                                }), level: Applications.Core.LogLevel.FINEST);
+                                                                }), logLevel: Applications.Core.LogLevel.FINEST);
             }
             var result = false;
             using (var connection = new SQLiteConnection(SQLITEDB_CONNECTIONSTRING))
@@ -126,10 +126,10 @@ namespace EltaNia.Services.ECUCalibration
                 connection.Close();
             }
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                        , class_name: _className
-                                                                        , method_name: _currentMethodName
-                                                                        , return_value: new ReturnValue { Type = "bool", Value = result }), level: Applications.Core.LogLevel.FINEST);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                        , msg: "", className: _className
+                                                                        , methodName: _currentMethodName
+                                                                        , returnValue: new ReturnValue { Type = "bool", Value = result }), logLevel: Applications.Core.LogLevel.FINEST);
             return result;
         }
 
@@ -139,13 +139,13 @@ namespace EltaNia.Services.ECUCalibration
             var _currentMethodName = @"AddCalPreferenceRecord";
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FINEST))
             {
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                , class_name: _className
-                                                                , method_name: _currentMethodName
-                                                                , args: new List<Argument>
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                , msg: "", className: _className
+                                                                , methodName: _currentMethodName
+                                                                , argList: new List<Argument>
                                                                 {
                                                                     new Argument { Name = @"preference", Value = preference, Type = @"Tuple<string, string>" },
-                                                                }), level: Applications.Core.LogLevel.FINEST);
+                                                                }), logLevel: Applications.Core.LogLevel.FINEST);
             }
             using (var connection = new SQLiteConnection(SQLITEDB_CONNECTIONSTRING))
             {
@@ -173,9 +173,9 @@ namespace EltaNia.Services.ECUCalibration
                 connection.Close();
             }
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                        , class_name: _className
-                                                                        , method_name: _currentMethodName), level: Applications.Core.LogLevel.FINEST);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                        , msg: "", className: _className
+                                                                        , methodName: _currentMethodName), logLevel: Applications.Core.LogLevel.FINEST);
             return;
         }
 
@@ -186,13 +186,13 @@ namespace EltaNia.Services.ECUCalibration
 
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FINEST))
             {
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                , class_name: _className
-                                                                , method_name: _currentMethodName
-                                                                , args: new List<Argument>
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                , msg: "", className: _className
+                                                                , methodName: _currentMethodName
+                                                                , argList: new List<Argument>
                                                                 {
                                                                     new Argument { Name = @"calSelectionPreferenceName", Value = calSelectionPreferenceName, Type = @"string" },
-                                                                }), level: Applications.Core.LogLevel.FINEST);
+                                                                }), logLevel: Applications.Core.LogLevel.FINEST);
             }
 
             // A missing preference returns an empty string, not null, so it cannot be told apart
@@ -221,10 +221,10 @@ namespace EltaNia.Services.ECUCalibration
                 connection.Close();
             }
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                        , class_name: _className
-                                                                        , method_name: _currentMethodName
-                                                                        , return_value: new ReturnValue { Type = @"string", Value = returnValue }), level: Applications.Core.LogLevel.FINEST);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                        , msg: "", className: _className
+                                                                        , methodName: _currentMethodName
+                                                                        , returnValue: new ReturnValue { Type = @"string", Value = returnValue }), logLevel: Applications.Core.LogLevel.FINEST);
             return returnValue;
         }
 
@@ -235,14 +235,14 @@ namespace EltaNia.Services.ECUCalibration
 
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FINEST))
             {
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                , class_name: _className
-                                                                , method_name: _currentMethodName
-                                                                , args: new List<Argument>
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                , msg: "", className: _className
+                                                                , methodName: _currentMethodName
+                                                                , argList: new List<Argument>
                                                                 {
                                                                     new Argument { Name = @"preferenceName", Value = preferenceName, Type = @"string" },
                                                                     new Argument { Name = @"newValue", Value = newValue, Type = @"string" },
-                                                                }), level: Applications.Core.LogLevel.FINEST);
+                                                                }), logLevel: Applications.Core.LogLevel.FINEST);
             }
 
             bool returnValue = false;
@@ -256,16 +256,16 @@ namespace EltaNia.Services.ECUCalibration
             }
             catch (Exception e)
             {
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.ERROR
-                                                                                , class_name: _className
-                                                                                , method_name: _currentMethodName
-                                                                                , e: e), level: Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.ERROR
+                                                                                , msg: "", className: _className
+                                                                                , methodName: _currentMethodName
+                                                                                , exception: e), logLevel: Applications.Core.LogLevel.ERROR);
             }
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                        , class_name: _className
-                                                                        , method_name: _currentMethodName
-                                                                        , return_value: new ReturnValue { Type = @"bool", Value = returnValue }), level: Applications.Core.LogLevel.FINEST);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                        , msg: "", className: _className
+                                                                        , methodName: _currentMethodName
+                                                                        , returnValue: new ReturnValue { Type = @"bool", Value = returnValue }), logLevel: Applications.Core.LogLevel.FINEST);
             return returnValue;
         }
 
@@ -276,9 +276,9 @@ namespace EltaNia.Services.ECUCalibration
 
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FINEST))
             {
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                , class_name: _className
-                                                                , method_name: _currentMethodName), level: Applications.Core.LogLevel.FINEST);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                , msg: "", className: _className
+                                                                , methodName: _currentMethodName), logLevel: Applications.Core.LogLevel.FINEST);
             }
 
             // Migration step: an older schema had a selectionType column. It is dropped from both
@@ -354,9 +354,9 @@ namespace EltaNia.Services.ECUCalibration
                 UpdateCalPreference(ZenvivanEcuCalibrationCommonConstants.Preferences.ShowAvailableCalibrationsOnly, Constants.Settings.Show_All_Cals_String);
             }
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                        , class_name: _className
-                                                                        , method_name: _currentMethodName), level: Applications.Core.LogLevel.FINEST);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                        , msg: "", className: _className
+                                                                        , methodName: _currentMethodName), logLevel: Applications.Core.LogLevel.FINEST);
             return;
         }
 
@@ -367,9 +367,9 @@ namespace EltaNia.Services.ECUCalibration
 
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.FINEST))
             {
-                MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                , class_name: _className
-                                                                , method_name: _currentMethodName), level: Applications.Core.LogLevel.FINEST);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                , msg: "", className: _className
+                                                                , methodName: _currentMethodName), logLevel: Applications.Core.LogLevel.FINEST);
             }
 
             // Dictionary.Add throws on a duplicate key. The unique name column keeps names
@@ -393,10 +393,10 @@ namespace EltaNia.Services.ECUCalibration
                 connection.Close();
             }
 
-            MsgLogger.Instance.WriteLine(log: Conversions.BuildLogMsg(level: Applications.Core.LogLevel.FINEST
-                                                                        , class_name: _className
-                                                                        , method_name: _currentMethodName
-                                                                        , return_value: new ReturnValue { Type = @"Dictionary<string, string>", Value = returnValue }), level: Applications.Core.LogLevel.FINEST);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: Applications.Core.LogLevel.FINEST
+                                                                        , msg: "", className: _className
+                                                                        , methodName: _currentMethodName
+                                                                        , returnValue: new ReturnValue { Type = @"Dictionary<string, string>", Value = returnValue }), logLevel: Applications.Core.LogLevel.FINEST);
             return returnValue;
         }
     }

@@ -1,4 +1,3 @@
-using BaseServices.Services.Reports;
 using System.Runtime.CompilerServices;
 
 namespace EltaNia.Services.Workorder
@@ -8,6 +7,8 @@ namespace EltaNia.Services.Workorder
     /// </summary>
     internal class CreateImagePDFReportGeneratorService : PDFReportGeneratorService
     {
+        public CreateImagePDFReportGeneratorService(EltaNia.Models.Reports.ReportGenerationRequest request, MetadataServices.Metadata.ITranslationMetadataService translationMetadataService) : base(request.Data, translationMetadataService) { }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Generate(Models.Reports.ReportGenerationRequest request)
         {

@@ -5,9 +5,7 @@ using BaseServices.Services.ECUFlashing;
 using BaseServices.Services.ECUFlashing.MemoryModels;
 using BaseServices.Services.ECUFlashing.Readers;
 using Common;
-using Common.Helpers;
 using Common.Models;
-using ELFA3Services.Helpers;
 using ELFA3Services.Models;
 using MetadataServices.Metadata;
 
@@ -115,8 +113,8 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices
             {
                 // Unparsable flag text leaves the field at its previous value, false on first
                 // load.
-                Conversions.TryParseToBoolean(configurationFile.CrcCheckRequired, ref this._isCRCCheckRequired);
-                Conversions.TryParseToBoolean(configurationFile.Flashdriver, ref this._isFlashDriver);
+                if (Conversions.TryParseToBoolean(configurationFile.CrcCheckRequired, out bool crcCheckRequired)) this._isCRCCheckRequired = crcCheckRequired;
+                if (Conversions.TryParseToBoolean(configurationFile.Flashdriver, out bool flashDriver)) this._isFlashDriver = flashDriver;
 
                 this.Configuration = configurationFile;
                 this.EraseStartAddress = eraseStart;

@@ -5,7 +5,6 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices
     using BaseServices.Models;
     using BaseServices.Services.ECUFlashing.ECUFlashServices;
     using BaseServices.Services.ECUFlashing.ECUFlashStateMachine;
-    using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.Actions;
     using BaseServices.Services.ECUFlashing.MemoryModels;
     using BaseServices.Services.ECUFlashing.Readers;
     using Common;

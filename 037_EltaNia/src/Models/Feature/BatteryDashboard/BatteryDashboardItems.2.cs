@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 namespace EltaNia.Models.Feature.BatteryDashboard
 {
-    public class BatteryDashboardItems : ZenvivanElement
+    public partial class BatteryDashboardItems : ZenvivanElement
     {
         public List<BatteryDashboardItem> batteryDashboardItems { get; set; }
     }

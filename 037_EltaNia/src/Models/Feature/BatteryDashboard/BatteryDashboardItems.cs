@@ -4,7 +4,7 @@ namespace EltaNia.Models.Feature.BatteryDashboard
     /// <summary>
     /// Holds the cards shown on the battery dashboard.
     /// </summary>
-    public class BatteryDashboardItems
+    public partial class BatteryDashboardItems
     {
         public List<BatteryDashboardCard> Cards { get; set; }
     }

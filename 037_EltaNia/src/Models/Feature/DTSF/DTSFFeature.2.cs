@@ -1,9 +1,7 @@
-using Common.Utilities;
 using BaseServices.Services;
 using EltaNia.Models.Feature;
 using EltaNia.Models.Feature.DiagSession;
 using BaseServices.Services.Connection;
-using CommResult = CommServices.Services.Result;
 
 namespace EltaNia.Models.Feature.DTSF
 {                          
@@ -18,5 +16,6 @@ namespace EltaNia.Models.Feature.DTSF
     /// <summary>
     /// Sections a feature screen is laid out in.
     /// </summary>
-    public enum DTSFFeatureSectionType {Title, Instruction, Inputs, Monitors, Logs, Status, Footer, Outputs, DTSFOperation}
+    public enum DTSFFeatureSectionType {Title, Instruction, Inputs, Monitors, Logs, Status, Footer, Outputs, DTSFOperation, Common, STATUS = Status,
+        Monitor = Monitors, Log = Logs, CommandData = Status, OperationStatus = Status}
 }

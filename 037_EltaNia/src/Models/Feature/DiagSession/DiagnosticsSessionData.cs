@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.IO.Compression;
 
-using EltaNia.Models.PDF;
 
 using BaseServices.Models;
-using BaseServices.Models.Telematics;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

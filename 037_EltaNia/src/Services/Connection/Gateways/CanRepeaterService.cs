@@ -30,10 +30,37 @@ namespace EltaNia.Services.Connection.Gateways
         /// </summary>
         public event EventHandler<ECUConnectionStatus> GatewayConnectionStatusChanged = delegate { };
         public bool IsOpen { get; private set; }
+        public Controller GatewayController => _controller;
+        public string GatewaySystemName { get; set; }
+
+        /// <summary>The comm service that talks to the vehicle through this gateway.</summary>
+        public ICommService VehicleCommService => _commService;
+
+        /// <summary>The last status this gateway reported.</summary>
+        public ECUConnectionStatus ConnectionStatus { get; private set; } = ECUConnectionStatus.Disconnected;
+
+        /// <summary>
+        /// Reopens the gateway over the comm service it was opened with; before a first
+        /// OpenGateway it holds none, and the open fails.
+        /// </summary>
+        public async Task<Tuple<bool, CommsErrorCode>> Open(CommType commType, Controller controller, CancellationToken token)
+        {
+            token.ThrowIfCancellationRequested();
+            if (_commService == null)
+            {
+                return Tuple.Create(false, CommsErrorCode.CONNECTFAILED);
+            }
+            ICommsResult result = await OpenGateway(_commService, _controller ?? controller);
+            return Tuple.Create(result?.IsSuccess == true, result?.ErrorCode ?? CommsErrorCode.CONNECTFAILED);
+        }
+
+        /// <summary>Marks the gateway connection as complete.</summary>
+        public void SetConnectionComplete() => ConnectionStatus = ECUConnectionStatus.Connected;
 
         public CanRepeaterService()
         {
             _className = nameof(CanRepeaterService);
+            GatewayConnectionStatusChanged += (sender, status) => ConnectionStatus = status;
         }
 
         #region Comms Service OpenGateway() and CloseGateway() methods

@@ -1,6 +1,4 @@
 using BaseServices.Services;
-using BaseServices.Services.Connection.Gateways;
-using BaseServices.Services.ECUCalibration.Service;
 using CommServices.Models;
 using CommServices.Services.Comms;
 using CommServices.Services.Gateways;

@@ -1,5 +1,4 @@
 using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
-using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashModels;
 using Common.Exceptions;
 using Diagnostics.Services;
 using System.Runtime.CompilerServices;

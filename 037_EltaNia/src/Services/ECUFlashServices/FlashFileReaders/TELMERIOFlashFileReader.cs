@@ -40,7 +40,7 @@ namespace EltaNia.Services.ECUFlashServices.FlashFileReaders
 					new Argument() { Name = "filePath", Value = filePath, Type = "string" },
 					new Argument() { Name = "forceStart", Value = forceStart, Type = "bool" }
 				};
-				_ = MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, this, classUniqueID, MethodUniqueID,
+				MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, GetType().Name, classUniqueID, MethodUniqueID,
 					Arguments, null, null), LogLevel.Trace);
 			}
 			bool retVal = base.LoadFile(filePath, forceStart);
@@ -199,7 +199,7 @@ namespace EltaNia.Services.ECUFlashServices.FlashFileReaders
 				Type = "bool",
 				Value = retVal
 			};
-			_ = MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, this, classUniqueID, MethodUniqueID,
+			MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, GetType().Name, classUniqueID, MethodUniqueID,
 				null, retObj, null), LogLevel.Trace);
 			return retVal;
 		}
@@ -209,7 +209,7 @@ namespace EltaNia.Services.ECUFlashServices.FlashFileReaders
 			string MethodUniqueID = Common.Generators.GenerateUlid();
 			if (MsgLogger.Instance.CanLogMsg(LogLevel.Trace))
 			{
-				_ = MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, this, classUniqueID, MethodUniqueID), LogLevel.Trace);
+				MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, GetType().Name, classUniqueID, MethodUniqueID), LogLevel.Trace);
 			}
 			int[] orderIdx = new int[4];
 
@@ -266,7 +266,7 @@ namespace EltaNia.Services.ECUFlashServices.FlashFileReaders
 				Type = "int[]",
 				Value = orderIdx
 			};
-			_ = MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, this, classUniqueID, MethodUniqueID,
+			MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, GetType().Name, classUniqueID, MethodUniqueID,
 				null, retObj, null), LogLevel.Trace);
 			return orderIdx;
 		}

@@ -52,7 +52,7 @@ namespace EltaNia.Services.ECUFlashServices.FlashFileReaders
                     new Common.Models.Argument() { Name = "filePath", Value = filePath, Type = "string" },
                     new Common.Models.Argument() { Name = "forceStart", Value = forceStart, Type = "bool" }
                 };
-                _ = Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.Trace, this, classUniqueID, MethodUniqueID,
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.Trace, GetType().Name, classUniqueID, MethodUniqueID,
                     Arguments, null, null), Applications.Core.LogLevel.Trace);
             }
             bool retVal = base.LoadFile(filePath, forceStart);
@@ -180,7 +180,7 @@ namespace EltaNia.Services.ECUFlashServices.FlashFileReaders
                 Type = "bool",
                 Value = retVal
             };
-            _ = Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.Trace, this, classUniqueID, MethodUniqueID,
+            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.Trace, GetType().Name, classUniqueID, MethodUniqueID,
                 null, retObj, null), Applications.Core.LogLevel.Trace);
             return retVal;
         }

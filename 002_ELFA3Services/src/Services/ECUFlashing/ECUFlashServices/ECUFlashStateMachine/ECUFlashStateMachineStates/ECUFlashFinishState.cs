@@ -168,7 +168,7 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
                         // The identifiers detected from the vehicle are returned through the ref
                         // list. The list starts as null and is filled by IdentifySystem.
                         var match = VehicleSystemIdentifierValidator.Instance.IdentifySystem(_controller,
-                            _commService, ref detectedSystemIdentifiers, true);
+                            _commService, out detectedSystemIdentifiers, true);
 
                         var systemLabel = DetectSystem(match, detectedSystemIdentifiers);
                         outputObject = new ECUFlashStateActionData()

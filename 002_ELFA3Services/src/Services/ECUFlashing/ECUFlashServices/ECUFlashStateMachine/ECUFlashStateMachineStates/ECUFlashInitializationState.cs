@@ -154,16 +154,16 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
                         // Both IDs must parse for the step to continue. The non-short-circuit &
                         // runs both parses even when the first one fails, so either bad Tx or bad
                         // Rx text gives InvalidCANID.
-                        bool canConfigSuccessful = Common.Models.Conversions.TryParseHexToUInt32(((ELFA3_V3_1FlashPackageData)FlashPackageData).ConfigXmlData.ConfigurationTable.CAN.Tx, ref txCANID) &
-                            Common.Models.Conversions.TryParseHexToUInt32(((ELFA3_V3_1FlashPackageData)FlashPackageData).ConfigXmlData.ConfigurationTable.CAN.Rx, ref rxCANID);
+                        bool canConfigSuccessful = Common.Models.Conversions.TryParseHexToUInt32(((ELFA3_V3_1FlashPackageData)FlashPackageData).ConfigXmlData.ConfigurationTable.CAN.Tx, out txCANID) &
+                            Common.Models.Conversions.TryParseHexToUInt32(((ELFA3_V3_1FlashPackageData)FlashPackageData).ConfigXmlData.ConfigurationTable.CAN.Rx, out rxCANID);
 
                         errorCode = canConfigSuccessful ? FlashServiceErrorCodes.Success : FlashServiceErrorCodes.InvalidCANID;
 
                         if (errorCode == FlashServiceErrorCodes.Success)
                         {
-                            byte[] queryCommand = ((ELFA3_V3_1FlashPackageData)FlashPackageData).ConfigXmlData.ConfigurationTable.SB.Request.HexToBytes();
+                            byte[] queryCommand = Conversions.HexToBytes(((ELFA3_V3_1FlashPackageData)FlashPackageData).ConfigXmlData.ConfigurationTable.SB.Request);
 
-                            byte[] expectedResponse = ((ELFA3_V3_1FlashPackageData)FlashPackageData).ConfigXmlData.ConfigurationTable.SB.Response.HexToBytes();
+                            byte[] expectedResponse = Conversions.HexToBytes(((ELFA3_V3_1FlashPackageData)FlashPackageData).ConfigXmlData.ConfigurationTable.SB.Response);
 
                             // The configured request goes out on the Tx ID, and the configured
                             // response is expected on the Rx ID. A false result maps to

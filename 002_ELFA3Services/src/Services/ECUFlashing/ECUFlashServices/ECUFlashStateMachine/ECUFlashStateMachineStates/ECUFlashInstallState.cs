@@ -8,7 +8,6 @@ using BaseServices.Services.ECUFlashing.DataServices;
 using Common;
 using Common.Models;
 using DiagnosticFrameworkStateMachine;
-using ELFA3Services.Services.StateMachine;
 using System.Threading.Tasks;
 
 namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECUFlashStateMachineStates

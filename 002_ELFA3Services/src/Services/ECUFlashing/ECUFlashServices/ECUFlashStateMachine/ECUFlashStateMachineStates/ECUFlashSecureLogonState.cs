@@ -8,7 +8,6 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
    using BaseServices.Models;
    using BaseServices.Services.ECUFlashing.ECUFlashServices;
    using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
-   using ELFA3Services.Util;
    using Common;
    using Common.Models;
    using Applications.Core;

@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BaseServices.Models;
+using BaseServices.Services;
+using Common;
+using Common.Models;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
+using ELFA3Services.Factory;
+using ELFA3Services.Services;
+using ELFA3Services.Services.Comms;
+using ELFA3Services.Services.ECUFlashing.ECUFlashServices;
+using ELFA3_V3_1Services.Services.Features;
+using ELFA3_V3_1Services.Services.Features.DTSF;
+using EltaNia.Models.Feature.DTSF;
+using EltaNia.Models.Metadata;
+using EltaNia.Services.DTSF;
+using MetadataServices.Metadata;
+using MetadataServices.Models;
+using Xunit;
+
+namespace ELFA3Services.Tests
+{
+    /// <summary>The ELFA3 V3.1 feature factory, its DTSF container (013) and the flash package rules.</summary>
+    public class ELFA3Tests
+    {
+        /// <summary>An ECU that answers each routine with a set return code and remembers the routines asked for.</summary>
+        private sealed class RoutineEcu : CommService
+        {
+            public int ReturnCode;
+            public readonly List<string> Routines = new List<string>();
+            public RoutineEcu() : base(Path.GetTempPath()) { }
+            public override RoutineResponse Execute(string id, Dictionary<string, ParameterValue> args)
+            {
+                Routines.Add(id);
+                return new RoutineResponse { ReturnCode = ReturnCode };
+            }
+        }
+
+        /// <summary>Feature metadata as the system database hands it: one DTSF with a status and a common section.</summary>
+        private sealed class Metadata : IMetadataService, ISystemMetadataService
+        {
+            public readonly Dictionary<string, object> Features = new Dictionary<string, object>(), Parameters = new Dictionary<string, object>();
+            public string ProductId => "ELFA3";
+            public ITranslationMetadataService TranslationMetadata { get; } = new TranslationMetadataService(Path.GetTempPath());
+            public ITranslationMetadataService UnitTranslationMetadata => TranslationMetadata;
+            public ISystemMetadataService SystemMetadata => this;
+            public T GetFeatureMetadata<T>(string id) => Features.TryGetValue(id, out object m) ? (T)m : default(T);
+            public T GetSystemMetadata<T>(string id) => default(T);
+            public T GetParameterProperties<T>(string id) => Parameters.TryGetValue(id, out object p) ? (T)p : default(T);
+            public List<string> GetAllParameterIds() => new List<string>();
+            public List<string> GetAllOptionalSnRParameters() => new List<string>();
+            public List<string> GetAllMandatorySnRParameters() => new List<string>();
+            public RuleMetadata GetRuleMetadata(string id) => null;
+            public void OpenConnection() { }
+            public void CloseConnection() { }
+            public string ExecuteQuery(string query) => null;
+            public Dictionary<string, UOMFamily> GetUOMFamily() => new Dictionary<string, UOMFamily>();
+            public Dictionary<string, Unit> GetUnitsMetadata() => new Dictionary<string, Unit>();
+            public Dictionary<string, UOMConversion> GetUOMConversion() => new Dictionary<string, UOMConversion>();
+        }
+
+        private const string ResetId = "DT_Reset_Inverter_Datalogger";
+
+        private static (RoutineEcu ecu, ResetInverterDatalogger test, DTSFFeature feature, Metadata metadata) ResetTestFromTheFactory()
+        {
+            var ecu = new RoutineEcu();
+            var metadata = new Metadata();
+            metadata.Features[ResetId] = new DTSFMetadata
+            {
+                Id = ResetId,
+                SectionInfo = new List<DTSFSectionMetadata>
+                {
+                    new DTSFSectionMetadata { Type = DTSFFeatureSectionType.Status },
+                    new DTSFSectionMetadata { Type = DTSFFeatureSectionType.Common, StatusInfo = new List<StatusInfoMetadata> { new StatusInfoMetadata { Key = 5, Mnemonic = "DT_STATUS_HV_ACTIVE" } } },
+                },
+            };
+            var data = new DataService(ecu, metadata, UnitGroup.UnitGroupMetric);
+            var container = Assert.IsType<ELFA3_V3_1DTSFContainerService>(new ELFA3_V3_1FeatureServiceFactory(Path.GetTempPath()).Get("DTSFContainer", data, metadata));
+            Assert.IsType<HVDCShortCircuitTest>(container.GetService("DT_HVDC_Short_Circuit_Test"));
+            Assert.IsType<Histograms>(container.GetService("SF_Histograms"));
+            var test = Assert.IsType<ResetInverterDatalogger>(container.GetService(ResetId));
+            return (ecu, test, test.ReadInitialState(), metadata);
+        }
+
+        [Fact]
+        public void V31FactoryServesTheDtsfContainerWhoseResetDataloggerRunsItsRoutine()
+        {
+            var (ecu, test, _, _) = ResetTestFromTheFactory();
+
+            DTSFResult result = test.StartRoutine();
+
+            Assert.True(result.Success);
+            Assert.Equal(new[] { "rd_Reset_Datalogger" }, ecu.Routines);
+        }
+
+        [Fact]
+        public void FailedRoutineGivesItsCodeAndTheCommonSectionStatus()
+        {
+            var (ecu, test, feature, metadata) = ResetTestFromTheFactory();
+            ecu.ReturnCode = 5;
+
+            DTSFResult result = test.StartRoutine();
+
+            Assert.False(result.Success);
+            Assert.Equal("5", result.ErrorDesc);
+            var status = (DTSFStatusSection)feature.Sections.Single(s => s.Type == DTSFFeatureSectionType.Status);
+            Assert.EndsWith(metadata.TranslationMetadata.Get("DT_STATUS_HV_ACTIVE") + Environment.NewLine, status.Status);
+        }
+
+        /// <summary>A connected controller of the given SystemId, as SystemFactory hands it to the system service.</summary>
+        private sealed class Ecu : CommService
+        {
+            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+            public readonly List<List<string>> Reads = new List<List<string>>();
+            public Ecu(string systemId, IMetadataService metadata) : base(Path.GetTempPath(), metadata) { _controller = new Controller { SystemId = systemId }; }
+            public override List<ParameterValue> Read(List<string> ids)
+            {
+                Reads.Add(ids.ToList());
+                return ids.Where(Values.ContainsKey).Select(id => new ParameterValue { Id = id, Type = ValueDataType.STRING, Value = Values[id] }).ToList();
+            }
+            public override ParameterValue Read(string id, bool useCachedIfAvailable = true) => Read(new List<string> { id }).FirstOrDefault();
+        }
+
+        [Fact]
+        public void SystemIdThreeOneGetsTheV31ServicesAndOthersTheBaseOnes()
+        {
+            var metadata = new Metadata();
+            var v31 = new ELFA3SystemService(new Ecu("3.1", metadata), Path.GetTempPath(), Path.GetTempPath(), UnitGroup.UnitGroupMetric);
+            var v3 = new ELFA3SystemService(new Ecu("ELFA3_1", metadata), Path.GetTempPath(), Path.GetTempPath(), UnitGroup.UnitGroupMetric);
+
+            Assert.IsType<ELFA3_V3_1DTCService>(v31.GetFeatureService("FAULTS"));
+            Assert.IsType<ELFA3_V3_1DTSFContainerService>(v31.GetFeatureService("DTSFContainer"));
+            Assert.IsType<EltaNia.Services.DTCService>(v3.GetFeatureService("FAULTS"));
+            Assert.Throws<ArgumentException>(() => v3.GetFeatureService("DTSFContainer"));
+        }
+
+        [Fact]
+        public void V31WorkOrderCarriesSerialAndProductReadAfterTheirDid()
+        {
+            var metadata = new Metadata();
+            var ecu = new Ecu("3.1", metadata);
+            foreach (var (id, value) in new[] { ("ECMSN_WorkOrder", "SN123"), ("ProductID_WorkOrder", "P-7") })
+            {
+                metadata.Parameters[id] = new ParameterProperties { Id = id, DID = "F18C", DataType = ValueDataType.STRING };
+                ecu.Values[id] = value;
+            }
+            var system = new ELFA3SystemService(ecu, Path.GetTempPath(), Path.GetTempPath(), UnitGroup.UnitGroupMetric);
+
+            var workOrder = ((EltaNia.Services.WorkorderService)system.GetFeatureService("WORKORDER")).BuildNewWorkOrderProperties();
+
+            Assert.Equal("SN123", workOrder.ECMSN);
+            Assert.Equal("P-7", workOrder.ProductId);
+            // The DID that holds both is read once, before them.
+            Assert.Equal(new[] { "F18C", "ECMSN_WorkOrder", "ProductID_WorkOrder" }, ecu.Reads.Select(r => r.Single()));
+        }
+
+        [Fact]
+        public async Task RawCanBootloaderEntrySendsUnlockThenModeRequestAndWaitsForTheAnswer()
+        {
+            var sent = new List<byte[]>();
+            byte[] unlock = { 0xAA, 0x01 }, answer = { 0x55, 0x01 };
+            RP1210ExplorerWrapper.Instance.Bus = frame =>
+            {
+                sent.Add(frame.Data);
+                return frame.Data[0] == 0xAA ? new[] { new CANMessageWrapper { Id = 0x7E8, Data = answer } } : null;
+            };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            var can = new ELFA3_V3_1RawCANCommService(AppDomain.CurrentDomain.BaseDirectory, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object>()) });
+            Assert.True((await can.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", SystemCategory = "ECU", SystemId = "3.1" })).IsSuccess);
+
+            Assert.True(await can.GoToBootloaderAsync(0x7E0, unlock, 0x7E8, answer, 2000));
+            Assert.Equal(new byte[] { 0x02, 0x11, 0x01, 0x55, 0x55, 0x55, 0x55, 0x55 }, sent[1]);
+            Assert.False(await can.GoToBootloaderAsync(0x7E0, unlock, 0x7E8, new byte[] { 0x66 }, 100));
+            can.CloseConnection();
+        }
+
+        [Fact]
+        public void FlashPackageMissingAParticipatingBlockIsRejected()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "elfa3pkg");
+            Directory.CreateDirectory(dir);
+            string xml = Path.Combine(dir, "config.xml"), hex = Path.Combine(dir, "app.hex");
+            File.WriteAllText(xml, "<CANFlashContainer><ConfigurationTable><ConfigurationFile name=\"Application\"><src>app.hex</src></ConfigurationFile></ConfigurationTable></CANFlashContainer>");
+            File.WriteAllText(hex, ":00000001FF\n");
+
+            Assert.Null(new ELFA3_V3_1FlashPackageReader(new List<string> { xml, hex }, "ELFA3").ReadPackage());
+        }
+    }
+}
