@@ -28,6 +28,8 @@ namespace Common
         Open = Connected,
         ConnectEnd = Suspended, ConnectReady = Resumed, StartFail = ConnectionLost,
         // The CAN repeater gateway reports these (027).
-        Aborted = ConnectingToVin + 1, Connecting
+        Aborted = ConnectingToVin + 1, Connecting,
+        // The controller answered again in its boot mode (021).
+        ConnectedToBootMode
     }
 }

@@ -26,5 +26,10 @@ namespace Common
         WriteCalibration = Calibration, Level0x61 = CMI, SADBL = CMI,
         // TELMERIO (027): its own function-set level, and other names of the levels above.
         TtcFuncSet = 0x0B, L9 = OEM, Unprotected = VCCU_Diagnostic, Manufacturing = EOL, Configuration = Calibration,
+        Engineering = SolmezaDiagnostic,
+        // BMS (005): its extended-session level, and the level whose key takes the production flag (own value).
+        L09 = OEM, PRODUCTION = 0x13,
+        // VCCU (003): the injection level (crypto operation 2) and the standard one.
+        ApplicationLevel = VCCU_Injection, KEY_INJECTION = VCCU_Injection, STANDARD_LEVEL = VCCU_Diagnostic,
     }
 }

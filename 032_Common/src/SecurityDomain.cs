@@ -32,8 +32,10 @@ namespace Common
         NON_RESETTABLE_PASSWORD_3,
         // The MLS password domains of 037.
         Vehicle, Controller, Service, Torlalor, Dorvodor,
-        // The TELMERIO MLS password domains and access domains (027).
-        BA_YOPE, TECHNICIAN_PRIVILEGED, FACTORY, TECHNICIAN, PASSENGER, MainBoard, Control, ECUFlashing, HallOP, ODX, ODXST3, TestData,
+        // The TELMERIO MLS password domains (027).
+        BA_YOPE, TECHNICIAN_PRIVILEGED, FACTORY, TECHNICIAN, PASSENGER,
+        // The access the TELMERIO services check, by the MLS domain that grants it (027).
+        Control = Controller, MainBoard = Vehicle, HallOP = Controller, ECUFlashing = Controller, ODX = Service, ODXST3 = Service, TestData = Service,
         NONE = None
     }
 }

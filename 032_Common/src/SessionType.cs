@@ -25,6 +25,6 @@ namespace Common
         EXTDIAGNOSTICSESSION = ExtendedDiagnosticSession, ExtendedSession = ExtendedDiagnosticSession, kExtended = ExtendedDiagnosticSession,
         ProgrammingSession = Programming, REPROGRAMMING_SESSION = Programming, ECU_PROGRAMMING_SESSION = Programming,
         Default_Session = Default, FixedNormalSession = Default, TYPE3 = Diagnostic,
-        FBL = Programming
+        FBL = Programming, NotConfigured = Unknown, DT = Default
     }
 }

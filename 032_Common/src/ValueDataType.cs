@@ -59,7 +59,7 @@ namespace Common
         Undefined = UNKNOWN, String = STRING, Double = DOUBLE, FLOAT = SINGLE, Float = SINGLE,
         Int16 = INT16, Int32 = INT32, Int64 = INT64, SByte = INT8,
         Byte = BYTE, UInt8 = UINT8, UInt16 = UINT16, UInt32 = UINT32, UInt64 = UINT64,
-        Array = ARRAY, Structure = STRUCTURE, ENUM = ENUMERATION, Enum = ENUMERATION, Enumeration = ENUMERATION,
+        Array = ARRAY, Structure = STRUCTURE, ENUM = ENUMERATION, Enum = ENUMERATION, Enumeration = ENUMERATION, enumeration = ENUMERATION,
         ByteArray = BYTEARRAY, BYTE_ARRAY = BYTEARRAY, BYTE_FIELD = BYTEFIELD, Bool = BOOLEAN, Boolean = BOOLEAN,
         INT = Int, LONG = Long, ULONG = ULong, Float64 = FLOAT64, Float32 = FLOAT32, Char = CHAR, TYPE_STRING = STRING, DATA_TYPE_INT = INT32, TEXT = STRING,
         SignedInteger = SIGNED, StringType = STRING,

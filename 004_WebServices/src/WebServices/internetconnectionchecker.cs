@@ -33,7 +33,9 @@ private static System.Collections.Generic.List<string>ConfiguredUris(){string ur
 /// </summary>
 /// <param name="requestTimeoutMs">Timeout in milliseconds for each HTTP request. Default is 3000.</param>
 /// <returns>True if any URI responds successfully; otherwise, false.</returns>
-public async System.Threading.Tasks.Task<bool>IsConnectedToInternet(int requestTimeoutMs=3000){return await CheckConnection(requestTimeoutMs);}/// <summary>
+public async System.Threading.Tasks.Task<bool>IsConnectedToInternet(int requestTimeoutMs=3000){return await CheckConnection(requestTimeoutMs);}
+/// <summary>The same check, waited for (the VCCU certificate feature asks it so).</summary>
+public bool CheckConnectionByClientConnected(){return System.Threading.Tasks.Task.Run(()=>IsConnectedToInternet()).Result;}/// <summary>
 /// Starts monitoring internet connectivity at a specified interval.
 /// </summary>
 /// <param name="intervalMs">Interval in milliseconds between connectivity checks.</param>

@@ -23,6 +23,9 @@ namespace CommServices.Helper
         /// back into destinationByteOrder. The returned array may be the caller's destination array
         /// itself, changed in place.
         /// </summary>
+        /// <summary>Both buffers little-endian (the order ConvertParameterValueToBytes gives by default).</summary>
+        public static byte[] WriteBytes(byte[] destination, int bitPosition, int bitLength, byte[] source) => WriteBytes(destination, bitPosition, bitLength, source, Common.ByteOrder.LittleEndian, Common.ByteOrder.LittleEndian);
+
         public static byte[] WriteBytes(byte[] destination, int bitPosition, int bitLength, byte[] source, Common.ByteOrder sourceByteOrder, Common.ByteOrder destinationByteOrder)
         {
             byte[] calculateSrc = ByteSwapIfNeeded(source, sourceByteOrder);

@@ -227,9 +227,10 @@ namespace BaseServices.Services
                     foreach (KeyValuePair<uint, ParameterValue> parampair in params_)
                     {
                         // Properties are looked up by id once per entry. Every entry shares the
-                        // same id, and updateCache decides whether the cached parameter is
-                        // refreshed.
-                        IParameter param = BuildAndUpdateCachedParameter(GetProperties(id), parampair.Value, updateCache);
+                        // same id (and so one cached parameter, which updateCache refreshes); each
+                        // unit gets its own parameter, so one unit's value does not overwrite another's.
+                        BuildAndUpdateCachedParameter(GetProperties(id), parampair.Value, updateCache);
+                        IParameter param = BuildDisposableParameter(GetProperties(id), parampair.Value);
                         // Keys are copied from the communication layer's result, so the result has
                         // the same keys.
                         result[parampair.Key] = param;

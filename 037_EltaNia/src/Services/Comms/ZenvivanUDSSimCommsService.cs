@@ -188,7 +188,7 @@ namespace EltaNia.Services.Comms
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Dictionary<int, List<ParameterValue>> ReadFreezeFrameData(DTCValue dTCValue, byte occurenceCounter = 0xFF)
+        public virtual Dictionary<int, List<ParameterValue>> ReadFreezeFrameData(DTCValue dTCValue, byte occurenceCounter = 0xFF)
         {
             return new Dictionary<int, List<ParameterValue>>();
         }

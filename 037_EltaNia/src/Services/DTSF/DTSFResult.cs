@@ -8,5 +8,14 @@ namespace EltaNia.Services.DTSF
         public bool Success { get; set; }
 
         public string ErrorDesc { get; set; }
+
+        // The names the VCCU certificate injection (003) gives the same outcome and description.
+        public DTSFTestResult Result { get => Success ? DTSFTestResult.PASS : DTSFTestResult.FAIL; set => Success = value == DTSFTestResult.PASS; }
+
+        public string Description { get => ErrorDesc; set => ErrorDesc = value; }
+
+        public object Logger { get; set; }
     }
+
+    public enum DTSFTestResult { FAIL, PASS }
 }

@@ -95,6 +95,9 @@ namespace EltaNia.Services.DTSF
         protected virtual void OnTestRunningStateChanged(bool currentState) { }
 
         protected virtual string OperatinStatusMnemonic_Unknown => "DT_STATUS_UNKNOWN";
+        protected virtual string OperatinStatusMnemonic_UserAborted => "DT_STATUS_USER_ABORTED";
+        protected virtual string OperatinStatusMnemonic_InProcess => "DT_STATUS_INPROGRESS";
+        protected virtual string OperatinStatusMnemonic_LogicError => "DT_STATUS_LOGIC_ERROR";
 
         protected ReadOnlyDictionary<String, DTSFInput> RegisteredInputs { get; private set; }
 

@@ -9,13 +9,15 @@ namespace EltaNia.Models.Feature.DTSF
     /// The input kinds a feature screen can render. Adding a member needs matching handling
     /// wherever these values are switched on.
     /// </summary>
-    public enum DTSFInputType {GRID, LABEL, CHECKBOX, ARRAY, TOGGLEBUTTON, BUTTON, TEXTBOX, DROPDOWN, SCMDATETIME, BP97HISTOGRAM, HYBRID, EVCCID, BOSCHCCU}
+    public enum DTSFInputType {GRID, LABEL, CHECKBOX, ARRAY, TOGGLEBUTTON, BUTTON, TEXTBOX, DROPDOWN, SCMDATETIME, BP97HISTOGRAM, HYBRID, EVCCID, BOSCHCCU, CCU_Ixdalin = BOSCHCCU}
 
     public enum DTSFArrayOrientation {Horizontal, Vertical}
 
     /// <summary>
     /// Sections a feature screen is laid out in.
     /// </summary>
-    public enum DTSFFeatureSectionType {Title, Instruction, Inputs, Monitors, Logs, Status, Footer, Outputs, DTSFOperation, Common, STATUS = Status,
-        Monitor = Monitors, Log = Logs, CommandData = Status, OperationStatus = Status}
+    public enum DTSFFeatureSectionType {Title, Instruction, Inputs, Monitors, Logs, Status, Footer, Outputs, DTSFOperation, Common, InputSection_DataGrid, PostDataGrid, STATUS = Status, StatusDisplay = Status,
+        Monitor = Monitors, Log = Logs, CommandData = Status, OperationStatus = Status,
+        // BMS (005) sections, own values.
+        Routine = 100, Action, TestStatusSection, TestInfo, OperatingStatus, MessageSection, FetTestElement, DIAG_SECTION, Input = Inputs}
 }

@@ -1,0 +1,52 @@
+using System.Linq;
+using BaseServices.Models;
+using EltaNia.Services;
+using Xunit;
+
+namespace EltaNia.Tests
+{
+    public class FeatureTests
+    {
+        [Fact]
+        public void DataplateReadsTheIdentityOfTheSystem()
+        {
+            using (var sim = new SimSystem(SimSystem.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"ProductId\",\"COOLANT_TEMP\"]}"),
+                SimSystem.Parameter("ECMSN", "STRING"), SimSystem.Parameter("ProductId", "STRING")))
+            {
+                IParameterGroup plate = new DataplateService(sim.Data, sim.Metadata).ReadDataplate();
+                Assert.Equal(new[] { "ECMSN", "ProductId", "COOLANT_TEMP" }, plate.Select(p => p.ID));
+                Assert.Equal("SN-0001", plate.First().DisplayValue);
+                Assert.Equal("90", plate.Last().DisplayValue);
+            }
+        }
+            [Fact]
+        public void FaultsAreReadWithFreezeFramesAndExtendedDataAndCleared()
+        {
+            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P0117\",\"Code\":6699,\"DescMnemonic\":\"COOLANT_HIGH\",\"SPN\":110,\"FMI\":0}],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}")))
+            {
+                var fault = new DTCService(sim.Data, sim.Metadata).ReadDTCs().Single();
+                Assert.Equal(("P0117", "110", "0", "3"), (fault.Id, fault.SPN, fault.FMI, fault.Count));
+                var frame = fault.DataRecords.Single();
+                Assert.Equal((1, "COOLANT_TEMP", "140"), (frame.RecordId, frame.DataItems.Single().ID, frame.DataItems.Single().DisplayValue));
+                Assert.True(sim.Data.ClearDTCs());
+            }
+        }
+            [Fact]
+        public void FeaturesAndParametersAreEditedWrittenAndReRead()
+        {
+            using (var sim = new SimSystem(SimSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"IDLE_SHUTDOWN\",\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"IDLE_SHUTDOWN\",\"Feature\":true,\"Adjustable\":true,\"ChildElements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}]}"),
+                SimSystem.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Max\":1"), SimSystem.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120")))
+            {
+                var fnp = new FnPService(sim.Data, sim.Metadata);
+                var feature = fnp.BuildTree().Single();
+                var speed = (EltaNia.Models.Feature.FnPElement)feature.ChildElements.Single();
+                Assert.Equal(("IDLE_SHUTDOWN", "MAX_SPEED", "90"), (feature.Parameter.ID, speed.Parameter.ID, speed.Parameter.DisplayValue));
+                speed.ECMValue = "80";
+                var result = fnp.WriteAdjustments(false).Result;
+                Assert.Empty(result.FailedParameters);
+                Assert.Equal("80", sim.Comm.Read("MAX_SPEED").Value.ToString());
+                Assert.Equal("80", fnp.BuildTree().Single().ChildElements.Single().Parameter.DisplayValue);
+            }
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using EltaNia.Services;
+using EltaNia.Services.Comms;
+using Xunit;
+
+namespace EltaNia.Tests
+{
+    public class ToolAndSimTests
+    {
+        [Fact]
+        public void ZenvivanSimulatorServesItsSimFile()
+        {
+            using (var sim = new SimSystem())
+            {
+                string simDir = Directory.CreateDirectory(Path.Combine(sim.Dir, "zsim")).FullName;
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_J2534.xml"), Path.Combine(simDir, "Template_SimFile_ZENVAZA_J2534.xml"));
+                var comm = new ZenvivanUDSSimCommsService(simDir, new List<ICommsConfiguration>());
+                comm.SetMetadataService(sim.Metadata);
+                Assert.True(comm.OpenConnection(new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.J2534, ResponseCANID = 7 }).Result.IsSuccess);
+                Assert.Equal("SN-0001", comm.Read("ECMSN").Value);
+                Assert.Empty(comm.ReadDTCsFunctional(0xFF)[7]);
+                Assert.Equal(2, comm.ReadDTCExtendedDataRecordByDTCNumber(new Common.Models.DTCValue()).DTCCount);
+                Assert.Equal(0UL, comm.RequestDownload(0, 0x44, 0, 16));
+            }
+        }
+
+        [Fact]
+        public async Task ToolLogsAreCollectedByTheScript()
+        {
+            using (var sim = new SimSystem())
+            {
+                string script = Path.Combine(sim.Dir, "collect.sh");
+                File.WriteAllText(script, "#!/bin/sh\necho log > \"$1/$2.txt\"\n[ \"$2\" != fail ]\n");
+                Process.Start("chmod", "+x " + script).WaitForExit();
+                var logs = new ToolDiagnosticLogService();
+                Assert.True(await logs.CollectLogsAsync(script, sim.Dir, "tool.zip"));
+                Assert.Equal("log\n", File.ReadAllText(Path.Combine(sim.Dir, "tool.txt")));
+                Assert.False(await logs.CollectLogsAsync(script, sim.Dir, "fail.zip"));
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using EltaNia.Models.Workorder;
+using EltaNia.Services;
+using MetadataServices.Services;
+using Xunit;
+
+namespace EltaNia.Tests
+{
+    public class WorkorderTests
+    {
+        [Fact]
+        public void WorkOrderIsCreatedWithAnImageOfTheSystem()
+        {
+            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
+            {
+                var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
+                var order = orders.BuildNewWorkOrderProperties();
+                foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
+                    field.SetValue(order, "-");   // what the technician fills in
+                var image = orders.BuildNewImageProperties(order);
+                System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);   // the user's application data
+                BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });   // set at start
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out _));
+
+                Assert.Equal(order.WOID, orders.GetWorkOrders(null).Single().WOID);
+                Assert.Equal(image.IName, orders.GetImages(order).Single().IName);
+                var nodes = orders.ImageServices.GetImageNodesData(orders.GetImageFilePath(image.IName), new List<string> { "Parameters", "DTCs" });
+                Assert.Contains("COOLANT_TEMP", nodes["Parameters"].OuterXml);
+                Assert.Contains("CODE=\"6699\"", nodes["DTCs"].OuterXml);   // 0x1A2B
+            }
+        }
+    }
+}

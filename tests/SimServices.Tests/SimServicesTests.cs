@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CommServices.Models;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using Common;
+using Common.Models;
+using SimServices.Services.Comms;
+using Xunit;
+
+namespace SimServices.Tests
+{
+    public class SimServicesTests : IDisposable
+    {
+        // The shipped sim file is copied into a fresh working directory: a J2534 open removes the folder it read.
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sim" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string _simDir;
+
+        public SimServicesTests()
+        {
+            _simDir = Directory.CreateDirectory(Path.Combine(_dir, "sim")).FullName;
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_J2534.xml"), Path.Combine(_simDir, "Template_SimFile_ZENVAZA_J2534.xml"));
+        }
+
+        public void Dispose() { if (Directory.Exists(_dir)) Directory.Delete(_dir, true); }
+
+        private static Controller Zenvaza() => new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.J2534, ResponseCANID = 0x18DAF100 };
+
+        [Fact]
+        public void UdsSimulatorServesParametersAndFaultsOfItsSimFile()
+        {
+            var sim = new UDSSimCommService(_simDir, new List<ICommsConfiguration>());
+            Assert.True(sim.OpenConnection(Zenvaza()).Result.IsSuccess);
+            Assert.True(sim.IsConnected);
+            Assert.False(Directory.Exists(_simDir));
+
+            Assert.Equal("SN-0001", sim.Read("ECMSN").Value);
+            Assert.Equal(ValueDataType.STRING, sim.Read("ECMSN").Type);
+            Assert.Equal("1.2.3", sim.Read("F189").Value);   // a parameter with a DID is served under it
+            Assert.Null(sim.Write("MAX_SPEED", new ParameterValue((byte[])null) { Id = "MAX_SPEED", Value = "80" }));
+            Assert.Equal("80", sim.Read("MAX_SPEED").Value);
+            Assert.Equal(new[] { "NO_SUCH" }, sim.Write(new Dictionary<string, ParameterValue> { { "NO_SUCH", null } }));
+
+            DTCValue dtc = sim.ReadDTCs(0xFF).Single();
+            Assert.Equal((0x1A2BL, 110u, (byte)0), (dtc.Code, dtc.SPN, dtc.FMI));
+            Assert.Equal(new[] { dtc }, sim.ReadDTCsFunctional(0xFF)[0x18DAF100]);
+            Assert.Equal("140", sim.ReadFreezeFrameData(dtc)[1].Single().Value);
+            DTCExtendedDataRecord record = sim.ReadDTCExtendedDataRecordByDTCNumber(dtc);
+            Assert.Equal((LampColor.Amber, 1L, 3L), (record.LampColor, record.LampStatus, record.DTCCount));
+            Assert.Equal(3, sim.ReadDTCCount(dtc));
+
+            sim.CloseConnection();
+            Assert.False(sim.IsConnected);
+            Assert.Null(sim.Read("ECMSN"));
+        }
+
+        [Fact]
+        public void SystemWithoutSimFileDoesNotConnect()
+        {
+            var sim = new SimCommService(_dir, new List<ICommsConfiguration>());
+            var controller = Zenvaza();
+            controller.SystemType = "NOSUCH";
+            Assert.Equal(CommsErrorCode.MetadataForControllerNotFound, sim.OpenConnection(controller).Result.ErrorCode);
+            Assert.False(sim.IsConnected);
+            Assert.Equal(CommsErrorCode.BusNotOperational, sim.OpenConnection(null).Result.ErrorCode);
+        }
+    }
+}
