@@ -7,6 +7,7 @@ using BaseServices.Services;
 using BaseServices.Factory;
 using MetadataServices.Metadata;
 using BaseServices.Models.PolByter;
+using MessageType = BaseServices.Models.PolByter.MessageType;
 
 namespace TorveTro.Factory
 {

@@ -21,6 +21,8 @@ namespace TorveTro.Services
     /// </summary>
     public class CommissioningService : NorledorFeatureService, ICommissioningServices
     {
+        readonly string ClassName = nameof(CommissioningService);
+
         public CommissioningService(string featureId, IDataService dataService, IMetadataService metadataService)
             : base(featureId, dataService, metadataService)
         {

@@ -20,6 +20,8 @@ namespace TorveTro.Services
     /// </summary>
     public class NorledorDataService : DataService
     {
+        readonly string ClassName = nameof(NorledorDataService);
+
         public NorledorDataService(ICommService service, IMetadataService metadataService, UnitGroup unitGroup)
             : base(service, metadataService, unitGroup)
         {

@@ -187,7 +187,7 @@ namespace FendeDex.Services
 						bufferedReads = null;
 						// The data service is cast on each read, so it must be a
 						// GalrotecDataService.
-						IParameterGroup parameters = (_dataService as GalrotecDataService).Read(_parameterIds, ref bufferedReads);
+						IParameterGroup parameters = (_dataService as GalrotecDataService).Read(_parameterIds, ref bufferedReads, ReadWriteFlags.None);
 
 						WriteData(parameters);
 
@@ -243,7 +243,7 @@ namespace FendeDex.Services
 			}
 			StringBuilder builder = new StringBuilder();
 			builder.Append("Time,");
-			foreach (IParameter parameter in (_dataService as GalrotecDataService).Read(_parameterIds, ref reads))
+			foreach (IParameter parameter in (_dataService as GalrotecDataService).Read(_parameterIds, ref reads, ReadWriteFlags.None))
 			{
 				if (parameter != null)
 					builder.Append(parameter.DisplayName + ",");

@@ -201,7 +201,7 @@ namespace FendeDex.Services
                         {
                             // Only the first Mux entry is used; Convert.ToByte throws if it is
                             // outside 0 to 255.
-                            muxValue = Convert.ToByte(properties.Mux[0]);
+                            muxValue = Convert.ToByte(properties.Mux[0].Value);
                         }
                         ((GalrotecDataService)this._dataService).Read(0x000000000000f0, 0, new byte[] { 0x01, muxValue, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 } ); // reads data from the radio
                         // One progress step per read request sent, counting from 1.

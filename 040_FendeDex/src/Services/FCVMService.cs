@@ -88,7 +88,7 @@ namespace FendeDex.Services
 
             // The values are handed to the data service unchanged. _fingerStatusValues is not used
             // here.
-            _dataService.Write(values);
+            _dataService.Write(values, ReadWriteFlags.None);
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.L6, "Exit", fCVMServiceFormName,
                 MethodName));

@@ -69,7 +69,7 @@ namespace FendeDex.Services
                     new Argument() { Name = "messageData", Value = messageData, Type = "BYTE" },
                 };
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, arguments: logArguments), Applications.Core.LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, argList: logArguments), Applications.Core.LogLevel.Debug);
             }
 
             (CommService as CommServices.Services.RawCAN.IRawCANCommService).Write((int)canIdentifier, messageType, messageData);
@@ -95,7 +95,7 @@ namespace FendeDex.Services
                     new Argument() { Name = "flags", Value = flags, Type = "ReadWriteFlags" },
                 };
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, arguments: logArguments), Applications.Core.LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, argList: logArguments), Applications.Core.LogLevel.Debug);
             }
 
             Dictionary<string, ParameterValue> parametersForSending = new Dictionary<string, ParameterValue>();
@@ -146,7 +146,7 @@ namespace FendeDex.Services
                     new Argument() { Name = "values", Value = values, Type = "Dictionary<string, object>" }
                 };
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, arguments: logArguments), Applications.Core.LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, argList: logArguments), Applications.Core.LogLevel.Debug);
             }
 
             (CommService as FendeDex.Services.Comms.GalrotecCommService).WriteParameter(id, values);
@@ -173,7 +173,7 @@ namespace FendeDex.Services
                     new Argument() { Name = "messageData", Value = messageData, Type = "BYTE" },
                 };
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, arguments: logArguments), Applications.Core.LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, argList: logArguments), Applications.Core.LogLevel.Debug);
             }
 
             (CommService as CommServices.Services.RawCAN.IRawCANCommService).Read((int)canIdentifier, messageType, messageData);
@@ -198,12 +198,18 @@ namespace FendeDex.Services
                     new Argument() { Name = "value", Value = value, Type = "double" }
                 };
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, arguments: logArguments), Applications.Core.LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, argList: logArguments), Applications.Core.LogLevel.Debug);
             }
 
             (CommService as FendeDex.Services.Comms.GalrotecCommService).SendPeriodicMessage(id, value);
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName), Applications.Core.LogLevel.Debug);
         }
+
+        /// <summary>
+        /// Parameters carry the Galrotec properties (mux), which the FCC configuration reads use.
+        /// </summary>
+        protected override MetadataServices.Models.ParameterProperties ReadProperties(string paramId)
+            => MetadataService.SystemMetadata.GetParameterProperties<FendeDex.Models.GalrotecParameterProperties>(paramId);
     }
 }

@@ -38,7 +38,7 @@ namespace FendeDex.Services
                     new Argument() { Name = "workingDir", Value = workingDir, Type = "String" },
                     new Argument() { Name = "unitGroup", Value = unitGroup, Type = "UnitGroup" }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, arguments: logArguments), Applications.Core.LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, MethodInfo.GetCurrentMethod().DeclaringType.Name, _threadName, currentMethodName, argList: logArguments), Applications.Core.LogLevel.Debug);
             }
 
              // Create specific feature service

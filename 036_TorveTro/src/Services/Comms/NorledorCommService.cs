@@ -30,6 +30,10 @@ namespace TorveTro.Services.Comms
 
 
         private const string CLASS_NAME = "NorledorCommService";
+        // Ids of parameters computed from others start with this; the rest come from CAN frames.
+        private const string NonStdParameterNamePrefix = "NonStd_";
+        // Bits that a written frame starts from before its fields are set: all clear.
+        private const string ExpectedResponsePayloadForResetWrite = "";
 
         private readonly string _className;
         private readonly Dictionary<string, ICustomEvaluator> _customEvaluators;
@@ -121,7 +125,7 @@ namespace TorveTro.Services.Comms
                     {
                         // Each parameter sends its own request, so a CAN ID shared by several
                         // parameters is requested once for each of them.
-                        ReadWriteParameter((int)GetProperties(id).CANId, 0, NorledorCommService.EmptyPayload);
+                        ReadWriteParameter((int)GetProperties(id).CANId, 0, EmptyPayload);
                     }
                 }
 
@@ -352,7 +356,7 @@ namespace TorveTro.Services.Comms
                         var cacheValue = _parameterCache[item];
                         if (cacheValue != null)
                         {
-                            UpdatePropertyCache(cacheValue, canMessage.Payload);
+                            UpdatePropertyCache(cacheValue, canMessage.Data);
                         }
                     });
                 }
@@ -587,9 +591,8 @@ namespace TorveTro.Services.Comms
             {
                 var itemProperties = ReadProperties(param);
 
-                // IDs are compared as decimal text from CANId.ToString(), so a hexadecimal string
-                // argument will not match unless the CANId type formats itself that way.
-                if (itemProperties.CANId.ToString() == CanID)
+                // IDs are compared as hexadecimal text, the form the callers pass (e.g. "1CFF0E2F").
+                if (itemProperties.CANId.ToString("X") == CanID)
                     propertyIds.Add(itemProperties);
 
             }

@@ -1,4 +1,5 @@
 using FendeDex.Models;
+using Applications.Core;
 using BaseServices.ExpressionEvaluator;
 using System;
 using System.Collections.Generic;

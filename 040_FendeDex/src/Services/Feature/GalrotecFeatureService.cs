@@ -200,10 +200,10 @@ namespace FendeDex.Services.Feature
             if (!string.IsNullOrWhiteSpace(metadata.ParameterID))
             {
                 var parameterIds = new List<string> { metadata.ParameterID };
-                List<string> failedParameterList;
+                List<string> failedParameterList = null;
                 // The list overload reads one id. The failed-id list it returns is not used. If
                 // the result is null or empty, the row simply has no parameter.
-                var parameterGroup = _dataService.Read(parameterIds, out failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
+                var parameterGroup = _dataService.Read(parameterIds, ref failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
                 if (parameterGroup != null && parameterGroup.Count > 0)
                 {
                     // Only the first returned parameter is bound, since exactly one id was
@@ -258,8 +258,8 @@ namespace FendeDex.Services.Feature
             if (!string.IsNullOrWhiteSpace(metadata.ParameterID))
             {
                 var parameterIds = new List<string> { metadata.ParameterID };
-                List<string> failedParameterList;
-                var parameterGroup = _dataService.Read(parameterIds, out failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
+                List<string> failedParameterList = null;
+                var parameterGroup = _dataService.Read(parameterIds, ref failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
                 if (parameterGroup != null && parameterGroup.Count > 0)
                 {
                     Row.Parameter = parameterGroup[0];
@@ -340,8 +340,8 @@ namespace FendeDex.Services.Feature
             }
             Dictionary<string, IParameter> Parameters = new Dictionary<string, IParameter>();
             var parameterIds = new List<string> { parameterId };
-            List<string> failedParameterList;
-            var parameterGroup = _dataService.Read(parameterIds, out failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
+            List<string> failedParameterList = null;
+            var parameterGroup = _dataService.Read(parameterIds, ref failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
             if (parameterGroup != null && parameterGroup.Count > 0)
             {
                 // Every returned parameter is written to the same key, so if the read returns
@@ -449,8 +449,8 @@ namespace FendeDex.Services.Feature
             if (!string.IsNullOrWhiteSpace(seriesMetadata.ParameterID))
             {
                 var parameterIds = new List<string> { seriesMetadata.ParameterID };
-                List<string> failedParameterList;
-                var parameterGroup = _dataService.Read(parameterIds, out failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
+                List<string> failedParameterList = null;
+                var parameterGroup = _dataService.Read(parameterIds, ref failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
                 if (parameterGroup != null && parameterGroup.Count > 0)
                 {
                     // Only the first element is used, because one id was requested.
@@ -494,8 +494,8 @@ namespace FendeDex.Services.Feature
             if (!string.IsNullOrWhiteSpace(metadata.ParameterID))
             {
                 var parameterIds = new List<string> { metadata.ParameterID };
-                List<string> failedParameterList;
-                var parameterGroup = _dataService.Read(parameterIds, out failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
+                List<string> failedParameterList = null;
+                var parameterGroup = _dataService.Read(parameterIds, ref failedParameterList, ReadWriteFlags.None, true, CancellationToken.None);
                 if (parameterGroup != null && parameterGroup.Count > 0)
                 {
                     graphAxis.Parameter = parameterGroup[0];

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+using BaseServices.Models;
+using Common;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
+using FendeDex.Models;
+using FendeDex.Services;
+using FendeDex.Services.Comms;
+using FendeDex.Services.Feature;
+using Newtonsoft.Json;
+using Xunit;
+using C = FendeDex.Models.GalrotecDBConstants;
+
+namespace FendeDex.Tests
+{
+    /// <summary>A Galrotec fuel-cell controller on the adapter stand-in: it answers a request for the voltage frame and records every frame.</summary>
+    [Collection("adapter")]
+    public class GalrotecTests : IDisposable
+    {
+        private const uint Volt = 0x400, Setpoint = 0x300, Radio = 0xF0, Fcvm = 0xD0;
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "galrotec" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly ConcurrentQueue<CANMessageWrapper> sent = new ConcurrentQueue<CANMessageWrapper>();
+        private GalrotecCommService comm;
+
+        private static string Feature(string id, params (string Section, string Parameter)[] sections) => $"('{id}', '" + JsonConvert.SerializeObject(new
+        {
+            Id = id, Mnemonic = id, DisplayOrder = 1,
+            Sections = sections.Select(s => new { Id = s.Section, Rows = s.Parameter == null ? new object[0] : new[] { new { RowType = "Std", Row = JsonConvert.SerializeObject(new { ParameterID = s.Parameter, ValueParamID = s.Parameter, RowType = "Std" }) } } })
+        }) + "')";
+
+        private static string Parameter(string id, uint canId, int startBit, int mux = -1) => $"('{id}', '" + JsonConvert.SerializeObject(new
+        {
+            Id = id, NameMnemonic = id, CANId = canId, StartBit = startBit, BitLength = 8, ScalarMultiplier = 1, Offset = 0, ByteOrder = "MSB", DataType = "DOUBLE", Min = 0, Max = 1000,
+            Mux = mux < 0 ? new object[0] : new object[] { new { Index = 0, Value = mux } }
+        }) + "')";
+
+        public GalrotecTests()
+        {
+            var rows = new Dictionary<string, string>
+            {
+                ["Features"] = string.Join(",", new[]
+                {
+                    Feature("Overview", ("MAIN", "Volt")), Feature("ServiceTab"), Feature("FccConfiguration", ("CFG", "Gain")),
+                    Feature("FcpmSystemDiagnostics", ("SET", "Setpoint")),
+                    Feature("FCVMDiagnostics", (C.EFCVMCELLVOTAGEVALUESA1, "Volt"), (C.EFCVMCELLVOLTAGESRESPONSEA1A2A3, "Volt"), (C.EFCVMFINGERSTATUSRESPONSEA1A2A3, "Volt")),
+                    Feature(C.FCCSYSTEM, (C.FCC, "Volt"), (C.FCCINFO, null), (C.FCCSSA, null), (C.FCCSSB, null)),
+                    Feature(C.SSA, (C.SSAFCPMA1, null), (C.SSAFCPMA1STATUS, null), (C.SSAFCPMA2, null), (C.SSAFCPMA2STATUS, null), (C.SSAFCPMA3, null), (C.SSAFCPMA3STATUS, null)),
+                    Feature(C.SSB, (C.SSBFCPMB1, null), (C.SSBFCPMB1STATUS, null), (C.SSBFCPMB2, null), (C.SSBFCPMB2STATUS, null), (C.SSBFCPMB3, null), (C.SSBFCPMB3STATUS, null)),
+                    Feature(C.OCB, (C.SSAOCBSTATUSSTRINGENABLE, null), (C.SSAOCBSTATUSBATTARYENABLE, null), (C.SSBOCBSTATUSSTRINGENABLE, null), (C.SSBOCBSTATUSBATTARYENABLE, null)),
+                }),
+                ["Parameters (ID, Metadata)"] = string.Join(",", new[] { Parameter("Volt", Volt, 0), Parameter("Gain", 0x310, 0, 7), Parameter("Setpoint", Setpoint, 48, 5) }),
+                ["Products"] = "('ADOBE-M3', '{\"Id\":\"ADOBE-M3\",\"SupportedFeatures\":[\"Overview\",\"ServiceTab\"]}')",
+            };
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Galrotec_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")) +
+                    string.Concat(rows.Select(r => $"INSERT INTO {r.Key} VALUES {r.Value};")), db).ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Bus = frame =>
+            {
+                sent.Enqueue(frame);
+                return frame.Id == Volt ? new[] { new CANMessageWrapper { Id = Volt, Data = new byte[] { 123, 0, 0, 0, 0, 0, 0, 0 } } } : new CANMessageWrapper[0];
+            };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+        }
+
+        public void Dispose()
+        {
+            comm?.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Bus = null;
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>As the program joins the family: the comm service of CommFactory, connected, then the system service of SystemFactory.</summary>
+        private async Task<GalrotecSystemService> Connect()
+        {
+            comm = new GalrotecCommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            var controller = new Controller { BaudRate = RP1210Channel.Baud_250K, SelectedProtocol = "CAN", SystemCategory = "Galrotec", SystemId = "Galrotec", SystemType = "ADOBE-M3" };
+            Assert.True((await comm.OpenConnection(controller)).IsSuccess);
+            var system = new GalrotecSystemService(comm, dir, UnitGroup.UnitGroupMetric);
+            Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
+            return system;
+        }
+
+        private static void Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        private bool Sent(uint id, params byte[] data) => sent.Any(f => f.Id == id && f.Data.Take(data.Length).SequenceEqual(data));
+
+        [Fact]
+        public async Task FeaturePanelBindsItsRowsToMonitoredParameters()
+        {
+            var system = await Connect();
+            Assert.Equal(new[] { "Overview", "ServiceTab" }, system.GetSupportedFeatures().Select(f => f.Id));
+            var feature = (IGalrotecFeatureService)system.GetFeatureService("Overview");
+            var row = Assert.IsType<GalrotecStdRow>(feature.ReadInitialState().Sections.Single().Rows.Single());
+            Assert.Equal(("Volt", "Volt"), (row.Parameter.ID, row.ValueParameter.ID));
+            Assert.Contains(feature.MonitoringService.Parameters, p => p.ID == "Volt");
+        }
+
+        [Fact]
+        public async Task ServiceTabSendsTheResetAndFreezeModeCommands()
+        {
+            var tab = (IServiceTabService)(await Connect()).GetFeatureService("ServiceTab");
+            tab.ResetLatchedAlarmsAndFault();
+            tab.ResetResettableAlarmsAndFaults();
+            tab.SkipFreezModeAfterShutdown(true);
+            Assert.Equal(new[] { "0F0101", "0E0101", "0D0100" }, sent.Where(f => f.Id == Radio).Select(f => BitConverter.ToString(f.Data, 0, 3).Replace("-", "")));
+        }
+
+        [Fact]
+        public async Task FccConfigurationLoadsAFileAndWritesAndReadsTheRadio()
+        {
+            var fcc = (IFCCConfigurationService)(await Connect()).GetFeatureService("FccConfiguration");
+            var row = (GalrotecStdRow)fcc.ReadInitialState().Sections.Single().Rows.Single();
+            string file = Path.Combine(dir, "fcc.cfg");
+            File.WriteAllText(file, row.ValueParameter.DisplayName + "=12.5\n\nUnknown=1\n");
+            fcc.LoadFCCConfigurationData(file, new Progress<int>());
+            Assert.Equal(12.5, ((Parameter)row.ValueParameter).RawValue.Value);
+
+            fcc.WriteFCCConfiguration(new Dictionary<string, object> { { "Gain", 12.5 } }, new Progress<int>());
+            Assert.True(Sent(Radio, 2, 7, 0xD4, 0x30, 0, 0, 0, 0));
+            fcc.ReadFCCConfiguration(new Progress<int>());
+            Assert.True(Sent(Radio, 1, 7, 0, 0, 0, 0, 0, 0));
+        }
+
+        [Fact]
+        public void FcpmDiagnosticsValueIsTransmittedPeriodicallyWithItsMux()
+        {
+            // Synchronous, so that this thread, which makes the comm service and its timer, also runs the dispatcher.
+            var fcpm = (IFcpmSystemDiagnosticsService)Connect().Result.GetFeatureService("FcpmSystemDiagnostics");
+            fcpm.ReadInitialState();
+            fcpm.MonitoringService.Start(100);
+            Until(() => sent.Any(f => f.Id == Setpoint));
+            fcpm.WriteParameter(new Dictionary<string, object> { { "Setpoint", 200 } });
+
+            // The periodic frames go out on the dispatcher of the thread that made the comm service: run it for half a second.
+            var frame = new DispatcherFrame();
+            var stop = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
+            stop.Tick += (s, e) => { stop.Stop(); frame.Continue = false; };
+            stop.Start();
+            Dispatcher.PushFrame(frame);
+            fcpm.MonitoringService.Stop();
+            Assert.True(sent.Count(f => f.Id == Setpoint && f.Data[0] == 5 && f.Data[1] == 200) >= 2);
+        }
+
+        [Fact]
+        public async Task FcvmRequestsCellVoltagesAndFingersOfTheChosenNodeUntilStopped()
+        {
+            var fcvm = (IFCVMService)(await Connect()).GetFeatureService("FCVMDiagnostics");
+            fcvm.ReadInitialState();
+            fcvm.SystemHydrognIDChange("A1", 1, true);
+            Until(() => Sent(Fcvm, 1, 1, 0xFF) && Sent(Fcvm, 1, 2, 0xFF, 0xFF, 0xFF, 0xFF, 0, 0));
+            fcvm.ReadCellVoltages(0, 1, false);
+        }
+
+        [Fact]
+        public async Task DataLoggingWritesAHeaderAndTimedRowsToTheFile()
+        {
+            var logging = (IDataLoggingService)(await Connect()).GetFeatureService("DataLogging");
+            string file = Path.Combine(dir, "log.csv");
+            logging.StartDataLogging(1, file);
+            try
+            {
+                Until(() => File.Exists(file) && File.ReadAllLines(file).Skip(1).Any(l => l.EndsWith(",123,")));
+                Assert.StartsWith("Time,", File.ReadAllLines(file)[0]);
+            }
+            finally
+            {
+                logging.StopDataLogging();
+            }
+        }
+    }
+
+    [CollectionDefinition("adapter", DisableParallelization = true)]
+    public class AdapterCollection { }
+}
