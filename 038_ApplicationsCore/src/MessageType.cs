@@ -18,7 +18,7 @@ namespace Applications.Core
         Modeless,
 
         // Other names the parts use for these values.
-        Info = Information, Progress = Information, Alert = Warning, WARNING = Warning, Query = Question, OKCancel = Confirmation,
+        Info = Information, Progress = Information, Processing = Information, Alert = Warning, WARNING = Warning, Query = Question, OKCancel = Confirmation,
         Default = None, Normal = None, Undefined = None, NONE = None, MSG_NONE = None,
         INFORMATION = Information, Informational = Information, Warn = Warning, Exclamation = Warning,
         ERROR = Error, CriticalError = Error, Critical = Error, QUESTION = Question, Inquiry = Question, NonSpecific = None

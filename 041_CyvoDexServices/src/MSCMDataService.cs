@@ -96,7 +96,7 @@ namespace CyvoDex.Services
                 // If the state query throws, the controller is reported as being in application
                 // state, so the key is always present in the result.
                 result.Add(MSCMConstants.CurrentState, MSCMConstants.ECUStateApplication);
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, ex: ex));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, exception: ex));
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName));
@@ -288,7 +288,7 @@ namespace CyvoDex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, ex: ex));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, exception: ex));
                 return new List<DTCFreezeFrameRecord>();
             }
         }
@@ -368,7 +368,7 @@ namespace CyvoDex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, ex: ex));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, exception: ex));
                 return new List<DTCFreezeFrameRecord>();
             }
 
@@ -484,7 +484,7 @@ namespace CyvoDex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, ex: ex));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, exception: ex));
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, returnValue: new ReturnValue { Value = failedTestIDs, Type = typeof(List<string>).Name }));

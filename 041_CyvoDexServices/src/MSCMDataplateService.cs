@@ -13,7 +13,7 @@ namespace CyvoDex.Services
     using static BaseServices.Models.ReadWriteFlags;
     using EltaNia.Models.Metadata;
 
-    public class MSCMDataplateService : DataplateService
+    public partial class MSCMDataplateService : DataplateService
     {
         private string MODULE;
 

@@ -104,7 +104,7 @@ namespace EltaNia
 
     internal static class ServiceConstants
     {
-        public const string AD_AUTHORIZATION_BEARER = "Bearer";
+        public const string AD_AUTHORIZATION_BEARER = "Bearer ";
         public const string AD_AUTHORIZATION_HEADER = "Authorization";
         public const string BYTEARRAY = "Byte[]";
         public const string CONST_STR_ACCESTOKEN = "accessToken";

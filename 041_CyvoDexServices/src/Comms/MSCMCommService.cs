@@ -12,7 +12,7 @@ using System.Runtime.CompilerServices;
 
 namespace CyvoDex.Services.Comms
 {
-    public class MSCMCommService : ZenvivanUDSCommsService
+    public partial class MSCMCommService : ZenvivanUDSCommsService
     {
         /// <summary>
         /// This cache maps an identifier string, usually a DID, to the last full raw reply for it,

@@ -214,10 +214,12 @@ namespace EltaNia.Services.DigitalServices
         {
             // An injected wrapper takes precedence, which allows replacing the web calls;
             // otherwise one is built from the application settings.
+            // The setting DIGITAL_SERVICES_URL (with DIGITAL_SERVICES_CLIENT_ID) points the service at another host, e.g. a server on this machine.
+            string url = Environment.GetEnvironmentVariable("DIGITAL_SERVICES_URL");
             _WebWebServiceWrapper = webServiceWrapper ?? new ZenvivanDigitalWebservicesWrapper(new ZenvivanDigitalWebServiceConfiguration()
             {
-                Base_URL = ApplicationSettingsDataProvider.Instance.GetZenvivanDigitalBaseURL(),
-                ClientId = ApplicationSettingsDataProvider.Instance.GetTorlalorFedratedCID()
+                Base_URL = url ?? ApplicationSettingsDataProvider.Instance.GetZenvivanDigitalBaseURL(),
+                ClientId = url != null ? Environment.GetEnvironmentVariable("DIGITAL_SERVICES_CLIENT_ID") : ApplicationSettingsDataProvider.Instance.GetTorlalorFedratedCID()
             });
 
             _iConnected = new InternetConnectionChecker(null, null);

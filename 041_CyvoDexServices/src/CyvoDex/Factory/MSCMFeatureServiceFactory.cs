@@ -11,6 +11,7 @@ using MetadataServices.Metadata;
 using MetadataServices.Services;
 using CyvoDex.Services;
 using CyvoDex.Services.Features;
+using BaseServices;
 
 namespace CyvoDex.Factory
 {

@@ -23,7 +23,7 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices
     /// <summary>
     /// A service to handle ECU flashing process
     /// </summary>
-    public class MSCMECUFlashService : ZenvivanECUFlashService
+    public partial class MSCMECUFlashService : ZenvivanECUFlashService
     {
         /// <summary>
         /// Source name written into the log messages

@@ -204,8 +204,8 @@ namespace Dtsf.EvccId
                     {
                         List<string> writtenParameters = (_dataService as CCU1DataService).Write(dictionary);
                         dialog.Close();
-                        // A null or empty list of written parameters is treated as a failed write.
-                        if (writtenParameters != null && writtenParameters.Count > 0)
+                        // Write returns the ids that failed to write, so an empty list means the value was written.
+                        if (writtenParameters != null && writtenParameters.Count == 0)
                         {
                             context = new DialogContext(_metadataService.TranslationMetadata.Get("TXT_SendToControllerCompleteMsg"), MessageType.Information, ResultSelectionOptions.OK, DialogResult.OK);
                             dialog = instance.CreateDialog(context);

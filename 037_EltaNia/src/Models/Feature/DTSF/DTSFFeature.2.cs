@@ -9,7 +9,7 @@ namespace EltaNia.Models.Feature.DTSF
     /// The input kinds a feature screen can render. Adding a member needs matching handling
     /// wherever these values are switched on.
     /// </summary>
-    public enum DTSFInputType {GRID, LABEL, CHECKBOX, ARRAY, TOGGLEBUTTON, BUTTON, TEXTBOX, DROPDOWN, SCMDATETIME, BP97HISTOGRAM, HYBRID, EVCCID, BOSCHCCU, CCU_Ixdalin = BOSCHCCU}
+    public enum DTSFInputType {GRID, LABEL, CHECKBOX, ARRAY, TOGGLEBUTTON, BUTTON, TEXTBOX, DROPDOWN, SCMDATETIME, BP97HISTOGRAM, HYBRID, EVCCID, BOSCHCCU, CCU_Ixdalin = BOSCHCCU, TextBoxInput = TEXTBOX, DropdownInput = DROPDOWN, Text = TEXTBOX}
 
     public enum DTSFArrayOrientation {Horizontal, Vertical}
 

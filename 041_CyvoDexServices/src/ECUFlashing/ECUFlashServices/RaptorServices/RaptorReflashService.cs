@@ -19,7 +19,7 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.RaptorServices
         public event EventHandler<ReflashEventArgs> ProgressChanged;
         private bool _isFlashPackageCorrupt;
         private ReflashEventArgs _lastReportedProgress;
-        private readonly PELDEVEXRawCANCommService _commService;
+        private readonly MSCMRawCANCommService _commService;
         private readonly Controller _controller;
         protected IDataService _dataService;
         private readonly RaptorInterfaceLibrary.RIL RaptorInterface;
@@ -27,7 +27,7 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.RaptorServices
         private bool _runThread;
         private readonly ManualResetEvent _runThreadRST;
 
-        public RaptorReflashService(Controller controller, IDataService dataService, PELDEVEXRawCANCommService commService, string workingDirPath)
+        public RaptorReflashService(Controller controller, IDataService dataService, MSCMRawCANCommService commService, string workingDirPath)
         {
             ProgressChanged = delegate { };
             _runThread = true;

@@ -290,7 +290,8 @@ namespace CCU1Services.Services.Comms
             }
             else
             {
-                list.AddRange(StringToByteArray(id));
+                // A named parameter (e.g. "MCPBaseECUPartNumber") is read by its DID; an id that is itself a DID is sent as is.
+                list.AddRange(StringToByteArray(GetProperties(id)?.DID ?? id));
             }
             return list.ToArray();
         }
@@ -299,7 +300,7 @@ namespace CCU1Services.Services.Comms
         /// Writes the given parameter values to the engine
         /// </summary>
         /// <param name="values">The paramater ID and value pairs to be written to the engine</param>
-        /// <returns>The list of parameter IDs that were successfully written to the engine</returns>
+        /// <returns>The list of parameter IDs that the engine did not accept (ParseSingleWriteResponse gives the failed id)</returns>
         public override List<string> Write(Dictionary<string, ParameterValue> values)
         {
             var methodName = "Write";
@@ -368,9 +369,9 @@ namespace CCU1Services.Services.Comms
                 // becomes bit 29 of the message.
                 return ByteArrayHelper.WriteBytes(x, properties.StartBit + 24, properties.BitLength, pvBytes.ToArray(), Common.ByteOrder.MostSignificant, Common.ByteOrder.MostSignificant);
             }
-            // A plain id with no underscore is taken as the DID itself, and the converted value is
-            // appended straight after it.
-            bytes.AddRange(StringToByteArray(id));
+            // A plain id with no underscore is written to its DID (a DID id is its own DID), and the
+            // converted value is appended straight after it.
+            bytes.AddRange(StringToByteArray(properties?.DID ?? id));
             base.ConvertParameterValueToBytes(value, properties, ref bytes, true);
             return bytes.ToArray();
         }

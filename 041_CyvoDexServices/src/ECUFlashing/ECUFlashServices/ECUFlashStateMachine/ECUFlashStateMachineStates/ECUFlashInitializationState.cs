@@ -30,7 +30,7 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
     /// First flashing step: starts the reflash service, waits for the reflash to end, and maps a
     /// failure to an error code before handing the final state on to the next step.
     /// </summary>
-    public class ECUFlashInitializationState : ECUFlashBaseState
+    public partial class ECUFlashInitializationState : ECUFlashBaseState
     {
         private readonly IRaptorReflashService _raptorReflashService;
         /// <summary>

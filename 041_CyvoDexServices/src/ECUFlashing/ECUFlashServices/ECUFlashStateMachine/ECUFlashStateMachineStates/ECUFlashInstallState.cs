@@ -29,7 +29,7 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
     /// Second flashing step: continues from the state handed on by the initialization step and
     /// waits through reset and verification.
     /// </summary>
-    public class ECUFlashInstallState : ECUFlashBaseState
+    public partial class ECUFlashInstallState : ECUFlashBaseState
     {
         private string CLASS_NAME = MethodBase.GetCurrentMethod()?.DeclaringType?.FullName;
         private readonly IRaptorReflashService _raptorReflashService;

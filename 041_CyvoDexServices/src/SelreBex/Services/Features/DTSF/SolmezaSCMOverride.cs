@@ -25,7 +25,7 @@ namespace SelreBex.Services.Features.DTSF
     /// <summary>
     /// Solmeza SCM Override DTSF service.
     /// </summary>
-    internal class SolmezaSCMOverride : DTSFService
+    internal partial class SolmezaSCMOverride : DTSFService
     {
         private readonly IRelayCommand<object> _sendToScmCommand;
 
@@ -213,7 +213,7 @@ namespace SelreBex.Services.Features.DTSF
             {
                 // Each override is read as sub-index ".1.1" of its ID. IDs that return null are
                 // skipped, so the grid can have fewer rows than the list.
-                var refreshedParam = _dataService.Read(parameter + ".1.1", ReadWriteFlags.SCM, addToCacheIfNecessary: true);
+                var refreshedParam = _dataService.Read(parameter + ".1.1", ReadWriteFlags.SCM, updateCache: true);
                 if (refreshedParam != null)
                 {
                     _parameters.Add(refreshedParam);

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Text;
+using BaseServices.Models;
+using CCU1Services.Services;
+using CCU1Services.Services.Comms;
+using CCU1Services.Services.DTSF;
+using Common;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
+using EltaNia.Models.Feature.DTSF;
+using EltaNia.Services.DTSF;
+using MetadataServices.Services;
+using Xunit;
+
+namespace CCU1Services.Tests
+{
+    /// <summary>A CCU1 on the adapter stand-in: it holds the EVCC ID in DID F18C and answers session, security and write requests.</summary>
+    public class EvccIdTests : IDisposable
+    {
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ccu1" + Guid.NewGuid().ToString("N"))).FullName;
+        private byte[] evccId = Encoding.ASCII.GetBytes("WM24011");
+        private readonly List<byte[]> requests = new List<byte[]>();
+        private bool refuseWrite;
+        private CCU1CommService comm;
+
+        public void Dispose()
+        {
+            comm?.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Ecu = null;
+        }
+
+        private byte[] Answer(uint id, byte[] r)
+        {
+            requests.Add(r);
+            switch (r[0])
+            {
+                case 0x10: return new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 };
+                case 0x27: return new byte[] { 0x67, r[1], 0, 0, 0, 0 };
+                case 0x22: return r[1] == 0xF1 && r[2] == 0x8C ? new byte[] { 0x62, 0xF1, 0x8C }.Concat(evccId).ToArray() : new byte[] { 0x7F, 0x22, 0x31 };
+                case 0x2E when refuseWrite: return new byte[] { 0x7F, 0x2E, 0x33 };
+                case 0x2E: evccId = r.Skip(3).ToArray(); return new byte[] { 0x6E, r[1], r[2] };
+                default: return new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            }
+        }
+
+        /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service, its feature factory.</summary>
+        private IDTSFService OpenEvccIdFeature()
+        {
+            new MetadataService(dir, "CCU1", "CCU1").SystemMetadata.GetAllParameterIds();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CCU1_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand("INSERT INTO Parameters VALUES ('MCPBaseECUPartNumber', '{\"Id\":\"MCPBaseECUPartNumber\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":56}', 0, 0, NULL);" +
+                    "INSERT OR REPLACE INTO Features VALUES ('DTSF_DatalogFileIDServiceImpl', '{\"Id\":\"DTSF_DatalogFileIDServiceImpl\",\"Mnemonic\":\"EVCC\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"EVCCID\",\"Type\":\"EVCCID\"}]}]}')", db).ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = Answer;
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            comm = new CCU1CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            var controller = new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "CCU1", SystemId = "CCU1", SystemType = "CCU1 (ZENVAZA)" };
+            Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
+            var system = new CCU1SystemService(comm, dir, UnitGroup.UnitGroupMetric);
+            // The factory accepts one feature id, a hidden string: its placeholder is the key's number.
+            var container = (IDTSFContainerService)system.GetFeatureService("2162");
+            Assert.Throws<ArgumentException>(() => system.GetFeatureService("OTHER"));
+            return container.GetService("DTSF_DatalogFileIDServiceImpl");
+        }
+
+        private static EVCCIDInput Input(IDTSFService feature) => feature.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.OfType<EVCCIDInput>().Single();
+
+        private static void Send(EVCCIDInput input, string part, string version)
+        {
+            input.Parameters[0].Text = part;
+            input.Parameters[1].Text = version;
+            TextReader oldIn = Console.In;
+            Console.SetIn(new StringReader("yes\n\n\n"));
+            try { input.SendToControllerCommand.Execute(null); }
+            finally { Console.SetIn(oldIn); }
+        }
+
+        [Fact]
+        public void EvccIdIsReadSplitEditedAndWrittenBack()
+        {
+            var input = Input(OpenEvccIdFeature());
+            Assert.Equal(("WM24011", "WM", "24011"), (input.EVCCIDText, input.Parameters[0].Text, input.Parameters[1].Text));
+            Send(input, "HC", "25022");
+            Assert.Equal("HC25022", Encoding.ASCII.GetString(evccId));
+            Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x03);
+        }
+
+        [Fact]
+        public void RefusedWriteRebindsTheFieldsToTheControllerValue()
+        {
+            var input = Input(OpenEvccIdFeature());
+            refuseWrite = true;
+            Send(input, "HC", "25022");
+            Assert.Equal("WM24011", Encoding.ASCII.GetString(evccId));
+            Assert.Equal("HC25022", input.EVCCIDText);
+            Assert.All(input.Parameters, p => Assert.Equal("WM24011", p.ValueParameter.DisplayValue));
+        }
+    }
+}

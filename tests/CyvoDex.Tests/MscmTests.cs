@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using BaseServices.Models;
+using BaseServices.Services;
+using Common;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CyvoDex.Services;
+using CyvoDex.Services.Features;
+using EltaNia.Services;
+using EltaNia.Models.Feature.DTSF;
+using EltaNia.Services.DTSF;
+using MetadataServices.Services;
+using SimServices.Services.Comms;
+using Xunit;
+
+namespace CyvoDex.Tests
+{
+    /// <summary>An MSCM on the simulator, joined as the program joins it: its sim file, its system metadata, MSCMSystemService.</summary>
+    public sealed class MscmSystem : IDisposable
+    {
+        public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mscm" + Guid.NewGuid().ToString("N"))).FullName;
+        public readonly MSCMSystemService System;
+        public readonly MSCMDataService Data;
+
+        public MscmSystem(string simParameters, params string[] metadataSql)
+        {
+            // The simulator reads its file once and removes its folder (J2534 path).
+            string simDir = Directory.CreateDirectory(Path.Combine(Dir, "sim")).FullName;
+            File.WriteAllText(Path.Combine(simDir, "Template_SimFile_MSCM_J2534.xml"), "<Image><Parameters>" + simParameters + "</Parameters>" +
+                "<DTCs><DTC CODE=\"1A2B\" STATUS=\"9\" SPN=\"110\" FMI=\"3\" /><DTC CODE=\"0F0F\" STATUS=\"8\" SPN=\"7\" FMI=\"1\" /></DTCs><DTCFFs><DTCFF CODE=\"1A2B\"><DTCFFRs>" +
+                "<DTCFFR RECORDID=\"1\"><Parameters><P ID=\"TimeStamp\" T=\"STRING\" V=\"2024-01-01\" /></Parameters></DTCFFR></DTCFFRs></DTCFF></DTCFFs></Image>");
+            var metadata = new MetadataService(Dir, "MSCM", "MSCM");
+            metadata.SystemMetadata.GetAllParameterIds();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(Dir, "MSCM_Metadata.db")))
+            {
+                db.Open();
+                foreach (var sql in metadataSql.Concat(new[] { Parameter("TimeStamp", "STRING") }))
+                    new SQLiteCommand(sql, db).ExecuteNonQuery();
+            }
+            var comm = new UDSSimCommService(simDir, new List<ICommsConfiguration>());
+            comm.SetMetadataService(metadata);
+            var controller = new Controller { SystemType = "MSCM", SystemCategory = "MSCM", SystemId = "MSCM", CommType = CommType.J2534 };
+            Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
+            System = new MSCMSystemService(comm, Dir, UnitGroup.UnitGroupMetric);
+            Assert.True(System.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
+            Data = new MSCMDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
+            Data.Initialize();
+        }
+
+        public static string Feature(string id, string json) => $"INSERT OR REPLACE INTO Features VALUES ('{id}', '{json}')";
+
+        public static string Parameter(string id, string type, string more = "") =>
+            $"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"{more}}}', 0, 0, NULL)";
+
+        public void Dispose() => Directory.Delete(Dir, true);
+    }
+
+    public class MscmTests
+    {
+        private const string Ids = "<P ID=\"ECMSN\" T=\"STRING\" V=\"SN-7\" /><P ID=\"ECUID\" T=\"STRING\" V=\"SPEEDDATAPARTNUMBER-77\" /><P ID=\"HardwarePartNumber\" T=\"STRING\" V=\"HW-0000001\" />";
+
+        [Fact]
+        public void FactoryServesEachMscmFeatureAndRejectsOthers()
+        {
+            using (var mscm = new MscmSystem(Ids))
+            {
+                var s = mscm.System;
+                Assert.Equal(new[] { typeof(MSCMDataplateService), typeof(DMLService), typeof(MSCMFnPService), typeof(AuditTrailService), typeof(MSCMDTCService), typeof(MSCMDTSFContainerService) },
+                    new[] { "DATAPLATE", "DML", "FNP", "AUDITTRAIL", "FAULTS", "DIAGNOSTICSTESTS" }.Select(id => s.GetFeatureService(id).GetType()));
+                Assert.Throws<ArgumentException>(() => s.GetFeatureService("WORKORDER"));
+                var container = (IDTSFContainerService)s.GetFeatureService("DIAGNOSTICSTESTS");
+                Assert.Equal("SolmezaSCMOverride", container.GetService("SelreBex.Services.Features.DTSF.SolmezaSCMOverride").GetType().Name);
+                Assert.IsType<DTSFService>(container.GetService("FAN_TEST"));
+            }
+        }
+
+        [Fact]
+        public void DataplateKeepsOnlyTheParametersThatRead()
+        {
+            using (var mscm = new MscmSystem(Ids, MscmSystem.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"NOT_ON_ECU\"]}"),
+                MscmSystem.Parameter("ECMSN", "STRING"), MscmSystem.Parameter("NOT_ON_ECU", "STRING")))
+            {
+                var plate = ((DataplateService)mscm.System.GetFeatureService("DATAPLATE")).ReadDataplate();
+                Assert.Equal(("ECMSN", "SN-7"), (plate.Single().ID, plate.Single().DisplayValue));
+            }
+        }
+
+        [Fact]
+        public void FaultsTakeSpnFmiFromTheEcuAndTheFirstOccurrenceFromFreezeFrameOne()
+        {
+            using (var mscm = new MscmSystem(Ids, MscmSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P0117\",\"Code\":6699,\"DescMnemonic\":\"COOLANT_HIGH\",\"SPN\":1,\"FMI\":2}],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}")))
+            {
+                var faults = ((MSCMDTCService)mscm.System.GetFeatureService("FAULTS")).ReadDTCs();
+                Assert.Equal(("P0117", "110", "3", "2024-01-01"), (faults[0].Id, faults[0].SPN, faults[0].FMI, faults[0].First_Occurrence));
+                Assert.Equal(("1044", "7", "1"), (faults[1].Id, faults[1].SPN, faults[1].FMI));
+            }
+        }
+
+        [Fact]
+        public void SpeedCalibrationIsCompatibleOnlyWithTheCalibrationsOfTheControllersPartNumber()
+        {
+            using (var mscm = new MscmSystem(Ids, MscmSystem.Parameter("ECUID", "STRING")))
+            {
+                int Check(Dictionary<string, string> p) => mscm.Data.CheckCalibrationCompatibility(p).ErrorCode;
+                Assert.Equal((int)Status.Success, Check(new Dictionary<string, string> { { "SpeedDataPartNumber", "DRMSCMSoftWareVersion" } }));
+                Assert.Equal((int)ErrorCodes.CalibratonIncompatible, Check(new Dictionary<string, string> { { "SpeedDataPartNumber", "RR5MSCMSoftWareVersion" } }));
+                Assert.Equal((int)ErrorCodes.CalibrationNotFound, Check(new Dictionary<string, string>()));
+            }
+        }
+
+        [Fact]
+        public void HardwarePartNumberShorterThanItsFieldIsRefused()
+        {
+            using (var mscm = new MscmSystem(Ids, MscmSystem.Parameter("HardwarePartNumber", "STRING", ",\"BitLength\":80")))
+            {
+                mscm.Data.Read("HardwarePartNumber", ReadWriteFlags.None);
+                Assert.Equal(BlockingRuleType.InvalidInput, mscm.Data.CanWrite("HardwarePartNumber", "HW-1").BlockingRuleType);
+                Assert.False(mscm.Data.CanWrite("HardwarePartNumber", "HW-0000002").IsBlocking);
+            }
+        }
+
+        [Fact]
+        public void ScmOverrideGridHasARowPerOverrideAndTheSendButtonIsBound()
+        {
+            const string id = "SelreBex.Services.Features.DTSF.SolmezaSCMOverride";
+            using (var mscm = new MscmSystem(Ids + "<P ID=\"S4910-01.1.1\" T=\"UINT8\" V=\"5\" />", MscmSystem.Parameter("S4910-01.1.1", "UINT8", ",\"NameMnemonic\":\"COOLANT_OVERRIDE\""),
+                MscmSystem.Feature(id, "{\"Id\":\"" + id + "\",\"Mnemonic\":\"SCM_OVERRIDE\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"GRID\",\"Type\":\"GRID\",\"Columns\":[{\"DisplayOrder\":1,\"Type\":\"LABEL\",\"Mnemonic\":\"NAME\"}]}," +
+                    "{\"Id\":\"BUTTONS\",\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"SEND_TO_SCM_BUTTON\",\"Type\":\"BUTTON\"}]}]}]}")))
+            {
+                var scm = ((IDTSFContainerService)mscm.System.GetFeatureService("DIAGNOSTICSTESTS")).GetService(id);
+                Console.SetIn(new StringReader("\n")); // the screen shows one notice (OK)
+                var inputs = scm.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs;
+                scm.Shutdown();
+                Assert.Equal(36, inputs.OfType<DTSFGRidInput>().Single().Items.Count);
+                Assert.NotNull(inputs.OfType<DTSFArrayInput>().Single().Elements.Single().PerformActionCommand);
+            }
+        }
+
+        [Fact]
+        public void FnpElementsTakeTheVinPatternAndTheirAdjustabilityFromMetadata()
+        {
+            using (var mscm = new MscmSystem(Ids + "<P ID=\"VIN\" T=\"STRING\" V=\"1ABC\" />",
+                MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"VIN\",\"ECMSN\"],\"Elements\":[{\"DID\":\"VIN\",\"Adjustable\":true},{\"DID\":\"ECMSN\"}]}"),
+                MscmSystem.Parameter("VIN", "STRING"), MscmSystem.Parameter("ECMSN", "STRING")))
+            {
+                var tree = ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToDictionary(e => e.Parameter.ID);
+                Assert.Equal((@"\w+$", true, true), (tree["VIN"].ValueValidationRegex, tree["VIN"].Adjustable, tree["VIN"].IsVisible));
+                Assert.Equal(("^.*$", false), (tree["ECMSN"].ValueValidationRegex, tree["ECMSN"].Adjustable));
+            }
+        }
+    }
+}
