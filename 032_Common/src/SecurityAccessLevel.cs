@@ -31,5 +31,7 @@ namespace Common
         L09 = OEM, PRODUCTION = 0x13,
         // VCCU (003): the injection level (crypto operation 2) and the standard one.
         ApplicationLevel = VCCU_Injection, KEY_INJECTION = VCCU_Injection, STANDARD_LEVEL = VCCU_Diagnostic,
+        // ZENVAZA (033): its engineering level and the level its flashing unlocks.
+        EngineeringLevel = Engineering, Extended_Diagnostic = SolmezaProgramming,
     }
 }

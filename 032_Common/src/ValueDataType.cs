@@ -64,6 +64,6 @@ namespace Common
         INT = Int, LONG = Long, ULONG = ULong, Float64 = FLOAT64, Float32 = FLOAT32, Char = CHAR, TYPE_STRING = STRING, DATA_TYPE_INT = INT32, TEXT = STRING,
         SignedInteger = SIGNED, StringType = STRING,
         SINT8 = INT8, SINT16 = INT16, SINT32 = INT32, SINT64 = INT64, REAL = DOUBLE, Unknown = UNKNOWN, Complex = STRUCTURE, UBYTE_ARRAY = BYTEARRAY,
-        Group = GROUP, Int8 = INT8
+        Group = GROUP, Int8 = INT8, bit = BIT
     }
 }

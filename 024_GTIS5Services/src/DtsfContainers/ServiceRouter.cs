@@ -13,6 +13,9 @@ namespace DtsfContainers
     /// </summary>
     internal class ServiceRouter : DTSFContainerService
     {
+        /// <summary>The feature id the special features container is asked for by.</summary>
+        public const string MODULEID = EltaNia.Models.Constants.Features.SpecialFeatures;
+
         private string className;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -36,6 +36,9 @@ namespace Generic2
 
     internal class GTIS5SpeedCalibrationService : ZenvivanSpeedEcuCalibrationService
     {
+        /// <summary>The feature id this service is asked for by.</summary>
+        public const string MODULEID = EltaNia.Models.Constants.Features.EcuCalibrationService;
+
         /// <summary>
         /// Holds the name written into every log entry of this class; it is set once in the
         /// constructor.

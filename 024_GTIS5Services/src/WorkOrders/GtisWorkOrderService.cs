@@ -17,6 +17,9 @@ namespace WorkOrders
     /// </summary>
     internal class GtisWorkOrderService : WorkorderService
     {
+        /// <summary>The feature id this service is asked for by.</summary>
+        public const string MODULEID = EltaNia.Models.Constants.Features.Workorder;
+
         private string className; // Class_Name
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -19,6 +19,7 @@ namespace EltaNia.Services
     /// </summary>
     public class DataplateService : FeatureService, IDataplateService
     {
+        public const string MODULEID = Features.Dataplate;
         private String _className;
 
         #region Public methods

@@ -49,7 +49,7 @@ namespace ElriZo.Services.Comms
                 var arguments = new List<Argument>() {
                     new Argument(){ Name = "payload", Value = payload, Type = "Byte[]" },
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, methodName: methodName, serviceName: _serviceName, arguments: arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, msg: string.Empty, className: _serviceName, methodName: methodName, argList: arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             List<DTCValue> dtcs = new List<DTCValue>();
@@ -92,7 +92,7 @@ namespace ElriZo.Services.Comms
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, methodName: methodName, serviceName: _serviceName, returnValue: new ReturnValue() { Type = "List<DTCValue>", Value = dtcs }), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, msg: string.Empty, className: _serviceName, methodName: methodName, returnValue: new ReturnValue() { Type = "List<DTCValue>", Value = dtcs }), Applications.Core.LogLevel.DEBUG);
             return dtcs;
         }
 
@@ -110,7 +110,7 @@ namespace ElriZo.Services.Comms
                 var arguments = new List<Argument>() {
                     new Argument(){ Name = "dTCValue", Value = dTCValue, Type = nameof(DTCValue) },
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, methodName: methodName, serviceName: _serviceName, arguments: arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, msg: string.Empty, className: _serviceName, methodName: methodName, argList: arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             List<byte> payload = new List<byte>();
@@ -131,7 +131,7 @@ namespace ElriZo.Services.Comms
             }
 
             byte[] retPayload = payload.ToArray();
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, methodName: methodName, serviceName: _serviceName, returnValue: new ReturnValue() { Type = "Byte[]", Value = retPayload }), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, msg: string.Empty, className: _serviceName, methodName: methodName, returnValue: new ReturnValue() { Type = "Byte[]", Value = retPayload }), Applications.Core.LogLevel.DEBUG);
             return retPayload;
         }
 

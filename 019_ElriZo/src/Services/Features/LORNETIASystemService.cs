@@ -27,7 +27,7 @@ namespace ElriZo.Services.Features
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public LORNETIASystemService(ICommService commService, string workingDir, UnitGroup unitGroup)
-            : base(commService, workingDir, unitGroup)
+            : base(commService, workingDir, workingDir, unitGroup)
         {
             string methodName = nameof(LORNETIASystemService);
 
@@ -37,7 +37,7 @@ namespace ElriZo.Services.Features
                     new Argument(){ Name = "workingDir", Value = workingDir, Type = nameof(String) },
                     new Argument(){ Name = "unitGroup", Value = unitGroup, Type = nameof(UnitGroup) },
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, methodName: methodName, serviceName: _serviceName, arguments: arguments), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, msg: string.Empty, className: _serviceName, methodName: methodName, argList: arguments), Applications.Core.LogLevel.DEBUG);
             }
 
             // The factory gets the same working directory, so features such as the calibration
@@ -46,7 +46,7 @@ namespace ElriZo.Services.Features
             // This runs after the base constructor, which assigns _commService. The data service
             // is built on that service and its metadata, so the order must stay.
             _dataService = new LORNETIADataService(_commService, _commService.MetadataService, unitGroup);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, methodName: methodName, serviceName: _serviceName), Applications.Core.LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, msg: string.Empty, className: _serviceName, methodName: methodName), Applications.Core.LogLevel.DEBUG);
         }
 
         #endregion

@@ -73,13 +73,13 @@ namespace GTIS5Services.Factory
                     {
                         featureService = new DataplateService(dataService, metadataService);
                     }
-                    else if (featureId.Equals(Services.GTIS5DTCService.MODULEID))
+                    else if (featureId.Equals(Services.IBCRDTCService.MODULEID))
                     {
-                        featureService = new Services.GTIS5DTCService(dataService, metadataService);
+                        featureService = new Services.IBCRDTCService(dataService, metadataService);
                     }
-                    else if (featureId.Equals(Services.GTIS5AuditTrailService.MODULEID))
+                    else if (featureId.Equals(Services.LORNETIAAuditTrailService.MODULEID))
                     {
-                        featureService = new Services.GTIS5AuditTrailService(dataService, metadataService);
+                        featureService = new Services.LORNETIAAuditTrailService(dataService, metadataService);
                     }
                     else if (featureId.Equals(WorkOrders.GtisWorkOrderService.MODULEID))
                     {

@@ -16,6 +16,9 @@ namespace GTIS5Services.Services
 {
     public class IBCRDTCService : EltaNia.Services.DTCService
     {
+        /// <summary>The feature id this service is asked for by.</summary>
+        public const string MODULEID = EltaNia.Models.Constants.Features.Faults;
+
         #region Private Data
 
         private readonly string _className;

@@ -4,7 +4,6 @@ using BaseServices.Models;
 using BaseServices.Services;
 using Common;
 using Common.Exceptions;
-using Common.Frameworks;
 using Common.Models;
 using MetadataServices.Metadata;
 using System;
@@ -20,6 +19,9 @@ namespace GTIS5Services.Services
     /// </summary>
     public class LORNETIAAuditTrailService : AuditTrailService
     {
+        /// <summary>The feature id this service is asked for by.</summary>
+        public const string MODULEID = EltaNia.Models.Constants.Features.AuditTrail;
+
         private string _className;
 
         /// <summary>
@@ -50,7 +52,7 @@ namespace GTIS5Services.Services
                 // the result group is used.
                 AuditTrailMetadata _metadata = _metadataService.SystemMetadata.GetFeatureMetadata<AuditTrailMetadata>(_featureType);
                 List<string> errors = null;
-                IParameterGroup results = _dataService.Read(new List<string>() { _metadata.ReadService }, ref errors);
+                IParameterGroup results = _dataService.Read(new List<string>() { _metadata.ReadService }, ref errors, ReadWriteFlags.None);
                 if (results != null && results.Count > 0)
                 {
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Exiting ", _className, methodName, null,
@@ -170,12 +172,12 @@ namespace GTIS5Services.Services
                                                 AuditTrailCode code = new AuditTrailCode(null, null);
                                                 code.Code = _rule.Value.ToString();
                                                 var codeKey = "AUDIT_CODE_" + _rule.Value.ToString();
-                                                code.Description = _metadataService.TranslationMetadata.Get(codeKey);
-                                                if (code.Description.Contains("_"))
+                                                code.Description = new Applications.Core.DataModel.Message(_metadataService.TranslationMetadata.Get(codeKey), MessageType.Info);
+                                                if (code.Description.Text.Contains("_"))
                                                 {
                                                     codeKey = "AUDIT_CODE_0";
                                                     code.Code = "0";
-                                                    code.Description = _metadataService.TranslationMetadata.Get(codeKey);
+                                                    code.Description = new Applications.Core.DataModel.Message(_metadataService.TranslationMetadata.Get(codeKey), MessageType.Info);
                                                 }
                                                 _item.AuditTrailCodes.Add(code);
                                             }

@@ -64,7 +64,7 @@ namespace GTIS5Services.Services.Comms
             //Write calibration uses the authentication type 1, all other access levels use type 0.
             calcType = SecurityAccessLevel.WriteCalibration == accessLevel ? 1 : 0;
 
-            return CalculateKey(calcType: calcType, publicKey: publicKey, seed: seed);
+            return CalculateKey(accessLevel: calcType, publicKey: publicKey, seed: seed);
         }
         #endregion
 
@@ -96,7 +96,7 @@ namespace GTIS5Services.Services.Comms
 
            // The session change is delegated to the base class. This override only adds entry and
            // exit logging.
-           bool result = SetSession(desiredSessionType: SessionType.Extended, timeoutMilliSeconds: timeoutMilliSeconds);
+           bool result = SetSession(sessionType: SessionType.Extended, timeoutMilliSeconds: timeoutMilliSeconds);
 
             MsgLogger.Instance.WriteLine(
                 AppEventId.MethodExit,
@@ -122,7 +122,7 @@ namespace GTIS5Services.Services.Comms
             byte[] Header = { 0x31, 0x01, 0x02, 0x03 };
             // This sends a routine control start request; a positive reply begins with 0x71, which
             // is the service ID 0x31 plus 0x40.
-            byte[] response = _controller.VCIChannel.ExecuteRawRequest(connectionID: _connectionID, payload: Header, timeoutMS: timeoutMilliseconds);
+            byte[] response = _controller.VCIChannel.ExecuteRawRequest(connectionID: _connectionID, requestBytes: Header, timeoutMilliseconds: timeoutMilliseconds);
 
             //expected response id 71
             if (response != null && response.Length>0 && response[0] == 0x71)
@@ -298,9 +298,9 @@ namespace GTIS5Services.Services.Comms
                     //build 1 DTC out of 3 payload bytes
                     dtc = new DTCValue();
 
-                    byte[] dtcBytes = ExtractBytes(payload: payload, startIndex: c, length: 3, unscramble: false, lsbFirst: false);
+                    byte[] dtcBytes = ExtractBytes(payload: payload, bytePosition: c, byteCount: 3, isValueLittleEndian: false, adjustForHostEndianness: false);
                     //convert 4th byte to a value
-                    byte[] status = ExtractBytes(payload: payload, startIndex: c + 3, length: 1, unscramble: false, lsbFirst: false);
+                    byte[] status = ExtractBytes(payload: payload, bytePosition: c + 3, byteCount: 1, isValueLittleEndian: false, adjustForHostEndianness: false);
 
                     //get the SPN value from the upper 3 bits of the 3rd byte and the first 2 bytes
                     dtc.SPN = (uint)(((dtcBytes[2] >> 5) << 16) | (dtcBytes[1] << 8) | (dtcBytes[0]));

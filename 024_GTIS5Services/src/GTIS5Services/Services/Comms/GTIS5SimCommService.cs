@@ -26,6 +26,11 @@ namespace GTIS5Services.Services.Comms
         /// </summary>
         protected string _className;
 
+        /// <summary>
+        /// DTCs of the loaded simulator file.
+        /// </summary>
+        protected List<DTCValue> DTCs;
+
         #region Constructor ----------------------------------------------------
         /// <summary>
         /// Initializes a new instance of the <see cref="GTIS5SimCommService"/> class.

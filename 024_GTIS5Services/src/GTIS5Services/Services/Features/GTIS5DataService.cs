@@ -19,7 +19,6 @@ namespace GTIS5Services.Services.Features
     using Common;
     using Common.Exceptions;
     using Common.Models;
-    using Common.Utilities;
     using CommServices.Services.Comms;
     using GTIS5Core.Models;
     using GTIS5Services.Services.Comms;
@@ -438,7 +437,7 @@ namespace GTIS5Services.Services.Features
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, LogCategory.Function, classDotName, classMethodName));
 
             bool returnValue = false;
-            IParameter activeDiagSessionParameter = this.Read(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.ActiveDiagnosticSessionStatus.IdValue);
+            IParameter activeDiagSessionParameter = this.Read(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.ActiveDiagnosticSessionStatus.IdValue, ReadWriteFlags.None);
             uint activeSessionValue;
 
             // A null parameter and a failed read both throw instead of returning false. Callers

@@ -2,7 +2,6 @@ using CommServices.Services;
 using CommServices.Services.Comms;
 using Common.Exceptions;
 using FusionServices.Models;
-using FusionServices.Properties;
 using System;
 using System.Collections.Generic;
 using System.Threading;

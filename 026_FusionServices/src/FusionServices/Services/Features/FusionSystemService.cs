@@ -13,7 +13,7 @@ namespace FusionServices.Services.Features
     public class FusionSystemService : GTIS5SystemService
     {
         public FusionSystemService(ICommService commService, string workingDir, UnitGroup unitGroup)
-            : base(commService, workingDir, unitGroup)
+            : base(commService, workingDir, workingDir, unitGroup)
         {
             // Replaces the base's factory and data service so that feature lookups and the system
             // type come from the Fusion classes.

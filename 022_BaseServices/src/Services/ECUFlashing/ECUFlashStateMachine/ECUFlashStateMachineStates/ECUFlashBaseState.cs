@@ -178,6 +178,16 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMa
         #region Protexted methods
 
         /// <summary>
+        /// Logs a step of this state, with its input or output action data when given.
+        /// </summary>
+        protected void Logger(Applications.Core.LogLevel logLevel, string methodName, IActionData inputActionData = null, IActionData outputData = null)
+        {
+            var arguments = inputActionData == null ? null : new List<Argument> { new Argument { Name = nameof(inputActionData), Value = inputActionData, Type = nameof(IActionData) } };
+            var returnValue = outputData == null ? null : new ReturnValue { Value = outputData, Type = nameof(IActionData) };
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(logLevel, GetType().Name, GetType().Name, methodName, arguments, returnValue), logLevel);
+        }
+
+        /// <summary>
         /// Method to trigger the ProgressChanged event to notify the observers
         /// </summary>
         /// <param name="args"></param>

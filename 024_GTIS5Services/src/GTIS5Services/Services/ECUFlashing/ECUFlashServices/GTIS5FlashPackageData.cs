@@ -132,6 +132,8 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices
 
                 // A session with no block references also fails here.
                 status = (0 < _listDataBlock.Count);
+                // The install state transfers the image of the session's first block.
+                FlashFileData = _listDataBlock.FirstOrDefault()?.Flash;
             }
 
             return status;

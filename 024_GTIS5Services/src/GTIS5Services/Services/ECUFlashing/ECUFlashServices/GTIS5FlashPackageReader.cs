@@ -63,7 +63,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices
 
                             // Package data is returned only when UpdateData reports success; any
                             // exception is logged and yields null.
-                            if (newPackageData.UpdateData())
+                            if (newPackageData.TryPrepare())
                             {
                                 packageData = newPackageData;
                             }

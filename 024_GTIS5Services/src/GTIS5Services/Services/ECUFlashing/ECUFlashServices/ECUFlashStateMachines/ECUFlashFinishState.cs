@@ -1,10 +1,7 @@
 using EltaNia.Services;
-using EltaNia.Services.BSL;
-using EltaNia.Services.UDS;
 using Applications.Core;
 using BaseServices.Services;
 using BaseServices.Services.Connection;
-using BaseServices.Services.DataLogging;
 using BaseServices.Services.DialogService;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
@@ -15,7 +12,6 @@ using DiagnosticFrameworkStateMachine;
 using GTIS5Services.Services.Features;
 using MetadataServices.Metadata;
 using MetadataServices.Models;
-using SecurityServices.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +19,8 @@ using System.Threading.Tasks;
 
 namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachines
 {
+    using Models = Common.Models;
+
     /// <summary>
     /// This is the final state of the flashing workflow. It runs the base finish, identifies the
     /// connected module, prompts for a key cycle, closes the session, and reports COMPLETED only
@@ -99,7 +97,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
             // CloseConnection below. The ref list receives the identifiers read from the unit, and
             // DetectSystem matches against it.
             SystemIdentifierMatchResult systemIdentifierMatchResult = 
-                VehicleSystemIdentifierValidator.Instance.IdentifySystem(_controller, _commService, ref detectedIdentifiers, true);
+                VehicleSystemIdentifierValidator.Instance.IdentifySystem(_controller, _commService, out detectedIdentifiers, true);
 
             string systemId = DetectSystem(systemIdentifierMatchResult, detectedIdentifiers);
 

@@ -28,6 +28,11 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
 
         private string _stateDescription;
 
+        /// <summary>
+        /// Message head of this state's log entries.
+        /// </summary>
+        private const string AppsID = "GTIS5Services";
+
         public ECUFlashInitializationState(IDataService dataService, ICommService commService, ECUFlashConnectionConfig ecuFlashConnectionConfig, ProgressType progressType, string description = "", List<IState> possibleNextStates = null)
             : base(dataService, progressType, description, possibleNextStates)
         {

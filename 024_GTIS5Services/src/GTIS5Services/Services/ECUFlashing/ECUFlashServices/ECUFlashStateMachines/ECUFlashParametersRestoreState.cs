@@ -8,7 +8,6 @@ using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
-using BaseServices.Services.Features;
 using DiagnosticFrameworkStateMachine;
 using MetadataServices.Metadata;
 using Applications.Core;

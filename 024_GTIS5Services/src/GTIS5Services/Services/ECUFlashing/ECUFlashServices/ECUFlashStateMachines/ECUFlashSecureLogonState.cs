@@ -1,6 +1,5 @@
 namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachines
 {
-    using EltaNia.Interfaces;
     using EltaNia.Services;
     using Applications.Core;
     using BaseServices.Services;
@@ -21,6 +20,11 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
     public class ECUFlashSecureLogonState : ECUFlashBaseState
     {
         private string myName = "ECUFlashSecureLogonState";
+
+        /// <summary>
+        /// Band of the progress this state reports.
+        /// </summary>
+        private const double PercentageMin = 0, PercentageMax = 100;
 
         /// <summary>Initializes a new instance of the <see cref="ECUFlashSecureLogonState" /> class.</summary>
         /// <param name="dataService">The data service.</param>

@@ -1,0 +1,87 @@
+using System.Linq;
+using BaseServices.Models;
+using Common.Exceptions;
+using EltaNia.Services;
+using EltaNia.Services.DTSF;
+using GTIS5Services.Services;
+using Xunit;
+
+namespace GTIS5Services.Tests
+{
+    public class FeatureTests
+    {
+        private const string Faults = "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":["
+            + "{\"Id\":\"P0117\",\"Code\":6699,\"DescMnemonic\":\"COOLANT_HIGH\",\"SPN\":110,\"FMI\":0,\"LampColor\":\"Red\"}],"
+            + "\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}";
+
+        [Fact]
+        public void SystemServesEachFeatureByItsId()
+        {
+            using (var sim = new SimGtis5())
+            {
+                Assert.IsType<IBCRDTCService>(sim.System.GetFeatureService("FAULTS"));
+                Assert.IsType<LORNETIAAuditTrailService>(sim.System.GetFeatureService("AUDITTRAIL"));
+                Assert.IsType<DataplateService>(sim.System.GetFeatureService("DATAPLATE"));
+                Assert.IsAssignableFrom<WorkorderService>(sim.System.GetFeatureService("WORKORDER"));
+                Assert.IsAssignableFrom<DTSFContainerService>(sim.System.GetFeatureService("SPECIALFEATURES"));
+                Assert.Same(sim.System.GetFeatureService("FAULTS"), sim.System.GetFeatureService("FAULTS"));
+                Assert.Throws<DiagnosticException>(() => sim.System.GetFeatureService("faults"));
+                Assert.Throws<DiagnosticException>(() => new GTIS5Services.Factory.GTIS5FeatureServiceFactory(sim.Dir).Get("", null, sim.Metadata));
+            }
+        }
+
+        [Fact]
+        public void DataplateReadsTheIdentityOfTheController()
+        {
+            using (var sim = new SimGtis5(SimGtis5.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"ProductId\"]}"),
+                SimGtis5.Parameter("ECMSN", "STRING"), SimGtis5.Parameter("ProductId", "STRING")))
+            {
+                IParameterGroup plate = ((DataplateService)sim.System.GetFeatureService("DATAPLATE")).ReadDataplate();
+                Assert.Equal(new[] { "SN-0005", "GTIS5" }, plate.Select(p => p.DisplayValue));
+            }
+        }
+
+        [Fact]
+        public void FaultsOfTheSimulatorAreMatchedByCodeAndUnknownCodesKept()
+        {
+            using (var sim = new SimGtis5(SimGtis5.Feature("DTCs", Faults)))
+            {
+                var faults = ((DTCService)sim.System.GetFeatureService("FAULTS")).ReadDTCs();
+                Assert.Equal(2, faults.Count);
+                Assert.Equal(("P0117", "110", "0"), (faults[0].Id, faults[0].SPN, faults[0].FMI));
+                Assert.NotNull(faults[0].Status);
+                Assert.Equal(("111", "2", null), (faults[1].SPN, faults[1].FMI, faults[1].Status));
+            }
+        }
+
+        [Fact]
+        public void AuditTrailWithoutItsMetadataFails()
+        {
+            using (var sim = new SimGtis5())
+                Assert.Throws<DiagnosticException>(() => ((AuditTrailService)sim.System.GetFeatureService("AUDITTRAIL")).getAuditTrailItems());
+        }
+
+        [Fact]
+        public void WorkOrderIsBuiltFromTheControllerIdentity()
+        {
+            using (var sim = new SimGtis5(SimGtis5.Parameter("3782", "STRING"), SimGtis5.Parameter("1574", "STRING")))
+            {
+                var order = ((WorkorderService)sim.System.GetFeatureService("WORKORDER")).BuildNewWorkOrderProperties();
+                Assert.Equal(("SN-0005", "P-42"), (order.ECMSN, order.ProductId));
+                Assert.False(string.IsNullOrEmpty(order.WOID));
+            }
+        }
+
+        [Fact]
+        public void SpecialFeaturesRouteTheMonitorAndSectionTests()
+        {
+            using (var sim = new SimGtis5())
+            {
+                var container = (IDTSFContainerService)sim.System.GetFeatureService("SPECIALFEATURES");
+                // The two ids are hidden strings: their placeholders are the keys' numbers.
+                Assert.Equal("DtsfMonitorFeatureService", container.GetService("3584").GetType().Name);
+                Assert.Equal("DtsfSectionFeatureService", container.GetService("3624").GetType().Name);
+            }
+        }
+    }
+}
