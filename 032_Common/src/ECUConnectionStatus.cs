@@ -30,6 +30,7 @@ namespace Common
         // The CAN repeater gateway reports these (027).
         Aborted = ConnectingToVin + 1, Connecting,
         // The controller answered again in its boot mode (021).
-        ConnectedToBootMode
+        ConnectedToBootMode,
+        CONNECTIONALREADYOPEN = Connected, CONNECTIONALREADYCLOSED = Disconnected, Connected_Down = ConnectionLost
     }
 }

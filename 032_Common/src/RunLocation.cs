@@ -17,6 +17,8 @@ namespace Common
 
         // Other names the parts use for these values.
         BootLoader = Boot, Bootloader = Boot, BOOTLOADER = Boot, BOOT = Boot, ApplicationLoader = Application,
-        OEM = UNSUPPORTED + 1
+        OEM = UNSUPPORTED + 1, Cloud, Local, Beacon, Zenvivantor,
+        APPLICATION = Application, MainApp = Application, Normal = Application, BootloaderOnly = Boot, UNKNOWN = Unknown, None = Unknown,
+        InVehicle = Vehicle, USHostedCloud = Cloud, Standalone = Local
     }
 }

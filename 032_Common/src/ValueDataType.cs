@@ -54,6 +54,7 @@ namespace Common
         CHAR_ARRAY, ASCII, Time, Clob, Short, SI_Double, SI_Float, SI_Integer, SAE_ENCODED_VALUE, VALUE_CONTAINER, ENUM_ARRAY, FloatArray, UInt32Array,
         // TELMERIO (027) parameter and routine argument types.
         ARRAY_INT8, ARRAY_INT32, BITMASK, BUFFER, CODED, MultiValue, SynthesisArray, VARIANT_COLL, VT_NULLABLE_INT_ARRAY, VT_NULLABLE_UINT_ARRAY,
+        NaturalNumber, NON_NEGATIVE_INTEGER, POSITIVE_INTEGER,
 
         // Other names the parts use for the values above.
         Undefined = UNKNOWN, String = STRING, Double = DOUBLE, FLOAT = SINGLE, Float = SINGLE,
@@ -64,6 +65,6 @@ namespace Common
         INT = Int, LONG = Long, ULONG = ULong, Float64 = FLOAT64, Float32 = FLOAT32, Char = CHAR, TYPE_STRING = STRING, DATA_TYPE_INT = INT32, TEXT = STRING,
         SignedInteger = SIGNED, StringType = STRING,
         SINT8 = INT8, SINT16 = INT16, SINT32 = INT32, SINT64 = INT64, REAL = DOUBLE, Unknown = UNKNOWN, Complex = STRUCTURE, UBYTE_ARRAY = BYTEARRAY,
-        Group = GROUP, Int8 = INT8, bit = BIT
+        Group = GROUP, Int8 = INT8, bit = BIT, DECIMAL = DOUBLE, INTEGER = INT32, ENUMERATION_TYPE = ENUMERATION
     }
 }

@@ -8,6 +8,6 @@ namespace Common
         Initial = 1,
         User = 2,
         Final = 3,
-        Normal, Template
+        Normal, Template, ECUSoftware, TELMERIOSoftware, Disconnect
     }
 }

@@ -58,24 +58,6 @@ namespace FendeDex.Services.PCANBasicProvider
     }
 }
 
-namespace BaseServices.ExpressionEvaluator
-{
-    /// <summary>Parses an expression text once; the result evaluates it against a context's values.</summary>
-    internal class ExpressionBuilder
-    {
-        public Expression Parse(string text) => new Expression(text);
-    }
-
-    internal class Expression
-    {
-        private readonly string _text;
-
-        public Expression(string text) => _text = text;
-
-        public double Evaluate(Context context) => ExpresionEvaluator.EvaluateExpression(context, _text);
-    }
-}
-
 // Imported by the services of this part; none of their types is used here.
 namespace Common.Parameters { }
 namespace CommServices.Device { }

@@ -239,7 +239,7 @@ namespace VCCUServices.Services
                 ParameterProperties properties = GetProperties(id);
                 if (properties != null)
                 {
-                    return (CommService as VCCUCommService).ReadRawValue(id, forceLoad: true);
+                    return (CommService as VCCUCommService).ReadRawValue(id, useCachedIfAvailable: false);
                 }
             }
             return new byte[] { };

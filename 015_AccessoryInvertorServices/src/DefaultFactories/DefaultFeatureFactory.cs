@@ -14,7 +14,7 @@ namespace DefaultFactories
     /// Only the working directory is passed on; feature creation is left to BaseFeatureFactory.
     /// </summary>
     internal class DefaultFeatureFactory
-            : BaseFeatureFactory
+            : AccessoryInvertorFeatureServiceFactory
     {
       [MethodImpl(MethodImplOptions.NoInlining)]
     public DefaultFeatureFactory(string workingDir)

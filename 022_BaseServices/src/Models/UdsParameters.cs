@@ -16,6 +16,7 @@ namespace BaseServices.Models
         ReadFailed,
         WriteFailed,
         TISBlocked,
-        RuleBlocked
+        RuleBlocked,
+        Failure = ReadFailed
     }
 }

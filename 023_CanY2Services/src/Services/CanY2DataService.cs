@@ -54,14 +54,14 @@ namespace CanY2Services.Services
 
             // Entry and exit write the same message, so the pair brackets the base initialization
             // in the log.
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName));
 
             // Base initialization runs first and IsInitialized is set only after it returns, so an
             // exception from the base leaves the flag unset.
             base.Initialize(subSystemCommServices);
             IsInitialized = true;
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName));
         }
     }
 }

@@ -44,7 +44,7 @@ namespace CanY2Services.Services
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Log))
             {
                 var methodArgs = new List<Argument> { new Argument { Name = "workingDir", Value = workingDir, Type = "String*" }, new Argument { Name = "unitGroup", Value = unitGroup, Type = "UnitGroup*" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName, methodArgs));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName, methodArgs));
             }
 
             // Both fields are assigned after the base constructor has run, so whatever it stored
@@ -53,7 +53,7 @@ namespace CanY2Services.Services
             _featureFactory = new CanY2FeatureServiceFactory(workingDir);
             _dataService = new CanY2DataService(_commService, _commService.MetadataService, unitGroup);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName));
         }
     }
 }

@@ -69,7 +69,8 @@ namespace EltaNia.Models
     Success,
     ServiceNotSupportedAllFailed,
     VehicleSpeedDetected,
-    PasswordRequired
+    PasswordRequired,
+    Failure = AllFailed, PartialSuccess = PartialFailed, NotSupported = ServiceNotSupportedAllFailed, VehicleSpeed = VehicleSpeedDetected
   }
 
   /// <summary>

@@ -15,6 +15,7 @@ namespace EltaNia.Services
     /// <seealso cref="IAuditTrailService" />
     public class AuditTrailService : FeatureService, IAuditTrailService
     {
+        public const string FEATURETYPE = "AuditTrailDashboardViewModel";
         /// <summary>
         /// Initializes a new instance of the <see cref="AuditTrailService"/> class.
         /// </summary>

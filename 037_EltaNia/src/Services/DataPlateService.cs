@@ -20,6 +20,7 @@ namespace EltaNia.Services
     public class DataplateService : FeatureService, IDataplateService
     {
         public const string MODULEID = Features.Dataplate;
+        public const string FEATURETYPE = "DataplateDashboardViewModel";
         private String _className;
 
         #region Public methods

@@ -36,6 +36,7 @@ namespace EltaNia.Services
   {
     PDF,
     Excel,
+    EXCEL = Excel, excelReport = Excel, vehicleAndSystemReport = PDF, Generic = PDF, CsvExport = PDF,
   };
   public interface IImageServices
   {
@@ -147,7 +148,7 @@ namespace EltaNia.Services
     Original,
     Replacement,
     None,
-    LOCAL_CAL, FETCH_NO_CAL = None
+    LOCAL_CAL, FETCH_NO_CAL = None, ActualCalibration = Original, ReplacementCalibration = Replacement
   }
 
   public enum CalSelectionDataOMType
@@ -159,7 +160,9 @@ namespace EltaNia.Services
     DETAILS,
     PARTNUMBER,
     TABLERECORD,
-    TABLERECORDERROR
+    TABLERECORDERROR,
+    CalibrationRecords = RECORDS, CalibrationRecord = RECORD, CalibrationRelease = RELEASE, CalibrationGroup = GROUP, CalibrationDetails = DETAILS,
+    CalibrationPartNumberDetails = PARTNUMBER, CalibrationSelectionRecord = TABLERECORD, CalibrationSelectionRecordError = TABLERECORDERROR
   }
 
   public interface ICalSelectionDataOM
@@ -269,7 +272,8 @@ namespace EltaNia.Services
     NotAvailable,
     ProductionCalibrationWorkspace,
     LocalDrive,
-    NetworkDrive
+    NetworkDrive,
+    NotFound = NotAvailable
   }
 
   public interface ISpeedECUCalibrationLocalDBService : ICustomEcuCalibrationService

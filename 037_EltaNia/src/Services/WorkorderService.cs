@@ -32,6 +32,7 @@ namespace EltaNia.Services
 {
     public class WorkorderService : BaseServices.Services.FeatureService, IWorkorderService
     {
+        public const string FEATURETYPE = "FaultsDashBoardViewModel", FEATURE_ID = "CreateImageFailedParamDialogContext";
         #region Variables
 
         private List<WorkOrder> _WOrders = new List<WorkOrder>();

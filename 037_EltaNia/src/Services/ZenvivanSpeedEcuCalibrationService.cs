@@ -41,6 +41,9 @@ namespace EltaNia.Services
 
         private ITranslationMetadataService translationService;
 
+        // The keys GetEcuCustomCalibrationService knows, as text (012's calibration certificates).
+        public const string kZenvivansSpeedEcuLocalDBCalibrationServiceAccessor = "55d33d0a-f974-4d38-9b18-16955e4be6dd", kZenvivansPreferenceEcuCalibrationServiceAccessor = "2f4fa4ba-debd-40e5-9028-c7e775ab33c5";
+
         private readonly Guid localCalibrationServiceType;
 
         private SpeedECUCalibrationLocalDBService localCalibrationService;

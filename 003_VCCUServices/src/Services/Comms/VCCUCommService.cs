@@ -1,8 +1,6 @@
 using EltaNia.Services.Comms;
 using Applications.Core;
 using CommServices.Helper;
-using CommServices.Providers.Bootloader;
-using CommServices.Providers.UDS;
 using CommServices.Services;
 using CommServices.Services.Comms;
 using Common;

@@ -10,7 +10,7 @@ namespace AccessoryInvertorServices.Factory
     /// <summary>
     /// Adds nothing beyond passing the working directory to the base factory.
     /// </summary>
-    class AccessoryInvertorFeatureServiceFactory : BaseFeatureFactory
+    class AccessoryInvertorFeatureServiceFactory : Services.Feature.AccessoryInvertorFeatureServiceFactory
     {
         public AccessoryInvertorFeatureServiceFactory(string workingDir) : base(workingDir)
         {

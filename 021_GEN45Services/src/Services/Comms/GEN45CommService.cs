@@ -103,8 +103,8 @@ namespace GEN45Services.Services.Comms
                         }
 
                         DTCValue value = new DTCValue();
-                        value.Code = (long)ConvertTo<UInt64>(data, 0);
-                        value.Status = (int)ConvertTo<UInt64>(status, 0);
+                        value.Code = (long)ConvertTo<UInt64>(data, 0, false);
+                        value.Status = (int)ConvertTo<UInt64>(status, 0, false);
                         value.SPN = sPN;
                         value.FMI = fMI;
                         retVal.Add(value);
@@ -168,7 +168,7 @@ namespace GEN45Services.Services.Comms
                 int i = 6;
 
                 byte[] data = ExtractBytes(response, i, 1);
-                retVal = (long)ConvertTo<UInt64>(data, 0);
+                retVal = (long)ConvertTo<UInt64>(data, 0, false);
             }
             else
             {
@@ -335,7 +335,7 @@ namespace GEN45Services.Services.Comms
 
             // Security can only be unlocked once the extended session is active, so the
             // Engineering unlock is tried only after SetSession succeeds.
-            if (SetSession(Common.SessionType.ExtendedDiagnostic, timeout: timeoutMilliSeconds))
+            if (SetSession(Common.SessionType.ExtendedDiagnostic, timeoutMilliSeconds: timeoutMilliSeconds))
             {
                 returnValue = EnableSecurity(Common.SecurityAccessLevel.Engineering, timeoutMilliSeconds);
             }

@@ -14,7 +14,7 @@ namespace GEN45Services.Services.Features
     /// Adds three routine IDs on top of the base container and hands every other ID back to it, so
     /// the base still owns the general routines.
     /// </summary>
-    public class GEN45DTSFContainerService : DTSFContainerService
+    public partial class GEN45DTSFContainerService : DTSFContainerService
     {
         private string _className;
 

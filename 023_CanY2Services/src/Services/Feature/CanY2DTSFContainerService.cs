@@ -55,7 +55,7 @@ namespace CanY2Services.Services.Feature
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Log))
             {
                 var methodArgs = new List<Argument> { new Argument { Name = "id", Value = id, Type = "String*" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName, methodArgs));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName, methodArgs));
             }
 
             // Only this exact id, compared ordinally and case-sensitively, gets the grid-binding
@@ -64,14 +64,14 @@ namespace CanY2Services.Services.Feature
             if (id == "PE_MA20G_F")
             {
                 var special = new CanY2SpecialFeatureService(id, this._dataService, this._metadataService);
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName, returnValue: new ReturnValue() { Type = "CanY2SpecialFeatureService*", Value = special }));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName, returnValue: new ReturnValue() { Type = "CanY2SpecialFeatureService*", Value = special }));
 
                 return special;
             }
             else
             {
                 var service = new DTSFService(id, this._dataService, this._metadataService);
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName, returnValue: new ReturnValue() { Type = "DTSFService*", Value = service }));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName, returnValue: new ReturnValue() { Type = "DTSFService*", Value = service }));
 
                 return service;
             }

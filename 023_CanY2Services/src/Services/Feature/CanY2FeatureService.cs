@@ -40,14 +40,14 @@ namespace CanY2Services.Services.Feature
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Log))
             {
                 var methodArgs = new List<Argument> { new Argument { Name = "featureId", Value = featureId, Type = "String*" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName, methodArgs));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName, methodArgs));
             }
 
             // featureId is not passed to the base constructor; it is stored here after base
             // construction, so code running in the base constructor cannot see it.
             _featureType = featureId;
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName));
         }
     }
 }

@@ -63,7 +63,7 @@ namespace CanY2Services.Services.Feature
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Log))
             {
                 var methodArgs = new List<Argument> { new Argument { Name = "inputMetadata", Value = inputMetadata, Type = "DTSFInputMetadata*" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName, methodArgs));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName, methodArgs));
             }
 
             // Only grid inputs get the custom rows and column bindings; any other input type is
@@ -72,14 +72,14 @@ namespace CanY2Services.Services.Feature
             {
                 BuildGridInputItems(gridInput);
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName, returnValue: new ReturnValue() { Type = "DTSFGRidInput*", Value = gridInput }));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName, returnValue: new ReturnValue() { Type = "DTSFGRidInput*", Value = gridInput }));
                 return gridInput;
             }
             else
             {
                 var input = base.PopulateGridInput(inputMetadata);
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName, returnValue: new ReturnValue() { Type = "DTSFInput*", Value = input }));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName, returnValue: new ReturnValue() { Type = "DTSFInput*", Value = input }));
                 return input;
             }
         }
@@ -96,7 +96,7 @@ namespace CanY2Services.Services.Feature
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Log))
             {
                 var methodArgs = new List<Argument> { new Argument { Name = "input", Value = input, Type = "DTSFGRidInput*" } };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName, methodArgs));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName, methodArgs));
             }
 
             // A new monitor, named for this feature, is created on each build and reads through
@@ -181,7 +181,7 @@ namespace CanY2Services.Services.Feature
             // together.
             input.Items = _boundParameters;
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, _className, methodName));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Log, null, _className, methodName));
         }
     }
 }

@@ -31,5 +31,9 @@ namespace EltaNia.Services.ECUCalibration
     UNABLE_TO_READ_SOFTWARE_PN_FROM_SPEED = 0x0201_110D,
     SOFTWARE_PN_COMPATIBILITY_FAILED = 0x0201_110A,
     SOFTWARE_UserActionRequiredOnCompatibilityCheck = 0x0201_110F,
+    HardwarePartNumberMissingSecurityFailure = INCOMPATIBLE_CALIBRATION_ERROR, SoftwarePartNumberMissingSecurityFailure = SOFTWARE_PN_COMPATIBILITY_FAILED,
+    PartNumberMissingSecurityFailure = HARDWARE_PN_COMPATIBILITY_FAILED, CalibrationFailedPartNumberNotRetrieved = UNABLE_TO_READ_HARDWARE_PN_FROM_CONTROLLER,
+    HardwarePartNumberNotFoundInDecisionMap = UNABLE_TO_READ_HARDWARE_PN_FROM_SPEED, SoftwarePartNumberNotRetreived = UNABLE_TO_READ_SOFTWARE_PN_FROM_CONTROLLER,
+    SoftwarePartNumberNotFound = UNABLE_TO_READ_SOFTWARE_PN_FROM_SPEED, RomBootInstallationAllowed = SOFTWARE_UserActionRequiredOnCompatibilityCheck,
   }
 }

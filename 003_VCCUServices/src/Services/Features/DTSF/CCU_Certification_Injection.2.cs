@@ -2,16 +2,11 @@ using EltaNia.Services.DTSF;
 using BaseServices;
 using BaseServices.Services;
 using Common;
-using Common.MessageRouter;
 using Common.Models;
-using Common.Models.Zenvivan;
-using Common.Models.Zenvivan.ModuleSpecific.DTSF;
-using Common.Models.Extensions;
 using CommServices.Services;
 using MetadataServices.Metadata;
 using System;
 using System.Linq;
-using static SimServices.StateMgrService;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -549,7 +544,7 @@ namespace VCCUServices.Services.Features.DTSF
             }
 
             // getting the ssn slot data
-            if (!ReadSlotsProcess(readOne : false).Success)
+            if (!ReadSlotsProcess(securityRequestRequired: false).Success)
             {
                 UpdateTestStatus(ResourceStrings.StringTable.GetString(2386));
                 UpdateTestStatus(ResourceStrings.StringTable.GetString(2434));
@@ -630,7 +625,7 @@ namespace VCCUServices.Services.Features.DTSF
 
 
             // getting the ssn slot data
-            if (!ReadSlotsProcess(readOne: false).Success)
+            if (!ReadSlotsProcess(securityRequestRequired: false).Success)
             {
                 UpdateTestStatus(ResourceStrings.StringTable.GetString(2386));
                 UpdateTestStatus(ResourceStrings.StringTable.GetString(2434));

@@ -349,6 +349,7 @@ namespace VCCUServices.Services.Features.DTSF
             return currentSession == SessionType.PROGRAMMING_SESSION;
         }
 
+#if VCCU_STARTUP_DIALOG_FRAMEWORK // another version's feature start-up (its dialog events and access requests are not in this program)
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async override void Startup()
         {
@@ -496,6 +497,7 @@ namespace VCCUServices.Services.Features.DTSF
                 }
             }
         }
+#endif
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Task<bool> CheckInternetAsync()

@@ -20,7 +20,7 @@ namespace VCCUServices.Services.Features.DTSF
         /// Async void for use as a command handler; the caller cannot await it, so completion is
         /// visible only through the end-of-method log.
         /// </summary>
-        public override async void FactoryRes_Execute(object commandParameter)
+        public async void FactoryRes_Execute(object commandParameter)
         {
             const string MethodName = "FactoryRes_Execute";
             // The argument list is built only when debug logging is enabled, to avoid the
@@ -41,7 +41,7 @@ namespace VCCUServices.Services.Features.DTSF
         /// <summary>
         /// Performs the same reset as FactoryRes_Execute; only the logged method name differs.
         /// </summary>
-        public override async void FactoryResSM_Execute(object commandParameter)
+        public async void FactoryResSM_Execute(object commandParameter)
         {
             const string MethodName = "FactoryResSM_Execute";
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Debug))
@@ -57,7 +57,7 @@ namespace VCCUServices.Services.Features.DTSF
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, EndOfMethod, componentName, MethodName), LogLevel.Debug);
         }
 
-        public override async void SendCertificates3PP(object commandParameter)
+        public async void SendCertificates3PP(object commandParameter)
         {
             const string MethodName = "SendCertificates3PP";
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Debug))

@@ -11,9 +11,7 @@ using EltaNia.Services.DTSF;
 using Applications.Core;
 
 using BaseServices.Services;
-using BaseServices.Services.Primitives;
 
-using CommServices.Comms;
 using CommServices.Services.Comms;
 
 using Common;
@@ -24,7 +22,6 @@ using TorlalorCommonComponents;
 using MetadataServices;
 using MetadataServices.Metadata;
 
-using DataServices.DataServiceInterfaces;
 
 namespace VCCUServices.Services.Features.DTSF
 {
@@ -152,7 +149,7 @@ namespace VCCUServices.Services.Features.DTSF
             string certificatePath = Path.Combine(folder, ResourceStrings.StringTable.jaF3pdf1Vb(9058));
             if (await GenCertificateProcess(certificatePath))
             {
-                certificateEntries = await (digitalServices as AcceleraDigitalServices).DownloadCertificate(RvCNsthoG.SSN, certificatePath);
+                certificateEntries = await (digitalServices as AcceleraDigitalServices).DownloadCertificate(ixdalinInstance.SSN, certificatePath);
                 // A null or empty download counts as failure, but the entries are still stored in
                 // the field.
                 if (certificateEntries != null && certificateEntries.Count > 0)

@@ -1,6 +1,5 @@
 using CommServices.Services.Comms;
 using Common.Models;
-using Common.RDModels;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,14 +7,9 @@ using System.IO.Ports;
 using System.Linq;
 using System.Threading.Tasks;
 using EltaNia.Services.DTSF;
-using Common.Helpers;
 using Common;
-using Common.Services;
 using BaseServices.Services;
-using VCCUServices.CCUCertInjection;
 using System.IO.Compression;
-using VCCUServices.CCUCertInjection.Helpers;
-using Common.BaseData.ConfigFileHelpers;
 using MetadataServices.Metadata;
 
 namespace VCCUServices.Services.Features.DTSF
@@ -29,7 +23,7 @@ namespace VCCUServices.Services.Features.DTSF
         /// Runs certificate generation first; module injection is attempted only when it succeeds.
         /// Any failed step leaves Success false.
         /// </summary>
-        public async override Task<DTSFResult> CertificationGenerationProcess()
+        public async Task<DTSFResult> CertificationGenerationProcess()
         {
             const string methodName = nameof(CertificationGenerationProcess);
             Asm(() => "", methodName);
@@ -47,7 +41,7 @@ namespace VCCUServices.Services.Features.DTSF
 
                 // The check runs on a thread-pool task and is awaited before its result is read,
                 // so reading Result here does not block.
-                var timedTask = Task.Run<bool>(RunCheckAsync);
+                var timedTask = Task.Run<bool>(RunCertificateProcess);
                 await timedTask;
                 if (timedTask.Result)
                     resultReturn.Success = true;
@@ -69,11 +63,11 @@ namespace VCCUServices.Services.Features.DTSF
             string ccu;
             // The SSN is validated before comms are set up, so an invalid entry shows error 18
             // without touching the module.
-            if (CheckEnteredSsnIsValid(moduleInfo.SSN))
+            if (CheckEnteredSsnIsValid(ixdalinInstance.SSN))
             {
                 // The identity string embeds the SSN twice after a fixed prefix, so its value
                 // depends only on the entered SSN.
-                ccu = ConvertInputToEVCCID("Vtec_Delphi_EDC17CV44_007_" + moduleInfo.SSN + moduleInfo.SSN);
+                ccu = ConvertInputToEVCCID("Vtec_Delphi_EDC17CV44_007_" + ixdalinInstance.SSN + ixdalinInstance.SSN);
             }
             else
             {

@@ -1,11 +1,7 @@
 using EltaNia.Services.DTSF;
 using BaseServices.Services;
 using Common;
-using Common.Interfaces;
-using Common.Interfaces.Comm;
 using Common.Models;
-using Common.Models.Database;
-using Common.Models.Results;
 using System;
 using System.Threading.Tasks;
 using Applications.Core;

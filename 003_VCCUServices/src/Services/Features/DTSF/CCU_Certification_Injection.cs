@@ -10,13 +10,11 @@ using EltaNia.Models.Feature.DTSF;
 using EltaNia.Models.Metadata;
 using EltaNia.Services.DigitalServices;
 using EltaNia.Services.DTSF;
-using EltaNia.Services.FileService;
 using BaseServices.Services;
 using Common;
 using Common.Models;
 using MetadataServices.Metadata;
 using WebServices;
-using WebServices.Models;
 using TorlalorCommonComponents.CertificationInjectionCommon;
 
 namespace VCCUServices.Services.Features.DTSF
@@ -54,7 +52,7 @@ namespace VCCUServices.Services.Features.DTSF
         #endregion
 
         #region Public Fields
-        private readonly IFeatureService digitalServices;
+        private readonly AcceleraDigitalServices digitalServices;
 
         private InternetConnectionChecker connectionChecker;
         #endregion
@@ -414,7 +412,7 @@ namespace VCCUServices.Services.Features.DTSF
             // This requires that a SERVERFILENAME input was registered earlier. Otherwise
             // validatedInput is null and this line throws. ".bin" is appended to whatever value
             // the user entered.
-            var genCertificateResult = await GenCertificateProcess(validatedInput.Value + ".bin");
+            var genCertificateResult = await GenCertificateProcess(validatedInput.Text + ".bin");
             // Only the Result field reflects the certificate outcome. The description stays "PASS"
             // even when generation fails.
             dtsfResult.Result = (genCertificateResult == true) ? DTSFTestResult.PASS : DTSFTestResult.FAIL;
@@ -430,8 +428,8 @@ namespace VCCUServices.Services.Features.DTSF
 
 
             // The connection is checked again here because this method can be reached
-            // independently of the caller's check. It returns true whenever a connection is
-            // present.
+            // independently of the caller's check. With a connection, the unit's CSR is written
+            // to the file.
             if (connectionChecker.CheckConnectionByClientConnected() == false)
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINEST, NAMESPACE, componentName, MethodBase.GetCurrentMethod().Name, null, new ReturnValue()
@@ -441,7 +439,7 @@ namespace VCCUServices.Services.Features.DTSF
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINEST, NAMESPACE, componentName, MethodBase.GetCurrentMethod().Name, null, new ReturnValue()
             { Type = Constants.METHOD_RETURN_TYPE, Value = true }));
 
-            return true;
+            return await WriteCertToFile(filenamePlusLocation);
         }
 
 

@@ -1,6 +1,5 @@
 using EltaNia.Models.Feature.DTSF;
 using Applications.Core;
-using Common.Interfaces.Models.Features.DTSF;
 using MetadataServices.Metadata;
 
 namespace VCCUServices.Services.Features.DTSF

@@ -18,7 +18,7 @@ namespace GEN45Services.Services.Features.DTSF
     /// <summary>
     /// Adaptive shift fast learn reset feature.
     /// </summary>
-    internal class TransmissionAdaptiveShiftLearningResetSFService : DTSFService
+    internal partial class TransmissionAdaptiveShiftLearningResetSFService : DTSFService
     {
         #region Private Variables
         /// <summary>

@@ -112,6 +112,10 @@ namespace EltaNia.Models.Feature.DTSF
         public string Status { get => _status; set => _status = value; }
         public string EnergyDelivered { get => _energyDelivered; set => _energyDelivered = value; }
         public string ConnectionDuration { get => _connectionDuration; set => _connectionDuration = value; }
+        // Row number, row text and greying of the BMS histogram grid (005).
+        public int Index { get; set; }
+        public string Metadata { get; set; }
+        public bool IsGrayedOut { get; set; }
         public string Type { get => _type; set => _type = value; }
         public string EndReason { get => _endReason; set => _endReason = value; }
         public string NetStateChargeChange { get => _netStateChargeChange; set => _netStateChargeChange = value; }

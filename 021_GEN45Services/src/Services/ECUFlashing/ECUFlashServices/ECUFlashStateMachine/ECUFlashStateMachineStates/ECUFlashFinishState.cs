@@ -14,6 +14,8 @@ using MetadataServices.Metadata;
 using MetadataServices.Models;
 using Applications.Core;
 using BaseServices.Services.DialogService;
+using static GEN45Services.LogTags;
+using FlashStateActionData = BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates.ECUFlashStateActionData;
 
 namespace GEN45Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECUFlashStateMachineStates
 {
@@ -195,7 +197,7 @@ namespace GEN45Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
                             // detectedIdentifiers starts as null and is filled through the ref
                             // argument; DetectSystem reads it only when the match is not a full
                             // match.
-                            var systemIdentificationResult = VehicleSystemIdentifierValidator.Instance.IdentifySystem(_controller, _commService, ref detectedIdentifiers, true);
+                            var systemIdentificationResult = VehicleSystemIdentifierValidator.Instance.IdentifySystem(_controller, _commService, out detectedIdentifiers, true);
                             var systemId = DetectSystem(systemIdentificationResult, detectedIdentifiers);
                             returnValue = new ECUFlashStateActionData { Status = FlashServiceErrorCodes.FlashSuccess, ConnectionResult = new Tuple<SystemIdentifierMatchResult, string>(systemIdentificationResult, systemId) };
                         }

@@ -1,0 +1,15 @@
+using EltaNia.Services;
+using MetadataServices.Metadata;
+
+namespace GEN45Services.Services
+{
+    /// <summary>Work orders of a GEN4.5 system, kept in the work-order database of the system's metadata service.</summary>
+    internal class GEN45WorkorderService : WorkorderService
+    {
+        public GEN45WorkorderService(BaseServices.Services.IDataService dataService, IMetadataService metadataService) : base(dataService, metadataService)
+        {
+            DBService = (dataService as GEN45DataService).GEN45SystemMetadataService.GetWorkOrderDBService();
+            InitializeRecords();
+        }
+    }
+}

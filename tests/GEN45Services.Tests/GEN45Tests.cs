@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using BaseServices.Models;
+using BaseServices.Services;
+using BaseServices.Services.Connection;
+using BaseServices.Services.ECUFlashing.ECUFlashServices;
+using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
+using Common;
+using Common.Models;
+using CommServices.Models;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
+using EltaNia.Models.Feature;
+using EltaNia.Models.Feature.DTSF;
+using EltaNia.Services;
+using EltaNia.Services.DTSF;
+using GEN45Services.Services;
+using GEN45Services.Services.Comms;
+using GEN45Services.Services.ECUFlashing.ECUFlashServices;
+using GEN45Services.Services.Features;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace GEN45Services.Tests
+{
+    /// <summary>A GEN4.5 controller on the adapter stand-in: a small UDS ECU that answers sessions, security, DID reads and writes and DTC reads.</summary>
+    [Collection("adapter")]
+    public class GEN45Tests : IDisposable
+    {
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gen45" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly List<byte[]> requests = new List<byte[]>();
+        private readonly Controller controller = new Controller
+        {
+            RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN",
+            PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "GEN45", SystemId = "GEN45", SystemType = "GEN45",
+        };
+        private byte[] did = { 0x62, 0xF1, 0x90, 7, 9 };
+        private GEN45CommService comm;
+
+        private static string Parameter(string id, int startBit) => $"('{id}', '" + JsonConvert.SerializeObject(new
+        {
+            Id = id, NameMnemonic = id, DID = "F190", StartBit = startBit, BitLength = 8, ScalarMultiplier = 1, DataType = "UNSIGNED", Max = 255
+        }) + "', 0, 0, NULL)";
+
+        public GEN45Tests()
+        {
+            if (!MsgLogger.Instance.IsInitialized) MsgLogger.Instance.Initialize(new StreamWriter(Path.Combine(Path.GetTempPath(), "gen45.log")) { AutoFlush = true }, Applications.Core.LogLevel.Warning);
+            string grid = JsonConvert.SerializeObject(new
+            {
+                Id = "DT_eAxle_Shift_Actuator_Test", Mnemonic = "SHIFT",
+                SectionInfo = new[] { new { Type = "Outputs", Outputs = new[] { new { Id = "RESULTS", Type = "GRID", Inputs = new[] { new { Id = "BIT0" } }, Columns = new[] { new { Mnemonic = "TEXT_LBL_BIT" } } } } } }
+            });
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")) +
+                    $"INSERT INTO Parameters VALUES {Parameter("F190_A", 0)}, {Parameter("F190_B", 8)};" +
+                    "INSERT INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F190_B\"]}'), ('DT_eAxle_Shift_Actuator_Test', '" + grid + "');", db).ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
+            {
+                requests.Add(r);
+                switch (r[0])
+                {
+                    case 0x3E: return new byte[] { 0x7E, r[1] };
+                    case 0x10: return new byte[] { 0x50, r[1], 0, 0x32, 0x01, 0xF4 };
+                    case 0x27: return new byte[] { 0x67, r[1], 0, 0, 0, 0 };
+                    case 0x22: return did;
+                    case 0x2E: return did[0] == 0x7F ? did : new byte[] { 0x6E, r[1], r[2] };
+                    case 0x19: return r[1] == 0x06 ? new byte[] { 0x59, 0x06, 0x12, 0x34, 0x05, 0x09, 0x03, 0, 0, 0, 0x04, 0, 0 } : new byte[] { 0x59, 0x02, 0xFF, 0x12, 0x34, 0x05, 0x09, 0xAA };
+                    default: return new byte[] { 0x7F, r[0], 0x11 };
+                }
+            };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            comm = new GEN45CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            Assert.True(comm.OpenConnection(controller, false).Result.IsSuccess);
+        }
+
+        public void Dispose()
+        {
+            comm.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Ecu = null;
+        }
+
+        /// <summary>As SystemFactory joins the family for "Tesla GEN4.5".</summary>
+        private GEN45SystemService Open()
+        {
+            var system = new GEN45SystemService(comm, dir, dir, UnitGroup.UnitGroupMetric);
+            Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
+            return system;
+        }
+
+        [Fact]
+        public void OpeningEntersTheExtendedSessionAndEachFeatureIdGetsItsService()
+        {
+            var system = Open();
+            Assert.Contains(requests, r => r[0] == 0x10);
+            Assert.Contains(requests, r => r[0] == 0x27);
+            Assert.Equal(new[] { "DataplateService", "GEN45DTCService", "DMLService", "GEN45FnPService", "GEN45DTSFContainerService", "GEN45WorkorderService" },
+                new[] { "GEN45DataPlate", "GEN45DTC", "GEN45DML", "GEN45FnP", "GEN45DTSF", "GEN45WorkOrder" }.Select(f => system.GetFeatureService(f).GetType().Name));
+            Assert.Throws<ArgumentException>(() => system.GetFeatureService("gen45dtc"));
+        }
+
+        [Fact]
+        public void FieldsOfOneDidShareOneResponseAndAWriteChangesOnlyItsField()
+        {
+            Assert.Equal(7.0, comm.Read("F190_A", false).Value);
+            Assert.Equal(9.0, comm.Read("F190_B", true).Value);
+            Assert.Single(requests, r => r[0] == 0x22);
+
+            Assert.Empty(comm.Write(new Dictionary<string, ParameterValue> { { "F190_B", new ParameterValue("F190_B", ValueDataType.ULong, 66.0, null) } }));
+            did = new byte[] { 0x7F, 0x2E, 0x22 };
+            Assert.Equal(new[] { "F190_A" }, comm.Write(new Dictionary<string, ParameterValue> { { "F190_A", new ParameterValue("F190_A", ValueDataType.ULong, 1.0, null) } }));
+            Assert.Equal(new byte[] { 0x2E, 0xF1, 0x90, 7, 0x42 }, requests.First(r => r[0] == 0x2E));
+        }
+
+        [Fact]
+        public void DataplateReadsItsParametersFromTheController()
+        {
+            var plate = ((DataplateService)Open().GetFeatureService("GEN45DataPlate")).ReadDataplate();
+            Assert.Equal(("F190_B", "9"), (plate.Single().ID, plate.Single().DisplayValue));
+        }
+
+        [Fact]
+        public void LiveDataMonitorsTheFieldsItIsGiven()
+        {
+            var dml = (DMLService)Open().GetFeatureService("GEN45DML");
+            dml.StartMonitoring(50, new List<string> { "F190_A" });
+            for (int i = 0; i < 60 && !(dml.MonitoringService.Parameters.SingleOrDefault()?.DisplayValue == "7"); i++)
+                System.Threading.Thread.Sleep(50);
+            var monitored = dml.MonitoringService.Parameters.Single();
+            dml.StopMonitoring();
+            Assert.Equal(("F190_A", "7"), (monitored.ID, monitored.DisplayValue));
+        }
+
+        [Fact]
+        public void DtcsGetTheirSpnFmiCodeAndTheCountOfTheirExtendedRecord()
+        {
+            var dtc = comm.ReadDTCs(0xFF).Single();
+            Assert.Equal((0x341200u, (byte)5, 0x1A0972L, 9), (dtc.SPN, dtc.FMI, dtc.Code, dtc.Status));
+            var element = new DTCElement();
+            ((GEN45DTCService)Open().GetFeatureService("GEN45DTC")).UpdateDTCExtendedDataRecordByDTCNumber(element, dtc);
+            Assert.Equal("3", element.Count);
+            Assert.Equal(new byte[] { 0x19, 0x06, 0x12, 0x34, 0x05, 0xFF }, requests.Last(r => r[0] == 0x19));
+        }
+
+        [Fact]
+        public void DTSFContainerServesTheThreeGen45ServicesAndTheShiftTestHidesItsResultGrid()
+        {
+            var container = (GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF");
+            Assert.Equal(new[] { "InstallationAngleCalibration", "EAxleShiftActuatorTest", "TransmissionAdaptiveShiftLearningResetSFService", "DTSFService" },
+                new[] { "DT_Installation_Angle_Calibration", "DT_eAxle_Shift_Actuator_Test", "SF_Transmission_Adaptive_Shift_Learning_Reset", "OTHER" }.Select(id => container.GetService(id).GetType().Name));
+            var section = (DTSFInputSection)container.GetService("DT_eAxle_Shift_Actuator_Test").ReadInitialState().Sections.Single(s => s.Type == DTSFFeatureSectionType.InputSection_DataGrid);
+            Assert.False(section.IsVisible);
+            var grid = (DTSFGRidInput)section.Inputs.Single();
+            Assert.Equal(("BIT0", "Id"), (grid.Items.Single().Id, grid.Columns.Single().BindingPropertyName));
+        }
+
+        [Fact]
+        public void WorkOrdersAreKeptInTheSystemsWorkOrderDatabase()
+        {
+            var workorders = (WorkorderService)Open().GetFeatureService("GEN45WorkOrder");
+            Assert.Empty(workorders.GetWorkOrders(null));
+            Assert.True(File.Exists(Path.Combine(dir, "WorkOrder.db")) || Directory.GetFiles(dir, "*.db").Length > 1);
+        }
+
+        [Fact]
+        public void FlashOfAFileThatCannotBeReadFailsAndReportsCompletion()
+        {
+            var system = Open();
+            var flash = new GEN45ECUFlashService(new ECUFlashServiceContext(new Vehicle(controller, system), comm, dir, null), UnitGroup.UnitGroupMetric);
+            bool completed = false;
+            flash.OnReflashCompleted += (s, c) => completed = true;
+            Assert.True(flash.PrepareForFlashing(new ECUFlashConnectionConfig()).Result.Success);
+            var result = (ECUFlashStateActionData)flash.Reflash(Path.Combine(dir, "missing.hex")).Result;
+            Assert.Equal(FlashServiceErrorCodes.FAILED_READING_FLASH_FILE, result.Status);
+            Assert.True(completed);
+        }
+
+        private class Vehicle : IVehicleSystem
+        {
+            public Vehicle(Controller controller, ISystemService system) { Controller = controller; SystemService = system; }
+            public string Id => "GEN45";
+            public string Title => "GEN45";
+            public string Description => "";
+            public string ProductType => "";
+            public Controller Controller { get; }
+            public ISystemService SystemService { get; }
+            public bool IsSystemPrimary => true;
+            public int ConnectionPriority => 0;
+            public bool IsActive() => true;
+            public List<IVehicleSystem> Children { get; } = new List<IVehicleSystem>();
+            public List<IVehicleSystem> Parents { get; } = new List<IVehicleSystem>();
+            public List<IVehicleSystem> SubSystems { get; } = new List<IVehicleSystem>();
+            public bool IsHidden => false;
+            public bool IsSystemRecoverySupported => false;
+            public string SystemRecoverableOn => "";
+            public object Clone() => MemberwiseClone();
+        }
+    }
+
+    [CollectionDefinition("adapter", DisableParallelization = true)]
+    public class AdapterCollection { }
+}

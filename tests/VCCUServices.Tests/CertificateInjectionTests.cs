@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BaseServices.Models;
+using Common;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
+using EltaNia.Models.Feature.DTSF;
+using EltaNia.Services.DTSF;
+using MetadataServices.Services;
+using TorlalorCommonComponents.CertificationInjectionCommon;
+using VCCUServices.Services;
+using VCCUServices.Services.Comms;
+using VCCUServices.Services.Features.DTSF;
+using Xunit;
+
+namespace VCCUServices.Tests
+{
+    /// <summary>A VCCU on the adapter stand-in, reached as the program joins it: comm service, system service, DTSF container, certificate feature.</summary>
+    [Collection("settings")]
+    public class CertificateInjectionTests : IDisposable
+    {
+        private const string FeatureId = "052f1a34-3c1c-4e9f-85d7-80706b8bfed0";
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "vccu" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly List<byte[]> requests = new List<byte[]>();
+        private bool refuseReset;
+        private VCCUCommService comm;
+
+        // The setting that points the certificate web service at this machine (its address in the program is a hidden string).
+        public CertificateInjectionTests() => Environment.SetEnvironmentVariable("DIGITAL_SERVICES_URL", "http://127.0.0.1:9");
+
+        public void Dispose()
+        {
+            comm?.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Ecu = null;
+        }
+
+        private byte[] Answer(uint id, byte[] r)
+        {
+            requests.Add(r);
+            if (r[0] == 0x11 && refuseReset) return new byte[] { 0x7F, 0x11, 0x22 };
+            return r[0] == 0x10 ? new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+        }
+
+        private IxdalinCCU OpenCertificateInput()
+        {
+            new MetadataService(dir, "VCCU", "VCCU").SystemMetadata.GetAllParameterIds();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand("INSERT OR REPLACE INTO Features VALUES ('" + FeatureId + "', '{\"Id\":\"" + FeatureId + "\",\"Mnemonic\":\"CCU\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"CCU\",\"Type\":\"BOSCHCCU\"}]}]}')", db).ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = Answer;
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            comm = new VCCUCommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            var controller = new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "VCCU", SystemId = "VCCU", SystemType = "VCCU" };
+            Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
+            var container = (IDTSFContainerService)new VCCUSystemService(comm, dir, UnitGroup.UnitGroupMetric).GetFeatureService("DTSFContainer");
+            return container.GetService(FeatureId).ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.OfType<IxdalinCCU>().Single();
+        }
+
+        private static Notification RunUntilDone(Action command)
+        {
+            var done = new TaskCompletionSource<Notification>();
+            EventHandler<Notification> handler = (s, n) => { if (n.Index == 1) done.TrySetResult(n); };
+            NotificationsManager.Instance.NotificationRaised += handler;
+            try
+            {
+                command();
+                Assert.True(done.Task.Wait(20000));
+                return done.Task.Result;
+            }
+            finally { NotificationsManager.Instance.NotificationRaised -= handler; }
+        }
+
+        [Fact]
+        public void FactoryResetResetsTheUnitAndReportsTheOutcome()
+        {
+            var input = OpenCertificateInput();
+            Assert.EndsWith("PASS", RunUntilDone(() => input.FactoryResetCommand.Execute(null)).Value);
+            Assert.Contains(requests, r => r[0] == 0x11 && r[1] == 0x01);
+            refuseReset = true;
+            comm.OpenConnection(comm.Controller).Wait();
+            Assert.EndsWith("FAIL", RunUntilDone(() => input.FactoryResetCommand.Execute(null)).Value);
+        }
+
+        [Fact]
+        public void CertificateIsNotGeneratedWithoutInternet()
+        {
+            Environment.SetEnvironmentVariable("INTERNET_CHECK_URIS", "http://127.0.0.1:9/");
+            try
+            {
+                var input = OpenCertificateInput();
+                input.SSN = "12345678";
+                input.VSSN = "12345679";
+                Assert.False(input.SendCertificateCommand.CanExecute(null));
+                input.VSSN = "12345678";
+                Assert.True(input.SendCertificateCommand.CanExecute(null));
+                Assert.EndsWith("FAIL", RunUntilDone(() => input.SendCertificateCommand.Execute(null)).Value);
+                Assert.DoesNotContain(requests, r => r[0] == 0x2E || r[0] == 0x27);
+            }
+            finally { Environment.SetEnvironmentVariable("INTERNET_CHECK_URIS", null); }
+        }
+    }
+}
