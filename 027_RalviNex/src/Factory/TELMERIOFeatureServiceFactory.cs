@@ -4,6 +4,7 @@ using EltaNia.Services;
 using CyveVo.Services;
 using BaseServices.Factory;
 using BaseServices.Services;
+using Applications.Core;
 using Common;
 using Common.Exceptions;
 using Common.Models;

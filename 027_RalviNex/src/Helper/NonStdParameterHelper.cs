@@ -18,6 +18,7 @@ namespace RalviNex.Helper
 
     using Common;
     using Common.Models;
+    using MetadataServices.Models;
 
     using RalviNex.Models;
     using RalviNex.Services;
@@ -30,6 +31,8 @@ namespace RalviNex.Helper
     /// </summary>
     internal class NonStdParameterHelper
     {
+        /// <summary>Prefix of the ids of the non-standard (multiplexed) parameters.</summary>
+        internal const string NON_STD_PARAM_LABEL = RalviNex.Constants.NonStdPrefix;
         /// <summary>
         /// Name of the class for logging purpose
         /// </summary>

@@ -1,7 +1,4 @@
 using Applications.Core;
-using Applications.Core.Extensions;
-using BaseServices.TIS.Models;
-using BaseServices.Interfaces;
 using BaseServices.Services;
 
 namespace RalviNex.Models
@@ -17,6 +14,15 @@ namespace RalviNex.Models
         /// <summary> Constant for Master level Profile Value
         /// </summary>
         public const int MultiLayerSecurityMasterLocked = 16855298;
+
+        /// <summary>Prefix of the parameter operands of an MLS expression; FnP shows the expression with these operators.</summary>
+        public const string MLS_Mnemonic = "MLS_";
+        public const string FnPOperatorPlus = " + ", FnPOperatorMinus = " - ", FnPOperatorMultiply = " * ", FnPOperatorDivide = " / ";
+        /// <summary>Translation key of the tooltip of a parameter whose read failed ({0}: its name).</summary>
+        public const string FnPTooltipTextReadFailedParam = "FnPTooltipTextReadFailedParam";
+        /// <summary>Grid columns of the mux fault data; the battery device logs parameter.</summary>
+        public const string EcmRealTime = nameof(EltaNia.Models.Feature.DTSF.GridItem.EcmRealTime), MuxComponentOrDataParam = nameof(EltaNia.Models.Feature.DTSF.GridItem.MuxComponentOrDataParam), Input_Id = "inputId";
+        public const string PT_BATT_DEV_LOGS = "PT_BATT_DEV_LOGS";
        
 
         internal static class CommanConstants

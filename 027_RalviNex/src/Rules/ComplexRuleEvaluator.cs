@@ -5,6 +5,7 @@ namespace RalviNex.Rules
     using BaseServices.Services;
     using Common;
     using Common.Models;
+    using EltaNia.Models.Rules;
     using System;
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;

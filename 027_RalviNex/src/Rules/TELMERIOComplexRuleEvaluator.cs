@@ -9,7 +9,7 @@ using EltaNia.Models.Helper;
 
 namespace RalviNex.Rules
 {
-    public class TELMERIOComplexRuleEvaluator : ComplexRuleEvaluator
+    public class TELMERIOComplexRuleEvaluator : EltaNia.Models.Helper.ComplexRuleEvaluator
     {
         public TELMERIOComplexRuleEvaluator(IDataService dataService) : base(dataService)
         {

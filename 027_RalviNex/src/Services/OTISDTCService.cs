@@ -29,7 +29,7 @@ namespace RalviNex.Services
         public override bool IsClearDTCLocked()
         {
             string methodName = "IsClearDTCLocked";
-            MsgLogger.Instance.WriteLine(Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.INF, "Executing function", _className, methodName), Applications.Core.LogLevel.INF);
+            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.INF, "Executing function", _className, methodName), Applications.Core.LogLevel.INF);
 
             // Locked is the default only until the check below runs; access to either domain alone
             // is enough to unlock clearing.
@@ -41,7 +41,7 @@ namespace RalviNex.Services
                 isClearDtcLocked = true;
             }
 
-            MsgLogger.Instance.WriteLine(Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.INF, "Returning value", _className, methodName, null, new Models.ReturnValue() { Type = "Boolean", Value = isClearDtcLocked }), Applications.Core.LogLevel.INF);
+            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.INF, "Returning value", _className, methodName, null, new Common.Models.ReturnValue() { Type = "Boolean", Value = isClearDtcLocked }), Applications.Core.LogLevel.INF);
 
             return isClearDtcLocked;
         }

@@ -50,7 +50,7 @@ namespace RalviNex.Services
                 List<string> faultService = null;
                 List<string> serviceNames = new List<string>() { auditTrailMetadata.ReadService };
 
-                IParameterGroup readParameterBlanks = _dataService.Read(serviceNames, ref faultService);
+                IParameterGroup readParameterBlanks = _dataService.Read(serviceNames, ref faultService, ReadWriteFlags.None);
 
                 // Each requested service that fails is listed in faultService, so equal counts
                 // mean the single read service failed; the caller then gets null rather than an

@@ -4,41 +4,23 @@ using System.Collections.Generic;
 using System.Threading;
 using Applications.Core;
 using Common;
-using Common.Enums;
 using Common.Models;
-using Common.Models.Jobs;
-using Common.Models.Security;
-using Common.Models.Rules;
 using EltaNia.Services;
-using EltaNia.Services.Enums;
-using EltaNia.Definitions.Interfaces;
 using BaseServices.Models;
-using BaseServices.Models.Commands;
 using BaseServices.Services;
 using BaseServices.Services.ECUFlashing.DataServices;
 using EltaNia.Models;
-using EltaNia.Models.PreProcessingPlugins.Crcs;
 using EltaNia.Models.Rules;
-using EltaNia.Definitions.Interfaces.PreProcessingPlugins;
-using EltaNia.Models.Commands;
 using MetadataServices.Models;
 using RalviNex.Models;
-using RalviNex.Definitions.TELMERIO;
-using RalviNex.Models.DataLogger.Legacy;
 using RalviNex.Helper;
 using Status = Common.Status;
-using RalviNex.Definitions.Calibration;
-using RalviNex.Models.Calibration;
 using DiagnosticFrameworkStateMachine.Core.Base;
 using DiagnosticFrameworkStateMachine.Core.States.Engineering;
-using RalviNex.Services.Hooks;
-using RalviNex.Models.TELMERIO.STC;
-using RalviNex.Extensions;
-using RalviNex.Helper.Calibration;
 
 namespace RalviNex.Services
 {
-    public partial class TELMERIODataService : ZenvivanUDSDataService, IOTISDataService
+    public partial class TELMERIODataService : AcceleraUDSDataService, IOTISDataService
     {
         /// <summary>
         /// Writes data to the specified DID and returns the result.
@@ -102,7 +84,7 @@ namespace RalviNex.Services
                     // status is replaced. A blocked write therefore shows up in the cache without
                     // altering the last read value.
                     BuildAndUpdateCachedParameter(param.Properties, param.RawValue, param.ReadStatus, 
-                        new ReadWriteStatus { Status = status }, cache: true);
+                        new ReadWriteStatus { Status = status }, updateCache: true);
                     // A blocked write still returns a result, carrying the block status and the
                     // code 127, so callers can tell a rule block from a failed write.
                     writeResult = new ParameterWriteResult(did, status, 127);
@@ -167,7 +149,7 @@ namespace RalviNex.Services
                 var TELMERIOParam = (Parameter)ParametersCache[id];
                 // Every kind of block is recorded in the cache as SERVICE_RULE_BLOCK, including
                 // Control and Control-TIS blocks.
-                BuildAndUpdateCachedParameter(TELMERIOParam.Properties, TELMERIOParam.RawValue, TELMERIOParam.ReadStatus, new ReadWriteStatus { Status = Status.SERVICE_RULE_BLOCK }, cache: true);
+                BuildAndUpdateCachedParameter(TELMERIOParam.Properties, TELMERIOParam.RawValue, TELMERIOParam.ReadStatus, new ReadWriteStatus { Status = Status.SERVICE_RULE_BLOCK }, updateCache: true);
                 // A blocked write returns the id itself, the same shape as a successful write, so
                 // callers must check the cached write status to tell the two apart.
                 Result = id;
@@ -215,12 +197,12 @@ namespace RalviNex.Services
             {
                 // Null is passed as an empty family, so the conversion always receives a string.
                 string unitFamily = properties.UnitFamily != null ? properties.UnitFamily : string.Empty;
-                UoMService.ConvertToBase((object)value, properties.UnitMnemonic, unitFamily, ref outputValue);
+                UoMService.ConvertToBase((object)value, properties.UnitMnemonic, unitFamily, out outputValue);
             }
             
             // Limits are checked against the converted value, but base.CanWrite below receives the
             // original value.
-            var evaluationResult = ValidateParameterLimitRules(id, outputValue.ToString());
+            RuleEvaluationResult evaluationResult = ValidateParameterLimitRules(id, outputValue.ToString());
             var uiProperty = (TELMERIOParameterProperties)GetProperties(id);
             var complexRules = new List<ComplexRule>();
             // Complex rules are evaluated only when the limit check passed. A limit block is
@@ -250,7 +232,7 @@ namespace RalviNex.Services
                         // one wins.
                         if (this.ReadProperties(id).DataType == ValueDataType.ENUM)
                         {
-                            var readResult = Read(id, flags: ReadWriteFlags.Runtime, readbackNeeded: true);
+                            var readResult = Read(id, flags: ReadWriteFlags.Runtime, updateCache: true);
                             foreach (var key in readResult.PossibleEnumerations.Where(pe => pe.Value == value.ToString()).Select(x => x.Key))
                             {
                                 currentValue = key;
@@ -265,7 +247,7 @@ namespace RalviNex.Services
                         rule.UserEditedValue = currentValue;
 
                         // Calculate the complex rule
-                        RuleEvaluationResult ruleEvaluationResult = EvaluateComplexRule(rule, flags: ReadWriteFlags.Runtime);
+                        RuleEvaluationResult ruleEvaluationResult = EvaluateComplexRule(rule, useCached: ReadWriteFlags.Runtime);
                         if (ruleEvaluationResult.IsBlocking)
                         {
                             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, returnValue: new ReturnValue(){Type = nameof(ZenvivanRuleEvaluationResult), Value = ruleEvaluationResult}), LogLevel.DEBUG);

@@ -1,8 +1,6 @@
-using Zenvivan.Messages;
 using EltaNia.Services;
 using Applications.Core;
 using BaseServices.Helpers;
-using BaseServices.Helpers.Parameters;
 using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.ECUFlashing.DataServices;
@@ -18,7 +16,7 @@ using System.Runtime.CompilerServices;
 
 namespace RalviNex.Services
 {
-    public partial class TELMERIODataService : ZenvivanUDSDataService, IOTISDataService, IDataService, IUDSReflashDataService, IEcuCalibrationDataService
+    public partial class TELMERIODataService : AcceleraUDSDataService, IOTISDataService, IDataService, IUDSReflashDataService, IEcuCalibrationDataService
     {
         #region Private Methods
         #region Read/Write
@@ -108,7 +106,7 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, ex: ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, exception: ex), LogLevel.Error);
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = nameof(IParameter), Value = p }), LogLevel.Verbose);
@@ -148,7 +146,7 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, ex: ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, exception: ex), LogLevel.Error);
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = nameof(List<string>), Value = failedParameters }), LogLevel.Verbose);
@@ -239,7 +237,7 @@ namespace RalviNex.Services
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override bool IsControlTISWriteBlocking(string id)
+        protected bool IsControlTISWriteBlocking(string id)
         {
             const string methodName = nameof(IsControlTISWriteBlocking);
 
@@ -352,7 +350,7 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, ex: ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, exception: ex), LogLevel.Error);
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = serviceReadRulesBlocking }), LogLevel.Verbose);

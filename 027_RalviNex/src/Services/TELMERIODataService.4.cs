@@ -1,4 +1,3 @@
-using Zenvivan.Utility;
 using EltaNia.Services;
 using EltaNia.Services.Comms;
 using Applications.Core;
@@ -22,7 +21,7 @@ namespace RalviNex.Services
 	/// <summary>
 	/// This class provides the interfaces to perform data service operations such as reading, writing, routine executing and single shot
 	/// </summary>
-    public partial class TELMERIODataService : ZenvivanUDSDataService, IOTISDataService
+    public partial class TELMERIODataService : AcceleraUDSDataService, IOTISDataService
 	{
 		#region Public_Method-Services
 
@@ -48,7 +47,7 @@ namespace RalviNex.Services
             // because the as-cast yields null.
             bool result = (CommService as RalviNex.Services.Comms.TELMERIOCommService).IsDigitalSignatureSupported(timeoutMilliSeconds);
             // The exit log is written without the CanLogMsg check used for the entry log.
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, result: new ReturnValue() { Value = result, Type = typeof(System.Boolean).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = result, Type = typeof(System.Boolean).ToString() }), LogLevel.DEBUG);
             return result;
         }
 
@@ -73,7 +72,7 @@ namespace RalviNex.Services
             // Features whose ID is not in the supported list are rejected before any device read.
             if (!_supportedTISIDs.Contains(ftis.ID))
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.WARN_EXCEPTION_IN_FUNCTION, hOZ3hCb4Z, methodName, result: new ReturnValue() { Value = false, Type = typeof(bool).ToString() }), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.WARN_EXCEPTION_IN_FUNCTION, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = false, Type = typeof(bool).ToString() }), LogLevel.ERROR);
                 return false;
             }
 
@@ -125,7 +124,7 @@ namespace RalviNex.Services
             {
                 tisSupport = true;
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, result: new ReturnValue() { Value = tisSupport, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = tisSupport, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
             return tisSupport;
         }
 
@@ -227,16 +226,16 @@ namespace RalviNex.Services
                         }
                         catch (Exception ex)
                         {
-                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, ex: ex), LogLevel.ERROR); 
+                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex), LogLevel.ERROR); 
                         }
                     }
                 }
             }
             catch (Exception ex1)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, ex: ex1), LogLevel.ERROR); 
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex1), LogLevel.ERROR); 
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, result: new ReturnValue() { Value = _enabledPasswordTypesList, Type = typeof(List<SecurityDomain>).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = _enabledPasswordTypesList, Type = typeof(List<SecurityDomain>).ToString() }), LogLevel.DEBUG);
             return _enabledPasswordTypesList;
         }
 
@@ -258,7 +257,7 @@ namespace RalviNex.Services
             // Passing no SaveChangesNeeded flag keeps Execute from calling SaveChange again, so
             // there is no recursion.
             bool result = Execute("RTN_034D_40").ReturnCode == 0;
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, System.Reflection.MethodInfo.GetCurrentMethod().Name, result: new ReturnValue() { Type = typeof(bool).ToString(), Value = result }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, System.Reflection.MethodInfo.GetCurrentMethod().Name, returnValue: new ReturnValue() { Type = typeof(bool).ToString(), Value = result }), LogLevel.DEBUG);
             return result;
         }
 
@@ -328,7 +327,7 @@ namespace RalviNex.Services
                 // the caller cannot tell a failed save from a failed routine.
                 routineResponse = new RoutineResponse() { IsSuccesful = false ,ReturnCode= -1 };
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, result: new ReturnValue() { Type = typeof(RoutineResponse).ToString(), Value = routineResponse }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = typeof(RoutineResponse).ToString(), Value = routineResponse }), LogLevel.DEBUG);
             return routineResponse;
         }
 
@@ -370,12 +369,12 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, ex: ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex), LogLevel.ERROR);
                 valid = false;
             }
 
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, result: new ReturnValue() { Value = valid, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = valid, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
             return valid;
         }
 
@@ -386,7 +385,7 @@ namespace RalviNex.Services
         /// <param name="PasswordTypeEnum">Password Type Enum</param>
         /// <returns>Reset result</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool ResetPassword(int PasswordTypeEnum)
+        public override bool ResetPassword(int PasswordTypeEnum)
         {
             string methodName = nameof(ResetPassword);
             if (MsgLogger.Instance.CanLogMsg(LogLevel.DEBUG))
@@ -415,9 +414,9 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, ex: ex),LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex),LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, result: new ReturnValue() { Value = result, Type=typeof(bool).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = result, Type=typeof(bool).ToString() }), LogLevel.DEBUG);
             return result;
         }
 
@@ -428,7 +427,7 @@ namespace RalviNex.Services
         /// <param name="password">Supplied password</param>
         /// <returns>Set password result</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool SetUserPassword(int PasswordType, String password)
+        public override bool SetUserPassword(int PasswordType, String password)
         {
             string methodName = nameof(SetUserPassword);
             if (MsgLogger.Instance.CanLogMsg(LogLevel.DEBUG))
@@ -463,15 +462,15 @@ namespace RalviNex.Services
                     }
                     catch (Exception ex)
                     {
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, ex: ex), LogLevel.ERROR);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex), LogLevel.ERROR);
                     }
                 }
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, ex: ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex), LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, result: new ReturnValue() { Value = result, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = result, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
             return result;
         }
         #endregion Public_Method-Services

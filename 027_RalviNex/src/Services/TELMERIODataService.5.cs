@@ -1,20 +1,13 @@
-using Applications.Core.Controllers.ConfigHandler;
 using BaseServices.Models;
 using BaseServices.Services;
-using BaseServices.Services.Comms;
-using BaseServices.Services.DiagnosticSessionHandler;
 using BaseServices.Services.ECUCalibration;
 using BaseServices.Services.ECUFlashing.DataServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
-using DiagnosticFramework.Services.DiagnosticSessionHandler;
 using EltaNia.Services;
 using RalviNex.Services.Comms;
-using EltaNia.Comms;
 using EltaNia.Models;
 using EltaNia.Services.Comms;
-using EltaNia.Services.DiagnosticSessionHandler;
 using EltaNia.Services.ECUCalibration;
-using EltaNia.Services.ECUFlashing.DataServices;
 using Common;
 using Common.Models;
 using System;
@@ -211,7 +204,7 @@ namespace RalviNex.Services
             bool ret = false;
             // The boot flag is read with cached: true, so a repeated call may return the stored
             // value instead of querying the unit again.
-            BaseServices.Models.IParameter booted = Read(@"@0473.0473", BaseServices.Models.ReadWriteFlags.NONE, cached: true);
+            BaseServices.Models.IParameter booted = Read(@"@0473.0473", BaseServices.Models.ReadWriteFlags.NONE, updateCache: true);
             // Boot state needs all three: a parameter back, a SUCCESS read status and a raw value
             // below 1000. The null test comes first so the later checks never touch a null
             // parameter.
@@ -277,7 +270,7 @@ namespace RalviNex.Services
             }
 
             var parameters = new Dictionary<Parameter, byte[]>();
-            TransferSegmentsResultDataOM transferSegmentsResultDataOM = new TransferSegmentsResultDataOM();
+            TransferSegmentsResultDataOM transferSegmentsResultDataOM = new TransferSegmentsResultDataOM(TransferSegmentsSteps.EraseMemory, false, 0, 0);
 
             // Only EXO flash files get the bootloader and segment preparation below.
             if (flashFileReader.FileFormat == FileFormat.EXO)
@@ -432,7 +425,7 @@ namespace RalviNex.Services
             };
             // Reads are cached, so these values may come from an earlier read instead of a new
             // one.
-            var parameterGroup = Read(parameters, flags, cached: true);
+            var parameterGroup = Read(parameters, flags, updateCache: true);
             // If the group is null, the result holds only the state entry.
             if (parameterGroup == null)
             {
@@ -475,8 +468,8 @@ namespace RalviNex.Services
             var validityparam = @"SWLevel.validityArea";
             ICalibrationCompatibilityCheckResultOM calibrationCompatibiltyCheckOutput = null;
             // Both part-number sources are read up front, even when only one is used.
-            var mainSWFamilyParam = Read(@"@0473.0461", BaseServices.Models.ReadWriteFlags.NONE, cached: true);
-            var calPNParam = Read(@"@0185.0185", BaseServices.Models.ReadWriteFlags.NONE, cached: true);
+            var mainSWFamilyParam = Read(@"@0473.0461", BaseServices.Models.ReadWriteFlags.NONE, updateCache: true);
+            var calPNParam = Read(@"@0185.0185", BaseServices.Models.ReadWriteFlags.NONE, updateCache: true);
 
             // A read counts only when the parameter is not null and its status is SUCCESS.
             bool isMainSwFamilyParamRead = mainSWFamilyParam != null && mainSWFamilyParam.ReadStatus.Status == Common.Status.SUCCESS;
@@ -493,14 +486,14 @@ namespace RalviNex.Services
                     {
                         if (EvaluatePartNumberCompatibility(mainSWFamilyParam, compatibilityCheckParameters))
                         {
-                            calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = Common.Status.NONE };
+                            calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.NONE };
                         }
                         else
                         {
                             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Missmatch in Part Number", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
                             // On a mismatch, the unit's own value is reported under the validity
                             // key so the caller can show what was found.
-                            calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = Common.Status.CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH, CalibrationCompatibilityCheckFailedParameters = new Dictionary<string, string>() { { validityparam, mainSWFamilyParam.DisplayValue } } };
+                            calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH, CalibrationCompatibilityCheckFailedParameters = new Dictionary<string, string>() { { validityparam, mainSWFamilyParam.DisplayValue } } };
                         }
 
                     }
@@ -510,30 +503,30 @@ namespace RalviNex.Services
                         // family read failed, never as a second opinion.
                         if (EvaluatePartNumberCompatibility(calPNParam, compatibilityCheckParameters))
                         {
-                            calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = Common.Status.NONE };
+                            calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.NONE };
                         }
                         else
                         {
                             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Missmatch in Part Number", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
-                            calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = Common.Status.CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH, CalibrationCompatibilityCheckFailedParameters = new Dictionary<string, string>() { { validityparam, calPNParam.DisplayValue } } };
+                            calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH, CalibrationCompatibilityCheckFailedParameters = new Dictionary<string, string>() { { validityparam, calPNParam.DisplayValue } } };
                         }
                     }
                     else
                     {
                         MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Calibration Compatibility Check Missing part number parameter", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
-                        calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = Common.Status.CALIBRATION_COMPATIBILITY_CHECK_NOT_IMPLEMENTED };
+                        calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_NOT_IMPLEMENTED };
                     }
                 }
                 else
                 {
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Calibration Compatibility Check not available", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
-                    calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = Common.Status.CALIBRATION_COMPATIBILITY_CHECK_NO_INFORMATION_AVAILABLE }; 
+                    calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_NO_INFORMATION_AVAILABLE }; 
                 }
             }
             else
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Calibration Compatibility Check parameters are null", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
-                calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = Common.Status.CALIBRATION_COMPATIBILITY_CHECK_NO_INFORMATION_AVAILABLE };
+                calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_NO_INFORMATION_AVAILABLE };
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO,CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "ICalibrationCompatibilityCheckResultOM", Value = calibrationCompatibiltyCheckOutput }), Applications.Core.LogLevel.INFO);
             return calibrationCompatibiltyCheckOutput ;

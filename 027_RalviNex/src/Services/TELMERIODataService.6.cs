@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using Common;
 using Common.Models;
 using EltaNia.Services;
-using EltaNia.SessionManagers;
 using BaseServices.Models;
 using RalviNex.Models;
 using MetadataServices.Models;

@@ -1,10 +1,9 @@
-using EltaNia.Actions;
 using EltaNia.Services;
 using EltaNia.Services.ECUFlashServices.FlashFileReaders;
-using BaseServices.Actions;
 using BaseServices.Models;
 using BaseServices.Services.ECUFlashing.DataServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
+using Applications.Core;
 using Common;
 using Common.Models;
 using Newtonsoft.Json;
@@ -15,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace RalviNex.Services
 {
-    public partial class TELMERIODataService : ZenvivanUDSDataService, IOTISDataService
+    public partial class TELMERIODataService : AcceleraUDSDataService, IOTISDataService
     {
         public async Task SendTesterPresentWithAckTask(Action<bool, int> statusMonitorCallback, int retryCount)
         {

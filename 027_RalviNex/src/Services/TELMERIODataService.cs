@@ -4,47 +4,67 @@ using System.Linq;
 using System.Threading;
 using MetadataServices.Metadata;
 using CommServices.Services.Comms;
-using CommServices.Services.PowerSplity;
 using BaseServices.Models;
 using BaseServices.Services;
 using EltaNia.Services;
-using EltaNia.Metadata;
 using EltaNia.Models;
 using EltaNia.Models.Rules;
 using Common;
 using Common.Models;
 using RalviNex.Rules;
-using RalviNex.Readers;
 using RalviNex.Helper;
-using Accordance = RalviNex.Models.Accordance;
 using Applications.Core;
-using Applications.Core.Logging;
-using PartNumberMatchRow = RalviNex.Models.PartNumberMatchRow;
 using EltaNia.Services.Comms;
-using BaseServices.Services.Comms;
-using BaseServices.Metadata;
-using CommServices.Services.Comms.PowerSplity;
-using CommServices.Services.OEMCommModules.PowerSplity;
-using CommServices.Services.OEMCommModules.Vector;
-using CommServices.Services.OEMCommModules.Vehicom;
 using CommServices.Models;
-using Common.Enum.H222;
-using Common.Enum.X10;
-using EltaNia.Services.Telematic;
-using BaseServices.Services.Telematic;
 using RalviNex.Models;
-using RalviNex.Services.Charting;
-using RalviNex.Services.Charting.Factory;
 using BaseServices.Services.ECUFlashing.DataServices;
-using BaseServices.Services.ECUFlashing.Models;
 using System.Reflection;
-using CommServices.Models.Mapping;
-using CommServices.Models.Routine.RoutineArgs;
 
 namespace RalviNex.Services
 {
-    public partial class TELMERIODataService : ZenvivanUDSDataService, IOTISDataService, IUDSReflashDataService, IEcuCalibrationDataService
+    public partial class TELMERIODataService : AcceleraUDSDataService, IOTISDataService, IUDSReflashDataService, IEcuCalibrationDataService
     {
+        private const string hOZ3hCb4Z = nameof(TELMERIODataService);
+        private const string _Component = nameof(TELMERIODataService);
+        private const string ENTRY = "Entry", EXIT = "Exit", CATCH = "Exception";
+        private NonStdParameterHelper DJvP6RIuF => NonStdParameterHelper;
+        // MLS parameter and routine ids kept under hidden names: placeholders made from the names.
+        private const string j8ZZEJSJy = nameof(j8ZZEJSJy), PUIEJgveK = nameof(PUIEJgveK), qVrQtVbSU = nameof(qVrQtVbSU), P5gXXX81v = nameof(P5gXXX81v), yCY01bWmP = nameof(yCY01bWmP);
+        // UDS RequestDownload formats of the block transfer: no compression or encryption, 4-byte address and size.
+        private const byte ECUAddress = 0x00, DownloadMethod = 0x44;
+        private static class MessageType { internal const string Start = "Start", Complete = "Complete", Exception = "Exception"; }
+        private static class ECUActions { internal const string TESTCONNECTION = "TESTCONNECTION"; }
+        private enum ErrorList { NoError }
+
+        /// <summary>Writes each id with the value; true when every write succeeded.</summary>
+        private bool? Write(List<string> ids, object value, ReadWriteFlags flags) => ids.All(id => string.IsNullOrWhiteSpace(Write(id, value, flags)));
+
+        /// <summary>Sends one tester present and reports it to the caller once sent.</summary>
+        private void StartTesterPresent(Action onSent)
+        {
+            if ((CommService as UDSCommService)?.SendTesterPresent(false) == true)
+            {
+                onSent();
+            }
+        }
+
+        /// <summary>Goes to the bootloader and erases the given memory range.</summary>
+        private bool GotoBootLoaderAndClearMemory(int retryDelayMilliSeconds, int retryCount, ulong memoryAddress, ulong memorySize)
+        {
+            for (int attempt = 0; attempt <= retryCount; attempt++)
+            {
+                if (GoToBootloaderState(retryCount) && EraseMemory(memoryAddress, memorySize))
+                {
+                    return true;
+                }
+                Thread.Sleep(retryDelayMilliSeconds);
+            }
+            return false;
+        }
+
+        /// <summary>The cached parameter that holds a module's download data (or feature ids).</summary>
+        private Parameter GetParameterByModuleId(int moduleId, bool featureSegment) =>
+            Read((featureSegment ? "FEATURE_MODULE_" : "BL_MODULE_") + moduleId, ReadWriteFlags.None, true) as Parameter;
         private string ClassName;
         private readonly string PreboardCheckShotSolid = "0800,080A,084A";
         private readonly string PreboardCheckShotHollow = "0450,046E";
@@ -137,7 +157,7 @@ namespace RalviNex.Services
                             // id is written to blockingRule and the method returns at once, so the
                             // rules later in the list are not checked. A rule that evaluates false
                             // moves on to the next rule id.
-                            if (!EvaluateSimpleRule((SimpleRule)cRule, ReadWriteFlags.Cached, out reason)) continue;
+                            if (!EvaluateSimpleRule((SimpleRule)cRule, ReadWriteFlags.Cached, ref reason)) continue;
                             blockingRule = currentRuleId;
                             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, Constants.ExitingMethod, ClassName, sourceMethodName, null, new ReturnValue { Type = Constants.BOOLEAN_TYPE_NAME, Value = true }));
                             return true;

@@ -9,7 +9,6 @@ using BaseServices.Services;
 using Common;
 using Common.Exceptions;
 using Common.Models;
-using Common.Utilities;
 using MetadataServices.Metadata;
 using MetadataServices.Services;
 

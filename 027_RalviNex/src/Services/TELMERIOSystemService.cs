@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System;
 using MetadataServices.Metadata;
-using Common.Constants;
 using BaseServices.Models;
 
 namespace RalviNex.Services

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EltaNia.Services;
-using EltaNia.Enums;
 using MetadataServices.Services;
 using Applications.Core;
 using Common.Exceptions;
@@ -13,7 +12,6 @@ using MetadataServices.Metadata;
 using System.Threading;
 using System.Runtime.CompilerServices;
 using BaseServices.Services.Connection;
-using Enums;
 
 namespace RalviNex.Services
 {

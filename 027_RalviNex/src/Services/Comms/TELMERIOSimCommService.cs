@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 
 using EltaNia.Services.Comms;
-using EltaNia.Services.LoggingData;
 
 using Common;
 using Common.Models;
 
 using CommServices.Services;
 using CommServices.Services.Comms;
-using CommServices.Services.LoggingData;
 
 using RalviNex.Services.Comms;
 

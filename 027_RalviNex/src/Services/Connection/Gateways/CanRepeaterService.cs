@@ -6,7 +6,6 @@ using BaseServices.Services;
 using Common;
 using Common.Models;
 using CommServices;
-using CommServices.NetworkServices.Gateway;
 using CommServices.Services;
 using CommServices.Services.Comms;
 using CommServices.Services.Gateways;
@@ -63,8 +62,6 @@ namespace RalviNex.Services.Connection.Gateways
             // failure result here.
             ICommsResult handleConnectionResult = new CommsResult(false, CommsErrorCode.ComTCPConnectionOpenFail, uint.MaxValue);
 
-            this.DataService = new TELMERIODataService(commService, commService.MetadataService, BaseServices.AppSettingsHandler.Instance.CurrentSettings.UnitGroup, new EltaNia.Services.AcceleraSystemMetadataService(BaseServices.AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.WorkingDir, commService.MetadataService));
-            this.DataService?.Initialize();
             this.IsOpen = false;
 
             if (commService == null)
@@ -84,6 +81,8 @@ namespace RalviNex.Services.Connection.Gateways
             ICommsResult canRepeaterResult = await Task.Factory.StartNew(() => { return commService.OpenConnection(controller, false, CancellationToken.None).Result; });
             if (canRepeaterResult.IsSuccess)
             {
+                this.DataService = new TELMERIODataService(commService, commService.MetadataService, BaseServices.AppSettingsHandler.Instance.CurrentSettings.UnitGroup, new EltaNia.Services.AcceleraSystemMetadataService(BaseServices.AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.WorkingDir, commService.MetadataService));
+                this.DataService?.Initialize();
                 // Enable the CAN Repeater
                 bool enableCanRepeater = await this.EnableCANRepeater(commService);
                 if (enableCanRepeater)
@@ -258,7 +257,7 @@ namespace RalviNex.Services.Connection.Gateways
                 if (_isGatewayShutdown)
                     return false;
 
-                ParameterValue Value = ((ICommService)CommService).Read(CommServices.Constants.cnCaptureValTCR, false);
+                ParameterValue Value = ((ICommService)CommService).Read(clsVariables.cnCaptureValTCR, false);
                 if (Value != null)
                 {
                     if (Value.ValueAs<double>() == 1.0)
@@ -334,7 +333,7 @@ namespace RalviNex.Services.Connection.Gateways
             }
 
             //profibus/can repeater enabled
-            ParameterValue Value = commService.Read(CommServices.Constants.cnReadValTCR, false);
+            ParameterValue Value = commService.Read(clsVariables.cnReadValTCR, false);
             // A null read or a value of 0 counts as the repeater not being enabled.
             if (Value == null || Value.ValueAs<double>() == 0)
             {
@@ -470,9 +469,34 @@ namespace RalviNex.Services.Connection.Gateways
         /// <summary>
         /// Instantiates the service that represents the generic Diagnostic Communications based gateway type which is the CAN based CAN repeater gateway .
         /// </summary>
+        /// <summary>The comm service that talks to the vehicle through this gateway.</summary>
+        public ICommService VehicleCommService => CommService;
+
+        /// <summary>The last status this gateway reported.</summary>
+        public ECUConnectionStatus ConnectionStatus { get; private set; } = ECUConnectionStatus.Disconnected;
+
+        /// <summary>
+        /// Reopens the gateway over the comm service it was opened with; before a first
+        /// OpenGateway it holds none, and the open fails.
+        /// </summary>
+        public async Task<Tuple<bool, CommsErrorCode>> Open(CommType commType, Controller controller, CancellationToken token)
+        {
+            token.ThrowIfCancellationRequested();
+            if (CommService == null)
+            {
+                return Tuple.Create(false, CommsErrorCode.CONNECTFAILED);
+            }
+            ICommsResult result = await OpenGateway(CommService, GatewayController ?? controller);
+            return Tuple.Create(result?.IsSuccess == true, result?.ErrorCode ?? CommsErrorCode.CONNECTFAILED);
+        }
+
+        /// <summary>Marks the gateway connection as complete.</summary>
+        public void SetConnectionComplete() => ConnectionStatus = ECUConnectionStatus.Connected;
+
         public CanRepeaterService()
         {
             _className = clsVariables.cnTELMERIOCommsGatewayService;
+            GatewayConnectionStatusChanged += (sender, status) => ConnectionStatus = status;
         }
 
         #endregion

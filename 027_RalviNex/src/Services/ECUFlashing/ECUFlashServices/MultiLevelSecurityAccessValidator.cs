@@ -23,7 +23,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
                            {
                                new Argument { Name = nameof(telmerioEcuFlashConnectionConfig), Value = telmerioEcuFlashConnectionConfig, Type = typeof(OTISECUFlashConnectionConfig).Name }
                            };
-                Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, ClassName, methodName, args));
+                Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, string.Empty, ClassName, methodName, args));
             }
 
             // Refreshing dictionary for supported password
@@ -43,7 +43,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
             {
                 Common.MsgLogger.Instance.WriteLine(
                     Conversions.BuildLogMsg(
-                        Applications.Core.LogLevel.Debug, ClassName, methodName,
+                        Applications.Core.LogLevel.Debug, string.Empty, ClassName, methodName,
                         returnValue: new ReturnValue { Type = typeof(FlashServiceErrorCodes).Name, Value = FlashServiceErrorCodes.SecurityAccessDenied }));
 
                 return FlashServiceErrorCodes.SecurityAccessDenied;
@@ -55,7 +55,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
             {
                 Common.MsgLogger.Instance.WriteLine(
                     Conversions.BuildLogMsg(
-                        Applications.Core.LogLevel.Debug, ClassName, methodName,
+                        Applications.Core.LogLevel.Debug, string.Empty, ClassName, methodName,
                         returnValue: new ReturnValue { Type = typeof(FlashServiceErrorCodes).Name, Value = FlashServiceErrorCodes.SecurityAccessDenied }));
 
                 return FlashServiceErrorCodes.SecurityAccessDenied;
@@ -63,7 +63,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
 
             Common.MsgLogger.Instance.WriteLine(
                 Conversions.BuildLogMsg(
-                    Applications.Core.LogLevel.Debug, ClassName, methodName,
+                    Applications.Core.LogLevel.Debug, string.Empty, ClassName, methodName,
                     returnValue: new ReturnValue { Type = typeof(FlashServiceErrorCodes).Name, Value = FlashServiceErrorCodes.NoFailure }));
 
             return FlashServiceErrorCodes.NoFailure;
@@ -82,7 +82,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
                                       {
                                           new Argument { Name = nameof(unLockedSecurityDomainsPasswordDictionary), Value = unLockedSecurityDomainsPasswordDictionary, Type = typeof(Dictionary<Common.SecurityDomain, string>).Name }
                                       };
-                Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, ClassName, methodName, args));
+                Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, string.Empty, ClassName, methodName, args));
             }
 
             bool hasValidPassword = true;
@@ -104,7 +104,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
 
             Common.MsgLogger.Instance.WriteLine(
                 Conversions.BuildLogMsg(
-                    Applications.Core.LogLevel.Debug, ClassName, methodName,
+                    Applications.Core.LogLevel.Debug, string.Empty, ClassName, methodName,
                     returnValue: new ReturnValue { Type = typeof(bool).Name, Value = hasValidPassword }));
 
             return hasValidPassword;

@@ -1,4 +1,3 @@
-using BaseServices.Services.ECUFlashing.IxdalinUDS.FlashSession;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 
 namespace RalviNex.Services.ECUFlashing.ECUFlashServices

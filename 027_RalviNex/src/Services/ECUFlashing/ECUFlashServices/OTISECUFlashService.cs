@@ -1,5 +1,4 @@
 using Applications.Core;
-using EltaNia.Services.AcceleraLib;
 using EltaNia.Services;
 using EltaNia.Services.ECUCalibration;
 using EltaNia.Services.ECUFlashing.ECUFlashServices;
@@ -13,8 +12,6 @@ using Common.Models;
 using DiagnosticFrameworkStateMachine;
 using DiagnosticFrameworkStateMachine.DiagnosticFrameworkStateMachines;
 using MetadataServices.Metadata;
-using MSSPUtilityServices.Services;
-using MSSPUtilityServices.Services.ECUCalibration;
 using RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using System;
 using System.Collections.Generic;
@@ -91,7 +88,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
                 // connection config stays stored even when preparation fails.
                 result = new FlashingPreparationResult(new ECUFlashServiceResult(false, FlashServiceErrorCodes.UNEXPECTED_ERROR, _commService.MetadataService.TranslationMetadata), null);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, rValue: new ReturnValue { Type = nameof(IFlashingPreparationResult), Value = result }));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, returnValue: new ReturnValue { Type = nameof(IFlashingPreparationResult), Value = result }));
             return result;
         }
 
@@ -125,7 +122,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
             // listeners always see the end of a reflash.
             FireReflashCompletedEvent();
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, rValue: new ReturnValue { Type = nameof(IActionData), Value = result }));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, returnValue: new ReturnValue { Type = nameof(IActionData), Value = result }));
             return result;
         }
         #endregion
@@ -148,7 +145,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
             // a reader left from an earlier file type.
             _flashFileReader = new AcceleraFlashFileReaderProvider().GetTELMERIOFlashFileFileReader();
             bool result = base.LoadFlashFile(flashFilePath, forceStart);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, rValue: new ReturnValue { Type = Constants.TYPE_BOOL, Value = result }));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, returnValue: new ReturnValue { Type = Constants.TYPE_BOOL, Value = result }));
             return result;
         }
 
@@ -208,12 +205,12 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
                     _ecuFlashStates.Add(state_0);
                 }
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, rValue: new ReturnValue { Type = Constants.TYPE_BOOL, Value = true }));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, returnValue: new ReturnValue { Type = Constants.TYPE_BOOL, Value = true }));
                 return true;
             }
             catch
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.PRIMARY_EXCEPTION_MSG, _className, methodName, rValue: new ReturnValue { Type = Constants.TYPE_BOOL, Value = false }));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.PRIMARY_EXCEPTION_MSG, _className, methodName, returnValue: new ReturnValue { Type = Constants.TYPE_BOOL, Value = false }));
 
                 return false;
             }
@@ -245,7 +242,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
             {
                 result = true;
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, rValue: new ReturnValue { Type = Constants.TYPE_BOOL, Value = result }));
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.METHOD_END, _className, methodName, returnValue: new ReturnValue { Type = Constants.TYPE_BOOL, Value = result }));
             return result;
         }
         #endregion

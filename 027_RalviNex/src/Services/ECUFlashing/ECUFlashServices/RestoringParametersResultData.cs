@@ -1,21 +1,13 @@
 using System.Collections.Generic;
 using EltaNia.Models;
-using EltaNia.Models.Feature.ECUFlashing;
 using BaseServices.Models;
-using BaseServices.Models.Metadata;
 using BaseServices.Services;
-using BaseServices.Services.Attributes;
 using BaseServices.Services.ECUFlashing;
-using BaseServices.Services.ECUFlashing.IxdalinUDS.Common;
-using BaseServices.Services.ECUFlashing.IxdalinUDS.DiagnosticSession;
-using BaseServices.Services.ECUFlashing.IxdalinUDS.FlashSession;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using Common;
 using Common.Models;
 using MetadataServices.Metadata;
 using Newtonsoft.Json;
-using RalviNex.States.ECUFlashServiceState;
-using ArgumentFactory = EltaNia.Models.Feature.ReprogrammingSupport.ArgumentFactory;
 using DiagnosticServices = DiagnosticFrameworkStateMachine.DiagnosticServices;
 using LoggingLevel = Applications.Core.LogLevel;
 

@@ -8,6 +8,7 @@ using BaseServices.Services;
 
 using Common;
 using Common.Models;
+using RalviNex.Models;
 
 using MetadataServices.Metadata;
 

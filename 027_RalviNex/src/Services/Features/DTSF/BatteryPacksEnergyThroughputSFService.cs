@@ -1,5 +1,3 @@
-using EltaNia.Enums;
-using EltaNia.Models.DataModel;
 using EltaNia.Models.Feature;
 using EltaNia.Models.Feature.DTSF;
 using EltaNia.Models.Metadata;
@@ -7,7 +5,6 @@ using EltaNia.Services;
 using EltaNia.Services.DTSF;
 using Applications.Core;
 using Applications.Core.DataModel;
-using BaseServices.MessageModels;
 using BaseServices.Models;
 using BaseServices.Services;
 using Common;

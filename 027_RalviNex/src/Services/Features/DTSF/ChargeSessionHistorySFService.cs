@@ -1,4 +1,3 @@
-using EltaNia.Models.Common;
 using EltaNia.Models.Feature.DTSF;
 using EltaNia.Models.Metadata;
 using Applications.Core;
@@ -20,6 +19,7 @@ namespace RalviNex.Services.Features.DTSF
     /// <seealso cref="RalviNex.Services.Features.DTSF.OTISDTSFService" />
     public class ChargeSessionHistorySFService : OTISDTSFService
     {
+        private const string EMPTY_STRING = "", EMPTY_SPACE = " ", ARG_INDEX = "index", ARG_TYPE_INT = "int";
         private string _message;
         /// <summary>
         /// This list holds one GridItem per session row. It is filled by BuildRows and the Load

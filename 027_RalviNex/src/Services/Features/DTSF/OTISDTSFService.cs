@@ -6,13 +6,8 @@ using BaseServices.Models;
 using BaseServices.Services;
 using MetadataServices.Services;
 using MetadataServices.Metadata;
-using EltaNia.Common;
-using EltaNia.Services.Core;
-using EltaNia.Services.DataManagement;
 using EltaNia.Services.DTSF;
-using BaseServices.Definitions.Document;
 using Common.Models;
-using TELMERIOCommonClasses;
 
 namespace RalviNex.Services.Features.DTSF
 {
@@ -58,7 +53,7 @@ namespace RalviNex.Services.Features.DTSF
 
             MsgLogger.Instance.WriteLine(
                 Conversions.BuildLogMsg(LogLevel.DEBUG, Resources.LOG_LEAVINGTYPE, _id, methodID,
-                new ReturnValue { Type = Resources.BOOL_TYPE, Value = checked_access }), LogLevel.DEBUG);
+                null, new ReturnValue { Type = Resources.BOOL_TYPE, Value = checked_access }), LogLevel.DEBUG);
 
             return checked_access;
         }
@@ -130,7 +125,7 @@ namespace RalviNex.Services.Features.DTSF
             // debug logging is on.
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(
                 LogLevel.DEBUG, Resources.LOG_LEAVINGTYPE, _id, methodID,
-                    new ReturnValue { Type = Resources.STRING_TYPE, Value = returnDocstring }), LogLevel.DEBUG);
+                    null, new ReturnValue { Type = Resources.STRING_TYPE, Value = returnDocstring }), LogLevel.DEBUG);
 
             return returnDocstring;
         }
@@ -182,7 +177,7 @@ namespace RalviNex.Services.Features.DTSF
             // Logged on every path, including the empty result.
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(
                 LogLevel.DEBUG, Resources.LOG_LEAVINGTYPE, _id, methodID,
-                    new ReturnValue { Type = Resources.STRING_TYPE, Value = returnUnitMnemonic }), LogLevel.DEBUG);
+                    null, new ReturnValue { Type = Resources.STRING_TYPE, Value = returnUnitMnemonic }), LogLevel.DEBUG);
 
             return returnUnitMnemonic;
         }

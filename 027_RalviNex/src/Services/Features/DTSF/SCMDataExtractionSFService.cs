@@ -16,7 +16,6 @@ using Common;
 using EltaNia.Models.Feature;
 using EltaNia.Models.Feature.DTSF;
 using EltaNia.Services.DTSF;
-using EltaNia.Models.MiLiNK;
 using BaseServices.Services;
 using MetadataServices.Metadata;
 using Applications.Core;
@@ -70,7 +69,7 @@ namespace RalviNex.Services.Features.DTSF
                         // Monitoring, status and input editability change only after the
                         // controller accepts the command.
                         StopMonitoring();
-                        UpdateTestStatus(OperatinStatusMnemonic_Stopped);
+                        UpdateTestStatus(OperationStatusMnemonic_Stopped);
                         EnableDisableInputs(true);
                     }
                     // On failure the session is still treated as running, so a later call retries
@@ -85,7 +84,7 @@ namespace RalviNex.Services.Features.DTSF
                     if (output.Success == true)
                     {
                         StartMonitoring();
-                        UpdateTestStatus(OperatinStatusMnemonic_Running);
+                        UpdateTestStatus(OperationStatusMnemonic_Running);
                         EnableDisableInputs(false);
                     }
                     // A failed start leaves the session marked as not running.

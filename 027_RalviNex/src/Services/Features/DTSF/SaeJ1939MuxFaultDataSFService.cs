@@ -2,28 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using EltaNia.Helpers;
-using EltaNia.Models.Feature.RefreshDialog;
 using EltaNia.Services;
 using BaseServices.Models;
 using BaseServices.Services;
 using Common;
-using Common.Helpers;
 using Common.Models;
-using EltaNia.Constants;
 using EltaNia.Models;
 using EltaNia.Models.Feature.DTSF;
 using EltaNia.Models.Metadata;
-using EltaNia.Services.Features;
 using Applications.Core;
-using BaseServices.Constants;
 using MetadataServices;
 using MetadataServices.Metadata;
 using Newtonsoft.Json;
-using RalviNex.Constants;
-using RalviNex.Helpers;
 using RalviNex.Models;
-using BaseServices.Managers;
 
 namespace RalviNex.Services.Features.DTSF
 {
@@ -459,14 +450,14 @@ namespace RalviNex.Services.Features.DTSF
                 switch (k)
                 {
                     case 0:
-                        item.KeyOnTime = (_dataService as DataService).GetDisplayValueFromDisplayFormat(ParameterConstants.Param_Mux_Key_On_Time, Convert.ToString(parameters[k].Value));
+                        item.KeyOnTime = (_dataService as DataService).GetDisplayValueFromDisplayFormat(ParameterConstants.Param_Mux_Key_On_Time, Convert.ToString(parameters[k].Value), null);
                         break;
                     case 1:
                         // A controller clock value of zero is not run through the display format.
                         // The translated cross-out-zero text is shown in its place.
                         if (Convert.ToDouble(parameters[k].Value) != 0)
                         {
-                            item.EcmRealTime = (_dataService as DataService).GetDisplayValueFromDisplayFormat(ParameterConstants.Param_Mux_ECM_Real_Time, Convert.ToString(parameters[k].Value));
+                            item.EcmRealTime = (_dataService as DataService).GetDisplayValueFromDisplayFormat(ParameterConstants.Param_Mux_ECM_Real_Time, Convert.ToString(parameters[k].Value), null);
                         }
                         else
                         {

@@ -18,6 +18,7 @@ namespace RalviNex.Services.Features.DTSF
 {
     public class SaeJ1939PowerTrainControlSFService : OTISDTSFService
     {
+        private readonly string _className = nameof(SaeJ1939PowerTrainControlSFService);
         /// <summary>
         /// Keys are the row index each item was given on the first load; refreshes copy new values
         /// into these same objects by that key.

@@ -15,6 +15,9 @@ namespace RalviNex.Services.Features.DTSF
 {
     public class SetupForDynamometerTestService : OTISDTSFService
     {
+        private const string METHOD_ENTER_EVENT = "Entry", METHOD_EXIT_EVENT = "Exit", METHOD_EXCEPTION_EVENT = "Exception";
+        private const string ColumnName1 = nameof(GridItem.Name), ColumnValue = nameof(GridItem.Value), ColumnCheckBox = nameof(GridItem.Checked);
+        private const string ActionKey_OK = "OK", ActionKey_Cancel = "CANCEL", ActionKey_CheckAll = "CHECKALL", ActionKey_NoneAll = "NONEALL";
         #region protected member data
 
         protected const string OperatinStatusMnemonic_Unknown = "DT_OPERATIONSTATUS_UNKNOWN_V2";

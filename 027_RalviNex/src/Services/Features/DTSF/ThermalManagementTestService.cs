@@ -33,7 +33,7 @@ namespace RalviNex.Services.Features.DTSF
         protected override bool CheckStartPrecondition()
         {
             const string methodName = nameof(CheckStartPrecondition);
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Debug, ClassName, methodName));
+            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Debug, string.Empty, ClassName, methodName));
 
             bool returnVal = false;
             // Each field stays null until an input with the matching id has been registered
@@ -50,7 +50,7 @@ namespace RalviNex.Services.Features.DTSF
                 }
             }
 
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Debug, ClassName, methodName, returnValue: new Common.Models.ReturnValue { Type = typeof(bool).Name, Value = returnVal }));
+            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Debug, string.Empty, ClassName, methodName, returnValue: new Common.Models.ReturnValue { Type = typeof(bool).Name, Value = returnVal }));
             return returnVal;
         }
 
@@ -64,7 +64,7 @@ namespace RalviNex.Services.Features.DTSF
             if (Common.MsgLogger.Instance.CanLogMsg(LogLevel.Debug))
             {
                 List<Common.Models.Argument> args = new List<Common.Models.Argument> { new Common.Models.Argument { Name = nameof(id), Value = id, Type = typeof(string).Name }, new Common.Models.Argument { Name = nameof(input), Value = input, Type = typeof(DTSFInput).Name } };
-                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Debug, ClassName, methodName, args));
+                Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Debug, string.Empty, ClassName, methodName, args));
             }
             var retVal = base.AddToRegisteredInputs(id, input);
             if (retVal)
@@ -100,7 +100,7 @@ namespace RalviNex.Services.Features.DTSF
                     }
                 }
             }
-            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Debug, ClassName, methodName, returnValue: new Common.Models.ReturnValue { Type = typeof(bool).Name, Value = retVal }));
+            Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Debug, string.Empty, ClassName, methodName, returnValue: new Common.Models.ReturnValue { Type = typeof(bool).Name, Value = retVal }));
             return retVal;
         }
 

@@ -155,7 +155,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
 
             // A failed session change is logged but does not change the result. Only the reconnect
             // below decides success.
-            if (!((EltaNia.Services.UDSDataService)(this._dataService as TELMERIODataService)).SetSession())
+            if (!((EltaNia.Services.UDSDataService)(this._dataService as TELMERIODataService)).SetSession(SessionType.Default))
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Exiting", className, incFnctnNm), LogLevel.Trace);
             }
@@ -163,7 +163,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             FlashServiceErrorCodes ret;
             // The cast assumes the injected service is a CommService. The result of the reconnect
             // alone decides between NoError and ECU_CONNECTION_FAILED.
-            if ((await (this.commService as CommService).RefreshConnection()).IsSuccess)
+            if ((await (this.commService as CommService).RefreshConnection(true)).IsSuccess)
             {
                 ret = FlashServiceErrorCodes.NoError;
             }

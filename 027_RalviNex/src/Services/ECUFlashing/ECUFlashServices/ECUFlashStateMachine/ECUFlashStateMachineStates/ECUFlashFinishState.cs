@@ -23,6 +23,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
     /// </summary>
     public class ECUFlashFinishState : ECUFlashBaseState
     {
+        private const string LOG_CATEGORY = "ECUFlash";
         private readonly IApplicationMetadataService _activityList;
         private readonly ICommService _iCommService;
         protected Controller _controller;
@@ -58,7 +59,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             List<String> detectedIdentifiers = null;
             // Identification runs before CloseConnection because it needs the connection still
             // open; detectedIdentifiers is filled through the ref argument.
-            var identificationResult = VehicleSystemIdentifierValidator.Instance.IdentifySystem(_controller, _iCommService, ref detectedIdentifiers, true);
+            var identificationResult = VehicleSystemIdentifierValidator.Instance.IdentifySystem(_controller, _iCommService, out detectedIdentifiers, true);
             var detectedSystemId = DetectSystem(identificationResult, detectedIdentifiers);
             // The status handed on by the previous state takes precedence; OK is used only when no
             // ECUFlashStateActionData was passed in or its Status is null.

@@ -2,10 +2,7 @@
 
 using EltaNia.Models.Metadata;
 using EltaNia.Services;
-using EltaNia.Services.ECUFlashServices.ECUFlashStateMachine.ECUFlashStateMachineStates;
-using EltaNia.Services.ECUFlashServices.FlashDataTransferStrategies;
 using EltaNia.Services.ECUFlashServices.FlashFileReaders;
-using EltaNia.Services.ECUFlashServices.FlashSequenceStateMachines;
 using Applications.Core;
 using BaseServices.Models;
 using BaseServices.Services;
@@ -101,7 +98,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 {
                     new Argument { Name = "inputActionData", Value = inputActionData, Type = nameof(IActionData) },
                 };
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, arguments: arguments), logLevel: LogLevel.L6);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, argList: arguments), logLevel: LogLevel.L6);
             }
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.START_STATE, 0, 100));
             // The base action is run to completion before session and security setup begin. Its
@@ -129,7 +126,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             }
             catch (Exception ex)
             {
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L2, messageCode: Common.Logging.MessageCodes.EXCEPTION, className: CLASS_NAME, methodName: methodName, exception: ex), logLevel: LogLevel.L2);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L2, msg: Common.Logging.MessageCodes.EXCEPTION, className: CLASS_NAME, methodName: methodName, exception: ex), logLevel: LogLevel.L2);
                 errorCode = FlashServiceErrorCodes.FlashDownload_InStateProcessingError;
             }
             if (errorCode == FlashServiceErrorCodes.NoError)
@@ -145,7 +142,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 // event is raised.
                 OnErrorTransitToCompleteState(errorCode);
             }
-            _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(IActionData), Value = _outputActionData }), logLevel: LogLevel.L6);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(IActionData), Value = _outputActionData }), logLevel: LogLevel.L6);
             return _outputActionData;
         }
 
@@ -160,18 +157,18 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
         private async Task<FlashServiceErrorCodes> PrepareForRestoring()
         {
             string methodName = nameof(PrepareForRestoring);
-            _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
             var errorCode = FlashServiceErrorCodes.NoError;
             try
             {
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.PROGRESS, 5, 100));
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: "Preparing for restoring: switching session and unlocking security.", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: "Preparing for restoring: switching session and unlocking security.", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
                 // The order is fixed: the extended session comes first, then security level L9,
                 // then the multi-level access check, then superuser. Each step runs only if the
                 // previous one succeeded, and progress goes 5, 10, 15, 18, 20.
                 if (((TELMERIODataService)_dataService).SetSession(SessionType.Extended, 2000, 0, 1000))
                 {
-                    _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: "Session switched to 'Extended' state.", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
+                    MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: "Session switched to 'Extended' state.", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
                     TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.PROGRESS, 10, 100));
                     if (((TELMERIODataService)_dataService).EnableSecurity(SecurityAccessLevel.L9, 2000))
                     {
@@ -199,18 +196,18 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 }
                 else
                 {
-                    _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L2, messageCode: "Session switch to 'Extended' state failed.", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L2);
+                    MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L2, msg: "Session switch to 'Extended' state failed.", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L2);
                     errorCode = FlashServiceErrorCodes.FlashSequence_SwitchSessionFailed;
                 }
             }
             catch
             {
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L2, messageCode: Common.Logging.MessageCodes.UNEXPECTED_EXCEPTION, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L2);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L2, msg: Common.Logging.MessageCodes.UNEXPECTED_EXCEPTION, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L2);
                 // Any exception during preparation is also mapped to the session-switch failure
                 // code.
                 errorCode = FlashServiceErrorCodes.FlashSequence_SwitchSessionFailed;
             }
-            _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(FlashServiceErrorCodes), Value = errorCode }), logLevel: LogLevel.L6);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(FlashServiceErrorCodes), Value = errorCode }), logLevel: LogLevel.L6);
             return errorCode;
         }
 
@@ -220,7 +217,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
         private FlashServiceErrorCodes PerformRestore()
         {
             string methodName = nameof(PerformRestore);
-            _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
             var errorCode = FlashServiceErrorCodes.NoError;
             try
             {
@@ -252,10 +249,10 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             }
             catch
             {
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L2, messageCode: Common.Logging.MessageCodes.UNEXPECTED_EXCEPTION, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L2);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L2, msg: Common.Logging.MessageCodes.UNEXPECTED_EXCEPTION, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L2);
                 errorCode = FlashServiceErrorCodes.FlashDownload_InStateProcessingError;
             }
-            _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(FlashServiceErrorCodes), Value = errorCode }), logLevel: LogLevel.L6);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(FlashServiceErrorCodes), Value = errorCode }), logLevel: LogLevel.L6);
             return errorCode;
         }
 
@@ -276,7 +273,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 {
                     new Argument { Name = "parameter", Value = parameter, Type = nameof(IParameter) }
                 };
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, arguments: arguments), logLevel: LogLevel.L6);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, argList: arguments), logLevel: LogLevel.L6);
             }
             // For String, Undefined and unknown data types, and for an enum text with no matching
             // entry, the display string is written unchanged.
@@ -335,7 +332,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 default:
                     break;
             }
-            _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(readFromInput), Value = readFromInput }), logLevel: LogLevel.L6);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(readFromInput), Value = readFromInput }), logLevel: LogLevel.L6);
             return readFromInput;
         }
 
@@ -353,11 +350,11 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             {
                 var arguments = new List<Argument>
                 {
-                    new Argument { Name = "previousState", Value = previousState, Type = nameof(Common.Models.State) },
+                    new Argument { Name = "previousState", Value = previousState, Type = nameof(ECUFlashBaseState) },
                     new Argument { Name = "saveStateDescription", Value = saveStateDescription, Type = VariableDataType.STRING },
                     new Argument { Name = "snrType", Value = snrType, Type = nameof(SnrType) }
                 };
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, arguments: arguments), logLevel: LogLevel.L6);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, argList: arguments), logLevel: LogLevel.L6);
             }
             // Walks back through the PreviousState chain until it reaches the state whose
             // Description matches the translated saving-state name. If no state matches, the
@@ -384,7 +381,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                         parameterGroup = (previousState as ECUFlashParametersSaveState).SavedOptionalSnRParameters;
                     }
                 }
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(IParameterGroup), Value = parameterGroup }), logLevel: LogLevel.L6);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(IParameterGroup), Value = parameterGroup }), logLevel: LogLevel.L6);
                 return parameterGroup;
             }
             else if (previousState != null)
@@ -394,7 +391,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 return GetParametersToRestore(previousState.PreviousState as ECUFlashBaseState, saveStateDescription, snrType);
             }
             var parameterGroupRv = new ParameterGroup();
-            _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(IParameterGroup), Value = parameterGroupRv }), logLevel: LogLevel.L6);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName, returnValue: new ReturnValue { Type = nameof(IParameterGroup), Value = parameterGroupRv }), logLevel: LogLevel.L6);
             return parameterGroupRv;
         }
 
@@ -415,7 +412,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                     new Argument { Name = "progressFactor", Value = progressFactor, Type = VariableDataType.DOUBLE },
                     new Argument { Name = "currentProgressValue", Value = currentProgressValue, Type = VariableDataType.DOUBLE }
                 };
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, arguments: arguments), logLevel: LogLevel.L6);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, argList: arguments), logLevel: LogLevel.L6);
             }
             IParameterOperationResult parameterOperationResult = null;
             foreach (IParameter parameter in msnrParameters)
@@ -424,17 +421,17 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 // from its display text by GetValueToSet.
                 if (parameter.DataType == ValueDataType.ByteArray)
                 {
-                    parameterOperationResult = _dataService.WriteEx(parameterId: parameter.ID, value: parameter.RawValue, flags: ReadWriteFlags.None);
+                    parameterOperationResult = _dataService.WriteEx(id: parameter.ID, value: parameter.RawValue, flags: ReadWriteFlags.None);
                 }
                 else
                 {
-                    parameterOperationResult = _dataService.WriteEx(parameterId: parameter.ID, value: GetValueToSet(parameter: parameter as Parameter), flags: ReadWriteFlags.None);
+                    parameterOperationResult = _dataService.WriteEx(id: parameter.ID, value: GetValueToSet(parameter: parameter as Parameter), flags: ReadWriteFlags.None);
                 }
                 currentProgressValue += progressFactor;
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.PROGRESS, currentProgressValue, 100));
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: $"Writing parameter: {parameter.ID} -> Status: {parameterOperationResult}", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: $"Writing parameter: {parameter.ID} -> Status: {parameterOperationResult}", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
             }
-            _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
         }
 
         /// <summary>
@@ -454,7 +451,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                     new Argument { Name = "progressFactor", Value = progressFactor, Type = VariableDataType.DOUBLE },
                     new Argument { Name = "currentProgressValue", Value = currentProgressValue, Type = VariableDataType.DOUBLE }
                 };
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, arguments: arguments), logLevel: LogLevel.L6);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.ENTER_METHOD, className: CLASS_NAME, methodName: methodName, argList: arguments), logLevel: LogLevel.L6);
             }
 
             _uiMetadata = _metadataService.SystemMetadata.GetFeatureMetadata<FnPMetadata>(MetadataFnPFeatures.OVERALL_FUNCTIONALITY_VIEW);
@@ -469,11 +466,11 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 {
                     // Unlike the mandatory pass, byte-array optional writes pass
                     // OmitRequestResponseData. Non-byte-array writes still pass None.
-                    parameterOperationResult = _dataService.WriteEx(parameterId: parameter.ID, value: parameter.RawValue, flags: ReadWriteFlags.OmitRequestResponseData);
+                    parameterOperationResult = _dataService.WriteEx(id: parameter.ID, value: parameter.RawValue, flags: ReadWriteFlags.OmitRequestResponseData);
                 }
                 else
                 {
-                    parameterOperationResult = _dataService.WriteEx(parameterId: parameter.ID, value: GetValueToSet(parameter: parameter as Parameter), flags: ReadWriteFlags.None);
+                    parameterOperationResult = _dataService.WriteEx(id: parameter.ID, value: GetValueToSet(parameter: parameter as Parameter), flags: ReadWriteFlags.None);
                 }
 
                 // Only writes that report Completed get display name, value or unit resolved and
@@ -482,10 +479,10 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 if (parameterOperationResult != null && parameterOperationResult.OperationStatus == Status.Completed)
                 {
                     //set display name and value for O.SnR parameters
-                    var parameterProperty = _metadataService.SystemMetadata.GetParameterProperties<ParameterProperties>(parameterId: parameter.ID);
+                    var parameterProperty = _metadataService.SystemMetadata.GetParameterProperties<ParameterProperties>(id: parameter.ID);
                     if (parameterProperty != null)
                     {
-                        string displayName = _metadataService.TranslationMetadata.Get(abbreviation: parameterProperty.NameMnemonic, type: TargetMetadataType.Parameter);
+                        string displayName = _metadataService.TranslationMetadata.Get(mnemonic: parameterProperty.NameMnemonic, targetMetadata: TargetMetadataType.Parameter);
                         // A parameter already recorded in _resetNvmOptionalParameters keeps its
                         // current display fields and is not added a second time.
                         var _reset_Nvm_OptionalParam = _resetNvmOptionalParameters?.FirstOrDefault(e => e.ID == parameter.ID);
@@ -500,13 +497,13 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                                 // text is shown.
                                 _ = int.TryParse(s: parameter.RawValue.Value as string, result: out int dRawValue);
                                 EnumInfo enumDesc = parameterProperty.Enumerations?.Find(match: e => e.Key == dRawValue);
-                                (parameter as Parameter).DisplayValue = enumDesc != null ? _metadataService.TranslationMetadata.Get(abbreviation: enumDesc.Mnemonic, type: TargetMetadataType.Parameter) : _metadataService.TranslationMetadata.Get(abbreviation: FlashingConstants.INVALID_ENUM_ABBREVIATION, type: TargetMetadataType.Parameter);
+                                (parameter as Parameter).DisplayValue = enumDesc != null ? _metadataService.TranslationMetadata.Get(mnemonic: enumDesc.Mnemonic, targetMetadata: TargetMetadataType.Parameter) : _metadataService.TranslationMetadata.Get(mnemonic: FlashingConstants.INVALID_ENUM_ABBREVIATION, targetMetadata: TargetMetadataType.Parameter);
                                 _resetNvmOptionalParameters.Add(parameter);
                             }
                             else
                             {
                                 (parameter as Parameter).DisplayValue = parameter.RawValue.Value?.ToString();
-                                string unitDisplayName = _metadataService.UnitTranslationMetadata.Get(abbreviation: parameterProperty.UnitMnemonic, type: TargetMetadataType.Parameter);
+                                string unitDisplayName = _metadataService.UnitTranslationMetadata.Get(mnemonic: parameterProperty.UnitMnemonic, targetMetadata: TargetMetadataType.Parameter);
                                 (parameter as Parameter).DisplayUnit = unitDisplayName;
                                 _resetNvmOptionalParameters.Add(parameter);
                             }
@@ -516,9 +513,9 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
 
                 currentProgressValue += progressFactor;
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.PROGRESS, currentProgressValue, 100));
-                _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: $"Writing parameter: {parameter.ID} -> Status: {parameterOperationResult}", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
+                MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: $"Writing parameter: {parameter.ID} -> Status: {parameterOperationResult}", className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
             }
-            _ = MsgLogger.Instance.WriteLine(msg: Conversions.BuildLogMsg(logLevel: LogLevel.L6, messageCode: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
+            MsgLogger.Instance.WriteLine(message: Conversions.BuildLogMsg(logLevel: LogLevel.L6, msg: Common.Logging.MessageCodes.EXIT_METHOD, className: CLASS_NAME, methodName: methodName), logLevel: LogLevel.L6);
         }
 
         private string GetFnPViewDisplayNameOfUd(IParameter e)

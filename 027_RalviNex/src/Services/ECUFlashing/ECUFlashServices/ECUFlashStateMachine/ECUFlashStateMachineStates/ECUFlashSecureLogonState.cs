@@ -24,6 +24,9 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
     /// </summary>
     public class ECUFlashSecureLogonState : ECUFlashBaseState
     {
+        private const string EXECUTING_ACTION_MSG = "Executing action", METHOD_EXIT_MSG = "Exit";
+        private const string BOOTLOADER_FAILED_MSG = "Bootloader failed", DIAGNOSTIC_SESSION_SWITCH_FAILED_MSG = "Diagnostic session switch failed", SECURITY_ACCESS_PROGRAMMING_FAILURE_MSG = "Security access for programming failed";
+        private const string DIGITAL_SIGNATURE_CHECK_KEY_INDEX_NOT_CHECKED = "Digital signature key index not checked", DIGITAL_SIGNATURE_KEY_INDEX_CHANGE_FAILED = "Digital signature key index change failed";
         private readonly OTISECUFlashConnectionConfig _ecuFlashConnectionConfig;
         private string _className;
 

@@ -1,0 +1,160 @@
+using System;
+using System.Linq;
+using BaseServices.Services;
+using EltaNia.Services;
+using EltaNia.Services.DTSF;
+using RalviNex.Factory;
+using RalviNex.Services;
+using RalviNex.Services.Features;
+using RalviNex.Services.Features.DTSF;
+using Xunit;
+
+namespace RalviNex.Tests
+{
+    public class FeatureTests
+    {
+        [Theory]
+        [InlineData("MLS", typeof(CyveVo.Services.OTISMLSService))]
+        [InlineData("DataPlate", typeof(DataplateService))]
+        [InlineData("Diagnostic Manual Load", typeof(DMLService))]
+        [InlineData("Flash n Program", typeof(TELMERIOFnPService))]
+        [InlineData("AuditTrail", typeof(TELMERIOAuditTrailService))]
+        [InlineData("DiagnosticTroubleCode", typeof(OTISDTCService))]
+        [InlineData("Work Order", typeof(TELMERIOWorkorderService))]
+        [InlineData("DoorTestService", typeof(OTISDTSFContainerService))]
+        [InlineData("ControllerHealthMonitor", typeof(ControllerHealthMonitorService))]
+        public void FactoryServesEachFeatureById(string id, Type type)
+        {
+            using (var sim = new TelmerioSim())
+            {
+                var factory = new TELMERIOFeatureServiceFactory(sim.Dir);
+                var service = factory.Get(id, sim.Data, sim.Metadata);
+                Assert.IsType(type, service);
+                if (id == "DataPlate") Assert.Throws<Common.Exceptions.DiagnosticException>(() => factory.Get("dataplate", sim.Data, sim.Metadata));
+            }
+        }
+
+        [Theory]
+        [InlineData("J1939DataLinkControlTest", typeof(J1939DataLinkControlTestService))]
+        [InlineData("Aftertreatment1RegenerationForceControlTest", typeof(CoolantHeaterResetTestService))]
+        [InlineData("AftertreatmentInjectionValveControlTest", typeof(BatteryRefrigerantCompressorOverrideTestService))]
+        [InlineData("BatteryRefrigerantCompressorOverride", typeof(BatteryPackIsolationResetSFService))]
+        [InlineData("CoolingFansControl", typeof(CoolingFansControlTestService))]
+        [InlineData("CoolantHeater", typeof(HeaterControlTestService))]
+        [InlineData("SetupForDynamometer", typeof(SetupForDynamometerTestService))]
+        [InlineData("ThermalManagement", typeof(ThermalManagementTestService))]
+        [InlineData("SaeJ1939PowerTrainControl", typeof(SaeJ1939PowerTrainControlSFService))]
+        [InlineData("BatteryPacksEnergyThroughput", typeof(BatteryPacksEnergyThroughputSFService))]
+        [InlineData("BatteryPackLogs", typeof(BatteryPackLogsSFService))]
+        [InlineData("SaeJ1939MuxFaultData", typeof(SaeJ1939MuxFaultDataSFService))]
+        [InlineData("ChargeSessionHistory", typeof(ChargeSessionHistorySFService))]
+        [InlineData("RealTimeClock", typeof(RealTimeClockService))]
+        [InlineData("SCMDataExtraction", typeof(SCMDataExtractionSFService))]
+        [InlineData("Unknown", typeof(DTSFService))]
+        public void ContainerServesEachTestById(string id, Type type)
+        {
+            using (var sim = new TelmerioSim())
+            {
+                Assert.IsType(type, new OTISDTSFContainerService("DoorTestService", sim.Data, sim.Metadata).GetService(id));
+            }
+        }
+    
+        [Fact]
+        public void RealTimeClockIsWrittenAsSecondsSince1985()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("RTCValueDID", "UINT32"), "<P ID=\"RTCValueDID\" T=\"UINT32\" V=\"0\" />"))
+            {
+                var rtc = new RealTimeClockService("RealTimeClock", sim.Data, sim.Metadata);
+                Assert.False(rtc.IsRTCEnable());
+                Assert.True(rtc.WriteRTC(new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc)));
+                Assert.Equal(1104451200d, Convert.ToDouble(sim.Data.Read("RTCValueDID", BaseServices.Models.ReadWriteFlags.None, false).RawValue.Value));
+                Assert.True(rtc.IsRTCEnable());
+            }
+        }
+    
+        [Fact]
+        public void DataplateIsReadOverTheTelmerioDataService()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"ProductId\"]}"),
+                TelmerioSim.Parameter("ECMSN", "STRING"), TelmerioSim.Parameter("ProductId", "STRING")))
+            {
+                var plate = ((DataplateService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("DataPlate", sim.Data, sim.Metadata)).ReadDataplate();
+                Assert.Equal(new[] { "TM-0001", "TELMERIO" }, plate.Select(p => p.DisplayValue));
+            }
+        }
+
+        [Fact]
+        public void FeaturesAndParametersAreEditedAndWritten()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"IDLE_SHUTDOWN\",\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"IDLE_SHUTDOWN\",\"Feature\":true,\"Adjustable\":true,\"ChildElements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}]}"),
+                TelmerioSim.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Max\":1"), TelmerioSim.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120"),
+                "<P ID=\"IDLE_SHUTDOWN\" T=\"UINT8\" V=\"0\" />", "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />"))
+            {
+                var factory = new TELMERIOFeatureServiceFactory(sim.Dir);
+                var fnp = (TELMERIOFnPService)factory.Get("Flash n Program", sim.Data, sim.Metadata);
+                var speed = (EltaNia.Models.Feature.FnPElement)fnp.BuildTree().Single().ChildElements.Single();
+                Assert.Equal("90", speed.Parameter.DisplayValue);
+                speed.ECMValue = "80";
+                Assert.Empty(fnp.WriteAdjustments(false).Result.FailedParameters);
+                Assert.Equal("80", sim.Comm.Read("MAX_SPEED").Value.ToString());
+            }
+        }
+    
+        [Fact]
+        public void WorkOrderTakesTheUnitIdentityAndTransferNeedsMainBoardAccess()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("Product_Id", "STRING"), TelmerioSim.Parameter("Panel_1_Mfg_Serial_Number", "STRING"),
+                "<P ID=\"Product_Id\" T=\"STRING\" V=\"TELMERIO\" />", "<P ID=\"Panel_1_Mfg_Serial_Number\" T=\"STRING\" V=\"TM-0001\" />"))
+            {
+                var orders = (TELMERIOWorkorderService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("Work Order", sim.Data, sim.Metadata);
+                var order = orders.BuildNewWorkOrderProperties();
+                Assert.Equal(("TELMERIO", "TM-0001", "ReadyToTransfer"), (order.ProductId, order.ECMSN, order.WOStatus));
+                Assert.StartsWith("TELMERIO", order.WOName);
+                Assert.False(orders.IsTransferLocked());
+            }
+        }
+
+        [Fact]
+        public void AuditTrailIsReadThroughItsReadServiceAndIsNullWhenTheReadFails()
+        {
+            string audit = TelmerioSim.Feature("AuditTrail", "{\"Id\":\"AuditTrail\",\"ReadService\":\"AUDIT_TRAIL\"}");
+            using (var sim = new TelmerioSim(audit, TelmerioSim.Parameter("AUDIT_TRAIL", "Collection"),
+                "<P ID=\"AUDIT_TRAIL\" T=\"Collection\"><Elements><P ID=\"r1\" T=\"INT32\" V=\"1\" /><P ID=\"r2\" T=\"INT32\" V=\"2\" /></Elements></P>"))
+            {
+                Assert.Equal(2, new TELMERIOAuditTrailService(sim.Data, sim.Metadata).Read().RawValue.Elements.Count);
+            }
+            using (var sim = new TelmerioSim(audit, TelmerioSim.Parameter("AUDIT_TRAIL", "Collection")))
+            {
+                Assert.Null(new TELMERIOAuditTrailService(sim.Data, sim.Metadata).Read());
+            }
+        }
+    
+        [Fact]
+        public void HealthMonitorWatchesTheTelmerioController()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("CONTROLLERHEALTHMONITOR", "{\"Id\":\"CONTROLLERHEALTHMONITOR\",\"HealthParameters\":[{\"Id\":\"COOLANT\",\"Did\":\"COOLANT_TEMP\",\"StaticMessageTemplate\":\"Coolant {value}\",\"Rules\":[{\"Limit\":{\"operator\":\">\",\"value\":100},\"Message\":\"Coolant hot: {value}\"}]}]}"),
+                "UPDATE Parameters SET Metadata = json_set(Metadata, '$.DID', 'COOLANT_TEMP') WHERE ID = 'COOLANT_TEMP'"))
+            {
+                var monitor = (ControllerHealthMonitorService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("ControllerHealthMonitor", sim.Data, sim.Metadata);
+                var coolant = monitor.InitParameters()["COOLANT"];
+                monitor.StartMonitoring();
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => coolant.CurrentMessage.Text == "Coolant 90", 5000));
+                sim.Comm.Write("COOLANT_TEMP", new Common.Models.ParameterValue((byte[])null) { Id = "COOLANT_TEMP", Type = Common.ValueDataType.UINT8, Value = "120" });
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => coolant.CurrentMessage.Text == "Coolant hot: 120", 5000));
+                monitor.StopMonitoring();
+            }
+        }
+    
+        [Fact]
+        public void SystemServiceOpensTheControllerAndListsItsFeatures()
+        {
+            using (var sim = new TelmerioSim())
+            {
+                var system = new TELMERIOSystemService(sim.Comm, sim.Dir, sim.Dir, BaseServices.Models.UnitGroup.UnitGroupMetric);
+                var connection = system.OpenService(sim.Comm.Controller, null);
+                Assert.Equal(0, connection.ClientSpecificErrorCode);
+                Assert.Equal(new[] { "LIVEDATA", "DTCs", "SNR" }, system.GetSupportedFeatures().Select(f => f.Id));
+            }
+        }
+    }
+}

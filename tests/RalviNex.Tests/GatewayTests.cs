@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using Common;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
+using MetadataServices.Metadata;
+using MetadataServices.Services;
+using RalviNex.Services.Comms;
+using RalviNex.Services.Connection.Gateways;
+using Xunit;
+
+namespace RalviNex.Tests
+{
+    /// <summary>The CAN repeater gateway over TELMERIOCommService and the adapter stand-in, with a small unit behind it.</summary>
+    public class GatewayTests
+    {
+        [Theory]
+        [InlineData(1, true)]
+        [InlineData(0, false)]
+        public void CanRepeaterIsSetOnlyOnAUnitThatHasOne(byte repeaterPresent, bool opens)
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralvigw" + Guid.NewGuid().ToString("N"))).FullName;
+            new MetadataService(dir, "TELMERIO", "TELMERIO").SystemMetadata.GetAllParameterIds();
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(dir, "TELMERIO" + MetadataConstants.SystemMetaDataFile)))
+            {
+                connection.Open();
+                foreach (var sql in new[] { "INSERT INTO Routines VALUES ('SetCANRepeater', 'SetCANRepeater', NULL, NULL)",
+                    "INSERT INTO Parameters VALUES ('cnReadValTCR', '{\"Id\":\"cnReadValTCR\",\"DID\":\"F1A0\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}', 0, 0, NULL)",
+                    "INSERT INTO Parameters VALUES ('cnCaptureValTCR', '{\"Id\":\"cnCaptureValTCR\",\"DID\":\"F1A1\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}', 0, 0, NULL)" })
+                    using (var command = new SQLiteCommand(sql, connection)) command.ExecuteNonQuery();
+            }
+            var requests = new List<byte[]>();
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
+            {
+                requests.Add(r);
+                return r.Length == 0 ? new byte[] { 0x71 } : r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 }
+                    : r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], repeaterPresent } : null;
+            };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            var comm = new TELMERIOCommService(dir, new List<ICommsConfiguration>
+            {
+                new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
+            });
+            var gateway = new CanRepeaterService();
+            var result = gateway.OpenGateway(comm, new Controller
+            {
+                RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E",
+                SystemType = "TELMERIO", SystemId = "TELMERIO", SystemCategory = "TELMERIO",
+            }).Result;
+            Assert.Equal(opens, result.IsSuccess && gateway.IsOpen);
+            Assert.Contains(requests, r => r.Length == 2 && r[0] == 0x10 && r[1] == 0x03);
+            Assert.Equal(opens, requests.Any(r => r.Length == 0));
+            gateway.CloseGateway();
+        }
+    }
+}

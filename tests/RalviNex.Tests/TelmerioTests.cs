@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BaseServices.Models;
+using Common;
+using RalviNex.Services;
+using Xunit;
+
+namespace RalviNex.Tests
+{
+    public class TelmerioTests
+    {
+        [Fact]
+        public void DtcsAreReadFromTheControllerAndClearIsLockedWithoutOdxAccess()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
+            {
+                var dtc = new OTISDTCService(sim.Data, sim.Metadata);
+                Assert.Equal(8, dtc.ReadDTCs().Count);
+                Assert.False(dtc.IsClearDTCLocked());
+            }
+        }
+    
+        // The controller's supported and enabled MLS passwords (ids under hidden names): BA_YOPE, Vehicle; Vehicle enabled.
+        static string[] Passwords(params int[] enabled) => new[] {
+            TelmerioSim.Parameter("j8ZZEJSJy", "Collection"), TelmerioSim.Parameter("PUIEJgveK", "Collection"), "<P ID=\"j8ZZEJSJy\" T=\"Collection\"><Elements><P ID=\"s1\" T=\"INT32\" V=\"17\" /><P ID=\"s2\" T=\"INT32\" V=\"12\" /></Elements></P>" +
+            "<P ID=\"PUIEJgveK\" T=\"Collection\"><Elements>" + string.Concat(enabled.Select(e => $"<P ID=\"e{e}\" T=\"INT32\" V=\"{e}\" />")) + "</Elements></P>" };
+
+        [Fact]
+        public void EnabledVehiclePasswordLocksServiceAccessUntilUnlocked()
+        {
+            using (var sim = new TelmerioSim(Passwords(12).Append(TelmerioSim.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")).ToArray()))
+            {
+                sim.Data.RefreshSupportedEnabledPasswordOnConnection();
+                var mls = new CyveVo.Services.OTISMLSService(sim.Data, sim.Metadata);
+                Assert.Equal(new List<SecurityDomain> { SecurityDomain.BA_YOPE, SecurityDomain.Vehicle }, mls.GetSupportedPasswordList());
+                Assert.Equal(SecurityDomain.Vehicle, Assert.Single(mls.GetEnablePasswordList()));
+                Assert.Equal(SecurityDomain.Vehicle, Assert.Single(mls.GetLockedToolSecurityDomains()));
+                Assert.True(new OTISDTCService(sim.Data, sim.Metadata).IsClearDTCLocked());
+                Assert.False(sim.Data.AccessTo(SecurityDomain.TestData));
+            }
+        }
+    
+        [Fact]
+        public void LiveDataIsReadAndAControlledWriteNeedsControlAccess()
+        {
+            string[] speed = { TelmerioSim.Parameter("MAX_SPEED", "UINT8"), "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />" };
+            using (var sim = new TelmerioSim(Passwords().Concat(speed).ToArray()))
+            {
+                sim.Data.RefreshSupportedEnabledPasswordOnConnection();
+                Assert.Equal(90d, Convert.ToDouble(sim.Data.Read("MAX_SPEED", ReadWriteFlags.None, true).RawValue.Value));
+                Assert.True(string.IsNullOrEmpty(sim.Data.Write("MAX_SPEED", 100, ReadWriteFlags.AccessControl)));
+                Assert.Equal(100d, Convert.ToDouble(sim.Data.Read("MAX_SPEED", ReadWriteFlags.None, true).RawValue.Value));
+            }
+            using (var sim = new TelmerioSim(Passwords(12).Concat(speed).ToArray()))
+            {
+                sim.Data.RefreshSupportedEnabledPasswordOnConnection();
+                sim.Data.Read("MAX_SPEED", ReadWriteFlags.None, true);
+                var blocked = sim.Data.WriteEx("MAX_SPEED", 100, ReadWriteFlags.AccessControl);
+                Assert.Equal(Status.TIS_RULE_BLOCK, blocked.OperationStatus);
+                Assert.Equal(127, blocked.ErrorCode);
+            }
+        }
+    
+        [Theory]
+        [InlineData(1, true)]
+        [InlineData(0, false)]
+        public void WriteModeRuleBlocksWhileTheManualOverrideIsOn(int manualOverride, bool blocking)
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("268435456", "UINT8"), TelmerioSim.Parameter("MIN_MAX", "UINT8"),
+                $"<P ID=\"268435456\" T=\"UINT8\" V=\"{manualOverride}\" />", "<P ID=\"MIN_MAX\" T=\"UINT8\" V=\"1\" />"))
+            {
+                var result = new Rules.TELMERIOComplexRuleEvaluator(sim.Data).Evaluate(new EltaNia.Models.Rules.ComplexRule { Id = "2068", ParameterId = "MIN_MAX" }, ReadWriteFlags.None);
+                Assert.Equal(blocking, result.IsBlocking);
+                if (blocking) Assert.Equal((BlockingRuleType.Security, "2068"), (result.BlockingRuleType, result.BlockingRuleID));
+            }
+        }
+    }
+}
