@@ -13,7 +13,7 @@ namespace BMSServices.Services
     /// <summary>
     /// Implementation of the BMS DTSF service.
     /// </summary>
-    public class BMSDTSFService : DTSFService
+    public partial class BMSDTSFService : DTSFService
     {
         string _className;
 
@@ -56,7 +56,7 @@ namespace BMSServices.Services
                     UpdateTestStatus("PASS");
                     IsTestRunning = false;
 
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, return_value: new ReturnValue() { Type = "DTSFResult", Value = new DTSFResult() { Success = true } }), LogLevel.INFORMATION);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, returnValue: new ReturnValue() { Type = "DTSFResult", Value = new DTSFResult() { Success = true } }), LogLevel.INFORMATION);
                     return new DTSFResult() { Success = true };
                 }
                 else if (!IsTestRunning && CheckStartPrecondition())
@@ -75,7 +75,7 @@ namespace BMSServices.Services
                     }
                     IsTestRunning = result.Success;
 
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, return_value: new ReturnValue() { Type = "DTSFResult", Value = result }), LogLevel.INFORMATION);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, returnValue: new ReturnValue() { Type = "DTSFResult", Value = result }), LogLevel.INFORMATION);
                     return result;
                 }
             }
@@ -88,7 +88,7 @@ namespace BMSServices.Services
             // stays false from the initial result unless PopulateLabel returned before the throw.
             UpdateTestStatus(OperatinStatusMnemonic_Unknown);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, return_value: new ReturnValue() { Type = "DTSFResult", Value = result }), LogLevel.INFORMATION);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, returnValue: new ReturnValue() { Type = "DTSFResult", Value = result }), LogLevel.INFORMATION);
             return result;
         }
 

@@ -232,7 +232,7 @@ namespace BMSServices.Services
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ECUReset(short timeoutMilliSeconds = 100)
         {
-            var successFlag = base.ECUReset(resetType: 0x01, timeoutMilliSeconds: timeoutMilliSeconds);
+            var successFlag = base.ECUReset(resetMode: 0x01, timeoutMilliSeconds: timeoutMilliSeconds);
             return successFlag;
         }
 
@@ -274,18 +274,18 @@ namespace BMSServices.Services
                     if (!EraseMemory(flashFileReader.BlockData[dataBlockCount].Start, flashFileReader.BlockData[dataBlockCount].Size, -1))
                     {
                         statusMonitorCallback(new TransferSegmentsResultDataOM(
-                            transferSegmentsSteps: TransferSegmentsSteps.EraseMemory,
-                            transferSegmentsStatus: success,
-                            progress: totalTransferredData,
-                            totalSize: flashFileReader.TotalDataSize
+                            step: TransferSegmentsSteps.EraseMemory,
+                            status: success,
+                            transfferedSoFar: totalTransferredData,
+                            totalDataSizeToTransfer: flashFileReader.TotalDataSize
                             )
                         );
                         return;
                     }
 
                     ulong maxBlockLength = RequestDownload(
-                         uSERVER_ID: this.SERVER_ID,
-                         sERVER_TYPE: this.SERVER_TYPE,
+                         dataFormatIdentifier: this.SERVER_ID,
+                         addressAndLengthFormatID: this.SERVER_TYPE,
                          memoryAddress: flashFileReader.BlockData[dataBlockCount].Start,
                          memorySize: flashFileReader.BlockData[dataBlockCount].Size,
                          timeoutMilliSeconds: timeoutMilliSeconds
@@ -295,10 +295,10 @@ namespace BMSServices.Services
                     if (maxBlockLength <= 0)
                     {
                         statusMonitorCallback(new TransferSegmentsResultDataOM(
-                            transferSegmentsSteps: TransferSegmentsSteps.RequestDownload,
-                            transferSegmentsStatus: success,
-                            totalSize: flashFileReader.TotalDataSize,
-                            progress: totalTransferredData
+                            step: TransferSegmentsSteps.RequestDownload,
+                            status: success,
+                            totalDataSizeToTransfer: flashFileReader.TotalDataSize,
+                            transfferedSoFar: totalTransferredData
                             )
                         );
                         return;
@@ -333,13 +333,13 @@ namespace BMSServices.Services
                         {
                             transferBuffer[buffercount] = dataBuffer[buffercount + count];
                         }
-                        if (!TransferData(dataBlockIdentifier: j, dataBuffer: transferBuffer, timeoutMilliSeconds: timeoutMilliSeconds))
+                        if (!TransferData(sequenceCounter: j, data: transferBuffer, timeoutMilliSeconds: timeoutMilliSeconds))
                         {
                             statusMonitorCallback(new TransferSegmentsResultDataOM(
-                                transferSegmentsSteps: TransferSegmentsSteps.TransferData,
-                                transferSegmentsStatus: success,
-                                totalSize: flashFileReader.TotalDataSize,
-                                progress: totalTransferredData
+                                step: TransferSegmentsSteps.TransferData,
+                                status: success,
+                                totalDataSizeToTransfer: flashFileReader.TotalDataSize,
+                                transfferedSoFar: totalTransferredData
                                 )
                             );
                             isBreakOutOfForLoop = true;
@@ -362,10 +362,10 @@ namespace BMSServices.Services
                         totalTransferredData = totalTransferredData + currentTransferLength;
                         success = true;
                         statusMonitorCallback(new TransferSegmentsResultDataOM(
-                            transferSegmentsSteps: TransferSegmentsSteps.TransferData,
-                            transferSegmentsStatus: success,
-                            totalSize: flashFileReader.TotalDataSize,
-                            progress: totalTransferredData
+                            step: TransferSegmentsSteps.TransferData,
+                            status: success,
+                            totalDataSizeToTransfer: flashFileReader.TotalDataSize,
+                            transfferedSoFar: totalTransferredData
                             )
                         );
                     }
@@ -376,20 +376,20 @@ namespace BMSServices.Services
                     {
                         success = false;
                         statusMonitorCallback(new TransferSegmentsResultDataOM(
-                            transferSegmentsSteps: TransferSegmentsSteps.RequestTransferExit,
-                            transferSegmentsStatus: success,
-                            totalSize: flashFileReader.TotalDataSize,
-                            progress: totalTransferredData
+                            step: TransferSegmentsSteps.RequestTransferExit,
+                            status: success,
+                            totalDataSizeToTransfer: flashFileReader.TotalDataSize,
+                            transfferedSoFar: totalTransferredData
                             )
                         );
                         return;
                     }
 
                     statusMonitorCallback(new TransferSegmentsResultDataOM(
-                        transferSegmentsSteps: TransferSegmentsSteps.RequestTransferExit,
-                        transferSegmentsStatus: success,
-                        totalSize: flashFileReader.TotalDataSize,
-                        progress: totalTransferredData
+                        step: TransferSegmentsSteps.RequestTransferExit,
+                        status: success,
+                        totalDataSizeToTransfer: flashFileReader.TotalDataSize,
+                        transfferedSoFar: totalTransferredData
                         )
                     );
 

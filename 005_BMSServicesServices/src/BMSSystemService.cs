@@ -72,7 +72,7 @@ namespace BMSServices.Services
 
             (_dataService as BMSDataService).GotoExtendedDiagnosticSession(2000);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, return_value: new ReturnValue() { Type = typeof(ISystemConnectionResult).Name, Value = result }), LogLevel.INFORMATION);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, returnValue: new ReturnValue() { Type = typeof(ISystemConnectionResult).Name, Value = result }), LogLevel.INFORMATION);
 
             return result;
         }

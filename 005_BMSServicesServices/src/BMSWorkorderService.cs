@@ -69,7 +69,7 @@ namespace BMSServices.Services
                 newWorkOrder.SystemTypeName = GetWorkorderSystemTypeName();
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, return_value: new ReturnValue() { Type = typeof(WorkOrder).Name, Value = newWorkOrder }), LogLevel.INFORMATION);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, string.Empty, _className, methodName, null, returnValue: new ReturnValue() { Type = typeof(WorkOrder).Name, Value = newWorkOrder }), LogLevel.INFORMATION);
             return newWorkOrder;
         }
     }

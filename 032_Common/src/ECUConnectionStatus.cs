@@ -31,6 +31,6 @@ namespace Common
         Aborted = ConnectingToVin + 1, Connecting,
         // The controller answered again in its boot mode (021).
         ConnectedToBootMode,
-        CONNECTIONALREADYOPEN = Connected, CONNECTIONALREADYCLOSED = Disconnected, Connected_Down = ConnectionLost
+        CONNECTIONALREADYOPEN = Connected, CONNECTIONALREADYCLOSED = Disconnected, Connected_Down = ConnectionLost, Communicating = Connected
     }
 }

@@ -33,5 +33,7 @@ namespace Common
         ApplicationLevel = VCCU_Injection, KEY_INJECTION = VCCU_Injection, STANDARD_LEVEL = VCCU_Diagnostic,
         // ZENVAZA (033): its engineering level and the level its flashing unlocks.
         EngineeringLevel = Engineering, Extended_Diagnostic = SolmezaProgramming,
+        // CYLADOR (009): its diagnostic and programming levels.
+        Security1 = SolmezaDiagnostic, LEVEL_3 = SolmezaProgramming,
     }
 }

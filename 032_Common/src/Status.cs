@@ -35,6 +35,6 @@ namespace Common
         // TELMERIO (027): read/write outcomes and the calibration compatibility check results.
         DriverError = Timeout + 1, InvalidParameter, ServiceRejected, CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH, CALIBRATION_COMPATIBILITY_CHECK_NO_INFORMATION_AVAILABLE, CALIBRATION_COMPATIBILITY_CHECK_NOT_IMPLEMENTED,
         Complete = NoError, Completed = NoError, DONE = NoError, IOK = NoError, NORMAL = NoError, PASS = NoError, NONE = NoError, TIS_RULE_BLOCK = TISBlocked, SERVICE_RULE_BLOCK = RuleBlocked,
-        Error = FAILED, FAILURE = FAILED
+        Error = FAILED, FAILURE = FAILED, Failure = FAILED
     }
 }

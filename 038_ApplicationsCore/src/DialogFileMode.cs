@@ -12,6 +12,8 @@ namespace Applications.Core
         Append,
         Overwrite,
         Browse,
+        OpenForWrite = OpenOrCreate,
+        LoadFile = Open,
     }
     
 }

@@ -23,6 +23,7 @@ namespace Applications.Core
         Ok = OK, NONE = None, YES = Yes, Unknown = None, Empty = None, NA = None, ResultNotSet = None, Unselected = None,
         OKButton = OK, OKButtonClicked = OK, YesButton = Yes, YesButtonClicked = Yes,
         NO = No, NoButton = No, NoButtonClicked = No,
-        CANCEL = Cancel, Canceled = Cancel, Cancelled = Cancel, Cancle = Cancel
+        CANCEL = Cancel, Canceled = Cancel, Cancelled = Cancel, Cancle = Cancel,
+        CLOSE = Cancel, Positive = OK, SendToScm = OK, NoOperation = None
     }
 }

@@ -10,6 +10,8 @@ namespace Applications.Core
         SaveAs,
 
         // Other names the parts use for these values.
-        OpenFileDialog = Open, OpenFile = Open, SaveFileDialog = Save
+        OpenFileDialog = Open, OpenFile = Open, SaveFileDialog = Save,
+        // A folder picker (005 Histograms), own value.
+        OpenFolder = 3
     }
 }

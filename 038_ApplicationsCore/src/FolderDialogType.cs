@@ -7,6 +7,8 @@ namespace Applications.Core
     {
         Open,
         Browse,
-        Save
+        Save,
+        ChooseFolder = Browse,
+        CreateNewFolder = Save
     }
 }

@@ -33,6 +33,8 @@ namespace Applications.Core
         OKCancelButtons = OKCancel, OkAndCancelButtons = OKCancel, ShowOK_Cancel = OKCancel,
         AbortAndRetryAndIgnoreButtons = AbortRetryIgnore, YesAndNoAndCancelButtons = YesNoCancel,
         YESNO = YesNo, YES_NO = YesNo, Yes_No = YesNo, YesAndNoButtons = YesNo,
-        RetryAndCancelButtons = RetryCancel, CancelAndTryAndContinueButtons = CancelTryContinue
+        RetryAndCancelButtons = RetryCancel, CancelAndTryAndContinueButtons = CancelTryContinue,
+        Cancel = CancelOnly, ShowCancel = CancelOnly, Single_Close = CancelOnly, OverrideClose = CancelOnly, OverrideResponse = CancelOnly,
+        ONE = OK, CloseModal = OK, CancelOkay = OKCancel, Continue = YesNo, RetyrViewLogsClose = Custom
     }
 }

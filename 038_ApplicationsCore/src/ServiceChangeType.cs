@@ -11,6 +11,9 @@ namespace Applications.Core
         Unknown,
         Added,
         Removed,
-        Updated
+        Updated,
+        Modified = Updated,
+        Replaced = Updated,
+        Restored = Added
     }
 }

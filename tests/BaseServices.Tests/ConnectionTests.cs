@@ -6,6 +6,8 @@ using BaseServices.Factory;
 using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.Connection;
+using BaseServices.Services.SystemRecovery;
+using BaseServices.SystemRecovery;
 using Common;
 using CommServices.Services;
 using CommServices.Services.Comms;
@@ -17,7 +19,8 @@ namespace BaseServices.Tests
 {
     /// <summary>
     /// Connects a vehicle system over the adapter stand-in: the connection service lists the
-    /// interfaces, builds the systems from the application metadata and opens the system's service.
+    /// interfaces, builds the systems from the application metadata and opens the system's service;
+    /// then the gateway flag, disconnect, teardown and recovery through a sub-system.
     /// </summary>
     public class ConnectionTests
     {
@@ -28,7 +31,7 @@ namespace BaseServices.Tests
 
         private sealed class Factories : IFactoryProvider, ICommFactory, ISystemFactory
         {
-            public readonly DataTests.SimulatedEcuComm Comm = new DataTests.SimulatedEcuComm();
+            public ICommService Comm = new DataTests.SimulatedEcuComm();
             public ISystemFactory SystemFactory => this;
             public IMetadataFactory MetadataFactory => null;
             public IFeatureFactory FeatureFactory => null;
@@ -51,10 +54,26 @@ namespace BaseServices.Tests
             public void UpdateDiagSessionOTAParameters(List<string> parameters) { }
         }
 
-        [Fact]
-        public async Task ConnectsTheSystemDirectlyAndOpensItsService()
+        /// <summary>A comm service whose ECU recovers on the third try; its first open registers the controller on the adapter stand-in as the lost connection had.</summary>
+        private sealed class RecoverableComm : CommService, IRecoverable
         {
-            var factories = new Factories();
+            public int Attempts;
+
+            public RecoverableComm() : base(System.IO.Path.GetTempPath(), new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object>()) }) { }
+
+            public override async Task<ICommsResult> OpenConnection(Controller controller, bool startTesterPresent = true, CancellationToken cancellationToken = default)
+            {
+                if (Controller == null) { await base.OpenConnection(controller, startTesterPresent, cancellationToken); }
+                return new CommsResult(true);
+            }
+
+            public Task<ISystemRecoveryResult> TryRecoverAsync(CancellationToken cancellationToken = default) => Task.FromResult<ISystemRecoveryResult>(new SystemRecoveryResult(++Attempts == 3));
+        }
+
+        private static ConnectionService NewService(Factories factories)
+        {
+            // Plugs the adapter stand-in in again, as an earlier test's Teardown unloaded it.
+            Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Initialize(null);
             var service = new ConnectionService(VCIDriverType.RP1210C, new ConnectionServiceResources
             {
                 FactoryProvider = factories,
@@ -62,13 +81,60 @@ namespace BaseServices.Tests
                 TranslationMetadataService = new TranslationMetadataService(System.IO.Path.GetTempPath())
             });
             service.SetActiveVCI(Assert.Single(service.GetInstalledVCIs()));
+            return service;
+        }
+
+        [Fact]
+        public async Task ConnectsTheSystemDirectlyAndOpensItsService()
+        {
+            var service = NewService(new Factories());
             IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
 
             ISystemConnectionResult result = await service.ConnectSystemAsync(system, false);
 
             Assert.Equal(CommsErrorCode.NoError, result.ErrorCode);
             Assert.IsType<EcuSystemService>(system.SystemService);
+        }
+
+        [Fact]
+        public async Task GatewayConnectionWithoutADetectedPrimarySystemGoesDirectAndDisconnectIsReported()
+        {
+            var service = NewService(new Factories());
+            var statuses = new List<ECUConnectionStatus>();
+            service.ConnectionStatusChanged += (s, e) => statuses.Add(e.ConnectionStatus);
+            service.AddOrUpdateGatewayService("CAN", null);
+            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            Assert.Equal(CommsErrorCode.NoError, (await service.ConnectSystemAsync(system, true)).ErrorCode);
+            service.DisconnectSystem(system);
+
+            Assert.Equal(ECUConnectionStatus.Disconnected, statuses.Last());
+            Assert.False(service.IsConnectionActive());
             service.Teardown();
+            Assert.Empty(service.GetAllSupportedSystems(CommType.CAN));
+        }
+
+        [Fact]
+        public async Task RecoversThroughTheSubSystemNamedForRecoveryRetryingItsComm()
+        {
+            var comm = new RecoverableComm();
+            var service = NewService(new Factories { Comm = comm });
+            var updates = new List<IRecoveryStatusEventArgs>();
+            service.RecoveryStatusUpdated += (s, e) => updates.Add(e);
+            var sub = new FlashTests.TestSystem { Id = "Boot", IsSystemRecoverySupported = true };
+            sub.Controller.BaudRate = Diagnostics.Communications.RP1210Channel.Baud_250K;
+            sub.Controller.SelectedProtocol = "CAN";
+            await comm.OpenConnection(sub.Controller);
+            var system = new FlashTests.TestSystem { SystemRecoverableOn = "Boot" };
+            system.SubSystems.Add(sub);
+
+            ISystemRecoveryResult result = await service.TryRecoverSystemAsync(system, CancellationToken.None);
+
+            Assert.True(result.IsSuccess);
+            Assert.Equal(3, comm.Attempts);
+            system.SystemRecoverableOn = "Other";
+            Assert.Equal(0x0101000A, (await service.TryRecoverSystemAsync(system, CancellationToken.None)).ErrorCode);
+            Assert.Equal(0x0101000A, updates.Last().SystemRecoveryResult.ErrorCode);
         }
     }
 }

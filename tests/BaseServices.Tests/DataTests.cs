@@ -20,11 +20,11 @@ namespace BaseServices.Tests
     /// </summary>
     public class DataTests
     {
-        internal sealed class SimulatedEcuComm : CommService
+        internal class SimulatedEcuComm : CommService
         {
             public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 
-            public SimulatedEcuComm() : base(System.IO.Path.GetTempPath()) { }
+            public SimulatedEcuComm() : base(System.IO.Path.GetTempPath(), new Metadata()) { }
 
             public override Task<ICommsResult> OpenConnection(Controller controller, bool startTesterPresent = true, CancellationToken cancellationToken = default)
                 => Task.FromResult<ICommsResult>(new CommsResult(true));
@@ -48,12 +48,12 @@ namespace BaseServices.Tests
             }
         }
 
-        private sealed class Metadata : IMetadataService
+        internal sealed class Metadata : IMetadataService
         {
             public string ProductId => "ECU";
             public ITranslationMetadataService TranslationMetadata { get; } = new TranslationMetadataService(System.IO.Path.GetTempPath());
             public ITranslationMetadataService UnitTranslationMetadata => TranslationMetadata;
-            public ISystemMetadataService SystemMetadata => null;
+            public ISystemMetadataService SystemMetadata { get; } = new SystemMetadataService(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + "_Metadata.db");
         }
 
         internal sealed class EcuDataService : DataService

@@ -95,9 +95,9 @@ namespace BaseServices.Tests
             }
         }
 
-        private sealed class TestSystem : IVehicleSystem
+        internal sealed class TestSystem : IVehicleSystem
         {
-            public string Id => "ECU";
+            public string Id { get; set; } = "ECU";
             public string Title => Id;
             public string Description => Id;
             public string ProductType => Id;
@@ -110,8 +110,8 @@ namespace BaseServices.Tests
             public List<IVehicleSystem> Parents { get; } = new List<IVehicleSystem>();
             public List<IVehicleSystem> SubSystems { get; } = new List<IVehicleSystem>();
             public bool IsHidden => false;
-            public bool IsSystemRecoverySupported => false;
-            public string SystemRecoverableOn => "";
+            public bool IsSystemRecoverySupported { get; set; }
+            public string SystemRecoverableOn { get; set; } = "";
             public object Clone() => this;
         }
 

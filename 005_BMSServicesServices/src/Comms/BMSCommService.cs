@@ -8,7 +8,6 @@ using Common.Exceptions;
 using CommServices.Helper;
 using CommServices.Services.Comms;
 using BaseServices.Helpers;
-using EltaNia.Helpers;
 using EltaNia.Services;
 using MetadataServices.Models;
 using Applications.Core;
@@ -45,7 +44,7 @@ namespace BMSServices.Services.Comms
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName));
 
             // The base key calculation result is cut to its first 32 bytes before being sent.
-            return ((UDSCommService)this).CalculateKey(flag, publicKey, seed).Take(32).ToArray();
+            return CalculateKey(flag, publicKey, seed).Take(32).ToArray();
         }
 
         protected override string GetPublicKey()
@@ -219,7 +218,7 @@ namespace BMSServices.Services.Comms
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName, null, ex));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName, null, null, ex));
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName));
@@ -254,7 +253,7 @@ namespace BMSServices.Services.Comms
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName, null, ex));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName, null, null, ex));
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName));
@@ -444,7 +443,7 @@ namespace BMSServices.Services.Comms
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName, null, ex));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName, null, null, ex));
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName));
@@ -484,7 +483,7 @@ namespace BMSServices.Services.Comms
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName, null, ex));
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName, null, null, ex));
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName, null, new ReturnValue { Type = "string", Value = id }));
@@ -518,8 +517,8 @@ namespace BMSServices.Services.Comms
                     var fmi = payload[i + 2];
                     var dtc = new DTCValue
                     {
-                        Code = (long)base.ConvertTo<ulong>(code, 0),
-                        Status = (int)base.ConvertTo<ulong>(status, 0),
+                        Code = (long)base.ConvertTo<ulong>(code),
+                        Status = (int)base.ConvertTo<ulong>(status),
                         SPN = spn,
                         FMI = fmi
                     };

@@ -70,6 +70,7 @@ namespace EltaNia.Models
     ServiceNotSupportedAllFailed,
     VehicleSpeedDetected,
     PasswordRequired,
+    FaultInUnit,
     Failure = AllFailed, PartialSuccess = PartialFailed, NotSupported = ServiceNotSupportedAllFailed, VehicleSpeed = VehicleSpeedDetected
   }
 

@@ -75,7 +75,7 @@ namespace BMSServices.Services.Features.DTSF
 			{
 				// Notification is raised only when the new collection differs from the current
 				// one, so reassigning the same instance does not refresh bindings.
-				SetPropertyValue<ObservableCollection<object>>(ref _selectedRows, value, raiseOnlyIfChanged: true, "jaF3pdf1Vb");
+				SetPropertyValue<ObservableCollection<object>>(ref _selectedRows, value, notifyOnPropertyChange: true, "jaF3pdf1Vb");
 			}
 		}
 

@@ -4,18 +4,16 @@ using BMSServices.Services.Features.DTSF;
 using EltaNia.Services.DTSF;
 using Common.Models;
 using EltaNia.Services;
-using EltaNia.Services.Features;
 using Applications.Core;
 using BaseServices.Services;
 using MetadataServices.Metadata;
 using EltaNia.Models.Metadata;
-using Common.Services;
+using Common;
 using EltaNia.Models.Feature.DTSF;
 using CommServices.Services.Comms;
 using BaseServices.Models;
 using System.Threading.Tasks;
 using System.Threading;
-using BMSServices.Extensions;
 
 namespace BMSServices.Services.Features.DTSF
 {

@@ -5,22 +5,15 @@ namespace BMSServices.Services.Features.DTSF
     using System.Reflection;
     using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
-    using EltaNia.Adapters;
     using EltaNia.Models.Feature.DTSF;
     using EltaNia.Services.DTSF;
     using Applications.Core;
     using BaseServices.Models;
     using Common;
     using Common.Models;
-    using Common.Models.DTSF;
-    using Common.Models.DTSF.DBControls;
-    using Common.Models.Hexadecimal;
     using MetadataServices.Metadata;
-    using ArgumentMetadata = MetadataServices.Metadata.ArgumentMetadata;
-    using IApplicationService = Applications.Core.IApplicationService;
     using IDialogService = Applications.Core.IDialogService;
     using SimServices;
-    using SimServices.Commands;
 
     /// <inheritdoc />
     internal partial class Histograms : DTSFService
@@ -374,6 +367,7 @@ namespace BMSServices.Services.Features.DTSF
         /// This method is used to save the data set.
         /// </summary>
         /// <returns>Returns success true if we could save the data set.  False otherwise.</returns>
+#if HISTOGRAMS_REPEAT // a repeat of Histograms.9.cs's ButtonSaveContactorData_Click (the DXC_<date>.csv export), left out of the build
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async Task<DTSFResult> ButtonSaveContactorData_Click()
         {
@@ -402,6 +396,7 @@ namespace BMSServices.Services.Features.DTSF
         /// </summary>
         /// <param name="dialogContext">The dialog context.</param>
         /// <returns>Returns success true if we could reset the data.  False otherwise.</returns>
+#endif
         [MethodImpl(MethodImplOptions.NoInlining)]
         private DTSFResult ButtonResetContactorData_Click(DialogContext dialogContext)
         {

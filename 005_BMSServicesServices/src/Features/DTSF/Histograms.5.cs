@@ -1,23 +1,12 @@
-using Zenvivan.Common.Metadata;
 using Applications.Core;
-using Applications.Core.Model;
-using Applications.Core.Security;
-using Applications.Core.Session;
-using BaseServices.Enums;
 using BaseServices.Services;
 using Common;
 using Common.Models;
 using EltaNia.Models.Feature.DTSF;
-using BMSServices.Services.EDCs;
 using BMSServices.Services.Features;
 using EltaNia.Services.DTSF;
 using BaseServices.Models;
-using BaseServices.Models.Core;
-using Common.Utilities.Extensions;
-using Common.Utilities;
 using MetadataServices.Metadata;
-using SimServices.Services.Features;
-using SimServices.Services.Reader;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -26,7 +15,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
-using Applications.Core.Model.DTSF;
 
 namespace BMSServices.Services.Features.DTSF
 {

@@ -1,13 +1,10 @@
 namespace BMSServices.Services.Features.DTSF
 {
-    using EltaNia.Enumerations;
     using EltaNia.Models.Feature.DTSF;
     using EltaNia.Services.DTSF;
     using Applications.Core;
     using Common;
-    using Common.Enumerations;
     using Common.Models;
-    using CommServices.Messages.Request;
     using MetadataServices.Metadata;
     using System;
     using System.IO;
@@ -24,7 +21,7 @@ namespace BMSServices.Services.Features.DTSF
         /// Writes the Histogram usage data of the BMS to a file chosen by the user.
         /// </summary>
         /// <returns>Returns a DTSFResult to indicate the success or otherwise of writing the file.</returns>
-        public override async Task<DTSFResult> ReadFromCSV()
+        public async Task<DTSFResult> ReadFromCSV()
         {
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, "Entering", this.ClassName, "ReadFromCSV"), LogLevel.Detail);
 
@@ -113,8 +110,8 @@ namespace BMSServices.Services.Features.DTSF
                     }
                     catch (PathTooLongException ex)
                     {
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Error reading working set.", this.ClassName, "ReadFromCSV", errorDetail: ex), LogLevel.Error);
-                        _ = this.UpdateTestStatus("Could not create file. File and path name is too long");
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Error reading working set.", this.ClassName, "ReadFromCSV", exception: ex), LogLevel.Error);
+                        this.UpdateTestStatus("Could not create file. File and path name is too long");
                     }
                     catch (Exception ex)
                     {
@@ -127,7 +124,7 @@ namespace BMSServices.Services.Features.DTSF
 
                         // changed as show dialog as we need modal as the error need to be acknowledged 
                         newNotificationDialog.ShowDialog();
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Error reading working set.", this.ClassName, "ReadFromCSV", errorDetail: ex), LogLevel.Error);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Error reading working set.", this.ClassName, "ReadFromCSV", exception: ex), LogLevel.Error);
                     }
                     finally
                     {

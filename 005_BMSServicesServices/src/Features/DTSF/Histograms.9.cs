@@ -68,7 +68,9 @@ namespace BMSServices.Services.Features.DTSF
 
         public async Task<bool> SaveCSV(string path)
         {
-            var returnValue = await ButtonSaveContactorData_Click();
+            // Writes the contactor grid: a header line, then one line a row.
+            await Task.Run(() => System.IO.File.WriteAllLines(path, System.Linq.Enumerable.Concat(new[] { string.Join(",", System.Linq.Enumerable.Select(HeaderItems, h => h.Name)) },
+                System.Linq.Enumerable.Select(GridItems, g => string.Join(",", g.Id, g.Metadata ?? g.Value, g.Unit)))));
             return true;
         }
 

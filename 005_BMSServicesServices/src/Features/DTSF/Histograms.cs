@@ -11,7 +11,6 @@ using Common;
 using Common.Models;
 using MetadataServices.Metadata;
 using BMSServices.Models;
-using BMSServices.Services.Features.DTSF.Common;
 
 namespace BMSServices.Services.Features.DTSF
 {
@@ -432,7 +431,7 @@ namespace BMSServices.Services.Features.DTSF
                     dtc = Constants.HistogramPowerDTCConstants;
                     foreach (var datum in parameters)
                     {
-                        valueString += (int)datum.RawValue;
+                        valueString += datum.RawValueAs<int>();
                     }
 
                     // If every contactor parameter reads zero, the grid is left empty and an error
@@ -450,7 +449,7 @@ namespace BMSServices.Services.Features.DTSF
                 int index = 0;
                 foreach (var datum in parameters)
                 {
-                    int value = (int)datum.RawValue;
+                    int value = datum.RawValueAs<int>();
 
                     // Only values that fit in a byte are looked up in the DTC tables, because the
                     // lookup key is a byte. A value outside 0 to 255 produces a row that shows the
@@ -507,9 +506,9 @@ namespace BMSServices.Services.Features.DTSF
                             bool isGrayedOut = false;
                             // Row greying depends on the parameter Id as text. The ids listed
                             // below are shown greyed out but are still added to the grid.
-                            var ddd = parameters as MessageParameter[];
+                            var ddd = System.Linq.Enumerable.ToArray(parameters);
 
-                            switch (ddd[index].Id.ToString())
+                            switch (ddd[index].ID.ToString())
                             {
                                 case "0xEE":
                                 case "0xEF":
@@ -523,7 +522,7 @@ namespace BMSServices.Services.Features.DTSF
                                 Index = index + 1,
                                 Id = readHistogram[index].DisplayName,
                                 Unit = readHistogram[index].DisplayUnit,
-                                Metadata = dtcValue ?? _metadataService.TranslationMetadata.Get(datum.StringValue),
+                                Metadata = dtcValue ?? _metadataService.TranslationMetadata.Get(datum.DisplayValue),
                                 IsGrayedOut = isGrayedOut,
                             });
                         }

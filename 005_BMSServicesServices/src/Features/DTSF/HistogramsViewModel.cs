@@ -4,32 +4,20 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
-using Zenvivan.Client.Common.Controllers;
-using BaseServices.Constants;
 using Common;
 using Common.Models;
 using BMSServices.Models;
-using BMSServices.Services.Utilities;
-using BMSServices.Utilities;
 using EltaNia.Models.Feature.DTSF;
 using EltaNia.Services.DTSF;
 using DiagnosticFrameworkStateMachine;
 using BaseServices.Services;
-using EltaNia.Utilities;
-using ZenvivanClientApp.Utilities;
-using BaseServices.Controllers;
 using EventArgs = System.EventArgs;
-using ZenvivanGraph;
 using BaseServices.Models;
 using DevExpress.Xpf.Grid;
-using EltaNia.Services.DiagnosticInfo;
-using BaseServices.Events;
 using DevExpress.Xpf.Printing;
 using System.Windows.Controls;
 using System.Drawing.Printing;
-using SWD.Models;
-using DiagnosticInformationInterfaces.Interfaces;
-using EltaNia.Models.Feature.DiagnosticInfo;
+using MetadataServices.Metadata;
 
 namespace BMSServices.Services.Features.DTSF
 {

@@ -4,7 +4,6 @@ namespace BMSServices.Services.Features.DTSF
 	using EltaNia.Models.Feature.DTSF;
 	using EltaNia.Models.Metadata;
 	using EltaNia.Services.DTSF;
-	using EltaNia.Services.StateManagement.Errors;
 	using BaseServices.Services;
 	using Common;
 	using Common.Models;

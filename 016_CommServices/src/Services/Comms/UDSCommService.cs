@@ -940,7 +940,7 @@ namespace CommServices.Services.Comms
             {
                 // An id containing "_" is a named parameter whose DID comes from metadata.
                 // Otherwise the id itself is taken as the hex DID.
-                if (id.Contains("_"))
+                if (id.Contains("_") || id.Any(c => !Uri.IsHexDigit(c)))
                 {
                     var parameter = GetProperties(id);
                     request.AddRange(StringToByteArray(parameter.DID));
@@ -962,7 +962,7 @@ namespace CommServices.Services.Comms
         protected byte[] BuildSingleReadRequest(string id)
         {
             var request = new List<byte> { Request.ReadDataByIdentifier };
-            if (id.Contains("_"))
+            if (id.Contains("_") || id.Any(c => !Uri.IsHexDigit(c)))
             {
                 var parameter = GetProperties(id);
                 request.AddRange(StringToByteArray(parameter.DID));
@@ -1628,7 +1628,7 @@ namespace CommServices.Services.Comms
         {
             var parameter = GetProperties(id);
             var request = new List<byte> { Request.WriteDataByIdentifier };
-            if (id.Contains("_"))
+            if (id.Contains("_") || id.Any(c => !Uri.IsHexDigit(c)))
             {
                 request.AddRange(StringToByteArray(parameter.DID));
             }

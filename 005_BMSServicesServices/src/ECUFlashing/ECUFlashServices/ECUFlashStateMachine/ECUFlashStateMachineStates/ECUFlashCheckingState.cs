@@ -1,3 +1,4 @@
+using Applications.Core;
 using BaseServices.Services;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using Common;

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using BaseServices.Models;
+using BaseServices.Services;
+using BaseServices.Services.Connection;
+using DiagnosticFrameworkStateMachine;
+using BaseServices.Services.ECUFlashing.ECUFlashServices;
+using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
+using BMSServices.Services;
+using BMSServices.Services.Comms;
+using BMSServices.Services.ECUFlashing.ECUFlashServices;
+using BMSServices.Services.Features;
+using BMSServices.Services.Features.DTSF;
+using EltaNia.Models.Feature.DTSF;
+using Common;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
+using EltaNia.Services;
+using MetadataServices.Metadata;
+using MetadataServices.Services;
+using Xunit;
+
+namespace BMSServices.Tests
+{
+    /// <summary>
+    /// A BMS behind the adapter stand-in, joined as 011's factories join it: BMSCommService,
+    /// BMSSystemService and BMSECUFlashService. The ECU answers every request positively unless a test says otherwise.
+    /// </summary>
+    public sealed class BMSTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bms" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly List<byte[]> _requests = new List<byte[]>();
+        private readonly Controller _controller = new Controller
+        {
+            RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E",
+            SystemType = "BMS", SystemId = "BMS", SystemCategory = "ECU",
+        };
+        private byte _session = 0x01;
+        private Func<byte[], byte[]> _refuse = r => null;
+        private readonly BMSCommService _comm;
+
+        public BMSTests()
+        {
+            new MetadataService(_dir, "BMS", "BMS").SystemMetadata.GetAllParameterIds();
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "BMS" + MetadataConstants.SystemMetaDataFile)))
+            {
+                connection.Open();
+                foreach (var sql in new[] { "INSERT INTO Parameters VALUES ('F186', '{\"Id\":\"F186\",\"NameMnemonic\":\"SESSION\",\"DID\":\"F186\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}', 0, 0, NULL)",
+                    "INSERT INTO Features VALUES ('DIAGNOSTICSTESTS', '{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\"},{\"Id\":\"DFT_TIS\",\"Mnemonic\":\"TIS\",\"FTIS\":{}}]}')",
+                    "INSERT INTO Features VALUES ('DFT_HISTOGRAM', '{\"Id\":\"DFT_HISTOGRAM\",\"Mnemonic\":\"HIST\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"HIST\",\"Type\":\"GRID\",\"TextMnemonic\":\"HIST\"}]}]}')" })
+                    using (var command = new SQLiteCommand(sql, connection)) command.ExecuteNonQuery();
+                // The usage histogram record 0x0105: its raw (virtual fault) parameter and 75 one-byte axes.
+                foreach (var id in new[] { "0105$VIRTUAL_FAULT_PARAMETER" }.Concat(Enumerable.Range(0, 75).Select(i => "0105$Axis" + i)))
+                    using (var command = new SQLiteCommand($"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DID\":\"0105\",\"DataType\":\"UNSIGNED\",\"StartBit\":{(id.EndsWith("R") ? 0 : 8 * int.Parse(id.Substring(9)))},\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}}', 0, 0, NULL)", connection))
+                        command.ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
+            {
+                if (r[0] == 0x3E) return new byte[] { 0x7E, r[1] };
+                _requests.Add(r);
+                if (_refuse(r) is byte[] refusal) return refusal;
+                switch (r[0])
+                {
+                    case 0x10: _session = r[1]; return new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 };
+                    case 0x22: return r[1] == 0x01 ? new byte[] { 0x62, 0x01, 0x05 }.Concat(Enumerable.Range(0, 110).Select(i => (byte)i)).ToArray() : new byte[] { 0x62, r[1], r[2], _session };
+                    case 0x27: return new byte[] { 0x67, r[1], 0, 0, 0, 0 };
+                    case 0x34: return new byte[] { 0x74, 0x20, 0x00, 0x12 };
+                    default: return new byte[] { (byte)(r[0] + 0x40) }.Concat(r.Skip(1).Take(3)).ToArray();
+                }
+            };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            _comm = new BMSCommService(_dir, new List<ICommsConfiguration>
+            {
+                new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
+            });
+            var opened = _comm.OpenConnection(_controller, false).Result;
+            Assert.True(opened.IsSuccess, opened.ErrorCode.ToString());
+        }
+
+        [Fact]
+        public void SystemServesEachFeatureByItsId()
+        {
+            var system = new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric);
+            Assert.IsType<BMSDTSFContainerService>(system.GetFeatureService("DIAGNOSTICSTESTS"));
+            Assert.IsType<DataplateService>(system.GetFeatureService("DATAPLATE"));
+            Assert.IsType<DTCService>(system.GetFeatureService("FAULTS"));
+            Assert.ThrowsAny<Exception>(() => system.GetFeatureService("HISTOGRAMS"));
+        }
+
+        [Fact]
+        public void ContainerServesEachBmsTestAndKeepsTisTestsForTheBmsOnly()
+        {
+            var system = new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric);
+            var container = (BMSDTSFContainerService)system.GetFeatureService("DIAGNOSTICSTESTS");
+            Assert.Equal(new[] { "DFT_SOC_RECAL", "DFT_TIS" }, container.GetAvailableDTSFs().Select(f => f.Id));
+            var other = new BMSDTSFContainerService("DIAGNOSTICSTESTS", new ZenvivanUDSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric), _comm.MetadataService);
+            Assert.Equal(new[] { "DFT_SOC_RECAL" }, other.GetAvailableDTSFs().Select(f => f.Id));
+            var tests = new[] { "DFT_BALANCE", "DFT_BALANCEWITHVTGT", "DFT_CONTACTOROPERATION", "DFT_HVWITHSTANDING", "DFT_ISOLATIONTEST", "DFT_SOC_RECAL", "DFT_TRANSPORTMODE", "DFT_HISTOGRAM", "DFT_SERIALNUMBERUPDATE" };
+            Assert.Equal(new[] { "BattBalNoTgtVolt", "BattBalTgtVolt", "ContactorOperation", "HVWithstandTest", "IsolationTest", "SocRecal", "TransportMode", "Histograms", "SerialNumberUpdate" },
+                tests.Select(id => container.GetService(id).GetType().Name));
+        }
+
+        [Fact]
+        public void HistogramReadsTheUsageRecordIntoItsGrid()
+        {
+            var system = new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric);
+            var test = ((BMSDTSFContainerService)system.GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_HISTOGRAM");
+            var histogram = (BP97Histogram)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single();
+            histogram.UsageReadCommand.Execute(null);
+            // One row an axis, showing the axis's byte of record 0x0105.
+            Assert.Equal(75, histogram.Rows.Count);
+            Assert.Equal(("0105$Axis5", "5"), (histogram.Rows[5].Id, histogram.Rows[5].Metadata));
+            // The export writes the grid as CSV: the column names, then a line a row.
+            string csv = Path.Combine(_dir, "DXC.csv");
+            Assert.True(((System.Threading.Tasks.Task<bool>)test.GetType().GetMethod("SaveCSV").Invoke(test, new object[] { csv })).Result);
+            var lines = File.ReadAllLines(csv);
+            Assert.Equal((76, "HISTOGRAMCOLUMNNAME,HISTOGRAMCOLUMNVALUE,HISTOGRAMCOLUMNUNIT", "0105$Axis5,5,"), (lines.Length, lines[0], lines[6]));
+        }
+
+        [Fact]
+        public void NewWorkOrderIsActiveAndNamedAfterItsSession()
+        {
+            var system = new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric);
+            var order = ((WorkorderService)system.GetFeatureService("WORKORDER")).BuildNewWorkOrderProperties();
+            Assert.Equal("Active", order.WOStatus);
+            Assert.Matches(@"^Session_\d{8}_\d{6}$", order.WOName);
+            // ECMSN is no DID of the BMS, so its read fails and the not-available text stands in.
+            Assert.Equal("TranslationNotAvailable", order.ECMSN);
+        }
+
+        private IActionData Flash(string hex)
+        {
+            string file = Path.Combine(_dir, "app.hex");
+            File.WriteAllText(file, hex);
+            var flash = new BMSECUFlashService(new ECUFlashServiceContext(new Bms(_controller), _comm, _dir, null), UnitGroup.UnitGroupMetric);
+            Assert.True(flash.PrepareForFlashing(new ECUFlashConnectionConfig()).Result.Success);
+            return flash.Reflash(file).Result;
+        }
+
+        // 20 bytes at 0x1000: two data records and the end record.
+        private const string Hex = ":10100000000102030405060708090A0B0C0D0E0F68\n:041010001011121396\n:00000001FF\n";
+
+        [Fact]
+        public void FlashWritesTheHexFileInSegmentsBetweenBootloaderAndReset()
+        {
+            var result = (ECUFlashStateActionData)Flash(Hex);
+            Assert.Equal(FlashServiceErrorCodes.NOERROR, result.Status);
+            var steps = _requests.Select(r => r[0]).Distinct().ToList();
+            Assert.Equal(new byte[] { 0x10, 0x22, 0x27, 0x31, 0x34, 0x36, 0x37, 0x11 }, steps);
+            var transfers = _requests.Where(r => r[0] == 0x36).ToList();
+            // 18 bytes a block less the two of the request header: 16 bytes, then the remaining 4.
+            Assert.Equal(new[] { (1, 16), (2, 4) }, transfers.Select(r => ((int)r[1], r.Length - 2)));
+            Assert.Equal(0x13, transfers[1].Last());
+            Assert.Equal(new byte[] { 0x10, 0x01 }, _requests.Last());
+        }
+
+        [Fact]
+        public void RefusedDownloadEndsTheFlashWithoutWriting()
+        {
+            _refuse = r => r[0] == 0x34 ? new byte[] { 0x7F, 0x34, 0x70 } : null;
+            var result = (ECUFlashStateActionData)Flash(Hex);
+            Assert.Equal(FlashServiceErrorCodes.REQUEST_DOWNLOAD_FAILED, result.Status);
+            Assert.DoesNotContain(_requests, r => r[0] == 0x36 || r[0] == 0x11);
+        }
+
+        public void Dispose()
+        {
+            _comm.CloseConnection();
+            Directory.Delete(_dir, true);
+        }
+
+        private sealed class Bms : IVehicleSystem
+        {
+            public Bms(Controller controller) { Controller = controller; }
+            public string Id => "BMS";
+            public string Title => "BMS";
+            public string Description => "BMS";
+            public string ProductType => "ECU";
+            public Controller Controller { get; }
+            public ISystemService SystemService => null;
+            public bool IsSystemPrimary => true;
+            public int ConnectionPriority => 0;
+            public bool IsActive() => true;
+            public List<IVehicleSystem> Children { get; } = new List<IVehicleSystem>();
+            public List<IVehicleSystem> Parents { get; } = new List<IVehicleSystem>();
+            public List<IVehicleSystem> SubSystems { get; } = new List<IVehicleSystem>();
+            public bool IsHidden => false;
+            public bool IsSystemRecoverySupported => false;
+            public string SystemRecoverableOn => "";
+            public object Clone() => this;
+        }
+    }
+}
