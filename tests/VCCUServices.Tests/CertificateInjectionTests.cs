@@ -53,7 +53,7 @@ namespace VCCUServices.Tests
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
             {
                 db.Open();
-                new SQLiteCommand("INSERT OR REPLACE INTO Features VALUES ('" + FeatureId + "', '{\"Id\":\"" + FeatureId + "\",\"Mnemonic\":\"CCU\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"CCU\",\"Type\":\"BOSCHCCU\"}]}]}')", db).ExecuteNonQuery();
+                new SQLiteCommand("INSERT OR REPLACE INTO Features VALUES (@id, @json)", db) { Parameters = { new SQLiteParameter("@id", FeatureId), new SQLiteParameter("@json", "{\"Id\":\"" + FeatureId + "\",\"Mnemonic\":\"CCU\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"CCU\",\"Type\":\"BOSCHCCU\"}]}]}") } }.ExecuteNonQuery();
             }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);

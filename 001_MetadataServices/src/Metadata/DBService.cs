@@ -152,7 +152,7 @@ namespace MetadataServices.Metadata
         public Dictionary<string, Unit> GetUnits()
         {
             var units = new Dictionary<string, Unit>();
-            foreach (JObject row in ReadRows(DBConstants.UnitQuery))
+            foreach (JObject row in ReadRows(DBConstants.UnitWithFamilyQuery))
             {
                 string name = (string)row[UnitEntity.SymbolicName];
                 if (!units.TryGetValue(name, out Unit unit))

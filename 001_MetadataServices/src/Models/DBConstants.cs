@@ -54,6 +54,14 @@ namespace MetadataServices.Models
                                                     " FROM " + UnitEntity.TableName + " INNER JOIN "+ 
                                                     UnitEntity.UFTableName + " ON " +
                                                     UnitFamilyEntity.TableName + "." + UnitFamilyEntity.Id + " = " +
+                                                    UnitEntity.UFTableName + "." + UnitFamilyEntity.Id;
+
+        /// <summary>
+        /// UnitQuery joined on the family table's own id, pairing every unit with every family;
+        /// this one joins each unit to its own family.
+        /// </summary>
+        public static readonly string UnitWithFamilyQuery = UnitQuery.Substring(0, UnitQuery.LastIndexOf(" ON ")) + " ON " +
+                                                    UnitFamilyEntity.TableName + "." + UnitFamilyEntity.Id + " = " +
                                                     UnitEntity.TableName + "." + UnitEntity.UnitFamilyId;
 
         /// <summary>
