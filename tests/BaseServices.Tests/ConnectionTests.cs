@@ -11,6 +11,7 @@ using BaseServices.SystemRecovery;
 using Common;
 using CommServices.Services;
 using CommServices.Services.Comms;
+using CommServices.Services.Gateways;
 using MetadataServices.Metadata;
 using MetadataServices.Models;
 using Xunit;
@@ -45,9 +46,10 @@ namespace BaseServices.Tests
 
         private sealed class Products : IApplicationMetadataService
         {
+            public List<CommunicationGateway> Gateways;
             public List<SupportedProductProperties> GetSupportedProducts() => new List<SupportedProductProperties>
             {
-                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU() }
+                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SystemCategories = new List<string> { "BMS" }, SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU { CommunicationGateways = Gateways } }
             };
             public List<string> GetSupportedProductCategories() => new List<string>();
             public List<string> GetDiagSessionOTAParameters() => new List<string>();
@@ -70,14 +72,32 @@ namespace BaseServices.Tests
             public Task<ISystemRecoveryResult> TryRecoverAsync(CancellationToken cancellationToken = default) => Task.FromResult<ISystemRecoveryResult>(new SystemRecoveryResult(++Attempts == 3));
         }
 
-        private static ConnectionService NewService(Factories factories)
+        /// <summary>The ECU side of a gateway: records the controller it is opened on.</summary>
+        private sealed class Gateway : ICommsGatewayService
+        {
+            public Controller OpenedOn;
+            public event System.EventHandler<ECUConnectionStatus> GatewayConnectionStatusChanged { add { } remove { } }
+            public bool IsOpen => OpenedOn != null;
+            public Controller GatewayController => OpenedOn;
+            public string GatewaySystemName { get; set; }
+            public ICommService VehicleCommService => null;
+            public ECUConnectionStatus ConnectionStatus => ECUConnectionStatus.Connected;
+            public Task<ICommsResult> OpenGateway(ICommService commService, Controller controller) { OpenedOn = controller; return Task.FromResult<ICommsResult>(new CommsResult(true)); }
+            public Task<System.Tuple<bool, CommsErrorCode>> Open(CommType commType, Controller controller, CancellationToken token) => Task.FromResult(System.Tuple.Create(true, CommsErrorCode.NoError));
+            public Task<ICommsResult> ResumeGatewayInterface() => OpenGateway(null, OpenedOn);
+            public void SuspendGatewayInterface() { }
+            public void CloseGateway() => OpenedOn = null;
+            public void SetConnectionComplete() { }
+        }
+
+        private static ConnectionService NewService(Factories factories, Products products = null)
         {
             // Plugs the adapter stand-in in again, as an earlier test's Teardown unloaded it.
             Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Initialize(null);
             var service = new ConnectionService(VCIDriverType.RP1210C, new ConnectionServiceResources
             {
                 FactoryProvider = factories,
-                ApplicationMetadataService = new Products(),
+                ApplicationMetadataService = products ?? new Products(),
                 TranslationMetadataService = new TranslationMetadataService(System.IO.Path.GetTempPath())
             });
             service.SetActiveVCI(Assert.Single(service.GetInstalledVCIs()));
@@ -112,6 +132,22 @@ namespace BaseServices.Tests
             Assert.False(service.IsConnectionActive());
             service.Teardown();
             Assert.Empty(service.GetAllSupportedSystems(CommType.CAN));
+        }
+
+        [Fact]
+        public async Task TheScanDetectsThePrimarySystemAndItsSystemConnectsThroughTheRegisteredGateway()
+        {
+            var service = NewService(new Factories(), new Products { Gateways = new List<CommunicationGateway> { new CommunicationGateway { Type = "BMS", Value = "CanGw" } } });
+            var gateway = new Gateway();
+            service.AddOrUpdateGatewayService("CanGw", gateway);
+            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            await service.ScanVehicleSystemAsync(CommType.CAN);
+            ISystemConnectionResult result = await service.ConnectSystemAsync(system, true);
+
+            Assert.Same(system.Controller, gateway.OpenedOn);
+            Assert.Equal("BMS", gateway.GatewaySystemName);
+            Assert.Equal(CommsErrorCode.NoError, result.ErrorCode);
         }
 
         [Fact]

@@ -150,8 +150,8 @@ namespace BaseServices.Services.Connection
         }
 
         /// <summary>
-        /// Runs the primary scan and then the secondary scan in sequence. The second scan only
-        /// starts after the first has finished.
+        /// Detects the primary system, then runs the primary scan and then the secondary scan in
+        /// sequence. The second scan only starts after the first has finished.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Task ScanVehicleSystemAsync(CommType commType, CancellationToken cancellationToken = default)
@@ -164,6 +164,8 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10106), Value = commType, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10126) }
                 }, _classname, methodName);
 
+                // The detected primary system is what the gateway lookups of the scans match.
+                await ScanAndDetectPrimaryVehicleSystemsAsync(_supportedVehicleSystems.TryGetValue(commType, out var systems) ? systems.Where(s => s.IsSystemPrimary) : Enumerable.Empty<IVehicleSystem>(), cancellationToken);
                 await ScanPrimarySystems(commType, cancellationToken);
                 await ScanSecondarySystems(commType, cancellationToken);
                 MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), () => new List<Argument>
