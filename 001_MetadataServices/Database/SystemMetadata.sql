@@ -6,7 +6,7 @@ CREATE TABLE ProductFeatures (ProductId TEXT, FeatureId TEXT);
 CREATE TABLE Parameters (ID TEXT PRIMARY KEY, Metadata TEXT, Pgn INTEGER, Spn INTEGER, FeatureId TEXT);
 CREATE TABLE Rules (ID TEXT PRIMARY KEY, Metadata TEXT, Name TEXT, Enabled INTEGER, ProductId TEXT, ConditionForDeviceRetorque TEXT, OutofBound TEXT,
   APModeId TEXT, EngineSpeedCheck TEXT, DefaultMessageRate INTEGER, FaultLengthModifier TEXT);
-CREATE TABLE Routines (ID TEXT PRIMARY KEY, Name TEXT, Isa95EquipmentType TEXT, TestId TEXT);
+CREATE TABLE Routines (ID TEXT PRIMARY KEY, Name TEXT, Isa95EquipmentType TEXT, TestId TEXT, Metadata TEXT);
 CREATE TABLE UnitFamilies (Id INTEGER PRIMARY KEY, unit_family TEXT, usa_unit TEXT, uk_unit TEXT, metric_unit TEXT, latin_american_unit TEXT);
 CREATE TABLE Units (Id INTEGER PRIMARY KEY, unit TEXT, unitMnemonic TEXT, Scale REAL, Offset REAL, UnitFamilyId INTEGER);
 CREATE TABLE UOMConversions (id INTEGER PRIMARY KEY, source_unit TEXT, dest_unit TEXT, scaler REAL, offset REAL);
@@ -29,3 +29,9 @@ INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES ('COOLANT_TEMP_RANGE', '{
 INSERT INTO UnitFamilies VALUES (1, 'TEMPERATURE', 'degF', 'degC', 'degC', 'degC'), (2, 'DISTANCE', 'mi', 'mi', 'km', 'km'), (3, 'TIME', 'h', 'h', 'h', 'h');
 INSERT INTO Units VALUES (1, 'degC', 'UNIT_DEGC', 1, 0, 1), (2, 'degF', 'UNIT_DEGF', 1.8, 32, 1), (3, 'km', 'UNIT_KM', 1, 0, 2), (4, 'mi', 'UNIT_MI', 0.621371192, 0, 2), (5, 'h', 'UNIT_HOUR', 1, 0, 3);
 INSERT INTO UOMConversions VALUES (1, 'degC', 'degF', 1.8, 32), (2, 'degF', 'degC', 0.5555555556, -17.7777777778), (3, 'km', 'mi', 0.621371192, 0), (4, 'mi', 'km', 1.609344, 0);
+
+-- A routine's Metadata is its properties: the input arguments make the request bytes in byte order, the output arguments read the response.
+INSERT INTO Routines (ID, Name, Metadata) VALUES ('StartRoutine', 'StartRoutine', '{"Id":"StartRoutine","Name":"StartRoutine","InputArgs":[
+  {"Id":"RID","BytePosition":2,"BitLength":16,"CodedValue":515,"Type":"CodedValue"},{"Id":"SID","BytePosition":0,"BitLength":8,"CodedValue":49,"Type":"CodedValue"},
+  {"Id":"START","BytePosition":1,"BitLength":8,"CodedValue":1,"Type":"CodedValue"}],
+  "OutputArgs":[{"Id":"ECHO","BytePosition":0,"BitLength":32,"Type":"CodedValue"},{"Id":"STATUS","BytePosition":4,"Type":"Value","Properties":{"Id":"STATUS","BitLength":8,"DataType":"Long"}}]}');

@@ -19,7 +19,7 @@ INSERT INTO Categories (SymbolicName, Name, QualifierW, ConnectionType, Protocol
 INSERT INTO Products SELECT Category, json_object('Id', Category, 'TitleMnemonic', upper(replace(Category, ' ', '_')) || '_TITLE',
   'SubTitleMnemonic', upper(replace(Category, ' ', '_')) || '_SUBTITLE', 'SystemType', SystemType, 'ProductCategory', Category,
   'ProductId', Category, 'ProductType', 'ECU', 'SupportsSimulator', 'true', 'IsHidden', 'false',
-  'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', Protocol, 'RequestCANID', 2016, 'ResponseCANID', 2024),
+  'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', 'CAN', 'RequestCANID', 2016, 'ResponseCANID', 2024),
   'IsSystemRecoverySupported', 'false') FROM Family;
 
 INSERT INTO SupportedDiagSessionOTAParameters VALUES ('ENGINE_HOURS', 1), ('COOLANT_TEMP', 2), ('VEHICLE_DISTANCE', 3);

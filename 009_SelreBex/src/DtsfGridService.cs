@@ -12,6 +12,7 @@ using System.Collections.Generic;
 
 internal partial class DtsfGridService : DTSFService
 {
+    public const string SERVICENAME = "SetControllerInformationService";
     private string _className;
     /// <summary>
     /// Filled by BuildParameterValues and turned into rows by BuildGridInputItems. Both methods

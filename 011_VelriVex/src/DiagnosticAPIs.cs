@@ -6,11 +6,9 @@ namespace VelriVex
     using System.Threading.Tasks;
     using MetadataServices.Metadata;
     using SecurityServices;
-    using SecurityServices.Authorization;
     using BaseServices;
     using VelriVex.Factory;
     using BaseServices.Models;
-    using BaseServices.Services.Triggers;
     using BaseServices.Services.Connection;
     using BaseServices.Services.BackgroundServices;
     using CommServices.Services.Comms;

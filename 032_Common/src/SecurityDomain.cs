@@ -36,7 +36,7 @@ namespace Common
         BA_YOPE, TECHNICIAN_PRIVILEGED, FACTORY, TECHNICIAN, PASSENGER,
         // The access the TELMERIO services check, by the MLS domain that grants it (027).
         Control = Controller, MainBoard = Vehicle, HallOP = Controller, ECUFlashing = Controller, ODX = Service, ODXST3 = Service, TestData = Service,
-        Tool,
+        Tool = PASSENGER + 1,
         NONE = None, Undefined = None
     }
 }

@@ -32,13 +32,22 @@ namespace AccessoryInvertorServices.Tests
             RP1210ExplorerWrapper.Instance.Ecu = null;
         }
 
-        private AccessoryInvertorSystemService Open(Func<byte[], byte[]> ecu, params string[] sql)
+        private static Action<SQLiteConnection> Sql(string sql, params object[] values) => db =>
+        {
+            using (var command = new SQLiteCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+            }
+        };
+
+        private AccessoryInvertorSystemService Open(Func<byte[], byte[]> ecu, params Action<SQLiteConnection>[] sql)
         {
             new MetadataService(dir, "CMU", "CMU").SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CMU_Metadata.db")))
             {
                 db.Open();
-                foreach (var s in sql) new SQLiteCommand(s, db).ExecuteNonQuery();
+                foreach (var s in sql) s(db);
             }
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => { requests.Add(r); return r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : ecu(r); };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
@@ -69,8 +78,8 @@ namespace AccessoryInvertorServices.Tests
         public void DataplateReadsTheControllerIdentity()
         {
             var system = Open(r => r[0] == 0x22 ? new byte[] { 0x62, 0xF1, 0x8C, (byte)'S', (byte)'N', (byte)'4', (byte)'2' } : null,
-                "INSERT INTO Parameters VALUES ('ECM_SN', '{\"Id\":\"ECM_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":32}', 0, 0, NULL)",
-                "INSERT OR REPLACE INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECM_SN\"]}')");
+                Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "ECM_SN", "{\"Id\":\"ECM_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":32}"),
+                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECM_SN\"]}"));
             Assert.Equal("SN42", ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate().Single().DisplayValue);
             Assert.Contains(requests, r => r.SequenceEqual(new byte[] { 0x22, 0xF1, 0x8C }));
         }
@@ -79,7 +88,7 @@ namespace AccessoryInvertorServices.Tests
         public void FaultsAreMatchedByCodeAndMaskedStatus()
         {
             // 6699 with status 0x2F (masked by 9 to 9: ACTIVE), then a code the metadata lacks.
-            var system = Open(r => r[0] == 0x19 ? new byte[] { 0x59, 0x02, 0xFF, 0x00, 0x1A, 0x2B, 0x2F, 0x00, 0x00, 0x07, 0x01 } : null, "INSERT OR REPLACE INTO Features VALUES ('DTCs', '" + Faults + "')");
+            var system = Open(r => r[0] == 0x19 ? new byte[] { 0x59, 0x02, 0xFF, 0x00, 0x1A, 0x2B, 0x2F, 0x00, 0x00, 0x07, 0x01 } : null, Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DTCs", Faults));
             var faults = ((AccessoryInvertorDTCService)system.GetFeatureService("FAULTS")).ReadDTCs();
             Assert.Equal(2, faults.Count);
             Assert.Equal(("110", "0"), (faults[0].SPN, faults[0].FMI));
@@ -91,7 +100,7 @@ namespace AccessoryInvertorServices.Tests
         [Fact]
         public void RefusedReadGivesNoList()
         {
-            var system = Open(r => new byte[] { 0x7F, r[0], 0x31 }, "INSERT OR REPLACE INTO Features VALUES ('DTCs', '" + Faults + "')");
+            var system = Open(r => new byte[] { 0x7F, r[0], 0x31 }, Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DTCs", Faults));
             Assert.Null(((AccessoryInvertorDTCService)system.GetFeatureService("FAULTS")).ReadDTCs());
         }
     }

@@ -50,14 +50,19 @@ namespace BMSServices.Tests
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "BMS" + MetadataConstants.SystemMetaDataFile)))
             {
                 connection.Open();
-                foreach (var sql in new[] { "INSERT INTO Parameters VALUES ('F186', '{\"Id\":\"F186\",\"NameMnemonic\":\"SESSION\",\"DID\":\"F186\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}', 0, 0, NULL)",
-                    "INSERT INTO Features VALUES ('DIAGNOSTICSTESTS', '{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\"},{\"Id\":\"DFT_TIS\",\"Mnemonic\":\"TIS\",\"FTIS\":{}}]}')",
-                    "INSERT INTO Features VALUES ('DFT_HISTOGRAM', '{\"Id\":\"DFT_HISTOGRAM\",\"Mnemonic\":\"HIST\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"HIST\",\"Type\":\"GRID\",\"TextMnemonic\":\"HIST\"}]}]}')" })
-                    using (var command = new SQLiteCommand(sql, connection)) command.ExecuteNonQuery();
+                const string Parameter = "INSERT INTO Parameters VALUES (@id, @json, 0, 0, NULL)", Feature = "INSERT INTO Features VALUES (@id, @json)";
+                var rows = new[] { (Parameter, "F186", "{\"Id\":\"F186\",\"NameMnemonic\":\"SESSION\",\"DID\":\"F186\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
+                    (Feature, "DIAGNOSTICSTESTS", "{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\"},{\"Id\":\"DFT_TIS\",\"Mnemonic\":\"TIS\",\"FTIS\":{}}]}"),
+                    (Feature, "DFT_HISTOGRAM", "{\"Id\":\"DFT_HISTOGRAM\",\"Mnemonic\":\"HIST\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"HIST\",\"Type\":\"GRID\",\"TextMnemonic\":\"HIST\"}]}]}") };
                 // The usage histogram record 0x0105: its raw (virtual fault) parameter and 75 one-byte axes.
-                foreach (var id in new[] { "0105$VIRTUAL_FAULT_PARAMETER" }.Concat(Enumerable.Range(0, 75).Select(i => "0105$Axis" + i)))
-                    using (var command = new SQLiteCommand($"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DID\":\"0105\",\"DataType\":\"UNSIGNED\",\"StartBit\":{(id.EndsWith("R") ? 0 : 8 * int.Parse(id.Substring(9)))},\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}}', 0, 0, NULL)", connection))
+                foreach (var (sql, id, json) in rows.Concat(new[] { "0105$VIRTUAL_FAULT_PARAMETER" }.Concat(Enumerable.Range(0, 75).Select(i => "0105$Axis" + i)).Select(id =>
+                    (Parameter, id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DID\":\"0105\",\"DataType\":\"UNSIGNED\",\"StartBit\":{(id.EndsWith("R") ? 0 : 8 * int.Parse(id.Substring(9)))},\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}}"))))
+                    using (var command = new SQLiteCommand(sql, connection))
+                    {
+                        command.Parameters.AddWithValue("@id", id);
+                        command.Parameters.AddWithValue("@json", json);
                         command.ExecuteNonQuery();
+                    }
             }
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
             {

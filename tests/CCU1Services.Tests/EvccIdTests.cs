@@ -56,8 +56,14 @@ namespace CCU1Services.Tests
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CCU1_Metadata.db")))
             {
                 db.Open();
-                new SQLiteCommand("INSERT INTO Parameters VALUES ('MCPBaseECUPartNumber', '{\"Id\":\"MCPBaseECUPartNumber\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":56}', 0, 0, NULL);" +
-                    "INSERT OR REPLACE INTO Features VALUES ('DTSF_DatalogFileIDServiceImpl', '{\"Id\":\"DTSF_DatalogFileIDServiceImpl\",\"Mnemonic\":\"EVCC\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"EVCCID\",\"Type\":\"EVCCID\"}]}]}')", db).ExecuteNonQuery();
+                foreach (var (sql, id, json) in new[] { ("INSERT INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "MCPBaseECUPartNumber", "{\"Id\":\"MCPBaseECUPartNumber\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":56}"),
+                    ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DTSF_DatalogFileIDServiceImpl", "{\"Id\":\"DTSF_DatalogFileIDServiceImpl\",\"Mnemonic\":\"EVCC\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"EVCCID\",\"Type\":\"EVCCID\"}]}]}") })
+                    using (var command = new SQLiteCommand(sql, db))
+                    {
+                        command.Parameters.AddWithValue("@id", id);
+                        command.Parameters.AddWithValue("@json", json);
+                        command.ExecuteNonQuery();
+                    }
             }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);

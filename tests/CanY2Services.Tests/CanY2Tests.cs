@@ -32,11 +32,20 @@ namespace CanY2Services.Tests
         private CanY2CommService comm;
         private int received;
 
-        private static string Parameter(string id, uint canId, int startBit, object readExp = null, int mux = -1) => $"('{id}', '" + JsonConvert.SerializeObject(new
+        private static string[] Parameter(string id, uint canId, int startBit, object readExp = null, int mux = -1) => new[] { id, JsonConvert.SerializeObject(new
         {
             Id = id, NameMnemonic = id, CANId = canId, StartBit = startBit, BitLength = 8, ScalarMultiplier = 0.5, Offset = -40, ByteOrder = "MSB", DataType = "DOUBLE",
             ReadExp = readExp, Mux = mux < 0 ? new object[0] : new object[] { new { Index = 0, Value = mux } }
-        }) + "', 0, 0, NULL)";
+        }) };
+
+        private static void Run(SQLiteConnection db, string sql, params object[] values)
+        {
+            using (var command = new SQLiteCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+            }
+        }
 
         public CanY2Tests()
         {
@@ -47,7 +56,7 @@ namespace CanY2Services.Tests
                 SectionInfo = new[] { new { Type = "Inputs", Inputs = new[] { new { Id = "GRID", Type = "GRID", Columns = new[] {
                     new { Mnemonic = "PE_parameterGridCustom_GP_runRange_NA", Type = "LABEL" }, new { Mnemonic = "PE_parameterCustomGrid_GP_current_NA", Type = "LABEL" } } } } } }
             });
-            var rows = new List<string>
+            var rows = new List<string[]>
             {
                 Parameter("SPEED", 0x100, 8, mux: 1),
                 Parameter(Kmh, 0, 0, new { Exp = "s*2", ExpParameters = new { s = "SPEED" } }),
@@ -58,8 +67,9 @@ namespace CanY2Services.Tests
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CANY2_Metadata.db")))
             {
                 db.Open();
-                new SQLiteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql"))
-                    + "INSERT INTO Parameters VALUES " + string.Join(",", rows) + $";INSERT INTO Features VALUES ('PE_MA20G_F', '{grid}');", db).ExecuteNonQuery();
+                Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
+                foreach (var row in rows) Run(db, "INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
+                Run(db, "INSERT INTO Features VALUES (@p0, @p1)", "PE_MA20G_F", grid);
             }
             RP1210ExplorerWrapper.Instance.Bus = frame =>
             {

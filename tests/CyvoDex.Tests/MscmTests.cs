@@ -26,7 +26,7 @@ namespace CyvoDex.Tests
         public readonly MSCMSystemService System;
         public readonly MSCMDataService Data;
 
-        public MscmSystem(string simParameters, params string[] metadataSql)
+        public MscmSystem(string simParameters, params Action<SQLiteConnection>[] metadataSql)
         {
             // The simulator reads its file once and removes its folder (J2534 path).
             string simDir = Directory.CreateDirectory(Path.Combine(Dir, "sim")).FullName;
@@ -39,7 +39,7 @@ namespace CyvoDex.Tests
             {
                 db.Open();
                 foreach (var sql in metadataSql.Concat(new[] { Parameter("TimeStamp", "STRING") }))
-                    new SQLiteCommand(sql, db).ExecuteNonQuery();
+                    sql(db);
             }
             var comm = new UDSSimCommService(simDir, new List<ICommsConfiguration>());
             comm.SetMetadataService(metadata);
@@ -51,10 +51,19 @@ namespace CyvoDex.Tests
             Data.Initialize();
         }
 
-        public static string Feature(string id, string json) => $"INSERT OR REPLACE INTO Features VALUES ('{id}', '{json}')";
+        private static Action<SQLiteConnection> Sql(string sql, params object[] values) => db =>
+        {
+            using (var command = new SQLiteCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+            }
+        };
 
-        public static string Parameter(string id, string type, string more = "") =>
-            $"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"{more}}}', 0, 0, NULL)";
+        public static Action<SQLiteConnection> Feature(string id, string json) => Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", id, json);
+
+        public static Action<SQLiteConnection> Parameter(string id, string type, string more = "") =>
+            Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"{more}}}");
 
         public void Dispose() => Directory.Delete(Dir, true);
     }

@@ -30,7 +30,7 @@ namespace EltaNia.Tests
         public void HealthMonitorTellsWhenARuleLimitIsPassed()
         {
             using (var sim = new SimSystem(SimSystem.Feature("CONTROLLERHEALTHMONITOR", "{\"Id\":\"CONTROLLERHEALTHMONITOR\",\"HealthParameters\":[{\"Id\":\"COOLANT\",\"Did\":\"COOLANT_TEMP\",\"StaticMessageTemplate\":\"Coolant {value}\",\"Rules\":[{\"Limit\":{\"operator\":\">\",\"value\":100},\"Message\":\"Coolant hot: {value}\"}]}]}"),
-                "UPDATE Parameters SET Metadata = json_set(Metadata, '$.DID', 'COOLANT_TEMP') WHERE ID = 'COOLANT_TEMP'"))
+                SimSystem.Sql("UPDATE Parameters SET Metadata = json_set(Metadata, '$.DID', @p0) WHERE ID = @p0", "COOLANT_TEMP")))
             {
                 var monitor = new ControllerHealthMonitorService(sim.Data, sim.Metadata);
                 var coolant = monitor.InitParameters()["COOLANT"];

@@ -23,7 +23,7 @@ namespace EltaNia.Tests
         public readonly UDSSimCommService Comm;
         public readonly SimDataService Data;
 
-        public SimSystem(params string[] metadataSql)
+        public SimSystem(params Action<SQLiteConnection>[] metadataSql)
         {
             string simDir = Directory.CreateDirectory(Path.Combine(Dir, "sim")).FullName;
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_J2534.xml"), Path.Combine(simDir, "Template_SimFile_ZENVAZA_J2534.xml"));
@@ -33,7 +33,7 @@ namespace EltaNia.Tests
             {
                 connection.Open();
                 foreach (var sql in metadataSql)
-                    using (var command = new SQLiteCommand(sql, connection)) command.ExecuteNonQuery();
+                    sql(connection);
             }
             Comm = new UDSSimCommService(simDir, new List<ICommsConfiguration>());
             Comm.SetMetadataService(Metadata);
@@ -42,10 +42,19 @@ namespace EltaNia.Tests
             Data = new SimDataService(Comm, Metadata);
         }
 
-        public static string Feature(string id, string json) => $"INSERT OR REPLACE INTO Features VALUES ('{id}', '{json}')";
+        public static Action<SQLiteConnection> Sql(string sql, params object[] values) => db =>
+        {
+            using (var command = new SQLiteCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+            }
+        };
 
-        public static string Parameter(string id, string type, string more = "") =>
-            $"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"{more}}}', 0, 0, NULL)";
+        public static Action<SQLiteConnection> Feature(string id, string json) => Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", id, json);
+
+        public static Action<SQLiteConnection> Parameter(string id, string type, string more = "") =>
+            Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"{more}}}");
 
         public void Dispose()
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using CommServices.Services;
 using CommServices.Services.Comms;
@@ -27,6 +28,21 @@ namespace EltaNia.Tests
                 Assert.Empty(comm.ReadDTCsFunctional(0xFF)[7]);
                 Assert.Equal(2, comm.ReadDTCExtendedDataRecordByDTCNumber(new Common.Models.DTCValue()).DTCCount);
                 Assert.Equal(0UL, comm.RequestDownload(0, 0x44, 0, 16));
+            }
+        }
+
+        [Fact]
+        public void RoutineIsLookedUpByIdWithItsArguments()
+        {
+            using (var sim = new SimSystem(SimSystem.Sql("INSERT INTO Routines (ID, Metadata) VALUES (@p0, @p1)", "OtherRoutine", "{\"Id\":\"OtherRoutine\"}")))
+            {
+                var comm = new ZenvivanUDSSimCommsService(sim.Dir, new List<ICommsConfiguration>());
+                comm.SetMetadataService(sim.Metadata);
+                var routine = comm.GetRoutineProperties("StartRoutine");
+                Assert.Equal(new[] { "SID", "START", "RID" }, routine.InputArgs.Select(a => a.Id));
+                Assert.Equal("STATUS", routine.OutputArgs[1].Properties.Id);
+                Assert.Equal("OtherRoutine", comm.GetRoutineProperties("OtherRoutine").Id);
+                Assert.Null(comm.GetRoutineProperties("NoSuchRoutine' OR '1'='1"));
             }
         }
 

@@ -11,6 +11,7 @@ using Xunit;
 namespace EvsaNia.Tests
 {
     // App's start-up without its windows: what StartupServices registers and initialises, looked up the way the screens do.
+    [Collection("App")]
     public class StartupServicesTests
     {
         [Fact]

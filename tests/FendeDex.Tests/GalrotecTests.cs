@@ -32,23 +32,32 @@ namespace FendeDex.Tests
         private readonly ConcurrentQueue<CANMessageWrapper> sent = new ConcurrentQueue<CANMessageWrapper>();
         private GalrotecCommService comm;
 
-        private static string Feature(string id, params (string Section, string Parameter)[] sections) => $"('{id}', '" + JsonConvert.SerializeObject(new
+        private static string[] Feature(string id, params (string Section, string Parameter)[] sections) => new[] { id, JsonConvert.SerializeObject(new
         {
             Id = id, Mnemonic = id, DisplayOrder = 1,
             Sections = sections.Select(s => new { Id = s.Section, Rows = s.Parameter == null ? new object[0] : new[] { new { RowType = "Std", Row = JsonConvert.SerializeObject(new { ParameterID = s.Parameter, ValueParamID = s.Parameter, RowType = "Std" }) } } })
-        }) + "')";
+        }) };
 
-        private static string Parameter(string id, uint canId, int startBit, int mux = -1) => $"('{id}', '" + JsonConvert.SerializeObject(new
+        private static string[] Parameter(string id, uint canId, int startBit, int mux = -1) => new[] { id, JsonConvert.SerializeObject(new
         {
             Id = id, NameMnemonic = id, CANId = canId, StartBit = startBit, BitLength = 8, ScalarMultiplier = 1, Offset = 0, ByteOrder = "MSB", DataType = "DOUBLE", Min = 0, Max = 1000,
             Mux = mux < 0 ? new object[0] : new object[] { new { Index = 0, Value = mux } }
-        }) + "')";
+        }) };
+
+        private static void Run(SQLiteConnection db, string sql, params object[] values)
+        {
+            using (var command = new SQLiteCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+            }
+        }
 
         public GalrotecTests()
         {
-            var rows = new Dictionary<string, string>
+            var rows = new Dictionary<string, string[][]>
             {
-                ["Features"] = string.Join(",", new[]
+                ["Features"] = new[]
                 {
                     Feature("Overview", ("MAIN", "Volt")), Feature("ServiceTab"), Feature("FccConfiguration", ("CFG", "Gain")),
                     Feature("FcpmSystemDiagnostics", ("SET", "Setpoint")),
@@ -57,15 +66,16 @@ namespace FendeDex.Tests
                     Feature(C.SSA, (C.SSAFCPMA1, null), (C.SSAFCPMA1STATUS, null), (C.SSAFCPMA2, null), (C.SSAFCPMA2STATUS, null), (C.SSAFCPMA3, null), (C.SSAFCPMA3STATUS, null)),
                     Feature(C.SSB, (C.SSBFCPMB1, null), (C.SSBFCPMB1STATUS, null), (C.SSBFCPMB2, null), (C.SSBFCPMB2STATUS, null), (C.SSBFCPMB3, null), (C.SSBFCPMB3STATUS, null)),
                     Feature(C.OCB, (C.SSAOCBSTATUSSTRINGENABLE, null), (C.SSAOCBSTATUSBATTARYENABLE, null), (C.SSBOCBSTATUSSTRINGENABLE, null), (C.SSBOCBSTATUSBATTARYENABLE, null)),
-                }),
-                ["Parameters (ID, Metadata)"] = string.Join(",", new[] { Parameter("Volt", Volt, 0), Parameter("Gain", 0x310, 0, 7), Parameter("Setpoint", Setpoint, 48, 5) }),
-                ["Products"] = "('ADOBE-M3', '{\"Id\":\"ADOBE-M3\",\"SupportedFeatures\":[\"Overview\",\"ServiceTab\"]}')",
+                },
+                ["Parameters (ID, Metadata)"] = new[] { Parameter("Volt", Volt, 0), Parameter("Gain", 0x310, 0, 7), Parameter("Setpoint", Setpoint, 48, 5) },
+                ["Products"] = new[] { new[] { "ADOBE-M3", "{\"Id\":\"ADOBE-M3\",\"SupportedFeatures\":[\"Overview\",\"ServiceTab\"]}" } },
             };
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Galrotec_Metadata.db")))
             {
                 db.Open();
-                new SQLiteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")) +
-                    string.Concat(rows.Select(r => $"INSERT INTO {r.Key} VALUES {r.Value};")), db).ExecuteNonQuery();
+                Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
+                foreach (var table in rows)
+                    foreach (var row in table.Value) Run(db, $"INSERT INTO {table.Key} VALUES (@p0, @p1)", row);
             }
             RP1210ExplorerWrapper.Instance.Bus = frame =>
             {

@@ -42,10 +42,19 @@ namespace GEN45Services.Tests
         private byte[] did = { 0x62, 0xF1, 0x90, 7, 9 };
         private GEN45CommService comm;
 
-        private static string Parameter(string id, int startBit) => $"('{id}', '" + JsonConvert.SerializeObject(new
+        private static string[] Parameter(string id, int startBit) => new[] { id, JsonConvert.SerializeObject(new
         {
             Id = id, NameMnemonic = id, DID = "F190", StartBit = startBit, BitLength = 8, ScalarMultiplier = 1, DataType = "UNSIGNED", Max = 255
-        }) + "', 0, 0, NULL)";
+        }) };
+
+        private static void Run(SQLiteConnection db, string sql, params object[] values)
+        {
+            using (var command = new SQLiteCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+            }
+        }
 
         public GEN45Tests()
         {
@@ -58,9 +67,10 @@ namespace GEN45Services.Tests
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
             {
                 db.Open();
-                new SQLiteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")) +
-                    $"INSERT INTO Parameters VALUES {Parameter("F190_A", 0)}, {Parameter("F190_B", 8)};" +
-                    "INSERT INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F190_B\"]}'), ('DT_eAxle_Shift_Actuator_Test', '" + grid + "');", db).ExecuteNonQuery();
+                Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
+                foreach (var row in new[] { Parameter("F190_A", 0), Parameter("F190_B", 8) })
+                    Run(db, "INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
+                Run(db, "INSERT INTO Features VALUES (@p0, @p1), (@p2, @p3)", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F190_B\"]}", "DT_eAxle_Shift_Actuator_Test", grid);
             }
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
             {

@@ -39,7 +39,7 @@ namespace GTIS5Services.Tests
         public readonly GTIS5SimCommService Comm;
         public readonly GTIS5SystemService System;
 
-        public SimGtis5(params string[] metadataSql)
+        public SimGtis5(params Action<SQLiteConnection>[] metadataSql)
         {
             string simDir = Directory.CreateDirectory(Path.Combine(Dir, "sim")).FullName;
             File.WriteAllText(Path.Combine(simDir, "Template_SimFile_GTIS5_J2534.xml"), SimFile);
@@ -49,7 +49,7 @@ namespace GTIS5Services.Tests
             {
                 connection.Open();
                 foreach (var sql in metadataSql)
-                    using (var command = new SQLiteCommand(sql, connection)) command.ExecuteNonQuery();
+                    sql(connection);
             }
             Comm = new GTIS5SimCommService(simDir, new List<ICommsConfiguration>());
             Comm.SetMetadataService(Metadata);
@@ -58,10 +58,19 @@ namespace GTIS5Services.Tests
             System = new GTIS5SystemService(Comm, Dir, Dir, UnitGroup.UnitGroupMetric);
         }
 
-        public static string Feature(string id, string json) => $"INSERT OR REPLACE INTO Features VALUES ('{id}', '{json}')";
+        private static Action<SQLiteConnection> Sql(string sql, params object[] values) => db =>
+        {
+            using (var command = new SQLiteCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+            }
+        };
 
-        public static string Parameter(string id, string type) =>
-            $"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"}}', 0, 0, NULL)";
+        public static Action<SQLiteConnection> Feature(string id, string json) => Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", id, json);
+
+        public static Action<SQLiteConnection> Parameter(string id, string type) =>
+            Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"}}");
 
         public void Dispose() => Directory.Delete(Dir, true);
     }

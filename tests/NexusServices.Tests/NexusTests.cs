@@ -38,9 +38,14 @@ namespace NexusServices.Tests
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "Nexus" + MetadataConstants.SystemMetaDataFile)))
             {
                 connection.Open();
-                foreach (var sql in new[] { $"INSERT OR REPLACE INTO Features VALUES ('DTCs', '{Faults}')", $"INSERT INTO Features VALUES ('BATTERYDASHBOARD', '{Dashboard}')",
-                    "INSERT INTO Parameters VALUES ('F101_SOC', '{\"Id\":\"F101_SOC\",\"NameMnemonic\":\"SOC\",\"DID\":\"F101\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}', 0, 0, NULL)" })
-                    using (var command = new SQLiteCommand(sql, connection)) command.ExecuteNonQuery();
+                foreach (var (sql, id, json) in new[] { ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DTCs", Faults), ("INSERT INTO Features VALUES (@id, @json)", "BATTERYDASHBOARD", Dashboard),
+                    ("INSERT INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "F101_SOC", "{\"Id\":\"F101_SOC\",\"NameMnemonic\":\"SOC\",\"DID\":\"F101\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") })
+                    using (var command = new SQLiteCommand(sql, connection))
+                    {
+                        command.Parameters.AddWithValue("@id", id);
+                        command.Parameters.AddWithValue("@json", json);
+                        command.ExecuteNonQuery();
+                    }
             }
             // Pack 1 answers on 0x7E8 (request 0x7E0), pack 2 on 0x7E9 (request 0x7E1).
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>

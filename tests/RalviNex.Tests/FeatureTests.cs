@@ -117,7 +117,7 @@ namespace RalviNex.Tests
         [Fact]
         public void AuditTrailIsReadThroughItsReadServiceAndIsNullWhenTheReadFails()
         {
-            string audit = TelmerioSim.Feature("AuditTrail", "{\"Id\":\"AuditTrail\",\"ReadService\":\"AUDIT_TRAIL\"}");
+            var audit = TelmerioSim.Feature("AuditTrail", "{\"Id\":\"AuditTrail\",\"ReadService\":\"AUDIT_TRAIL\"}");
             using (var sim = new TelmerioSim(audit, TelmerioSim.Parameter("AUDIT_TRAIL", "Collection"),
                 "<P ID=\"AUDIT_TRAIL\" T=\"Collection\"><Elements><P ID=\"r1\" T=\"INT32\" V=\"1\" /><P ID=\"r2\" T=\"INT32\" V=\"2\" /></Elements></P>"))
             {
@@ -133,7 +133,7 @@ namespace RalviNex.Tests
         public void HealthMonitorWatchesTheTelmerioController()
         {
             using (var sim = new TelmerioSim(TelmerioSim.Feature("CONTROLLERHEALTHMONITOR", "{\"Id\":\"CONTROLLERHEALTHMONITOR\",\"HealthParameters\":[{\"Id\":\"COOLANT\",\"Did\":\"COOLANT_TEMP\",\"StaticMessageTemplate\":\"Coolant {value}\",\"Rules\":[{\"Limit\":{\"operator\":\">\",\"value\":100},\"Message\":\"Coolant hot: {value}\"}]}]}"),
-                "UPDATE Parameters SET Metadata = json_set(Metadata, '$.DID', 'COOLANT_TEMP') WHERE ID = 'COOLANT_TEMP'"))
+                TelmerioSim.Sql("UPDATE Parameters SET Metadata = json_set(Metadata, '$.DID', @p0) WHERE ID = @p0", "COOLANT_TEMP")))
             {
                 var monitor = (ControllerHealthMonitorService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("ControllerHealthMonitor", sim.Data, sim.Metadata);
                 var coolant = monitor.InitParameters()["COOLANT"];

@@ -29,10 +29,11 @@ namespace RalviNex.Tests
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(dir, "TELMERIO" + MetadataConstants.SystemMetaDataFile)))
             {
                 connection.Open();
-                foreach (var sql in new[] { "INSERT INTO Routines VALUES ('SetCANRepeater', 'SetCANRepeater', NULL, NULL)",
-                    "INSERT INTO Parameters VALUES ('cnReadValTCR', '{\"Id\":\"cnReadValTCR\",\"DID\":\"F1A0\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}', 0, 0, NULL)",
-                    "INSERT INTO Parameters VALUES ('cnCaptureValTCR', '{\"Id\":\"cnCaptureValTCR\",\"DID\":\"F1A1\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}', 0, 0, NULL)" })
-                    using (var command = new SQLiteCommand(sql, connection)) command.ExecuteNonQuery();
+                foreach (var sql in new[] { TelmerioSim.Sql("INSERT INTO Routines (ID, Name, Metadata) VALUES (@p0, @p0, @p1)", "SetCANRepeater", "{\"Id\":\"SetCANRepeater\",\"Name\":\"SetCANRepeater\"}"),
+                    TelmerioSim.Sql("INSERT INTO Routines (ID, Name, Metadata) VALUES (@p0, @p0, @p1)", "DisableCommunication", "{\"Id\":\"DisableCommunication\",\"Name\":\"DisableCommunication\"}"),
+                    TelmerioSim.Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "cnReadValTCR", "{\"Id\":\"cnReadValTCR\",\"DID\":\"F1A0\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
+                    TelmerioSim.Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "cnCaptureValTCR", "{\"Id\":\"cnCaptureValTCR\",\"DID\":\"F1A1\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") })
+                    sql(connection);
             }
             var requests = new List<byte[]>();
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>

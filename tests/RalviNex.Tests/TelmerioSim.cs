@@ -22,10 +22,10 @@ namespace RalviNex.Tests
         public readonly TELMERIOSimCommService Comm;
         public readonly TELMERIODataService Data;
 
-        /// <param name="setup">Metadata SQL, and further parameters ("&lt;P ..." elements) of the simulated controller.</param>
-        public TelmerioSim(params string[] setup)
+        /// <param name="setup">Metadata statements (<see cref="Sql"/>), and further parameters ("&lt;P ..." elements) of the simulated controller.</param>
+        public TelmerioSim(params object[] setup)
         {
-            string simParameters = string.Concat(setup.Where(s => s.StartsWith("<P ")));
+            string simParameters = string.Concat(setup.OfType<string>());
             string simDir = Directory.CreateDirectory(Path.Combine(Dir, "sim")).FullName;
             string simFile = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_TELMERIO_J2534.xml"));
             File.WriteAllText(Path.Combine(simDir, "Template_SimFile_TELMERIO_J2534.xml"), simFile.Replace("</Parameters>", simParameters + "</Parameters>"));
@@ -34,8 +34,8 @@ namespace RalviNex.Tests
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Dir, "TELMERIO" + MetadataConstants.SystemMetaDataFile)))
             {
                 connection.Open();
-                foreach (var sql in setup.Where(s => !s.StartsWith("<P ")))
-                    using (var command = new SQLiteCommand(sql, connection)) command.ExecuteNonQuery();
+                foreach (var sql in setup.OfType<Action<SQLiteConnection>>())
+                    sql(connection);
             }
             Comm = new TELMERIOSimCommService(simDir, new List<ICommsConfiguration>());
             Comm.SetMetadataService(Metadata);
@@ -45,10 +45,19 @@ namespace RalviNex.Tests
             Data.Initialize();
         }
 
-        public static string Feature(string id, string json) => $"INSERT OR REPLACE INTO Features VALUES ('{id}', '{json}')";
+        public static Action<SQLiteConnection> Sql(string sql, params object[] values) => db =>
+        {
+            using (var command = new SQLiteCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+            }
+        };
 
-        public static string Parameter(string id, string type, string more = "") =>
-            $"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"{more}}}', 0, 0, NULL)";
+        public static Action<SQLiteConnection> Feature(string id, string json) => Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", id, json);
+
+        public static Action<SQLiteConnection> Parameter(string id, string type, string more = "") =>
+            Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"{more}}}");
 
         public void Dispose()
         {

@@ -22,7 +22,7 @@ namespace RalviNex.Tests
         }
     
         // The controller's supported and enabled MLS passwords (ids under hidden names): BA_YOPE, Vehicle; Vehicle enabled.
-        static string[] Passwords(params int[] enabled) => new[] {
+        static object[] Passwords(params int[] enabled) => new object[] {
             TelmerioSim.Parameter("j8ZZEJSJy", "Collection"), TelmerioSim.Parameter("PUIEJgveK", "Collection"), "<P ID=\"j8ZZEJSJy\" T=\"Collection\"><Elements><P ID=\"s1\" T=\"INT32\" V=\"17\" /><P ID=\"s2\" T=\"INT32\" V=\"12\" /></Elements></P>" +
             "<P ID=\"PUIEJgveK\" T=\"Collection\"><Elements>" + string.Concat(enabled.Select(e => $"<P ID=\"e{e}\" T=\"INT32\" V=\"{e}\" />")) + "</Elements></P>" };
 
@@ -44,7 +44,7 @@ namespace RalviNex.Tests
         [Fact]
         public void LiveDataIsReadAndAControlledWriteNeedsControlAccess()
         {
-            string[] speed = { TelmerioSim.Parameter("MAX_SPEED", "UINT8"), "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />" };
+            object[] speed = { TelmerioSim.Parameter("MAX_SPEED", "UINT8"), "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />" };
             using (var sim = new TelmerioSim(Passwords().Concat(speed).ToArray()))
             {
                 sim.Data.RefreshSupportedEnabledPasswordOnConnection();

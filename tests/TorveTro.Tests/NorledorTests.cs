@@ -29,19 +29,29 @@ namespace TorveTro.Tests
         private byte fieldWrite;
         private NorledorCommService comm;
 
+        private static void Run(SQLiteConnection db, string sql, params object[] values)
+        {
+            using (var command = new SQLiteCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+            }
+        }
+
         public NorledorTests()
         {
-            string P(string id, uint canId, int startBit, int bits, int max = 255) =>
-                $"('{id}', '{{\"Id\":\"{id}\",\"CANId\":{canId},\"StartBit\":{startBit},\"BitLength\":{bits},\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"DOUBLE\",\"Min\":0,\"Max\":{max}}}')";
+            string[] P(string id, uint canId, int startBit, int bits, int max = 255) =>
+                new[] { id, $"{{\"Id\":\"{id}\",\"CANId\":{canId},\"StartBit\":{startBit},\"BitLength\":{bits},\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"DOUBLE\",\"Min\":0,\"Max\":{max}}}" };
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Norledor_Metadata.db")))
             {
                 db.Open();
-                new SQLiteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")) +
-                    "INSERT INTO Products VALUES ('ADOBE-M2', '{\"Id\":\"ADOBE-M2\",\"SupportedFeatures\":[\"COMMISSIONING\"]}');" +
-                    "INSERT INTO Features VALUES ('COMMISSIONING', '{\"Id\":\"COMMISSIONING\",\"DisplayOrder\":4,\"Mnemonic\":\"COMM\",\"Sections\":[{\"Id\":\"SETUP\",\"Rows\":[" +
-                    "{\"ParameterId\":\"FieldWriteEnable_Read\",\"RowType\":\"Status\"},{\"ParameterId\":\"Speed\",\"ValueParameterId\":\"Speed\",\"RowType\":\"Value\"}]}]}');" +
-                    "INSERT INTO Parameters (ID, Metadata) VALUES " + string.Join(",", P("FieldWriteEnable_Read", Switch, 0, 8), P("Speed", Speed, 0, 8, 100),
-                        P("ParkingBrake_r", 0x1CFF0E2F, 0, 1), P("DumpBrakeProgEngEnable_r", 0x1CFF0E2F, 1, 1), P("HeartbeatCounter", 0x1CFF0E2F, 8, 8)) + ";", db).ExecuteNonQuery();
+                Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
+                Run(db, "INSERT INTO Products VALUES (@p0, @p1)", "ADOBE-M2", "{\"Id\":\"ADOBE-M2\",\"SupportedFeatures\":[\"COMMISSIONING\"]}");
+                Run(db, "INSERT INTO Features VALUES (@p0, @p1)", "COMMISSIONING", "{\"Id\":\"COMMISSIONING\",\"DisplayOrder\":4,\"Mnemonic\":\"COMM\",\"Sections\":[{\"Id\":\"SETUP\",\"Rows\":[" +
+                    "{\"ParameterId\":\"FieldWriteEnable_Read\",\"RowType\":\"Status\"},{\"ParameterId\":\"Speed\",\"ValueParameterId\":\"Speed\",\"RowType\":\"Value\"}]}]}");
+                foreach (var row in new[] { P("FieldWriteEnable_Read", Switch, 0, 8), P("Speed", Speed, 0, 8, 100),
+                    P("ParkingBrake_r", 0x1CFF0E2F, 0, 1), P("DumpBrakeProgEngEnable_r", 0x1CFF0E2F, 1, 1), P("HeartbeatCounter", 0x1CFF0E2F, 8, 8) })
+                    Run(db, "INSERT INTO Parameters (ID, Metadata) VALUES (@p0, @p1)", row);
             }
             RP1210ExplorerWrapper.Instance.Bus = frame =>
             {

@@ -98,11 +98,11 @@ namespace MetadataServices.Metadata
         }
 
         /// <summary>The first row of the query: its only column as text, or the whole row as JSON; null when there is no row or the query fails.</summary>
-        public string ExecuteQuery(string query)
+        public string ExecuteQuery(string query, params SQLiteParameter[] parameters)
         {
             try
             {
-                JObject row = ReadRows(query).FirstOrDefault();
+                JObject row = ReadRows(query, parameters).FirstOrDefault();
                 if (row == null)
                     return null;
                 return row.Count == 1 ? row.Properties().First().Value.ToString() : row.ToString(Formatting.None);

@@ -1,6 +1,7 @@
 using Common.Models;
 using MetadataServices.Models;
 using System.Collections.Generic;
+using System.Data.SQLite;
 
 namespace MetadataServices.Metadata
 {
@@ -52,5 +53,12 @@ namespace MetadataServices.Metadata
         Dictionary<string, UOMFamily> GetUOMFamily();
         Dictionary<string, Unit> GetUnitsMetadata();
         Dictionary<string, UOMConversion> GetUOMConversion();
+    }
+
+    public static class SystemMetadataQueries
+    {
+        /// <summary>A query with values bound to its parameters; only the service over the metadata database has rows for it.</summary>
+        public static string ExecuteQuery(this ISystemMetadataService service, string query, params SQLiteParameter[] parameters) =>
+            (service as SystemMetadataService)?.ExecuteQuery(query, parameters);
     }
 }

@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.Runtime.CompilerServices;
 using Applications.Core;
 using Common;
@@ -94,16 +95,15 @@ namespace MetadataServices.Metadata
         }
 
         /// <summary>
-        /// Runs the query text exactly as given, with no parameters, so callers must build it
-        /// themselves; a null or empty result is logged as an error but still returned, never
-        /// thrown.
+        /// Runs the query text as given, with the values bound to its parameters; a null or empty
+        /// result is logged as an error but still returned, never thrown.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string ExecuteQuery(string query)
+        public string ExecuteQuery(string query, params SQLiteParameter[] parameters)
         {
             var MethodName = MsgIdConstants.MDS_SYSTEM_METADATA_EXECQUERY_ENTRY;
 
-            var rows = _dbService.ExecuteQuery(query);
+            var rows = _dbService.ExecuteQuery(query, parameters);
             // An empty result set and a failed query look the same here; both come back null or
             // empty and both log the exception message.
             if (String.IsNullOrEmpty(rows))
@@ -113,6 +113,8 @@ namespace MetadataServices.Metadata
 
             return rows;
         }
+
+        public string ExecuteQuery(string query) => ExecuteQuery(query, new SQLiteParameter[0]);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CloseConnection()

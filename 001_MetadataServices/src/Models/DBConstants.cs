@@ -307,6 +307,11 @@ namespace MetadataServices.Models
                                       " FROM " + RoutineEntity.TableName;
 
         /// <summary>
+        /// The routine whose id is bound to @ID, as the JSON of its properties with its input and output arguments.
+        /// </summary>
+        public static readonly string RoutinePropertiesQuery = "SELECT " + RoutineEntity.Metadata + " FROM " + RoutineEntity.TableName + " WHERE " + RoutineEntity.Id + " = @" + RoutineEntity.Id;
+
+        /// <summary>
         /// DISTINCT yields each unit symbolic name once, even when several units share it.
         /// </summary>
         public static readonly string AllUnitsQuery = "SELECT DISTINCT " +

@@ -50,7 +50,7 @@ namespace MetadataServices.Models
 
     public static class RoutineEntity
     {
-        public const string TableName = "Routines", Id = "ID", Name = "Name", Isa95EquipmentType = "Isa95EquipmentType", TestId = "TestId";
+        public const string TableName = "Routines", Id = "ID", Name = "Name", Isa95EquipmentType = "Isa95EquipmentType", TestId = "TestId", Metadata = "Metadata";
     }
 
     public static class UnitFamilyEntity

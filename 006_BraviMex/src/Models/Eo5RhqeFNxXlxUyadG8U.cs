@@ -48,7 +48,8 @@ namespace BraviMex.Models
     {
         NotAvailable,
         Single,
-        Multiple
+        Multiple,
+        Selected = Single
     }
 
     public enum NodeExecutionMode

@@ -17,6 +17,7 @@ namespace DtsfBasic
     /// </summary>
     internal class BasicDtsfService : DTSFService
     {
+        public const string SERVICENAME = "WriteSetParameters";
         /// <summary>
         /// Never cleared, so each grid build appends another 26 reads.
         /// </summary>
@@ -57,7 +58,7 @@ namespace DtsfBasic
             // index.
             for (int index = 0; index < 26; index++)
             {
-                IParameter parameter = _dataService.Read(LocalizationHost.StringTable.GetString(6442) + index.ToString());
+                IParameter parameter = _dataService.Read(LocalizationHost.StringTable.GetString(6442) + index.ToString(), BaseServices.Models.ReadWriteFlags.None);
                 parameters.Add(parameter);
             }
 

@@ -17,6 +17,7 @@ namespace DtsfExtended
     /// </summary>
     internal class ExtendedDtsfService : DTSFService
     {
+        public const string SERVICENAME = "SetFDBAIParametersService";
         /// <summary>
         /// Filled by BuildParameterValues and never cleared, so each grid build appends another 72
         /// reads to those already held.
@@ -61,7 +62,7 @@ namespace DtsfExtended
             {
                 // Each result is stored as returned, with no null check, so a failed read surfaces
                 // later when its DisplayName is used.
-                IParameter parameter = _dataService.Read(LocalizationHost.StringTable.GetString(6320) + index.ToString());
+                IParameter parameter = _dataService.Read(LocalizationHost.StringTable.GetString(6320) + index.ToString(), BaseServices.Models.ReadWriteFlags.None);
                 parameters.Add(parameter);
             }
         }

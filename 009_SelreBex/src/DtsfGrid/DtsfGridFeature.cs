@@ -16,6 +16,7 @@ namespace DtsfGrid
     /// </summary>
     internal class DtsfGridFeature : DTSFService
     {
+        public const string SERVICENAME = "RetrieveControllerParamatersSettingError";
         #region Constants & Data Members
 
         private string _className;

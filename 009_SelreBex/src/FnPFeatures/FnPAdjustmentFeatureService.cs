@@ -22,8 +22,6 @@ using EltaNia.Models;
 using EltaNia.Models.Metadata;
 using CommServices.Models;
 using System.Diagnostics;
-using Common.Models.FlashSequence;
-using MetadataServices.Extensions.ECMMetadata.Metadata;
 using Applications.Core;
 using DiagnosticFrameworkStateMachine.Models;
 using System.Threading;
@@ -206,7 +204,7 @@ namespace FnPFeatures
                     {
                         // If the key cycle prompt fails, Status is not changed. The failure is
                         // reported only through IsKeyCycleOperationFailed.
-                        await DialogService.KeyCycleService.Instance.ShowKeyCycle((base._dataService as DataService).CommService, 30u, base._dataService.GetKeyCycleTimeParameterDIDs());
+                        await KeyCycleService.Instance.ShowKeyCycle((base._dataService as DataService).CommService, 30u, base._dataService.GetKeyCycleTimeParameterDIDs());
                     }
                     catch (Exception keyCycleEx)
                     {
@@ -216,7 +214,7 @@ namespace FnPFeatures
                 }
                 // This runs only when nothing above threw. After any exception the elements are
                 // not updated for this write.
-                base.UpdateFnPElementsPostWrite(failedParameterIds, resetFailedItems);
+                base.UpdateFnPElementsPostWrite(failedParameterIds.ToList(), resetFailedItems);
             }
             catch (DiagnosticException ex)
             {

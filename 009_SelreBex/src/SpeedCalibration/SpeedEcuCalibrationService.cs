@@ -26,6 +26,7 @@ namespace SpeedCalibration
         /// Never assigned in this class, so log lines written from here carry a null class name.
         /// </summary>
         private string className;
+        private const string ShortName = "SelreBex";
         /// <summary>
         /// Passes null for the last three base-class dependencies, so only the working directory,
         /// data service and metadata service reach the base.
@@ -71,7 +72,7 @@ namespace SpeedCalibration
             }
             // A null version code, or a code without "TCDXMN" when the target is the Dexter
             // server, fails fast with an error result before any server call.
-            if (calibrationDetailsContext.CalibrationVersionCode == null || (calibrationDetailsContext.TargetCalibrationServer.Equals(AcceleraCalibrationServers.TorlalorDexter) &&
+            if (calibrationDetailsContext.CalibrationVersionCode == null || (calibrationDetailsContext.TargetCalibrationServer.Equals(ZenvivanCalibrationServers.TorlalorDexter) &&
                 !calibrationDetailsContext.CalibrationVersionCode.Contains("TCDXMN"))) //Change for Dexter
             {
                 // If the calibration version code is null
@@ -96,7 +97,7 @@ namespace SpeedCalibration
 
             // Only this server goes through the base lookup; the cast assumes the base returns the
             // Accelera result type.
-            if (calibrationDetailsContext.TargetCalibrationServer.Equals(AcceleraCalibrationServers.TorlalorCalibrationOverWeb))
+            if (calibrationDetailsContext.TargetCalibrationServer.Equals(ZenvivanCalibrationServers.TorlalorCalibrationOverWeb))
             {
                 // this will utilize the base when not Accelera
                 request =
@@ -115,7 +116,7 @@ namespace SpeedCalibration
                 // Accelra CalibrationsOverWeb
                 List<Revision> revList =
                     await
-                    ExecuteIsCalibrationRevisionAvailable_AcceleraVersion(
+                    ExecuteIsCalibrationRevisionAvailable_ZenvivanVersion(
                         accessToken,
                         calibrationDetailsContext.CalibrationVersionCode.Split('-')[0],
                         AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.UserName);

@@ -394,8 +394,8 @@ namespace VelriVex.Factory
 
                                 configs.Add(new CommsConfiguration(CommsConfigurationType.J1939, new Dictionary<string, object>
                                 {
-                                    {"TransportLib", ApplicationSettingsDataProvider.Instance.GetTORVONOTractionInverterPDDITK()},
-                                    {"DatalinkLib", ApplicationSettingsDataProvider.Instance.GetMivarelPowerPDDITK()}
+                                    {"TransportLib", ApplicationSettingsDataProvider.Instance.GetDANATractionInverterPDDITK()},
+                                    {"DatalinkLib", ApplicationSettingsDataProvider.Instance.GetTerzoPowerPDDITK()}
                                 }));
                                 break;
                             }

@@ -42,27 +42,33 @@ namespace VelriVex.Factory
             switch (vehicleSystem.Controller.SystemType)                
             {
                 case "Telmerio DCP/SCP":
+                case "TELMERIO":
                     ecuFlashService = new OTISECUFlashService(stateContext, unitGroup);
                     break;                
                 case "CYLADOR1":
+                case "CYLADOR":
                     ecuFlashService = new MPCMECUFlashService(stateContext, unitGroup);
                     break;
                 case "MSCM":
                     ecuFlashService = new MSCMECUFlashService(stateContext, unitGroup);
                     break;
                 case "GTIS 5.0":
+                case "GTIS5":
                     ecuFlashService = new GTIS5FlashService(stateContext, unitGroup);
                     break;
                 case "ADUCMTG":
+                case "ZENVAZA":
                     ecuFlashService = new PDDIECUFlashService(stateContext, unitGroup);
                     break;
                 case "BMS":
                     ecuFlashService = new BMSECUFlashService(stateContext, unitGroup);
                     break;
                 case "Tesla GEN4.5":
+                case "GEN45":
                     ecuFlashService = new GEN45Services.Services.ECUFlashing.ECUFlashServices.GEN45ECUFlashService(stateContext, unitGroup);
                     break;
                 case "Tesla AM03":
+                case "ELFA3":
                     ecuFlashService = new ELFA3_V3_1ECUFlashService(stateContext, unitGroup);
                     break;
                 // Unsupported types, including systems SystemFactory can connect to, return null,

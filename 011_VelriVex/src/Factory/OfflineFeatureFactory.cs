@@ -37,12 +37,14 @@ namespace VelriVex.Factory
                 switch (featureId)
                 {
                     case "WorkOrder":
+                    case "WORKORDER":
                         // Work orders use the base directory, unlike the speed calibration service
                         // below, which uses the working directory.
                         featureService = new WorkorderService(_baseDir, _translationMetadataService);
                         _serviceDictionaryByFeatureId.Add(featureId, featureService);
                         break;
                     case "spdecu":
+                    case "CALIBRATION":
                         featureService = new ZenvivanSpeedEcuCalibrationService(_workingDirectory, _translationMetadataService, null, null, null);
                         _serviceDictionaryByFeatureId.Add(featureId, featureService);
                         break;

@@ -36,7 +36,7 @@ namespace VelriVex.Factory
                             return new DTCPDFReportGeneratorService(request, _translationMetadata);
                         case RalviNex.Services.TELMERIOFnPService.FEATURETYPE:
                             return new FnPPDFReportGeneratorService(request, _translationMetadata);
-                        case DataPlateService.FEATURETYPE:
+                        case DataplateService.FEATURETYPE:
                             return new DataplatePDFReportGeneratorService(request, _translationMetadata);
                         case AuditTrailService.FEATURETYPE:
                             return new AuditTrailPDFReportGeneratorService(request, _translationMetadata);

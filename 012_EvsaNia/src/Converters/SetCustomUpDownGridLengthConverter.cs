@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using static EvsaNia.ViewModels.HomeViewModel;
 
 namespace EvsaNia.Converters
 {

@@ -14,7 +14,6 @@ using MetadataServices;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using EventType = BaseServices.Services.MetaData.EventType;
 
 namespace EvsaNia.Presentation
 {

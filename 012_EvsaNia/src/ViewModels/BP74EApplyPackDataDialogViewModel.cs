@@ -156,14 +156,14 @@ namespace EvsaNia.ViewModels
                 // second dialog lists parameters that were written, if there are any.
                 case (DiagnosticErrorCodes)ErrorCodes.CP558CFeatureStateChangeFailure:
                     showErrorMessage = false;
-                    ParametersOperationDialogContext dialogContext = new ParametersOperationDialogContext(message: "", parameters: null, title: Application.Current.Resources["PARAMETER_WRITE_FAILED_ERROR_TITLE"].ToString(), failedParameters: ParametersFailedToWrite as ObservableDictionary<string, object>, instruction: Application.Current.Resources["FAILED_TO_WRITE_PARAMETERS_DIALOG_INSTRUCTION"].ToString(), messageType: MessageType.Error);
+                    ParametersOperationDialogContext dialogContext = new ParametersOperationDialogContext(parametersFailedToWriteHeader: Application.Current.Resources["PARAMETER_WRITE_FAILED_ERROR_TITLE"].ToString(), parametersFailedToWrite: ParametersFailedToWrite as ObservableDictionary<string, object>, parametersFailedFooter: Application.Current.Resources["FAILED_TO_WRITE_PARAMETERS_DIALOG_INSTRUCTION"].ToString(), messageType: MessageType.Error);
                     dialogContext.ErrorCode = (int)errorCode;
                     dialogContext.DialogTitle = Application.Current.Resources["PARAMETER_WRITE_FAILED_TITLE"].ToString();
                     ZenvivanDialogService dialogService = new ZenvivanDialogService();
                     dialogService.CreateDialog(dialogContext).ShowDialog();
                     if (0 < Data.ParametersWrittenSuccessfully.Count)
                     {
-                        ParametersOperationDialogContext succeadedDialogContext = new ParametersOperationDialogContext(message: Application.Current.Resources["BP74E_BELOW_PARAMS_WRITE_SUCCESS"].ToString(), parameters: Data.ParametersWrittenSuccessfully as ObservableDictionary<string, object>, title: "");
+                        ParametersOperationDialogContext succeadedDialogContext = new ParametersOperationDialogContext(parametersOperationSuccessHeader: Application.Current.Resources["BP74E_BELOW_PARAMS_WRITE_SUCCESS"].ToString(), operationResultSuccessParameters: Data.ParametersWrittenSuccessfully as ObservableDictionary<string, object>);
                         succeadedDialogContext.DialogTitle = Application.Current.Resources["PARAMETER_WRITE_SUCCESS_TITLE"].ToString();
                         dialogService = new ZenvivanDialogService();
                         dialogService.CreateDialog(succeadedDialogContext).ShowDialog();

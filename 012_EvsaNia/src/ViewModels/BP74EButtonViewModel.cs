@@ -16,5 +16,14 @@ namespace EvsaNia.ViewModels
         public BP74EArrayButtonItem Data { get; private set; }
 
         public ICommand Command { get; private set; }
+
+        public BP74EButtonViewModel(BP74EArrayButtonItem arrayButtonItem, int displayOrder = 0)
+        {
+            ViewModelType = nameof(BP74EButtonViewModel);
+            Data = arrayButtonItem;
+            DisplayOrder = displayOrder;
+            IRelayCommand<object> action = arrayButtonItem?.PerformActionCommand;
+            Command = action == null ? null : new RelayCommand(action.Execute, action.CanExecute);
+        }
     }
 }

@@ -86,6 +86,26 @@ namespace EvsaNia.ViewModels
 
         #endregion
 
+        /// <summary>
+        /// Constructor that accepts Histogram data and the command that switches to the graphs view.
+        /// </summary>
+        public BP97HistogramMainViewModel(BP97Histogram data, ParameterizedRelayCommand<object> switchToGraphsViewCommand)
+        {
+            Data = data;
+            _switchToGraphsViewCommand = switchToGraphsViewCommand;
+            SwitchToGraphsViewCommand = new RelayCommand(Execute_SwitchToGraphsViewCommand, CanExecute_SwitchToGraphsViewCommand);
+            UsageReadCommand = Wrap(data?.UsageReadCommand);
+            UsageWriteCommand = Wrap(data?.UsageWriteCommand);
+            UsageLoadCommand = Wrap(data?.UsageLoadCommand);
+            UsageSaveCommand = Wrap(data?.UsageSaveCommand);
+            ContactorReadCommand = Wrap(data?.ContactorReadCommand);
+            ContactorSaveCommand = Wrap(data?.ContactorSaveCommand);
+            ContactorResetCommand = Wrap(data?.ContactorResetCommand);
+            ViewModelType = "BP97HistogramMainViewModel";
+        }
+
+        private static ICommand Wrap(IRelayCommand<object> command) => command == null ? null : new RelayCommand(command.Execute, command.CanExecute);
+
         #region Private Methods
 
         /// <summary>

@@ -1135,18 +1135,18 @@ namespace EvsaNia.ViewModels
                     // The system-specific key is indexed without a containment check. A missing
                     // key throws KeyNotFoundException.
                     ICalibrationDetailsContext calibrationDetailsContext = new ZenvivanCalibrationDetailsContext(calParameters["F194"], CalibrationSource.TorlalorDexter, ZenvivanCalibrationServers.TorlalorDexter, string.Empty);
-                    return await _zenvivanSpeedEcuCalibrationService.IsCalibrationRevisionAvailable(EvsaNiaRegistrableAssembly.Instance.Token, calibrationDetailsContext);
+                    return (await _zenvivanSpeedEcuCalibrationService.IsCalibrationRevisionAvailable(EvsaNiaRegistrableAssembly.Instance.Token, calibrationDetailsContext)) as ZenvivanCalibrationUpdateCheckResultDataOM;
                 }
                 else if (_connectionViewModel.ConnectedItem != null && _connectionViewModel.ConnectedItem.System.Controller.SystemType == "CYLADOR")
                 {
                     ICalibrationDetailsContext calibrationDetailsContext = new ZenvivanCalibrationDetailsContext(calParameters["FD03"], CalibrationSource.TorlalorDexter, ZenvivanCalibrationServers.TorlalorDexter, string.Empty);
 
-                    return await _zenvivanSpeedEcuCalibrationService.IsCalibrationRevisionAvailable(EvsaNiaRegistrableAssembly.Instance.Token, calibrationDetailsContext);
+                    return (await _zenvivanSpeedEcuCalibrationService.IsCalibrationRevisionAvailable(EvsaNiaRegistrableAssembly.Instance.Token, calibrationDetailsContext)) as ZenvivanCalibrationUpdateCheckResultDataOM;
                 }
                 else if (_connectionViewModel.ConnectedItem.System.Controller.SystemId == "ELFA3_1")
                 {
                     ICalibrationDetailsContext calibrationDetailsContext = new ZenvivanCalibrationDetailsContext(calParameters["FD12"], CalibrationSource.TorlalorDexter, ZenvivanCalibrationServers.TorlalorDexter, string.Empty);
-                    return await _zenvivanSpeedEcuCalibrationService.IsCalibrationRevisionAvailable(EvsaNiaRegistrableAssembly.Instance.Token, calibrationDetailsContext);
+                    return (await _zenvivanSpeedEcuCalibrationService.IsCalibrationRevisionAvailable(EvsaNiaRegistrableAssembly.Instance.Token, calibrationDetailsContext)) as ZenvivanCalibrationUpdateCheckResultDataOM;
                 }
                 else if (calParameters == null || !calParameters.ContainsKey("0182"))
                 {
@@ -1154,7 +1154,7 @@ namespace EvsaNia.ViewModels
                 }
                 ICalibrationDetailsContext calDetailsContext = new ZenvivanCalibrationDetailsContext(calParameters["0182"], CalibrationSource.TorlalorDexter, ZenvivanCalibrationServers.TorlalorCalibrationOverWeb, string.Empty);
 
-                return await _zenvivanSpeedEcuCalibrationService.IsCalibrationRevisionAvailable(EvsaNiaRegistrableAssembly.Instance.Token, calDetailsContext);
+                return (await _zenvivanSpeedEcuCalibrationService.IsCalibrationRevisionAvailable(EvsaNiaRegistrableAssembly.Instance.Token, calDetailsContext)) as ZenvivanCalibrationUpdateCheckResultDataOM;
             }
             return null;
         }

@@ -715,7 +715,7 @@ namespace EvsaNia.ViewModels
                     NotifyPropertyChanged(nameof(selectedItem.MenuItemIsChecked));
 
                     NotifyPropertyChanged(nameof(selectedItem.MenuItemIsCheckable));
-                    NotifyPropertyChanged(nameof(selectedItem.MenuItem));
+                    NotifyPropertyChanged("MenuItem");
                     NotifyPropertyChanged(nameof(GridViewLocalCalFiles));
                 }
 
@@ -2464,7 +2464,7 @@ namespace EvsaNia.ViewModels
                             dataTable.Columns.Add(Application.Current.Resources["DRIVE_NAME"] as string);
                             dataTable.Columns.Add(Application.Current.Resources["DRIVE_TYPE"] as string);
 
-                            foreach (var record in (calSelectionDataOM as EltaNia.Services.CalibrationRecords)
+                            foreach (EltaNia.Services.CalibrationRecord record in (calSelectionDataOM as EltaNia.Services.CalibrationRecords)
                                 .CalibrationRecordList)
                             {
                                 dataTable.Rows.Add(record.DriveName, record.DriveType);
@@ -2484,7 +2484,7 @@ namespace EvsaNia.ViewModels
                                 dataTable.Columns.Add(Application.Current.Resources["PRODUCTION_DATE"] as string);
                             }
 
-                            foreach (var release in (calSelectionDataOM as EltaNia.Services.CalibrationRecord).CalibrationReleases)
+                            foreach (EltaNia.Services.CalibrationRelease release in (calSelectionDataOM as EltaNia.Services.CalibrationRecord).CalibrationReleases)
                             {
                                 dataTable.Rows.Add(release.DisplayDate);
                                 _rowExtraInfoMap[CreateKey(dataTable.Rows[dataTable.Rows.Count - 1])] = release;
@@ -2516,7 +2516,7 @@ namespace EvsaNia.ViewModels
                             {
                                 dataTable.Columns.Add(Application.Current.Resources["PRODUCT_GROUP"] as string);
 
-                                foreach (var group in (calSelectionDataOM as EltaNia.Services.CalibrationRelease).CalibrationGroups)
+                                foreach (EltaNia.Services.CalibrationGroup group in (calSelectionDataOM as EltaNia.Services.CalibrationRelease).CalibrationGroups)
                                 {
                                     dataTable.Rows.Add(group.GroupName);
                                     _rowExtraInfoMap[CreateKey(dataTable.Rows[dataTable.Rows.Count - 1])] = group;
@@ -2553,7 +2553,7 @@ namespace EvsaNia.ViewModels
                             {
                                 dataTable.Columns.Add(Application.Current.Resources["SYSTEM_MARKETING_NAMES"] as string);
 
-                                foreach (var details in (calSelectionDataOM as
+                                foreach (EltaNia.Services.CalibrationDetails details in (calSelectionDataOM as
                                 EltaNia.Services.CalibrationGroup).Details)
                                 {
                                     dataTable.Rows.Add(details.ServiceMarketingName);

@@ -521,7 +521,7 @@ namespace EvsaNia.ViewModels
                 connectionMessageDialogViewModel.OverrideButtonDisplayText(DialogResult.Cancel,
                     Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"] as string);
                 const uint overallError = 0x1010102;
-                connectionMessageDialogViewModel.ErrorCode = overallError;
+                connectionMessageDialogViewModel.ErrorCode = (int)overallError;
 
                 connectionMessageDialogViewModel.Message = Application.Current.Resources["ADAPTER_DISCONNECT_CONNECTION_LOST"] as string;
 

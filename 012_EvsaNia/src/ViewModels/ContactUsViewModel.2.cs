@@ -22,7 +22,7 @@ namespace EvsaNia.ViewModels
             DialogResult defaultResult = DialogResult.ResultNotSet)
             : base(message: message,
                   messageType: messageType,
-                  buttonsOption: ResultSelectionOptions.OK,
+                  options: ResultSelectionOptions.OK,
                   defaultResult: defaultResult)
         {
             // The full type name doubles as the method name in the log entries below, so they show

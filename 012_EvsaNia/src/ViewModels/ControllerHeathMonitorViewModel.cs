@@ -51,7 +51,7 @@ namespace EvsaNia.ViewModels
             }
             private set
             {
-                SetPropertyValue(ref healthMessages, value, () => HealthMessages);
+                SetPropertyValue(ref healthMessages, value, nameof(HealthMessages));
             }
         }
 
@@ -64,7 +64,7 @@ namespace EvsaNia.ViewModels
             set
             {
                 _healthStatusMessage = value;
-                SetPropertyValue(ref _healthStatusMessage, value, () => HealthStatusMessage);
+                SetPropertyValue(ref _healthStatusMessage, value, nameof(HealthStatusMessage));
             }
         }
         #endregion

@@ -331,6 +331,7 @@ namespace EvsaNia.ViewModels
 
             if (e != null && e.CurrentStatus == ConnectionStatus.Connected)
             {
+                DmlService = _connectionViewModel?.ConnectedItem?.System.SystemService.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService;
                 if (_connectionViewModel?.ConnectedItem?.System.Controller.CommType == CommType.J2534)
                 {
                     IsSamplingRateEnabled = false;

@@ -585,7 +585,7 @@ namespace EvsaNia.ViewModels
                     {
                         // ReadDataplate runs on the calling thread, which may be a background
                         // task, while the bound collection is rebuilt on the dispatcher.
-                        parameters = _dataplateService.ReadDataplate();
+                        parameters = _dataplateService.ReadDataplate()?.ToList();
                         TryInvokeActiveDispatcher(() =>
                         {
                             _dataplateParameters.Clear();

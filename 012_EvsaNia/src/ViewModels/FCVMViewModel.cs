@@ -17,6 +17,7 @@ using SkiaSharp;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Painting;
+using LiveChartsCore.ConditionalDraw;
 
 #endregion
 

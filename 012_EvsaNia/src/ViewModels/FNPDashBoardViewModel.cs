@@ -152,7 +152,7 @@ namespace EvsaNia.ViewModels
             get { return _selectedItem; }
             set
             {
-                SetPropertyValue(ref _selectedItem, value, notifyOnPropertyChange: true, nameof(SelectedItem), includeSelected: false);
+                SetPropertyValue(ref _selectedItem, value, notifyOnPropertyChange: true, nameof(SelectedItem));
             }
         }
         /// <summary>
@@ -745,7 +745,7 @@ namespace EvsaNia.ViewModels
                     if (errorCode != null)
                     {
                         resultDialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        resultDialogContext.ErrorCode = errorCode;
+                        resultDialogContext.ErrorCode = errorCode.Value;
                     }
                     
                     // A full success with read-back mismatches shows the mismatch dialog instead
@@ -777,7 +777,7 @@ namespace EvsaNia.ViewModels
                                 DialogResult.Cancel)
                             {
                                 DialogTitle = title,
-                                ErrorCode = errorCode
+                                ErrorCode = errorCode.Value
                             };
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("FnP", message, $"{errorCode}");
                         errorDialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());

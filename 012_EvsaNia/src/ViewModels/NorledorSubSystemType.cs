@@ -13,6 +13,8 @@ namespace EvsaNia.ViewModels
         PowerElectronicsSystem = 1,
 
         Accessories = 2,
+
+        Commissioning = 3,
         #endregion
 
     }

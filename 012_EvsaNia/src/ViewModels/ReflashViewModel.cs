@@ -539,7 +539,7 @@ namespace EvsaNia.ViewModels
                 }
 
                 // Disconnect from the dashboard
-                _connectionViewModel.Disconnect(_connectionViewModel.ConnectedItem, keepConnectionItems: true);
+                _connectionViewModel.Disconnect(_connectionViewModel.ConnectedItem, isSilentConnection: true);
 
                 SystemIdentifierMatchResult matchResult = SystemIdentifierMatchResult.Success;
                 var newSystemName = currentSystem.System.Title;

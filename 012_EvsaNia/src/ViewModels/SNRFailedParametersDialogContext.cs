@@ -12,7 +12,6 @@ using System.Windows;
 using Applications.Core.Presentation;
 using EltaNia.Services;
 using CCU1Services.Services.DTSF;
-using static EvsaNia.Services.FOTA.FOTAHistory;
 
 namespace EvsaNia.ViewModels
 {

@@ -98,6 +98,7 @@ namespace EvsaNia.ViewModels
             this.ContentVM = this.MasterVM;
             this.SaveChangesCommand = new RelayCommand(this.ExecuteSaveChangesCommand, this.CanExecute_SaveChangesCommand);
             this.SaveAllChangesCommand = new RelayCommand(this.ExecuteSaveAllChangesCommand, this.CanExecute_SaveAllChangesCommand);
+            this.SelectDomainCommand = new RelayCommand(this.ExecuteSelectDomainCommand, this.CanExecute_SelectDomainCommand);
             this.InitializeTabs();
 
             // None means "nothing to validate". With this value,

@@ -20,6 +20,7 @@ using BaseServices.Models;
 using BaseServices.Services.Connection;
 using BaseServices.Services.ECUFlashing.Events;
 using Common;
+using ErrorCodes = global::Common.ErrorCodes;
 using Common.Exceptions;
 using Common.Models;
 using EltaNia.Models;
@@ -1478,7 +1479,7 @@ namespace EvsaNia.ViewModels
                         // through the ref argument.
                         await System.Threading.Tasks.Task.Run(() =>
                         {
-                            errorCode = _workorderService.TransferTemplateToSCM(_selectedTemplate, ref PostWriteResults);
+                            errorCode = _workorderService.TransferTemplateToSCM(_selectedTemplate, out PostWriteResults);
                         });
 
                     }

@@ -18,7 +18,7 @@ namespace EvsaNia.Views
         public CalibrationDashboardView()
         {
             this.InitializeComponent();
-            this.DataContext = ServiceLocator.GetInstance<CalibrationDashboardViewModel>();
+            this.DataContext = ApplicationContext.ServiceLocator.GetInstance<CalibrationDashboardViewModel>();
         }
     }
 }

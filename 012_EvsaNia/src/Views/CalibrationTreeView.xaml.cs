@@ -18,7 +18,7 @@ namespace EvsaNia.Views
         public CalibrationTreeView()
         {
             this.InitializeComponent();
-            this.DataContext = ServiceLocator.GetInstance<CalibrationSelectionPanelViewModel>();
+            this.DataContext = ApplicationContext.ServiceLocator.GetInstance<CalibrationSelectionPanelViewModel>();
         }
     }
 }

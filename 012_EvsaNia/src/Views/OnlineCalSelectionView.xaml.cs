@@ -18,7 +18,7 @@ namespace EvsaNia.Views
         public OnlineCalSelectionView()
         {
             this.InitializeComponent();
-            this.DataContext = ServiceLocator.GetInstance<CalibrationSelectionPanelViewModel>();
+            this.DataContext = ApplicationContext.ServiceLocator.GetInstance<CalibrationSelectionPanelViewModel>();
         }
     }
 }

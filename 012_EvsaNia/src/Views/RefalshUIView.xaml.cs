@@ -18,7 +18,7 @@ namespace EvsaNia.Views
         public RefalshUIView()
         {
             this.InitializeComponent();
-            this.DataContext = ServiceLocator.GetInstance<ReflashViewModel>();
+            this.DataContext = ApplicationContext.ServiceLocator.GetInstance<ReflashViewModel>();
         }
     }
 }

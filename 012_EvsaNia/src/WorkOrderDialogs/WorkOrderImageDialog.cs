@@ -17,6 +17,11 @@ namespace WorkOrderDialogs
         WorkOrderDashboardViewModel _wkModel;
         EltaNia.Services.WorkorderService _workorderService;
         double totalSum = 0;
+        public WorkOrderImageDialog(WorkOrderDashboardViewModel wkModel, EltaNia.Services.WorkorderService workorderService) : base(string.Empty)
+        {
+            _wkModel = wkModel;
+            _workorderService = workorderService;
+        }
 
         public ICommand OkCommand
         {

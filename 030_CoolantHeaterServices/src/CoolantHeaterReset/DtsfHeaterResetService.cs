@@ -5,7 +5,6 @@ using System.Threading;
 using BaseServices.Services;
 using EltaNia.Services.DTSF;
 using EltaNia.Models.Feature.DTSF;
-using BaseServices.Models.CrossControl;
 using MetadataServices.Metadata;
 using Applications.Core;
 using Common.Models;

@@ -1,7 +1,5 @@
 using EltaNia.Services;
 using BaseServices.Models;
-using BaseServices.Models.Metadata;
-using BaseServices.Models.Metadata.MetadataProviders;
 using BaseServices.Services;
 using Common.Models;
 using Common;
@@ -11,10 +9,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using EltaNia.Models.Feature.DTSF;
-using CommServices.Models.Protocols.J1939.DiagnosticMessages.Datalink;
 using MetadataServices.Metadata;
 using CommServices.Services.VCIs;
-using CommServices.Models.Protocols.J1939;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using CommServices.Services.J1939;
@@ -138,7 +134,7 @@ namespace CoolantHeaterServices
             }
             else
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Entering", _className, functionName, value: new ReturnValue { Type = "Bool", Value = "false" }), LogLevel.Trace);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Entering", _className, functionName, returnValue: new ReturnValue { Type = "Bool", Value = "false" }), LogLevel.Trace);
                 return false;
             }
         }

@@ -1,4 +1,3 @@
-using EltaNia.Acceleracar;
 using EltaNia.Services;
 using Applications.Core;
 using BaseServices.Factory;

@@ -1,15 +1,10 @@
 using EltaNia.Services.ECUFlashServices.FlashFileReaders;
-using EltaNia.Services.ECUFlashing.FlashFileReaders;
 using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.ECUCalibration;
 using BaseServices.Services.ECUFlashing.DataServices;
-using BaseServices.Services.ECUFlashing.ECUFlashServices.BootstrapLoader;
 using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
-using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashProcessor;
-using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashProcessor.Enums;
 using CommServices.Services;
-using CommServices.Services.Protocols;
 using Common;
 using Common.Models;
 using MetadataServices.Metadata;
@@ -20,18 +15,12 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using EltaNia.Services;
-using CommServices.Interfaces.ECUFlasherCANInterface;
 using DiagnosticFrameworkStateMachine;
 using Applications.Core;
-using CommServices.J2534.Errors;
-using CommServices.J2534.Message;
-using CommServices.Services.BaseLayers.J2534;
 using DiagnosticFrameworkStateMachine.StateMachine.Tasks.UDS;
 using DiagnosticFrameworkStateMachine.StateMachine.Tasks.UDS.Request;
 using DiagnosticFrameworkStateMachine.StateMachine.Tasks.UDS.Response;
 using EltaNia.Services.ECUCalibration;
-using BaseServices.Models.Writers;
-using Common.DataObjects;
 
 namespace PelbeNor.Services
 {
@@ -165,7 +154,7 @@ namespace PelbeNor.Services
 
             bool retVal = false;
 
-            var straProdDate = Read("APPVerInfo");
+            var straProdDate = Read("APPVerInfo", ReadWriteFlags.None);
             // The unit counts as being in its bootloader only when the read succeeds and the raw
             // value is below 1000. A failed read or a missing parameter gives false, so callers
             // cannot tell "in application" apart from "could not read".
@@ -470,7 +459,7 @@ namespace PelbeNor.Services
             // gives the same error code.
             if (compatibilityCheckParameters != null)
             {
-                var pram = this.Read("APPID");
+                var pram = this.Read("APPID", ReadWriteFlags.None);
                 // A failed read of APPID on the unit is reported with its own error code, before
                 // the caller's keys are looked at.
                 if (pram != null && pram.ReadStatus.Status == Status.OK)

@@ -15,6 +15,7 @@ namespace TorveTro.Models
         private string displayName;
         private List<NorledorFeatureSection> sections;
         public string FeatureId { get => id; set => id = value; }
+        public string ID { get => id; set => id = value; }
         public string DisplayName { get => displayName; set => displayName = value; }
 
         public List<NorledorFeatureSection> Sections { get => sections; set => sections = value; }

@@ -14,6 +14,7 @@ namespace TorveTro.Models
         private string displayName;
         private List<NorledorSectionRow> rows;
         public string SectionId { get => id; set => id = value; }
+        public string ID { get => id; set => id = value; }
         public string DisplayName { get => displayName; set => displayName = value; }
 
         public List<NorledorSectionRow> Rows { get => rows; set => rows = value; }

@@ -428,13 +428,13 @@ namespace EltaNia.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Entered", this.className, methodName, arguments, null, null), LogLevel.DEBUG);
             }
             ICustomEcuCalibrationService result = null;
-            // Only the two GUIDs set in the constructor are recognised. Any other type returns
-            // null.
-            if (type == this.localCalibrationServiceType)
+            // Only the two GUIDs set in the constructor, and the two that 012's calibration screens
+            // ask with for the same services, are recognised. Any other type returns null.
+            if (type == this.localCalibrationServiceType || type == new Guid("485D7859-D283-4FA8-A11A-220B68B19CC9"))
             {
                 result = this.localCalibrationService;
             }
-            else if (type == this.preferenceServiceType)
+            else if (type == this.preferenceServiceType || type == new Guid("05DCB1D5-505A-4D23-A189-C1EB3A30B924"))
             {
                 result = this.preferenceService;
             }

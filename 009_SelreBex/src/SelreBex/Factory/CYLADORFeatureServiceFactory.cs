@@ -24,6 +24,7 @@ namespace SelreBex.Factory
         /// Set once in the constructor and used only to tag log lines.
         /// </summary>
         private string className;
+        private const string ShortName = "SelreBex";
 
         #endregion
 

@@ -1,7 +1,5 @@
-using EltaNia.Models.DTCManagement;
 using EltaNia.Models.Feature.DTSF;
 using EltaNia.Models.Metadata;
-using EltaNia.Models.UnitManagement;
 using EltaNia.Services.DTSF;
 using Applications.Core;
 using BaseServices.Models;
@@ -10,8 +8,6 @@ using Common;
 using Common.Models;
 using CoolantHeaterReset;
 using CoolantHeaterServices;
-using MetadataServices.Localization;
-using MetadataServices.Metadata.MetadataProviders;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -45,7 +41,7 @@ namespace App.FeatureServices
             {
                 featureService = new DtsfHeaterResetService(id, _dataService, _metadataService);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Exiting", _className, functionName, value: new ReturnValue { Type = "IDTSFService", Value = featureService }), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Exiting", _className, functionName, returnValue: new ReturnValue { Type = "IDTSFService", Value = featureService }), LogLevel.Trace);
             return featureService;
         }
         protected override List<SupportedDTSF> FilterDTSFs(DTSFFeatureMetadata metadata)
@@ -75,7 +71,7 @@ namespace App.FeatureServices
                     list.Add(supportedDTSF);
                 }
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Exiting", _className, functionName, value: new ReturnValue { Type = "=List<SupportedDTSF>", Value = list }), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Exiting", _className, functionName, returnValue: new ReturnValue { Type = "=List<SupportedDTSF>", Value = list }), LogLevel.Trace);
             return list;
         }
     }

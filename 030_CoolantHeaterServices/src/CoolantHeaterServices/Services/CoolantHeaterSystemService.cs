@@ -21,7 +21,7 @@ namespace CoolantHeaterServices.Services
         public CoolantHeaterSystemService(ICommService commService, string workingDir, string baseDir, UnitGroup unitGroup) : base(commService)
         {
 
-            _featureFactory = new App.FeatureFactories.FeatureFactory(workingDir);
+            _featureFactory = new Factory.CoolantHeaterFeatureServiceFactory(workingDir);
             var msv = new AcceleraSystemMetadataService(baseDir, _commService.MetadataService);
             // The data service shares the system's comm service and its metadata service.
             _dataService = new CoolantHeaterDataService(_commService, _commService.MetadataService, unitGroup);

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data.SQLite;
+using MetadataServices.Metadata;
 using Common;
 using Common.Models;
 using CommServices.Services;
@@ -89,11 +91,8 @@ namespace EltaNia.Services.Comms
 
             try
             {
-                // Single quotes in the id are doubled before being formatted into the query text,
-                // so an id containing a quote stays inside its string literal; a null id is
-                // formatted as empty.
-                string strqr = string.Format(DBConstants.RoutineQuery, id?.Replace("'", "''"));
-                string strt = MetadataService.SystemMetadata.ExecuteQuery(strqr);
+                // The id is bound as a parameter of the query, so any text in it stays a value.
+                string strt = MetadataService.SystemMetadata.ExecuteQuery(DBConstants.RoutinePropertiesQuery, new SQLiteParameter("@" + RoutineEntity.Id, id));
 
                 if (!string.IsNullOrWhiteSpace(strt))
                 {

@@ -4,6 +4,8 @@ using CommServices.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data.SQLite;
+using MetadataServices.Metadata;
 using System.Runtime.CompilerServices;
 using EltaNia.Models;
 using SimServices.Services.Comms;
@@ -115,10 +117,7 @@ namespace EltaNia.Services.Comms
 
             try
             {
-                // The id is placed into the query text by string.Format, so the query template
-                // decides how it is quoted.
-                string query = string.Format(DBConstants.RoutineQuery, id);
-                var queryResult = MetadataService.SystemMetadata.ExecuteQuery(query);
+                var queryResult = MetadataService.SystemMetadata.ExecuteQuery(DBConstants.RoutinePropertiesQuery, new SQLiteParameter("@" + RoutineEntity.Id, id));
                 // An empty or whitespace result leaves routineProp null instead of passing an
                 // empty string to the deserializer.
                 if (!string.IsNullOrWhiteSpace(queryResult))

@@ -7,7 +7,6 @@ using CommServices.Services.Comms;
 using Common;
 using Common.Exceptions;
 using Common.Models;
-using MetadataServices.Managers;
 using MetadataServices.Models;
 using System;
 using System.Collections.Generic;
@@ -20,6 +19,7 @@ namespace SelreBex.Services.Comms
     /// </summary>
     public class CYLADORCommService : ZenvivanUDSCommsService
     {
+        private string ClassName => GetType().Name;
         /// <summary>
         /// Holds the last raw response per DID or id. It is shared by reads and writes and kept
         /// until it is overwritten.
@@ -405,7 +405,7 @@ namespace SelreBex.Services.Comms
                     byte[] request = BuildSingleWriteRequest(id, values[id]);
                     byte[] response = _controller.VCIChannel.ExecuteRawRequest(_connectionID, request, 2000);
 
-                    ParameterValue parameter = ParseSingleWriteResponse(response, id);
+                    var parameter = ParseSingleWriteResponse(response, id);
 
                     if (parameter != null)
                     {
@@ -441,7 +441,7 @@ namespace SelreBex.Services.Comms
 
                 // Only WriteError is rethrown. Any other failure falls through to return every
                 // requested key, including ids that were never written.
-                if (ex.ErrorCode == DiagnosticErrorCodes.WriteError)
+                if (ex.ErrorCode == (int)DiagnosticErrorCodes.WriteError)
                 {
                     throw ex;
                 }
@@ -636,7 +636,7 @@ namespace SelreBex.Services.Comms
                                         dataBytes = ExtractBytesBFixed(response, (Next_Byte + startByte + byteOffset) * 8 + bitOffset, parameterProperties_FF.BitLength, false);
                                         break;
                                     default:
-                                        dataBytes = ExtractBits(response, (Next_Byte + startByte + byteOffset) * 8 + bitOffset, parameterProperties_FF.BitLength);
+                                        dataBytes = ExtractBits(response, (Next_Byte + startByte + byteOffset) * 8 + bitOffset, parameterProperties_FF.BitLength, false);
                                         break;
                                 }
 

@@ -9,7 +9,6 @@ using DtsfBasic;
 using DtsfExtended;
 using MetadataServices.Metadata;
 using SelreBex.Services.Features;
-using Proxies.BaseServices;
 using System.Collections.Generic;
 
 namespace SelreBex.Services.Features

@@ -39,7 +39,7 @@ namespace PelbeNor.Services.ECUFlashing.ECUFlashServices
                     new Argument { Name = nameof(ecuFlashServiceContext.VehicleSystem.Controller), Value = ecuFlashServiceContext.VehicleSystem.Controller, Type = nameof(ecuFlashServiceContext.VehicleSystem.Controller) },
                     new Argument { Name = nameof(ecuFlashServiceContext.CommService), Value = ecuFlashServiceContext.CommService, Type = nameof(ecuFlashServiceContext.CommService) },
                     new Argument { Name = nameof(ecuFlashServiceContext.WorkingDirectoryPath), Value = ecuFlashServiceContext.WorkingDirectoryPath, Type = nameof(System.String) },
-                    new Argument { Name = nameof(ecuFlashServiceContext.FactoryProvider), Value = ecuFlashServiceContext.FactoryProvider, Type = nameof(Common.Factory.FactoryProvider) },
+                    new Argument { Name = nameof(ecuFlashServiceContext.FactoryProvider), Value = ecuFlashServiceContext.FactoryProvider, Type = nameof(ecuFlashServiceContext.FactoryProvider) },
                     new Argument { Name = nameof(unitGroup), Value = unitGroup, Type = nameof(UnitGroup) }
                 }
                 ;

@@ -1,7 +1,5 @@
 namespace SelreBex.Services.ECUFlashing.ECUFlashServices
 {
-    using EltaNia.Services.CommServices.Models;
-    using EltaNia.Services.ECUFlashing.ECUFlashMetadata;
     using EltaNia.Services.ECUFlashing.ECUFlashServices;
     using Applications.Core;
     using BaseServices.Models;
@@ -10,7 +8,6 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices
     using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
     using BaseServices.Services.ECUFlashing.ECUFlashStateMachine;
     using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
-    using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates.BaseECUFlashStateMachineStates;
     using Common;
     using Common.Models;
     using DiagnosticFrameworkStateMachine;
@@ -24,6 +21,9 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices
     /// <summary>Placeholder for accelera module ECU Flash Service Provider</summary>
     public class MPCMECUFlashService : AcceleraECUFlashService
     {
+        /// <summary>The feature id the flash report of this module is asked for by.</summary>
+        public const string FEATURE_ID = "MPCMECUFLASH";
+
         #region Fields
 
         private string _methodClassName;

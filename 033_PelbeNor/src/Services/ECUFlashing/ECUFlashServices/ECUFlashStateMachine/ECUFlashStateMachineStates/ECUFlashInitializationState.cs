@@ -49,7 +49,7 @@ namespace PelbeNor.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 {
                     // The data service is prepared only once the link reports it is connected, so
                     // it is never initialised against a closed link.
-                    _dataService.Initialize(commServices: null);
+                    _dataService.Initialize(subSystemCommServices: null);
                     isConnected = true;
                 }
                 else
@@ -61,7 +61,7 @@ namespace PelbeNor.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             {
             }
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress));
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.VERBOSE, Resources.Lookup.jaF3pdf1Vb(130), m_className, methodName, additionalOutputInfo: new ReturnValue
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.VERBOSE, Resources.Lookup.jaF3pdf1Vb(130), m_className, methodName, returnValue: new ReturnValue
             {
                 Type = Resources.Lookup.jaF3pdf1Vb(150),
                 Value = isConnected
@@ -120,7 +120,7 @@ namespace PelbeNor.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 // Success, so no later step expects a live link.
                 OnErrorTransitToCompleteState(result);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.VERBOSE, Resources.Lookup.jaF3pdf1Vb(130), m_className, methodName, additionalOutputInfo: new ReturnValue
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.VERBOSE, Resources.Lookup.jaF3pdf1Vb(130), m_className, methodName, returnValue: new ReturnValue
             {
                 Type =  Resources.Lookup.jaF3pdf1Vb(4654) ,
                 Value = _outputActionData

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Applications.Core;
+using BaseServices.Services;
 using BaseServices.Services.ECUFlashing.DataServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
@@ -15,6 +16,7 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
     public class ECUFlashInstallState : ECUFlashBaseState
     {
         private string _fileName = "ECUFlashInstall.cs";
+        private const string Subsystem = "ECUFlashing";
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ECUFlashInstallState(IDataService dataService, ProgressType progressType, String description = "", List<IState> possibleNextStates = null)

@@ -15,6 +15,7 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
     {
         #region Private member Declarations
         private string stringName;
+        private const double ProgressBarMaxValue = 100;
         #endregion
 
         #region Constructor
@@ -53,7 +54,7 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             {
                 List<Argument> argumentList = new List<Argument>();
                 argumentList.Add(new Argument { Name = nameof(inputActionData), Value = inputActionData, Type = nameof(IActionData) });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, stringName, methodName, argumentList), Applications.Core.LogLevel.Debug);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, stringName, stringName, methodName, argumentList), Applications.Core.LogLevel.Debug);
             }
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description,
                                                                       FlashingStateStatus.STARTED,
@@ -114,7 +115,7 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 // afterwards, so callers receive whatever the error path leaves there.
                 OnErrorTransitToCompleteState(errorCode);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, stringName, methodName, null, new Common.Models.ReturnValue { Value = _outputActionData, Type = nameof(IActionData) }), Applications.Core.LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, stringName, stringName, methodName, null, new Common.Models.ReturnValue { Value = _outputActionData, Type = nameof(IActionData) }), Applications.Core.LogLevel.Debug);
             return _outputActionData;
         }
         #endregion
@@ -128,7 +129,7 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
         private FlashServiceErrorCodes PrepareForProgramming()
         {
             string methodName = "PrepareForProgramming";
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, stringName, methodName, null, null), Applications.Core.LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, stringName, stringName, methodName, null, null), Applications.Core.LogLevel.Debug);
             // Starts as NO_ERROR and is overwritten by at most one failure, the first step that
             // fails.
             FlashServiceErrorCodes flashStatus = FlashServiceErrorCodes.NO_ERROR;
@@ -164,7 +165,7 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             // Sent on every path, including failures, so the bar reaches 40 before the caller sees
             // the result.
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.INPROGRESS, 40, ProgressBarMaxValue));
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, stringName, methodName, null, new Common.Models.ReturnValue { Value = flashStatus, Type = nameof(FlashServiceErrorCodes) }), Applications.Core.LogLevel.Debug);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, stringName, stringName, methodName, null, new Common.Models.ReturnValue { Value = flashStatus, Type = nameof(FlashServiceErrorCodes) }), Applications.Core.LogLevel.Debug);
             return flashStatus;
         }
 

@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Text;
+using BaseServices.Models;
+using BaseServices.Services;
+using BaseServices.Services.Connection;
+using BaseServices.Services.ECUFlashing.ECUFlashServices;
+using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Common;
+using Diagnostics.Communications;
+using EltaNia.Services;
+using MetadataServices.Services;
+using PelbeNor.Services;
+using PelbeNor.Services.Comms;
+using PelbeNor.Services.ECUFlashing.ECUFlashServices;
+using Xunit;
+
+namespace PelbeNor.Tests
+{
+    /// <summary>A PDDI traction inverter ("ADUCMTG") on the adapter stand-in: APPID in DID F1A0, the application version in DID F1A1 (least significant byte first; below 1000 in its bootloader).</summary>
+    public class PddiTests : IDisposable
+    {
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pddi" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly List<byte[]> requests = new List<byte[]>();
+        private readonly Dictionary<int, byte[]> dids = new Dictionary<int, byte[]> { { 0xF1A0, Encoding.ASCII.GetBytes("PDDI7") }, { 0xF1A1, new byte[] { 0x88, 0x13 } }, { 0xF190, Encoding.ASCII.GetBytes("INV-42") } };
+        private ZENVAZACommService comm;
+        private readonly Controller controller = new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ZENVAZA", SystemId = "ZENVAZA", SystemType = "ZENVAZA" };
+
+        public void Dispose()
+        {
+            comm?.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Ecu = null;
+        }
+
+        private byte[] Answer(uint id, byte[] r)
+        {
+            requests.Add(r);
+            if (r[0] == 0x10 && r[1] == 0x02) dids[0xF1A1] = new byte[] { 0x64, 0x00 };
+            if (r[0] != 0x22) return new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            var answer = new List<byte> { 0x62 };
+            for (int i = 1; i + 1 < r.Length; i += 2)
+            {
+                if (!dids.TryGetValue(r[i] << 8 | r[i + 1], out byte[] value)) return new byte[] { 0x7F, 0x22, 0x31 };
+                answer.Add(r[i]); answer.Add(r[i + 1]); answer.AddRange(value);
+            }
+            return answer.ToArray();
+        }
+
+        private static string Parameter(string id, string did, string type, int bits, string more = "") =>
+            $"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"{type}\",\"BitLength\":{bits}{more}}}', 0, 0, NULL);";
+
+        /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service.</summary>
+        private ZENVAZASystemService Open()
+        {
+            new MetadataService(dir, "ZENVAZA", "ZENVAZA").SystemMetadata.GetAllParameterIds();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "ZENVAZA_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand(Parameter("APPID", "F1A0", "STRING", 40) + Parameter("APPVerInfo", "F1A1", "UNSIGNED", 16, ",\"ScalarMultiplier\":1,\"Max\":65535") + Parameter("SerialNumber", "F190", "STRING", 48) +
+                    "INSERT OR REPLACE INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"SerialNumber\",\"APPID\"]}')", db).ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = Answer;
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            comm = new ZENVAZACommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
+            var system = new ZENVAZASystemService(comm, dir, UnitGroup.UnitGroupMetric);
+            Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
+            return system;
+        }
+
+        [Fact]
+        public void DataplateReadsTheInvertersIdentity()
+        {
+            var system = Open();
+            var plate = ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate();
+            Assert.Equal(new[] { "INV-42", "PDDI7" }, plate.Select(p => p.DisplayValue));
+            Assert.Throws<ArgumentException>(() => system.GetFeatureService("WORKORDER"));
+        }
+
+        [Fact]
+        public void CalibrationParametersAndCompatibilityAreReadFromTheInverter()
+        {
+            Open();
+            var data = new ZENVAZADataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
+            var parameters = data.ReadECUCalibrationParameters(ReadWriteFlags.None).Result;
+            Assert.Equal("Application", parameters["ECUState"]);
+            Assert.Equal("PDDI7", parameters["APPID"]);
+            Assert.Equal(0, data.CheckCalibrationCompatibility(new Dictionary<string, string> { { "APPID", "pddi7" } }).ErrorCode);
+            Assert.Equal(0x02011103, data.CheckCalibrationCompatibility(new Dictionary<string, string> { { "APPID", "PDDI8" } }).ErrorCode);
+            Assert.Equal(0x0201110B, data.CheckCalibrationCompatibility(new Dictionary<string, string>()).ErrorCode);
+            dids.Remove(0xF1A0);
+            Assert.Equal(0x02011109, data.CheckCalibrationCompatibility(new Dictionary<string, string> { { "APPID", "PDDI7" } }).ErrorCode);
+        }
+
+        [Fact]
+        public void FlashIsPreparedAsSixStepsAndEntersTheBootloader()
+        {
+            Open();
+            var flash = new PDDIECUFlashService(new ECUFlashServiceContext(new Vehicle(controller), comm, dir, null), UnitGroup.UnitGroupMetric);
+            var preparation = flash.PrepareForFlashing(new ECUFlashConnectionConfig());
+            Assert.True(preparation.Result.Success);
+            Assert.Equal(new[] { "Start", "Security_Access", "Erase_Memory", "Install", "Check", "Finish" }, preparation.FlashingSteps.Select(s => s.Description));
+            var result = (ECUFlashStateActionData)flash.Reflash(Path.Combine(dir, "missing.hex")).Result;
+            Assert.Equal(FlashServiceErrorCodes.ERROR_PARSING_FLASH_FILE, result.Status);
+            var data = new ZENVAZADataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
+            Assert.False(data.IsControllerInBootState());
+            Assert.True(data.GoToBootloaderState(3));
+            Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x02);
+        }
+
+        private sealed class Vehicle : IVehicleSystem
+        {
+            public Vehicle(Controller controller) { Controller = controller; }
+            public string Id => "ADUCMTG";
+            public string Title => Id;
+            public string Description => Id;
+            public string ProductType => Id;
+            public Controller Controller { get; }
+            public ISystemService SystemService => null;
+            public bool IsSystemPrimary => true;
+            public int ConnectionPriority => 0;
+            public bool IsActive() => true;
+            public List<IVehicleSystem> Children { get; } = new List<IVehicleSystem>();
+            public List<IVehicleSystem> Parents { get; } = new List<IVehicleSystem>();
+            public List<IVehicleSystem> SubSystems { get; } = new List<IVehicleSystem>();
+            public bool IsHidden => false;
+            public bool IsSystemRecoverySupported => false;
+            public string SystemRecoverableOn => "";
+            public object Clone() => this;
+        }
+    }
+}

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Text;
+using BaseServices.Models;
+using BaseServices.Services;
+using BaseServices.Services.Connection;
+using BaseServices.Services.ECUFlashing.DataServices;
+using BaseServices.Services.ECUFlashing.ECUFlashServices;
+using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Common;
+using Diagnostics.Communications;
+using EltaNia.Models.Feature.DTSF;
+using EltaNia.Services;
+using EltaNia.Services.DTSF;
+using MetadataServices.Services;
+using SelreBex.Services;
+using SelreBex.Services.Comms;
+using SelreBex.Services.ECUFlashing.ECUFlashServices;
+using Xunit;
+
+namespace SelreBex.Tests
+{
+    /// <summary>A CYLADOR1 / MPCM module on the adapter stand-in (its parameter ids are DID_name): serial number in DID F18C, one stored fault, UDS download services.</summary>
+    public class MpcmTests : IDisposable
+    {
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mpcm" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly List<byte[]> requests = new List<byte[]>();
+        private bool refuseDownload;
+        private string build = "00A";
+        private CYLADORCommService comm;
+        private readonly Controller controller = new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "CYLADOR", SystemId = "CYLADOR", SystemType = "CYLADOR" };
+
+        public void Dispose()
+        {
+            comm?.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Ecu = null;
+        }
+
+        private byte[] Answer(uint id, byte[] r)
+        {
+            lock (requests) requests.Add(r);
+            switch (r[0])
+            {
+                case 0x22 when r[1] == 0xF1 && r[2] == 0x8C: return new byte[] { 0x62, 0xF1, 0x8C }.Concat(Encoding.ASCII.GetBytes("MP1234")).ToArray();
+                case 0x22 when r[1] == 0xF1 && r[2] == 0xB0: return new byte[] { 0x62, 0xF1, 0xB0 }.Concat(Encoding.ASCII.GetBytes(build)).ToArray();
+                case 0x22 when r[1] == 0x01: return new byte[] { 0x62, 0x01, r[2], 7 };
+                case 0x22: return new byte[] { 0x7F, 0x22, 0x31 };
+                case 0x19: return r[1] == 0x02 ? new byte[] { 0x59, 0x02, 0xFF, 0x1A, 0x1A, 0x00, 0x09 } : new byte[] { 0x59, r[1] };
+                case 0x34: return refuseDownload ? new byte[] { 0x7F, 0x34, 0x70 } : new byte[] { 0x74, 0x20, 0x00, 0x06 };
+                default: return new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            }
+        }
+
+        private static string Parameter(string id, string did, string type, int bits) =>
+            $"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"{type}\",\"BitLength\":{bits},\"ScalarMultiplier\":1,\"Max\":255}}', 0, 0, NULL);";
+
+        /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service.</summary>
+        private CYLADORSystemService Open()
+        {
+            new MetadataService(dir, "CYLADOR", "CYLADOR").SystemMetadata.GetAllParameterIds();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CYLADOR_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand("INSERT INTO Parameters VALUES ('F18C_SN', '{\"Id\":\"F18C_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":48}', 0, 0, NULL);" +
+                    Parameter("PCM_BUILD_VERSION", "F1B0", "STRING", 24) + Parameter("TRNM_P", "0101", "UNSIGNED", 8) + Parameter("IDLE_T", "0102", "UNSIGNED", 8) +
+                    "INSERT OR REPLACE INTO Features VALUES ('FNP', '{\"Id\":\"FNP\",\"Parameters\":[\"TRNM_P\",\"IDLE_T\"],\"Elements\":[{\"DID\":\"TRNM_P\",\"Adjustable\":true},{\"DID\":\"IDLE_T\",\"Adjustable\":true}]}');" +
+                    "INSERT OR REPLACE INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F18C_SN\"]}');" +
+                    "INSERT OR REPLACE INTO Features VALUES ('DTCs', '{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P1A1A\",\"Code\":6682,\"DescMnemonic\":\"PUMP\"}],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}');" +
+                    "INSERT OR REPLACE INTO Features VALUES ('DIAGNOSTICSTESTS', '{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"WriteSetParameters\",\"Mnemonic\":\"B\"},{\"Id\":\"FTISONLY\",\"Mnemonic\":\"F\",\"FTIS\":{}}]}')", db).ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = Answer;
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            comm = new CYLADORCommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
+            var system = new CYLADORSystemService(comm, dir, UnitGroup.UnitGroupMetric);
+            Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
+            return system;
+        }
+
+        [Fact]
+        public void OpenedModuleIsInExtendedSessionAndServesDataplateAndFaults()
+        {
+            var system = Open();
+            Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x03);
+            Assert.Equal("MP1234", ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate().Single().DisplayValue);
+            Assert.Equal("P1A1A", ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs().Single().Id);
+            Assert.IsType<DMLService>(system.GetFeatureService("DML"));
+            Assert.IsType<AuditTrailService>(system.GetFeatureService("AUDITTRAIL"));
+            Assert.Throws<ArgumentException>(() => system.GetFeatureService("WORKORDER"));
+        }
+
+        [Theory]
+        [InlineData("00A", false)]
+        [InlineData("00B", true)]
+        public void RestrictedBuildLocksItsPresetParameters(string version, bool presetAdjustable)
+        {
+            build = version;
+            var fnp = (FnPService)Open().GetFeatureService("FNP");
+            var elements = fnp.BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToList();
+            Assert.Equal(new[] { presetAdjustable, true }, elements.Select(e => e.Adjustable));
+            Assert.Equal("7", elements[1].Parameter.DisplayValue);
+        }
+
+        [Fact]
+        public void DtsfContainerServesEachTestByItsServiceName()
+        {
+            var container = (IDTSFContainerService)Open().GetFeatureService("DIAGNOSTICSTESTS");
+            Assert.Equal(new[] { "WriteSetParameters", "FTISONLY" }, container.GetAvailableDTSFs().Select(d => d.Id));
+            var names = new[] { "RetrieveControllerParamatersSettingError", "SetControllerInformationService", "SetFDBAIParametersService", "WriteSetParameters", "OTHER" };
+            Assert.Equal(new[] { "DtsfGridFeature", "DtsfGridService", "ExtendedDtsfService", "BasicDtsfService", "DTSFService" }, names.Select(n => container.GetService(n).GetType().Name));
+        }
+
+        [Fact]
+        public void FlashIsPreparedAndTheHexBlocksAreDownloadedInChunks()
+        {
+            Open();
+            var flash = new MPCMECUFlashService(new ECUFlashServiceContext(new Vehicle(controller), comm, dir, null), UnitGroup.UnitGroupMetric);
+            Assert.Equal(5, flash.PrepareForFlashing(new ECUFlashConnectionConfig()).FlashingSteps.Count);
+            File.WriteAllText(Path.Combine(dir, "app.hex"), ":0600000001020304050610\n:00000001FF\n");
+            var reader = new FlashFileReaderProvider().GetIntelHexFileReader();
+            Assert.True(reader.LoadFile(Path.Combine(dir, "app.hex")));
+            var data = new CYLADORDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
+            var reports = new List<ITransferSegmentsResultDataOM>();
+            Assert.True(data.TransferSegments(reader, 500, reports.Add).Result);
+            Assert.Equal(new byte[] { 0x34, 0x36, 0x36, 0x37 }, requests.Select(r => r[0]).Where(b => b >= 0x34 && b <= 0x37));
+            Assert.Equal(6, reports.Last().TransfferedSoFar);
+            refuseDownload = true;
+            Assert.False(data.TransferSegments(reader, 500, reports.Add).Result);
+            Assert.Equal(TransferSegmentsSteps.transferDataBlockRequestFailed, reports.Last().Step);
+        }
+
+        private sealed class Vehicle : IVehicleSystem
+        {
+            public Vehicle(Controller controller) { Controller = controller; }
+            public string Id => "CYLADOR1";
+            public string Title => Id;
+            public string Description => Id;
+            public string ProductType => Id;
+            public Controller Controller { get; }
+            public ISystemService SystemService => null;
+            public bool IsSystemPrimary => true;
+            public int ConnectionPriority => 0;
+            public bool IsActive() => true;
+            public List<IVehicleSystem> Children { get; } = new List<IVehicleSystem>();
+            public List<IVehicleSystem> Parents { get; } = new List<IVehicleSystem>();
+            public List<IVehicleSystem> SubSystems { get; } = new List<IVehicleSystem>();
+            public bool IsHidden => false;
+            public bool IsSystemRecoverySupported => false;
+            public string SystemRecoverableOn => "";
+            public object Clone() => this;
+        }
+    }
+}

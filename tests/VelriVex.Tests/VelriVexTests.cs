@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using BaseServices.Models;
+using BaseServices.Services.Connection;
+using Common;
+using CommServices.Services.Comms;
+using Diagnostics.Communications;
+using EltaNia.Models.Reports;
+using EltaNia.Services;
+using PdfSharp.Fonts;
+using SecurityServices;
+using Xunit;
+
+namespace VelriVex.Tests
+{
+    /// <summary>
+    /// The program's services as DiagnosticAPIs joins them: the shipped application metadata lists the
+    /// systems, the factories build each family's comm and system services over the adapter stand-in.
+    /// </summary>
+    public class VelriVexTests
+    {
+        private static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "velri" + Guid.NewGuid().ToString("N"))).FullName;
+
+        private static IConnectionService Api()
+        {
+            lock (Dir)
+            {
+                DiagnosticAPIs.Instance.Initialize(new AppConfiguration { WorkingDir = Dir, BaseDir = Dir, ToolID = new byte[4], ToolInstance = new byte[4], ToolVersion = new byte[4] }, ReleaseEnvironment.Production);
+                var api = DiagnosticAPIs.Instance.ConnectionService;
+                api.SetActiveVCI(api.GetInstalledVCIs().Single());
+                // Every controller answers tester present and session requests.
+                RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : null;
+                return api;
+            }
+        }
+
+        private static async Task<IVehicleSystem> Connect(string category)
+        {
+            var system = Api().GetAllSupportedSystems(CommType.CAN).Single(s => s.Controller.SystemType == category);
+            var result = await Api().ConnectSystemAsync(system, false);
+            Assert.True(result.IsSuccess, category + ": " + result.ErrorCode);
+            return system;
+        }
+
+        [Fact]
+        public async Task InitializeAndLogOn()
+        {
+            Assert.NotEmpty(Api().GetAllSupportedSystems(CommType.CAN));
+            // A token the security gateway did not issue is refused before any token provider runs.
+            var forged = (AuthToken)Activator.CreateInstance(typeof(AuthToken), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { "a.b.c", "x", null }, null);
+            Assert.False(await DiagnosticAPIs.Instance.Logon(forged));
+        }
+
+        [Theory]
+        [InlineData("CANY2", "FAULTS", "CanY2SystemService"), InlineData("CCU2", "FAULTS", "AccessoryInvertorSystemService"), InlineData("Galrotec", "FAULTS", "GalrotecSystemService")]
+        [InlineData("GEN45", "GEN45DTC", "GEN45SystemService"), InlineData("GTIS5", "FAULTS", "GTIS5SystemService"), InlineData("MSCM", "FAULTS", "MSCMSystemService")]
+        [InlineData("Norledor", "FAULTS", "NorledorSystemService"), InlineData("VCCU", "DTSFContainer", "VCCUSystemService")]
+        public async Task FamilyConnectsAndServesAFeature(string category, string featureId, string systemService)
+        {
+            var system = await Connect(category);
+            Assert.Equal(systemService, system.SystemService.GetType().Name);
+            Assert.NotNull(system.SystemService.GetFeatureService(featureId));
+        }
+
+        [Fact]
+        public async Task FlashServiceForConnectedSystem()
+        {
+            var system = await Connect("GTIS5");
+            Assert.Equal("GTIS5FlashService", (await Api().GetFlashService(system, false)).GetType().Name);
+        }
+
+        [Fact]
+        public void OfflineFeatures()
+        {
+            var api = Api();
+            var workorder = Assert.IsType<WorkorderService>(api.GetOfflineFeatureService("WORKORDER"));
+            Assert.Same(workorder, api.GetOfflineFeatureService("WORKORDER"));
+            Assert.Throws<ArgumentException>(() => api.GetOfflineFeatureService("FAULTS"));
+        }
+
+        private sealed class MachineFonts : IFontResolver
+        {
+            public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic) => new FontResolverInfo("DejaVuSans");
+            public byte[] GetFont(string faceName) => File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");
+        }
+
+        [Fact]
+        public void FaultReportAsTheFaultsScreenAsksIt()
+        {
+            Api();
+            if (GlobalFontSettings.FontResolver == null) GlobalFontSettings.FontResolver = new MachineFonts();
+            var table = new DataTable();
+            table.Columns.Add("Code");
+            table.Rows.Add("P0117");
+            var request = new ReportGenerationRequest(Path.Combine(Dir, "faults.pdf"), new List<ReportTableSection> { new ReportTableSection(table, "Faults") },
+                ReportType.vehicleAndSystemReport, new ReportsHeaderData { Title = "Fault report" }, "FaultsDashBoardViewModel");
+            DiagnosticAPIs.Instance.ReportService.GetReportGeneratorService(request).Generate(request);
+            Assert.StartsWith("%PDF", File.ReadAllText(request.OutputPath).Substring(0, 4));
+            request.FeatureType = "AuditTrailDashboardViewModel";
+            Assert.Equal("AuditTrailPDFReportGeneratorService", DiagnosticAPIs.Instance.ReportService.GetReportGeneratorService(request).GetType().Name);
+        }
+    }
+}
