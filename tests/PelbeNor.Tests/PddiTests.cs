@@ -7,6 +7,7 @@ using System.Text;
 using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.Connection;
+using BaseServices.Services.ECUFlashing.DataServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using CommServices.Services;
@@ -15,6 +16,7 @@ using CommServices.Services.VCIs;
 using Common;
 using Diagnostics.Communications;
 using EltaNia.Services;
+using EltaNia.Services.ECUFlashServices.FlashFileReaders;
 using MetadataServices.Services;
 using PelbeNor.Services;
 using PelbeNor.Services.Comms;
@@ -42,6 +44,7 @@ namespace PelbeNor.Tests
         {
             requests.Add(r);
             if (r[0] == 0x10 && r[1] == 0x02) dids[0xF1A1] = new byte[] { 0x64, 0x00 };
+            if (r[0] == 0x34) return new byte[] { 0x74, 0x20, 0x00, 0x06 };
             if (r[0] != 0x22) return new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
             var answer = new List<byte> { 0x62 };
             for (int i = 1; i + 1 < r.Length; i += 2)
@@ -114,6 +117,20 @@ namespace PelbeNor.Tests
             Assert.False(data.IsControllerInBootState());
             Assert.True(data.GoToBootloaderState(3));
             Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x02);
+        }
+
+        [Fact]
+        public void HexSegmentIsDownloadedInChunksOfTheInvertersBlockLength()
+        {
+            Open();
+            var hex = Path.Combine(dir, "app.hex");
+            File.WriteAllLines(hex, new[] { "SEGMENTS=1", "4E12020100000000000080000000000000000014", ":0480000001020304FF", ":0480100005060708FF", ":00000001FF" });
+            var reader = new ZenvivanFlashFileReaderProvider().GetZENVAZAFlashFileReader();
+            Assert.True(reader.LoadFile(hex, true));
+            ITransferSegmentsResultDataOM last = null;
+            new ZENVAZADataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(reader, 500, e => last = e).Wait();
+            Assert.True(last.Status);
+            Assert.Equal(new[] { "3400440000800000000014", "360101020304", "360205060708", "37" }, requests.Where(r => r[0] >= 0x34 && r[0] <= 0x37).Select(r => BitConverter.ToString(r).Replace("-", "")));
         }
 
         private sealed class Vehicle : IVehicleSystem

@@ -61,7 +61,7 @@ namespace EltaNia.Services.ECUFlashServices.FlashFileReaders
                 // Get the flash blocks.
                 ulong numSegments = 0;
                 Dictionary<ulong, ulong> segmentInfo = new Dictionary<ulong, ulong>();
-                string regexString = @"^(4E)(..)(02)(01$|02$|2E23$)(....)(....)(....)(....)(....)(....)(....)(....)";
+                string regexString = @"^(4E)(..)(02)(01|02|2E23)(?<start>(....)(....)(....)(....))(?<size>(....)(....)(....)(....))";
                 bool useNextID = false;
 
                 bool finished = false;
