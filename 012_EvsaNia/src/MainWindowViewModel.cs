@@ -1555,11 +1555,11 @@ namespace EvsaNia
             DialogResult dialogResult = this._dialogService.CreateDialog(confirmationWindowViewModel).ShowDialog();
 
             MetadataServices.Models.Preference workOrderModePreference;
-            // The WorkOrderMode preference is read on every close attempt. Its value must parse as
-            // a bool.
+            // The WorkOrderMode preference is read on every close attempt; a missing or non-bool
+            // value (a fresh profile has none) counts as off.
             EvsaNia.Common.GlobalData.UserPreferences.Preferences.TryGetValue("WorkOrderMode", out workOrderModePreference);
             var workOrderViewModel = ApplicationContext.ServiceLocator.GetInstance<WorkOrderDashboardViewModel>(string.Empty);
-            var isWorkOrderMode = bool.Parse(workOrderModePreference.Value);
+            var isWorkOrderMode = bool.TryParse(workOrderModePreference?.Value, out bool woMode) && woMode;
 
             // A disconnect image is added to the work order only for an TELMERIO controller in work
             // order mode, while connected, and only when the user answered Yes.

@@ -101,6 +101,12 @@ namespace EvsaNia.ViewModels
             ContactorReadCommand = Wrap(data?.ContactorReadCommand);
             ContactorSaveCommand = Wrap(data?.ContactorSaveCommand);
             ContactorResetCommand = Wrap(data?.ContactorResetCommand);
+            // The grid's columns come from the histogram's column infos, keyed by display order.
+            ColumnsMetadata = new SortedList<int, DynamicDataGridColumnMetadata>();
+            foreach (DTSFGridColumnInfo column in data?.Columns ?? Enumerable.Empty<DTSFGridColumnInfo>())
+            {
+                ColumnsMetadata.Add(column.DisplayOrder, new DynamicDataGridColumnMetadata<string>(column.Name, column.BindingPropertyName) { ColumnDisplayOrder = column.DisplayOrder, ColumnBindingPropertyName = column.BindingPropertyName, ColumnHeader = column.Name });
+            }
             ViewModelType = "BP97HistogramMainViewModel";
         }
 

@@ -241,6 +241,8 @@ namespace EvsaNia.ViewModels
             }
 
             MoveRightCommand = new RelayCommand(MoveRight, CanMoveRight);
+            MoveLeftCommand = new RelayCommand(RemoveFromGroup, CanRemove);
+            AddToGroupCommand = new RelayCommand(MoveRight, CanMoveRight);
             EditGroupCommand = new RelayCommand(Execute_EditGroup, CanEditGroup);
             RemoveCommand = new RelayCommand(RemoveFromGroup, CanRemove);
             CancelCommand = new RelayCommand(CancelGroup, CanCancel);

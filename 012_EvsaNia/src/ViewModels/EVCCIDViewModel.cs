@@ -11,6 +11,12 @@ namespace EvsaNia.ViewModels;
 /// </summary>
 public class EVCCIDViewModel : SystemFeatureViewModel
 {
+    public EVCCIDViewModel(EVCCIDInput data)
+    {
+        Data = data;
+        SendToControllerCommand = new RelayCommand(data.SendToControllerCommand.Execute, data.SendToControllerCommand.CanExecute);
+    }
+
     public EVCCIDInput Data { get; private set; }
     public ICommand SendToControllerCommand { get; private set; }
 }

@@ -11,11 +11,17 @@ using VCCUServices.Services.Features.DTSF;
 namespace EvsaNia.ViewModels
 {
     /// <summary>
-    /// Exposes Data and two commands; none are assigned here, so they stay null unless set
-    /// elsewhere.
+    /// Exposes the CCU certificate input and its two commands.
     /// </summary>
     public class IxdalinCCUViewModel : SystemFeatureViewModel
     {
+        public IxdalinCCUViewModel(IxdalinCCU data)
+        {
+            Data = data;
+            SendCertificateCommand = new RelayCommand(data.SendCertificateCommand.Execute, data.SendCertificateCommand.CanExecute);
+            FactoryResetCommand = new RelayCommand(data.FactoryResetCommand.Execute, data.FactoryResetCommand.CanExecute);
+        }
+
         #region Property
         public IxdalinCCU Data { get; private set; }
         #endregion

@@ -53,10 +53,41 @@ namespace EvsaNia.Views
         public DataTemplate IxdalinCCUCertificate { get; set; }
 
         /// <summary>
-        /// This class does not override SelectTemplate, so as a selector it always defers to the
-        /// base and returns null. Its properties only carry templates that other code or markup
-        /// reads.
+        /// Gets or sets the EVCCIDTemplate
         /// </summary>
         public DataTemplate EVCCIDTemplate { get; set; }
+
+        /// <summary>
+        /// Picks the template by the input's type; the panels' view models are made once and kept in the input's UIContext.
+        /// </summary>
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
+        {
+            switch (item)
+            {
+                case BMSServices.Services.Features.DTSF.BP97Histogram histogram:
+                    histogram.UIContext ??= new EvsaNia.ViewModels.BP97HistogramViewModel(histogram);
+                    return BP97HistogramDataTemplate;
+                case VCCUServices.Services.Features.DTSF.IxdalinCCU ccu:
+                    ccu.UIContext ??= new EvsaNia.ViewModels.IxdalinCCUViewModel(ccu);
+                    return IxdalinCCUCertificate;
+                case CCU1Services.Services.DTSF.EVCCIDInput evccId:
+                    evccId.UIContext ??= new EvsaNia.ViewModels.EVCCIDViewModel(evccId);
+                    return EVCCIDTemplate;
+            }
+            var input = item as EltaNia.Models.Feature.DTSF.DTSFInput;
+            switch (input?.Type)
+            {
+                case EltaNia.Models.Feature.DTSF.DTSFInputType.LABEL: return LabelTemplate;
+                case EltaNia.Models.Feature.DTSF.DTSFInputType.CHECKBOX: return CheckboxTemplate;
+                case EltaNia.Models.Feature.DTSF.DTSFInputType.TOGGLEBUTTON: return ToggleButtonTemplate;
+                case EltaNia.Models.Feature.DTSF.DTSFInputType.BUTTON: return ButtonTemplate;
+                case EltaNia.Models.Feature.DTSF.DTSFInputType.DROPDOWN: return DropDownTemplate;
+                case EltaNia.Models.Feature.DTSF.DTSFInputType.TEXTBOX: return TextBoxTemplate;
+                case EltaNia.Models.Feature.DTSF.DTSFInputType.SCMDATETIME:
+                    input.UIContext ??= new EvsaNia.ViewModels.RealTimeClockViewModel();
+                    return RealTimeClockTemplate;
+            }
+            return base.SelectTemplate(item, container);
+        }
     }
 }
