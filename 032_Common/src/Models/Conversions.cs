@@ -299,7 +299,7 @@ namespace Common.Models
         /// <param name="baseDatFileDataPath">Full path to .dat file containing encrypted data.</param>
         /// <param name="extension">File type, e.g. XMLData, UIRuleXML, or RawText.</param>
         /// <returns>
-        /// If <paramref name="extension"/> is one of "CFGData","XMLData","UIRuleXML","XMLRule" →
+        /// If <paramref name="extension"/> is one of "CFGData","XMLData","UIRuleXML","XMLRule","SimFile.xml" →
         /// writes out an XML file on disk and returns its fullPath.
         /// If <paramref name="extension"/> is “RawText” → returns the decrypted content.
         /// Otherwise returns <c>null</c>.
@@ -343,7 +343,7 @@ namespace Common.Models
                         throw new DiagnosticException(DiagnosticErrorCodes.FailedToDecryptFile, "Failed to decrypt the file: " + ex.Message);
                     }
 
-                    if (extension == "CFGData" || extension == "XMLData" || extension == "UIRuleXML" || extension == "XMLRule")
+                    if (extension == "CFGData" || extension == "XMLData" || extension == "UIRuleXML" || extension == "XMLRule" || extension == "SimFile.xml")
                     {
                         if (rawText != null && rawText != "")
                         {
