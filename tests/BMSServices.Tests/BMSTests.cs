@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.Connection;
@@ -127,6 +129,44 @@ namespace BMSServices.Tests
             Assert.True(((System.Threading.Tasks.Task<bool>)test.GetType().GetMethod("SaveCSV").Invoke(test, new object[] { csv })).Result);
             var lines = File.ReadAllLines(csv);
             Assert.Equal((76, "HISTOGRAMCOLUMNNAME,HISTOGRAMCOLUMNVALUE,HISTOGRAMCOLUMNUNIT", "0105$Axis5,5,"), (lines.Length, lines[0], lines[6]));
+        }
+
+        private void Insert(string sql, params string[] idsAndJson)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "BMS" + MetadataConstants.SystemMetaDataFile)))
+            {
+                connection.Open();
+                for (int i = 0; i < idsAndJson.Length; i += 2)
+                    using (var command = new SQLiteCommand(sql, connection))
+                    {
+                        command.Parameters.AddWithValue("@id", idsAndJson[i]);
+                        command.Parameters.AddWithValue("@json", idsAndJson[i + 1]);
+                        command.ExecuteNonQuery();
+                    }
+            }
+        }
+
+        [Fact]
+        public void CellBalancingSendsTheTargetVoltageAndPassesOnceTheBmsRecords()
+        {
+            string Arg(string id, int pos, int bits, string type) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{pos},\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":{bits},\"DataType\":\"{type}\"}}}}";
+            string Routine(string id, int rid, string args, string outputs) => $"{{\"Id\":\"{id}\",\"InputArgs\":[{{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"}},"
+                + $"{{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"}},{{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":{rid},\"Type\":\"CodedValue\"}}{args}],\"OutputArgs\":[{outputs}]}}";
+            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "Routine_Initialize", Routine("Routine_Initialize", 0x300, "," + Arg("targetVoltageHSorLS", 4, 8, "Long") + "," + Arg("targetVoltage", 5, 8, "Long"), ""),
+                "Routine_Result", Routine("Routine_Result", 0x301, "", "{\"Id\":\"ECHO\",\"BytePosition\":0,\"BitLength\":32,\"Type\":\"CodedValue\"}," + Arg("STATE", 4, 160, "String")));
+            Insert("INSERT INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
+                + string.Join(",", new[] { "TargetVoltage", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
+            // The result routine (0x0301) answers that the BMS records the balancing.
+            _refuse = r => r[0] == 0x31 && r[3] == 0x01 ? new byte[] { 0x71, 0x01, 0x03, 0x01 }.Concat(Encoding.ASCII.GetBytes("inRecordingData")).ToArray() : null;
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCEWITHVTGT");
+            var feature = test.ReadInitialState();
+            var inputs = ((DTSFArrayInput)feature.Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
+            inputs[0].Text = "3.7";
+            inputs[3].PerformActionCommand.Execute(null);
+            var status = feature.Sections.OfType<DTSFStatusSection>().Single();
+            Assert.True(SpinWait.SpinUntil(() => status.Status?.Contains("DT_STATUS_TEST_PASSED") == true, 10000), status.Status);
+            // 3.7 V in 0.0001 V steps is 37000 = 0x9088: high byte, then low byte.
+            Assert.Equal(new byte[] { 0x31, 0x01, 0x03, 0x00, 0x90, 0x88 }, _requests.First(r => r[0] == 0x31));
         }
 
         [Fact]

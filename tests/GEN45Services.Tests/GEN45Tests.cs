@@ -80,6 +80,7 @@ namespace GEN45Services.Tests
                     case 0x3E: return new byte[] { 0x7E, r[1] };
                     case 0x10: return new byte[] { 0x50, r[1], 0, 0x32, 0x01, 0xF4 };
                     case 0x27: return new byte[] { 0x67, r[1], 0, 0, 0, 0 };
+                    case 0x31: return new byte[] { 0x71, r[1], r[2], r[3] };
                     case 0x22: return did;
                     case 0x2E: return did[0] == 0x7F ? did : new byte[] { 0x6E, r[1], r[2] };
                     case 0x19: return r[1] == 0x06 ? new byte[] { 0x59, 0x06, 0x12, 0x34, 0x05, 0x09, 0x03, 0, 0, 0, 0x04, 0, 0 } : new byte[] { 0x59, 0x02, 0xFF, 0x12, 0x34, 0x05, 0x09, 0xAA };
@@ -171,6 +172,27 @@ namespace GEN45Services.Tests
             Assert.False(section.IsVisible);
             var grid = (DTSFGRidInput)section.Inputs.Single();
             Assert.Equal(("BIT0", "Id"), (grid.Items.Single().Id, grid.Columns.Single().BindingPropertyName));
+        }
+
+        [Fact]
+        public void InstallationAngleResetRunsTheOdsRoutineWithDidOne()
+        {
+            string Arg(string id, int position, int bits, string coded) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{position},\"BitLength\":{bits},"
+                + (coded != null ? $"\"CodedValue\":{coded},\"Type\":\"CodedValue\"}}" : $"\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":{bits},\"DataType\":\"Long\"}}}}");
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
+            {
+                db.Open();
+                Run(db, "INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", Parameter("DID", 0));
+                Run(db, "INSERT INTO Routines (ID, Metadata) VALUES (@p0, @p1)", "WriteDID10DA",
+                    $"{{\"Id\":\"WriteDID10DA\",\"InputArgs\":[{Arg("SID", 0, 8, "49")},{Arg("START", 1, 8, "1")},{Arg("RID", 2, 16, "4314")},{Arg("DID", 4, 16, null)}]}}");
+                Run(db, "INSERT INTO Features VALUES (@p0, @p1)", "DT_Installation_Angle_Calibration",
+                    "{\"Id\":\"DT_Installation_Angle_Calibration\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"ODS\",\"Type\":\"BUTTON\"}]}]}]}");
+            }
+            var feature = ((GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF")).GetService("DT_Installation_Angle_Calibration").ReadInitialState();
+            var ods = ((DTSFArrayInput)feature.Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements.Single();
+            ods.PerformActionCommand.Execute(ods);
+            Assert.Equal(new byte[] { 0x31, 0x01, 0x10, 0xDA, 0x00, 0x01 }, requests.Last());
+            Assert.StartsWith("Alignment Reset", feature.Sections.OfType<DTSFStatusSection>().Single().Status);
         }
 
         [Fact]
