@@ -59,7 +59,7 @@ namespace VelriVex.Tests
         [Theory]
         [InlineData("CANY2", "FAULTS", "CanY2SystemService"), InlineData("CCU2", "FAULTS", "AccessoryInvertorSystemService"), InlineData("Galrotec", "FAULTS", "GalrotecSystemService")]
         [InlineData("GEN45", "GEN45DTC", "GEN45SystemService"), InlineData("GTIS5", "FAULTS", "GTIS5SystemService"), InlineData("MSCM", "FAULTS", "MSCMSystemService")]
-        [InlineData("Norledor", "FAULTS", "NorledorSystemService"), InlineData("VCCU", "DTSFContainer", "VCCUSystemService")]
+        [InlineData("Norledor", "FAULTS", "NorledorSystemService"), InlineData("VCCU", "DTSFContainer", "VCCUSystemService"), InlineData("CYLADOR", "FAULTS", "CYLADORSystemService")]
         public async Task FamilyConnectsAndServesAFeature(string category, string featureId, string systemService)
         {
             var system = await Connect(category);
@@ -101,8 +101,8 @@ namespace VelriVex.Tests
                 ReportType.vehicleAndSystemReport, new ReportsHeaderData { Title = "Fault report" }, "FaultsDashBoardViewModel");
             DiagnosticAPIs.Instance.ReportService.GetReportGeneratorService(request).Generate(request);
             Assert.StartsWith("%PDF", File.ReadAllText(request.OutputPath).Substring(0, 4));
-            request.FeatureType = "AuditTrailDashboardViewModel";
-            Assert.Equal("AuditTrailPDFReportGeneratorService", DiagnosticAPIs.Instance.ReportService.GetReportGeneratorService(request).GetType().Name);
+            request.FeatureType = "FNPDashBoardViewModel";
+            Assert.Equal("FnPPDFReportGeneratorService", DiagnosticAPIs.Instance.ReportService.GetReportGeneratorService(request).GetType().Name);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace RalviNex.Services
     public class TELMERIOFnPService : FnPService
     {
         /// <summary>The feature type a report of this feature is asked for by (011's report factory).</summary>
-        public const string FEATURETYPE = EltaNia.Models.Constants.Features.FNP;
+        public const string FEATURETYPE = "FNPDashBoardViewModel";
 
         #region Private Variables
 

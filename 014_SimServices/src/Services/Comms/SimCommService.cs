@@ -98,7 +98,9 @@ namespace SimServices.Services.Comms
 
         public void OverrideSimulatorFile(string filePath)
         {
-            this._simFilePath = filePath;
+            // The factory hands on the controller's override, which is null unless one was set;
+            // the template path then stays.
+            this._simFilePath = filePath ?? this._simFilePath;
         }
 
         public virtual async Task<ICommsResult> OpenConnection(Controller controller, bool startTesterPresent = true, CancellationToken cancellationToken = default)

@@ -22,7 +22,7 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices
     public class MPCMECUFlashService : AcceleraECUFlashService
     {
         /// <summary>The feature id the flash report of this module is asked for by.</summary>
-        public const string FEATURE_ID = "MPCMECUFLASH";
+        public const string FEATURE_ID = "SNRFailedParametersDialogContext";
 
         #region Fields
 
