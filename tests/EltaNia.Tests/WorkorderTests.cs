@@ -32,5 +32,33 @@ namespace EltaNia.Tests
                 Assert.Contains("CODE=\"6699\"", nodes["DTCs"].OuterXml);   // 0x1A2B
             }
         }
+
+        [Fact]
+        public void ImageConvertedToTemplateIsSentBackToTheSystem()
+        {
+            using (var sim = new SimSystem(SimSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}"),
+                SimSystem.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120,\"IncludeInTemplate\":true")))
+            {
+                var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
+                var order = orders.BuildNewWorkOrderProperties();
+                foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
+                    field.SetValue(order, "-");
+                var image = orders.BuildNewImageProperties(order);
+                System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);
+                BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });
+                // The arguments WorkOrderDashboardViewModel builds for a connected controller.
+                var arguments = new ImageInputArguments { CanWrite = true, ImageVersion = "1.0.0", SystemTag = "J2534", ToolInstance = "01" };
+                Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out _));
+
+                var template = orders.BuildNewTemplateProperties(image);
+                Assert.True(orders.CreateTemplate(template, image, "1"));
+                Assert.Equal("90", orders.TemplateServices.ReadTemplate(template)["MAX_SPEED"].ToString());
+
+                sim.Data.Write(new System.Collections.Generic.Dictionary<string, object> { ["MAX_SPEED"] = "80" }, BaseServices.Models.ReadWriteFlags.ForceDestinationWrite);   // changed since
+                Assert.Equal(Common.ErrorCodes.SUCCESS, orders.TransferTemplateToSCM(template, out var failed));
+                Assert.Empty(failed);
+                Assert.Equal("90", sim.Comm.Read("MAX_SPEED").Value.ToString());
+            }
+        }
     }
 }

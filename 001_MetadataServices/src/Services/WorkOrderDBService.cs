@@ -479,9 +479,8 @@ namespace MetadataServices.Services
                 }
             }
             CloseConnection();
-            // The returned path is built from the roaming application-data folder and TName, not
-            // from TFilePath. For example, a template named T1 gives %APPDATA%\T1.
-            string templateFilePath = GetFolderPath(SpecialFolder.ApplicationData) + Path.DirectorySeparatorChar + newWorkOrderTemplate.TName;
+            // The returned path is the template's folder (TFilePath) and its name.
+            string templateFilePath = newWorkOrderTemplate.TFilePath + newWorkOrderTemplate.TName;
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, thisMethodName, returnValue: new ReturnValue() { Type = "string", Value = templateFilePath }), LogLevel.VERBOSE);
             return templateFilePath;
         }

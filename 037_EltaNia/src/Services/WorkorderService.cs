@@ -479,7 +479,7 @@ namespace EltaNia.Services
             {
                 List<IFnPElement> templateParameters = null;
                 string scmImagePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files" + "\\" + workOrderImage.IName;
-                var imageNodes = new List<string>() { "SECM" };
+                var imageNodes = new List<string>() { "Image" };
                 XmlNode imageConfigNode = _imageServices.GetImageNodesData(scmImagePath, imageNodes)[imageNodes[0]];
                 templateParameters = ParseTemplateInputArguments(elements);
 
@@ -488,9 +488,9 @@ namespace EltaNia.Services
                     CanWrite = imageConfigNode.Attributes["CanWrite"].InnerText.Equals("True") || imageConfigNode.Attributes["CanWrite"].InnerText.Equals("true"),
                     DestinationPath = templatePath,
                     TemplateVersion = templateVersion,
-                    ImageVersion = imageConfigNode.Attributes["Version"].InnerText,
+                    ImageVersion = imageConfigNode.Attributes["ImageVersion"].InnerText,
                     SCMName = workOrderImage.ECMName,
-                    SystemTag = imageConfigNode.Attributes["OemTagValue"].InnerText,
+                    SystemTag = imageConfigNode.Attributes["SysType"].InnerText,
                     ToolId = GetToolId(),
                     TemplateParametersBucket = templateParameters
                 };

@@ -343,7 +343,7 @@ namespace EltaNia.Services
         public const string DOT_ZST = ".zst";
         public const string INSUFFICIENT_DISK_SPACE = "INSUFFICIENT_DISK_SPACE";
         public const string NO_PERMISSION_TO_WRITE_FILE = "NO_PERMISSION_TO_WRITE_FILE";
-        public const string READ_TEMPLATE_SUBFOLDER = "Templates";
+        public const string READ_TEMPLATE_SUBFOLDER = "\\ZenvivanScm WO_Photo Files\\";
         public const string SEPARATOR_FOR_NUMERIC_VALUES = ",";
         public const string TEMP = "Temp";
         public const string TEMPLATE_FEATURE_NODE = "//Features";
