@@ -120,6 +120,21 @@ namespace GEN45Services.Tests
         }
 
         [Fact]
+        public void DashboardIdsReachTheirServices()
+        {
+            // The ids and casts of 012's dashboards; GEN4.5 has no audit trail.
+            var system = Open();
+            Assert.NotNull(system.GetFeatureService("DATAPLATE") as DataplateService);
+            Assert.NotNull(system.GetFeatureService("FAULTS") as DTCService);
+            Assert.NotNull(system.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService);
+            Assert.NotNull(system.GetFeatureService("FNP") as FnPService);
+            Assert.NotNull(system.GetFeatureService("DIAGNOSTICSTESTS") as IDTSFContainerService);
+            Assert.NotNull(system.GetFeatureService("SPECIALFEATURES") as IDTSFContainerService);
+            Assert.NotNull(system.GetFeatureService("WORKORDER") as WorkorderService);
+            Assert.Throws<ArgumentException>(() => system.GetFeatureService("AUDITTRAIL"));
+        }
+
+        [Fact]
         public void FieldsOfOneDidShareOneResponseAndAWriteChangesOnlyItsField()
         {
             Assert.Equal(7.0, comm.Read("F190_A", false).Value);

@@ -62,7 +62,8 @@ namespace VCCUServices.Tests
             comm = new VCCUCommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
             var controller = new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "VCCU", SystemId = "VCCU", SystemType = "VCCU" };
             Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
-            var container = (IDTSFContainerService)new VCCUSystemService(comm, dir, UnitGroup.UnitGroupMetric).GetFeatureService("DTSFContainer");
+            // The id and cast of the special features screen (SpecialFeaturesViewModel), the only screen a VCCU enables.
+            var container = (IDTSFContainerService)new VCCUSystemService(comm, dir, UnitGroup.UnitGroupMetric).GetFeatureService("SPECIALFEATURES");
             return container.GetService(FeatureId).ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.OfType<IxdalinCCU>().Single();
         }
 

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using BaseServices.Models;
 using BaseServices.Services.Connection;
 using Common;
+using Common.Models;
 using CommServices.Services.Comms;
 using Diagnostics.Communications;
 using EltaNia.Models.Reports;
@@ -65,6 +66,24 @@ namespace VelriVex.Tests
             var system = await Connect(category);
             Assert.Equal(systemService, system.SystemService.GetType().Name);
             Assert.NotNull(system.SystemService.GetFeatureService(featureId));
+        }
+
+        [Fact]
+        public async Task SavedImageConnectsAsSimulatedController()
+        {
+            var orders = (WorkorderService)Api().GetOfflineFeatureService("WORKORDER");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Dir);   // the user's application data
+            // An image as the work-order service saves it (GenerateSCMImage's destination).
+            var serial = new BaseServices.Models.Parameter(new MetadataServices.Models.ParameterProperties { Id = "ECMSN" }) { RawValue = new ParameterValue("ECMSN", ValueDataType.STRING, "SN-7", null) };
+            orders.ImageServices.CreateSCMImage(new EltaNia.Models.Workorder.Image.ImageData { Parameters = new ParameterGroup { serial } },
+                new EltaNia.Models.Workorder.ImageInputArguments { DestinationPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files\\img1" }, System.Threading.CancellationToken.None);
+            // As the work-order screen connects it: the image's controller points at the file and connects as Simulated.
+            var system = Api().GetAllSupportedSystems(CommType.Image).First(s => s.Controller.SystemType == "ZENVAZA");
+            system.Controller.OverrideSimulatorFile = orders.GetImageFilePath("img1");
+            system.Controller.CommType = CommType.Simulated;
+            var result = await Api().ConnectSystemAsync(system, false);
+            Assert.True(result.IsSuccess, result.ErrorCode.ToString());
+            Assert.Equal("SN-7", system.SystemService.CommService.Read("ECMSN").Value);
         }
 
         [Fact]

@@ -49,9 +49,10 @@ namespace VCCUServices.Factory
             IFeatureService feature;
             switch (featureId)
             {
-                // DTSFContainer is the only feature id supported; any other id throws and nothing
-                // is cached for it.
+                // The DTSF container, which the special features screen asks for as SPECIALFEATURES,
+                // is the only feature supported; any other id throws and nothing is cached for it.
                 case "DTSFContainer":
+                case "SPECIALFEATURES":
                     feature = new VCCUDTSFContainerService(featureId, dataService, metadataService);
                     break;
                 default:

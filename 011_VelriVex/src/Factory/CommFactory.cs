@@ -117,7 +117,7 @@ namespace VelriVex.Factory
         /// </summary>
         private ICommService GetCommService(Controller controller, List<ICommsConfiguration> configs)
         {
-            // Any CommType other than CAN, UDS or Simulator is rejected here. GetConfiguration has
+            // Any CommType other than CAN, UDS, Simulator or Simulated is rejected here. GetConfiguration has
             // already rejected the same values before this point.
             switch (controller.CommType)
             {
@@ -126,6 +126,7 @@ namespace VelriVex.Factory
                 case CommType.UDS:
                     return GetUDSCommService(controller, configs);
                 case CommType.Simulator:
+                case CommType.Simulated:
                     return GetSimCommService(controller, configs);
                 default:
                     throw new DiagnosticException(DiagnosticErrorCodes.GENERAL_ERROR,
@@ -492,10 +493,11 @@ namespace VelriVex.Factory
                     configuration.Add("LanguageCode", code);
                     break;
 
-                // UDS and Simulator links only receive the language code. Any other settings they
+                // UDS and simulator links only receive the language code. Any other settings they
                 // use come from the link classes themselves.
                 case CommType.UDS:
                 case CommType.Simulator:
+                case CommType.Simulated:
                     configuration.Add("LanguageCode", code);
                     break;
                 default:

@@ -55,6 +55,7 @@ namespace GEN45Services.Factory
             switch (featureId)
             {
                 case "GEN45DataPlate" :
+                case "DATAPLATE":
                     result = new DataplateService(dataService, metadataService);
                     // The returned service is logged unconditionally at VERBOSE, unlike the
                     // argument log above, which is guarded by CanLogMsg.
@@ -62,34 +63,41 @@ namespace GEN45Services.Factory
                         null, new ReturnValue { Type = "FeatureService", Value = result }), LogLevel.VERBOSE);
                     return result;
                 case "GEN45DTC":
+                case "FAULTS":
                     result = new GEN45DTCService(dataService, metadataService);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, Argument.CLASS, _className, methodName, 
                         null, new ReturnValue { Type = "FeatureService", Value = result }), LogLevel.VERBOSE);
                     return result;
                 case "GEN45DML":
+                case "DML":
                     result = new DMLService(dataService, metadataService);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, Argument.CLASS, _className, methodName, 
                         null, new ReturnValue { Type = "FeatureService", Value = result }), LogLevel.VERBOSE);
                     return result;
                 case "GEN45FnP":
+                case "FNP":
                     result = new GEN45FnPService(dataService, metadataService);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, Argument.CLASS, _className, methodName, 
                         null, new ReturnValue { Type = "FeatureService", Value = result }), LogLevel.VERBOSE);
                     return result;
                 case "GEN45DTSFContainer":
-                // Both identifiers share one service type; the identifier is passed through so the
-                // service can tell which of the two it was created for.
+                // These identifiers share one service type; the identifier is passed through so the
+                // service can tell which of them it was created for.
                 case "GEN45DTSF":
+                case "DIAGNOSTICSTESTS":
+                case "SPECIALFEATURES":
                     result = new GEN45DTSFContainerService(featureId, dataService, metadataService);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, Argument.CLASS, _className, methodName, 
                         null, new ReturnValue { Type = "FeatureService", Value = result }), LogLevel.VERBOSE);
                     return result;
                 case "GEN45WorkOrder":
+                case "WORKORDER":
                     result = new GEN45WorkorderService(dataService, metadataService);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, Argument.CLASS, _className, methodName, 
                         null, new ReturnValue { Type = "FeatureService", Value = result }), LogLevel.VERBOSE);
                     return result;
                 case "GEN45AcceleraSpeedECUCalibration":
+                case "CALIBRATION":
                     // Only this service receives the working directory supplied to the factory
                     // constructor; the other services are built from the data and metadata
                     // services alone.

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Ionic.Zip;
 using System.Threading;
 using System.Xml;
 using Common;
@@ -46,8 +50,18 @@ namespace EltaNia.Services
             return nodes;
         }
 
-        /// <summary>Where a work-order image is kept: the path the work order service writes it to.</summary>
+        /// <summary>The saved image of a work order, unpacked into a folder of its own for the simulator, which removes
+        /// that folder once it has read the image; the archive stays.</summary>
         public string GetImageFilePath(string imageName)
-            => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files" + "\\" + imageName;
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SCMImage" + Guid.NewGuid().ToString("N"))).FullName;
+            using (ZipFile zip = new ZipFile(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files" + "\\" + imageName, Encoding.UTF8))
+            {
+                zip.Password = "<zip-password>";
+                zip.FlattenFoldersOnExtract = true;
+                zip.ExtractAll(folder, ExtractExistingFileAction.OverwriteSilently);
+                return Path.Combine(folder, Path.GetFileName(zip.EntryFileNames.First()));
+            }
+        }
     }
 }

@@ -132,13 +132,13 @@ namespace SimServices.Services.Comms
                 XmlSerializer SimMetadataSerializer = new XmlSerializer(typeof(SimMetadata));
                 string TempFile = string.Empty;
                 FileStream fileStream;
-                if (controller.CommType == CommType.J2534)
+                if (controller.CommType == CommType.J2534 || controller.CommType == CommType.Simulated)
                 {
                     fileStream = new FileStream(this._simFilePath, FileMode.Open, FileAccess.Read);
                 }
                 else
                 {
-                    // Non-J2534 sim files are packed; the extracted temp file is deleted after
+                    // Other sim files are packed (a saved image, J2534 or Simulated, is plain); the extracted temp file is deleted after
                     // reading so repeated opens do not leave copies behind.
                     TempFile = this.Conversions.ExtractStringFromDatFile(this._simFilePath, "SimFile.xml");
                     fileStream = new FileStream(TempFile, FileMode.Open, FileAccess.Read);
@@ -149,7 +149,7 @@ namespace SimServices.Services.Comms
                 SimMetadata deSerialized = (SimMetadata)SimMetadataSerializer.Deserialize(fileStream);
                 fileStream.Close();
 
-                if (controller.CommType == CommType.J2534)
+                if (controller.CommType == CommType.J2534 || controller.CommType == CommType.Simulated)
                 {
                     // On the J2534 path this removes the whole directory holding the sim file, not
                     // just the file, so any other content in that folder is lost after a
