@@ -81,9 +81,12 @@ namespace VelriVex.Tests
             var system = Api().GetAllSupportedSystems(CommType.Image).First(s => s.Controller.SystemType == "ZENVAZA");
             system.Controller.OverrideSimulatorFile = orders.GetImageFilePath("img1");
             system.Controller.CommType = CommType.Simulated;
+            BaseServices.AppSettingsHandler.Instance.SetLanguage(LanguageCode.FrFR);   // what DiagnosticAPIs.SetLanguageCode stores
             var result = await Api().ConnectSystemAsync(system, false);
+            BaseServices.AppSettingsHandler.Instance.SetLanguage(LanguageCode.EN);
             Assert.True(result.IsSuccess, result.ErrorCode.ToString());
             Assert.Equal("SN-7", system.SystemService.CommService.Read("ECMSN").Value);
+            Assert.Equal(LanguageCode.FR, system.SystemService.CommService.LanguageCode);
         }
 
         [Fact]

@@ -190,7 +190,7 @@ namespace SimServices.Services.Comms
         private async Task<ICommsResult> ApplyMetadata(Controller controller, SimMetadata metadata, CancellationToken cancellationToken)
         {
             var languageConfiguration = this._commsConfigurations?.FirstOrDefault(r
-                => r.ConfigurationType == CommsConfigurationType.Language);
+                => r.ConfigurationType == CommsConfigurationType.Standard);
             // Zero is used when no language configuration or "LanguageCode" entry exists, so
             // translations load for the default language code.
             LanguageCode LanguageCode = 0;
@@ -456,7 +456,7 @@ namespace SimServices.Services.Comms
             get 
             {
                 var languageConfiguration = this._commsConfigurations.FirstOrDefault(r 
-                    => r.ConfigurationType == CommsConfigurationType.Language);
+                    => r.ConfigurationType == CommsConfigurationType.Standard);
                 if (languageConfiguration != null)
                 {
                     return (LanguageCode)((Dictionary<string, object>)languageConfiguration.ConfigurationValues)["LanguageCode"];
@@ -466,7 +466,7 @@ namespace SimServices.Services.Comms
             set
             {
                 var languageConfiguration = this._commsConfigurations.FirstOrDefault(r
-                    => r.ConfigurationType == CommsConfigurationType.Language);
+                    => r.ConfigurationType == CommsConfigurationType.Standard);
                 if (languageConfiguration != null)
                 {
                     ((Dictionary<string, object>)languageConfiguration.ConfigurationValues)["LanguageCode"] = value;
