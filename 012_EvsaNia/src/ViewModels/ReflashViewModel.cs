@@ -909,10 +909,9 @@ namespace EvsaNia.ViewModels
                             ProgressBarVisibility = Visibility.Collapsed;
                         }
 
-                        // The service may report "Started" as well as a status that upper-cases to
-                        // INPROGRESS, and both count as in progress. Comparison uses the enum name
-                        // text, so renaming a Status member changes the matching.
-                        if (e.StepStatus.ToString().ToUpper() == ReflashStepsViewModel.Status.INPROGRESS.ToString() || e.StepStatus.ToString() == "Started")
+                        // The service may report Started as well as InProgress, and both count as
+                        // in progress. Values are compared, since several status names share a value.
+                        if (e.StepStatus == FlashingStateStatus.InProgress || e.StepStatus == FlashingStateStatus.Started)
                         {
                             // StepNo is used as an index into Steps, which relies on the step IDs
                             // from PrepareForFlashing being 0-based and in the same order they
@@ -920,7 +919,7 @@ namespace EvsaNia.ViewModels
                             Steps[int.Parse(tempReflashStep.StepNo)].StepStatus = ReflashStepsViewModel.Status.INPROGRESS;
                             _labelCurrentStatus = $"{tempReflashStep.StepName} {e.StepStatus}";
                         }
-                        else if (e.StepStatus.ToString().ToUpper() == ReflashStepsViewModel.Status.FINISHED.ToString())
+                        else if (e.StepStatus == FlashingStateStatus.Finished)
                         {
                             Steps[int.Parse(tempReflashStep.StepNo)].StepStatus = ReflashStepsViewModel.Status.FINISHED;
                             // The completion step shows its name alone, because its name already
@@ -928,7 +927,7 @@ namespace EvsaNia.ViewModels
                             // reported status.
                             _labelCurrentStatus = tempReflashStep.StepName == Application.Current.Resources["COMPLETE"].ToString() ? $"{tempReflashStep.StepName}" : $"{tempReflashStep.StepName} {e.StepStatus}";
                         }
-                        else if (e.StepStatus.ToString().ToUpper() == ReflashStepsViewModel.Status.FAILED.ToString())
+                        else if (e.StepStatus == FlashingStateStatus.Failed)
                         {
                             Steps[int.Parse(tempReflashStep.StepNo)].StepStatus = ReflashStepsViewModel.Status.FAILED;
                             _labelCurrentStatus = $"{tempReflashStep.StepName} {e.StepStatus}";
@@ -939,7 +938,7 @@ namespace EvsaNia.ViewModels
                                 Steps[(i)].StepStatus = ReflashStepsViewModel.Status.SKIPPED;
                             }
                         }
-                        else if (e.StepStatus.ToString().ToUpper() == ReflashStepsViewModel.Status.SKIPPED.ToString())
+                        else if (e.StepStatus == FlashingStateStatus.Skipped)
                         {
                             Steps[int.Parse(tempReflashStep.StepNo)].StepStatus = ReflashStepsViewModel.Status.SKIPPED;
                         }

@@ -1,0 +1,7 @@
+@echo off
+rem Collects the tool's diagnostic logs for ToolDiagnosticLogViewModel: the message logs (LogFile*.enc) and the
+rem activity logs under %APPDATA%\TorlalorServiceDiagnostics go into "<folder>\<name>.zip", the two arguments that
+rem ToolDiagnosticLogService passes. The exit code is 0 only when the archive was written.
+set "LOGS=%APPDATA%\TorlalorServiceDiagnostics"
+powershell -NoProfile -Command "Compress-Archive -Path '%LOGS%\LogFile*.enc','%LOGS%\ActivityLog' -DestinationPath '%~1\%~2.zip' -Force; exit [int](-not $?)"
+exit /b %ERRORLEVEL%
