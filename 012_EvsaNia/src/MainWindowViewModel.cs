@@ -657,7 +657,7 @@ namespace EvsaNia
                         // The run location decides, for several controller types, whether tabs
                         // that need a hosted or cloud service are enabled.
                         var runLocation = currentConnectedItem.CurrentRunLocation;
-                        if ("NORLEDOR" == controller.SystemType)
+                        if (ControllerViewModelFactory.NORLEDOR == controller.SystemType)
                         {
                             // All existing tabs are disabled and collapsed first, so only the new
                             // controller tab and the always-enabled tabs remain.
@@ -713,7 +713,7 @@ namespace EvsaNia
                                 }
                             }
                         }
-                        else if ("BP74E" == controller.SystemType)
+                        else if (ControllerViewModelFactory.BP74E == controller.SystemType)
                         {
                             foreach (CollectionItemViewModel item in this.ApplicationContent.Items)
                             {
@@ -744,7 +744,7 @@ namespace EvsaNia
                             preferredTab = bp74eTabMenuItem;
                             }
                         }
-                        else if ("GALROTEC" == controller.SystemType)
+                        else if (ControllerViewModelFactory.GALROTEC == controller.SystemType)
                         {
                             foreach (CollectionItemViewModel item in this.ApplicationContent.Items)
                             {
@@ -1095,7 +1095,7 @@ namespace EvsaNia
                                 UpdateVisibility(item);
                             }
                         }
-                        else if ("CHARGE_CONTROL_UNIT_1" == controller.SystemType)
+                        else if (ControllerViewModelFactory.CHARGE_CONTROL_UNIT_1 == controller.SystemType)
                         {
                             foreach (CollectionItemViewModel item in this.ApplicationContent.Items)
                             {
@@ -1229,7 +1229,7 @@ namespace EvsaNia
                                 UpdateVisibility(item);
                             }
                         }
-                        else if ("ACCESSORY_INVERTOR" == controller.SystemType)
+                        else if (ControllerViewModelFactory.ACCESSORY_INVERTOR == controller.SystemType)
                         {
                             foreach (CollectionItemViewModel item in this.ApplicationContent.Items)
                             {
@@ -1263,7 +1263,7 @@ namespace EvsaNia
                                 UpdateVisibility(item);
                             }
                         }
-                        else if ("COOLANTHEATER" == controller.SystemType)
+                        else if (ControllerViewModelFactory.COOLANTHEATER == controller.SystemType)
                         {
                             foreach (CollectionItemViewModel item in this.ApplicationContent.Items)
                             {
@@ -1283,7 +1283,7 @@ namespace EvsaNia
                                 UpdateVisibility(item);
                             }
                         }
-                        else if ("NEXUS" == controller.SystemType)
+                        else if (ControllerViewModelFactory.NEXUS == controller.SystemType)
                         {
                             foreach (CollectionItemViewModel item in this.ApplicationContent.Items)
                             {

@@ -168,6 +168,7 @@ namespace EvsaNia.ViewModels
 
             // Graph loading runs on a worker thread so the UI stays responsive; a failure is
             // logged and swallowed, and the view still switches, showing whatever images exist.
+            _isGraphGenerationInProgress = true;
             await Task.Run(() =>
             {
                 try
@@ -186,6 +187,7 @@ namespace EvsaNia.ViewModels
 
                 return true;
             });
+            _isGraphGenerationInProgress = false;
 
             // Runs after the await, back on the calling (UI) context, so the view switch happens
             // only once loading has finished or failed.

@@ -5,6 +5,12 @@ namespace EvsaNia.ViewModels
     internal class ControllerViewModelFactory : IControllerViewModelFactory
     {
         /// <summary>
+        /// The system types the connection service hands out for these families (the metadata's product
+        /// categories, the keys the comm and system factories switch on); the tab switching compares these too.
+        /// </summary>
+        internal const string BP74E = "BP 74E", GALROTEC = "Galrotec", NORLEDOR = "Norledor", NEXUS = "Nexus", COOLANTHEATER = "Coolant Heater (PWM)", ACCESSORY_INVERTOR = "CCU2", CHARGE_CONTROL_UNIT_1 = "CCU1 (ZENVAZA)";
+
+        /// <summary>
         /// Returns null for a null controller or for any SystemType other than the three listed, so
         /// callers must handle a null view model.
         /// </summary>
@@ -17,13 +23,13 @@ namespace EvsaNia.ViewModels
                 // Matching is exact and case-sensitive; a new system type needs its own case here.
                 switch (controller.SystemType)
                 {
-                    case "BP74E":
+                    case BP74E:
                         controllerVM = new BP74EViewModel();
                         break;
-                    case "GALROTEC":
+                    case GALROTEC:
                         controllerVM = new GalrotecViewModel();
                         break;
-                    case "NORLEDOR":
+                    case NORLEDOR:
                         controllerVM = new NorledorViewModel();
                         break;
                 }

@@ -134,9 +134,9 @@ namespace EvsaNia.ViewModels
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Entered ", _className, galrotecFeatureName));
 
             ClearMessageCommand = new RelayCommand(ExecuteClearMessageCommand, CanExecute_ClearMessageCommand);
-            // ShowFaultsCommand is never assigned here, so it stays null; the hide command toggles
-            // both ways.
+            // The hide command toggles both ways, so the show button runs the same handler.
             HideFaultsCommand = new RelayCommand(ExecuteHideFaultsCommand, CanExecute_HideFaultsCommand);
+            ShowFaultsCommand = HideFaultsCommand;
             // Start with the fault tab shown, so only the hide button is visible; the three flags
             // are then flipped together to stay consistent.
             IsFaultTabVisible = true;

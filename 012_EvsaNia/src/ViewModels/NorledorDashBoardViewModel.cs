@@ -55,7 +55,7 @@ namespace EvsaNia.ViewModels
 
         /// <summary>
         /// Builds the tab list for the connected subsystem type; nothing is added unless the
-        /// connection is a Norledor configurator and the system type is "NORLEDOR".
+        /// connection is a Norledor configurator and the system type is Norledor's.
         /// </summary>
         private void GetNorledorSupportedFeature()
         {
@@ -66,7 +66,7 @@ namespace EvsaNia.ViewModels
             if (_connectionViewModel != null && _connectionViewModel.ConnectedItem != null)
             {
                 NorledorControllerConnectionConfigurator norledorControllerConnection = _connectionViewModel.ConnectedItem.ConnectionConfigurator as NorledorControllerConnectionConfigurator;
-                if (norledorControllerConnection != null && _connectionViewModel.ConnectedItem.System.Controller.SystemType == "NORLEDOR")
+                if (norledorControllerConnection != null && _connectionViewModel.ConnectedItem.System.Controller.SystemType == ControllerViewModelFactory.NORLEDOR)
                 {
                     List<SupportedFeature> norledorSupportedFeature = norledorService.GetSupportedFeature();
 

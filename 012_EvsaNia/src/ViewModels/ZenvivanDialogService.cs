@@ -31,7 +31,8 @@ namespace EvsaNia.ViewModels
             // shared dialog.
             if(context != null)
             {
-                switch (context.TypeName)
+                // Contexts that set no TypeName (only KeyCycleDialogContext sets one) go by their class name.
+                switch (context.TypeName ?? context.GetType().Name)
                 {
                     case "FileDialogContext":
                         return new ZenvivanFileDialog(context as FileDialogContext);

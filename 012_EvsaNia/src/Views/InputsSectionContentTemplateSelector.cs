@@ -75,6 +75,9 @@ namespace EvsaNia.Views
                     return EVCCIDTemplate;
             }
             var input = item as EltaNia.Models.Feature.DTSF.DTSFInput;
+            // An input's PerformActionCommand is no WPF command: buttons, check boxes and toggles bind this wrapper, kept in UIContext.
+            if (input?.Type is EltaNia.Models.Feature.DTSF.DTSFInputType.BUTTON or EltaNia.Models.Feature.DTSF.DTSFInputType.CHECKBOX or EltaNia.Models.Feature.DTSF.DTSFInputType.TOGGLEBUTTON)
+                input.UIContext ??= new Applications.Core.RelayCommand(p => input.PerformActionCommand?.Execute(p), p => input.PerformActionCommand?.CanExecute(p) ?? false);
             switch (input?.Type)
             {
                 case EltaNia.Models.Feature.DTSF.DTSFInputType.LABEL: return LabelTemplate;

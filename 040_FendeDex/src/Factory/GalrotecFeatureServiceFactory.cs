@@ -68,6 +68,7 @@ namespace FendeDex.Factory
             switch (featureId)
             {
                 case "ServiceTab":
+                case "SERVICE":
                     var troubleshoot = new ServiceTabService(featureId, dataService, metadataService);
                     // The return traces are written without the CanLogMsg check, so the log
                     // message is built on every call whatever the level.
@@ -76,6 +77,7 @@ namespace FendeDex.Factory
                     return troubleshoot;
 
                 case "FccConfiguration":
+                case "FCCCONFIGURATION":
                     FCCConfigurationService fccConfiguration = new FCCConfigurationService(featureId, dataService,
                         metadataService);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Returning FCCConfigurationService", moduleName, methodName,
@@ -83,6 +85,8 @@ namespace FendeDex.Factory
                     return fccConfiguration;
 
                 case "FcpmSystemDiagnostics":
+                case "FCPMDIAGNOSTICS":
+                case "SYSTEMDIAGNOSTICS":
                 // Both diagnostics screens share one service type; the featureId passed in is what
                 // lets the instance tell them apart.
                 case "BatteryFingerDiagnostics":
@@ -93,6 +97,7 @@ namespace FendeDex.Factory
                     return fcpmSystemDiagnostics;
 
                 case "FCVMDiagnostics":
+                case "FCVM":
                     FCVMService fcvmDiagnostics = new FCVMService(featureId,
                         dataService, metadataService);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Returning FCVMService", moduleName, methodName,
@@ -100,6 +105,7 @@ namespace FendeDex.Factory
                     return fcvmDiagnostics;
 
                 case "DataLogging":
+                case "DATALOGGING":
                     // Only the data logging service receives this factory, so it can create
                     // further feature services itself.
                     DataLoggingService dataLogging = new DataLoggingService(featureId, dataService, metadataService, this);

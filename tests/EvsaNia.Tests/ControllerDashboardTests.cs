@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Applications.Core;
+using BaseServices.Services.Connection;
+using BraviMex.Models;
+using BraviMex.Services;
+using BraviMex.Services.Comms;
+using BraviMex.Services.Feature;
+using BaseServices.Models;
+using CommServices.Services;
+using CommServices.Services.RawCAN;
+using CommServices.Services.Comms;
+using Common;
+using Diagnostics.Communications;
+using FendeDex.Services;
+using FendeDex.Services.Feature;
+using MetadataServices.Metadata;
+using Newtonsoft.Json;
+using TorveTro.Services;
+using TorveTro.Services.Feature;
+using VelriVex;
+using Xunit;
+
+namespace EvsaNia.Tests
+{
+    // The controller dashboards one step below their view models: the systems as the connection service
+    // lists and connects them, and the calls the dashboards' handlers make, with their ids and casts.
+    [Collection("App")]
+    public class ControllerDashboardTests
+    {
+        private readonly ConcurrentQueue<CANMessageWrapper> sent = new ConcurrentQueue<CANMessageWrapper>();
+
+        private static IConnectionService Start(out string dir)
+        {
+            dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-ctrl-" + Guid.NewGuid().ToString("N"))).FullName;
+            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
+            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
+            connection.SetActiveVCI(connection.GetInstalledVCIs().First());
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : null;
+            return connection;
+        }
+
+        // Connects the family's system, then adds its metadata rows (sql, id, json triples) to the system's own metadata;
+        // args as the dashboard's configurator sets them.
+        private async Task<IVehicleSystem> Connect(string systemType, Dictionary<string, string> args, params string[] rows)
+        {
+            IConnectionService connection = Start(out _);
+            RP1210ExplorerWrapper.Instance.Bus = frame => { sent.Enqueue(frame); return frame.Id == 0x100 ? new[] { new CANMessageWrapper { Id = 0x100, Data = new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 } } } : new CANMessageWrapper[0]; };
+            IVehicleSystem system = connection.GetAllSupportedSystems(CommType.CAN).Single(s => s.Controller.SystemType == systemType);
+            system.Controller.AdditionalArgs = args;
+            var result = await connection.ConnectSystemAsync(system, false);
+            Assert.True(result.IsSuccess, "" + result.ErrorCode);
+            var metadata = (SystemMetadataService)system.SystemService.CommService.MetadataService.SystemMetadata;
+            for (int i = 0; i < rows.Length; i += 3)
+                metadata.ExecuteQuery(rows[i], new SQLiteParameter("@p0", rows[i + 1]), new SQLiteParameter("@p1", rows[i + 2]));
+            return system;
+        }
+
+        private const string Product = "UPDATE Products SET Metadata = @p1 WHERE ID = @p0", Feature = "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", Parameter = "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)";
+
+        private static string CanParameter(string id, uint canId) =>
+            $"{{\"Id\":\"{id}\",\"CANId\":{canId},\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"DOUBLE\",\"Min\":0,\"Max\":255}}";
+
+        private bool Sent(uint id, params byte[] data)
+        {
+            for (int i = 0; i < 60 && !sent.Any(f => f.Id == id && f.Data.Take(data.Length).SequenceEqual(data)); i++) Thread.Sleep(50);
+            return sent.Any(f => f.Id == id && f.Data.Take(data.Length).SequenceEqual(data));
+        }
+
+        // The system types that ControllerViewModelFactory and the main window's tab switching compare,
+        // against the systems the connection service lists.
+        [Fact]
+        public void TabSwitchingMatchesTheListedSystemTypes()
+        {
+            var listed = Start(out _).GetAllSupportedSystems(CommType.CAN).Select(s => s.Controller.SystemType).ToList();
+            foreach (string name in new[] { "NORLEDOR", "GALROTEC", "BP74E", "NEXUS", "COOLANTHEATER", "ACCESSORY_INVERTOR", "CHARGE_CONTROL_UNIT_1" })
+                Assert.Contains(ControllerViewModelFactoryName(name), listed);
+        }
+
+        // NorledorDashBoardViewModel's commissioning tab: NorledorService's feature list and cast, the tab's
+        // initial read, the selected tab's monitoring, and CommissioningTabViewModel's write of an edited value.
+        [Fact]
+        public async Task NorledorCommissioningTabWritesThroughTheConnectedSystem()
+        {
+            IVehicleSystem system = await Connect(ControllerViewModelFactoryName("NORLEDOR"), null,
+                Product, "Norledor", "{\"Id\":\"Norledor\",\"SupportedFeatures\":[\"COMMISSIONING\"]}",
+                Feature, "COMMISSIONING", "{\"Id\":\"COMMISSIONING\",\"Mnemonic\":\"C\",\"Sections\":[{\"Id\":\"CONTROL INPUT\",\"Rows\":[{\"ParameterId\":\"FieldWriteEnable_Read\",\"RowType\":\"Status\"},{\"ParameterId\":\"Speed\",\"ValueParameterId\":\"Speed\",\"RowType\":\"Value\"}]}]}",
+                Parameter, "FieldWriteEnable_Read", CanParameter("FieldWriteEnable_Read", 0x100), Parameter, "Speed", CanParameter("Speed", 0x200));
+            var feature = system.SystemService.GetSupportedFeatures().Single();
+            var service = (NorledorFeatureService)(system.SystemService.GetFeatureService(feature.Id) as INorledorFeatureService);
+            Assert.Equal("Speed", service.ReadInitialState().Sections.Single().Rows[1].ValueParameter.ID);
+            service.StartMonitoring();
+            try
+            {
+                for (int i = 0; i < 20 && !sent.Any(f => f.Id == 0x200); i++, Thread.Sleep(100))
+                    (service as CommissioningService).WriteCommissioningData(new Dictionary<string, object> { { "Speed", 42 } });
+                Assert.True(Sent(0x200, 42));
+            }
+            finally { service.StopMonitoring(); }
+        }
+
+        private static string GalrotecFeature(string id, params string[] sections) => JsonConvert.SerializeObject(new { Id = id, Mnemonic = id,
+            Sections = sections.Select(s => new { Id = s, Rows = new[] { new { RowType = "Std", Row = "{\"ParameterID\":\"Volt\",\"ValueParamID\":\"Volt\",\"RowType\":\"Std\"}" } } }) });
+
+        // GalrotecDashboardViewModel's tabs for the listed feature ids, their services through GalrotecService:
+        // ServiceTabViewModel's reset of the latched alarms, and DataLoggingViewModel's start and stop, which logs
+        // the parameters of the sections the FCC system, SSA, SSB and OCB tabs show.
+        [Fact]
+        public async Task GalrotecServiceTabResetsAndDataLoggingLogsTheTabsParameters()
+        {
+            IVehicleSystem system = await Connect(ControllerViewModelFactoryName("GALROTEC"), null,
+                Product, "Galrotec", "{\"Id\":\"Galrotec\",\"SupportedFeatures\":[\"SERVICE\",\"DATALOGGING\"]}",
+                Feature, "SERVICE", GalrotecFeature("SERVICE"), Feature, "DATALOGGING", GalrotecFeature("DATALOGGING"),
+                Feature, "FCCSYSTEM", GalrotecFeature("FCCSYSTEM", "FCC", "FCCINFO", "FCCSSA", "FCCSSB"),
+                Feature, "SSA", GalrotecFeature("SSA", "SSAFCPMA1", "SSAFCPMA1STATUS", "SSAFCPMA2", "SSAFCPMA2STATUS", "SSAFCPMA3", "SSAFCPMA3STATUS"),
+                Feature, "SSB", GalrotecFeature("SSB", "SSBFCPMB1", "SSBFCPMB1STATUS", "SSBFCPMB2", "SSBFCPMB2STATUS", "SSBFCPMB3", "SSBFCPMB3STATUS"),
+                Feature, "OCB", GalrotecFeature("OCB", "SSAOCBSTATUSSTRINGENABLE", "SSAOCBSTATUSBATTARYENABLE", "SSBOCBSTATUSSTRINGENABLE", "SSBOCBSTATUSBATTARYENABLE"),
+                Parameter, "Volt", CanParameter("Volt", 0x400));
+            var tabs = system.SystemService.GetSupportedFeatures().Select(f => system.SystemService.GetFeatureService(f.Id) as IGalrotecFeatureService).ToList();
+            Assert.All(tabs, t => Assert.NotNull(t.ReadInitialState()));
+            (tabs[0] as ServiceTabService).ResetLatchedAlarmsAndFault();
+            Assert.True(Sent(0xF0, 0x0F, 1, 1));
+
+            string log = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            (tabs[1] as DataLoggingService).StartDataLogging(1, log);
+            for (int i = 0; i < 50 && !(File.Exists(log) && File.ReadAllLines(log).Length > 1); i++) Thread.Sleep(100);
+            (tabs[1] as DataLoggingService).StopDataLogging();
+            string[] lines = File.ReadAllLines(log);
+            Assert.StartsWith("Time,", lines[0]);
+            Assert.True(lines.Length > 1);
+        }
+
+        private sealed class Dialogs : IDialogService, IDialog
+        {
+            public readonly List<IDialogContext> Contexts = new List<IDialogContext>();
+            public IDialog CreateDialog(IDialogContext context) { Contexts.Add(context); return this; }
+            public event EventHandler<DialogResultEventArgs> ResultSet { add { } remove { } }
+            public DialogResult Result => DialogResult.OK;
+            public void Show() { }
+            public DialogResult ShowDialog() => Result;
+            public void Close() { }
+            public Type PresenterType => null;
+        }
+
+        // BP74E, on the adapter stand-in as a CANopen pack (node 5 answers NMT start and SDO requests): the controller as
+        // BP74EControllerConnectionConfigurator sets it for the active network, BP74ENetworkViewModel.Load's tab for the
+        // library-info feature, and its extract-pack-data button asking the registered dialog service for the dialog that
+        // ZenvivanDialogService picks by the context's name.
+        [Fact]
+        public async Task BP74ELibraryInfoButtonOpensTheExtractPackDataDialog()
+        {
+            var dialogs = new Dialogs();
+            ApplicationContext.ServiceLocator.Register<IDialogService>(dialogs);
+            Start(out string dir);
+            string type = ControllerViewModelFactoryName("BP74E");
+            var db = new DBService(dir, type + "_Metadata.db");
+            db.OpenConnection();
+            db.ExecuteNonQuery(Product, new SQLiteParameter("@p0", type), new SQLiteParameter("@p1", "{\"Id\":\"BP 74E\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":5}],\"SupportedFeatures\":[\"BP74E_DL5INFO_SVC\"]}]}"));
+            db.ExecuteNonQuery(Feature, new SQLiteParameter("@p0", "BP74E_DL5INFO_SVC"), new SQLiteParameter("@p1", "{\"Id\":\"BP74E_DL5INFO_SVC\",\"Mnemonic\":\"I\",\"Sections\":[{\"Id\":\"S\",\"Mnemonic\":\"S\",\"Rows\":[]}]}"));
+            db.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Bus = f => f.Id == 0 ? new[] { new CANMessageWrapper { Id = 0x705, Data = new byte[] { 5 } } } : f.Id != 0x605 ? new CANMessageWrapper[0]
+                : new[] { new CANMessageWrapper { Id = 0x585, Data = new byte[] { (byte)(f.Data[0] == 0x40 ? 0x43 : 0x60) }.Concat(f.Data.Skip(1).Take(3)).Concat(new byte[4]).ToArray() } };
+            var controller = new Controller { SystemType = type, SystemId = type, SystemCategory = type, BaudRate = RP1210Channel.Baud_250K,
+                AdditionalArgs = new Dictionary<string, string> { { EvsaNia.ViewModels.BP74EControllerAdditionalsArgs.DLChannel, EvsaNia.ViewModels.BP74ENetwork.DL3.ToString() } } };
+            var comm = (RawCANCommService)BP74ECommService.GetCommService(controller, dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            var open = Task.Run(() => comm.OpenConnection(controller));
+            for (; !open.IsCompleted; await Task.Delay(200))
+                if (comm.IsConnected) comm.Write(0, 0, new byte[] { 1, 0 });
+            Assert.True((await open).IsSuccess);
+            var system = new BP74ESystemService(comm, dir, UnitGroup.UnitGroupMetric);
+            Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
+            try
+            {
+                var service = system.GetFeatureService(system.GetSupportedFeatures().Single().Id) as IBP74EFeatureService;
+                Assert.False(service is IDL5FWUpdateService || service is IBP74EBLUpdateService || service is IBP74ELogGraphService);
+                var buttons = service.ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ToList();
+                buttons[1].PerformActionCommand.Execute(null);
+                Assert.Equal("ExtractPackDataDialogContext", dialogs.Contexts.Single().GetType().Name);
+            }
+            finally { system.CloseService(); }
+        }
+
+        private static string ControllerViewModelFactoryName(string name) =>
+            (string)typeof(StartupServices).Assembly.GetType("EvsaNia.ViewModels.ControllerViewModelFactory").GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetRawConstantValue();
+    }
+}
