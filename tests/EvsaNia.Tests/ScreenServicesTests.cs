@@ -26,7 +26,9 @@ namespace EvsaNia.Tests
             connection.SetActiveVCI(connection.GetInstalledVCIs().First());
             // The adapter stand-in answers tester present and session requests as a controller would.
             Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : null;
-            IVehicleSystem system = connection.GetAllSupportedSystems(CommType.CAN).First(s => s.Controller.SystemType == "MSCM");
+            // ConnectionViewModel lists and connects a live system as CommType.Actual.
+            IVehicleSystem system = connection.GetAllSupportedSystems(CommType.Actual).First(s => s.Controller.SystemType == "MSCM");
+            system.Controller.CommType = CommType.Actual;
             var result = await connection.ConnectSystemAsync(system, false);
             Assert.True(result.IsSuccess, "" + result.ErrorCode);
             return system;

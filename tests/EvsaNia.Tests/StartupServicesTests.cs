@@ -10,10 +10,23 @@ using Xunit;
 
 namespace EvsaNia.Tests
 {
+    /// <summary>The program's first start in this test run; the diagnostics API keeps the configuration of the first start.</summary>
+    public sealed class AppStart
+    {
+        public readonly AppConfiguration Configuration = StartupServices.Initialize(Path.GetTempPath(), Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-app-" + Guid.NewGuid().ToString("N"))).FullName, ReleaseEnvironment.Production);
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppStart> { }
+
     // App's start-up without its windows: what StartupServices registers and initialises, looked up the way the screens do.
     [Collection("App")]
     public class StartupServicesTests
     {
+        private readonly AppStart _app;
+
+        public StartupServicesTests(AppStart app) => _app = app;
+
         [Fact]
         public void StartRegistersTheServicesTheScreensLookUp()
         {
@@ -26,9 +39,10 @@ namespace EvsaNia.Tests
             Assert.Equal(dir, ApplicationContext.ServiceLocator.GetInstance<AppConfiguration>(string.Empty).BaseDir);
             Assert.IsType<ActivityLogger>(ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty));
             Assert.NotNull(GlobalData.Instance.GetMessageLogger());
-            Assert.Same(configuration, AppSettingsHandler.Instance.CurrentSettings.AppConfiguration);
+            Assert.Same(_app.Configuration, AppSettingsHandler.Instance.CurrentSettings.AppConfiguration);
 
             // The EULA shows until EULAViewModel's Accept stores the preference.
+            GlobalData.UserPreferences = new MetadataServices.Models.UserPreferences { UserName = GlobalData.UserName };   // a fresh profile
             Assert.False(StartupServices.IsEulaAccepted());
             GlobalData.UserPreferences.AddOrUpdatePreference("EULAcceptance", true.ToString());
             Assert.True(StartupServices.IsEulaAccepted());

@@ -34,6 +34,21 @@ namespace RalviNex.Tests
             }
         }
 
+        [Fact]
+        public void ScreensReachTheFeaturesByTheirIds()
+        {
+            using (var sim = new TelmerioSim())
+            {
+                var factory = new TELMERIOFeatureServiceFactory(sim.Dir);
+                Assert.IsType<DataplateService>(factory.Get("DATAPLATE", sim.Data, sim.Metadata));
+                Assert.IsType<TELMERIOFnPService>(factory.Get("FNP", sim.Data, sim.Metadata));
+                Assert.IsType<TELMERIOAuditTrailService>(factory.Get("AUDITTRAIL", sim.Data, sim.Metadata));
+                Assert.IsType<OTISDTCService>(factory.Get("FAULTS", sim.Data, sim.Metadata));
+                Assert.IsType<TELMERIOWorkorderService>(factory.Get("WORKORDER", sim.Data, sim.Metadata));
+                Assert.IsType<ControllerHealthMonitorService>(factory.Get("CONTROLLERHEALTHMONITOR", sim.Data, sim.Metadata));
+            }
+        }
+
         [Theory]
         [InlineData("J1939DataLinkControlTest", typeof(J1939DataLinkControlTestService))]
         [InlineData("Aftertreatment1RegenerationForceControlTest", typeof(CoolantHeaterResetTestService))]

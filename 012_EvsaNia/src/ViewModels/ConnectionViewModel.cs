@@ -1214,8 +1214,8 @@ namespace EvsaNia.ViewModels
 
                             // Same rule as in Execute_ConnectDisconnect: with WorkOrderMode set to
                             // true, the disconnect waits until a ConnectionChanging handler
-                            // signals ConnectionResetEvent.
-                            if (Boolean.Parse(preferenceValue.Value))
+                            // signals ConnectionResetEvent; a missing preference (a fresh profile) counts as off.
+                            if (bool.TryParse(preferenceValue?.Value, out bool woMode) && woMode)
                             {
                                 args.ConnectionResetEvent.WaitOne();
                             }
@@ -1278,8 +1278,8 @@ namespace EvsaNia.ViewModels
                             // When the WorkOrderMode preference is true, the disconnect waits
                             // until a ConnectionChanging handler signals ConnectionResetEvent; if
                             // no handler ever signals it, the wait never ends and the item stays
-                            // connected.
-                            if (bool.Parse(preferenceValue.Value))
+                            // connected. A missing preference (a fresh profile) counts as off.
+                            if (bool.TryParse(preferenceValue?.Value, out bool woMode) && woMode)
                             {
                                 args.ConnectionResetEvent.WaitOne();
                             }

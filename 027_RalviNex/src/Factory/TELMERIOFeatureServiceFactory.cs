@@ -68,16 +68,19 @@ namespace RalviNex.Factory
                         break;
 
                     case "DataPlate":
+                    case "DATAPLATE":
                         featureService = new DataplateService(dataService, metadataService);
                         _serviceCache.Add(featureId, featureService);
                         break;
 
                     case "Diagnostic Manual Load":
+                    case "DML":
                         featureService = new DMLService(dataService, metadataService);
                         _serviceCache.Add(featureId, featureService);
                         break;
 
                     case "Flash n Program":
+                    case "FNP":
                         // Fetches or creates the MLS service first, so flashing shares the same
                         // cached MLS instance as direct "MLS" callers. The cast holds only while
                         // the "MLS" case builds an OTISMLSService.
@@ -86,16 +89,19 @@ namespace RalviNex.Factory
                         break;
 
                     case "AuditTrail":
+                    case "AUDITTRAIL":
                         featureService = new TELMERIOAuditTrailService(dataService, metadataService);
                         _serviceCache.Add(featureId, featureService);
                         break;
 
                     case "DiagnosticTroubleCode":
+                    case "FAULTS":
                         featureService = new OTISDTCService(dataService, metadataService);
                         _serviceCache.Add(featureId, featureService);
                         break;
 
                     case "Work Order":
+                    case "WORKORDER":
                         featureService = new TELMERIOWorkorderService(dataService, metadataService);
                         _serviceCache.Add(featureId, featureService);
                         break;
@@ -107,6 +113,7 @@ namespace RalviNex.Factory
                         break;
 
                     case "Speed Ecu Calibration":
+                    case "CALIBRATION":
                         // Only this service receives the working directory given to the
                         // constructor.
                         featureService = new TELMERIOSpeedEcuCalibrationService(_workingDirectory, dataService, metadataService);
@@ -114,6 +121,7 @@ namespace RalviNex.Factory
                         break;
 
                     case "ControllerHealthMonitor":
+                    case "CONTROLLERHEALTHMONITOR":
                         featureService = new ControllerHealthMonitorService(dataService, metadataService);
                         _serviceCache.Add(featureId, featureService);
                         break;

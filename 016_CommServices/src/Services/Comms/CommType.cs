@@ -14,9 +14,7 @@ namespace CommServices.Services.Comms
         RP1210,
         DOIP,
         AENET5_0,
-        Actual,
         CAN,
-        CAN20A,
         CAN_FD,
         CAN_FD_BRS,
         DATALINK,
@@ -47,6 +45,9 @@ namespace CommServices.Services.Comms
         WiFi,
         ZenvivanOiU,
         DoIP = DOIP,
-        Sim = SIM
+        Sim = SIM,
+        // The screens' names for the live link over the adapter, which the comm factory serves as CAN.
+        Actual = CAN,
+        CAN20A = CAN
     }
 }

@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using BaseServices.Models;
+using BaseServices.Services.Connection;
+using CommServices.Services.Comms;
+using Common;
+using EltaNia.Models;
+using EltaNia.Models.Feature;
+using EltaNia.Models.Reports;
+using EltaNia.Services;
+using EvsaNia.Common;
+using MetadataServices.Metadata;
+using MetadataServices.Models;
+using PdfSharp.Fonts;
+using VelriVex;
+using Xunit;
+
+namespace EvsaNia.Tests
+{
+    // The connection, dataplate, faults, FnP, audit trail and exit jobs one step below their view models: the calls
+    // their handlers make, with the ids, casts and arguments they use, on systems in demo mode (a shipped sim file).
+    [Collection("App")]
+    public class DashboardJobsTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evcore-" + Guid.NewGuid().ToString("N"))).FullName;
+        private IVehicleSystem _system;
+
+        public void Dispose()
+        {
+            GlobalData.DemoMode = false;
+            if (_system != null) DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(_system);
+        }
+
+        // App's start-up, the adapter that LoadVCIList activates, and demo mode as IsSimulatorModeChecked sets it; the
+        // list is the one RefreshConnectableItems asks for.
+        private static List<IVehicleSystem> StartInDemoMode(string dir)
+        {
+            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
+            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
+            connection.SetActiveVCI(connection.GetInstalledVCIs().First());
+            GlobalData.DemoMode = true;
+            return connection.GetAllSupportedSystems(GlobalData.DemoMode ? CommType.Simulator : CommType.Actual);
+        }
+
+        // ConnectionViewModel.Connect: the controller takes the screen's mode, then the service connects it. The
+        // controller is pointed at the shipped sim file, which the program itself does not place where it looks.
+        private async Task<IVehicleSystem> Connect(List<IVehicleSystem> systems, string id)
+        {
+            IVehicleSystem system = _system = systems.Single(s => s.Id == id);
+            system.Controller.OverrideSimulatorFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml");
+            system.Controller.CommType = CommType.Simulator;
+            ISystemConnectionResult result = await DiagnosticAPIs.Instance.ConnectionService.ConnectSystemAsync(system, false, CancellationToken.None);
+            Assert.True(result.IsSuccess, "" + result.ErrorCode);
+            return system;
+        }
+
+        // Feature and parameter metadata that the shipped system metadata does not hold yet, in the system's own database.
+        private static void Seed(IVehicleSystem system, string table, string id, string json) =>
+            system.SystemService.CommService.MetadataService.SystemMetadata.ExecuteQuery("INSERT OR REPLACE INTO " + table + " VALUES (@id, @json" + (table == "Features" ? ")" : ", 0, 0, NULL)"),
+                new SQLiteParameter("@id", id), new SQLiteParameter("@json", json));
+
+        private sealed class MachineFonts : IFontResolver
+        {
+            public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic) => new FontResolverInfo("DejaVuSans");
+            public byte[] GetFont(string faceName) => File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");
+        }
+
+        // ReportGenerator.GenerateReport: the screen's rows as one table section of a PDF report of the screen's type.
+        private void SaveReport(string screen, DataTable rows)
+        {
+            if (GlobalFontSettings.FontResolver == null) GlobalFontSettings.FontResolver = new MachineFonts();
+            var request = new ReportGenerationRequest(Path.Combine(_dir, screen + ".pdf"), new List<ReportTableSection> { new ReportTableSection(rows) },
+                ReportType.vehicleAndSystemReport, new ReportsHeaderData { Title = screen }, screen);
+            DiagnosticAPIs.Instance.ReportService.GetReportGeneratorService(request).Generate(request);
+            Assert.StartsWith("%PDF", File.ReadAllText(request.OutputPath).Substring(0, 4));
+        }
+
+        [Fact]
+        public async Task ConnectionListsFiltersConnectsAndDisconnectsInDemoMode()
+        {
+            List<IVehicleSystem> systems = StartInDemoMode(_dir);
+            // The list is kept per mode, as the view model keeps its items per mode.
+            Assert.Same(systems, DiagnosticAPIs.Instance.ConnectionService.GetAllSupportedSystems(CommType.Simulator));
+            // The search box's filter: title or description holds the text, in any case.
+            Assert.Contains("ZENVAZA", systems.Where(s => s.Title.ToUpper().Contains("ZENVAZA") || s.Description.ToUpper().Contains("ZENVAZA")).Select(s => s.Id));
+
+            IVehicleSystem system = await Connect(systems, "ZENVAZA");
+            // The access history that Connect stamps and BuildConnectibleItems reads back by SystemId.
+            var users = DiagnosticAPIs.Instance.UserMetadataService;
+            users.AddOrUpdateUserVehicleAccessSession(new UserVehicleAccessSession { SystemId = system.Controller.SystemId, LastConnectedAt = DateTime.Now }, GlobalData.UserName);
+            Assert.True(users.GetUserVehicleAccessSessions(GlobalData.UserName).VehicleAccessSession.ContainsKey(system.Controller.SystemId));
+
+            DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(system);
+            _system = null;
+            Assert.Equal(ECUConnectionStatus.Disconnected, system.Controller.ConnectionStatus);
+        }
+
+        [Fact]
+        public async Task DataplateReadsItsParametersAndSavesTheReport()
+        {
+            IVehicleSystem system = await Connect(StartInDemoMode(_dir), "ZENVAZA");
+            Seed(system, "Features", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\"]}");
+            Seed(system, "Parameters", "ECMSN", "{\"Id\":\"ECMSN\",\"NameMnemonic\":\"ECMSN\",\"DataType\":\"STRING\"}");
+
+            // FetchParameters.
+            IParameter serialNumber = Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate());
+            Assert.Equal("SN-0001", serialNumber.DisplayValue);
+
+            var rows = new DataTable();
+            rows.Columns.Add("Parameter");
+            rows.Columns.Add("Value");
+            rows.Rows.Add(serialNumber.DisplayName, serialNumber.DisplayValue);
+            SaveReport("DataplateDashboardViewModel", rows);
+        }
+
+        [Fact]
+        public async Task FaultsAreReadWithFreezeFramesAndCleared()
+        {
+            IVehicleSystem system = await Connect(StartInDemoMode(_dir), "MSCM");
+            Seed(system, "Features", "DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P1A2B\",\"Code\":6699,\"SPN\":110,\"FMI\":0,\"DescMnemonic\":\"COOLANT\"}],\"DTCStatus\":[]}");
+            var faults = (DTCService)system.SystemService.GetFeatureService("FAULTS");
+
+            // ReadDTC; FaultSnapshotViewModel shows the first record's items, record 1 being the first occurrence.
+            DTCElement fault = Assert.Single(faults.ReadDTCs());
+            Assert.Equal(("P1A2B", "110"), (fault.Id, fault.SPN));
+            Assert.Equal((1, "140"), (fault.DataRecords[0].RecordId, fault.DataRecords[0].DataItems[0].DisplayValue));
+
+            // Execute_ClearFaults: not locked, so after the confirmation the clear runs; the key-cycle prompts that follow
+            // are answered on the console dialog the service locator hands out here.
+            Assert.False(faults.IsClearDTCLocked());
+            Console.SetIn(new StringReader("ok\nok\nok\n"));
+            Assert.True(await faults.ClearDTCs());
+        }
+
+        [Fact]
+        public async Task FeaturesAndParametersAreEditedWrittenReReadAndSaved()
+        {
+            IVehicleSystem system = await Connect(StartInDemoMode(_dir), "MSCM");
+            Seed(system, "Features", "FNP", "{\"Id\":\"FNP\",\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Feature\":false,\"DisplayValue\":true,\"Adjustable\":true}],\"Parameters\":[\"MAX_SPEED\"]}");
+            Seed(system, "Parameters", "MAX_SPEED", "{\"Id\":\"MAX_SPEED\",\"NameMnemonic\":\"MAX_SPEED\",\"DataType\":\"UINT8\",\"BitLength\":8,\"Min\":0,\"Max\":255,\"ScalarMultiplier\":1}");
+            var fnp = (FnPService)system.SystemService.GetFeatureService("FNP");
+
+            // RefreshParameters, then the grid's edit, which the service validates and keeps as an adjustment.
+            var speed = (FnPElement)Assert.Single(fnp.BuildTree());
+            Assert.Equal("90", speed.ECMValue);
+            speed.ECMValue = "75";
+            // Execute_SendToSCMCommand.
+            Assert.Equal(WriteAdjustmentStatus.Success, (await fnp.WriteAdjustments(false)).Status);
+            Assert.Equal("75", system.SystemService.CommService.Read("MAX_SPEED").Value.ToString());
+            // Execute_ReReadCommand: the service's re-read, then RefreshParameters.
+            fnp.ReReadCommand();
+            Assert.Equal("75", ((FnPElement)fnp.BuildTree().Single()).ECMValue);
+
+            var rows = new DataTable();
+            foreach (string column in new[] { "Name", "Value", "Units", "Original" })
+                rows.Columns.Add(column);
+            rows.Rows.Add("MAX_SPEED", "75", "", "90");
+            SaveReport("FNPDashBoardViewModel", rows);
+        }
+
+        [Fact]
+        public async Task AuditTrailOfASystemWithoutItsOwnReaderFallsToTheUnknownError()
+        {
+            IVehicleSystem system = await Connect(StartInDemoMode(_dir), "MSCM");
+            // GetAuditTrailData's cast holds; the base reader throws, which the view model shows as its unknown error.
+            var audit = (AuditTrailService)system.SystemService.GetFeatureService("AUDITTRAIL");
+            Assert.Throws<NotImplementedException>(() => audit.getAuditTrailItems());
+        }
+
+        [Fact]
+        public void ExitSavesThePreferencesTheNextStartReads()
+        {
+            StartInDemoMode(_dir);
+            GlobalData.UserPreferences.AddOrUpdatePreference("WorkOrderMode", true.ToString());
+            // App.OnExit, after MainWindow_Closing's confirmed Shutdown; then the next start.
+            DiagnosticAPIs.Instance.UserMetadataService.AddOrUpdateUserPreferences(GlobalData.UserPreferences);
+            StartupServices.Initialize(_dir, _dir, ReleaseEnvironment.Production);
+            Assert.Equal(true.ToString(), GlobalData.UserPreferences.Preferences["WorkOrderMode"].Value);
+
+            // Work-order mode off again for the tests that follow in this process.
+            GlobalData.UserPreferences.AddOrUpdatePreference("WorkOrderMode", false.ToString());
+            DiagnosticAPIs.Instance.UserMetadataService.AddOrUpdateUserPreferences(GlobalData.UserPreferences);
+        }
+    }
+}
