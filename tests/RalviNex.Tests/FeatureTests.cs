@@ -46,6 +46,7 @@ namespace RalviNex.Tests
                 Assert.IsType<OTISDTCService>(factory.Get("FAULTS", sim.Data, sim.Metadata));
                 Assert.IsType<TELMERIOWorkorderService>(factory.Get("WORKORDER", sim.Data, sim.Metadata));
                 Assert.IsType<ControllerHealthMonitorService>(factory.Get("CONTROLLERHEALTHMONITOR", sim.Data, sim.Metadata));
+                Assert.IsType<OTISDTSFContainerService>(factory.Get("DIAGNOSTICSTESTS", sim.Data, sim.Metadata));
             }
         }
 
@@ -79,8 +80,11 @@ namespace RalviNex.Tests
         {
             using (var sim = new TelmerioSim(TelmerioSim.Parameter("RTCValueDID", "UINT32"), "<P ID=\"RTCValueDID\" T=\"UINT32\" V=\"0\" />"))
             {
-                var rtc = new RealTimeClockService("RealTimeClock", sim.Data, sim.Metadata);
+                // As the RTC screen reaches it: the system's special features, then the clock by its SF id.
+                var system = new TELMERIOSystemService(sim.Comm, sim.Dir, sim.Dir, BaseServices.Models.UnitGroup.UnitGroupMetric);
+                var rtc = (RealTimeClockService)((IDTSFContainerService)system.GetFeatureService("SPECIALFEATURES")).GetService("SF_RealTimeClock");
                 Assert.False(rtc.IsRTCEnable());
+                Assert.Equal(new DateTime(1985, 1, 1), rtc.GetRTCValue());
                 Assert.True(rtc.WriteRTC(new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc)));
                 Assert.Equal(1104451200d, Convert.ToDouble(sim.Data.Read("RTCValueDID", BaseServices.Models.ReadWriteFlags.None, false).RawValue.Value));
                 Assert.True(rtc.IsRTCEnable());

@@ -219,10 +219,10 @@ namespace EvsaNia.ViewModels
                 {
                     switch (System.Controller.SystemType)
                     {
-                        case "BP74E":
+                        case ControllerViewModelFactory.BP74E:
                         case "CANY2":
                         case "BMS":
-                        case "NEXUS":
+                        case ControllerViewModelFactory.NEXUS:
                             IconUnicode = "\uE004";
                             break;
                         case "GEN45":

@@ -211,10 +211,10 @@ namespace EvsaNia.ViewModels
             {
                 // Dataplate parameters are read on connect for every system except these; for the
                 // listed systems nothing is read until the view is selected or refreshed.
-                if (!(e.CurrentItem.System.Id.Equals("ACCESSORY_INVERTOR") ||
+                if (!(e.CurrentItem.System.Id.Equals(ControllerViewModelFactory.ACCESSORY_INVERTOR) ||
                     e.CurrentItem.System.Id.StartsWith("GTIS5_ELFA3_V3_2") || e.CurrentItem.System.Id.Equals("GTIS5_FUSION") ||
-                    e.CurrentItem.System.Id.Equals("BP97_NEXUS") || e.CurrentItem.System.Id.Equals("VCCU") ||
-                    e.CurrentItem.System.Id.Equals("CHARGE_CONTROL_UNIT_1") || e.CurrentItem.System.Id.Equals("COOLANTHEATER")))
+                    e.CurrentItem.System.Id.Equals(ControllerViewModelFactory.NEXUS) || e.CurrentItem.System.Id.Equals("VCCU") ||
+                    e.CurrentItem.System.Id.Equals(ControllerViewModelFactory.CHARGE_CONTROL_UNIT_1) || e.CurrentItem.System.Id.Equals(ControllerViewModelFactory.COOLANTHEATER)))
                 {
                     FetchParameters();
                 }

@@ -1569,7 +1569,7 @@ namespace EvsaNia.ViewModels
 
                 // Freeze frames are hidden for these systems. The first three Ids must match
                 // exactly; the last one matches as a prefix.
-                if (_connectionViewModel.ConnectedItem.System.Id.Equals("ACCESSORY_INVERTOR") ||
+                if (_connectionViewModel.ConnectedItem.System.Id.Equals(ControllerViewModelFactory.ACCESSORY_INVERTOR) ||
                     _connectionViewModel.ConnectedItem.System.Id.Equals("GTIS5_LORNETIA") ||
                     _connectionViewModel.ConnectedItem.System.Id.Equals("ELFA3_1") ||
                     _connectionViewModel.ConnectedItem.System.Id.StartsWith("GTIS5_ELFA3_V3_2"))

@@ -114,21 +114,21 @@ namespace EvsaNia.ViewModels
                     {
                         isTogglebuttonEnabled = false;
                     }
-                    else if (!(!(_controllerSystemType == "NORLEDOR")
+                    else if (!(!(_controllerSystemType == ControllerViewModelFactory.NORLEDOR)
                     && !(_controllerSystemType == "CANY2")
-                    && !(_controllerSystemType == "BP74E")
-                    && !(_controllerSystemType == "GALROTEC")
+                    && !(_controllerSystemType == ControllerViewModelFactory.BP74E)
+                    && !(_controllerSystemType == ControllerViewModelFactory.GALROTEC)
                     && !(_controllerSystemType == "ELFA3" && !_controllerSystemId.Equals("ELFA3_1"))
                     && !(_controllerSystemType == "BMS")
                     && !(_controllerSystemType == "ZENVAZA")
                     && !(_controllerSystemType == "CYLADOR")
                     && !(_controllerSystemType == "MSCM")
                     && !(_controllerSystemType == "VCCU")
-                    && !(_controllerSystemType == "CHARGE_CONTROL_UNIT_1")
+                    && !(_controllerSystemType == ControllerViewModelFactory.CHARGE_CONTROL_UNIT_1)
                     && !(_controllerSystemType == "GTIS5" && !_controllerSystemId.StartsWith("GTIS5_ELFA3_V3_2"))
-                    && !(_controllerSystemType == "ACCESSORY_INVERTOR")
-                    && !(_controllerSystemType == "COOLANTHEATER")
-                    && !(_controllerSystemType == "CHARGE_CONTROL_UNIT_1")
+                    && !(_controllerSystemType == ControllerViewModelFactory.ACCESSORY_INVERTOR)
+                    && !(_controllerSystemType == ControllerViewModelFactory.COOLANTHEATER)
+                    && !(_controllerSystemType == ControllerViewModelFactory.CHARGE_CONTROL_UNIT_1)
                     &&
                     _connectionViewModel?.ConnectedItem?.CurrentRunLocation == RunLocation.InVehicle &&
                     !(_connectionViewModel?.ConnectedItem?.System?.Controller?.CommType == CommType.Nato)))

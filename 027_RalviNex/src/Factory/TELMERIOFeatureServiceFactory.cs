@@ -109,6 +109,8 @@ namespace RalviNex.Factory
                     // Unlike the other cases this one is never added to the cache, so every call
                     // returns a fresh container.
                     case "DoorTestService":
+                    case "SPECIALFEATURES":
+                    case "DIAGNOSTICSTESTS":
                         featureService = new OTISDTSFContainerService(featureId, dataService, metadataService);
                         break;
 

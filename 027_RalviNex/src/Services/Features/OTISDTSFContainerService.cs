@@ -108,6 +108,7 @@ namespace RalviNex.Services.Features
                     result = new ChargeSessionHistorySFService(id, _dataService, _metadataService);
                     break;
                 case "RealTimeClock":
+                case RalviNex.Models.TELMERIOConstants.SFs.RealTimeClock:
                     result = new RealTimeClockService(id, _dataService, _metadataService);
                     break;
                 case "SCMDataExtraction":
