@@ -5,6 +5,7 @@ CREATE TABLE Products (ID TEXT PRIMARY KEY, Metadata TEXT);
 CREATE TABLE SupportedDiagSessionOTAParameters (Id TEXT PRIMARY KEY, OrderNumber INTEGER);
 
 -- Family: category name (the system type the comm factory switches on) and system type (the system factory's key).
+-- Product type: the connection screen's filter option where the family's own code names its kind (fuel-cell screens, eAxle tests).
 CREATE TEMP TABLE Family (Category TEXT, SystemType TEXT, Protocol TEXT);
 INSERT INTO Family VALUES
   ('TELMERIO', 'Telmerio DCP/SCP', 'UDS'), ('Norledor', 'ADOBE-M2', 'UDS'), ('Galrotec', 'ADOBE-M3', 'UDS'),
@@ -18,7 +19,7 @@ INSERT INTO Categories (SymbolicName, Name, QualifierW, ConnectionType, Protocol
 
 INSERT INTO Products SELECT Category, json_object('Id', Category, 'TitleMnemonic', upper(replace(Category, ' ', '_')) || '_TITLE',
   'SubTitleMnemonic', upper(replace(Category, ' ', '_')) || '_SUBTITLE', 'SystemType', SystemType, 'ProductCategory', Category,
-  'ProductId', Category, 'ProductType', 'ECU', 'SupportsSimulator', 'true', 'IsHidden', 'false',
+  'ProductId', Category, 'ProductType', CASE Category WHEN 'Galrotec' THEN 'Fuel Cell Products' WHEN 'GEN45' THEN 'Electric Axles' ELSE 'ECU' END, 'SupportsSimulator', 'true', 'IsHidden', 'false',
   'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', 'CAN', 'RequestCANID', 2016, 'ResponseCANID', 2024),
   'IsSystemRecoverySupported', 'false') FROM Family;
 

@@ -40,7 +40,7 @@ namespace EvsaNia.Tests
             IVehicleSystem system = await ConnectSystem();
             var features = system.SystemService;
 
-            // DMLGridViewModel takes its DmlService from the connected system on connect.
+            // DMLGridViewModel takes its DmlService from the connected system when the live-data tab reads its parameters.
             Assert.NotNull(features.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService);
             // The casts DataplateDashboardViewModel, FaultsDashBoardViewModel, FNPDashBoardViewModel,
             // AuditTrailDashboardViewModel and TestsViewModel make.

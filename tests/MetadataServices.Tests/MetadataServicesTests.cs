@@ -37,6 +37,7 @@ namespace MetadataServices.Tests
             Assert.Equal(new[] { "BMS", "BP 74E" }, service.GetSupportedProductCategories().Take(2));
             var product = service.GetSupportedProducts().Single(p => p.Id == "ZENVAZA");
             Assert.Equal(("ADUCMTG", "ZENVAZA", "CAN"), (product.SystemType, product.ProductCategory, product.ECU.Protocol));
+            Assert.Equal(new[] { "Galrotec" }, service.GetSupportedProducts().Where(p => p.ProductType == "Fuel Cell Products").Select(p => p.Id));
 
             Assert.Equal(new[] { "ENGINE_HOURS", "COOLANT_TEMP", "VEHICLE_DISTANCE" }, service.GetDiagSessionOTAParameters());
             service.UpdateDiagSessionOTAParameters(new List<string> { "VEHICLE_DISTANCE", "ENGINE_HOURS", "COOLANT_TEMP" });

@@ -333,7 +333,6 @@ namespace EvsaNia.ViewModels
 
             if (e != null && e.CurrentStatus == ConnectionStatus.Connected)
             {
-                DmlService = _connectionViewModel?.ConnectedItem?.System.SystemService.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService;
                 if (_connectionViewModel?.ConnectedItem?.System.Controller.CommType == CommType.J2534)
                 {
                     IsSamplingRateEnabled = false;
@@ -438,6 +437,10 @@ namespace EvsaNia.ViewModels
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Entered ",_className, functionName));
             if (_connectionViewModel != null && _connectionViewModel.ConnectedItem != null)
             {
+                // The connected system's live-data service; the tab is offered only for systems
+                // that have one, so systems without it are never asked.
+                DmlService = _connectionViewModel.ConnectedItem.System.SystemService.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService;
+                _parameterGroup = DmlService.GetAvailableParameters();
                 await FetchParameters();
                 await RefreshData();
             }

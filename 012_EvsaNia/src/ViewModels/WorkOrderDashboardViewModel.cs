@@ -666,6 +666,7 @@ namespace EvsaNia.ViewModels
             ExportImageDialogSelectAllCommand = new RelayCommand(Execute_ExportImageDialogSelectAllCommand, CanExecute_ExportImageDialogSelectAllCommand);
             SaveAsCommand = new RelayCommand(Execute_SaveAsCommand, CanExecute_SaveAsCommand);
             ExportBatchImagesCommand = new RelayCommand(Execute_ExportBatchImagesCommand, CanExecute_ExportBatchImagesCommand);
+            CancelExportDialogCommand = new RelayCommand(Execute_CancelExportDialog, CanExecute_CancelView);
             WorkOrderModeCommand = new RelayCommand(Execute_WorkOrderModeCommand, CanExecute_WorkOrderModeCommand);
             SCMTempalteCheckCommand = new RelayCommand(Execute_SCMTempalteCheckCommand, null);
             SCMTemplateUnCheckCommand = new RelayCommand(Execute_SCMTemplateUnCheckCommand, null);
@@ -1006,14 +1007,14 @@ namespace EvsaNia.ViewModels
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INTERNALINFO, "Entered ", _className, functionName), LogLevel.INTERNALINFO);
             try
             {
-                // A missing "WorkOrderMode" preference or a non-boolean value throws. The catch
-                // below logs it.
+                // A missing "WorkOrderMode" preference (a fresh profile) or a non-boolean value
+                // counts as off, as in the connection view model.
                 EvsaNia.Common.GlobalData.UserPreferences.Preferences.TryGetValue("WorkOrderMode", out var woPrefObject);
                 // Clearing the flag forces Initialize to reload before the mode window reads the
                 // lists.
                 IsInitialized = false;
                 // The mode window is offered only for a real controller running locally.
-                if (bool.Parse(woPrefObject.Value) && _connectionViewModel != null && _connectionViewModel.ConnectedItem != null && (CommType.Simulated != _connectionViewModel.ConnectedItem.System.Controller.CommType) && (RunLocation.Local == _connectionViewModel.ConnectedItem.CurrentRunLocation))
+                if (bool.TryParse(woPrefObject?.Value, out bool woMode) && woMode && _connectionViewModel != null && _connectionViewModel.ConnectedItem != null && (CommType.Simulated != _connectionViewModel.ConnectedItem.System.Controller.CommType) && (RunLocation.Local == _connectionViewModel.ConnectedItem.CurrentRunLocation))
                 {
                     Initialize();
                     if (WorkOrders != null && WorkOrders.Count() > 0)
@@ -1068,8 +1069,8 @@ namespace EvsaNia.ViewModels
                 EvsaNia.Common.GlobalData.UserPreferences.Preferences.TryGetValue("WorkOrderMode", out var woPrefObject);
                 // In work order mode, an ECU software image is captured from a real local
                 // controller before it disconnects. This does not apply when a stored image is the
-                // connection. A missing preference or a non-boolean value throws here.
-                if (bool.Parse(woPrefObject.Value) && !IsImageConnected && e.CurrentItem?.CurrentRunLocation==RunLocation.Local)
+                // connection. A missing preference (a fresh profile) counts as off.
+                if (bool.TryParse(woPrefObject?.Value, out bool woMode) && woMode && !IsImageConnected && e.CurrentItem?.CurrentRunLocation==RunLocation.Local)
                 {
                     // The event comes from the connection layer. CreateImage resets it while
                     // capturing and sets it when done, which holds the disconnect until the
@@ -1144,7 +1145,7 @@ namespace EvsaNia.ViewModels
                 }
 
                 // The export dialog is reopened whether or not a folder was chosen.
-                NotifyPropertyChanged(nameof(_isExportDialogSCMImageSelected));
+                NotifyPropertyChanged(nameof(IsExportDialogSCMImageSelected));
                 var zenvivanDialogService1 = new ZenvivanDialogService();
                 var exportDialogContext = new ExportImageDialogContext(this, _workorderService);
                 zenvivanDialogService1.CreateDialog(exportDialogContext).ShowDialog();
@@ -2018,7 +2019,7 @@ namespace EvsaNia.ViewModels
             EvsaNia.Common.GlobalData.UserPreferences.Preferences.TryGetValue("WorkOrderMode", out var woPrefObject);
             // In work order mode the connection's reset event is cleared for the whole capture.
             // The pending disconnect waits on it until it is Set again at the end of this method.
-            if (bool.Parse(woPrefObject.Value) && _manualResetEvent != null)
+            if (bool.TryParse(woPrefObject?.Value, out bool woMode) && woMode && _manualResetEvent != null)
             {
                 _manualResetEvent.Reset();
             }
@@ -2128,9 +2129,8 @@ namespace EvsaNia.ViewModels
             // cancellation or failure alike.
             EvsaNia.Common.GlobalData.UserPreferences.Preferences.TryGetValue("WorkOrderMode", out woPrefObject);
             // The preference is read again here rather than reused, so it reflects its value at
-            // the end of the capture. bool.Parse throws on a value other than "True" or "False"
-            // (any case).
-            if (bool.Parse(woPrefObject.Value) && _manualResetEvent != null)
+            // the end of the capture; a missing or non-boolean value counts as off.
+            if (bool.TryParse(woPrefObject?.Value, out woMode) && woMode && _manualResetEvent != null)
             {
                 _manualResetEvent.Set();
             }
@@ -2989,7 +2989,7 @@ namespace EvsaNia.ViewModels
                                 EvsaNia.Common.GlobalData.UserPreferences.Preferences.TryGetValue("WorkOrderMode", out var woPrefObject);
                                 // In work order mode an ECU software image is captured before the
                                 // controller is disconnected.
-                                if (bool.Parse(woPrefObject.Value))
+                                if (bool.TryParse(woPrefObject?.Value, out bool woMode) && woMode)
                                 {
                                     AddImageCommand.Execute(WorkOrderImageType.ECUSoftware);
                                 }
@@ -3115,6 +3115,19 @@ namespace EvsaNia.ViewModels
         private bool CanExecute_CancelView(object obj)
         {
             return true;
+        }
+
+        private void Execute_CancelExportDialog(object parameter)
+        {
+            // Cancelling the export dialog drops the images checked in it, so it opens again with
+            // nothing checked and the plain export text, then closes like the other views.
+            _selectedExportImages.Clear();
+            _isExportDialogAllImagesChecked = false;
+            _exportDialogBtnText = Application.Current.Resources["EXPORT"].ToString().ToUpper();
+            NotifyPropertyChanged(nameof(SelectedExportImages));
+            NotifyPropertyChanged(nameof(IsExportDialogAllImagesChecked));
+            NotifyPropertyChanged(nameof(ExportDialogBtnText));
+            Execute_CancelView(parameter);
         }
 
         private async void Execute_CancelWOCreation(object parameter)

@@ -17,7 +17,6 @@ namespace CommServices.Services.Comms
         CAN,
         CAN_FD,
         CAN_FD_BRS,
-        DATALINK,
         Direct,
         Ethernet,
         FileSimulator,
@@ -46,8 +45,10 @@ namespace CommServices.Services.Comms
         ZenvivanOiU,
         DoIP = DOIP,
         Sim = SIM,
-        // The screens' names for the live link over the adapter, which the comm factory serves as CAN.
+        // The names for the live link over the adapter (the screens', the work orders'), which the
+        // comm factory serves as CAN.
         Actual = CAN,
-        CAN20A = CAN
+        CAN20A = CAN,
+        DATALINK = CAN
     }
 }

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+using Applications.Core;
+using BaseServices.Models;
+using BaseServices.Services.Connection;
+using CommServices.Services.Comms;
+using Common;
+using Common.Models;
+using EltaNia.Models.Workorder;
+using EltaNia.Services;
+using EvsaNia.Models;
+using MetadataServices.Metadata;
+using MetadataServices.Models;
+using VelriVex;
+using Xunit;
+
+namespace EvsaNia.Tests
+{
+    // The work-order and live-data screens one step below their view models (WPF): the calls that
+    // WorkOrderDashboardViewModel, DMLGridViewModel and DataMonitorLoggingViewModel make, with their
+    // ids, casts and arguments, on a GEN4.5 controller behind the adapter stand-in.
+    [Collection("App")]
+    public class WorkOrderAndLiveDataScreenTests
+    {
+        private static async Task<IVehicleSystem> ConnectGen45()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "evsania-wo-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);   // the user's application data
+            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
+            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
+            connection.SetActiveVCI(connection.GetInstalledVCIs().First());
+            Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
+                r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : r[0] == 0x22 ? new byte[] { 0x62, 0xF1, 0x90, 7 } : null;
+            IVehicleSystem system = connection.GetAllSupportedSystems(CommType.CAN).Single(s => s.Controller.SystemType == "GEN45");
+            var result = await connection.ConnectSystemAsync(system, false);
+            Assert.True(result.IsSuccess, "" + result.ErrorCode);
+            // A live-data feature with one DID parameter, in the system's own metadata.
+            var metadata = system.SystemService.CommService.MetadataService.SystemMetadata;
+            metadata.ExecuteQuery("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", new SQLiteParameter("@id", "F190_A"),
+                new SQLiteParameter("@json", "{\"Id\":\"F190_A\",\"NameMnemonic\":\"F190_A\",\"DID\":\"F190\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"DataType\":\"UNSIGNED\",\"Max\":255}"));
+            metadata.ExecuteQuery("INSERT OR REPLACE INTO Features VALUES (@id, @json)", new SQLiteParameter("@id", "DML"), new SQLiteParameter("@json", "{\"Id\":\"DML\",\"Parameters\":[\"F190_A\"]}"));
+            return system;
+        }
+
+        [Fact]
+        public async Task WorkOrderIsCreatedImagesCapturedAndDeletedAsTheDashboardDoes()
+        {
+            IVehicleSystem system = await ConnectGen45();
+            try
+            {
+                // A registered tool's id and instance (the registration stand-in refuses, so none are given here).
+                AppConfiguration tool = BaseServices.AppSettingsHandler.Instance.CurrentSettings.AppConfiguration;
+                ApplicationContext.ServiceLocator.GetInstance<AppConfiguration>().ToolInstance = tool.ToolInstance = new byte[] { 0x0A, 0x01 };
+                tool.ToolID = new byte[] { 0, 7 };
+                // GetWorkOrderService and Initialize with a connected system.
+                var orders = system.SystemService.GetFeatureService("WORKORDER") as WorkorderService;
+                orders.IsSimImage = false;
+                orders.GetWorkOrders(system, true);
+                var arguments = new ImageInputArguments
+                {
+                    CanWrite = system.Controller.CommType == CommType.J2534, ImageVersion = "1.0.0", SystemTag = system.Controller.CommType.ToString(),
+                    ToolInstance = BitConverter.ToString(ApplicationContext.ServiceLocator.GetInstance<AppConfiguration>().ToolInstance).Replace("-", "")
+                };
+                // Execute_CreateWorkOrderDialog, then CreateWorkOrder once the technician has filled the form.
+                WorkOrder order = orders.BuildNewWorkOrderProperties();
+                order.ToolVersion = "1.0.0";
+                foreach (var field in typeof(WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
+                    field.SetValue(order, "-");
+                WorkOrderImage image = orders.BuildNewImageProperties(order);
+                // WorkorderProgressDialogContext closes itself once the reported progress reaches PrepareForWOCreation's total.
+                double total = orders.PrepareForWOCreation(), reported = 0;
+                orders.ImageCreationStatus += (s, e) => reported = e.Progress;
+                Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out _));
+                Assert.Equal(100, (int)Math.Round(reported / total * 100d));
+
+                // Refresh, then the SelectedWorkOrder setter's GetImages.
+                orders.InitializeRecords(system, false);
+                WorkOrder listed = orders.GetWorkOrders(system, false).Single(o => o.WOID == order.WOID);
+                Assert.Equal(image.IName, orders.GetImages(listed).Single().IName);
+
+                // AddImageCommand from the work-order mode window (the work order it passes), under the
+                // name the image dialog asks for, then CreateImage; DeleteSCMImageCommand.
+                WorkOrderImage capture = orders.BuildNewImageProperties(listed);
+                capture.IName = capture.IFileName = "Capture";
+                capture.IType = WorkOrderImageType.TELMERIOSoftware;
+                orders.CreateNewImage(listed, capture, arguments, CancellationToken.None);
+                Assert.Equal(new[] { image.IName, "Capture" }, orders.GetImages(listed).Select(i => i.IName));
+                Assert.False(orders.IsLastImage(capture));
+                orders.DeleteImages(new List<WorkOrderImage> { capture }, false);
+                Assert.Equal(image.IName, orders.GetImages(listed).Single().IName);
+
+                // ActiveInactiveToggleCommand: ActivateWorkOrder, then Refresh.
+                orders.ActivateWorkOrder(order.WOID);
+                orders.InitializeRecords(system, false);
+                Assert.Equal(WorkOrderDBConstants.ActiveWorkOrderStatus, orders.GetWorkOrders(system, false).Single(o => o.WOID == order.WOID).WOStatus);
+
+                // The delete prompt names the work order when its last image goes; DeleteWorkOrderCommand.
+                Assert.True(orders.IsLastImage(image));
+                orders.DeleteWorkOrders(new List<WorkOrder> { listed });
+                Assert.DoesNotContain(orders.GetWorkOrders(system, false), o => o.WOID == order.WOID);
+            }
+            finally
+            {
+                DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(system);
+                foreach (var tool in new[] { BaseServices.AppSettingsHandler.Instance.CurrentSettings.AppConfiguration, ApplicationContext.ServiceLocator.GetInstance<AppConfiguration>() })
+                    (tool.ToolID, tool.ToolInstance) = (new byte[0], null);
+            }
+        }
+
+        [Fact]
+        public async Task LiveDataGroupIsStoredExportedAndDeletedAndItsParameterMonitored()
+        {
+            IVehicleSystem system = await ConnectGen45();
+            try
+            {
+                // DMLGridViewModel: DmlService of the connected system, the parameters RefreshDMLParameters reads.
+                var dml = system.SystemService.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService;
+                Parameter parameter = (Parameter)dml.GetAvailableParameters().Single();
+
+                // Execute_SaveGroupCommand, keyed by the controller's system type as RefreshData reads it back.
+                string variant = system.Controller.SystemType.ToString();
+                var group = new CustomLiveDataGroup { Description_Mnemonic = "Cooling", SystemVariant = variant };
+                group.PID.Add(parameter.ID);
+                DiagnosticAPIs.Instance.UserMetadataService.AddCustomLiveDataGroup(group);
+                Assert.Equal(new[] { parameter.ID }, DiagnosticAPIs.Instance.UserMetadataService.GetAllLiveDataGroups(variant).Single(g => g.Description_Mnemonic == "Cooling").PID);
+
+                // Execute_ExportGroup's file; ImportGroup reads the root's first child's Name and each parameter's cookie.
+                var file = new DMLUserGroup { CustomGroup = new CustomGroup { Name = "Cooling", ID = "7485_1274_1", ConnectionType = "CAN" } };
+                file.CustomGroup.Parameters.Add(new GroupParameter { ParameterCookie = "1274|135|" + parameter.ID });
+                var xml = new StringBuilder();
+                using (var writer = new StringWriter(xml)) new XmlSerializer(typeof(DMLUserGroup)).Serialize(writer, file);
+                var stored = (XElement)XElement.Parse(xml.ToString()).FirstNode;
+                Assert.Equal("Cooling", stored.Attribute("Name").Value);
+                Assert.Equal(parameter.ID, ((XElement)stored.FirstNode).Elements().Single().Attributes().First().Value.Split('|')[2]);
+
+                // Execute_DeleteGroup.
+                DiagnosticAPIs.Instance.UserMetadataService.DeleteCustomLiveDataGroup("Cooling", variant);
+                Assert.DoesNotContain(DiagnosticAPIs.Instance.UserMetadataService.GetAllLiveDataGroups(variant), g => g.Description_Mnemonic == "Cooling");
+
+                // Execute_PlayStop while recording: the monitor's read event, then StartMonitoring with the
+                // real-time rate and the PIDs; DMLService_ReadCompleted records the grid's own parameter.
+                var read = new ManualResetEventSlim();
+                ((IDMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => read.Set();
+                dml.StartMonitoring(0, new List<string> { parameter.ID });
+                Assert.True(read.Wait(5000));
+                Assert.Equal("7", parameter.DisplayValue);
+                dml.StopMonitoring();   // Execute_Stop
+                Assert.False(dml.MonitoringService.IsRunning);
+            }
+            finally
+            {
+                DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(system);
+            }
+        }
+    }
+}
