@@ -16,7 +16,8 @@ INSERT INTO Products SELECT column1, json_object('Id', column1, 'SupportedFeatur
   ('TELMERIO'), ('Norledor'), ('Galrotec'), ('BMS'), ('MSCM'), ('CYLADOR'), ('GEN45'), ('ZENVAZA'), ('ELFA3'), ('CANY2'), ('BP 74E'),
   ('VCCU'), ('CCU2'), ('CCU1 (ZENVAZA)'), ('GTIS5'), ('Coolant Heater (PWM)'), ('Nexus'));
 
-INSERT INTO Features VALUES ('LIVEDATA', '{"Id":"LIVEDATA","DisplayOrder":1}'), ('DTCs', '{"Id":"DTCs","DisplayOrder":2}'), ('SNR', '{"Id":"SNR","DisplayOrder":3}');
+INSERT INTO Features VALUES ('LIVEDATA', '{"Id":"LIVEDATA","DisplayOrder":1}'), ('DTCs', '{"Id":"DTCs","DisplayOrder":2,"DTC":[],"DTCStatus":[]}'), ('SNR', '{"Id":"SNR","DisplayOrder":3}'),
+  ('DML', '{"Id":"DML","Parameters":["COOLANT_TEMP","VEHICLE_DISTANCE","ENGINE_HOURS"]}');
 INSERT INTO ProductFeatures SELECT ID, 'SNR' FROM Products;
 
 INSERT INTO Parameters VALUES

@@ -90,6 +90,14 @@ namespace VelriVex.Tests
         }
 
         [Fact]
+        public async Task LiveDataOfAConnectedSystemFromTheShippedMetadata()
+        {
+            var system = await Connect("MSCM");
+            var dml = (IDMLService)system.SystemService.GetFeatureService("DML");
+            Assert.Contains("COOLANT_TEMP", dml.GetAvailableParameters().Select(p => p.ID));
+        }
+
+        [Fact]
         public async Task FlashServiceForConnectedSystem()
         {
             var system = await Connect("GTIS5");
