@@ -58,6 +58,11 @@ namespace EvsaNia.Views
         public DataTemplate EVCCIDTemplate { get; set; }
 
         /// <summary>
+        /// Picks a grid input's template and builds its columns.
+        /// </summary>
+        public CollectionInputsContentTemplateSelector GridTemplateSelector { get; set; }
+
+        /// <summary>
         /// Picks the template by the input's type; the panels' view models are made once and kept in the input's UIContext.
         /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
@@ -86,6 +91,7 @@ namespace EvsaNia.Views
                 case EltaNia.Models.Feature.DTSF.DTSFInputType.BUTTON: return ButtonTemplate;
                 case EltaNia.Models.Feature.DTSF.DTSFInputType.DROPDOWN: return DropDownTemplate;
                 case EltaNia.Models.Feature.DTSF.DTSFInputType.TEXTBOX: return TextBoxTemplate;
+                case EltaNia.Models.Feature.DTSF.DTSFInputType.GRID: return GridTemplateSelector?.SelectTemplate(item, container);
                 case EltaNia.Models.Feature.DTSF.DTSFInputType.SCMDATETIME:
                     input.UIContext ??= new EvsaNia.ViewModels.RealTimeClockViewModel();
                     return RealTimeClockTemplate;
