@@ -1,4 +1,4 @@
-// Stand-in for the Diagnostics.Communications.Interop library, which is not here: one adapter whose channels pass frames to and from the ECU stand-in that a caller registers (Ecu, Bus); no hardware.
+// Stand-in for the Diagnostics.Communications.Interop library, which is not here: one adapter whose channels pass frames to and from the ECU stand-in that a caller registers (Ecu, Bus, Unprompted); no hardware.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -19,6 +19,9 @@ namespace Diagnostics.Communications
 
         /// <summary>The ECU stand-in for raw frames: each frame sent gives the frames sent back.</summary>
         public Func<CANMessageWrapper, IEnumerable<CANMessageWrapper>> Bus { get; set; }
+
+        /// <summary>The ECU stand-in's own frames (heartbeats): asked every 100 ms while a connection is open, what it gives is received like a reply.</summary>
+        public Func<IEnumerable<CANMessageWrapper>> Unprompted { get; set; }
 
         public void Initialize(RP1210ExplorerInitializationContextWrapper context)
         {
@@ -85,6 +88,7 @@ namespace Diagnostics.Communications
         {
             public RP1210ChannelConfiguration Configuration;
             public readonly BlockingCollection<CANMessageWrapper> Inbox = new BlockingCollection<CANMessageWrapper>();
+            public Timer Ticks;
         }
 
         private static int lastConnectionId;
@@ -103,7 +107,8 @@ namespace Diagnostics.Communications
             if (configuration == null)
                 return uint.MaxValue;
             uint id = (uint)Interlocked.Increment(ref lastConnectionId);
-            connections[id] = new Connection { Configuration = configuration };
+            Connection connection = connections[id] = new Connection { Configuration = configuration };
+            connection.Ticks = new Timer(_ => Deliver(id, explorer.Unprompted?.Invoke()), null, 100, 100);
             return id;
         }
 
@@ -113,7 +118,9 @@ namespace Diagnostics.Communications
         {
             if (!connections.TryRemove(connectionId, out Connection connection))
                 return false;
-            connection.Inbox.CompleteAdding();
+            connection.Ticks.Dispose();
+            lock (connection)
+                connection.Inbox.CompleteAdding();
             return true;
         }
 
@@ -128,14 +135,22 @@ namespace Diagnostics.Communications
         /// <summary>Puts the frame on the bus: 0 when sent, -1 for an unknown connection.</summary>
         public short Send(uint connectionId, CANMessageWrapper message)
         {
-            if (!connections.TryGetValue(connectionId, out Connection connection))
+            if (!connections.ContainsKey(connectionId))
                 return -1;
-            foreach (CANMessageWrapper reply in explorer.Bus?.Invoke(message) ?? Enumerable.Empty<CANMessageWrapper>())
-            {
-                connection.Inbox.Add(reply);
-                MessageReceived(this, new MessageReceivedEventArgs { ConnectionId = connectionId, Message = reply });
-            }
+            Deliver(connectionId, explorer.Bus?.Invoke(message));
             return 0;
+        }
+
+        private void Deliver(uint connectionId, IEnumerable<CANMessageWrapper> frames)
+        {
+            foreach (CANMessageWrapper frame in frames ?? Enumerable.Empty<CANMessageWrapper>())
+                if (connections.TryGetValue(connectionId, out Connection connection))
+                {
+                    lock (connection)
+                        if (!connection.Inbox.IsAddingCompleted)
+                            connection.Inbox.Add(frame);
+                    MessageReceived(this, new MessageReceivedEventArgs { ConnectionId = connectionId, Message = frame });
+                }
         }
 
         public byte[] ExecuteRawRequest(uint connectionId, byte[] requestBytes, int timeoutMilliseconds) => ExecuteRawRequest(connectionId, requestBytes);

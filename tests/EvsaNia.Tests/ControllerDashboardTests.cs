@@ -149,7 +149,7 @@ namespace EvsaNia.Tests
             public Type PresenterType => null;
         }
 
-        // BP74E, on the adapter stand-in as a CANopen pack (node 5 answers NMT start and SDO requests): the controller as
+        // BP74E, on the adapter stand-in as a CANopen pack (node 5 sends heartbeats and answers SDO requests): the controller as
         // BP74EControllerConnectionConfigurator sets it for the active network, BP74ENetworkViewModel.Load's tab for the
         // library-info feature, and its extract-pack-data button asking the registered dialog service for the dialog that
         // ZenvivanDialogService picks by the context's name.
@@ -165,15 +165,13 @@ namespace EvsaNia.Tests
             db.ExecuteNonQuery(Product, new SQLiteParameter("@p0", type), new SQLiteParameter("@p1", "{\"Id\":\"BP 74E\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":5}],\"SupportedFeatures\":[\"BP74E_DL5INFO_SVC\"]}]}"));
             db.ExecuteNonQuery(Feature, new SQLiteParameter("@p0", "BP74E_DL5INFO_SVC"), new SQLiteParameter("@p1", "{\"Id\":\"BP74E_DL5INFO_SVC\",\"Mnemonic\":\"I\",\"Sections\":[{\"Id\":\"S\",\"Mnemonic\":\"S\",\"Rows\":[]}]}"));
             db.CloseConnection();
-            RP1210ExplorerWrapper.Instance.Bus = f => f.Id == 0 ? new[] { new CANMessageWrapper { Id = 0x705, Data = new byte[] { 5 } } } : f.Id != 0x605 ? new CANMessageWrapper[0]
+            RP1210ExplorerWrapper.Instance.Unprompted = () => new[] { new CANMessageWrapper { Id = 0x705, Data = new byte[] { 5 } } };
+            RP1210ExplorerWrapper.Instance.Bus = f => f.Id != 0x605 ? new CANMessageWrapper[0]
                 : new[] { new CANMessageWrapper { Id = 0x585, Data = new byte[] { (byte)(f.Data[0] == 0x40 ? 0x43 : 0x60) }.Concat(f.Data.Skip(1).Take(3)).Concat(new byte[4]).ToArray() } };
             var controller = new Controller { SystemType = type, SystemId = type, SystemCategory = type, BaudRate = RP1210Channel.Baud_250K,
                 AdditionalArgs = new Dictionary<string, string> { { EvsaNia.ViewModels.BP74EControllerAdditionalsArgs.DLChannel, EvsaNia.ViewModels.BP74ENetwork.DL3.ToString() } } };
             var comm = (RawCANCommService)BP74ECommService.GetCommService(controller, dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
-            var open = Task.Run(() => comm.OpenConnection(controller));
-            for (; !open.IsCompleted; await Task.Delay(200))
-                if (comm.IsConnected) comm.Write(0, 0, new byte[] { 1, 0 });
-            Assert.True((await open).IsSuccess);
+            Assert.True((await comm.OpenConnection(controller)).IsSuccess);
             var system = new BP74ESystemService(comm, dir, UnitGroup.UnitGroupMetric);
             Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
             try
@@ -184,7 +182,7 @@ namespace EvsaNia.Tests
                 buttons[1].PerformActionCommand.Execute(null);
                 Assert.Equal("ExtractPackDataDialogContext", dialogs.Contexts.Single().GetType().Name);
             }
-            finally { system.CloseService(); }
+            finally { system.CloseService(); RP1210ExplorerWrapper.Instance.Unprompted = null; }
         }
 
         private static string ControllerViewModelFactoryName(string name) =>
