@@ -21,6 +21,7 @@ namespace EltaNia.Tests
                 foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
                     field.SetValue(order, "-");   // what the technician fills in
                 var image = orders.BuildNewImageProperties(order);
+                image.IName = image.IFileName = "Image_" + System.Guid.NewGuid().ToString("N");   // the name the technician gives (temporary files are named by it)
                 System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);   // the user's application data
                 BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });   // set at start
                 Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out _));
@@ -44,6 +45,7 @@ namespace EltaNia.Tests
                 foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
                     field.SetValue(order, "-");
                 var image = orders.BuildNewImageProperties(order);
+                image.IName = image.IFileName = "Image_" + System.Guid.NewGuid().ToString("N");   // the name the technician gives (temporary files are named by it)
                 System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);
                 BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });
                 // The arguments WorkOrderDashboardViewModel builds for a connected controller.

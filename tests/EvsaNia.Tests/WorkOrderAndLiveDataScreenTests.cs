@@ -76,6 +76,7 @@ namespace EvsaNia.Tests
                 foreach (var field in typeof(WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
                     field.SetValue(order, "-");
                 WorkOrderImage image = orders.BuildNewImageProperties(order);
+                image.IName = image.IFileName = "Image_" + Guid.NewGuid().ToString("N");   // the name the technician gives (temporary files are named by it)
                 // WorkorderProgressDialogContext closes itself once the reported progress reaches PrepareForWOCreation's total.
                 double total = orders.PrepareForWOCreation(), reported = 0;
                 orders.ImageCreationStatus += (s, e) => reported = e.Progress;
@@ -90,10 +91,10 @@ namespace EvsaNia.Tests
                 // AddImageCommand from the work-order mode window (the work order it passes), under the
                 // name the image dialog asks for, then CreateImage; DeleteSCMImageCommand.
                 WorkOrderImage capture = orders.BuildNewImageProperties(listed);
-                capture.IName = capture.IFileName = "Capture";
+                capture.IName = capture.IFileName = "Capture" + Guid.NewGuid().ToString("N");
                 capture.IType = WorkOrderImageType.TELMERIOSoftware;
                 orders.CreateNewImage(listed, capture, arguments, CancellationToken.None);
-                Assert.Equal(new[] { image.IName, "Capture" }, orders.GetImages(listed).Select(i => i.IName));
+                Assert.Equal(new[] { image.IName, capture.IName }, orders.GetImages(listed).Select(i => i.IName));
                 Assert.False(orders.IsLastImage(capture));
                 orders.DeleteImages(new List<WorkOrderImage> { capture }, false);
                 Assert.Equal(image.IName, orders.GetImages(listed).Single().IName);
