@@ -53,6 +53,7 @@ namespace EltaNia.Tests
                 Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out _));
 
                 var template = orders.BuildNewTemplateProperties(image);
+                template.TName = "Template_" + System.Guid.NewGuid().ToString("N");   // the name the technician gives
                 Assert.True(orders.CreateTemplate(template, image, "1"));
                 Assert.Equal("90", orders.TemplateServices.ReadTemplate(template)["MAX_SPEED"].ToString());
 
