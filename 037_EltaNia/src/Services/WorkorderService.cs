@@ -660,10 +660,12 @@ namespace EltaNia.Services
             {
                 if (imageFileFormat == WOFileType.XML)
                 {
-                    _imageCreationThread = new Thread(() => PersistImageData(imageData, imageInputData, token));
-                    _imageCreationThread.IsBackground = true;
-                    _imageCreationThread.Start();
-                    _imageCreationThread.Join();
+                    // A local keeps the thread to join: PersistImageData clears the field when it ends,
+                    // which can be before Join is reached.
+                    Thread imageCreationThread = _imageCreationThread = new Thread(() => PersistImageData(imageData, imageInputData, token));
+                    imageCreationThread.IsBackground = true;
+                    imageCreationThread.Start();
+                    imageCreationThread.Join();
                 }
             }
             catch (Exception exception)
