@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Text;
-using Ionic.Zip;
 using System.Threading;
 using System.Xml;
 using Common;
@@ -54,14 +51,9 @@ namespace EltaNia.Services
         /// that folder once it has read the image; the archive stays.</summary>
         public string GetImageFilePath(string imageName)
         {
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SCMImage" + Guid.NewGuid().ToString("N"))).FullName;
-            using (ZipFile zip = new ZipFile(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files" + "\\" + imageName, Encoding.UTF8))
-            {
-                zip.Password = "<zip-password>";
-                zip.FlattenFoldersOnExtract = true;
-                zip.ExtractAll(folder, ExtractExistingFileAction.OverwriteSilently);
-                return Path.Combine(folder, Path.GetFileName(zip.EntryFileNames.First()));
-            }
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SCMImage" + Guid.NewGuid().ToString("N"))).FullName, imageName);
+            ExtractImage(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files" + "\\" + imageName)?.Save(file);
+            return file;
         }
     }
 }
