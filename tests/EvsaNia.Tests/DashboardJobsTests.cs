@@ -101,6 +101,32 @@ namespace EvsaNia.Tests
             Assert.Equal(ECUConnectionStatus.Disconnected, system.Controller.ConnectionStatus);
         }
 
+        // ConnectionViewModel.AutoScan in demo mode: the scan connects the systems whose sim files lie in the working
+        // directory, and a stopped scan connects none.
+        [Fact]
+        public async Task AutoScanConnectsTheSimulatedSystemsAndStops()
+        {
+            List<IVehicleSystem> systems = StartInDemoMode(_dir);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml"),
+                Path.Combine(BaseServices.AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.WorkingDir, "Template_SimFile_ZENVAZA_Simulator.xml"), true);
+            var connected = new List<string>();
+            EventHandler<IConnectionEventArgs> scanned = (o, e) => { if (e.ConnectionStatus == ECUConnectionStatus.Connected) connected.Add(e.VehicleSystem.Id); };
+            DiagnosticAPIs.Instance.ConnectionService.ConnectionStatusChanged += scanned;
+            try
+            {
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => DiagnosticAPIs.Instance.ConnectionService.ScanVehicleSystemAsync(CommType.Simulator, new CancellationToken(true)));
+                Assert.Empty(connected);
+
+                await DiagnosticAPIs.Instance.ConnectionService.ScanVehicleSystemAsync(CommType.Simulator, CancellationToken.None);
+            }
+            finally { DiagnosticAPIs.Instance.ConnectionService.ConnectionStatusChanged -= scanned; }
+            Assert.Equal("ZENVAZA", connected.Distinct().Single());
+            IVehicleSystem system = _system = systems.Single(s => s.Id == "ZENVAZA");
+            Seed(system, "Features", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\"]}");
+            Seed(system, "Parameters", "ECMSN", "{\"Id\":\"ECMSN\",\"NameMnemonic\":\"ECMSN\",\"DataType\":\"STRING\"}");
+            Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
+        }
+
         [Fact]
         public async Task DataplateReadsItsParametersAndSavesTheReport()
         {

@@ -258,7 +258,8 @@ namespace BaseServices.Services.Connection
                             IVehicleSystem? vehicle_System = vehicleSystem;
                             MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10552) + vehicle_System?.Id + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10574) + methodName, _classname, methodName);
                             // found a connected core system on the selected comms, try getting connected service
-                            var connectedService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(vehicle_System?.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, false);
+                            var connectedService = (await ConnectSystemController(vehicle_System.Controller, cancellationToken: cancellationToken))?.CommsResult?.IsSuccess == true
+                                ? _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(vehicle_System.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode) : null;
                             if (connectedService != null)
                             {
                                 // The tester is stopped before the service is wrapped and reported

@@ -454,7 +454,7 @@ namespace BaseServices.Services.Connection
             //Condition matters only if the total identifiers used among the identified and to be identified system are same 
             if (identifiedPrimarySystem.Controller?.RequestCANID != primarySystemToBeIdentified.Controller?.RequestCANID ||
                 identifiedPrimarySystem.Controller?.ResponseCANID != primarySystemToBeIdentified.Controller?.ResponseCANID ||
-                identifiedPrimarySystem.Controller.Identifications.Condition != primarySystemToBeIdentified.Controller.Identifications.Condition)
+                identifiedPrimarySystem.Controller.Identifications?.Condition != primarySystemToBeIdentified.Controller.Identifications?.Condition)
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, Constants.LOG_CAN_ID_OR_CONDITION_MISMATCH, _logMsgHeader, _logMsg), LogLevel.Error);
                 return false;
@@ -463,15 +463,14 @@ namespace BaseServices.Services.Connection
             Identification identifiedIdentifications = identifiedPrimarySystem.Controller.Identifications;
             Identification yetToBeIdentifiedIdentifications = primarySystemToBeIdentified.Controller.Identifications;
 
-            // Null lists on both sides count as equal here, and the loop below would then throw on
-            // Count.
-            if (identifiedIdentifications.Identifiers?.Count != yetToBeIdentifiedIdentifications.Identifiers?.Count)
+            // Systems without identifications, or with none listed, count as equal here and in the loop below.
+            if (identifiedIdentifications?.Identifiers?.Count != yetToBeIdentifiedIdentifications?.Identifiers?.Count)
             { MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, Constants.LOG_IDENTIFIER_COUNT_MISMATCH, _logMsgHeader, _logMsg), LogLevel.Error); return false; }
 
             // Identifiers are compared position by position, so the same identifiers in a
             // different order count as different. Configured values are not compared, so systems
             // that differ only by value share a group.
-            for (int i = 0; i < identifiedIdentifications.Identifiers.Count; i++)
+            for (int i = 0; i < (identifiedIdentifications?.Identifiers?.Count ?? 0); i++)
             {
                 if (identifiedIdentifications.Identifiers[i].Id != yetToBeIdentifiedIdentifications.Identifiers[i].Id ||
                     identifiedIdentifications.Identifiers[i].Type != yetToBeIdentifiedIdentifications.Identifiers[i].Type ||
