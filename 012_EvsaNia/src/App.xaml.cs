@@ -73,6 +73,11 @@ namespace EvsaNia
             // A second launch hands its file over in a WM_COPYDATA message (ApplicationStartup.Main).
             mainWindow.SourceInitialized += (sender, args) => HwndSource.FromHwnd(new WindowInteropHelper(mainWindow).Handle).AddHook(WndProc);
             mainWindow.Show();
+            // With no saved "SelectedAdapter" among the installed adapters (ConnectionViewModel.LoadVCIList), the user picks one.
+            if (ApplicationContext.ServiceLocator.GetInstance<AdapterViewModel>(string.Empty).PreferredVCI == null)
+            {
+                _mainWindowViewModel.SetPreferredAdapter();
+            }
             if (e.Args.Length > 0)
             {
                 _mainWindowViewModel.ImportExternalFile(e.Args[0]);
