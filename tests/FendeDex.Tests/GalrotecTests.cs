@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Threading;
 using BaseServices.Models;
 using Common;
 using CommServices.Services;
@@ -154,21 +153,17 @@ namespace FendeDex.Tests
         [Fact]
         public void FcpmDiagnosticsValueIsTransmittedPeriodicallyWithItsMux()
         {
-            // Synchronous, so that this thread, which makes the comm service and its timer, also runs the dispatcher.
             var fcpm = (IFcpmSystemDiagnosticsService)Connect().Result.GetFeatureService("FcpmSystemDiagnostics");
             fcpm.ReadInitialState();
             fcpm.MonitoringService.Start(100);
             Until(() => sent.Any(f => f.Id == Setpoint));
-            fcpm.WriteParameter(new Dictionary<string, object> { { "Setpoint", 200 } });
+            // A value shorter than its field fills the field from its low bits.
+            fcpm.WriteParameter(new Dictionary<string, object> { { "Setpoint", 20 } });
 
-            // The periodic frames go out on the dispatcher of the thread that made the comm service: run it for half a second.
-            var frame = new DispatcherFrame();
-            var stop = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
-            stop.Tick += (s, e) => { stop.Stop(); frame.Continue = false; };
-            stop.Start();
-            Dispatcher.PushFrame(frame);
+            // The periodic frames go out on the comm service's timer.
+            Thread.Sleep(500);
             fcpm.MonitoringService.Stop();
-            Assert.True(sent.Count(f => f.Id == Setpoint && f.Data[0] == 5 && f.Data[1] == 200) >= 2);
+            Assert.True(sent.Count(f => f.Id == Setpoint && f.Data[0] == 5 && f.Data[1] == 20) >= 2);
         }
 
         [Fact]

@@ -21,6 +21,7 @@ namespace FendeDex.Services.Comms
     public class GalrotecCommService : RawCANCommService, IGalrotecCommService
     {
         private readonly Dictionary<string, byte[]> periodicTransmitMsgs;
+        private readonly System.Timers.Timer periodicTimer;
         private readonly Dictionary<string, ICustomEvaluator> customEvaluators;
 
         protected readonly Dictionary<string, HashSet<string>> _impactedNonStdParamters;
@@ -43,12 +44,12 @@ namespace FendeDex.Services.Comms
                 {"Version", new VersionEvaluator()},
             };
 
-            // The timer runs on the dispatcher of the constructing thread. It only fires while
-            // that thread pumps messages.
-            System.Windows.Threading.DispatcherTimer dispatcher = new System.Windows.Threading.DispatcherTimer();
-            dispatcher.Tick += Dispatcher_Tick;
-            dispatcher.Interval = TimeSpan.FromSeconds(0.1);
-            dispatcher.Start();
+            // A thread-pool timer: the connection service builds this service on a worker thread,
+            // whose dispatcher never pumps, so a dispatcher timer there would never fire.
+            periodicTimer = new System.Timers.Timer();
+            periodicTimer.Elapsed += Dispatcher_Tick;
+            periodicTimer.Interval = TimeSpan.FromSeconds(0.1).TotalMilliseconds;
+            periodicTimer.Start();
 
             MsgLogger.Instance.WriteLine(LogLevel.Fine);
         }
@@ -612,8 +613,8 @@ namespace FendeDex.Services.Comms
         private void Dispatcher_Tick(object sender, EventArgs e)
         {
             // Frames are re-sent unchanged with message type 0 every tick until replaced. The tick
-            // runs on the dispatcher of the thread that built this service.
-            foreach (string key in periodicTransmitMsgs.Keys)
+            // runs on a pool thread, so it walks a copy of the keys that the writes may change.
+            foreach (string key in periodicTransmitMsgs.Keys.ToList())
             {
                 string id = key;
                 if (key.Contains("_"))
