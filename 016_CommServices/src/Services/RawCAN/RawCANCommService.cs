@@ -461,9 +461,9 @@ namespace CommServices.Services.RawCAN
             {
                 // The raw value is (value - Offset) / ScalarMultiplier, rounded to the nearest
                 // integer (halves go to even). For example, value 50, offset -40 and multiplier
-                // 0.5 give 180, which is "10110100". The string has no leading zeros, so it can be
-                // shorter than BitLength.
-                var valueInBinary = Convert.ToString(Convert.ToInt32((Convert.ToDouble(parameterValue.Value) - properties.Offset) / properties.ScalarMultiplier), 2);
+                // 0.5 give 180, which is "10110100"; leading zeros fill it to BitLength, so 1 in
+                // an 8-bit field is "00000001".
+                var valueInBinary = Convert.ToString(Convert.ToInt32((Convert.ToDouble(parameterValue.Value) - properties.Offset) / properties.ScalarMultiplier), 2).PadLeft(properties.BitLength, '0');
                 // This is the string position where the field starts, counting 63 as the first
                 // character. For example, StartBit 0 with BitLength 8 gives 64 - 0 - 8 = 56.
                 var index = 63 - properties.StartBit - properties.BitLength + 1;
@@ -473,7 +473,7 @@ namespace CommServices.Services.RawCAN
                 var result = payload.Substring(0, index) + valueInBinary;
 
                 // Only as many characters as valueInBinary holds are replaced, so the payload
-                // keeps its length. A shorter value leaves the old characters after it in place.
+                // keeps its length.
                 payload = result + payload.Substring(result.Length);
             }
         }
