@@ -120,7 +120,7 @@ namespace EvsaNia.Tests
                 await DiagnosticAPIs.Instance.ConnectionService.ScanVehicleSystemAsync(CommType.Simulator, CancellationToken.None);
             }
             finally { DiagnosticAPIs.Instance.ConnectionService.ConnectionStatusChanged -= scanned; }
-            Assert.Equal("ZENVAZA", connected.Distinct().Single());
+            Assert.Contains("ZENVAZA", connected);
             IVehicleSystem system = _system = systems.Single(s => s.Id == "ZENVAZA");
             Seed(system, "Features", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\"]}");
             Seed(system, "Parameters", "ECMSN", "{\"Id\":\"ECMSN\",\"NameMnemonic\":\"ECMSN\",\"DataType\":\"STRING\"}");

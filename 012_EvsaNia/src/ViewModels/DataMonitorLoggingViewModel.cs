@@ -954,8 +954,7 @@ namespace EvsaNia.ViewModels
 
         /// <summary>
         /// Reads only the first two lines of the file. On line one, the text after '=' wins, then
-        /// the text after ',', then the whole line. Line two is kept whole, trimmed, including its
-        /// label.
+        /// the text after ',', then the whole line. On line two, the text after its "SMN," label.
         /// </summary>
         private void ExtractMetadataFromCsv(string csvPath, out string startTime, out string smn)
         {
@@ -1000,7 +999,7 @@ namespace EvsaNia.ViewModels
                 string line2 = reader.ReadLine();
                 if (!string.IsNullOrEmpty(line2))
                 {
-                    smn = line2.Trim();
+                    smn = line2.Substring(line2.IndexOf(',') + 1).Trim();
                 }
             }
 

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using BaseServices.Models;
+using BaseServices.Services.Connection;
+using Common;
+using Common.Models;
+using CommServices.Services.Comms;
+using EltaNia.Services;
+using EvsaNia.Common;
+using MetadataServices.Metadata;
+using VelriVex;
+using Xunit;
+
+namespace EvsaNia.Tests
+{
+    // The live-data screen's recording, opening of a log and sample rate one step below DataMonitorLoggingViewModel
+    // and DMLGridViewModel (WPF): the calls their handlers make on the DML service of a system in demo mode.
+    [Collection("App")]
+    public class LiveDataPlaybackTests : IDisposable
+    {
+        private IVehicleSystem _system;
+        private readonly SemaphoreSlim _read = new SemaphoreSlim(0);
+
+        public void Dispose()
+        {
+            GlobalData.DemoMode = false;
+            if (_system != null) DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(_system);
+        }
+
+        // A demo-mode MSCM (DashboardJobsTests.Connect) with one live-data parameter; RefreshDMLParameters' service.
+        private async Task<IDMLService> Connect()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evdml-" + Guid.NewGuid().ToString("N"))).FullName;
+            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
+            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
+            connection.SetActiveVCI(connection.GetInstalledVCIs().First());
+            GlobalData.DemoMode = true;
+            _system = connection.GetAllSupportedSystems(CommType.Simulator).Single(s => s.Id == "MSCM");
+            _system.Controller.OverrideSimulatorFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml");
+            _system.Controller.CommType = CommType.Simulator;
+            Assert.True((await connection.ConnectSystemAsync(_system, false, CancellationToken.None)).IsSuccess);
+            var metadata = _system.SystemService.CommService.MetadataService.SystemMetadata;
+            metadata.ExecuteQuery("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", new SQLiteParameter("@id", "COOLANT_TEMP"),
+                new SQLiteParameter("@json", "{\"Id\":\"COOLANT_TEMP\",\"NameMnemonic\":\"COOLANT_TEMP\",\"DID\":\"F105\",\"DataType\":\"UINT8\",\"BitLength\":8,\"Max\":255,\"ScalarMultiplier\":1}"));
+            metadata.ExecuteQuery("INSERT OR REPLACE INTO Features VALUES (@id, @json)", new SQLiteParameter("@id", "DML"), new SQLiteParameter("@json", "{\"Id\":\"DML\",\"Parameters\":[\"COOLANT_TEMP\"]}"));
+            var dml = _system.SystemService.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService;
+            ((IDMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => _read.Release();
+            return dml;
+        }
+
+        [Fact]
+        public async Task RecordingTakesEachReadOfTheControllerAndTheLogOpensOntoItsParameter()
+        {
+            IDMLService dml = await Connect();
+            var coolant = (Parameter)dml.GetAvailableParameters().Single();
+            // Execute_Record: Execute_PlayStop with _isRecording subscribes DMLService_ReadCompleted, which takes each
+            // monitored row's value per read, and starts monitoring in real time.
+            var rows = new List<string>();
+            ((IDMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => { lock (rows) rows.Add(coolant.DisplayValue); };
+            dml.StartMonitoring(0, new List<string> { coolant.ID });
+            Assert.True(await _read.WaitAsync(5000));
+            _system.SystemService.CommService.Write(new Dictionary<string, ParameterValue> { { coolant.ID, new ParameterValue(coolant.ID, ValueDataType.UINT8, (byte)95) } });
+            await Task.Delay(300);
+            dml.StopMonitoring();   // Execute_Stop, then WriteValuesToFile
+            lock (rows) Assert.Equal(new[] { "90", "95" }, new[] { rows.First(), rows.Last() });
+
+            // Execute_Open: the log's columns are named by the rows' display names, matched against the connected
+            // system's parameters read again (ReadCoreIIRecordedValues), onto which playback puts the recorded values.
+            Assert.Single(dml.GetAvailableParameters().Cast<Parameter>(), p => p.DisplayName.Replace("(", "").Replace(")", "") == coolant.DisplayName);
+        }
+
+        // Execute_ApplySampleRateCommand keeps 2 in seconds; GetSampleRate makes it 2000 ms for StartMonitoring.
+        [Fact]
+        public async Task AppliedSampleRateSpacesTheControllerReads()
+        {
+            IDMLService dml = await Connect();
+            dml.StartMonitoring(2 * 1000, new List<string> { dml.GetAvailableParameters().Single().ID });
+            Assert.True(await _read.WaitAsync(5000));
+            await Task.Delay(1200);
+            dml.StopMonitoring();
+            Assert.Equal((2000, 0), (dml.MonitoringService.DesiredSamplingRate, _read.CurrentCount));
+        }
+    }
+}
