@@ -102,26 +102,29 @@ namespace EvsaNia.Tests
         }
 
         // ConnectionViewModel.AutoScan in demo mode: the scan connects the systems whose sim files lie in the working
-        // directory, and a stopped scan connects none.
+        // directory and reports them, as the screen's scan handler lists them; a stopped scan connects none and says so.
         [Fact]
         public async Task AutoScanConnectsTheSimulatedSystemsAndStops()
         {
             List<IVehicleSystem> systems = StartInDemoMode(_dir);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml"),
                 Path.Combine(BaseServices.AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.WorkingDir, "Template_SimFile_ZENVAZA_Simulator.xml"), true);
-            var connected = new List<string>();
-            EventHandler<IConnectionEventArgs> scanned = (o, e) => { if (e.ConnectionStatus == ECUConnectionStatus.Connected) connected.Add(e.VehicleSystem.Id); };
-            DiagnosticAPIs.Instance.ConnectionService.ConnectionStatusChanged += scanned;
+            var heard = new List<IVehicleSystemScanStatusEventArgs>();
+            EventHandler<IVehicleSystemScanStatusEventArgs> screen = (o, e) => heard.Add(e);
+            DiagnosticAPIs.Instance.ConnectionService.VehicleSystemScanStatusChanged += screen;
             try
             {
-                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => DiagnosticAPIs.Instance.ConnectionService.ScanVehicleSystemAsync(CommType.Simulator, new CancellationToken(true)));
-                Assert.Empty(connected);
+                await DiagnosticAPIs.Instance.ConnectionService.ScanVehicleSystemAsync(CommType.Simulator, new CancellationToken(true));
+                Assert.Equal(VehicleSystemScanProgressStatus.RequestAborted, heard.Last().Status);
+                Assert.DoesNotContain(heard, e => e.DetectedSystems?.Count > 0);
 
+                heard.Clear();
                 await DiagnosticAPIs.Instance.ConnectionService.ScanVehicleSystemAsync(CommType.Simulator, CancellationToken.None);
             }
-            finally { DiagnosticAPIs.Instance.ConnectionService.ConnectionStatusChanged -= scanned; }
-            Assert.Contains("ZENVAZA", connected);
-            IVehicleSystem system = _system = systems.Single(s => s.Id == "ZENVAZA");
+            finally { DiagnosticAPIs.Instance.ConnectionService.VehicleSystemScanStatusChanged -= screen; }
+            Assert.Equal(VehicleSystemScanProgressStatus.ScanningVehicleSystemStarts, heard.First().Status);
+            Assert.Equal(VehicleSystemScanProgressStatus.SystemScanCompleted, heard.Last().Status);
+            IVehicleSystem system = _system = Assert.Single(heard.Last().DetectedSystems, s => s.Id == "ZENVAZA");
             Seed(system, "Features", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\"]}");
             Seed(system, "Parameters", "ECMSN", "{\"Id\":\"ECMSN\",\"NameMnemonic\":\"ECMSN\",\"DataType\":\"STRING\"}");
             Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);

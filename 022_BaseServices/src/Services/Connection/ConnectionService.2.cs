@@ -164,10 +164,27 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10106), Value = commType, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10126) }
                 }, _classname, methodName);
 
-                // The detected primary system is what the gateway lookups of the scans match.
-                await ScanAndDetectPrimaryVehicleSystemsAsync(_supportedVehicleSystems.TryGetValue(commType, out var systems) ? systems.Where(s => s.IsSystemPrimary) : Enumerable.Empty<IVehicleSystem>(), cancellationToken);
-                await ScanPrimarySystems(commType, cancellationToken);
-                await ScanSecondarySystems(commType, cancellationToken);
+                // The screen hears the scan start, the systems it connected, once each, when it ends, or that it was stopped.
+                var detected = new List<IVehicleSystem>();
+                EventHandler<IConnectionEventArgs> collect = (sender, e) => { if (e.ConnectionStatus == ECUConnectionStatus.Connected && !detected.Contains(e.VehicleSystem)) detected.Add(e.VehicleSystem); };
+                TriggerVehicleSystemScanStatusChangedEvent(VehicleSystemScanProgressStatus.ScanningVehicleSystemStarts);
+                ConnectionStatusChanged += collect;
+                try
+                {
+                    // The detected primary system is what the gateway lookups of the scans match.
+                    await ScanAndDetectPrimaryVehicleSystemsAsync(_supportedVehicleSystems.TryGetValue(commType, out var systems) ? systems.Where(s => s.IsSystemPrimary) : Enumerable.Empty<IVehicleSystem>(), cancellationToken);
+                    await ScanPrimarySystems(commType, cancellationToken);
+                    await ScanSecondarySystems(commType, cancellationToken);
+                    TriggerVehicleSystemScanStatusChangedEvent(detected.Count > 0 ? VehicleSystemScanProgressStatus.SystemScanCompleted : VehicleSystemScanProgressStatus.NoSystemFound, CommsErrorCode.AllOk, detected);
+                }
+                catch (OperationCanceledException)
+                {
+                    TriggerVehicleSystemScanStatusChangedEvent(VehicleSystemScanProgressStatus.RequestAborted);
+                }
+                finally
+                {
+                    ConnectionStatusChanged -= collect;
+                }
                 MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), () => new List<Argument>
                 {
                     { new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10288), Value = methodName, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10296) } }
