@@ -149,8 +149,8 @@ namespace BraviMex
         public const int Error = 1;
     }
 
-    /// <summary>Pack migration sets, by the metadata version of the pack.</summary>
-    public enum PMUMigrationVersion : byte { SyleZa_6_2 = 1, SyleZa_6_9 = 2, SyleZa_8_5_1 = 3 }
+    /// <summary>Pack migration sets, by the metadata version of the pack: the numbers ExtractPackDataDialogContext picks for majors 7, 8 and 9.</summary>
+    public enum PMUMigrationVersion : byte { SyleZa_6_2 = 4, SyleZa_6_9 = 5, SyleZa_8_5_1 = 6 }
 
     public static class DialogKeys
     {

@@ -17,7 +17,7 @@ namespace EvsaNia.ViewModels
   using System.Windows.Input;
 
   /// <summary>
-  /// View model for the reflash step, shown while the device runs its application; it picks a
+  /// View model for the reflash step, shown while the device runs its bootloader; it picks a
   /// firmware file, reboots into the application and starts the reflash.
   /// </summary>
   public class BP74EAppUpdateReflashViewModel : DisplayElementViewModel
@@ -183,13 +183,13 @@ namespace EvsaNia.ViewModels
     }
 
     /// <summary>
-    /// Choosing a file is allowed only while the device runs its application and no operation is in
+    /// Choosing a file is allowed only while the device runs its bootloader and no operation is in
     /// progress.
     /// </summary>
     private bool CanExecute_SelectFirmwareCommand(object commandParameter)
     {
       return (_bp74EAppReflashService != null && _bp74EAppReflashService.Target != null &&
-              _bp74EAppReflashService.Target.ExecutionMode == NodeExecutionMode.Application &&
+              _bp74EAppReflashService.Target.ExecutionMode == NodeExecutionMode.Bootloader &&
               !_bp74EAppReflashService.IsOperationInProgress
              );
     }
@@ -241,7 +241,7 @@ namespace EvsaNia.ViewModels
     {
       return _bp74EAppReflashService != null && _bp74EAppReflashService.Target != null &&
              !_bp74EAppReflashService.IsOperationInProgress &&
-             _bp74EAppReflashService.Target.ExecutionMode == NodeExecutionMode.Application;
+             _bp74EAppReflashService.Target.ExecutionMode == NodeExecutionMode.Bootloader;
     }
 
     private void Execute_RebootIntoApplicationCommand(object commandParameter)
@@ -277,7 +277,7 @@ namespace EvsaNia.ViewModels
     private bool CanExecute_ReflashCommand(object commandParameter)
     {
       return _bp74EAppReflashService != null && _bp74EAppReflashService.Target != null &&
-             _bp74EAppReflashService.Target.ExecutionMode == NodeExecutionMode.Application &&
+             _bp74EAppReflashService.Target.ExecutionMode == NodeExecutionMode.Bootloader &&
              !_bp74EAppReflashService.IsOperationInProgress &&
              File.Exists(SelectedFileName);
     }

@@ -121,14 +121,14 @@ namespace EvsaNia.ViewModels
       {
         if (_bp74eAppReflashService.Target != null)
         {
-          // Application mode shows the reflash step, bootloader mode shows the initialization
-          // step, and any other mode shows none.
+          // Application mode shows the initialization step (reboot into the bootloader), bootloader mode
+          // shows the reflash step, and any other mode shows none.
           switch (_bp74eAppReflashService.Target.ExecutionMode)
           {
-            case NodeExecutionMode.Application:
+            case NodeExecutionMode.Bootloader:
               ActiveItem = _bp74eReflashViewModel;
               break;
-            case NodeExecutionMode.Bootloader:
+            case NodeExecutionMode.Application:
               ActiveItem = _bp74eUpdateInitializationViewModel;
               break;
             default:

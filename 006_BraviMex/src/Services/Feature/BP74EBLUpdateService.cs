@@ -93,7 +93,9 @@ namespace BraviMex.Services.Feature
                 _bootloaderUpdateFiniteStateMachine = new ECUFlashFiniteStateMachine(_bootloaderUpdateStates[0]);
                 // The run executes on a separate task, so the calling thread is not blocked while
                 // the transfer and reset steps run.
-                return await Task<IActionData>.Factory.StartNew(StartStateMachine);
+                IsOperationInProgress = true;
+                try { return await Task<IActionData>.Factory.StartNew(StartStateMachine); }
+                finally { IsOperationInProgress = false; }
             }
             else
             {

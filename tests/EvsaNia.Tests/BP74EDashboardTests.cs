@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Applications.Core;
+using BaseServices.Models;
+using BaseServices.Services;
+using BraviMex;
+using BraviMex.Models;
+using BraviMex.Services;
+using BraviMex.Services.Comms;
+using BraviMex.Services.Feature;
+using Common;
+using Common.Exceptions;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using CommServices.Services.RawCAN;
+using Diagnostics.Communications;
+using MetadataServices.Metadata;
+using VelriVex;
+using Xunit;
+
+namespace EvsaNia.Tests
+{
+    // The BP74E dashboard one step below its view models: a pack on the adapter stand-in (one CANopen node on DL3 that sends
+    // heartbeats and keeps the objects SDO requests write), connected as ControllerDashboardTests connects it, and the calls
+    // that BP74ENetworkViewModel.Load's tabs and their buttons make.
+    [Collection("App")]
+    public class BP74EDashboardTests : IDisposable
+    {
+        private readonly ConcurrentQueue<CANMessageWrapper> sent = new ConcurrentQueue<CANMessageWrapper>();
+        private readonly ConcurrentDictionary<int, byte[]> objects = new ConcurrentDictionary<int, byte[]>();
+        private readonly Dialogs dialogs = new Dialogs();
+        private string dir;
+        private BP74ESystemService system;
+
+        public void Dispose() { system?.CloseService(); RP1210ExplorerWrapper.Instance.Unprompted = null; }
+
+        private void Connect(byte node, string features, params string[] rows)
+        {
+            ApplicationContext.ServiceLocator.Register<IDialogService>(dialogs);
+            dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-bp74e-" + Guid.NewGuid().ToString("N"))).FullName;
+            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
+            var connection = DiagnosticAPIs.Instance.ConnectionService;
+            connection.SetActiveVCI(connection.GetInstalledVCIs().First());
+            const string type = "BP 74E";
+            var db = new DBService(dir, type + "_Metadata.db");
+            db.OpenConnection();
+            db.ExecuteNonQuery("UPDATE Products SET Metadata = @p1 WHERE ID = @p0", new SQLiteParameter("@p0", type), new SQLiteParameter("@p1", "{\"Id\":\"BP 74E\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":" + node + "}],\"SupportedFeatures\":[" + features + "]}]}"));
+            for (int i = 0; i < rows.Length; i += 3)
+                db.ExecuteNonQuery(rows[i], new SQLiteParameter("@p0", rows[i + 1]), new SQLiteParameter("@p1", rows[i + 2]));
+            db.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Unprompted = () => new[] { new CANMessageWrapper { Id = 0x700u + node, Data = new byte[] { 5 } } };
+            RP1210ExplorerWrapper.Instance.Bus = f =>
+            {
+                sent.Enqueue(f);
+                if (f.Id != 0x600u + node) return new CANMessageWrapper[0];
+                int index = f.Data[2] << 8 | f.Data[1];
+                if (f.Data[0] != 0x40) objects[index] = f.Data.Skip(4).Take(4).ToArray();
+                byte[] value = f.Data[0] == 0x40 ? objects.GetOrAdd(index, new byte[4]) : new byte[4];
+                return new[] { new CANMessageWrapper { Id = 0x580u + node, Data = new byte[] { (byte)(f.Data[0] == 0x40 ? 0x43 : 0x60) }.Concat(f.Data.Skip(1).Take(3)).Concat(value).ToArray() } };
+            };
+            var controller = new Controller { SystemType = type, SystemId = type, SystemCategory = type, BaudRate = RP1210Channel.Baud_250K,
+                AdditionalArgs = new Dictionary<string, string> { { EvsaNia.ViewModels.BP74EControllerAdditionalsArgs.DLChannel, EvsaNia.ViewModels.BP74ENetwork.DL3.ToString() } } };
+            var comm = (RawCANCommService)BP74ECommService.GetCommService(controller, dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
+            system = new BP74ESystemService(comm, dir, UnitGroup.UnitGroupMetric);
+            Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
+        }
+
+        // BP74ENetworkViewModel.Load: the tab's service for each supported feature, as the view model casts it.
+        private IBP74EFeatureService Tab() => system.GetFeatureService(system.GetSupportedFeatures().Single().Id) as IBP74EFeatureService;
+
+        private static string Sdo(string id, int index) => "{\"Id\":\"" + id + "\",\"DataType\":\"UINT16\",\"BitLength\":16,\"ScalarMultiplier\":1,\"RequestType\":\"SDO\",\"ObjectIndex\":" + index + ",\"SubIndex\":1}";
+
+        private const string Feature = "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", Parameter = "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)";
+
+        private static bool Until(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(50); return done(); }
+
+        // BP74EElementsContainerViewModel: on selection the tab reads its sections (BP74EDisplaySectionViewModel shows a name-value
+        // row's parameter) and starts the feature, whose monitor keeps that parameter up to date with the pack.
+        [Fact]
+        public void FeaturePanelShowsTheRowParameterAndStartFeatureKeepsItCurrent()
+        {
+            objects[0x2000] = new byte[] { 7, 0, 0, 0 };
+            Connect(5, "\"BP74E_PACK\"", Feature, "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}]}]}",
+                Parameter, "SOC", Sdo("SOC", 0x2000));
+            var tab = Tab();
+            Assert.False(tab is IDL5FWUpdateService || tab is IBP74EBLUpdateService || tab is IBP74ELogGraphService);
+            var row = (BP74ENameValueRow)tab.ReadInitialState().Sections.Single().Rows.Single();
+            Assert.Equal(7UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
+            objects[0x2000] = new byte[] { 9, 0, 0, 0 };
+            Assert.True(tab.StartFeature());
+            Assert.True(Until(() => Convert.ToUInt64(row.Parameter.RawValue.Value) == 9));
+            tab.StopFeature();
+        }
+
+        // The library-info tab's serial-number button: the dialog context that ZenvivanDialogService turns into
+        // ChangeSerialNumberDialogViewModel, whose OK runs the context's ChangeSerialNumberCommand for the edited rows.
+        [Fact]
+        public void SerialNumberButtonWritesTheProposedSerialNumberToTheNode()
+        {
+            Connect(5, "\"BP74E_DL5INFO_SVC\"", Feature, "BP74E_DL5INFO_SVC", @"{""Id"":""BP74E_DL5INFO_SVC"",""Mnemonic"":""I"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""RF_ID_SERIAL_NUMBERTAG\"",\""NodeId\"":5}""}]}]}",
+                Parameter, DataService.RF_ID_SERIAL_NUMBERTAG, Sdo(DataService.RF_ID_SERIAL_NUMBERTAG, 0x2102));
+            var buttons = Tab().ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ToList();
+            buttons[0].PerformActionCommand.Execute(null);
+            var context = (BP74ESerialNumbersUpdateContext)dialogs.Contexts.Single();
+            var row = context.Rows.Single(r => r.Node.Id == 5);
+            foreach (string typed in new[] { "A", "A1" }) row.ProposedSerialNumber = typed; // as a text box sets it, key by key
+            Assert.True(context.ChangeSerialNumberCommand.CanExecute(null));
+            context.ChangeSerialNumberCommand.Execute(null);
+            Assert.True(Until(() => row.WriteStatus != ""));
+            Assert.Equal(LanguageResourceKeys.PDUSERIALNUMBERSUCCESSWRITE, row.WriteStatus);
+            Assert.Equal(new byte[] { (byte)'A', (byte)'1' }, objects[0x2102].Take(2));
+        }
+
+        // BP74ELogGraphViewModel: StartStopLoggingCommand with a rate from the offered list and the tab's network logs the network's
+        // parameters (read from the pack) until the second press; OpenLogsCommand shows the log file picked in the dialog.
+        [Fact]
+        public void LogGraphLogsTheNetworksParametersAndOpensThePickedLog()
+        {
+            Connect(5, "\"BP74E_LOGGRAPH_SVC\"", "INSERT INTO Products VALUES (@p0, @p1)", "BP74_HMI_Beta_0.2", "{\"Id\":\"BP74_HMI_Beta_0.2\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":5,\"ParameterIds\":[\"SOC\"]}]}]}",
+                Parameter, "SOC", Sdo("SOC", 0x2000));
+            var tab = (IBP74ELogGraphService)Tab();
+            string rate = tab.GetSampleRateList()[0], network = EvsaNia.ViewModels.BP74ENetwork.DL3.ToString();
+            Assert.True(tab.StartStopLogging(rate, network));
+            Assert.True(Until(() => sent.Count(f => f.Id == 0x605 && f.Data[0] == 0x40 && f.Data[1] == 0x00 && f.Data[2] == 0x20) > 1));
+            Assert.False(tab.StartStopLogging(rate, network));
+            dialogs.FileName = Path.Combine(dir, "picked.log");
+            Assert.Equal(dialogs.FileName, tab.OpenLogFolder());
+        }
+
+        // BP74EBootloaderUpdateViewModel: the tab's context and its ReflashCommand with the screen's configuration; the run asks the
+        // BMC (node 100) to switch to its bootloader and counts as an operation in progress (which the view model's commands check).
+        [Fact]
+        public async Task BootloaderUpdateSwitchesTheBmcToItsBootloaderWhileInProgress()
+        {
+            Connect(100, "\"BP74E_BLUpdate_SVC\"", Feature, "BP74E_BLUpdate_SVC", "{\"Id\":\"BP74E_BLUpdate_SVC\",\"Mnemonic\":\"B\"}");
+            var tab = (IBP74EBLUpdateService)Tab();
+            Assert.IsType<BP74EBLUpdateFeature>(tab.ReadInitialState());
+            bool busy = false;
+            var pack = RP1210ExplorerWrapper.Instance.Bus;
+            RP1210ExplorerWrapper.Instance.Bus = f => { busy |= f.Id == 0x664 && f.Data[1] == 0x51 && tab.IsOperationInProgress; return pack(f); };
+            await tab.Reflash(new BP74EBLUpdateConfig());
+            Assert.Contains(sent, f => f.Id == 0x664 && f.Data.Take(5).SequenceEqual(new byte[] { 0x2F, 0x51, 0x1F, 0x01, 0x03 }));
+            Assert.True(busy);
+            Assert.False(tab.IsOperationInProgress);
+        }
+
+        // BP74EAppUpdateViewModel: the tab's state and the target it switches its steps on (the BMC, node 100, running its application,
+        // so the initialization step shows), and that step's RebootIntoBootloaderCommand asking the node to reboot into boot mode.
+        [Fact]
+        public void ApplicationUpdateTargetsTheBmcAndAsksItToRebootIntoItsBootloader()
+        {
+            Connect(100, "\"BP74E_FWUpdate_SVC\"", Feature, "BP74E_FWUpdate_SVC", "{\"Id\":\"BP74E_FWUpdate_SVC\",\"Mnemonic\":\"U\"}");
+            var tab = (IDL5FWUpdateService)Tab();
+            Assert.NotEmpty(((BP74EFWUpdateFeature)tab.ReadInitialState()).BMCStatusRow.Columns);
+            Assert.Equal((100, NodeSelectionMode.Single), (tab.Target.Id, tab.BMCSelectionMode));
+            Assert.True(Until(() => tab.Target.ExecutionMode == NodeExecutionMode.Application));
+            tab.RebootIntoBootloaderAsync();
+            Assert.True(Until(() => sent.Any(f => f.Id == 0x664 && f.Data.Take(5).SequenceEqual(new byte[] { 0x2F, 0x51, 0x1F, 0x01, 0x00 }))));
+        }
+
+        // The library-info tab's apply-pack-data button: the dialog context that BP74EApplyPackDataDialogViewModel wraps; its OK runs
+        // ApplyPackDataCommand on the selected node (whose metadata version it reads), and a picked file that is no pack-data file is
+        // the error the view model reports as such.
+        [Fact]
+        public void ApplyPackDataButtonReportsAFileThatIsNoPackData()
+        {
+            objects[0x2103] = new byte[] { (byte)'8', (byte)'.', (byte)'1', 0 };
+            Connect(5, "\"BP74E_DL5INFO_SVC\"", Feature, "BP74E_DL5INFO_SVC", "{\"Id\":\"BP74E_DL5INFO_SVC\",\"Mnemonic\":\"I\",\"Sections\":[{\"Id\":\"S\",\"Mnemonic\":\"S\",\"Rows\":[]}]}",
+                Parameter, MetadataConstants.SidebandMetadataVersion.Id, "{\"Id\":\"SidebandMetadataVersion\",\"DataType\":\"STRING\",\"DisplayFormat\":\"\",\"BitLength\":32,\"RequestType\":\"SDO\",\"ObjectIndex\":8451,\"SubIndex\":1}");
+            Tab().ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ElementAt(2).PerformActionCommand.Execute(null);
+            var context = (ApplyPackDataDialogContext)dialogs.Contexts.Single();
+            context.SelectedRow = context.Rows.Single(r => r.Node.Id == 5);
+            Assert.True(context.ApplyPackDataCommand.CanExecute(null));
+            var errors = new ConcurrentQueue<DiagnosticErrorCodes>();
+            context.ErrorOccurred += (_, e) => errors.Enqueue(e);
+            File.WriteAllText(dialogs.FileName = Path.Combine(dir, "pack.txt"), "x");
+            context.ApplyPackDataCommand.Execute(null);
+            Assert.True(Until(() => errors.Any()));
+            Assert.Equal((DiagnosticErrorCodes)ErrorCodes.BP74EInvalidPackDataFile, errors.Single());
+        }
+
+        private sealed class Dialogs : IDialogService, IDialog
+        {
+            public readonly List<IDialogContext> Contexts = new List<IDialogContext>();
+            public string FileName;
+            public IDialog CreateDialog(IDialogContext context)
+            {
+                if (context is FileDialogContext file) file.FileName = FileName; else if (context is BP74ESerialNumbersUpdateContext || context is ApplyPackDataDialogContext) Contexts.Add(context);
+                return this;
+            }
+            public event EventHandler<DialogResultEventArgs> ResultSet { add { } remove { } }
+            public DialogResult Result => DialogResult.OK;
+            public void Show() { }
+            public DialogResult ShowDialog() => Result;
+            public void Close() { }
+            public Type PresenterType => null;
+        }
+    }
+}
