@@ -1716,6 +1716,8 @@ namespace EvsaNia.ViewModels
                         LogActiveParametersForRecording();
 
                         _keepWriterThreadAlive = true;
+                        // Stop waits for this writer, not for the one of an earlier recording.
+                        _recordEmptyManualResetEvent.Reset();
                         // The writer runs until Stop clears IsRecording and the queues are empty.
                         Task.Run(async () =>
                         {
