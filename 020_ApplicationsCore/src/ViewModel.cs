@@ -40,7 +40,8 @@ namespace Applications.Core
 
             set
             {
-                this.SetPropertyValue(ref this.visibility, value, true, $"{nameof(ViewModel)}.{nameof(this.Visibility)}");
+                // Raised under the property's own name, the one a binding to Visibility listens for.
+                this.SetPropertyValue(ref this.visibility, value, true, nameof(this.Visibility));
             }
         }
 
