@@ -24,6 +24,6 @@ namespace Applications.Core
         OKButton = OK, OKButtonClicked = OK, YesButton = Yes, YesButtonClicked = Yes,
         NO = No, NoButton = No, NoButtonClicked = No,
         CANCEL = Cancel, Canceled = Cancel, Cancelled = Cancel, Cancle = Cancel,
-        CLOSE = Cancel, Positive = OK, SendToScm = OK, NoOperation = None
+        CLOSE = Cancel, Positive = OK, SendToScm = Yes, NoOperation = None
     }
 }
