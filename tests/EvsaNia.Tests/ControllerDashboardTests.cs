@@ -37,7 +37,7 @@ namespace EvsaNia.Tests
     {
         private readonly ConcurrentQueue<CANMessageWrapper> sent = new ConcurrentQueue<CANMessageWrapper>();
 
-        private static IConnectionService Start(out string dir)
+        internal static IConnectionService Start(out string dir)
         {
             dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-ctrl-" + Guid.NewGuid().ToString("N"))).FullName;
             StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
@@ -47,12 +47,12 @@ namespace EvsaNia.Tests
             return connection;
         }
 
-        // Connects the family's system, then adds its metadata rows (sql, id, json triples) to the system's own metadata;
-        // args as the dashboard's configurator sets them.
-        private async Task<IVehicleSystem> Connect(string systemType, Dictionary<string, string> args, params string[] rows)
+        // Connects the family's system as the connection service lists it, the adapter's bus answering through bus, then adds
+        // its metadata rows (sql, id, json triples) to the system's own metadata; args as the dashboard's configurator sets them.
+        internal static async Task<IVehicleSystem> ConnectListed(string systemType, Func<CANMessageWrapper, CANMessageWrapper[]> bus, Dictionary<string, string> args, params string[] rows)
         {
             IConnectionService connection = Start(out _);
-            RP1210ExplorerWrapper.Instance.Bus = frame => { sent.Enqueue(frame); return frame.Id == 0x100 ? new[] { new CANMessageWrapper { Id = 0x100, Data = new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 } } } : new CANMessageWrapper[0]; };
+            RP1210ExplorerWrapper.Instance.Bus = bus;
             IVehicleSystem system = connection.GetAllSupportedSystems(CommType.CAN).Single(s => s.Controller.SystemType == systemType);
             system.Controller.AdditionalArgs = args;
             var result = await connection.ConnectSystemAsync(system, false);
@@ -63,9 +63,12 @@ namespace EvsaNia.Tests
             return system;
         }
 
-        private const string Product = "UPDATE Products SET Metadata = @p1 WHERE ID = @p0", Feature = "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", Parameter = "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)";
+        private Task<IVehicleSystem> Connect(string systemType, Dictionary<string, string> args, params string[] rows) =>
+            ConnectListed(systemType, frame => { sent.Enqueue(frame); return frame.Id == 0x100 ? new[] { new CANMessageWrapper { Id = 0x100, Data = new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 } } } : new CANMessageWrapper[0]; }, args, rows);
 
-        private static string CanParameter(string id, uint canId) =>
+        internal const string Product = "UPDATE Products SET Metadata = @p1 WHERE ID = @p0", Feature = "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", Parameter = "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)";
+
+        internal static string CanParameter(string id, uint canId) =>
             $"{{\"Id\":\"{id}\",\"CANId\":{canId},\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"DOUBLE\",\"Min\":0,\"Max\":255}}";
 
         private bool Sent(uint id, params byte[] data)

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SQLite;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,7 +17,6 @@ using FendeDex.Services;
 using FendeDex.Services.Feature;
 using MetadataServices.Metadata;
 using Newtonsoft.Json;
-using VelriVex;
 using Xunit;
 
 namespace EvsaNia.Tests
@@ -34,20 +32,13 @@ namespace EvsaNia.Tests
         // and its parameters (id, CAN id, mux or -1); the controller answers each frame through answer.
         private async Task<IGalrotecFeatureService> Tab(string tab, object[] sections, Func<CANMessageWrapper, CANMessageWrapper> answer, params (string Id, uint CanId, int Mux)[] parameters)
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-galrotec-" + Guid.NewGuid().ToString("N"))).FullName;
-            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
-            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
-            connection.SetActiveVCI(connection.GetInstalledVCIs().First());
-            RP1210ExplorerWrapper.Instance.Bus = f => { sent.Enqueue(f); var a = answer(f); return a == null ? new CANMessageWrapper[0] : new[] { a }; };
-            IVehicleSystem system = connection.GetAllSupportedSystems(CommType.CAN).Single(s => s.Controller.SystemType == "Galrotec");
-            var result = await connection.ConnectSystemAsync(system, false);
-            Assert.True(result.IsSuccess, "" + result.ErrorCode);
+            IVehicleSystem system = await ControllerDashboardTests.ConnectListed("Galrotec", f => { sent.Enqueue(f); var a = answer(f); return a == null ? new CANMessageWrapper[0] : new[] { a }; }, null);
             var metadata = (SystemMetadataService)system.SystemService.CommService.MetadataService.SystemMetadata;
             void Row(string sql, string id, object json) => metadata.ExecuteQuery(sql, new SQLiteParameter("@p0", id), new SQLiteParameter("@p1", json as string ?? JsonConvert.SerializeObject(json)));
-            Row("UPDATE Products SET Metadata = @p1 WHERE ID = @p0", "Galrotec", new { Id = "Galrotec", SupportedFeatures = new[] { tab } });
-            Row("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", tab, new { Id = tab, Mnemonic = tab, Sections = sections });
+            Row(ControllerDashboardTests.Product, "Galrotec", new { Id = "Galrotec", SupportedFeatures = new[] { tab } });
+            Row(ControllerDashboardTests.Feature, tab, new { Id = tab, Mnemonic = tab, Sections = sections });
             foreach (var p in parameters)
-                Row("INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)", p.Id, new { p.Id, CANId = p.CanId, StartBit = 16, BitLength = 8, ScalarMultiplier = 1, Offset = 0, ByteOrder = "MSB", DataType = "DOUBLE", Min = 0, Max = 1000,
+                Row(ControllerDashboardTests.Parameter, p.Id, new { p.Id, CANId = p.CanId, StartBit = 16, BitLength = 8, ScalarMultiplier = 1, Offset = 0, ByteOrder = "MSB", DataType = "DOUBLE", Min = 0, Max = 1000,
                     Mux = p.Mux < 0 ? new object[0] : new object[] { new { Index = 1, Value = p.Mux } } });
             // GalrotecDashboardViewModel builds a tab per supported feature; the tab reads it through GalrotecService.GetFeatureService.
             return system.SystemService.GetFeatureService(system.SystemService.GetSupportedFeatures().Single().Id) as IGalrotecFeatureService;

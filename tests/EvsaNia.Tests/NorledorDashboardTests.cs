@@ -1,6 +1,4 @@
 using System;
-using System.Data.SQLite;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -9,13 +7,13 @@ using BaseServices.Services.Connection;
 using Common;
 using CommServices.Services.Comms;
 using Diagnostics.Communications;
-using MetadataServices.Metadata;
 using TorveTro.Services.Feature;
-using VelriVex;
 using Xunit;
 
 namespace EvsaNia.Tests
 {
+    using static ControllerDashboardTests;
+
     // NorledorDashBoardViewModel's sub-system tabs one step below the view model: the calls its
     // GetNorledorSupportedFeature, the tabs' GetSelectedFeatureData and its SelectedTab setter make.
     [Collection("App")]
@@ -24,29 +22,10 @@ namespace EvsaNia.Tests
         private static string Type => (string)typeof(StartupServices).Assembly.GetType("EvsaNia.ViewModels.ControllerViewModelFactory")
             .GetField("NORLEDOR", BindingFlags.Static | BindingFlags.NonPublic).GetRawConstantValue();
 
-        private static async Task<IVehicleSystem> Connect(params string[] rows)
-        {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-norledor-" + Guid.NewGuid().ToString("N"))).FullName;
-            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
-            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
-            connection.SetActiveVCI(connection.GetInstalledVCIs().First());
-            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : null;
-            RP1210ExplorerWrapper.Instance.Bus = f => new CANMessageWrapper[0];
-            IVehicleSystem system = connection.GetAllSupportedSystems(CommType.CAN).Single(s => s.Controller.SystemType == Type);
-            Assert.True((await connection.ConnectSystemAsync(system, false)).IsSuccess);
-            var metadata = (SystemMetadataService)system.SystemService.CommService.MetadataService.SystemMetadata;
-            for (int i = 0; i < rows.Length; i += 3)
-                metadata.ExecuteQuery(rows[i], new SQLiteParameter("@p0", rows[i + 1]), new SQLiteParameter("@p1", rows[i + 2]));
-            return system;
-        }
-
-        private const string Product = "UPDATE Products SET Metadata = @p1 WHERE ID = @p0", Feature = "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", Parameter = "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)";
+        private static Task<IVehicleSystem> Connect(params string[] rows) => ConnectListed(Type, f => new CANMessageWrapper[0], null, rows);
 
         private static string Tab(string id, int order, string section, string parameter) =>
             $"{{\"Id\":\"{id}\",\"Mnemonic\":\"{id}\",\"DisplayOrder\":{order},\"Sections\":[{{\"Id\":\"{section}\",\"Rows\":[{{\"ParameterId\":\"{parameter}\",\"RowType\":\"NameValue\"}}]}}]}}";
-
-        private static string CanParameter(string id, uint canId) =>
-            $"{{\"Id\":\"{id}\",\"CANId\":{canId},\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"DOUBLE\",\"Min\":0,\"Max\":255}}";
 
         // The power electronics sub-system: the tabs in display order, the selected tab's sections, and its
         // monitoring (started by the SelectedTab setter) showing the value the controller broadcasts.
