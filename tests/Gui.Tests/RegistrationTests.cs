@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Dorvodor.Registration.Api;
 using Dorvodor.Registration.Gui;
@@ -15,11 +14,11 @@ public class RegistrationTests
         if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
             return;
         int pid = Process.GetCurrentProcess().Id;
-        string display = ":" + (100 + pid % 800);
-        string script = "Xvfb " + display + " -nolisten tcp >/dev/null 2>&1 & x=$!; while kill -0 " + pid + " 2>/dev/null; do sleep 1; done; kill $x";
-        Process.Start(new ProcessStartInfo("sh", "-c \"" + script + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
-        Thread.Sleep(1500);
-        Environment.SetEnvironmentVariable("DISPLAY", display);
+        // Xvfb picks a free display and writes its number once it takes connections; without -noreset
+        // it resets when its first client leaves, and a form opened during that reset finds no display.
+        string script = "Xvfb -displayfd 1 -nolisten tcp -noreset 2>/dev/null & x=$!; exec >/dev/null; while kill -0 " + pid + " 2>/dev/null; do sleep 1; done; kill $x";
+        var xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"" + script + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
+        Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
     }
 
     [Fact]
