@@ -122,14 +122,15 @@ namespace BraviMex.Tests
                 Sql("INSERT INTO Parameters VALUES (@p0, @p1, @p2, NULL, NULL)", "StrVAL16_B0", "{\"Id\":\"StrVAL16_B0\",\"NameMnemonic\":\"V\",\"DataType\":\"UINT16\",\"ScalarMultiplier\":1,\"PGN\":65280}", 65280));
             var logGraph = (IBP74ELogGraphService)system.GetFeatureService("BP74E_LOGGRAPH_SVC");
             var folder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Torlalor Inc.\InsiteData\", "BP7Data"));
+            var before = folder.Exists ? folder.GetFiles("BP7.*.log").Select(f => f.Name).ToList() : new List<string>();
             Assert.True(logGraph.StartStopLogging("1", "DL3"));
             await Task.Delay(1500);
             Assert.False(logGraph.StartStopLogging("1", "DL3"));
-            var log = folder.GetFiles("BP7.*.log").OrderBy(f => f.LastWriteTimeUtc).Last();
-            var lines = File.ReadAllLines(log.FullName);
+            // Another test process (EvsaNia.Tests) may log into the same folder meanwhile: this log is the new one with this pack's value.
+            var log = folder.GetFiles("BP7.*.log").Where(f => !before.Contains(f.Name)).FirstOrDefault(f =>
+                File.ReadAllLines(f.FullName) is var lines && lines.Length > 1 && lines[0].StartsWith("Time") && lines[1].Contains("258"));
+            Assert.NotNull(log);
             log.Delete();
-            Assert.StartsWith("Time", lines[0]);
-            Assert.Contains("258", lines[1]);
             system.CloseService();
         }
 
