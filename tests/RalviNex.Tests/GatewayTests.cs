@@ -38,7 +38,7 @@ namespace RalviNex.Tests
             var requests = new List<byte[]>();
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
             {
-                requests.Add(r);
+                lock (requests) requests.Add(r);
                 return r.Length == 0 ? new byte[] { 0x71 } : r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 }
                     : r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], repeaterPresent } : null;
             };
@@ -56,8 +56,10 @@ namespace RalviNex.Tests
                 SystemType = "TELMERIO", SystemId = "TELMERIO", SystemCategory = "TELMERIO",
             }).Result;
             Assert.Equal(opens, result.IsSuccess && gateway.IsOpen);
-            Assert.Contains(requests, r => r.Length == 2 && r[0] == 0x10 && r[1] == 0x03);
-            Assert.Equal(opens, requests.Any(r => r.Length == 0));
+            byte[][] sent;
+            lock (requests) sent = requests.ToArray();   // the open link's tester-present goes on adding
+            Assert.Contains(sent, r => r.Length == 2 && r[0] == 0x10 && r[1] == 0x03);
+            Assert.Equal(opens, sent.Any(r => r.Length == 0));
             gateway.CloseGateway();
         }
     }
