@@ -41,10 +41,8 @@ namespace EvsaNia
             GlobalData.Instance.InitiliazeMessageLogger(new LogConfig { CurrentUser = GlobalData.UserName, AppVersion = logConfig.AppVersion, FilePath = baseDir });
             DiagnosticAPIs.Instance.Initialize(appConfiguration, releaseEnvironment);
             GlobalData.UserPreferences = DiagnosticAPIs.Instance.UserMetadataService.GetUserPreferences(GlobalData.UserName) ?? new UserPreferences { UserName = GlobalData.UserName };
-            if (GlobalData.UserPreferences.Preferences.TryGetValue(EvsaNia.Common.Constants.LanguagePreferenceKey, out Preference language))
-            {
-                GlobalData.SelectedLanguage = language.Value;
-            }
+            // A fresh profile has no language preference: it starts in English, the first language Settings lists.
+            GlobalData.SelectedLanguage = GlobalData.UserPreferences.Preferences.TryGetValue(EvsaNia.Common.Constants.LanguagePreferenceKey, out Preference language) ? language.Value : "en-EN";
             return appConfiguration;
         }
 

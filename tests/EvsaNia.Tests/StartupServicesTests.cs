@@ -40,6 +40,7 @@ namespace EvsaNia.Tests
             Assert.IsType<ActivityLogger>(ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty));
             Assert.NotNull(GlobalData.Instance.GetMessageLogger());
             Assert.Same(_app.Configuration, AppSettingsHandler.Instance.CurrentSettings.AppConfiguration);
+            Assert.Equal("en-EN", GlobalData.SelectedLanguage);   // a fresh profile starts in English, which Settings lists
 
             // The EULA shows until EULAViewModel's Accept stores the preference.
             GlobalData.UserPreferences = new MetadataServices.Models.UserPreferences { UserName = GlobalData.UserName };   // a fresh profile
