@@ -68,8 +68,11 @@ namespace VelriVex.Tests
             Assert.NotNull(system.SystemService.GetFeatureService(featureId));
         }
 
-        [Fact]
-        public async Task SavedImageConnectsAsSimulatedController()
+        // GEN45 enters its extended session as it opens, which the image's sim comm service answers.
+        [Theory]
+        [InlineData("ZENVAZA")]
+        [InlineData("GEN45")]
+        public async Task SavedImageConnectsAsSimulatedController(string systemType)
         {
             var orders = (WorkorderService)Api().GetOfflineFeatureService("WORKORDER");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Dir);   // the user's application data
@@ -78,7 +81,7 @@ namespace VelriVex.Tests
             orders.ImageServices.CreateSCMImage(new EltaNia.Models.Workorder.Image.ImageData { Parameters = new ParameterGroup { serial } },
                 new EltaNia.Models.Workorder.ImageInputArguments { DestinationPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files\\img1" }, System.Threading.CancellationToken.None);
             // As the work-order screen connects it: the image's controller points at the file and connects as Simulated.
-            var system = Api().GetAllSupportedSystems(CommType.Image).First(s => s.Controller.SystemType == "ZENVAZA");
+            var system = Api().GetAllSupportedSystems(CommType.Image).First(s => s.Controller.SystemType == systemType);
             system.Controller.OverrideSimulatorFile = orders.GetImageFilePath("img1");
             system.Controller.CommType = CommType.Simulated;
             BaseServices.AppSettingsHandler.Instance.SetLanguage(LanguageCode.FrFR);   // what DiagnosticAPIs.SetLanguageCode stores

@@ -488,7 +488,8 @@ namespace EltaNia.Services
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override bool GotoExtendedDiagnosticSession(short timeoutMilliSeconds = 2000)
 		{
-			return (CommService as ZenvivanUDSCommsService).GotoExtendedDiagnosticSession(timeoutMilliSeconds);
+			// A simulated controller (a demo system or a saved image) answers through its sim comm service.
+			return (CommService as ZenvivanUDSCommsService)?.GotoExtendedDiagnosticSession(timeoutMilliSeconds) ?? (CommService as SimServices.Services.Comms.SimCommService).GotoExtendedDiagnosticSession(timeoutMilliSeconds);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
