@@ -162,7 +162,7 @@ namespace EltaNia.Services
             }
 
             //Read all available parameter list using FnP metadata
-            availableElements = GetAvailableElements();
+            availableElements = ApplyProductSpecificFilters(GetAvailableElements());
 
             //Buld FnPTree
             var fnpTree = BuildFnPTree(availableElements);
