@@ -27,7 +27,10 @@ namespace BaseServices.Tests
             public SimulatedEcuComm() : base(System.IO.Path.GetTempPath(), new Metadata()) { }
 
             public override Task<ICommsResult> OpenConnection(Controller controller, bool startTesterPresent = true, CancellationToken cancellationToken = default)
-                => Task.FromResult<ICommsResult>(new CommsResult(true));
+            {
+                _controller = controller;   // an open comm service knows its controller
+                return Task.FromResult<ICommsResult>(new CommsResult(true));
+            }
 
             public override List<ParameterValue> Read(List<string> ids)
             {

@@ -379,12 +379,17 @@ namespace BaseServices.Services.Connection
                     new Argument { Name = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10288), Value = methodName, Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10296) },
                 }, _classname, methodName);
 
+                // The progress of this connection reaches the screen's progress dialog through ConnectionStatusUpdate.
+                var progressHandler = _connectionProgressHandler = new ConnectionProgressHandler(system, CommServices.Services.VCIs.VCIServiceRegistry.Instance.ActiveVCI?.Channels.ToList() ?? new List<CommServices.Services.VCIs.IVCIChannel>());
+                progressHandler.ConnectionStatusUpdate += ConnectionProgressHandler_ConnectionStatusUpdate;
+                progressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Initialized);
                 // The flag alone picks the gateway or the direct connection.
                 var connectionResult = await (connectThroughGateway switch
                 {
                     true => ConnectSystemController(system, cancellationToken),
                     false => ConnectSystem(system, cancellationToken),
                 });
+                progressHandler.ConnectionStatusUpdate -= ConnectionProgressHandler_ConnectionStatusUpdate;
                 MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10940) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), _classname, methodName);
 
                 return connectionResult;

@@ -313,6 +313,8 @@ namespace BaseServices.Services.Connection
                         connectionResult.DetectedIdentifiers;
                     _connectionProgressHandler?.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Connected,
                         connectServiceResult);
+                    // The tester pings the controller from now on and reports a lost connection (DisconnectSystem stops it).
+                    _connectionTesterService.StartTester(systemCommService);
                 }
                 else
                 {

@@ -202,9 +202,7 @@ namespace BaseServices.Services.Connection
         /// Connection request was aborted.
         /// </summary>
         ConnectionRequestAborted,
-        // States the parts report that none of the above stands for.
-        CancelRequested = 10, SystemFound = 11,
         // Other names the parts use for the values above.
-        ConnectionFailed = FailedToConnect, ScanningForResponse = Scanning, VehicleSystemIdentificationFailed = IdentificationFailed, VehicleSystemIdentified = Identified,
+        CancelRequested = ConnectionRequestAborted, SystemFound = Identifying, ConnectionFailed = FailedToConnect, ScanningForResponse = Scanning, VehicleSystemIdentificationFailed = IdentificationFailed, VehicleSystemIdentified = Identified,
     }
 }
