@@ -69,8 +69,8 @@ namespace EvsaNia.Tests
             tab.MonitoringService.Start(100);
             try
             {
-                fcc.ReadFCCConfiguration(new Progress<int>());
-                Until(() => row.ValueParameter.DisplayValue == "42");
+                // The tab reads after its monitoring has registered the rows (a radio answer before that is not matched).
+                Until(() => { fcc.ReadFCCConfiguration(new Progress<int>()); return row.ValueParameter.DisplayValue == "42"; });
             }
             finally { tab.MonitoringService.Stop(); }
             fcc.WriteFCCConfiguration(new Dictionary<string, object> { { row.ValueParameter.ID, "12.5" } }, new Progress<int>());
