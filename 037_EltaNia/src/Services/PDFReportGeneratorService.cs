@@ -287,9 +287,11 @@ namespace EltaNia.Services
                 currentY += finalHeight;
             }
            
-            // The label for the last page is drawn here. AddNewPage draws the label for each page
-            // it leaves.
-            _gfx.DrawString($"Page {this._pageNumber} of {this._pageNumber}", 
+            // Every page is labelled once the last one is laid out, when the page count is known.
+            _gfx.Dispose();
+            for (int page = 0; page < _pdfDocument.PageCount; page++)
+                using (XGraphics pageGfx = XGraphics.FromPdfPage(_pdfDocument.Pages[page], XGraphicsPdfPageOptions.Append))
+                    pageGfx.DrawString($"Page {page + 1} of {this._pageNumber}", 
                 _fontNormal, XBrushes.Black, new XRect(0, _currentPage.Height - this._pageHeight, _currentPage.Width, this._pageHeight), XStringFormats.Center);
             
            
@@ -419,12 +421,10 @@ namespace EltaNia.Services
             string strMethodDetails = $"{System.Reflection.MethodBase.GetCurrentMethod().Name}";
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.TRACE)) { List<Argument> arguments = new List<Argument> { new Argument { Name = "startY", Value = startY, Type = "Double" },  new Argument { Name = "rowHeight", Value = rowHeight, Type = "Double" },  new Argument { Name = "currentX", Value = currentX, Type = "Double" } }; MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, "Started", _classDetails, strMethodDetails, arguments), Applications.Core.LogLevel.TRACE); }
 
-            // The label must be drawn before _gfx is replaced, because it belongs to the page
-            // being left.
-            _gfx.DrawString($"Page {this._pageNumber} of {this._pageNumber}", _fontNormal, XBrushes.Black, new XRect(0, _currentPage.Height - this._pageHeight, _currentPage.Width, this._pageHeight), XStringFormats.Center);
+            // The page being left is done; PrintPDF labels every page at the end.
+            _gfx.Dispose();
             _currentPage = _pdfDocument.AddPage();
             _gfx = XGraphics.FromPdfPage(_currentPage);
-            // The page number is incremented only after the old page has been labelled.
             this._pageNumber++;
             if (!string.IsNullOrEmpty(this._logoImagePath) && System.IO.File.Exists(this._logoImagePath))
             {
