@@ -276,7 +276,7 @@ namespace RalviNex.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, methodName, entryArguments), LogLevel.DEBUG);
             }
             Dictionary<string, ParameterValue> routineArgumentsObject = new Dictionary<string, ParameterValue>();
-            RoutineProperties routineProperties = (CommService as IOTISCommService).GetRoutineProperties(id);
+            RoutineProperties routineProperties = (CommService as IOTISCommService)?.GetRoutineProperties(id);   // a demo comm service has no routine table
             if (routineProperties != null && args != null)
             {
                 // Only routine input arguments whose persistence is VOLATILE are filled from args;

@@ -150,11 +150,12 @@ namespace SimServices.Services.Comms
         public Dictionary<int, List<ParameterValue>> ReadFreezeFrameData(DTCValue dTCValue, byte occurenceCounter = 0xFF)
         {
             var result = new Dictionary<int, List<ParameterValue>>();
-            // The occurrence counter is not used; every freeze-frame record for the DTC is
-            // returned. Records sharing a RecordId overwrite each other, and the last one wins.
+            // As a controller answers the record number asked: 0xFF returns every freeze-frame
+            // record for the DTC, another number only that record. Records sharing a RecordId
+            // overwrite each other, and the last one wins.
             if (_freezeFrameDataByDTC.TryGetValue(dTCValue.Code, out var records))
             {
-                foreach (var record in records)
+                foreach (var record in records.Where(r => occurenceCounter == 0xFF || r.RecordId == occurenceCounter))
                 {
                     // Only the raw value of each data item is kept; the parameter IDs are dropped,
                     // so order within the list is the only link back to the metadata.

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Common.Models;
+using CommServices.Services;
+using CommServices.Services.Comms;
+using SimServices.Services.Comms;
+using Xunit;
+
+namespace SimServices.Tests
+{
+    public class SimAuditTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "simaudit" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public void Dispose() { if (Directory.Exists(_dir)) Directory.Delete(_dir, true); }
+
+        // MSCMDataService.ReadFFData asks the snapshot records one by one (1, then 2); the shipped demo file holds record 1 only.
+        [Fact]
+        public void FreezeFrameAnswersTheRecordNumberAsked()
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml"), Path.Combine(_dir, "Template_SimFile_ZENVAZA_Simulator.xml"));
+            var sim = new UDSSimCommService(_dir, new List<ICommsConfiguration>());
+            Assert.True(sim.OpenConnection(new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.Simulator }).Result.IsSuccess);
+            DTCValue dtc = sim.ReadDTCs(0xFF).Single();
+            Assert.Equal("140", sim.ReadFreezeFrameData(dtc, 1)[1].Single().Value);
+            Assert.Empty(sim.ReadFreezeFrameData(dtc, 2));
+        }
+    }
+}
