@@ -139,8 +139,8 @@ namespace BraviMex
 
     public static class BP74E_AR_RecipeEditorAppSyleZa
     {
-        /// <summary>Any run of printable characters without spaces.</summary>
-        public const string ProposedSerialNumberValidationRegex = @"^\S+$";
+        /// <summary>Any run of printable characters without spaces; empty is the row's starting (unchanged) value.</summary>
+        public const string ProposedSerialNumberValidationRegex = @"^\S*$";
     }
 
     /// <summary>Error code of a failed validation (ValidationResult takes an int).</summary>

@@ -46,7 +46,7 @@ namespace BraviMex.Models
             {
                 // A null value passes; an empty string is checked against the pattern like any
                 // other value.
-                if (ProposedSerialNumber != null && !Regex.IsMatch(ProposedSerialNumber, ProposedSerialNumberValidationRegex))
+                if (proposedValue is string proposed && !Regex.IsMatch(proposed, ProposedSerialNumberValidationRegex))
                 {
                     var errorMessage = LanguageResourceKeys.SERIALNUMBERVALIDATIONFAILED;
                     // The same resource key is given for both message arguments.
