@@ -910,14 +910,15 @@ namespace EvsaNia.ViewModels
                         }
 
                         // The service may report Started as well as InProgress, and both count as
-                        // in progress. Values are compared, since several status names share a value.
+                        // in progress. Values are compared, and the label names the status by its own
+                        // name, since several status names share a value and ToString may give any.
                         if (e.StepStatus == FlashingStateStatus.InProgress || e.StepStatus == FlashingStateStatus.Started)
                         {
                             // StepNo is used as an index into Steps, which relies on the step IDs
                             // from PrepareForFlashing being 0-based and in the same order they
                             // were added. An ID of "3" addresses Steps[3].
                             Steps[int.Parse(tempReflashStep.StepNo)].StepStatus = ReflashStepsViewModel.Status.INPROGRESS;
-                            _labelCurrentStatus = $"{tempReflashStep.StepName} {e.StepStatus}";
+                            _labelCurrentStatus = $"{tempReflashStep.StepName} {(e.StepStatus == FlashingStateStatus.Started ? nameof(FlashingStateStatus.Started) : nameof(FlashingStateStatus.InProgress))}";
                         }
                         else if (e.StepStatus == FlashingStateStatus.Finished)
                         {
@@ -925,12 +926,12 @@ namespace EvsaNia.ViewModels
                             // The completion step shows its name alone, because its name already
                             // reads as a status. Every other step gets its name followed by the
                             // reported status.
-                            _labelCurrentStatus = tempReflashStep.StepName == Application.Current.Resources["COMPLETE"].ToString() ? $"{tempReflashStep.StepName}" : $"{tempReflashStep.StepName} {e.StepStatus}";
+                            _labelCurrentStatus = tempReflashStep.StepName == Application.Current.Resources["COMPLETE"].ToString() ? $"{tempReflashStep.StepName}" : $"{tempReflashStep.StepName} {nameof(FlashingStateStatus.Finished)}";
                         }
                         else if (e.StepStatus == FlashingStateStatus.Failed)
                         {
                             Steps[int.Parse(tempReflashStep.StepNo)].StepStatus = ReflashStepsViewModel.Status.FAILED;
-                            _labelCurrentStatus = $"{tempReflashStep.StepName} {e.StepStatus}";
+                            _labelCurrentStatus = $"{tempReflashStep.StepName} {nameof(FlashingStateStatus.Failed)}";
 
                             //Setting remaining flashing step status as Skipped apart from the last step to STOP flashing
                             for (int i = int.Parse(tempReflashStep.StepNo) + 1; i < Steps.Count - 1; i++)
@@ -1063,11 +1064,10 @@ namespace EvsaNia.ViewModels
             var status = ((ECUFlashStateActionData)ecuFlashResult).Status;
             int errorCode = (int)status;
             // When the status name also exists in ZenvivanFlashErrorCodes, that enum's numeric
-            // value is shown instead of the FlashServiceErrorCodes value. The match is by name,
-            // not by number.
-            if (_errorCodes != null && _errorCodes.Contains(status.ToString()))
+            // value is shown instead of the FlashServiceErrorCodes value.
+            if (_errorCodes != null && _errorCodes.Contains(ErrorCodeName(status)))
             {
-                if (Enum.TryParse<ZenvivanFlashErrorCodes>(status.ToString(), out var zenvivanCode))
+                if (Enum.TryParse<ZenvivanFlashErrorCodes>(ErrorCodeName(status), out var zenvivanCode))
                 {
                     errorCode = (int)zenvivanCode;
                 }
@@ -1179,9 +1179,9 @@ namespace EvsaNia.ViewModels
             // Casting a null nullable to int throws, so this overload needs a non-null result. The
             // caller only passes non-null values.
             int errorCode = (int)ecuFlashResult?.ErrorCode;
-            if (_errorCodes != null && _errorCodes.Contains(ecuFlashResult?.ErrorCode.ToString()))
+            if (_errorCodes != null && _errorCodes.Contains(ErrorCodeName(ecuFlashResult?.ErrorCode)))
             {
-                if (Enum.TryParse<ZenvivanFlashErrorCodes>(ecuFlashResult?.ErrorCode.ToString(), out var zenvivanCode))
+                if (Enum.TryParse<ZenvivanFlashErrorCodes>(ErrorCodeName(ecuFlashResult?.ErrorCode), out var zenvivanCode))
                 {
                     errorCode = (int)zenvivanCode;
                 }
@@ -1198,6 +1198,13 @@ namespace EvsaNia.ViewModels
                 
             _dialogService.CreateDialog(calFailedMessage).ShowDialog();
         }
+
+        /// <summary>
+        /// The name under which ZenvivanFlashErrorCodes lists a flash error code: several
+        /// FlashServiceErrorCodes names share one value, and ToString may give any of them.
+        /// </summary>
+        private string ErrorCodeName(FlashServiceErrorCodes? code) =>
+            _errorCodes.FirstOrDefault(name => Enum.TryParse(name, out FlashServiceErrorCodes named) && named == code) ?? code.ToString();
 
         /// <summary>
         /// Shows the failed parameters.

@@ -37,7 +37,6 @@ namespace CommServices.Services.Comms
         Simulator,
         Speed,
         UDS,
-        USB,
         VECOMDL,
         VIRTUAL,
         VOCOM,
@@ -49,6 +48,7 @@ namespace CommServices.Services.Comms
         // comm factory serves as CAN.
         Actual = CAN,
         CAN20A = CAN,
-        DATALINK = CAN
+        DATALINK = CAN,
+        USB = CAN
     }
 }

@@ -18,8 +18,8 @@ namespace BaseServices.Services.Connection
         /// </summary>
         MatchOverrode,
         // Results the parts give that none of the above stands for.
-        FoundUnexpected = 3, MissingExpected = 4, NO_IDENTIFIERS_PROVIDED = 5, MILD_MATCH = 6,
+        MissingExpected = 4, NO_IDENTIFIERS_PROVIDED = 5, MILD_MATCH = 6,
         // Other names the parts use for the values above.
-        MATCH_FOUND = Matched, FullMatch = Matched, Success = Matched,
+        FoundUnexpected = Mismatched, MATCH_FOUND = Matched, FullMatch = Matched, Success = Matched,
     }
 }
