@@ -65,8 +65,6 @@ namespace EvsaNia.ViewModels
             // The order of these Add calls sets the order shown to the user.
             _subSystems.Add(new NorledorSubSystemViewModel("Power Electronics & Battery (CAN 2)", NorledorSubSystemType.PowerElectronicsSystem));
             _subSystems.Add(new NorledorSubSystemViewModel("Accessories (CAN 3)", NorledorSubSystemType.Accessories));
-            // The commissioning tab is built for this entry (NorledorDashBoardViewModel).
-            _subSystems.Add(new NorledorSubSystemViewModel("Commissioning", NorledorSubSystemType.Commissioning));
 
             // Set after the list is filled, so the selection is always one of its entries.
             SelectedSystem = defaultSubSystem;

@@ -14,7 +14,8 @@ namespace EvsaNia.ViewModels
 
         Accessories = 2,
 
-        Commissioning = 3,
+        // The SCM (CAN 1) sub-system under the name NorledorDashBoardViewModel reads: its commissioning tab.
+        Commissioning = SCM,
         #endregion
 
     }
