@@ -69,8 +69,10 @@ namespace EltaNia.Models
     Success,
     ServiceNotSupportedAllFailed,
     VehicleSpeedDetected,
-    PasswordRequired,
-    FaultInUnit,
+    // A write refused for a password fails as a whole; FaultInUnit is another version's name for the
+    // not-supported failure (both follow error 17). The screen reports each as the failure it is.
+    PasswordRequired = AllFailed,
+    FaultInUnit = ServiceNotSupportedAllFailed,
     Failure = AllFailed, PartialSuccess = PartialFailed, NotSupported = ServiceNotSupportedAllFailed, VehicleSpeed = VehicleSpeedDetected
   }
 
