@@ -16,9 +16,9 @@ namespace Common
         Resumed,
 
         ConnectionLost,
-        SuspendGateway, ResumeGateway, ConnectedNegotiatedSession,
+        SuspendGateway, ResumeGateway, ConnectedNegotiatedSession = Connected,
         // A reconnect is under way; the connection is being made to the vehicle (022).
-        INPROGRESS, ConnectingToVin,
+        INPROGRESS = ResumeGateway + 1, ConnectingToVin,
 
         // Other names the parts use for these values.
         DISCONNECTED = Disconnected, GoodConnection = Connected, BadConnection = Disconnected,
@@ -29,8 +29,8 @@ namespace Common
         ConnectEnd = Suspended, ConnectReady = Resumed, StartFail = ConnectionLost,
         // The CAN repeater gateway reports these (027).
         Aborted = ConnectingToVin + 1, Connecting,
-        // The controller answered again in its boot mode (021).
-        ConnectedToBootMode,
+        // The connected event, as 021 and 041 name it.
+        ConnectedToBootMode = Connected,
         CONNECTIONALREADYOPEN = Connected, CONNECTIONALREADYCLOSED = Disconnected, Connected_Down = ConnectionLost, Communicating = Connected
     }
 }

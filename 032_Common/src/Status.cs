@@ -24,8 +24,8 @@ namespace Common
         // A read or write that failed, where the parts do not say which.
         FAILED,
 
-        // The controller does not support the item; no value (041).
-        NotSupported, NA,
+        // NotSupported: the failed read of an unsupported item, as 041 names it; NA: no value (041).
+        NotSupported = FAILED, NA,
         // Access to the item was refused; the controller did not answer in time (022).
         Accessdenied, Timeout,
 

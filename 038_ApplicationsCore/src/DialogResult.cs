@@ -22,7 +22,9 @@ namespace Applications.Core
         // Other names the parts use for these values.
         Ok = OK, NONE = None, YES = Yes, Unknown = None, Empty = None, NA = None, ResultNotSet = None, Unselected = None,
         OKButton = OK, OKButtonClicked = OK, YesButton = Yes, YesButtonClicked = Yes,
-        NO = No, NoButton = No, NoButtonClicked = No,
+        NO = No, NoButton = No,
+        // The second button of an OK/Cancel dialog (MasterDomainViewModel's, shown as Close).
+        NoButtonClicked = Cancel,
         CANCEL = Cancel, Canceled = Cancel, Cancelled = Cancel, Cancle = Cancel,
         CLOSE = Cancel, Positive = OK, SendToScm = Yes, NoOperation = None
     }

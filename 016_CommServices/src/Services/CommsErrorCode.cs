@@ -46,6 +46,8 @@ namespace CommServices.Services
         SUCCESS = None, AllOk = None, NoError = None, NoErrors = None, OK = None, ErrorCode_Success = None, ERRCD_NO_ERROR = None, Undefined = None,
         IsInBootState = SystemInBootState, SystemInBootloader = SystemInBootState, IsInBadState = SystemInBadState,
         SystemMismatchFound = SystemMismatchError, E_GENERAL_ERROR_1 = UnknownError,
+        // The connection's failed identification (022), as the scan and the connection dialog read it.
+        SystemIdentificationFailed = ConnectionSystemIdentificationFailed, UNABLE_TO_IDENTIFY_SYSTEM = ConnectionSystemIdentificationFailed,
 
         // Codes that only the other parts give.
         AbortedByUser = 0x1010011, BusNotOperational, CANTransactionTimedOut, CannotCreateSystemService, ComTCPConnectionOpenFail,
@@ -55,8 +57,8 @@ namespace CommServices.Services
         ErrorCode_OpenSystemNegGeneralFailure, FAILURE_DIAGNOSTICSESSION, FAILURE_IDENTIFY_MULTIPLE_SYSTEM, FAILURE_NO_RESPONSE,
         FAILURE_NO_RESPONSE_EXT, FailedToOpenChannelDrewTech, FailedToOpenChannelDrewTechLiNK2, FailedToOpenChannelPassThru,
         FailedToOpenSessionDrewTech, FailedToOpenSessionDrewTechLiNK2, FailedToOpenSessionPassThru, IsInRunState, MODULE_DISCOVERY_FAILED,
-        MetadataForControllerNotFound, OperationFailed, SystemIdentificationFailed, SystemIdentificationMissmatchOverride, SystemInApplication,
-        UNABLE_TO_IDENTIFY_SYSTEM, UnableToReadGateway, VCIChannelScanFailed,
+        MetadataForControllerNotFound, OperationFailed, SystemIdentificationMissmatchOverride, SystemInApplication,
+        UnableToReadGateway, VCIChannelScanFailed,
         COMMSRESULTOK = None, CONNECTFAILED = OpenConnectionFailed
     }
 }

@@ -18,7 +18,8 @@ namespace CommServices.Services.Comms
         Stopped = STOPPED,
         Operational = OPERATIONAL,
         Unknown = UNKNOWN,
-        Undefined = 0x10000,
+        // A node not heard from yet (BP74E's new node), the state its boot-up check reads as Unknown.
+        Undefined = UNKNOWN,
         Invalid,
         TimedOut,
         Reset,

@@ -22,8 +22,8 @@ namespace BaseServices.Services.ECUCalibration.Models
         /// </summary>
         addrMapping,
         // Sources the parts name that none of the above stands for.
-        ECM = 4, TorlalorDexter = 5, Unknown = 6,
+        ECM = 4, Unknown = 6,
         // Other names the parts use for the values above.
-        FromOnline = Server, Online = Server, LocalStoredCopy = Local, UnknownCalibrationSource = Unknown,
+        FromOnline = Server, Online = Server, TorlalorDexter = Server, LocalStoredCopy = Local, UnknownCalibrationSource = Unknown,
     }
 }

@@ -19,9 +19,9 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashServices
         INITIATED = Started, START_STATE = Started, INPROGRESS = InProgress, Progress = InProgress, ERASE_PROCESS = InProgress,
         IN_PROGRESS = InProgress, MayHaveWarning = InProgress, Running = InProgress, Executing = InProgress, Updated = InProgress,
         kExecuted = InProgress, FLASHING_STATE_INPROGRESS = InProgress, InProgressFirstStageNoProgressBar = InProgress, InProgressStep = InProgress, Ongoing = InProgress,
-        PROGRESS = InProgress, RUNNING = InProgress, SUCCESSFUL = Finished, Success = Finished, COMPLETED = Finished,
+        PROGRESS = InProgress, RUNNING = InProgress, Executed = InProgress, SUCCESSFUL = Finished, Success = Finished, COMPLETED = Finished,
         COMPLETE = Finished, Done = Finished, FINISHED = Finished, PerSessionCompleted = Finished, kCompleted = Finished,
-        End = Finished, Complete = Finished, END_STATE = Finished, Executed = Finished, FLASHING_STATE_COMPLETE = Finished,
+        End = Finished, Complete = Finished, END_STATE = Finished, FLASHING_STATE_COMPLETE = Finished,
         Succeed = Finished, Successful = Finished,
     }
 }
