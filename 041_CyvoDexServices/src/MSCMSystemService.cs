@@ -95,8 +95,8 @@ namespace CyvoDex.Services
             // even when argument logging is off.
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.LFEATURE, "CyvoDex.Services.MSCMSystemService", MethodsClass, MethodName, null, null, null), LogLevel.LFEATURE);
 
-            // Only a negotiated session is switched to extended, so a reconnect lands in the same
-            // session the initial open requested; other status changes leave the session alone.
+            // The connected event (ConnectedNegotiatedSession) switches to the extended session, so a
+            // reconnect lands in the session the initial open requested; other status changes leave it alone.
             if (e == ECUConnectionStatus.ConnectedNegotiatedSession)
             {
                 // Change our diagnostic session to extended

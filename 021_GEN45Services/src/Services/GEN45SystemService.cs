@@ -82,8 +82,8 @@ namespace GEN45Services.Services
         /// <inheritdoc />
         protected override void OnCommsServiceConnectionStatusChanged(object sender, ECUConnectionStatus e)
         {
-            // Only a switch into boot mode triggers the extended session here; other status
-            // changes are ignored and the base handler is not called.
+            // The connected event (ConnectedToBootMode) puts the unit back in its extended session;
+            // other status changes are ignored and the base handler is not called.
             if (e == ECUConnectionStatus.ConnectedToBootMode)
                 (_dataService as GEN45DataService).GotoExtendedDiagnosticSession(2000);
         }
