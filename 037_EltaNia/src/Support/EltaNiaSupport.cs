@@ -347,7 +347,7 @@ namespace EltaNia.Services
         public const string SEPARATOR_FOR_NUMERIC_VALUES = ",";
         public const string TEMP = "Temp";
         public const string TEMPLATE_FEATURE_NODE = "//Features";
-        public const string TEMPLATE_INPUT_ARGUMENT_TAG = "<TemplateInputArguments";
+        public const string TEMPLATE_INPUT_ARGUMENT_TAG = "</ExportedTemplate>";
         public const string TEMPLATE_PASSWORD = "TEMPLATE_PASSWORD";
         public const string TEMP_EXPORT_TEMPLATE_FILENAME = "ExportTemplate";
         public const string XML = ".xml";
