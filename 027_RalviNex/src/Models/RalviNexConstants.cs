@@ -1,5 +1,5 @@
 // Names this part reads and no file of the first commit holds: log texts, argument type names,
-// parameter, routine and translation ids (each id is its own name) and small helpers of the part.
+// parameter, routine and translation ids (each its own name, unless another part names the key) and small helpers of the part.
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -34,7 +34,7 @@ namespace RalviNex
         internal const string READWRITEFLAGS = "READWRITEFLAGS";
         internal const string ROUTINE_MAX_FRAMERATE = "ROUTINE_MAX_FRAMERATE";
         internal const string STRING_TYPE_NAME = "STRING_TYPE_NAME";
-        internal const string SecurityInfoKey = "SecurityInfoKey";
+        internal const string SecurityInfoKey = "MLSList";
         internal const string TYPE_BOOL = "TYPE_BOOL";
         internal const string TYPE_DICTIONARY_STRING_T = "TYPE_DICTIONARY_STRING_T";
         internal const string TYPE_STRING = "TYPE_STRING";
@@ -245,7 +245,7 @@ namespace RalviNex
 
     internal static class TELMERIOMetaConstants
     {
-        internal const string CalibrationScmCode = "CalibrationScmCode";
+        internal const string CalibrationScmCode = "SelectedSCMCode";
         internal const string DTAFormat = "DTAFormat";
         internal const string DTAValue = "DTAValue";
         internal const string FlashParamScmFileId = "FlashParamScmFileId";
@@ -302,7 +302,7 @@ namespace RalviNex
     {
         internal const string INVALID_ENUM_ABBREVIATION = "INVALID_ENUM_ABBREVIATION";
         internal const string PID = "PID";
-        internal const string SAVING_STATE_NAME = "SAVING_STATE_NAME";
+        internal const string SAVING_STATE_NAME = TranslationCodes.MSGID_WIZ_PAGE_MSG__CLEAR_SAVE;
     }
 
     internal static class ConstantFlashing
