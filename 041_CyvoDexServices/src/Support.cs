@@ -46,9 +46,9 @@ namespace CyvoDex
 
     internal static class MSCMConstants
     {
-        public const string CurrentState = "CurrentState";
+        public const string CurrentState = "ECUState";
         public const string ECUStateApplication = "Application";
-        public const string ECUStateNotApplication = "NotApplication";
+        public const string ECUStateNotApplication = "Bootloader";
         public const string PartNumberPID = "PartNumber";
         public const string SpeedDataPartNumberPID = "SpeedDataPartNumber";
         public const string DataMSCMSoftWareVersion = "DataMSCMSoftWareVersion";

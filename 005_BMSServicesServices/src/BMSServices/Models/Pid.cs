@@ -14,6 +14,6 @@ namespace CommServices.Attributes
     /// </summary>
     public static class CalibrationDetailsKey
     {
-        public const string BOOT_STATE = "BOOT_STATE";
+        public const string BOOT_STATE = "ECUState";
     }
 }
