@@ -94,7 +94,7 @@ namespace ELFA3Services.Factory
                         break;
 
                     // The DTSF container of 013 (ELFA3_V3_1Services) and its work order id; neither is cached.
-                    case "DtsfContainer":
+                    case "DIAGNOSTICSTESTS": case "SPECIALFEATURES":
                     case "DTSFContainer":
                         rtn = new ELFA3_V3_1Services.Services.Features.ELFA3_V3_1DTSFContainerService(featureId, dataService, metadataService);
                         break;
