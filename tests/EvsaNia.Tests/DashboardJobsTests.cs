@@ -39,7 +39,7 @@ namespace EvsaNia.Tests
 
         // App's start-up, the adapter that LoadVCIList activates, and demo mode as IsSimulatorModeChecked sets it; the
         // list is the one RefreshConnectableItems asks for.
-        private static List<IVehicleSystem> StartInDemoMode(string dir)
+        internal static List<IVehicleSystem> StartInDemoMode(string dir)
         {
             StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
             IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
@@ -50,9 +50,11 @@ namespace EvsaNia.Tests
 
         // ConnectionViewModel.Connect: the controller takes the screen's mode, then the service connects it. The
         // controller is pointed at the shipped sim file, which the program itself does not place where it looks.
-        private async Task<IVehicleSystem> Connect(List<IVehicleSystem> systems, string id)
+        private async Task<IVehicleSystem> Connect(List<IVehicleSystem> systems, string id) => _system = await ConnectInDemoMode(systems, id);
+
+        internal static async Task<IVehicleSystem> ConnectInDemoMode(List<IVehicleSystem> systems, string id)
         {
-            IVehicleSystem system = _system = systems.Single(s => s.Id == id);
+            IVehicleSystem system = systems.Single(s => s.Id == id);
             system.Controller.OverrideSimulatorFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml");
             system.Controller.CommType = CommType.Simulator;
             ISystemConnectionResult result = await DiagnosticAPIs.Instance.ConnectionService.ConnectSystemAsync(system, false, CancellationToken.None);
@@ -61,7 +63,7 @@ namespace EvsaNia.Tests
         }
 
         // Feature and parameter metadata that the shipped system metadata does not hold yet, in the system's own database.
-        private static void Seed(IVehicleSystem system, string table, string id, string json) =>
+        internal static void Seed(IVehicleSystem system, string table, string id, string json) =>
             system.SystemService.CommService.MetadataService.SystemMetadata.ExecuteQuery("INSERT OR REPLACE INTO " + table + " VALUES (@id, @json" + (table == "Features" ? ")" : ", 0, 0, NULL)"),
                 new SQLiteParameter("@id", id), new SQLiteParameter("@json", json));
 

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
-using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using BaseServices.Services.Connection;
-using CommServices.Services.Comms;
 using Common;
 using Common.Models;
 using EltaNia.Services;
@@ -32,21 +28,11 @@ namespace EvsaNia.Tests
 
         private async Task<FnPService> ConnectDemoMscm()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-fnp-" + Guid.NewGuid().ToString("N"))).FullName;
-            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
-            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
-            connection.SetActiveVCI(connection.GetInstalledVCIs().First());
-            GlobalData.DemoMode = true;
-            _system = connection.GetAllSupportedSystems(CommType.Simulator).Single(s => s.Id == "MSCM");
-            _system.Controller.OverrideSimulatorFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml");
-            _system.Controller.CommType = CommType.Simulator;
-            Assert.True((await connection.ConnectSystemAsync(_system, false, CancellationToken.None)).IsSuccess);
+            _system = await DashboardJobsTests.ConnectInDemoMode(DashboardJobsTests.StartInDemoMode(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-fnp-" + Guid.NewGuid().ToString("N"))).FullName), "MSCM");
             return (FnPService)_system.SystemService.GetFeatureService("FNP");
         }
 
-        private void Seed(string table, string id, string json) =>
-            _system.SystemService.CommService.MetadataService.SystemMetadata.ExecuteQuery("INSERT OR REPLACE INTO " + table + " VALUES (@id, @json" + (table == "Features" ? ")" : ", 0, 0, NULL)"),
-                new SQLiteParameter("@id", id), new SQLiteParameter("@json", json));
+        private void Seed(string table, string id, string json) => DashboardJobsTests.Seed(_system, table, id, json);
 
         // BuildTree hands what it read to the family's filter: an MSCM on the autonomous platform hides its DEM address.
         [Fact]
