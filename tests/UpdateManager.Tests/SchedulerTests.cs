@@ -17,15 +17,17 @@ namespace UpdateManager.Tests
             using (var pushScheduler = new PushScheduler())
             {
                 updateScheduler.ScheduleElapsed += (s, e) => check.Set();
-                updateScheduler.RestartScheduleElapsed += (s, e) => restart.Set();
+                bool delayedWhenDue = false;
+                // The service's handler reads the flag to postpone a due reminder when no user is logged on.
+                updateScheduler.RestartScheduleElapsed += (s, e) => { delayedWhenDue = updateScheduler.RestartDelayed; restart.Set(); };
                 pushScheduler.ScheduleElapsed += (s, e) => push.Set();
 
                 updateScheduler.Start();
                 Assert.True(check.Wait(5000), "a machine that never checked checks at once");
                 updateScheduler.RestartDelayNotification(TimeSpan.FromMilliseconds(100));
                 Assert.True(updateScheduler.RestartDelayed);
-                Assert.True(restart.Wait(5000));
-                Assert.False(updateScheduler.RestartDelayed);
+                Assert.True(restart.Wait(5000) && delayedWhenDue);
+                Assert.True(SpinWait.SpinUntil(() => !updateScheduler.RestartDelayed, 5000), "a reminder its handler did not postpone is done");
 
                 pushScheduler.Delay = TimeSpan.FromMilliseconds(100);
                 pushScheduler.Start();

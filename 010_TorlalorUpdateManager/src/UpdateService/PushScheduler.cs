@@ -40,11 +40,16 @@ namespace Torlalor.UpdateManager.UpdateService
             }
         }
 
-        public void LoadSettings() => PushAttempts = Settings.Default.PushAttempts;
+        public void LoadSettings()
+        {
+            PushAttempts = Settings.Default.PushAttempts;
+            Frequency = Settings.Default.PushFrequency;
+        }
 
         public void SaveSettings()
         {
             Settings.Default.PushAttempts = PushAttempts;
+            Settings.Default.PushFrequency = Frequency;
             Settings.Default.Save();
         }
 

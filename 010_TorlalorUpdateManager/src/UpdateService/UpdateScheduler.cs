@@ -135,30 +135,32 @@ namespace Torlalor.UpdateManager.UpdateService
         private void OnTimer(object state)
         {
             EventHandler handlers = null;
+            DateTime now;
             lock (sync)
             {
                 if (!running)
                     return;
-                DateTime now = DateTime.Now;
+                now = DateTime.Now;
                 if (NextCheckTime <= now)
                 {
-                    Delayed = false;
                     lastCheckTime = now;
                     handlers += ScheduleElapsed;
                 }
                 if (RestartDelayed && restartDelayedNotificationTime <= now)
-                {
-                    RestartDelayed = false;
                     handlers += RestartScheduleElapsed;
-                }
                 if (AppRunningDelayed && appRunningDelayedNotificationTime <= now)
-                {
-                    AppRunningDelayed = false;
                     handlers += AppRunningScheduleElapsed;
-                }
+            }
+            // The handlers read the delayed flags (the service postpones a due reminder again when no
+            // user is logged on); a due reminder that its handler did not postpone again is done.
+            Raise(handlers);
+            lock (sync)
+            {
+                Delayed &= delayedNotificationTime > now;
+                RestartDelayed &= restartDelayedNotificationTime > now;
+                AppRunningDelayed &= appRunningDelayedNotificationTime > now;
                 Arm();
             }
-            Raise(handlers);
         }
 
         private void Raise(EventHandler handlers)

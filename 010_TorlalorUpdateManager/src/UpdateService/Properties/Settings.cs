@@ -61,6 +61,9 @@ namespace Torlalor.UpdateManager.UpdateService.Properties
         [UserScopedSetting, DefaultSettingValue("0")]
         public int PushAttempts { get => (int)this[nameof(PushAttempts)]; set => this[nameof(PushAttempts)] = value; }
 
+        [UserScopedSetting, DefaultSettingValue("1.00:00:00")]
+        public System.TimeSpan PushFrequency { get => (System.TimeSpan)this[nameof(PushFrequency)]; set => this[nameof(PushFrequency)] = value; }
+
         [UserScopedSetting, DefaultSettingValue("")]
         public string SelfUpdateInstallFilename { get => (string)this[nameof(SelfUpdateInstallFilename)]; set => this[nameof(SelfUpdateInstallFilename)] = value; }
 
