@@ -114,8 +114,9 @@ namespace BaseServices.ExpressionEvaluator
 
         private static IExpression Operand(string token, LiteralType literalType)
         {
-            bool isNumber = float.TryParse(token, NumberStyles.Float, CultureInfo.CurrentCulture, out _);
-            return ExpressionFactory.Instance.BuildExpression(token, null, null, !isNumber, literalType);
+            bool isNumber = float.TryParse(token, NumberStyles.Float, CultureInfo.CurrentCulture, out float number);
+            // A number stands for its value; the factory reads a token with a separator as a name.
+            return isNumber && literalType == LiteralType.DefaultLiteral ? new Literal(number) : ExpressionFactory.Instance.BuildExpression(token, null, null, !isNumber, literalType);
         }
 
         private static string Next(List<string> tokens, ref int position)

@@ -97,8 +97,8 @@ namespace CommServices.Services.Comms
         /// <value>The system identifiers.</value>
         public Dictionary<string, Object> SystemIdentifiers { get; set; }
 
-        /// <summary>Controller name as the connection keeps it among the system identifiers.</summary>
-        public string ControllerName => SystemIdentifiers != null && SystemIdentifiers.TryGetValue("ControllerName", out object name) ? name as string : null;
+        /// <summary>Controller name as the connection keeps it among the system identifiers (the value read for it).</summary>
+        public string ControllerName => SystemIdentifiers != null && SystemIdentifiers.TryGetValue("ControllerName", out object name) ? (name as ParameterValue)?.Value?.ToString() : null;
 
         #endregion
         #region Constructor

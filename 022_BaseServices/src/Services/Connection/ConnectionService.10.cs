@@ -56,6 +56,7 @@ namespace BaseServices.Services.Connection
                 // Signal "Scanning"
                 if (_connectionProgressHandler != null)
                 {
+                    _connectionProgressHandler.SetScanningInfo(vciChannel);
                     _connectionProgressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Scanning);
                 }
 
