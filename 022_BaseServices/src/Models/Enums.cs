@@ -63,8 +63,8 @@ namespace BaseServices.Models
         ReflashStarted,
         ReflashFinished,
         ReflashFailed,
-        // A reflash the user cancelled.
-        Cancel = 3,
+        // The end of a reflash, when its screen returns (the FnP screen reloads then).
+        Cancel = ReflashFinished,
         // Other names the parts use for the values above.
         Started = ReflashStarted, Finished = ReflashFinished, Successful = ReflashFinished,
     }
