@@ -171,11 +171,12 @@ namespace MetadataServices.Metadata
 
         protected List<string> GetSupportedDaigSessionOTAParameterslist() => ReadIds(DBConstants.AllSupportedDaigSessionOTAParametersQuery);
 
-        /// <summary>Gives the listed parameters their order by position; those not listed keep theirs.</summary>
+        /// <summary>Replaces the stored parameters with the listed ones, ordered by position (the offline copy of the last download).</summary>
         protected void UpdateDaigSessionOTAParametersList(List<string> parameters)
         {
+            ExecuteNonQuery("DELETE FROM " + SupportedDaigSessionOTAParameterEntity.TableName);
             for (int i = 0; i < parameters.Count; i++)
-                ExecuteNonQuery(DBConstants.AddorUpdateDaigSessionOTAParametersQuery, new SQLiteParameter("@orderNumber", i + 1), new SQLiteParameter("@id", parameters[i]));
+                ExecuteNonQuery("INSERT OR REPLACE INTO " + SupportedDaigSessionOTAParameterEntity.TableName + " (Id, OrderNumber) VALUES (@id, @orderNumber)", new SQLiteParameter("@orderNumber", i + 1), new SQLiteParameter("@id", parameters[i]));
         }
 
         protected AppTokenDataOM GetAppToken(string tokenType) =>
