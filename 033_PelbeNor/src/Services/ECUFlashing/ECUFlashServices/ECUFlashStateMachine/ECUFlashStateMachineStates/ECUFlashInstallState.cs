@@ -32,7 +32,8 @@ namespace PelbeNor.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Started, 0, FlashFileReader.TotalDataSize));
             await Task.Factory.StartNew(() => base.ExecuteAction(inputActionData).Result);
 
-            // The data service reports each chunk and segment end; the last report tells the outcome.
+            // The data service reports each chunk and segment end; only a last report of a closed segment
+            // (the exit step, status true) is a good transfer: a refused chunk keeps the status of the chunk before.
             ITransferSegmentsResultDataOM last = null;
             await (_dataService as ZENVAZADataService).TransferSegments(FlashFileReader, 2500, e =>
             {
@@ -40,7 +41,7 @@ namespace PelbeNor.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress, e.TransfferedSoFar, e.TotalDataSizeToTransfer));
             });
 
-            if (last != null && last.Status)
+            if (last != null && last.Status && last.Step == TransferSegmentsSteps.transferExitRequestFailed)
             {
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Completed, FlashFileReader.TotalDataSize, FlashFileReader.TotalDataSize));
             }
