@@ -110,8 +110,8 @@ namespace EltaNia.Services.ECUCalibration
                 places.AddRange(ReadyDrives(d => d.DriveType == DriveType.Network).Select(d => Tuple.Create(Result.NetworkDrive, Path.Combine(d.RootDirectory.FullName, DriveCalibrationFolder), d.Name)));
                 foreach (var place in places)
                 {
-                    string folder = Path.Combine(place.Item2 ?? string.Empty, productID ?? string.Empty);
-                    string file = Directory.Exists(folder) ? Directory.GetFiles(folder, baseSCMCode + "*").FirstOrDefault() : null;
+                    // The screens ask with the product "*": the code's package in any product's folder.
+                    string file = Directory.Exists(place.Item2) ? Directory.GetDirectories(place.Item2, productID ?? "*").SelectMany(folder => Directory.GetFiles(folder, baseSCMCode + "*")).FirstOrDefault() : null;
                     if (file != null)
                     {
                         string revision = Path.GetFileNameWithoutExtension(file).Substring(baseSCMCode.Length).TrimStart('_', '.');
