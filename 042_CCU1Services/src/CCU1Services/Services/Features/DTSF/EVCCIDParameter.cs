@@ -89,7 +89,7 @@ namespace CCU1Services.Services.Features.DTSF
             {
                 if (propertyName == nameof(Text))
                 {
-                    if (this.Name == "EVCCCPDValue")
+                    if (this.Name == Item.DTSF.ItemResources.OEM_Short_Identifier_Name)
                     {
                         // The code is the first two characters of the parameter's display value.
                         // For example, "WM240115" gives "WM".
@@ -136,7 +136,7 @@ namespace CCU1Services.Services.Features.DTSF
                             }
                         }
                     }
-                    else if (this.Name == "EVCCCPDDate")
+                    else if (this.Name == Item.DTSF.ItemResources.VIN_Name)
                     {
                         // The date is everything after the first two characters. For example,
                         // "WM240115" gives "240115".
