@@ -235,6 +235,7 @@ namespace EltaNia.Services
             }
             workOrder.WOID = Guid.NewGuid().ToString();
             workOrder.WOName = "Session_" + DateTime.Now.ToString("MMddyyyy_HHmmss");
+            workOrder.WOStatus = WorkOrderDBConstants.InActiveWorkOrderStatus;   // the fetch for the system makes the newest active
             workOrder.StartRepairDate = workOrder.LastModifiedDate = DateTime.Now;
             workOrder.ECMName = SelectedSystem?.Title;
             workOrder.SystemTypeName = GetWorkorderSystemTypeName();

@@ -166,7 +166,7 @@ namespace EltaNia
 
     internal static class AccConstants
     {
-        public const string TORLALOR_CUSTOM_AUTH_TOKEN_NAME = "TORLALOR_CUSTOM_AUTH_TOKEN";
+        public const string TORLALOR_CUSTOM_AUTH_TOKEN_NAME = "Torlalor";   // the token the calibration services read
     }
 
     internal static class Key
