@@ -132,7 +132,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices
 
                 // A session with no block references also fails here.
                 status = (0 < _listDataBlock.Count);
-                // The install state transfers the image of the session's first block.
+                // The first block's image; the install state sets each block's image in turn.
                 FlashFileData = _listDataBlock.FirstOrDefault()?.Flash;
             }
 

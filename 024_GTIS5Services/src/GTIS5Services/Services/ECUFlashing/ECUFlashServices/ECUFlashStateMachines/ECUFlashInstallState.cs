@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Applications.Core;
 using BaseServices.Services;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
+using BaseServices.Services.ECUFlashing.Readers;
 using Common;
 using Common.Models;
 using DiagnosticFrameworkStateMachine;
@@ -34,7 +36,14 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
 
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress));
             var packageData = FlashPackageData as GTIS5FlashPackageData;
-            if (packageData != null && await (_dataService as GTIS5DataService).TransferSegments(packageData, TransferTimeoutMilliSeconds, null))
+            // Every data block of the session is written in its order; the step succeeds only when the last one did.
+            var transferred = packageData != null;
+            foreach (var flash in packageData?.OrderedDataBlocks.Select(block => block.Flash).Distinct() ?? Enumerable.Empty<IntelHexFile>())
+            {
+                packageData.FlashFileData = flash;
+                transferred = transferred && await (_dataService as GTIS5DataService).TransferSegments(packageData, TransferTimeoutMilliSeconds, null);
+            }
+            if (transferred)
             {
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Completed));
             }
