@@ -393,14 +393,14 @@ namespace EllaVex.J1939
 
                             // Jump to the next packet in line
                             jMsg.pktRemaining -= 1;
-                            // The wrap modulo 0xFF matches the one-byte sequence field. 255
-                            // packets of 7 bytes is the largest count that field can hold.
-                            jMsg.nextPkt = (uint)(data[0] + 1) % 0xFF;
+                            // Sequence numbers run 1 to 255 in a one-byte field (the sender
+                            // wraps modulo 0x100), so packet 255 follows packet 254.
+                            jMsg.nextPkt = (uint)(data[0] + 1) % 0x100;
                             if ((jMsg.mode == TP_MODE.CM_RTS) && (jMsg.pktRemaining == 0))
                             {
                                 // Example: numPackets 20, nextPkt 9, maxPkt 8 gives a window of 8.
-                                // At nextPkt 17 the window is 3.
-                                uint pktRemain = jMsg.numPackets - jMsg.nextPkt;
+                                // At nextPkt 17 the window is 4 (packets 17 to 20).
+                                uint pktRemain = jMsg.numPackets - jMsg.nextPkt + 1;
                                 jMsg.pktRemaining = pktRemain > jMsg.maxPkt ? jMsg.maxPkt : pktRemain;
 
                                 // The CTS carries this node's address as the sender, not the
