@@ -143,6 +143,7 @@ namespace CanY2Services.Tests
             var system = await Connect();
             Assert.IsType<CanY2FeatureService>(system.GetFeatureService("LIVEDATA"));
             var container = Assert.IsType<CanY2DTSFContainerService>(system.GetFeatureService(Container));
+            Assert.IsType<CanY2DTSFContainerService>(system.GetFeatureService("SPECIALFEATURES"));
             Assert.IsType<DTSFService>(container.GetService("OTHER"));
         }
 

@@ -43,9 +43,9 @@ namespace CanY2Services.Factory
             {
                 featureService = _featureDict[featureId];
             }
-            else if (featureId == "CanY2DTSF.CanY2DTSF_Container" || featureId == "CanY2DTSF.CanTrimbleDTSF_Container")
+            else if (featureId == "CanY2DTSF.CanY2DTSF_Container" || featureId == "CanY2DTSF.CanTrimbleDTSF_Container" || featureId == "SPECIALFEATURES")
             {
-                // Only these two exact, case-sensitive ids get the container service.
+                // Only these exact, case-sensitive ids get the container service (the special features screen asks by SPECIALFEATURES).
                 featureService = new CanY2Services.Services.Feature.CanY2DTSFContainerService(featureId, dataService, metadataService);
             }
             else
