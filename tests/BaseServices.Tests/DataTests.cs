@@ -68,7 +68,7 @@ namespace BaseServices.Tests
 
             protected override ParameterProperties ReadProperties(string paramId) =>
                 paramId == "Speed" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Min = 0, Max = 250 }
-                : paramId == "Doubled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3) * 2", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
+                : paramId == "Scaled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3) * 0.5", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : null;
 
             // Computed parameters are read as the system data services read them.
@@ -97,9 +97,9 @@ namespace BaseServices.Tests
             var comm = new SimulatedEcuComm();
             comm.Values["Speed"] = 40;
 
-            IParameter doubled = new EcuDataService(comm).ReadComputed("Doubled");
+            IParameter scaled = new EcuDataService(comm).ReadComputed("Scaled");
 
-            Assert.Equal(86.0, doubled.RawValue.Value);
+            Assert.Equal(21.5, scaled.RawValue.Value);
         }
     }
 }

@@ -75,26 +75,6 @@ namespace BaseServices.Tests
             Assert.NotNull(scanning.ScanningOnVCIChannel);
         }
 
-        private sealed class ScaledData : DataService
-        {
-            public ScaledData(ICommService comm) : base(comm, new DataTests.Metadata(), UnitGroup.UnitGroupUK, null) { }
-            public override void Initialize(Dictionary<string, ICommService> subSystemCommServices = null) => IsInitialized = true;
-            protected override ParameterProperties ReadProperties(string paramId) =>
-                paramId == "Speed" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Min = 0, Max = 250 }
-                : new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "Speed * 0.5 + 2", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } };
-            public IParameter ReadComputed(string id) => InternalReadNonStandardParameter(GetProperties(id), ReadWriteFlags.None);
-        }
-
-        /// <summary>A computed parameter whose expression scales by a decimal factor gets its value.</summary>
-        [Fact]
-        public void ComputedParameterWithADecimalFactorGetsItsValue()
-        {
-            var comm = new DataTests.SimulatedEcuComm();
-            comm.Values["Speed"] = 40;
-
-            Assert.Equal(22.0, new ScaledData(comm).ReadComputed("Half").RawValue.Value);
-        }
-
         /// <summary>The controller name read while connecting is the name the work orders take from the controller.</summary>
         [Fact]
         public async Task TheControllerNameReadWhileConnectingIsTheControllersName()

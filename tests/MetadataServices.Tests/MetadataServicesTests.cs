@@ -30,7 +30,7 @@ namespace MetadataServices.Tests
         }
 
         [Fact]
-        public void ApplicationMetadataListsCategoriesProductsAndReordersOtaParameters()
+        public void ApplicationMetadataListsCategoriesProductsAndReplacesOtaParameters()
         {
             var service = new ApplicationMetadataService(_dir);
             Assert.Equal(17, service.GetSupportedProductCategories().Count);
@@ -40,8 +40,8 @@ namespace MetadataServices.Tests
             Assert.Equal(new[] { "Galrotec" }, service.GetSupportedProducts().Where(p => p.ProductType == "Fuel Cell Products").Select(p => p.Id));
 
             Assert.Equal(new[] { "ENGINE_HOURS", "COOLANT_TEMP", "VEHICLE_DISTANCE" }, service.GetDiagSessionOTAParameters());
-            service.UpdateDiagSessionOTAParameters(new List<string> { "VEHICLE_DISTANCE", "ENGINE_HOURS", "COOLANT_TEMP" });
-            Assert.Equal(new[] { "VEHICLE_DISTANCE", "ENGINE_HOURS", "COOLANT_TEMP" }, new ApplicationMetadataService(_dir).GetDiagSessionOTAParameters());
+            service.UpdateDiagSessionOTAParameters(new List<string> { "001A:00F1", "ENGINE_HOURS" });
+            Assert.Equal(new[] { "001A:00F1", "ENGINE_HOURS" }, new ApplicationMetadataService(_dir).GetDiagSessionOTAParameters());
         }
 
         [Fact]
