@@ -78,7 +78,7 @@ namespace AccessoryInvertorServices.Tests
         public void DataplateReadsTheControllerIdentity()
         {
             var system = Open(r => r[0] == 0x22 ? new byte[] { 0x62, 0xF1, 0x8C, (byte)'S', (byte)'N', (byte)'4', (byte)'2' } : null,
-                Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "ECM_SN", "{\"Id\":\"ECM_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":32}"),
+                Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "ECM_SN", "{\"Id\":\"ECM_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":32}"),
                 Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECM_SN\"]}"));
             Assert.Equal("SN42", ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate().Single().DisplayValue);
             Assert.Contains(requests, r => r.SequenceEqual(new byte[] { 0x22, 0xF1, 0x8C }));

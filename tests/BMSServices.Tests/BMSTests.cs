@@ -52,7 +52,7 @@ namespace BMSServices.Tests
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "BMS" + MetadataConstants.SystemMetaDataFile)))
             {
                 connection.Open();
-                const string Parameter = "INSERT INTO Parameters VALUES (@id, @json, 0, 0, NULL)", Feature = "INSERT INTO Features VALUES (@id, @json)";
+                const string Parameter = "INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", Feature = "INSERT OR REPLACE INTO Features VALUES (@id, @json)";
                 var rows = new[] { (Parameter, "F186", "{\"Id\":\"F186\",\"NameMnemonic\":\"SESSION\",\"DID\":\"F186\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
                     (Feature, "DIAGNOSTICSTESTS", "{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\"},{\"Id\":\"DFT_TIS\",\"Mnemonic\":\"TIS\",\"FTIS\":{}}]}"),
                     (Feature, "DFT_HISTOGRAM", "{\"Id\":\"DFT_HISTOGRAM\",\"Mnemonic\":\"HIST\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"HIST\",\"Type\":\"GRID\",\"TextMnemonic\":\"HIST\"}]}]}") };
@@ -154,7 +154,7 @@ namespace BMSServices.Tests
                 + $"{{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"}},{{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":{rid},\"Type\":\"CodedValue\"}}{args}],\"OutputArgs\":[{outputs}]}}";
             Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "Routine_Initialize", Routine("Routine_Initialize", 0x300, "," + Arg("targetVoltageHSorLS", 4, 8, "Long") + "," + Arg("targetVoltage", 5, 8, "Long"), ""),
                 "Routine_Result", Routine("Routine_Result", 0x301, "", "{\"Id\":\"ECHO\",\"BytePosition\":0,\"BitLength\":32,\"Type\":\"CodedValue\"}," + Arg("STATE", 4, 160, "String")));
-            Insert("INSERT INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
                 + string.Join(",", new[] { "TargetVoltage", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
             // The result routine (0x0301) answers that the BMS records the balancing.
             _refuse = r => r[0] == 0x31 && r[3] == 0x01 ? new byte[] { 0x71, 0x01, 0x03, 0x01 }.Concat(Encoding.ASCII.GetBytes("inRecordingData")).ToArray() : null;

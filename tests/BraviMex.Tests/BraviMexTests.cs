@@ -97,14 +97,14 @@ namespace BraviMex.Tests
 
         private static Action<DBService> Sql(string sql, params object[] values) => db => db.ExecuteNonQuery(sql, values.Select((v, i) => new SQLiteParameter("@p" + i, v)).ToArray());
 
-        private static Action<DBService> Parameter(string id, int index) => Sql("INSERT INTO Parameters VALUES (@p0, @p1, NULL, NULL, NULL)", id, "{\"Id\":\"" + id +
+        private static Action<DBService> Parameter(string id, int index) => Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, NULL, NULL, NULL)", id, "{\"Id\":\"" + id +
             "\",\"DataType\":\"UINT16\",\"BitLength\":16,\"ScalarMultiplier\":1,\"RequestType\":\"SDO\",\"ObjectIndex\":" + index + ",\"SubIndex\":1}");
 
         [Fact]
         public async Task DtcFeatureShowsTheActiveFaultOfTheJ1939Pack()
         {
             var system = await Connect("J1939", 243, "BP74E_DL3DTC_SVC",
-                Sql("INSERT INTO Features VALUES (@p0, @p1)", "BP74E_DL3DTC_SVC", "{\"Id\":\"BP74E_DL3DTC_SVC\",\"Mnemonic\":\"DTC\",\"DTCs\":[{\"Id\":\"P0520\",\"SPN\":520,\"FMI\":3,\"DescMnemonic\":\"D520\"}]}"));
+                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_DL3DTC_SVC", "{\"Id\":\"BP74E_DL3DTC_SVC\",\"Mnemonic\":\"DTC\",\"DTCs\":[{\"Id\":\"P0520\",\"SPN\":520,\"FMI\":3,\"DescMnemonic\":\"D520\"}]}"));
             var feature = ((IBP74EFeatureService)system.GetFeatureService("BP74E_DL3DTC_SVC")).ReadInitialState();
             BP74EFeatureGridRow Grid(string section) => (BP74EFeatureGridRow)feature.Sections.Single(s => s.Id == section).Rows[0];
             var dtc = ((BP74EDTCRow)Grid(SectionIdConstants.SectionActiveDTC).Rows.Single()).DTC;
@@ -119,7 +119,7 @@ namespace BraviMex.Tests
         {
             var system = await Connect("J1939", 243, "BP74E_LOGGRAPH_SVC",
                 Sql("INSERT INTO Products VALUES (@p0, @p1)", "BP74_HMI_Beta_0.2", "{\"Id\":\"BP74_HMI_Beta_0.2\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":243,\"ParameterIds\":[\"StrVAL16_B0\"]}]}]}"),
-                Sql("INSERT INTO Parameters VALUES (@p0, @p1, @p2, NULL, NULL)", "StrVAL16_B0", "{\"Id\":\"StrVAL16_B0\",\"NameMnemonic\":\"V\",\"DataType\":\"UINT16\",\"ScalarMultiplier\":1,\"PGN\":65280}", 65280));
+                Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, @p2, NULL, NULL)", "StrVAL16_B0", "{\"Id\":\"StrVAL16_B0\",\"NameMnemonic\":\"V\",\"DataType\":\"UINT16\",\"ScalarMultiplier\":1,\"PGN\":65280}", 65280));
             var logGraph = (IBP74ELogGraphService)system.GetFeatureService("BP74E_LOGGRAPH_SVC");
             var folder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Torlalor Inc.\InsiteData\", "BP7Data"));
             var before = folder.Exists ? folder.GetFiles("BP7.*.log").Select(f => f.Name).ToList() : new List<string>();
@@ -138,7 +138,7 @@ namespace BraviMex.Tests
         public async Task FeatureRowsShowTheCanOpenParameterOfTheNode()
         {
             var system = await Connect("CANopen", 5, "BP74E_PACK",
-                Sql("INSERT INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}]}]}"), Parameter("SOC", 0x2000));
+                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}]}]}"), Parameter("SOC", 0x2000));
             var feature = ((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState();
             var row = (BP74ENameValueRow)feature.Sections.Single().Rows.Single();
             Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));

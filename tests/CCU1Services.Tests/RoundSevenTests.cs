@@ -41,7 +41,7 @@ namespace CCU1Services.Tests
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CCU1_Metadata.db")))
             {
                 db.Open();
-                foreach (var (sql, id, json) in new[] { ("INSERT INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "MCPBaseECUPartNumber", "{\"Id\":\"MCPBaseECUPartNumber\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":56}"),
+                foreach (var (sql, id, json) in new[] { ("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "MCPBaseECUPartNumber", "{\"Id\":\"MCPBaseECUPartNumber\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":56}"),
                     ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DTSF_DatalogFileIDServiceImpl", "{\"Id\":\"DTSF_DatalogFileIDServiceImpl\",\"Mnemonic\":\"EVCC\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"EVCCID\",\"Type\":\"EVCCID\"}]}]}") })
                     using (var command = new SQLiteCommand(sql, db))
                     {

@@ -68,8 +68,8 @@ namespace CanY2Services.Tests
             {
                 db.Open();
                 Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
-                foreach (var row in rows) Run(db, "INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
-                Run(db, "INSERT INTO Features VALUES (@p0, @p1)", "PE_MA20G_F", grid);
+                foreach (var row in rows) Run(db, "INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
+                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "PE_MA20G_F", grid);
             }
             RP1210ExplorerWrapper.Instance.Bus = frame =>
             {

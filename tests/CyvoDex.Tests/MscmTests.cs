@@ -63,7 +63,7 @@ namespace CyvoDex.Tests
         public static Action<SQLiteConnection> Feature(string id, string json) => Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", id, json);
 
         public static Action<SQLiteConnection> Parameter(string id, string type, string more = "") =>
-            Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"{more}}}");
+            Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"{more}}}");
 
         public void Dispose() => Directory.Delete(Dir, true);
     }

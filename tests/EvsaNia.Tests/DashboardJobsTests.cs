@@ -127,8 +127,6 @@ namespace EvsaNia.Tests
             Assert.Equal(VehicleSystemScanProgressStatus.ScanningVehicleSystemStarts, heard.First().Status);
             Assert.Equal(VehicleSystemScanProgressStatus.SystemScanCompleted, heard.Last().Status);
             IVehicleSystem system = _system = Assert.Single(heard.Last().DetectedSystems, s => s.Id == "ZENVAZA");
-            Seed(system, "Features", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\"]}");
-            Seed(system, "Parameters", "ECMSN", "{\"Id\":\"ECMSN\",\"NameMnemonic\":\"ECMSN\",\"DataType\":\"STRING\"}");
             Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
         }
 
@@ -136,8 +134,6 @@ namespace EvsaNia.Tests
         public async Task DataplateReadsItsParametersAndSavesTheReport()
         {
             IVehicleSystem system = await Connect(StartInDemoMode(_dir), "ZENVAZA");
-            Seed(system, "Features", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\"]}");
-            Seed(system, "Parameters", "ECMSN", "{\"Id\":\"ECMSN\",\"NameMnemonic\":\"ECMSN\",\"DataType\":\"STRING\"}");
 
             // FetchParameters.
             IParameter serialNumber = Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate());
@@ -154,7 +150,6 @@ namespace EvsaNia.Tests
         public async Task FaultsAreReadWithFreezeFramesAndCleared()
         {
             IVehicleSystem system = await Connect(StartInDemoMode(_dir), "MSCM");
-            Seed(system, "Features", "DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P1A2B\",\"Code\":6699,\"SPN\":110,\"FMI\":0,\"DescMnemonic\":\"COOLANT\"}],\"DTCStatus\":[]}");
             var faults = (DTCService)system.SystemService.GetFeatureService("FAULTS");
 
             // ReadDTC; FaultSnapshotViewModel shows the first record's items, record 1 being the first occurrence.
@@ -173,6 +168,7 @@ namespace EvsaNia.Tests
         public async Task FeaturesAndParametersAreEditedWrittenReReadAndSaved()
         {
             IVehicleSystem system = await Connect(StartInDemoMode(_dir), "MSCM");
+            // Other tests seed their own FNP tree into the shared demo metadata: the shipped one is put back.
             Seed(system, "Features", "FNP", "{\"Id\":\"FNP\",\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Feature\":false,\"DisplayValue\":true,\"Adjustable\":true}],\"Parameters\":[\"MAX_SPEED\"]}");
             Seed(system, "Parameters", "MAX_SPEED", "{\"Id\":\"MAX_SPEED\",\"NameMnemonic\":\"MAX_SPEED\",\"DataType\":\"UINT8\",\"BitLength\":8,\"Min\":0,\"Max\":255,\"ScalarMultiplier\":1}");
             var fnp = (FnPService)system.SystemService.GetFeatureService("FNP");

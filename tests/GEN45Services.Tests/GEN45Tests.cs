@@ -69,8 +69,8 @@ namespace GEN45Services.Tests
                 db.Open();
                 Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
                 foreach (var row in new[] { Parameter("F190_A", 0), Parameter("F190_B", 8) })
-                    Run(db, "INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
-                Run(db, "INSERT INTO Features VALUES (@p0, @p1), (@p2, @p3)", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F190_B\"]}", "DT_eAxle_Shift_Actuator_Test", grid);
+                    Run(db, "INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
+                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1), (@p2, @p3)", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F190_B\"]}", "DT_eAxle_Shift_Actuator_Test", grid);
             }
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
             {
@@ -197,10 +197,10 @@ namespace GEN45Services.Tests
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
             {
                 db.Open();
-                Run(db, "INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", Parameter("DID", 0));
+                Run(db, "INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", Parameter("DID", 0));
                 Run(db, "INSERT INTO Routines (ID, Metadata) VALUES (@p0, @p1)", "WriteDID10DA",
                     $"{{\"Id\":\"WriteDID10DA\",\"InputArgs\":[{Arg("SID", 0, 8, "49")},{Arg("START", 1, 8, "1")},{Arg("RID", 2, 16, "4314")},{Arg("DID", 4, 16, null)}]}}");
-                Run(db, "INSERT INTO Features VALUES (@p0, @p1)", "DT_Installation_Angle_Calibration",
+                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DT_Installation_Angle_Calibration",
                     "{\"Id\":\"DT_Installation_Angle_Calibration\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"ODS\",\"Type\":\"BUTTON\"}]}]}]}");
             }
             var feature = ((GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF")).GetService("DT_Installation_Angle_Calibration").ReadInitialState();

@@ -70,7 +70,7 @@ namespace GTIS5Services.Tests
         public static Action<SQLiteConnection> Feature(string id, string json) => Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", id, json);
 
         public static Action<SQLiteConnection> Parameter(string id, string type) =>
-            Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"}}");
+            Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"{type}\"}}");
 
         public void Dispose() => Directory.Delete(Dir, true);
     }

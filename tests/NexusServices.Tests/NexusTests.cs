@@ -38,8 +38,8 @@ namespace NexusServices.Tests
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "Nexus" + MetadataConstants.SystemMetaDataFile)))
             {
                 connection.Open();
-                foreach (var (sql, id, json) in new[] { ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DTCs", Faults), ("INSERT INTO Features VALUES (@id, @json)", "BATTERYDASHBOARD", Dashboard),
-                    ("INSERT INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "F101_SOC", "{\"Id\":\"F101_SOC\",\"NameMnemonic\":\"SOC\",\"DID\":\"F101\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") })
+                foreach (var (sql, id, json) in new[] { ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DTCs", Faults), ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "BATTERYDASHBOARD", Dashboard),
+                    ("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "F101_SOC", "{\"Id\":\"F101_SOC\",\"NameMnemonic\":\"SOC\",\"DID\":\"F101\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") })
                     using (var command = new SQLiteCommand(sql, connection))
                     {
                         command.Parameters.AddWithValue("@id", id);

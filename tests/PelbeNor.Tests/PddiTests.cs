@@ -56,7 +56,7 @@ namespace PelbeNor.Tests
         }
 
         private static string Parameter(string id, string did, string type, int bits, string more = "") =>
-            $"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"{type}\",\"BitLength\":{bits}{more}}}', 0, 0, NULL);";
+            $"INSERT OR REPLACE INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"{type}\",\"BitLength\":{bits}{more}}}', 0, 0, NULL);";
 
         /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service.</summary>
         private ZENVAZASystemService Open()

@@ -46,7 +46,7 @@ namespace PelbeNor.Tests
             using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(dir, "ZENVAZA_Metadata.db")))
             {
                 db.Open();
-                new System.Data.SQLite.SQLiteCommand("INSERT INTO Parameters VALUES ('APPVerInfo', '{\"Id\":\"APPVerInfo\",\"DID\":\"F1A1\",\"DataType\":\"UNSIGNED\",\"BitLength\":16,\"ScalarMultiplier\":1,\"Max\":65535}', 0, 0, NULL)", db).ExecuteNonQuery();
+                new System.Data.SQLite.SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('APPVerInfo', '{\"Id\":\"APPVerInfo\",\"DID\":\"F1A1\",\"DataType\":\"UNSIGNED\",\"BitLength\":16,\"ScalarMultiplier\":1,\"Max\":65535}', 0, 0, NULL)", db).ExecuteNonQuery();
             }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);

@@ -31,8 +31,8 @@ namespace RalviNex.Tests
                 connection.Open();
                 foreach (var sql in new[] { TelmerioSim.Sql("INSERT INTO Routines (ID, Name, Metadata) VALUES (@p0, @p0, @p1)", "SetCANRepeater", "{\"Id\":\"SetCANRepeater\",\"Name\":\"SetCANRepeater\"}"),
                     TelmerioSim.Sql("INSERT INTO Routines (ID, Name, Metadata) VALUES (@p0, @p0, @p1)", "DisableCommunication", "{\"Id\":\"DisableCommunication\",\"Name\":\"DisableCommunication\"}"),
-                    TelmerioSim.Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "cnReadValTCR", "{\"Id\":\"cnReadValTCR\",\"DID\":\"F1A0\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
-                    TelmerioSim.Sql("INSERT INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "cnCaptureValTCR", "{\"Id\":\"cnCaptureValTCR\",\"DID\":\"F1A1\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") })
+                    TelmerioSim.Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "cnReadValTCR", "{\"Id\":\"cnReadValTCR\",\"DID\":\"F1A0\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
+                    TelmerioSim.Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "cnCaptureValTCR", "{\"Id\":\"cnCaptureValTCR\",\"DID\":\"F1A1\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") })
                     sql(connection);
             }
             var requests = new List<byte[]>();

@@ -58,7 +58,7 @@ namespace SelreBex.Tests
         }
 
         private static string Parameter(string id, string did, string type, int bits) =>
-            $"INSERT INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"{type}\",\"BitLength\":{bits},\"ScalarMultiplier\":1,\"Max\":255}}', 0, 0, NULL);";
+            $"INSERT OR REPLACE INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"{type}\",\"BitLength\":{bits},\"ScalarMultiplier\":1,\"Max\":255}}', 0, 0, NULL);";
 
         /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service.</summary>
         private CYLADORSystemService Open()
@@ -67,7 +67,7 @@ namespace SelreBex.Tests
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CYLADOR_Metadata.db")))
             {
                 db.Open();
-                new SQLiteCommand("INSERT INTO Parameters VALUES ('F18C_SN', '{\"Id\":\"F18C_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":48}', 0, 0, NULL);" +
+                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('F18C_SN', '{\"Id\":\"F18C_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":48}', 0, 0, NULL);" +
                     Parameter("PCM_BUILD_VERSION", "F1B0", "STRING", 24) + Parameter("TRNM_P", "0101", "UNSIGNED", 8) + Parameter("IDLE_T", "0102", "UNSIGNED", 8) +
                     "INSERT OR REPLACE INTO Features VALUES ('FNP', '{\"Id\":\"FNP\",\"Parameters\":[\"TRNM_P\",\"IDLE_T\"],\"Elements\":[{\"DID\":\"TRNM_P\",\"Adjustable\":true},{\"DID\":\"IDLE_T\",\"Adjustable\":true}]}');" +
                     "INSERT OR REPLACE INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F18C_SN\"]}');" +

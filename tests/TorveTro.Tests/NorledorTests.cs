@@ -47,11 +47,11 @@ namespace TorveTro.Tests
                 db.Open();
                 Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
                 Run(db, "INSERT INTO Products VALUES (@p0, @p1)", "ADOBE-M2", "{\"Id\":\"ADOBE-M2\",\"SupportedFeatures\":[\"COMMISSIONING\"]}");
-                Run(db, "INSERT INTO Features VALUES (@p0, @p1)", "COMMISSIONING", "{\"Id\":\"COMMISSIONING\",\"DisplayOrder\":4,\"Mnemonic\":\"COMM\",\"Sections\":[{\"Id\":\"SETUP\",\"Rows\":[" +
+                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "COMMISSIONING", "{\"Id\":\"COMMISSIONING\",\"DisplayOrder\":4,\"Mnemonic\":\"COMM\",\"Sections\":[{\"Id\":\"SETUP\",\"Rows\":[" +
                     "{\"ParameterId\":\"FieldWriteEnable_Read\",\"RowType\":\"Status\"},{\"ParameterId\":\"Speed\",\"ValueParameterId\":\"Speed\",\"RowType\":\"Value\"}]}]}");
                 foreach (var row in new[] { P("FieldWriteEnable_Read", Switch, 0, 8), P("Speed", Speed, 0, 8, 100),
                     P("ParkingBrake_r", 0x1CFF0E2F, 0, 1), P("DumpBrakeProgEngEnable_r", 0x1CFF0E2F, 1, 1), P("HeartbeatCounter", 0x1CFF0E2F, 8, 8) })
-                    Run(db, "INSERT INTO Parameters (ID, Metadata) VALUES (@p0, @p1)", row);
+                    Run(db, "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)", row);
             }
             RP1210ExplorerWrapper.Instance.Bus = frame =>
             {
