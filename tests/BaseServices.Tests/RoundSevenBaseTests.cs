@@ -11,6 +11,9 @@ using MetadataServices.Metadata;
 using MetadataServices.Models;
 using Xunit;
 
+// These tests and ConnectionTests share the adapter stand-in and its registry.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BaseServices.Tests
 {
     public class RoundSevenBaseTests
