@@ -26,6 +26,8 @@ namespace EvsaNia
         public static AppConfiguration Initialize(string baseDir, string workingDir, ReleaseEnvironment releaseEnvironment)
         {
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
+            // A first start on this profile has no folders yet; the metadata databases are made in the working folder.
+            Directory.CreateDirectory(workingDir);
             GlobalData.UserName = Environment.UserName;
             var appConfiguration = new AppConfiguration
             {
