@@ -17,7 +17,7 @@ INSERT INTO Products SELECT column1, json_object('Id', column1, 'SupportedFeatur
   ('VCCU'), ('CCU2'), ('CCU1 (ZENVAZA)'), ('GTIS5'), ('Coolant Heater (PWM)'), ('Nexus'));
 
 INSERT INTO Features VALUES ('LIVEDATA', '{"Id":"LIVEDATA","DisplayOrder":1}'), ('SNR', '{"Id":"SNR","DisplayOrder":3}'),
-  ('DTCs', '{"Id":"DTCs","DisplayOrder":2,"StatusMask":255,"DTC":[{"Id":"P1A2B","Code":6699,"SPN":110,"FMI":0,"DescMnemonic":"COOLANT"}],"DTCStatus":[]}'),
+  ('DTCs', '{"Id":"DTCs","DisplayOrder":2,"StatusMask":255,"DTC":[{"Id":"P1A2B","Code":6699,"SPN":110,"FMI":0,"DescMnemonic":"COOLANT"}],"DTCStatus":[{"Index":9,"Mnemonic":"ACTIVE"}]}'),
   ('DML', '{"Id":"DML","Parameters":["COOLANT_TEMP","VEHICLE_DISTANCE","ENGINE_HOURS"]}'),
   ('DATAPLATE', '{"Id":"DATAPLATE","Parameters":["ECMSN"]}'),
   ('FNP', '{"Id":"FNP","Elements":[{"DID":"MAX_SPEED","Feature":false,"DisplayValue":true,"Adjustable":true}],"Parameters":["MAX_SPEED"]}');
@@ -28,7 +28,7 @@ INSERT INTO Parameters VALUES
   ('VEHICLE_DISTANCE', '{"Id":"VEHICLE_DISTANCE","NameMnemonic":"VEHICLE_DISTANCE","UnitMnemonic":"km","UnitFamily":"DISTANCE","StartBit":0,"BitLength":32,"ScalarMultiplier":0.125,"Offset":0,"Min":0,"Max":526385151.9}', 65248, 245, 'LIVEDATA'),
   ('ENGINE_HOURS', '{"Id":"ENGINE_HOURS","NameMnemonic":"ENGINE_HOURS","UnitMnemonic":"h","UnitFamily":"TIME","StartBit":0,"BitLength":32,"ScalarMultiplier":0.05,"Offset":0,"Min":0,"Max":210554060.75}', 65260, 247, 'SNR'),
   ('ECMSN', '{"Id":"ECMSN","NameMnemonic":"ECMSN","DataType":"STRING"}', 0, 0, 'DATAPLATE'),
-  ('MAX_SPEED', '{"Id":"MAX_SPEED","NameMnemonic":"MAX_SPEED","DataType":"UINT8","BitLength":8,"Min":0,"Max":255,"ScalarMultiplier":1}', 0, 0, 'FNP');
+  ('MAX_SPEED', '{"Id":"MAX_SPEED","NameMnemonic":"MAX_SPEED","DataType":"UINT8","BitLength":8,"Min":0,"Max":255,"ScalarMultiplier":1,"IncludeInTemplate":true}', 0, 0, 'FNP');
 
 INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES ('COOLANT_TEMP_RANGE', '{"Id":"COOLANT_TEMP_RANGE","Type":"Range","Rule":"COOLANT_TEMP >= -40 && COOLANT_TEMP <= 150"}', 'COOLANT_TEMP_RANGE', 1);
 
