@@ -63,8 +63,6 @@ namespace EvsaNia.Tests
             Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (id, r) => !answering ? null : r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : null;
             IVehicleSystem system = connection.GetAllSupportedSystems(CommType.Actual).First(s => s.Controller.SystemType == "MSCM");
             system.Controller.CommType = CommType.Actual;
-            system.Controller.PingRequest = "3E00";
-            system.Controller.PingResponse = "{0}7E";
             var lost = new ManualResetEventSlim();
             EventHandler<IConnectionEventArgs> screen = (o, e) => { if (e.ConnectionStatus == ECUConnectionStatus.Connected_Down) lost.Set(); };
             connection.ConnectionStatusChanged += screen;
