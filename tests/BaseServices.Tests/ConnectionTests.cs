@@ -16,6 +16,9 @@ using MetadataServices.Metadata;
 using MetadataServices.Models;
 using Xunit;
 
+// The test classes of this assembly share the adapter stand-in and its registry.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BaseServices.Tests
 {
     /// <summary>
@@ -47,9 +50,10 @@ namespace BaseServices.Tests
         private sealed class Products : IApplicationMetadataService
         {
             public List<CommunicationGateway> Gateways;
+            public SystemStateIdentification Identification;
             public List<SupportedProductProperties> GetSupportedProducts() => new List<SupportedProductProperties>
             {
-                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SystemCategories = new List<string> { "BMS" }, SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU { CommunicationGateways = Gateways } }
+                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SystemCategories = new List<string> { "BMS" }, SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU { CommunicationGateways = Gateways, SystemStateIdentifications = Identification } }
             };
             public List<string> GetSupportedProductCategories() => new List<string>();
             public List<string> GetDiagSessionOTAParameters() => new List<string>();
@@ -107,13 +111,21 @@ namespace BaseServices.Tests
         [Fact]
         public async Task ConnectsTheSystemDirectlyAndOpensItsService()
         {
-            var service = NewService(new Factories());
+            var factories = new Factories();
+            ((DataTests.SimulatedEcuComm)factories.Comm).Values["F18C"] = "ECM-7";
+            var service = NewService(factories, new Products { Identification = new SystemStateIdentification { Identifiers = new List<Identifier> { new Identifier { Id = "F18C", Type = "DID", Name = "Name", Description = "ControllerName" } } } });
+            var updates = new List<IConnectionStatusEventArgs>();
+            service.ConnectionStatusUpdate += (s, e) => updates.Add(e);
             IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
 
             ISystemConnectionResult result = await service.ConnectSystemAsync(system, false);
 
             Assert.Equal(CommsErrorCode.NoError, result.ErrorCode);
             Assert.IsType<EcuSystemService>(system.SystemService);
+            // The connection dialog hears on which channel the system is scanned; the work orders take the name read while connecting.
+            Assert.NotNull(system.Controller.VCIChannel);
+            Assert.Same(system.Controller.VCIChannel, updates.First(u => u.Status == ConnectionProgressStatus.Scanning).ScanningOnVCIChannel);
+            Assert.Equal("ECM-7", system.Controller.ControllerName);
         }
 
         [Fact]

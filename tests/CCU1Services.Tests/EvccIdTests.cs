@@ -18,6 +18,9 @@ using EltaNia.Services.DTSF;
 using MetadataServices.Services;
 using Xunit;
 
+// The test classes of this assembly drive the one adapter stand-in.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CCU1Services.Tests
 {
     /// <summary>A CCU1 on the adapter stand-in: it holds the EVCC ID in DID F18C and answers session, security and write requests.</summary>
@@ -99,6 +102,15 @@ namespace CCU1Services.Tests
             Send(input, "HC", "25022");
             Assert.Equal("HC25022", Encoding.ASCII.GetString(evccId));
             Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x03);
+        }
+
+        [Fact]
+        public void EditingAFieldOfTheEvccIdEnablesSendToController()
+        {
+            var input = Input(OpenEvccIdFeature());
+            Assert.False(input.SendToControllerCommand.CanExecute(null));
+            input.Parameters[0].Text = "HC";
+            Assert.True(input.SendToControllerCommand.CanExecute(null));
         }
 
         [Fact]
