@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,11 +7,18 @@ using BaseServices.Services.Connection;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using BaseServices.Models;
+using Common;
 using CommServices.Services;
 using CommServices.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
 using EltaNia.Services;
+using GTIS5Services.Services.Comms;
 using GTIS5Services.Services.ECUFlashing.ECUFlashServices;
 using Xunit;
+
+// AdapterTests and the flash tests share the adapter stand-in: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace GTIS5Services.Tests
 {
@@ -49,6 +57,13 @@ namespace GTIS5Services.Tests
             public object Clone() => this;
         }
 
+        /// <summary>The flash service's own install step, as PrepareForFlashing builds it and Reflash hands it the package.</summary>
+        private sealed class Flash : GTIS5FlashService
+        {
+            public Flash(IECUFlashServiceContext context) : base(context, UnitGroup.UnitGroupMetric) { }
+            public ECUFlashBaseState Install() { LoadFlashFile(null); return (ECUFlashBaseState)_ecuFlashStates[3]; }
+        }
+
         [Fact]
         public void FlashReadsItsOdxPackageIntoTheStateChainWithInstall()
         {
@@ -76,6 +91,50 @@ namespace GTIS5Services.Tests
                 var result = (ECUFlashStateActionData)flash.Reflash(null).Result;
                 Assert.Equal(FlashServiceErrorCodes.InvalidFlashPackage, result.Status);
                 Assert.True(completed);
+            }
+        }
+
+        /// <summary>A download session of two data blocks, each in its own file, writes both blocks before the install step succeeds.</summary>
+        [Fact]
+        public void InstallWritesEveryDataBlockOfTheSession()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gtis5r8" + Guid.NewGuid().ToString("N"))).FullName;
+            var requests = new List<byte[]>();
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
+            {
+                requests.Add(r);
+                return r[0] == 0x34 ? new byte[] { 0x74, 0x20, 0x00, 0x06 } : new byte[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            var comm = new GTIS5CommService(AppDomain.CurrentDomain.BaseDirectory, new List<ICommsConfiguration>
+            {
+                new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
+            });
+            try
+            {
+                Assert.True(comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN",
+                    PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ECU", SystemId = "GTIS5_LORNETIA" }, false).Result.IsSuccess);
+                File.WriteAllText(Path.Combine(dir, "a.H3h"), ":020000040000FA\n:04100000DEADBEEFB4\n:00000001FF\n");
+                File.WriteAllText(Path.Combine(dir, "b.H3h"), ":020000040000FA\n:0420000001020304D2\n:00000001FF\n");
+                File.WriteAllText(Path.Combine(dir, "pkg.6972"), @"<ODX MODEL-VERSION=""2.0.1""><FLASH ID=""F""><SHORT-NAME>F</SHORT-NAME><ECU-MEMS><ECU-MEM ID=""M""><SHORT-NAME>M</SHORT-NAME><MEM>
+<SESSIONS><SESSION ID=""S""><SHORT-NAME>APP</SHORT-NAME><EXPECTED-IDENTS><EXPECTED-IDENT ID=""E""><SHORT-NAME>Product_ID</SHORT-NAME><IDENT-VALUES><IDENT-VALUE TYPE=""A_ASCIISTRING"">GTIS5</IDENT-VALUE></IDENT-VALUES></EXPECTED-IDENT></EXPECTED-IDENTS>
+<DATABLOCK-REFS><DATABLOCK-REF ID-REF=""B1""/><DATABLOCK-REF ID-REF=""B2""/></DATABLOCK-REFS></SESSION></SESSIONS>
+<DATABLOCKS><DATABLOCK ID=""B1"" TYPE=""CODE""><SHORT-NAME>B1</SHORT-NAME><FLASHDATA-REF ID-REF=""D1""/></DATABLOCK><DATABLOCK ID=""B2"" TYPE=""DATA""><SHORT-NAME>B2</SHORT-NAME><FLASHDATA-REF ID-REF=""D2""/></DATABLOCK></DATABLOCKS>
+<FLASHDATAS><FLASHDATA ID=""D1""><SHORT-NAME>D1</SHORT-NAME><DATAFILE LATEBOUND-DATAFILE=""false"">a.H3h</DATAFILE></FLASHDATA><FLASHDATA ID=""D2""><SHORT-NAME>D2</SHORT-NAME><DATAFILE LATEBOUND-DATAFILE=""false"">b.H3h</DATAFILE></FLASHDATA></FLASHDATAS>
+</MEM></ECU-MEM></ECU-MEMS><ECU-MEM-CONNECTORS><ECU-MEM-CONNECTOR ID=""C""><SHORT-NAME>C</SHORT-NAME><SESSION-DESCS><SESSION-DESC DIRECTION=""4318""><SHORT-NAME>W</SHORT-NAME><SESSION-SNREF SHORT-NAME=""APP""/></SESSION-DESC></SESSION-DESCS></ECU-MEM-CONNECTOR></ECU-MEM-CONNECTORS></FLASH></ODX>");
+                var flash = new Flash(new ECUFlashServiceContext(new Gtis5Vehicle(), comm, dir, null));
+                var files = new List<string> { Path.Combine(dir, "pkg.6972"), Path.Combine(dir, "a.H3h"), Path.Combine(dir, "b.H3h") };
+                Assert.True(flash.PrepareForFlashing(new ECUFlashConnectionConfig { FilesInFlashPackage = files }).Result.Success);
+                var result = (ECUFlashStateActionData)flash.Install().ExecuteAction(new ECUFlashStateActionData()).Result;
+                Assert.Equal(FlashServiceErrorCodes.NOERROR, result.Status);
+                Assert.Equal(new[] { new byte[] { 0xDE, 0xAD, 0xBE, 0xEF }, new byte[] { 1, 2, 3, 4 } }, requests.Where(r => r[0] == 0x36).Select(r => r.Skip(2).ToArray()));
+            }
+            finally
+            {
+                comm.CloseConnection();
+                RP1210ExplorerWrapper.Instance.Ecu = null;
             }
         }
     }
