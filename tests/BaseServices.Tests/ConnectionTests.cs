@@ -128,6 +128,22 @@ namespace BaseServices.Tests
             Assert.Equal("ECM-7", system.Controller.ControllerName);
         }
 
+        // ConnectionViewModel.Connect connects an auto-scanned system through the gateway and reads IsSuccess of the
+        // result once the progress dialog's Cancel ends it: the cancelled request comes back aborted, as a direct one.
+        [Fact]
+        public async Task ACancelledGatewayConnectionReportsTheAbortedRequest()
+        {
+            var service = NewService(new Factories());
+            var updates = new List<IConnectionStatusEventArgs>();
+            service.ConnectionStatusUpdate += (s, e) => updates.Add(e);
+            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            ISystemConnectionResult result = await service.ConnectSystemAsync(system, true, new CancellationToken(true));
+
+            Assert.False(result.IsSuccess);
+            Assert.Equal(ConnectionProgressStatus.CancelRequested, updates.Last().Status);
+        }
+
         [Fact]
         public async Task GatewayConnectionWithoutADetectedPrimarySystemGoesDirectAndDisconnectIsReported()
         {

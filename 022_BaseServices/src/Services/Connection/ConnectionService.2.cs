@@ -389,6 +389,9 @@ namespace BaseServices.Services.Connection
                     true => ConnectSystemController(system, cancellationToken),
                     false => ConnectSystem(system, cancellationToken),
                 });
+                // A gateway connection cancelled between its steps gives no result; the screen gets the aborted request the direct connection reports.
+                if (connectionResult == null && cancellationToken.IsCancellationRequested)
+                    progressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.ConnectionRequestAborted, connectionResult = new SystemConnectionResult(CommsErrorCode.CommunicationConnectionOverwritten));
                 progressHandler.ConnectionStatusUpdate -= ConnectionProgressHandler_ConnectionStatusUpdate;
                 MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10940) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), _classname, methodName);
 
