@@ -30,7 +30,7 @@ namespace EltaNia.Tests
                 Assert.Equal(image.IName, orders.GetImages(order).Single().IName);
                 var nodes = orders.ImageServices.GetImageNodesData(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files\\" + image.IName, new List<string> { "Parameters", "DTCs" });
                 Assert.Contains("COOLANT_TEMP", nodes["Parameters"].OuterXml);
-                Assert.Contains("CODE=\"6699\"", nodes["DTCs"].OuterXml);   // 0x1A2B
+                Assert.Contains("CODE=\"1A2B\"", nodes["DTCs"].OuterXml);   // in hex, as the sim reads an image back
             }
         }
 

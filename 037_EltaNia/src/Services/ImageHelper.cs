@@ -288,7 +288,7 @@ namespace EltaNia.Services
                 {
                     DTCs = imageData.DTCs.Select(dtc => new DTCArguments()
                     {
-                        Code = dtc.Code.ToString(),
+                        Code = dtc.Code.ToString("X"),
                         Status = dtc.Status.ToString(),
                         SPN = dtc.SPN.ToString(),
                         FMI = dtc.FMI.ToString()
@@ -318,7 +318,7 @@ namespace EltaNia.Services
 
                 return new DTCFFArguments()
                 {
-                    Code = record.Key.ToString(),
+                    Code = record.Key.ToString("X"),
                     DTCFFRecordGroup = new List<DTCFFRecordGroup>()
                     {
                         new DTCFFRecordGroup()
@@ -372,7 +372,7 @@ namespace EltaNia.Services
 
                 return new DTCEDRArguments()
                 {
-                    CODE = record.Key.ToString(),
+                    CODE = record.Key.ToString("X"),
                     ImageParameterGroup = new ImageParameterGroup()
                     {
                         Parameters = parameters

@@ -318,15 +318,15 @@ namespace SimServices.Services.Comms
                 {
                     switch (parameter.ID)
                     {
-                        case "WarningIndicatorLampColor":
+                        case "WarningIndicatorLampColor": case "DTC Lamp Color":
                             // The lamp color name must match a LampColor member exactly, case
                             // included, or Enum.Parse throws.
                             record.LampColor = (LampColor)Enum.Parse(typeof(LampColor), parameter.Value);
                             break;
-                        case "WarningIndicatorLampStatus":
+                        case "WarningIndicatorLampStatus": case "DTC Lamp Status":
                             record.LampStatus = long.Parse(parameter.Value);
                             break;
-                        case "OccurenceCounter":
+                        case "OccurenceCounter": case "DTC Count":
                             record.DTCCount = long.Parse(parameter.Value);
                             break;
                         default:
