@@ -17,8 +17,10 @@ namespace Common
 
         // Other names the parts use for these values.
         BootLoader = Boot, Bootloader = Boot, BOOTLOADER = Boot, BOOT = Boot, ApplicationLoader = Application,
-        OEM = UNSUPPORTED + 1, Cloud, Local, Beacon, Zenvivantor,
+        OEM = UNSUPPORTED + 1, Cloud, Beacon = Cloud + 2, Zenvivantor,
         APPLICATION = Application, MainApp = Application, Normal = Application, BootloaderOnly = Boot, UNKNOWN = Unknown, None = Unknown,
-        InVehicle = Vehicle, USHostedCloud = Cloud, Standalone = Local
+        InVehicle = Vehicle, USHostedCloud = Cloud,
+        // A unit running its application on a tool that is not the hosted cloud: what the connection dialog reports as Normal.
+        Local = Application, Standalone = Local
     }
 }
