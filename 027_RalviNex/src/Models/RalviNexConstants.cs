@@ -114,8 +114,8 @@ namespace RalviNex
         internal const string EnteringMethod = "EnteringMethod";
         internal const string ExitingMethod = "ExitingMethod";
         internal const string HeaterControlTestService = "HeaterControlTestService";
-        internal const string HeaterEnvGeneratorOneTestCommand = "HeaterEnvGeneratorOneTestCommand";
-        internal const string HeaterEnvGeneratorTwoTestCommand = "HeaterEnvGeneratorTwoTestCommand";
+        internal const string HeaterEnvGeneratorOneTestCommand = "HEATERENVGENERATORONETESTCOMMAND";
+        internal const string HeaterEnvGeneratorTwoTestCommand = "HEATERENVGENERATORTWOTESTCOMMAND";
         internal const string InputMetadata = "InputMetadata";
         internal const string LOG_ENTERTYPE = "LOG_ENTERTYPE";
         internal const string LOG_LEAVINGTYPE = "LOG_LEAVINGTYPE";

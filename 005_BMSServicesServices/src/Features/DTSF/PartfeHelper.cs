@@ -20,7 +20,7 @@ namespace BMSServices.Services.Features.DTSF
 
         public static class InputNames
         {
-            public const string ApproximatedValue = "ApproximatedValue", CellIndex = "CellIndex", Button_Start = "Button_Start", Button_Stop = "Button_Stop";
+            public const string ApproximatedValue = "APPROXIMATEDVALUE", CellIndex = "CELLINDEX", Button_Start = "Button_Start", Button_Stop = "Button_Stop";
         }
 
         public static class ResultCodeMnemonic
