@@ -34,8 +34,8 @@ namespace Torlalor.UpdateManager
         public static readonly string AppFilesZip = "APPFILES";
         public static readonly string SuperUserVersionRegex = @"\d+(\.\d+)+";
         public static readonly string XceedZipLicenseKey = nameof(XceedZipLicenseKey);
-        public static readonly string INSITE_RulesFileGenericName = "INSITE_Rules";
-        public static readonly string INSITE_RulesFile_9 = "INSITE_Rules_9";
+        public static readonly string INSITE_RulesFileGenericName = "FIRSTRules";
+        public static readonly string INSITE_RulesFile_9 = "FIRSTRules9";
         public static readonly string INSITE_ChineseRulesFileGenericName = "INSITE_ChineseRules";
         public static readonly string INSITE_ChineseRulesFile_1 = "INSITE_ChineseRules_1";
 
