@@ -44,7 +44,7 @@ namespace CommServices.Services
 
         // Names the other parts use for the values above.
         SUCCESS = None, AllOk = None, NoError = None, NoErrors = None, OK = None, ErrorCode_Success = None, ERRCD_NO_ERROR = None, Undefined = None,
-        IsInBootState = SystemInBootState, SystemInBootloader = SystemInBootState, IsInBadState = SystemInBadState,
+        IsInBootState = SystemInBootState, SystemInBootloader = SystemInBootState, IsInBadState = SystemInBadState, IsInRunState = SystemInApplication,
         SystemMismatchFound = SystemMismatchError, E_GENERAL_ERROR_1 = UnknownError,
         // The connection's failed identification (022), as the scan and the connection dialog read it.
         SystemIdentificationFailed = ConnectionSystemIdentificationFailed, UNABLE_TO_IDENTIFY_SYSTEM = ConnectionSystemIdentificationFailed,
@@ -56,7 +56,7 @@ namespace CommServices.Services
         ERRCDGP_DEVICE_IS_IN_APPLICATION_MODE, ERRCDGP_DEVICE_NOT_SUPPORTED, ERRCDGP_OPERATION_CANCELLED, ERRCD_GP_EXCEPTION,
         ErrorCode_OpenSystemNegGeneralFailure, FAILURE_DIAGNOSTICSESSION, FAILURE_IDENTIFY_MULTIPLE_SYSTEM, FAILURE_NO_RESPONSE,
         FAILURE_NO_RESPONSE_EXT, FailedToOpenChannelDrewTech, FailedToOpenChannelDrewTechLiNK2, FailedToOpenChannelPassThru,
-        FailedToOpenSessionDrewTech, FailedToOpenSessionDrewTechLiNK2, FailedToOpenSessionPassThru, IsInRunState, MODULE_DISCOVERY_FAILED,
+        FailedToOpenSessionDrewTech, FailedToOpenSessionDrewTechLiNK2, FailedToOpenSessionPassThru, MODULE_DISCOVERY_FAILED,
         MetadataForControllerNotFound, OperationFailed, SystemIdentificationMissmatchOverride, SystemInApplication,
         UnableToReadGateway, VCIChannelScanFailed,
         COMMSRESULTOK = None, CONNECTFAILED = OpenConnectionFailed

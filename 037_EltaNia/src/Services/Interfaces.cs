@@ -148,7 +148,7 @@ namespace EltaNia.Services
     Original,
     Replacement,
     None,
-    LOCAL_CAL, Invalid, Base = Original, FETCH_NO_CAL = None, ActualCalibration = Original, ReplacementCalibration = Replacement
+    Invalid, LOCAL_CAL = Original, Base = Original, FETCH_NO_CAL = None, ActualCalibration = Original, ReplacementCalibration = Replacement
   }
 
   public enum CalSelectionDataOMType
