@@ -511,7 +511,7 @@ namespace Torlalor.UpdateManager.UpdateModel
             if (File.Exists(productpath))
             {
                 FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(productpath);
-                if (versionInfo.ProductVersion.Contains("2"))
+                if (versionInfo.ProductVersion.Contains(" "))
                 {
                     productVersion = versionInfo.ProductVersion.Substring(0, versionInfo.ProductVersion.IndexOf(' '));
                 }

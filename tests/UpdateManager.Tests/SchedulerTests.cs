@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Torlalor.UpdateManager.Remoting;
 using Torlalor.UpdateManager.UpdateService;
 using Xunit;
 
@@ -49,6 +50,42 @@ namespace UpdateManager.Tests
                 updateScheduler.ResumeSchedule();
                 Assert.False(check.Wait(300));
             }
+        }
+
+        [Fact]
+        public void PushFrequencySetWhileRunningTimesNextRound()
+        {
+            using (var push = new ManualResetEventSlim())
+            using (var pushScheduler = new PushScheduler())
+            {
+                pushScheduler.ScheduleElapsed += (s, e) => push.Set();
+                pushScheduler.Start();
+                // A push round run from the update manager ("push now") brings the push application's frequency.
+                pushScheduler.Frequency = TimeSpan.FromMilliseconds(100);
+                Assert.True(push.Wait(5000));
+            }
+        }
+
+        [Fact]
+        public void ScheduleSetWhileRunningTimesNextCheck()
+        {
+            // As the service starts: its settings hold a weekly schedule and a last check three days ago.
+            var settings = Torlalor.UpdateManager.UpdateService.Properties.Settings.Default;
+            settings.LastCheckTime = DateTime.Now.AddDays(-3);
+            settings.Schedule = new ScheduleInfo { Frequency = ScheduleFrequency.Weekly };
+            settings.Delayed = false;
+            using (var check = new ManualResetEventSlim())
+            using (var updateScheduler = new UpdateScheduler())
+            {
+                updateScheduler.LoadSettings();
+                updateScheduler.ScheduleElapsed += (s, e) => check.Set();
+                updateScheduler.Start();
+                Assert.False(check.Wait(300));
+                // The update manager switches to daily checks: the one due the day after the last check is overdue.
+                updateScheduler.Schedule = new ScheduleInfo { Frequency = ScheduleFrequency.Daily };
+                Assert.True(check.Wait(5000));
+            }
+            settings.Reload();
         }
 
         [Fact]

@@ -25,6 +25,8 @@ namespace UpdateManager.Tests
             Assert.False(update.TargetProductUpdateApplies("1.0.0-1.4.0,1.3.x", "1.5.0"));
             Assert.Equal("", update.isinstalled("/no/such/product.exe"));
             Assert.False(update.DependantVersionUpdateApplies("1.x", "/no/such/product.exe"));
+            // xunit.core's product version (2.9.3+<commit>) has no space to cut a suffix at.
+            Assert.True(update.DependantVersionUpdateApplies("2.x", typeof(FactAttribute).Assembly.Location));
         }
 
         [Fact]

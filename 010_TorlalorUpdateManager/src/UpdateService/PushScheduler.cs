@@ -16,6 +16,7 @@ namespace Torlalor.UpdateManager.UpdateService
         private readonly Timer timer;
         private bool running;
         private TimeSpan? delay;
+        private TimeSpan frequency;
 
         public PushScheduler()
         {
@@ -25,7 +26,17 @@ namespace Torlalor.UpdateManager.UpdateService
 
         public event EventHandler ScheduleElapsed;
 
-        public TimeSpan Frequency { get; set; }
+        /// <summary>A frequency set while started (after a push round run from the update manager) times the next round from now.</summary>
+        public TimeSpan Frequency
+        {
+            get => frequency;
+            set
+            {
+                frequency = value;
+                if (running && delay == null)
+                    timer.Change(value, Timeout.InfiniteTimeSpan);
+            }
+        }
 
         public int PushAttempts { get; set; }
 

@@ -20,18 +20,20 @@ namespace Torlalor.UpdateManager.UpdateService
         private DateTime delayedNotificationTime;
         private DateTime restartDelayedNotificationTime;
         private DateTime appRunningDelayedNotificationTime;
+        private ScheduleInfo schedule;
 
         public UpdateScheduler()
         {
-            Schedule = new ScheduleInfo();
             timer = new Timer(OnTimer);
+            Schedule = new ScheduleInfo();
         }
 
         public event EventHandler ScheduleElapsed;
         public event EventHandler RestartScheduleElapsed;
         public event EventHandler AppRunningScheduleElapsed;
 
-        public ScheduleInfo Schedule { get; set; }
+        /// <summary>A schedule the update manager sets (through remoting) times the next check from now on.</summary>
+        public ScheduleInfo Schedule { get => schedule; set => Postpone(() => schedule = value); }
         public bool Delayed { get; private set; }
         public bool RestartDelayed { get; private set; }
         public bool AppRunningDelayed { get; private set; }

@@ -68,7 +68,7 @@ namespace Torlalor.UpdateProcess.HelperDialogs
         /// </summary>
         private static Dictionary<string, TimeSpan> DelayOptionsDict => _delayOptionsDict ?? (_delayOptionsDict = new Dictionary<string, TimeSpan>
         {
-            {0 + Strings.Minutes, TimeSpan.FromMinutes(30)},
+            {30 + Strings.Minutes, TimeSpan.FromMinutes(30)},
             {1 + Strings.Hour, TimeSpan.FromHours(1)},
             {2 + Strings.Hours, TimeSpan.FromHours(2)},
             {1 + Strings.Day, TimeSpan.FromDays(1)},
