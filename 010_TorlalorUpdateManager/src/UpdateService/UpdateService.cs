@@ -152,6 +152,8 @@ namespace Torlalor.UpdateManager.UpdateService
                             Logger.DefaultInstance.TryLog(this, ex);
                             Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(UpdateManagerMessageCodes.UTILITIES_11));
                         }
+                        // Converted once: later starts take the else branch (relaunching the update manager where an update asked for it).
+                        Settings.Default.FirstRun = false;
                     }
                     else
                     {
