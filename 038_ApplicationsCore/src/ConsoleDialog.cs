@@ -85,9 +85,9 @@ namespace Applications.Core
         }
 
         /// <summary>
-        /// The returned value is the default result read before the prompt runs, or OK with no
-        /// context, not the typed choice. The typed choice is stored in Result and context.Result
-        /// and is announced through ResultSet.
+        /// The returned value is the typed choice, also stored in Result and context.Result and
+        /// announced through ResultSet; without one (an empty line, no message) it is the default
+        /// result read before the prompt runs, or OK with no context.
         /// </summary>
         public DialogResult ShowDialog()
         {
@@ -96,7 +96,7 @@ namespace Applications.Core
             Result = DialogResult.None;
             DialogResult result = (DialogContext == null ? DialogResult.OK : DialogContext.DefaultResult);
             RunInteractive(DialogContext);
-            return (result);
+            return (Result != DialogResult.None ? Result : result);
         }
 
         /// <summary>

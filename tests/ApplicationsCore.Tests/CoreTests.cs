@@ -42,7 +42,8 @@ public class CoreTests
         {
             Assert.IsType<ConsoleDialogService>(service);
             var dialog = service.CreateDialog(context);
-            Assert.Equal(DialogResult.Yes, dialog.ShowDialog());
+            // The typed answer comes back to the caller, not the default (Yes).
+            Assert.Equal(DialogResult.No, dialog.ShowDialog());
             dialog.Show();
             context.Message = "Saved";
             dialog.Close();

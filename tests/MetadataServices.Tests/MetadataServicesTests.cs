@@ -105,8 +105,14 @@ namespace MetadataServices.Tests
         {
             WriteDat(EncryptedStrings.strDAT1XmlFormat, "BMS_TITLE=Battery system");
             WriteDat(EncryptedStrings.strDAT1Globaltext, "OK=Okay", "BMS_TITLE=Shared title");
+            // The shared texts of the language, in the file named after its code (EN, ES).
+            WriteDat(EncryptedStrings.strDAT2Globaltext + "EN" + EncryptedStrings.strXml_2, "CLOSE=Close");
+            WriteDat(EncryptedStrings.strDAT2Globaltext + "ES" + EncryptedStrings.strXml_2, "CLOSE=Cerrar");
             var translations = new TranslationMetadataService(_dir, "BMS", "BMS", new XmlDataFiles());
+            translations.Load(LanguageCode.ES);
+            Assert.Equal("Cerrar", translations.Get("CLOSE"));
             translations.Load(LanguageCode.EN);
+            Assert.Equal("Close", translations.Get("CLOSE"));
             Assert.Equal("Battery system", translations.Get("BMS_TITLE"));
             Assert.Equal("Okay", translations.Get("OK"));
             Assert.Equal("Shared title", translations.Get("BMS_TITLE", TargetMetadataType.GlobalText));

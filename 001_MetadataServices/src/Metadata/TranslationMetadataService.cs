@@ -176,7 +176,7 @@ namespace MetadataServices.Metadata
                 LoadMnemonicsIntoDictionary(metadata, primaryResourcePath);
             }
             // The language part of the file name is the upper-cased enum name of the code.
-            string secondaryResourcePath = Path.Combine(WorkingDirectory, EncryptedStrings.strDAT2Globaltext + code.ToString().ToUpper() + EncryptedStrings.strXml_2);
+            string secondaryResourcePath = Path.Combine(WorkingDirectory, EncryptedStrings.strDAT2Globaltext + code.Name().ToUpper() + EncryptedStrings.strXml_2);
             if (File.Exists(secondaryResourcePath))
             {
                 LoadMnemonicsIntoDictionary(metadata, secondaryResourcePath);
@@ -223,13 +223,13 @@ namespace MetadataServices.Metadata
 
             // Requested-language layer. When the requested language equals the base one, the same
             // file is read twice and the result does not change.
-            if (File.Exists(Path.Combine(WorkingDirectory, Path.Combine(WorkingDirectory, string.Format(SECONDARY_METADATA_XML_FILE_NAME_FORMAT, _primaryResourceName.ToUpper(), code.ToString().ToUpper())))))
+            if (File.Exists(Path.Combine(WorkingDirectory, Path.Combine(WorkingDirectory, string.Format(SECONDARY_METADATA_XML_FILE_NAME_FORMAT, _primaryResourceName.ToUpper(), code.Name().ToUpper())))))
             {
-                LoadMnemonicsIntoDictionary(metadata, Path.Combine(WorkingDirectory, Path.Combine(WorkingDirectory, string.Format(SECONDARY_METADATA_XML_FILE_NAME_FORMAT, _primaryResourceName.ToUpper(), code.ToString().ToUpper()))));
+                LoadMnemonicsIntoDictionary(metadata, Path.Combine(WorkingDirectory, Path.Combine(WorkingDirectory, string.Format(SECONDARY_METADATA_XML_FILE_NAME_FORMAT, _primaryResourceName.ToUpper(), code.Name().ToUpper()))));
             }
-            else if (File.Exists(Path.Combine(WorkingDirectory, Path.Combine(WorkingDirectory, string.Format(SECONDARY_METADATA_XML_FILE_NAME_FORMAT, _secondaryResourceName.ToUpper(), code.ToString().ToUpper())))))
+            else if (File.Exists(Path.Combine(WorkingDirectory, Path.Combine(WorkingDirectory, string.Format(SECONDARY_METADATA_XML_FILE_NAME_FORMAT, _secondaryResourceName.ToUpper(), code.Name().ToUpper())))))
             {
-                LoadMnemonicsIntoDictionary(metadata, Path.Combine(WorkingDirectory, Path.Combine(WorkingDirectory, string.Format(SECONDARY_METADATA_XML_FILE_NAME_FORMAT, _secondaryResourceName.ToUpper(), code.ToString().ToUpper()))));
+                LoadMnemonicsIntoDictionary(metadata, Path.Combine(WorkingDirectory, Path.Combine(WorkingDirectory, string.Format(SECONDARY_METADATA_XML_FILE_NAME_FORMAT, _secondaryResourceName.ToUpper(), code.Name().ToUpper()))));
             }
 
             MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.VERBOSE, Conversions.GetActualMethodName(MethodBase.GetCurrentMethod()), MESSAGE_SOURCE, derivedClassName, null, new ReturnValue { Type = EncryptedStrings.strDAT9, Value = metadata }, null), Applications.Core.LogLevel.VERBOSE);
@@ -256,7 +256,7 @@ namespace MetadataServices.Metadata
             {
                 LoadMnemonicsIntoDictionary(metadata, primaryResourcePath);
             }
-            string secondaryResourcePath = Path.Combine(WorkingDirectory, EncryptedStrings.strDAT2Globaltext + code.ToString().ToUpper() + EncryptedStrings.strXml_2);
+            string secondaryResourcePath = Path.Combine(WorkingDirectory, EncryptedStrings.strDAT2Globaltext + code.Name().ToUpper() + EncryptedStrings.strXml_2);
             if (File.Exists(secondaryResourcePath))
             {
                 LoadMnemonicsIntoDictionary(metadata, secondaryResourcePath);
