@@ -374,7 +374,8 @@ namespace EllaVex.J1939
                         {
                             // We just got the last packet we need.
                             // This is the completed message
-                            if (jMsg.mode == TP_MODE.CM_RTS)
+                            // An RTS session (its CTS repeated or not) is acknowledged.
+                            if (jMsg.mode != TP_MODE.BAM)
                             {
                                 // jMsg.length is the buffer size, which equals finalLength, so the
                                 // ACK echoes the announced byte count.
@@ -396,7 +397,7 @@ namespace EllaVex.J1939
                             // Sequence numbers run 1 to 255 in a one-byte field (the sender
                             // wraps modulo 0x100), so packet 255 follows packet 254.
                             jMsg.nextPkt = (uint)(data[0] + 1) % 0x100;
-                            if ((jMsg.mode == TP_MODE.CM_RTS) && (jMsg.pktRemaining == 0))
+                            if ((jMsg.mode != TP_MODE.BAM) && (jMsg.pktRemaining == 0))
                             {
                                 // Example: numPackets 20, nextPkt 9, maxPkt 8 gives a window of 8.
                                 // At nextPkt 17 the window is 4 (packets 17 to 20).
@@ -473,12 +474,14 @@ namespace EllaVex.J1939
                                     break;
                                 case TP_MODE.CM_RTS:
                                     // A stalled RTS session gets one repeated CTS. If nothing
-                                    // arrives within 500 ms more, it is aborted with TIMEOUT.
+                                    // arrives within 500 ms more (counted from the repeat), it is
+                                    // aborted with TIMEOUT.
                                     if (DateTime.Now.Subtract(rx.Value._timestamp).TotalSeconds > 0.75)
                                     {
                                         // retry CTS once
                                         SendCTS(rx.Value.src, (uint)SourceAddress, rx.Value.PGN, rx.Value.pktRemaining, rx.Value.nextPkt);
                                         rx.Value.mode = TP_MODE.CM_RTS_RETRY;
+                                        rx.Value._timestamp = DateTime.Now;
                                     }
                                     break;
                                 case TP_MODE.CM_RTS_RETRY:
@@ -648,11 +651,14 @@ namespace EllaVex.J1939
                  *  Message.Dest is the target device
                  *  This method will set the message.src
                  */
+                // Keyed by destination and our address, as a CTS or EndAck from the destination is
+                // looked up; the low bytes of a PDU2 PGN's id hold its PS, not the destination.
+                uint key = ((m.dest & 0xFF) << 8) | (m.src & 0xFF);
                 lock (_outgoing)
                 {
                     // Only one transfer per key (destination and our address) at a time. A second
                     // one is refused with a NACK.
-                    if (_outgoing.ContainsKey(m.id & 0xFFFF))
+                    if (_outgoing.ContainsKey(key))
                     {
                         SendAck(EllaVex.J1939.Interfaces.AckType.CANNOT_RESPOND, msg.dest, _src, msg.PGN);
                         return;
@@ -683,7 +689,7 @@ namespace EllaVex.J1939
 
                         // Queued after the announcement, so data packets follow it by at least
                         // MessageRate.
-                        _outgoing.Add((uint)m.id & 0xFFFF, m);
+                        _outgoing.Add(key, m);
                     }
                     else
                     {
@@ -708,7 +714,7 @@ namespace EllaVex.J1939
                             new EllaVex.J1939.Interfaces.ProtocolMessageEventArgs(
                             id, true, 8, data));
 
-                        _outgoing.Add((uint)m.id & 0xFFFF, m);
+                        _outgoing.Add(key, m);
                     }
                 }
             }

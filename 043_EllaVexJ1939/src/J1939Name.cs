@@ -77,6 +77,8 @@ namespace EllaVex.J1939
                 return (this.IndustryGroup < n.IndustryGroup);
             else if (n.VehicleSystemInstance != this.VehicleSystemInstance)
                 return (this.VehicleSystemInstance < n.VehicleSystemInstance);
+            else if (n.VehicleSystem != this.VehicleSystem)
+                return (this.VehicleSystem < n.VehicleSystem);
             else if (n.Function != this.Function)
                 return (this.Function < n.Function);
             else if (n.FunctionInstance != this.FunctionInstance)

@@ -154,6 +154,7 @@ namespace CommServices.Tests
             Assert.Equal("VIN", uds.Read("F190").Value);
             Assert.Equal("VIN", uds.Read(new List<string> { "F190" }).Single().Value);
             Assert.Equal("F190", uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
+            Assert.Equal(0x33, uds.WriteEx(new Dictionary<string, ParameterValue> { { "F190", new ParameterValue("F190", ValueDataType.String, "ABC") } }).Single().ErrorCode);
             uds.EnableSecurity(SecurityAccessLevel.SolmezaDiagnostic);
             Assert.Null(uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
             Assert.Equal("ABC", uds.ReadEx("F190").Value.Value);
@@ -202,6 +203,26 @@ namespace CommServices.Tests
             Assert.Equal(0xFEEBu, answer.PGN);
             Assert.True(received.Task.Result.IsMultiFrameData);
             j1939.CloseConnection();
+        }
+
+        private sealed class PgnReader : RawCANCommService
+        {
+            public PgnReader() : base(Bench.Dir, Bench.Connection()) { }
+            public void RequestPgn(int pgn, int node, int tool) => ReadParameter(pgn, node, tool);
+        }
+
+        // Norledor asks its PGN parameters this way (node's address, tool 0xF1): a J1939 request, PF 0xEA to the node from the tool.
+        [Fact]
+        public async Task PgnRequestGoesFromTheToolToTheNode()
+        {
+            var sent = new List<CANMessageWrapper>();
+            Bench.Wire.Bus = frame => { lock (sent) sent.Add(frame); return new CANMessageWrapper[0]; };
+            Bench.Adapter();
+            var can = new PgnReader();
+            Assert.True((await can.OpenConnection(Bench.Controller())).IsSuccess);
+            can.RequestPgn(0xFEEE, 0x00, 0xF1);
+            can.CloseConnection();
+            lock (sent) Assert.Equal(0x18EA00F1u, sent.Single().Id);
         }
 
         [Fact]

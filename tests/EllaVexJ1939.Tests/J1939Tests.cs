@@ -9,12 +9,13 @@ using Xunit;
 
 public class J1939Tests
 {
-    static J1939Name Name(uint identity) => new J1939Name { Function = 129, IdentityNumber = identity };
+    static J1939Name Name(uint identity, byte vehicleSystem = 0) => new J1939Name { Function = 129, IdentityNumber = identity, VehicleSystem = vehicleSystem };
 
     [Theory]
-    [InlineData(0x50u, false)]   // the other node's name dominates: this node gives up its address
-    [InlineData(0x900u, true)]   // this node's name dominates: it keeps the address and claims again
-    public void AddressClaim_IsSentAndArbitrated(uint otherIdentity, bool keeps)
+    [InlineData(0x50u, 0, false)]   // the other node's name dominates: this node gives up its address
+    [InlineData(0x900u, 0, true)]   // this node's name dominates: it keeps the address and claims again
+    [InlineData(0x50u, 1, true)]    // the other's vehicle system (above the identity in the name) is higher: this node keeps it
+    public void AddressClaim_IsSentAndArbitrated(uint otherIdentity, byte otherVehicleSystem, bool keeps)
     {
         var frames = new List<ProtocolMessageEventArgs>();
         using (var node = new J1939(0x25, Name(0x100)))
@@ -25,7 +26,7 @@ public class J1939Tests
             Assert.Equal(0x18EEFF25u, frames[0].ID);
             Assert.Equal(Name(0x100).ToByteArr(), frames[0].Data);
 
-            node.AcceptMessage(0x18EEFF25, true, 8, Name(otherIdentity).ToByteArr());
+            node.AcceptMessage(0x18EEFF25, true, 8, Name(otherIdentity, otherVehicleSystem).ToByteArr());
 
             Assert.Equal(keeps, node.AddressClaimed);
             Assert.Equal(keeps ? 0x25u : 0xFEu, node.SourceAddress);
@@ -34,9 +35,10 @@ public class J1939Tests
     }
 
     [Theory]
-    [InlineData(0x30u)]              // RTS/CTS to one node
-    [InlineData(J1939.GLOBAL_ADDRESS)] // BAM to all
-    public async Task MultiPacketMessage_ReachesOtherNode(uint dest)
+    [InlineData(0x30u, 0xEF00u)]              // RTS/CTS to one node
+    [InlineData(0x30u, 0xFEEBu)]              // RTS/CTS of a PDU2 PGN (the answer to a node's request): the CTS finds the transfer
+    [InlineData(J1939.GLOBAL_ADDRESS, 0xEF00u)] // BAM to all
+    public async Task MultiPacketMessage_ReachesOtherNode(uint dest, uint pgn)
     {
         var bus = new BlockingCollection<(J1939 to, ProtocolMessageEventArgs f)>();
         var received = new TaskCompletionSource<IJ1939Message>();
@@ -53,7 +55,7 @@ public class J1939Tests
             a.Init(); b.Init();
 
             var msg = a.CreateMessage();
-            msg.priority = 6; msg.PGN = 0xEF00; msg.dest = dest;
+            msg.priority = 6; msg.PGN = pgn; msg.dest = dest;
             msg.data = Enumerable.Range(1, 20).Select(i => (byte)i).ToArray();
             a.SendMessage(msg);
 
@@ -62,7 +64,7 @@ public class J1939Tests
             Assert.Same(done, await Task.WhenAny(done, Task.Delay(3000)));
             var got = await received.Task;
             Assert.Equal(msg.data, got.data);
-            Assert.Equal(0xEF00u, got.PGN);
+            Assert.Equal(pgn, got.PGN);
             Assert.Equal(0x25u, got.src);
             bus.CompleteAdding();
         }

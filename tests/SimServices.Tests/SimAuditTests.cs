@@ -27,5 +27,18 @@ namespace SimServices.Tests
             Assert.Equal("140", sim.ReadFreezeFrameData(dtc, 1)[1].Single().Value);
             Assert.Empty(sim.ReadFreezeFrameData(dtc, 2));
         }
+
+        // A subsystem's sim service is kept by the factory and opened again on each connect of its parent: the faults are reloaded, not added twice.
+        [Fact]
+        public void ReconnectServesTheFaultsOfItsFileOnce()
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml"), Path.Combine(_dir, "Template_SimFile_ZENVAZA_Simulator.xml"));
+            var sim = new UDSSimCommService(_dir, new List<ICommsConfiguration>());
+            var controller = new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.Simulator };
+            Assert.True(sim.OpenConnection(controller).Result.IsSuccess);
+            sim.CloseConnection();
+            Assert.True(sim.OpenConnection(controller).Result.IsSuccess);
+            Assert.Equal(0x1A2BL, sim.ReadDTCs(0xFF).Single().Code);
+        }
     }
 }

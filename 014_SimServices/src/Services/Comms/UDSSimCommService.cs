@@ -236,12 +236,14 @@ namespace SimServices.Services.Comms
         }
 
         /// <summary>
-        /// Fills the three lookups from metadata. The DTC list is appended to, not replaced, so
-        /// loading twice duplicates every DTC; the two dictionaries replace entries per code
-        /// instead.
+        /// Fills the three lookups from metadata. They are emptied first, so a service opened again
+        /// (the factory keeps a subsystem's) serves the faults of the file it read, once.
         /// </summary>
         protected override void ExtractDTCDataFromMetadata(SimMetadata metadata)
         {
+            _monitoredDTCs.Clear();
+            _freezeFrameDataByDTC.Clear();
+            _extendedInformationByDTC.Clear();
             ExtractDTCs(metadata);
             ExtractDTCFreezeFrames(metadata);
             ExtractDTCExtendedDateRecords(metadata);

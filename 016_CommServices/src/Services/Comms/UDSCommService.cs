@@ -1741,9 +1741,9 @@ namespace CommServices.Services.Comms
 
             foreach (var id in ids)
             {
-                // payload[0] is read without a null check, so a null reply throws, and WriteEx
-                // then returns its empty list.
-                results.Add(new ParameterWriteResult(id, Common.Status.FAILED, payload[0]));
+                // Byte 2 is taken as the negative response code, as for a single write. A null or
+                // short reply throws, and WriteEx then returns its empty list.
+                results.Add(new ParameterWriteResult(id, Common.Status.FAILED, payload[2]));
             }
 
             return results;

@@ -164,11 +164,9 @@ namespace CommServices.Services.RawCAN
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Enter", _className, ModuleName, arguments));
             }
 
-            // BitConverter.ToInt32 reads only the first four bytes of this array, in machine byte
-            // order (little-endian on the usual .NET Framework hosts). For example, sourceAddress
-            // 0x17 gives bytes 17 EA 00 06, so the identifier is 0x0600EA17. The last two array
-            // entries never reach the result, and only the low byte of sourceAddress counts.
-            int returnValue = BitConverter.ToInt32(new byte[] { (byte)sourceAddress, 0xEA, 0x00, 0x06, (byte)toolAddress, (byte)sourceAddress }, 0);
+            // A J1939 request (PF 0xEA) at priority 6, to the node (PS) from the tool (SA). For
+            // example, sourceAddress 0x17 and toolAddress 0xF1 give 0x18EA17F1.
+            int returnValue = (6 << 26) | (0xEA << 16) | ((byte)sourceAddress << 8) | (byte)toolAddress;
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Exit", _className, ModuleName, null, new ReturnValue() { Value = returnValue, Type = "System.Int32" }));
             return returnValue;
