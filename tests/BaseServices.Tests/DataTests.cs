@@ -63,11 +63,9 @@ namespace BaseServices.Tests
         {
             public EcuDataService(ICommService comm) : base(comm, new Metadata(), UnitGroup.UnitGroupUK, null) { }
 
-            // Initialised as a system's data service is, without a metadata database.
-            public override void Initialize(Dictionary<string, ICommService> subSystemCommServices = null) => IsInitialized = true;
-
             protected override ParameterProperties ReadProperties(string paramId) =>
                 paramId == "Speed" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Min = 0, Max = 250 }
+                : paramId == "Mode" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.ENUM, Enumerations = new List<EnumInfo> { new EnumInfo { Key = 1, Mnemonic = "TxtOn" }, new EnumInfo { Key = 2, Mnemonic = "TxtOff" } } }
                 : paramId == "Scaled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3) * 0.5", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : null;
 
@@ -89,6 +87,12 @@ namespace BaseServices.Tests
 
             Assert.Equal(50, comm.Values["Speed"]);
             Assert.Equal(50, speed.RawValue.Value);
+
+            // An enumeration offers its choices by name, as the FnP edit of an adjustment reads them.
+            comm.Values["Mode"] = 2;
+            IParameter mode = data.Read("Mode", ReadWriteFlags.None);
+            Assert.Equal(new[] { 1, 2 }, mode.PossibleEnumerations.Keys);
+            Assert.Equal(mode.PossibleEnumerations[2], mode.DisplayValue);
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace BaseServices.Tests
             var comm = new DataTests.SimulatedEcuComm();
             comm.Values["Speed"] = 10;
             var data = new DataTests.EcuDataService(comm);
+            // Opened as a system opens its data service; the monitor takes parameters once it is.
             data.Initialize();
             var monitor = new MonitorService("m", data);
 

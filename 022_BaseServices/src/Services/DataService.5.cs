@@ -204,7 +204,7 @@ namespace BaseServices.Services
         /// <summary>
         /// Chooses exactly one formatting path, and the order of the checks decides which one
         /// applies. SAE encoding comes first, then a unit mnemonic, then container, array and
-        /// enum-array raw types, then the named read-code formatter. A parameter that has both a
+        /// enum-array raw types, then the named read-code formatter, then an enumeration. A parameter that has both a
         /// unit mnemonic and an array raw value is therefore formatted by its unit, not as a list.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -241,6 +241,11 @@ namespace BaseServices.Services
             else if (parameter.Properties.DisplayFormat == "IgnitionReadCodeFormatter")
             {
                 UpdateDisplayValueForReadCodeFormat(parameter);
+            }
+            else if (parameter.DataType == ValueDataType.ENUM && parameter.RawValue.Value != null)
+            {
+                // An enumeration shows its translated name and offers its choices, which the FnP edit picks from.
+                BuildEnumDislayValue(parameter);
             }
             else if (parameter.RawValue.Value != null)
             {

@@ -163,6 +163,8 @@ namespace BaseServices.Services
             // The metadata connection is opened here rather than in the constructor, so metadata
             // lookups made before Initialize run without it.
             this.MetadataService.SystemMetadata.OpenConnection();
+            // Ready once open: the monitors (DML, DTSF) take parameters only then; Teardown marks it uninitialized again.
+            IsInitialized = true;
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, "Exit", _className, methodName, null, null, null), LogLevel.Info);
         }
