@@ -14,7 +14,9 @@ namespace EltaNia.Tests
         [Fact]
         public void WorkOrderIsCreatedWithAnImageOfTheSystem()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
+            // Two parameters the system does not answer: each is read in a chunk of its own.
+            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}"),
+                SimSystem.Parameter("UNANSWERED_1", "UINT8"), SimSystem.Parameter("UNANSWERED_2", "UINT8")))
             {
                 var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
                 var order = orders.BuildNewWorkOrderProperties();
@@ -24,7 +26,8 @@ namespace EltaNia.Tests
                 image.IName = image.IFileName = "Image_" + System.Guid.NewGuid().ToString("N");   // the name the technician gives (temporary files are named by it)
                 System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);   // the user's application data
                 BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });   // set at start
-                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out _));
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out var failed));
+                Assert.Equal(2, failed.FailedToReadParams?.Count);   // both are listed in the failed-parameters dialog
 
                 Assert.Equal(order.WOID, orders.GetWorkOrders(null).Single().WOID);
                 Assert.Equal(image.IName, orders.GetImages(order).Single().IName);

@@ -308,7 +308,7 @@ namespace EltaNia.Services
                 {
                     chunkSize = Math.Min(chunkSize, listParameterIDs.Count - i);
                     List<string> subParameters = listParameterIDs.GetRange(i, chunkSize).ToList();
-                    parameters.AddRange(_dataService.Read(subParameters, out readFailures, ReadWriteFlags.ForceSourceRead, true, token));
+                    parameters.AddRange(_dataService.Read(subParameters, ref readFailures, ReadWriteFlags.ForceSourceRead, true, token));
                     _imageCreationStart = _imageCreationStart + subParameters.Count;
                     OnImageCreationStatus(new SCMImageCreationEventArgs(_imageCreationStart));
                 }
@@ -566,7 +566,7 @@ namespace EltaNia.Services
                 {
                     chunkSize = Math.Min(chunkSize, listParameterIDs.Count - i);
                     List<string> subParameters = listParameterIDs.GetRange(i, chunkSize).ToList();
-                    parameters.AddRange(_dataService.Read(subParameters, out readFailures, ReadWriteFlags.ForceSourceRead, true, token));
+                    parameters.AddRange(_dataService.Read(subParameters, ref readFailures, ReadWriteFlags.ForceSourceRead, true, token));
                     _imageCreationStart = _imageCreationStart + subParameters.Count;
                     OnImageCreationStatus(new SCMImageCreationEventArgs(_imageCreationStart));
                 }

@@ -211,12 +211,13 @@ namespace EltaNia
         public const string CERTIFICATION_CODE_MAP = "CERTIFICATION_CODE_MAP";
     }
 
+    // The placeholders a package's query names: PrepareCalibrationSelectionQuery finds them by their ':'.
     internal static class CalibrationSelectionInputQueryParameter
     {
-        public const string PART_NUMBER = "@PART_NUMBER";
-        public const string SESSION_FLAG = "@SESSION_FLAG";
-        public const string SCM_CODE = "@SCM_CODE";
-        public const string CERTIFICATION = "@CERTIFICATION";
+        public const string PART_NUMBER = ":PART_NUMBER";
+        public const string SESSION_FLAG = ":flag";
+        public const string SCM_CODE = ":SCM_CODE";
+        public const string CERTIFICATION = ":CERTIFICATION";
     }
 
     internal static class ZenvivanEcuCalibrationModuleConstants
