@@ -96,6 +96,8 @@ namespace BMSServices.Tests
         {
             var system = new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric);
             Assert.IsType<BMSDTSFContainerService>(system.GetFeatureService("DIAGNOSTICSTESTS"));
+            // The special features screen asks every system for its container by this id.
+            Assert.IsType<BMSDTSFContainerService>(system.GetFeatureService("SPECIALFEATURES"));
             Assert.IsType<DataplateService>(system.GetFeatureService("DATAPLATE"));
             Assert.IsType<DTCService>(system.GetFeatureService("FAULTS"));
             Assert.ThrowsAny<Exception>(() => system.GetFeatureService("HISTOGRAMS"));
@@ -155,12 +157,14 @@ namespace BMSServices.Tests
             Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "Routine_Initialize", Routine("Routine_Initialize", 0x300, "," + Arg("targetVoltageHSorLS", 4, 8, "Long") + "," + Arg("targetVoltage", 5, 8, "Long"), ""),
                 "Routine_Result", Routine("Routine_Result", 0x301, "", "{\"Id\":\"ECHO\",\"BytePosition\":0,\"BitLength\":32,\"Type\":\"CodedValue\"}," + Arg("STATE", 4, 160, "String")));
             Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
-                + string.Join(",", new[] { "TargetVoltage", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
+                + string.Join(",", new[] { "TARGETVOLTAGE", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"ArgumentName\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
             // The result routine (0x0301) answers that the BMS records the balancing.
             _refuse = r => r[0] == 0x31 && r[3] == 0x01 ? new byte[] { 0x71, 0x01, 0x03, 0x01 }.Concat(Encoding.ASCII.GetBytes("inRecordingData")).ToArray() : null;
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCEWITHVTGT");
             var feature = test.ReadInitialState();
             var inputs = ((DTSFArrayInput)feature.Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
+            // The target voltage field is matched by its upper-cased id and gets its pattern.
+            Assert.Matches(inputs[0].ValidationRegex, "3.70000");
             inputs[0].Text = "3.7";
             inputs[3].PerformActionCommand.Execute(null);
             var status = feature.Sections.OfType<DTSFStatusSection>().Single();

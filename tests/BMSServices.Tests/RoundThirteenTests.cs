@@ -65,12 +65,13 @@ namespace BMSServices.Tests
                 var elements = ((DTSFArrayInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
                 // The id is upper-cased before the patterns are attached.
                 Assert.Equal(@"^\d{1,3}$", elements[0].ValidationRegex);
-                elements[0].Text = "5";
-                elements[1].Text = "5";
+                // The voltage is read from the approximate-value field (the voltage pattern's), the cell from the cell-index field.
+                elements[0].Text = "7";
+                elements[1].Text = "2.5";
                 elements[2].PerformActionCommand.Execute(elements[2]);
-                // Cell 5 at 5 V: 50000 steps of 0.1 mV = 0xC350, high byte first.
+                // Cell 7 at 2.5 V: 25000 steps of 0.1 mV = 0x61A8, high byte first.
                 Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Any(r => r[0] == 0x31); }, 5000), "no routine request");
-                lock (requests) Assert.Equal(new byte[] { 0x31, 0x01, 0x04, 0x00, 0x05, 0xC3, 0x50 }, requests.First(r => r[0] == 0x31));
+                lock (requests) Assert.Equal(new byte[] { 0x31, 0x01, 0x04, 0x00, 0x07, 0x61, 0xA8 }, requests.First(r => r[0] == 0x31));
             }
             finally
             {

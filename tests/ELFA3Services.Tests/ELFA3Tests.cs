@@ -161,6 +161,16 @@ namespace ELFA3Services.Tests
         }
 
         [Fact]
+        public async Task V31CalibrationParametersCarryTheStateUnderTheKeyTheCalibrationScreenReads()
+        {
+            var metadata = new Metadata();
+            var data = new ELFA3_V3_1DataService(new Ecu("3.1", metadata), metadata, UnitGroup.UnitGroupMetric, null);
+
+            // The calibration service hands these on; the screen reads parameters["ECUState"] (a missing key ends its refresh and install in their catch).
+            Assert.Equal("Application", (await data.ReadECUCalibrationParameters(ReadWriteFlags.None))["ECUState"]);
+        }
+
+        [Fact]
         public async Task RawCanBootloaderEntrySendsUnlockThenModeRequestAndWaitsForTheAnswer()
         {
             var sent = new List<byte[]>();

@@ -38,6 +38,9 @@ namespace RalviNex.Tests
                 Assert.Equal(SecurityDomain.Vehicle, Assert.Single(mls.GetLockedToolSecurityDomains()));
                 Assert.True(new OTISDTCService(sim.Data, sim.Metadata).IsClearDTCLocked());
                 Assert.False(sim.Data.AccessTo(SecurityDomain.TestData));
+                // The connection dialog opens such a unit read-only on the master-lock code.
+                var system = new TELMERIOSystemService(sim.Comm, sim.Dir, sim.Dir, UnitGroup.UnitGroupMetric);
+                Assert.Equal(16855298, system.OpenService(sim.Comm.Controller, null).ClientSpecificErrorCode);
             }
         }
     

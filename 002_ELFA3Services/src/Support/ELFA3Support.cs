@@ -37,11 +37,12 @@ namespace ELFA3Services.Services
 {
     internal static class LoggingGroup { public const string STANDARD = "STANDARD"; }
 
-    /// <summary>Ids of the metadata parameters the V3.1 data service reads.</summary>
+    /// <summary>Ids of the metadata parameters the V3.1 data service reads (and the keys of its calibration parameters;
+    /// the calibration screen reads the controller state under ECUState).</summary>
     internal static class MetaDataConstants
     {
         public const string ECUInstanceCalibrationId = "ECUInstanceCalibration", CVNCalibrationId = "CVNCalibration";
-        public const string ControllerSwStatusParameterId = "ControllerSwStatus";
+        public const string ControllerSwStatusParameterId = "ECUState";
     }
 
     internal static class BaseMetadata { public const string WorkOrderNotSelectedKey = "WorkOrderNotSelected"; }

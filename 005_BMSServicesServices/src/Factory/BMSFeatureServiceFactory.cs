@@ -28,6 +28,7 @@ namespace BMSServices.Factory
                 case FeatureIds.Faults:
                     return new DTCService(dataService, metadataService);
                 case FeatureIds.DiagnosticTests:
+                case FeatureIds.SpecialFeatures:
                     return new BMSDTSFContainerService(featureId, dataService, metadataService);
                 case FeatureIds.Workorder:
                     return new BMSWorkorderService(dataService, metadataService);

@@ -55,7 +55,8 @@ namespace RalviNex
 
     internal enum PersistenceType : short { NON_VOLATILE, VOLATILE }
 
-    internal enum DiagAppErrorCodes { SUCCESS, SECURITY_ACCESS_DENIED, ENABLE_PASSWORD_REQD }
+    /// <summary>Connection outcomes of the system service: a required enabled password is the master-lock code the connection dialog opens read-only.</summary>
+    internal enum DiagAppErrorCodes { SUCCESS, SECURITY_ACCESS_DENIED, ENABLE_PASSWORD_REQD = RalviNex.Models.TELMERIOConstants.MultiLayerSecurityMasterLocked }
 
     internal enum CommandNames { DisableCommunication, SetCANRepeater }
 

@@ -390,8 +390,8 @@ namespace BMSServices.Services.Features.DTSF
                 // Every input in this section is cast to DTSFArrayInput, so any other input type
                 // would throw here.
                 var inputs = ((DTSFInputSection)(object)featureSection).Inputs.SelectMany(x => ((DTSFArrayInput)x).Elements);
-                textBoxEnteredValue = inputs.FirstOrDefault(x => x.Id == InputNames.CellIndex)?.Text;
-                textBoxCellIndexValue = inputs.FirstOrDefault(x => x.Id == InputNames.ApproximatedValue)?.Text;
+                textBoxEnteredValue = inputs.FirstOrDefault(x => x.Id == InputNames.ApproximatedValue)?.Text;
+                textBoxCellIndexValue = inputs.FirstOrDefault(x => x.Id == InputNames.CellIndex)?.Text;
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, Resource.Exiting, featureName, functionName));

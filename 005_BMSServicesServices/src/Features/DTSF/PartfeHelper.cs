@@ -42,7 +42,7 @@ namespace BMSServices.Services.Features.DTSF
     /// </summary>
     internal static class UtilityConstants
     {
-        public const string DTSFInputId_ActualSOC = "ActualSOC", DTSFInputId_ManipulatedSOC = "ManipulatedSOC", DTSFInputId_SeqStart = "SeqStart", DTSFInputId_SeqStop = "SeqStop", DTSFInputId_TargetVoltage = "TargetVoltage";
+        public const string DTSFInputId_ActualSOC = "ActualSOC", DTSFInputId_ManipulatedSOC = "ManipulatedSOC", DTSFInputId_SeqStart = "SeqStart", DTSFInputId_SeqStop = "SeqStop", DTSFInputId_TargetVoltage = "TARGETVOLTAGE";
         public const string OperatinStatusMnemonic_BatteryVoltageFaultPleaseInspect = "DT_STATUS_BATTERY_VOLTAGE_FAULT", OperatinStatusMnemonic_InProcess = "DT_STATUS_IN_PROCESS";
         public const string OperatinStatusMnemonic_Initializing = "DT_STATUS_INITIALIZING", OperatinStatusMnemonic_InvalidInput = "DT_STATUS_INVALID_INPUT", OperatinStatusMnemonic_NoFileCreated = "DT_STATUS_NO_FILE_CREATED";
         public const string OperatinStatusMnemonic_Processing = "DT_STATUS_PROCESSING", OperatinStatusMnemonic_TestFailed = "DT_STATUS_TEST_FAILED", OperatinStatusMnemonic_TestPassed = "DT_STATUS_TEST_PASSED", OperatinStatusMnemonic_Unknown = "DT_STATUS_UNKNOWN";

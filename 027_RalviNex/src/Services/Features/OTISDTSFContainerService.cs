@@ -66,45 +66,59 @@ namespace RalviNex.Services.Features
 
             // Ids are matched exactly and are case-sensitive. Each case passes the same id on to
             // the service it creates, so that service looks up its own metadata by that id.
+            // The metadata's test ids (TELMERIOConstants.DTs/SFs, which the screens pass) reach the same services.
             switch (id)
             {
                 case "J1939DataLinkControlTest":
+                case RalviNex.Models.TELMERIOConstants.DTs.J1939DataLinkControlTest:
                     result = new J1939DataLinkControlTestService(id, _dataService, _metadataService);
                     break;
                 case "Aftertreatment1RegenerationForceControlTest":
+                case RalviNex.Models.TELMERIOConstants.DTs.CoolantHeaterResetTest:
                     result = new CoolantHeaterResetTestService(id, _dataService, _metadataService);
                     break;
                 case "AftertreatmentInjectionValveControlTest":
+                case RalviNex.Models.TELMERIOConstants.DTs.BatteryRefrigerantCompressorOverrideTest:
                     result = new BatteryRefrigerantCompressorOverrideTestService(id, _dataService, _metadataService);
                     break;
                 case "BatteryRefrigerantCompressorOverride":
+                case RalviNex.Models.TELMERIOConstants.SFs.BatteryPackIsolationReset:
                     result = new BatteryPackIsolationResetSFService(id, _dataService, _metadataService);
                     break;
                 case "CoolingFansControl":
+                case RalviNex.Models.TELMERIOConstants.DTs.CoolingFansControlTest:
                     result = new CoolingFansControlTestService(id, _dataService, _metadataService);
                     break;
                 case "CoolantHeater":
+                case RalviNex.Models.TELMERIOConstants.DTs.HeaterControlTest:
                     result = new HeaterControlTestService(id, _dataService, _metadataService);
                     break;
                 case "SetupForDynamometer":
+                case RalviNex.Models.TELMERIOConstants.DTs.SetupForDynamometerTest:
                     result = new SetupForDynamometerTestService(id, _dataService, _metadataService);
                     break;
                 case "ThermalManagement":
+                case RalviNex.Models.TELMERIOConstants.DTs.ThermalManagementTest:
                     result = new ThermalManagementTestService(id, _dataService, _metadataService);
                     break;
                 case "SaeJ1939PowerTrainControl":
+                case RalviNex.Models.TELMERIOConstants.SFs.SaeJ1939PowerTrainControl:
                     result = new SaeJ1939PowerTrainControlSFService(id, _dataService, _metadataService);
                     break;
                 case "BatteryPacksEnergyThroughput":
+                case RalviNex.Models.TELMERIOConstants.SFs.BatteryPacksEnergyThroughput:
                     result = new BatteryPacksEnergyThroughputSFService(id, _dataService, _metadataService);
                     break;
                 case "BatteryPackLogs":
+                case RalviNex.Models.TELMERIOConstants.SFs.BatteryPackLogs:
                     result = new BatteryPackLogsSFService(id, _dataService, _metadataService);
                     break;
                 case "SaeJ1939MuxFaultData":
+                case RalviNex.Models.TELMERIOConstants.SFs.SaeJ1939MuxFaultData:
                     result = new SaeJ1939MuxFaultDataSFService(id, _dataService, _metadataService);
                     break;
                 case "ChargeSessionHistory":
+                case RalviNex.Models.TELMERIOConstants.SFs.ChargeSessionHistory:
                     result = new ChargeSessionHistorySFService(id, _dataService, _metadataService);
                     break;
                 case "RealTimeClock":
@@ -112,6 +126,7 @@ namespace RalviNex.Services.Features
                     result = new RealTimeClockService(id, _dataService, _metadataService);
                     break;
                 case "SCMDataExtraction":
+                case RalviNex.Models.TELMERIOConstants.SFs.SCMDataExtraction:
                     result = new SCMDataExtractionSFService(id, _dataService, _metadataService);
                     break;
                 // Any id without a dedicated class, including null, gets the generic DTSFService
