@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Applications.Core;
@@ -40,5 +41,20 @@ public class LogTests
         Assert.Contains("plain-error", text);
         Assert.DoesNotContain("plain-trace", text);
         Assert.False(MsgLogger.Instance.CanLogMsg(LogLevel.NON));
+    }
+
+    // A settings activity that fills one activity-log file is written to the other one, and the next
+    // rollover replaces the older file, not the one just filled.
+    [Fact]
+    public void ActivityLogRollsOverBetweenItsTwoFilesKeepingEachEntry()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "actlog" + Guid.NewGuid().ToString("N"));
+        var logger = new ActivityLogger(new LogConfig { FilePath = dir, ToolInstance = "T" });
+        string details = new string('x', 1100000);
+        logger.Log("Settings", details);
+        logger.Log("Settings", details);
+        Assert.True(new FileInfo(Path.Combine(dir, "_01_T.dev")).Length > details.Length);
+        Assert.True(new FileInfo(Path.Combine(dir, "LogFile_T_01.dev")).Length > details.Length);
+        Directory.Delete(dir, true);
     }
 }

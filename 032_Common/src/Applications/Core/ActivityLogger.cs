@@ -203,6 +203,12 @@ namespace Applications.Core
 
                     // Condition to check the file size
                     CheckFileSize();
+                    // A switch to the other file empties the buffer, so the entry is formatted
+                    // again as the new file's first.
+                    if (_text.Length == 0)
+                    {
+                        this._formatter.WriteLog(_text, appVersion, activityId, activityDetails, connectionType, ecuInfo, error, user);
+                    }
                     
                     // Encrypt and save the log
                     this.EncryptAndSaveLogs();
@@ -235,7 +241,7 @@ namespace Applications.Core
             }
 
             // The pending entry is dropped here so the formatter's closing text can be flushed on
-            // its own; that entry is not written afterwards.
+            // its own; WriteLog formats it again for the new file.
             _text.Clear();
             this._formatter.Close(_text);
 
@@ -246,11 +252,11 @@ namespace Applications.Core
 
             // Switch to the alternate log file
 
-            var mLogFiles = mFilePath.Split('\\').ToList();
-            // Only the last path segment decides the alternation: a name starting with "LogFile"
-            // switches to the "LogFile_" + instance + ".dev" name, and any other name switches to
-            // "_01_" + instance + ".dev".
-            var filename = mLogFiles.Last().StartsWith("LogFile") ? "LogFile_" + mToolInstance + ".dev" : "_01_" + mToolInstance + ".dev";
+            var mLogFiles = mFilePath.Split('\\', '/').ToList();
+            // Only the last path segment decides the alternation between IdentifyFile's two files:
+            // a name starting with "LogFile" switches to "_01_" + instance + ".dev", and any other
+            // name back to "LogFile_" + instance + "_01.dev".
+            var filename = mLogFiles.Last().StartsWith("LogFile") ? "_01_" + mToolInstance + ".dev" : "LogFile_" + mToolInstance + "_01.dev";
 
 
             var dTemporaryFilenames = Path.Combine(_baseDirectory, filename);
