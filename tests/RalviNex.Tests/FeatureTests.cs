@@ -149,6 +149,33 @@ namespace RalviNex.Tests
         }
     
         [Fact]
+        public void AuditTrailListsTheNewestKeyOnTimeFirst()
+        {
+            using (var sim = new TelmerioSim())
+            {
+                var records = new Common.Models.ParameterValue("AUDIT_TRAIL", Common.ValueDataType.Collection, null);
+                foreach (var time in new[] { "900", "1000", "85" })
+                {
+                    var record = new Common.Models.ParameterValue("Record", Common.ValueDataType.GROUP, null);
+                    record.Elements.Add(new Common.Models.ParameterValue("AuditTrailEventTime", Common.ValueDataType.UINT32, time));
+                    records.Elements.Add(record);
+                }
+                var trail = new RecordedAuditTrail(sim, new BaseServices.Models.Parameter(null) { RawValue = new Common.Models.ParameterValue("AUDIT_TRAIL", Common.ValueDataType.Collection, records) });
+                var items = trail.getAuditTrailItems();
+                Assert.Equal(new[] { "1000", "900", "85" }, items.Select(i => i.ECMKeyOnTimeRawValue));
+                Assert.Equal(new[] { "1", "2", "3" }, items.Select(i => i.RecordNumber));
+            }
+        }
+
+        /// <summary>The TELMERIO audit trail over a read the unit answered with the given records.</summary>
+        private sealed class RecordedAuditTrail : TELMERIOAuditTrailService
+        {
+            private readonly BaseServices.Models.IParameter _read;
+            public RecordedAuditTrail(TelmerioSim sim, BaseServices.Models.IParameter read) : base(sim.Data, sim.Metadata) { _read = read; }
+            public override BaseServices.Models.IParameter Read() => _read;
+        }
+
+        [Fact]
         public void HealthMonitorWatchesTheTelmerioController()
         {
             using (var sim = new TelmerioSim(TelmerioSim.Feature("CONTROLLERHEALTHMONITOR", "{\"Id\":\"CONTROLLERHEALTHMONITOR\",\"HealthParameters\":[{\"Id\":\"COOLANT\",\"Did\":\"COOLANT_TEMP\",\"StaticMessageTemplate\":\"Coolant {value}\",\"Rules\":[{\"Limit\":{\"operator\":\">\",\"value\":100},\"Message\":\"Coolant hot: {value}\"}]}]}"),

@@ -26,5 +26,19 @@ namespace RalviNex.Tests
                 Assert.True(start.PerformActionCommand.CanExecute(start));
             }
         }
+
+        [Fact]
+        public void PowerTrainControlLogListsTheNewestKeyOnTimeFirst()
+        {
+            string Row(string keyOn) => $"<P ID=\"row\" T=\"Collection\"><Elements><P ID=\"ECM_SA_Key_On_Time\" T=\"UINT32\" V=\"{keyOn}\" /></Elements></P>";
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("SaeJ1939PowerTrainControl", "{\"Id\":\"SaeJ1939PowerTrainControl\",\"Mnemonic\":\"P\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"LOG\",\"Type\":\"GRID\"}]}]}"),
+                TelmerioSim.Parameter("ECM_SA_J1939_Control_See_Mode", "UINT8"), TelmerioSim.Parameter("LogParameter_SaeJ1939PowerTrainControl", "Collection"),
+                "<P ID=\"ECM_SA_J1939_Control_See_Mode\" T=\"UINT8\" V=\"1\" />", "<P ID=\"LogParameter_SaeJ1939PowerTrainControl\" T=\"Collection\"><Elements>" + Row("900") + Row("1200") + Row("85") + "</Elements></P>"))
+            {
+                var test = ((OTISDTSFContainerService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("DIAGNOSTICSTESTS", sim.Data, sim.Metadata)).GetService("SaeJ1939PowerTrainControl");
+                var log = (DTSFGRidInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single();
+                Assert.Equal(new[] { "1200", "900", "85" }, log.Items.Select(i => i.KeyOnTimeRawValue));
+            }
+        }
     }
 }

@@ -226,10 +226,10 @@ namespace RalviNex.Services
                     }
                     if (result.Count > 0)
                     {
-                        // The sort compares strings, not numbers, so "900" ranks above "1000".
+                        // The key-on times are compared as numbers, so "1000" ranks above "900".
                         // Records are renumbered from 1 after sorting, so RecordNumber follows
                         // this order and not the order read from the unit.
-                        result = result.OrderByDescending(e => e.ECMKeyOnTimeRawValue).ToList();
+                        result = result.OrderByDescending(e => double.TryParse(e.ECMKeyOnTimeRawValue, out double keyOnTime) ? keyOnTime : double.MinValue).ToList();
                         for (int i = 0; i < result.Count; i++)
                         {
                             result[i].RecordNumber = (i + 1).ToString();

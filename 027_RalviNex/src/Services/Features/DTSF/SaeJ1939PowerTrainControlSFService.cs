@@ -227,13 +227,13 @@ namespace RalviNex.Services.Features.DTSF
 
             if (_homeTest)
             {
-                // Sorting is on the raw value as a string, so it is ordinal, not numeric: "900"
-                // sorts above "1200" in descending order.
-                _grid = _grid.OrderByDescending(e => e.ECMRealTimRawValue).ToList();
+                // The raw values are compared as numbers: "1200" sorts above "900" in descending
+                // order.
+                _grid = _grid.OrderByDescending(e => double.TryParse(e.ECMRealTimRawValue, out double realTime) ? realTime : double.MinValue).ToList();
             }
             else
             {
-                _grid = _grid.OrderByDescending(e => e.KeyOnTimeRawValue).ToList();
+                _grid = _grid.OrderByDescending(e => double.TryParse(e.KeyOnTimeRawValue, out double keyOnTime) ? keyOnTime : double.MinValue).ToList();
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, _className, _srcFileName, methodName), LogLevel.DEBUG);
