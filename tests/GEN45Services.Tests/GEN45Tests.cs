@@ -68,7 +68,7 @@ namespace GEN45Services.Tests
             {
                 db.Open();
                 Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
-                foreach (var row in new[] { Parameter("F190_A", 0), Parameter("F190_B", 8) })
+                foreach (var row in new[] { Parameter("F190_A", 0), Parameter("F190_B", 8), Parameter("Gear_Count", 8) })
                     Run(db, "INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
                 Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1), (@p2, @p3)", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F190_B\"]}", "DT_eAxle_Shift_Actuator_Test", grid);
             }
@@ -139,6 +139,7 @@ namespace GEN45Services.Tests
         {
             Assert.Equal(7.0, comm.Read("F190_A", false).Value);
             Assert.Equal(9.0, comm.Read("F190_B", true).Value);
+            Assert.Equal(9.0, comm.Read("Gear_Count", true)?.Value);
             Assert.Single(requests, r => r[0] == 0x22);
 
             Assert.Empty(comm.Write(new Dictionary<string, ParameterValue> { { "F190_B", new ParameterValue("F190_B", ValueDataType.ULong, 66.0, null) } }));

@@ -90,6 +90,8 @@ namespace SelreBex.Tests
         {
             var system = Open();
             Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x03);
+            comm.Read("PCM_BUILD_VERSION", false);
+            Assert.Equal(build, comm.Read("PCM_BUILD_VERSION", true)?.Value);   // a field named apart from its DID (F1B0), read again from the response kept
             Assert.Equal("MP1234", ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate().Single().DisplayValue);
             Assert.Equal("P1A1A", ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs().Single().Id);
             Assert.IsType<DMLService>(system.GetFeatureService("DML"));

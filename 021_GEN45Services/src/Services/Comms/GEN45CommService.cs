@@ -368,10 +368,9 @@ namespace GEN45Services.Services.Comms
                 }
                 else
                 {
-                    // This lookup assumes the cache key is the id prefix. For a known parameter
-                    // the cache is keyed by its DID, so the two must match or a
-                    // KeyNotFoundException is caught below and null is returned.
-                    response = readResponseBytes[id.Substring(0, id.IndexOf('_'))];
+                    // The cache key is the one BuildSingleReadRequest found: the parameter's DID,
+                    // or the id prefix when the parameter is unknown.
+                    response = readResponseBytes[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf('_'))];
                 }
                 ParameterValue retval = ParseSingleReadResponse(response, id);
                 MsgLogger.Instance.WriteLineIfChanged(LogLevel.Exit, CLASS_NAME, METHOD_NAME, null, returnValue: new ReturnValue { Type = nameof(ParameterValue), Value = retval });

@@ -169,9 +169,8 @@ namespace SelreBex.Services.Comms
                 {
                     // A one-byte request means BuildSingleReadRequest found the DID in the cache,
                     // so the stored response is reused and nothing goes to the ECM. The key is the
-                    // text before the first "_", so it matches only when that prefix equals the
-                    // DID used as the cache key.
-                    response = Byte_Dict[id.Substring(0, id.IndexOf("_"))];
+                    // one it found: the parameter's DID, or the text before the first "_".
+                    response = Byte_Dict[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf("_"))];
                 }
 
                 ParameterValue retVal = ParseSingleReadResponse(response, id);
