@@ -40,7 +40,7 @@ namespace EltaNia.Tests
                 var fnp = new FnPService(sim.Data, sim.Metadata);
                 var feature = fnp.BuildTree().Single();
                 var speed = (EltaNia.Models.Feature.FnPElement)feature.ChildElements.Single();
-                Assert.Equal(("IDLE_SHUTDOWN", "MAX_SPEED", "90"), (feature.Parameter.ID, speed.Parameter.ID, speed.Parameter.DisplayValue));
+                Assert.Equal(("IDLE_SHUTDOWN", "MAX_SPEED", "90", true), (feature.Parameter.ID, speed.Parameter.ID, speed.Parameter.DisplayValue, speed.IsVisible));
                 speed.ECMValue = "80";
                 var result = fnp.WriteAdjustments(false).Result;
                 Assert.Empty(result.FailedParameters);

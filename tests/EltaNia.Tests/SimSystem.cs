@@ -68,7 +68,7 @@ namespace EltaNia.Tests
     /// <summary>A system family's data service as the families write theirs: ready once made, no password enabled.</summary>
     public class SimDataService : ZenvivanUDSDataService
     {
-        public SimDataService(ICommService comm, IMetadataService metadata) : base(comm, metadata, UnitGroup.UnitGroupMetric)
+        public SimDataService(ICommService comm, IMetadataService metadata, ZenvivanSystemMetadataService systemMetadata = null) : base(comm, metadata, UnitGroup.UnitGroupMetric, systemMetadata)
         {
             _lockedSecurityDomains = new List<Common.SecurityDomain>();
             _unLockedSecurityDomainsPasswordDictionary = new Dictionary<Common.SecurityDomain, string>();

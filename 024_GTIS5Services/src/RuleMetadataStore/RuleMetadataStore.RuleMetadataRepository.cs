@@ -27,17 +27,9 @@ namespace RuleMetadataStore
 			RuleMetadata ruleMetadata = null;
 			try
 			{
-				// Doubling single quotes keeps a key like O'Brien inside the quoted literal in the
-				// query. A null key passes through as null.
-				string escapedKey = ruleKey?.Replace("'", "''");
-				string query = string.Format(DBConstants.RuleQuery, escapedKey);
-				string json = _metadataService.SystemMetadata.ExecuteQuery(query);
-				// An empty or whitespace result means no rule was found, and the method returns
-				// null.
-				if (!string.IsNullOrWhiteSpace(json))
-				{
-					ruleMetadata = JsonConvert.DeserializeObject<RuleMetadata>(json);
-				}
+				// The rule stored under the key, read by id from the Rules table; null when there is
+				// none.
+				ruleMetadata = _metadataService.SystemMetadata.GetRuleMetadata(ruleKey);
 			}
 			catch (Exception exceptionObj)
 			{

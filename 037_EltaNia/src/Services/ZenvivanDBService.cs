@@ -44,18 +44,9 @@ namespace EltaNia.Services
 
             try
             {
-                // Single quotes are doubled so the id stays inside the string literal that the
-                // RuleQuery format presumably wraps around it, for example O'Neil becomes O''Neil.
-                // A null id is passed through as null.
-                var sql = string.Format(DBConstants.RuleQuery, id?.Replace("'", "''"));
-                var json = _metadataService.SystemMetadata.ExecuteQuery(sql);
-
-                // An empty or whitespace result means no rule was found, and null is returned
-                // without attempting to deserialize.
-                if (!string.IsNullOrWhiteSpace(json))
-                {
-                    ruleMD = JsonConvert.DeserializeObject<RuleMetadata>(json);
-                }
+                // The rule whose id this is, read from the Rules table with the id as a parameter;
+                // null when there is no such rule.
+                ruleMD = _metadataService.SystemMetadata.GetRuleMetadata(id);
 
             }
             catch (Exception ex)

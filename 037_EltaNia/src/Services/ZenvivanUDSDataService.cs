@@ -602,7 +602,7 @@ namespace EltaNia.Services
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected virtual bool CheckServiceReadRules(string did, ref string blockingRule)
 		{
-			return true;
+			return false;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

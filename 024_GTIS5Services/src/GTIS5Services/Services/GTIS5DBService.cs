@@ -22,17 +22,8 @@ namespace GTIS5Services.Services
 
             try
             {
-                // 1. Build The Query
-                string query = string.Format(DBConstants.RuleQuery, id?.Replace("'", "''"));
-
-                // 2. Execute the Query
-                string ruleString = _metadataService.SystemMetadata.ExecuteQuery(query);
-
-                // 3. Convert to Object
-                if (!string.IsNullOrWhiteSpace(ruleString))
-                {
-                    ruleMetadata = JsonConvert.DeserializeObject<RuleMetadata>(ruleString);
-                }
+                // The rule whose id this is (null when there is none), read by id from the Rules table.
+                ruleMetadata = _metadataService.SystemMetadata.GetRuleMetadata(id);
             }
             catch (Exception ex)
             {
