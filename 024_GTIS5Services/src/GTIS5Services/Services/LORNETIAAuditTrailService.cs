@@ -195,9 +195,9 @@ namespace GTIS5Services.Services
                 //Sort the List in decending order of ECMKeyOnTimeRawValue
                 if(auditTrailItems.Count > 0)
                 {
-                    auditTrailItems = auditTrailItems.OrderByDescending(item => item.ECMKeyOnTimeRawValue).ToList();
+                    auditTrailItems = auditTrailItems.OrderByDescending(item => double.TryParse(item.ECMKeyOnTimeRawValue, out double keyOnTime) ? keyOnTime : double.MinValue).ToList();
                     // Record numbers are assigned after sorting, so record 1 is the entry with the
-                    // greatest key-on time string.
+                    // greatest key-on time (compared as a number).
                     for (int i = 0; i < auditTrailItems.Count; i++)
                     {
                         auditTrailItems[i].RecordNumber = ((i + 1).ToString());
