@@ -65,17 +65,37 @@ namespace RalviNex.Tests
             }
         }
     
+        // A row of the Rules table: the rule's JSON under its type, as GetRule reads it.
+        static object Rule(string id, string type, string access, string more) => TelmerioSim.Sql("INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES (@p0, @p1, @p0, 1)", id,
+            Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = type, Rule = $"{{\"Id\":\"{id}\",\"Type\":\"{type}\",\"RuleAccessType\":\"{access}\"{more}}}" }));
+
         [Theory]
         [InlineData(1, true)]
         [InlineData(0, false)]
         public void WriteModeRuleBlocksWhileTheManualOverrideIsOn(int manualOverride, bool blocking)
         {
-            using (var sim = new TelmerioSim(TelmerioSim.Parameter("268435456", "UINT8"), TelmerioSim.Parameter("MIN_MAX", "UINT8"),
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("268435456", "UINT8"), TelmerioSim.Parameter("MIN_MAX", "UINT8", ",\"Rules\":[\"2068\"]"),
+                Rule("2068", "ComplexRule", "Read", ",\"ParameterId\":\"MIN_MAX\""),
                 $"<P ID=\"268435456\" T=\"UINT8\" V=\"{manualOverride}\" />", "<P ID=\"MIN_MAX\" T=\"UINT8\" V=\"1\" />"))
             {
                 var result = new Rules.TELMERIOComplexRuleEvaluator(sim.Data).Evaluate(new EltaNia.Models.Rules.ComplexRule { Id = "2068", ParameterId = "MIN_MAX" }, ReadWriteFlags.None);
                 Assert.Equal(blocking, result.IsBlocking);
                 if (blocking) Assert.Equal((BlockingRuleType.Security, "2068"), (result.BlockingRuleType, result.BlockingRuleID));
+                // As a READ rule of MIN_MAX it hides the parameter on the FnP screen only while it blocks.
+                Assert.Equal(blocking, sim.Data.CheckReadRules("MIN_MAX").IsBlocking);
+            }
+        }
+
+        [Fact]
+        public void AServiceRuleAfterANonBlockingComplexOneStillBlocksTheWrite()
+        {
+            using (var sim = new TelmerioSim(Passwords().Concat(new[] { TelmerioSim.Parameter("268435456", "UINT8"), TelmerioSim.Parameter("MIN_MAX", "UINT8", ",\"Rules\":[\"2068\",\"LOCKED\"]"),
+                Rule("2068", "ComplexRule", "Service", ",\"ParameterId\":\"MIN_MAX\""), Rule("LOCKED", "SimpleRule", "Service", ",\"DependencyParameterId\":\"268435456\",\"Operator\":\"Equal\",\"OperandType\":\"FixedValue\",\"Operand\":\"0\""),
+                "<P ID=\"268435456\" T=\"UINT8\" V=\"0\" />", "<P ID=\"MIN_MAX\" T=\"UINT8\" V=\"1\" />" }).ToArray()))
+            {
+                sim.Data.RefreshSupportedEnabledPasswordOnConnection();
+                var result = sim.Data.CheckWriteRules("MIN_MAX");
+                Assert.Equal((true, "LOCKED"), (result.IsBlocking, result.BlockingRuleID));
             }
         }
     }

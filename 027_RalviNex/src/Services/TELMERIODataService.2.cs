@@ -411,10 +411,8 @@ namespace RalviNex.Services
                             }
                             else
                             {
-                                // The first complex service rule ends the loop whether or not it
-                                // blocks, so service rules listed after it are never evaluated.
                                 blocking = false;
-                                break;
+                                continue;
                             }
                         }
                     }

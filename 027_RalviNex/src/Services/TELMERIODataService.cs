@@ -136,7 +136,7 @@ namespace RalviNex.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, Constants.EnteringMethod, ClassName, sourceMethodName, logArgs));
             }
             // Stays false when the parameter has no properties, has a null or empty rule list, or
-            // when none of its rule ids resolves to a READ rule of type SIMPLE or COMPLEX. Write
+            // when none of its rule ids resolves to a READ rule of type SIMPLE or COMPLEX that blocks. Write
             // rules are always skipped here.
             var blocked = false;
             var props = (TELMERIOParameterProperties)GetProperties(did);
@@ -178,9 +178,7 @@ namespace RalviNex.Services
                             }
                             else
                             {
-                                blockingRule = currentRuleId;
-                                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, Constants.ExitingMethod, ClassName, sourceMethodName, null, new ReturnValue { Type = Constants.BOOLEAN_TYPE_NAME, Value = true }));
-                                return true;
+                                continue;
                             }
                         }
                     }
