@@ -9,6 +9,7 @@ using BaseServices.Services.Connection;
 using BaseServices.Services.SystemRecovery;
 using BaseServices.SystemRecovery;
 using Common;
+using Common.Models;
 using CommServices.Services;
 using CommServices.Services.Comms;
 using CommServices.Services.Gateways;
@@ -51,9 +52,10 @@ namespace BaseServices.Tests
         {
             public List<CommunicationGateway> Gateways;
             public SystemStateIdentification Identification;
+            public Identification Identifications;
             public List<SupportedProductProperties> GetSupportedProducts() => new List<SupportedProductProperties>
             {
-                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SystemCategories = new List<string> { "BMS" }, SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU { CommunicationGateways = Gateways, SystemStateIdentifications = Identification } }
+                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SystemCategories = new List<string> { "BMS" }, SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU { CommunicationGateways = Gateways, SystemStateIdentifications = Identification, Identifications = Identifications } }
             };
             public List<string> GetSupportedProductCategories() => new List<string>();
             public List<string> GetDiagSessionOTAParameters() => new List<string>();
@@ -74,6 +76,12 @@ namespace BaseServices.Tests
             }
 
             public Task<ISystemRecoveryResult> TryRecoverAsync(CancellationToken cancellationToken = default) => Task.FromResult<ISystemRecoveryResult>(new SystemRecoveryResult(++Attempts == 3));
+        }
+
+        /// <summary>An ECU whose identifiers read as text, as part numbers do.</summary>
+        private sealed class TextIdentifiedComm : DataTests.SimulatedEcuComm
+        {
+            public override ParameterValue Read(string id, bool useCachedIfAvailable = true) => new ParameterValue { Id = id, Type = ValueDataType.String, Value = Values[id] };
         }
 
         /// <summary>The ECU side of a gateway: records the controller it is opened on.</summary>
@@ -126,6 +134,23 @@ namespace BaseServices.Tests
             Assert.NotNull(system.Controller.VCIChannel);
             Assert.Same(system.Controller.VCIChannel, updates.First(u => u.Status == ConnectionProgressStatus.Scanning).ScanningOnVCIChannel);
             Assert.Equal("ECM-7", system.Controller.ControllerName);
+        }
+
+        [Fact]
+        public async Task AUnitIsIdentifiedOnlyWhenAllItsIdentifiersMatch()
+        {
+            var comm = new TextIdentifiedComm();
+            comm.Values["PN"] = "PN-7";
+            comm.Values["HW"] = "HW-2";
+            var factories = new Factories { Comm = comm };
+            var service = NewService(factories, new Products { Identifications = new Identification { Condition = "ALL", Identifiers = new List<Identifier>
+            {
+                new Identifier { Id = "PN", Type = "MATCH", Value = "PN-9" }, new Identifier { Id = "HW", Type = "MATCH", Value = "HW-2" }
+            } } });
+            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            // The part number differs, so the unit is another system even though its hardware id matches.
+            Assert.Equal(CommsErrorCode.SystemIdentificationFailed, (await service.ConnectSystemAsync(system, false)).ErrorCode);
         }
 
         // ConnectionViewModel.Connect connects an auto-scanned system through the gateway and reads IsSuccess of the

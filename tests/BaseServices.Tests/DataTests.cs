@@ -49,6 +49,9 @@ namespace BaseServices.Tests
                 Values[id] = value.Value;
                 return null;
             }
+
+            // The link drops during a batch write.
+            public override List<string> Write(Dictionary<string, ParameterValue> values) => throw new System.TimeoutException();
         }
 
         internal sealed class Metadata : IMetadataService
@@ -87,6 +90,9 @@ namespace BaseServices.Tests
 
             Assert.Equal(50, comm.Values["Speed"]);
             Assert.Equal(50, speed.RawValue.Value);
+
+            // A batch write (the FnP adjustments) that fails on the link reports its values as failed, not as written.
+            Assert.Equal(new[] { "Speed" }, data.Write(new Dictionary<string, object> { ["Speed"] = new ParameterValue { Id = "Speed", Type = ValueDataType.UINT16, Value = 60 } }, ReadWriteFlags.None));
 
             // An enumeration offers its choices by name, as the FnP edit of an adjustment reads them.
             comm.Values["Mode"] = 2;

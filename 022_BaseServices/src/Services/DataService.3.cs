@@ -264,8 +264,7 @@ namespace BaseServices.Services
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", _className, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
                 // A DiagnosticException with error code 17 is passed on to the caller. Any other
-                // exception is logged and swallowed, and the method then returns an empty list,
-                // which callers cannot tell apart from "every write succeeded".
+                // exception is logged and the method then reports every value as failed.
                 if (ex.ErrorCode == 17)
                 {
                     throw;
@@ -276,8 +275,9 @@ namespace BaseServices.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Error while writing parameters values", _className, MethodName, null, null, ex), Applications.Core.LogLevel.ERROR);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Value = new List<string>(), Type = nameof(List<string>) }), Applications.Core.LogLevel.DEBUG);
-            return new List<string>();
+            List<string> failedIds = values?.Keys.ToList() ?? new List<string>();
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, $"Exit from {MethodName}", _className, MethodName, null, new ReturnValue { Value = failedIds, Type = nameof(List<string>) }), Applications.Core.LogLevel.DEBUG);
+            return failedIds;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -95,6 +95,9 @@ namespace BaseServices.Services.Connection
                         //Detected Identifier values
                         if (parameterValue is not null && parameterValue.Value is not null)
                             detectedIdentifier.Add(parameterValue.Value.ToString());
+
+                        // Every identifier must match: one that does not decides, a later match does not undo it.
+                        if (overallIdentifierResult == SystemIdentifierMatchResult.Mismatched) { break; }
                     }
                     break;
 
