@@ -1,6 +1,8 @@
 using System.Linq;
 using BaseServices.Models;
+using Common;
 using Common.Exceptions;
+using Common.Models;
 using EltaNia.Services;
 using EltaNia.Services.DTSF;
 using GTIS5Services.Services;
@@ -59,6 +61,22 @@ namespace GTIS5Services.Tests
         {
             using (var sim = new SimGtis5())
                 Assert.Throws<DiagnosticException>(() => ((AuditTrailService)sim.System.GetFeatureService("AUDITTRAIL")).getAuditTrailItems());
+        }
+
+        [Fact]
+        public void AuditTrailToolIdTakesTheSuffixOfItsToolNumber()
+        {
+            using (var sim = new SimGtis5(SimGtis5.Feature("AUDITTRAIL", "{\"Id\":\"AUDITTRAIL\",\"ReadService\":\"AUDIT\"}"), SimGtis5.Parameter("AUDIT", "Collection")))
+            {
+                // The read service's reply as decoded: records of composites, the tool number (_1) before the tool version (_2).
+                var records = new ParameterValue("AUDIT", ValueDataType.Collection, null);
+                foreach (var tool in new[] { 3, 1 })
+                    records.Elements.Add(new ParameterValue("REC", ValueDataType.ARRAYOFCOMPOSITES, null)
+                    { Elements = { new ParameterValue("TOOL_1", ValueDataType.UINT8, tool), new ParameterValue("TOOL_2", ValueDataType.UINT32, 305419896u) } });
+                Assert.Null(sim.Comm.Write("AUDIT", new ParameterValue("AUDIT", ValueDataType.Collection, records)));
+                var items = ((AuditTrailService)sim.System.GetFeatureService("AUDITTRAIL")).getAuditTrailItems();
+                Assert.Equal(new[] { "12345678E510", "12345678CEC0" }, items.Select(i => i.ToolID));
+            }
         }
 
         [Fact]

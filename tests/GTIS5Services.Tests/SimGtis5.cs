@@ -27,6 +27,7 @@ namespace GTIS5Services.Tests
     <P ID=""3782"" T=""STRING"" V=""SN-0005"" />
     <P ID=""1574"" T=""STRING"" V=""P-42"" />
     <P ID=""COOLANT_TEMP"" T=""UINT8"" V=""90"" />
+    <P ID=""AUDIT"" T=""STRING"" V="""" />
   </Parameters>
   <DTCs>
     <DTC CODE=""6699"" STATUS=""9"" SPN=""110"" FMI=""0"" />

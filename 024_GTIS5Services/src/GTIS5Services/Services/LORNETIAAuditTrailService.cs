@@ -97,6 +97,7 @@ namespace GTIS5Services.Services
                     {
                         //Prepare Leafs
                         AuditTrailItem _item = new AuditTrailItem(null, null, null, null, null);
+                        string toolNumber = null;
                         
                         if (element.Type == ValueDataType.ARRAYOFCOMPOSITES)
                         {
@@ -113,7 +114,7 @@ namespace GTIS5Services.Services
                                         // against the translated "UNDEFINED" text, and such tools
                                         // become UNKNOWN for both name and user type.
                                         case "_1":
-                                            _item.ToolName = _leaf.Value.ToString();
+                                            toolNumber = _leaf.Value.ToString();
                                             var key = "ENUM_TOOL_ID_" + _leaf.Value.ToString();
                                             _item.ToolName = _metadataService.TranslationMetadata.Get(key);
                                             if (_item.ToolName.Equals(_metadataService.TranslationMetadata.Get("UNDEFINED")))
@@ -125,11 +126,11 @@ namespace GTIS5Services.Services
                                                 _item.UserType = _metadataService.TranslationMetadata.Get("SOFTWARE");
                                             }
                                             break;
-                                        // The "_2" leaf reads ToolName, so it depends on "_1"
-                                        // arriving earlier in the same record; otherwise ToolName
-                                        // is still null and the "0000" suffix is used.
+                                        // The "_2" leaf takes its suffix from the tool number of
+                                        // "_1", so it depends on "_1" arriving earlier in the same
+                                        // record; otherwise the "0000" suffix is used.
                                         case "_2":
-                                            _item.ToolID = GetToolID(_leaf.Value.ToString(), _item.ToolName);
+                                            _item.ToolID = GetToolID(_leaf.Value.ToString(), toolNumber);
                                             break;
                                         case "_3":
                                             _item.UserID = _leaf.Value.ToString();
@@ -243,8 +244,6 @@ namespace GTIS5Services.Services
                 calculatedToolID = convertedVersion.ToString("X").PadLeft(8,'0');
                 if (toolID == "1" || toolID == "2")
                 {
-                    // For "1" and "2" the suffix is appended twice, giving 16 characters in total.
-                    calculatedToolID = calculatedToolID + "CEC0";
                     calculatedToolID = calculatedToolID + "CEC0";
                 }
                 else if(toolID == "3")
