@@ -134,6 +134,7 @@ namespace RalviNex.Services
                     foreach (ParameterValue param in auditTrailData1.Elements)
                     {
                         AuditTrailItem atItem = new AuditTrailItem();
+                        string toolKey = null;
                         if (param.Type == ValueDataType.Group)
                         {
                             foreach (ParameterValue atBlank in param.Elements)
@@ -151,8 +152,9 @@ namespace RalviNex.Services
                                         string cvnPrefix = "CVNtoolID" + atBlank.Value.ToString();
                                         // The raw tool number is replaced by its translation under
                                         // the "CVNtoolID" + number key. GetToolID switches on this
-                                        // translated name, so the tool number must be read before
-                                        // the tool ID within a record.
+                                        // key, so the tool number must be read before the tool ID
+                                        // within a record.
+                                        toolKey = cvnPrefix;
                                         atItem.ToolName = _metadataService.TranslationMetadata.Get(cvnPrefix, TargetMetadataType.SYS);
 
                                         // A tool number without a known translation resolves to
@@ -170,10 +172,10 @@ namespace RalviNex.Services
 
                                         continue;
                                     case "AuditTrailToolID":
-                                        // This uses the ToolName set from AuditTrailToolNumber; if
-                                        // the tool ID element comes first in the record, ToolName
+                                        // This uses the key of the tool number read before it; if
+                                        // the tool ID element comes first in the record, the key
                                         // is still null and the suffix falls to the default case.
-                                        atItem.ToolID = GetToolID(atBlank.Value.ToString(), atItem.ToolName);
+                                        atItem.ToolID = GetToolID(atBlank.Value.ToString(), toolKey);
                                         continue;
                                     case "AuditTrailUserID":
                                         atItem.UserID = atBlank.Value.ToString();
@@ -316,9 +318,7 @@ namespace RalviNex.Services
                 // "000000FF*(GIE2)".
                 toolNumber = numericToolNumber.ToString("X").PadLeft(8, '0');
 
-                // The switch compares against translation keys, but the caller passes the
-                // translated tool name. The named suffixes only match when the translation of a
-                // key equals the key itself; otherwise the default suffix is used.
+                // The switch compares against the tool number's translation key (CVNtoolID + number).
                 switch (toolID)
                 {
                     case "CVNtoolID1" :
