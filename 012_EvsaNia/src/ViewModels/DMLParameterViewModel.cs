@@ -448,9 +448,9 @@ namespace EvsaNia.ViewModels
                     return string.Format("{0:000000}:{1:00}", (long)hourMinTimeSpan.TotalHours, hourMinTimeSpan.Minutes);
 
                 case "ms":
-                    retValue = string.Format("{0}", (ulong)rawValue.Value * 1000);
+                    retValue = string.Format("{0}", (ulong)Math.Round(rawValue.Value * 1000));
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting ", _className, methodName, null, new ReturnValue { Type = "string", Value = retValue }), LogLevel.VERBOSE);
-                    return string.Format("{0}", (ulong)rawValue.Value * 1000);
+                    return string.Format("{0}", (ulong)Math.Round(rawValue.Value * 1000));
 
                 case "hrs":
                     // Integer division truncates partial hours. For example, 5400 gives "1".
@@ -496,11 +496,11 @@ namespace EvsaNia.ViewModels
                 case "day":
                     var k1BaseDate = new DateTime(BASE_YEAR, BASE_MONTH, BASE_DAY, BASE_HRS, BASE_MIN, BASE_SEC);
                     var k1Date = k1BaseDate.AddSeconds(rawValue.Value);
-                    // Produces month, day and two-digit year with no separators. For example, 0
-                    // seconds gives "010185".
-                    retValue = string.Format("{0:00}{1:00}{2:00}", k1Date.Month, k1Date.Day, k1Date.ToString("yy"));
+                    // Produces day/month/year, the form the "day" branch of ExtractDataAndGetSeconds
+                    // reads back. For example, 0 seconds gives "01/01/1985".
+                    retValue = string.Format("{0:00}/{1:00}/{2:0000}", k1Date.Day, k1Date.Month, k1Date.Year);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting ", _className, methodName, null, new ReturnValue { Type = "string", Value = retValue }), LogLevel.VERBOSE);
-                    return string.Format("{0:00}{1:00}{2:00}", k1Date.Month, k1Date.Day, k1Date.ToString("yy"));
+                    return string.Format("{0:00}/{1:00}/{2:0000}", k1Date.Day, k1Date.Month, k1Date.Year);
 
                 case "DD-MMM-YYYY,HH:MM:SS":
                     var DDMMYYYYBaseDate = new DateTime(BASE_YEAR, BASE_MONTH, BASE_DAY, BASE_HRS, BASE_MIN, BASE_SEC);
