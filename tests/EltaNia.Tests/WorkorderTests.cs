@@ -32,7 +32,7 @@ namespace EltaNia.Tests
                 Assert.Equal(order.WOID, orders.GetWorkOrders(null).Single().WOID);
                 Assert.Equal(image.IName, orders.GetImages(order).Single().IName);
                 var nodes = orders.ImageServices.GetImageNodesData(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files\\" + image.IName, new List<string> { "Parameters", "DTCs" });
-                Assert.Contains("COOLANT_TEMP", nodes["Parameters"].OuterXml);
+                Assert.Contains("<P ID=\"COOLANT_TEMP\" T=\"UINT8\" V=\"90\" />", nodes["Parameters"].OuterXml);   // with its value, as the simulator reads it back
                 Assert.Contains("CODE=\"1A2B\"", nodes["DTCs"].OuterXml);   // in hex, as the sim reads an image back
             }
         }
@@ -40,7 +40,10 @@ namespace EltaNia.Tests
         [Fact]
         public void ImageConvertedToTemplateIsSentBackToTheSystem()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}"),
+            // MAX_SPEED sits four levels down the FnP tree (a feature's sub feature's sub feature), COOLANT_TEMP is a feature three levels down.
+            using (var sim = new SimSystem(SimSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"IDLE_SHUTDOWN\",\"ENGINE_HOURS\",\"VEHICLE_DISTANCE\",\"MAX_SPEED\",\"COOLANT_TEMP\"],\"Elements\":[{\"DID\":\"IDLE_SHUTDOWN\",\"Feature\":true,\"ChildElements\":[{\"DID\":\"ENGINE_HOURS\",\"Feature\":true,"
+                + "\"ChildElements\":[{\"DID\":\"COOLANT_TEMP\",\"Feature\":true,\"Adjustable\":true},{\"DID\":\"VEHICLE_DISTANCE\",\"Feature\":true,\"ChildElements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}]}]}]}"),
+                SimSystem.Parameter("IDLE_SHUTDOWN", "UINT8"), SimSystem.Parameter("ENGINE_HOURS", "UINT32"), SimSystem.Parameter("VEHICLE_DISTANCE", "UINT32"), SimSystem.Parameter("COOLANT_TEMP", "UINT8", ",\"IncludeInTemplate\":true"),
                 SimSystem.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120,\"IncludeInTemplate\":true")))
             {
                 var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
@@ -58,7 +61,8 @@ namespace EltaNia.Tests
                 var template = orders.BuildNewTemplateProperties(image);
                 template.TName = "Template_" + System.Guid.NewGuid().ToString("N");   // the name the technician gives
                 Assert.True(orders.CreateTemplate(template, image, "1"));
-                Assert.Equal("90", orders.TemplateServices.ReadTemplate(template)["MAX_SPEED"].ToString());
+                var saved = orders.TemplateServices.ReadTemplate(template);
+                Assert.Equal(("90", "90"), (saved["MAX_SPEED"].ToString(), saved["COOLANT_TEMP"].ToString()));
 
                 sim.Data.Write(new System.Collections.Generic.Dictionary<string, object> { ["MAX_SPEED"] = "80" }, BaseServices.Models.ReadWriteFlags.ForceDestinationWrite);   // changed since
                 Assert.Equal(Common.ErrorCodes.SUCCESS, orders.TransferTemplateToSCM(template, out var failed));

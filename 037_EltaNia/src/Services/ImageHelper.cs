@@ -446,6 +446,9 @@ namespace EltaNia.Services
                 case Common.ValueDataType.DTC_STRING:
                 case Common.ValueDataType.DTC_ID:
                 case Common.ValueDataType.UTC:
+                // The numeric types the metadata gives a parameter (and its read value) keep their value too.
+                case Common.ValueDataType.INT8: case Common.ValueDataType.INT16: case Common.ValueDataType.INT32: case Common.ValueDataType.INT64: case Common.ValueDataType.DOUBLE:
+                case Common.ValueDataType.UINT8: case Common.ValueDataType.UINT16: case Common.ValueDataType.UINT32: case Common.ValueDataType.UINT64: case Common.ValueDataType.ENUMERATION:
                     paramArg.Type = parameter.RawValue?.Type.ToString();
                     paramArg.Value = parameter.RawValue?.Value?.ToString();
                     break;

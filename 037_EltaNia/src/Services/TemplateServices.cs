@@ -670,10 +670,11 @@ namespace EltaNia.Services
 
 						if (jointCharacteristicsOrfeatures != null && jointCharacteristicsOrfeatures.Count > 0)
 						{
-							// innerFeature is built and then not attached to parentFeature, so its
-							// content is not part of the saved template.
+							// The deeper levels are gathered in innerFeature and saved as sub features of
+							// parentFeature, where the template reader finds their parameters.
 							Feature innerFeature = new Feature();
 							TemplateParameters(jointCharacteristicsOrfeatures, innerFeature);
+							parentFeature.SubFeatures.SubFeature.AddRange(innerFeature.SubFeatures.SubFeature);
 						}
 
 						// A child whose own children all have children gets an empty
@@ -1064,6 +1065,8 @@ namespace EltaNia.Services
 							AddParameterValue(paramsToWrite, parameter.ID, parameter.Value);
 						}
 					}
+					// Inner sub features nest as deep as the tree goes; their values are taken as well.
+					subFeature.InnerSubFeature?.ForEach(innerSubFeature => AddParameterValue(paramsToWrite, innerSubFeature));
 				}
 			}
 
