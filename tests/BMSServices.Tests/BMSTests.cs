@@ -171,6 +171,10 @@ namespace BMSServices.Tests
             Assert.True(SpinWait.SpinUntil(() => status.Status?.Contains("DT_STATUS_TEST_PASSED") == true, 10000), status.Status);
             // 3.7 V in 0.0001 V steps is 37000 = 0x9088: high byte, then low byte.
             Assert.Equal(new byte[] { 0x31, 0x01, 0x03, 0x00, 0x90, 0x88 }, _requests.First(r => r[0] == 0x31));
+            // A BMS that answers its recording complete ends the poll with no file created (it polled on for ever).
+            _refuse = r => r[0] == 0x31 && r[3] == 0x01 ? new byte[] { 0x71, 0x01, 0x03, 0x01 }.Concat(Encoding.ASCII.GetBytes("outRecordingComplete")).ToArray() : null;
+            inputs[3].PerformActionCommand.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => status.Status.Contains("DT_STATUS_NO_FILE_CREATED"), 10000), status.Status);
         }
 
         [Fact]

@@ -423,8 +423,7 @@ namespace BMSServices.Services.Features.DTSF
             bool bVoltageError;
 
             // Polls the result routine about once a second. The loop stops on a nonzero return
-            // code, on the recording or fail marker, or when a stop sets TestComplete. It never
-            // stops on the completion marker alone.
+            // code, on the recording, completion or fail marker, or when a stop sets TestComplete.
             do
             {
                 // Execute runs on the thread pool so the awaiting caller is not blocked while the
@@ -443,7 +442,7 @@ namespace BMSServices.Services.Features.DTSF
                 // thread, the screen freezes for each poll interval.
                 Thread.Sleep(1000);
             }
-            while (ret == 0 && bRecordingOn == false && bVoltageError == false && TestComplete == false);
+            while (ret == 0 && bRecordingOn == false && bRecordingDone == false && bVoltageError == false && TestComplete == false);
 
             // The in-recording marker is reported as a pass, because balancing has started toward
             // the target.
