@@ -70,6 +70,7 @@ namespace BaseServices.Tests
                 paramId == "Speed" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Min = 0, Max = 250 }
                 : paramId == "Mode" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.ENUM, Enumerations = new List<EnumInfo> { new EnumInfo { Key = 1, Mnemonic = "TxtOn" }, new EnumInfo { Key = 2, Mnemonic = "TxtOff" } } }
                 : paramId == "Scaled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3) * 0.5", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
+                : paramId == "Moving" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "Speed || 0", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : null;
 
             // Computed parameters are read as the system data services read them.
@@ -110,6 +111,9 @@ namespace BaseServices.Tests
             IParameter scaled = new EcuDataService(comm).ReadComputed("Scaled");
 
             Assert.Equal(21.5, scaled.RawValue.Value);
+
+            // Any nonzero value is true in a logical OR, not only 1.
+            Assert.Equal(1.0, new EcuDataService(comm).ReadComputed("Moving").RawValue.Value);
         }
     }
 }

@@ -21,9 +21,9 @@ namespace BaseServices.ExpressionEvaluator.Expressions
         [MethodImpl(MethodImplOptions.NoInlining)]
         public float Evaluate(Context context)
         {
-            // The right operand is evaluated only when the left is not exactly 1, e.g. left 2 and
-            // right 0 yields 0.
-            return this.leftOperand.Evaluate(context) != 1 && this.rightOperand.Evaluate(context) != 1 ? 0 : 1;
+            // The right operand is evaluated only when the left is 0; any nonzero value counts as
+            // true, as in OperatorLogicalAnd, e.g. left 2 and right 0 yields 1.
+            return this.leftOperand.Evaluate(context) == 0 && this.rightOperand.Evaluate(context) == 0 ? 0 : 1;
         }
     }
 }
