@@ -16,7 +16,7 @@ using Xunit;
 
 namespace RalviNex.Tests
 {
-    /// <summary>The CAN repeater gateway over TELMERIOCommService and the adapter stand-in, with a small unit behind it.</summary>
+    /// <summary>TELMERIOCommService over the adapter stand-in, with a small unit behind it: the CAN repeater gateway, the flash's signing key index.</summary>
     public class GatewayTests
     {
         [Theory]
@@ -61,6 +61,34 @@ namespace RalviNex.Tests
             Assert.Contains(sent, r => r.Length == 2 && r[0] == 0x10 && r[1] == 0x03);
             Assert.Equal(opens, sent.Any(r => r.Length == 0));
             gateway.CloseGateway();
+        }
+
+        [Fact]
+        public void FlashSetsTheSigningKeyIndexThroughItsRoutine()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralvigw" + Guid.NewGuid().ToString("N"))).FullName;
+            var metadata = new MetadataService(dir, "TELMERIO", "TELMERIO");
+            metadata.SystemMetadata.GetAllParameterIds();
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(dir, "TELMERIO" + MetadataConstants.SystemMetaDataFile)))
+            {
+                connection.Open();
+                TelmerioSim.Sql("INSERT INTO Routines (ID, Name, Metadata) VALUES (@p0, @p0, @p1)", "TELMERIO_SET_DIGITAL_SIGNATURE_KEY_INDEX", "{\"Id\":\"TELMERIO_SET_DIGITAL_SIGNATURE_KEY_INDEX\",\"Name\":\"TELMERIO_SET_DIGITAL_SIGNATURE_KEY_INDEX\"}")(connection);
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r.Length == 0 ? new byte[] { 0x71 } : r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 } : null;
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            var comm = new TELMERIOCommService(dir, new List<ICommsConfiguration>
+            {
+                new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
+            });
+            Assert.True(comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E",
+                SystemType = "TELMERIO", SystemId = "TELMERIO", SystemCategory = "TELMERIO" }, false).Result.IsSuccess);
+            // The secure logon state sets the index when the unit reports it unchecked.
+            var data = new RalviNex.Services.TELMERIODataService(comm, metadata, BaseServices.Models.UnitGroup.UnitGroupMetric, new EltaNia.Services.AcceleraSystemMetadataService(dir, metadata));
+            Assert.False(data.CheckDigitalSignatureKeyIndex(800));
+            Assert.True(data.SetDigitalSignatureKeyIndex(800));
+            comm.CloseConnection();
         }
     }
 }

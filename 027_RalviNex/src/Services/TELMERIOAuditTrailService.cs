@@ -182,7 +182,7 @@ namespace RalviNex.Services
                                         continue;
                                     case "AuditTrailEventTime":
                                         // The raw value is kept alongside the display text because
-                                        // the final sort orders by the raw string.
+                                        // the final sort orders by the raw value.
                                         atItem.ECMTime = Common.Models.Conversions.GetTimeDisplayValue(atBlank.Value.ToString(), "Engine Running Time", "RTNotSet");
                                         atItem.ECMKeyOnTimeRawValue = atBlank.Value.ToString();
                                         continue;

@@ -59,7 +59,7 @@ namespace RalviNex.Services
                     };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
-            bool dgSigCheckSet = (CommService as TELMERIOCommService).CheckDigitalSignatureKeyIndex(timeoutMilliSeconds);
+            bool dgSigCheckSet = (CommService as TELMERIOCommService).SetDigitalSignatureKeyIndex(timeoutMilliSeconds);
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = dgSigCheckSet }), Applications.Core.LogLevel.INFO);
             return dgSigCheckSet;
         }

@@ -182,9 +182,8 @@ namespace RalviNex.Services.Features.DTSF
 
                 if (initialLoad)
                 {
-                    // The key is the count after adding, one more than the Id just set (Id "5" is
-                    // stored under key 6), so this item sits one slot past the log rows' keys.
-                    _grandgridData.Add(_grid.Count, mdlKeyon);
+                    // The key is the Id just set, so a refresh finds this item by its row's Id.
+                    _grandgridData.Add(_grid.Count - 1, mdlKeyon);
                 }
             }
 
@@ -461,7 +460,7 @@ namespace RalviNex.Services.Features.DTSF
             foreach (var manGridItem in _grid)
             {
                 // A row whose Id does not match a key from the first load is skipped, for example
-                // a key-on row Id or a row added to the log since then.
+                // a row added to the log since then.
                 if (int.TryParse(manGridItem.Id, out var gridKey) && _grandgridData.ContainsKey(gridKey))
                 {                    
                     _grandgridData[gridKey].Event = manGridItem.Event;
