@@ -19,6 +19,7 @@ using Xunit;
 namespace CyvoDex.Tests
 {
     /// <summary>The MSCM reflash over raw CAN on the adapter stand-in: the controller acknowledges every frame of the package.</summary>
+    [Collection("Adapter")] // the adapter stand-in is one for the process
     public class FlashTests : IDisposable
     {
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mscmflash" + Guid.NewGuid().ToString("N"))).FullName;

@@ -9,6 +9,9 @@ using Common;
 using CommServices.Services;
 using CommServices.Services.Comms;
 using CyvoDex.Services;
+using CyvoDex.Services.Comms;
+using CommServices.Services.VCIs;
+using Diagnostics.Communications;
 using CyvoDex.Services.Features;
 using EltaNia.Services;
 using EltaNia.Models.Feature.DTSF;
@@ -136,7 +139,7 @@ namespace CyvoDex.Tests
         public void ScmOverrideGridHasARowPerOverrideAndTheSendButtonIsBound()
         {
             const string id = "SelreBex.Services.Features.DTSF.SolmezaSCMOverride";
-            using (var mscm = new MscmSystem(Ids + "<P ID=\"S4910-01.1.1\" T=\"UINT8\" V=\"5\" />", MscmSystem.Parameter("S4910-01.1.1", "UINT8", ",\"NameMnemonic\":\"COOLANT_OVERRIDE\""),
+            using (var mscm = new MscmSystem(Ids + "<P ID=\"S4910-01.1.1\" T=\"UINT8\" V=\"5\" />", MscmSystem.Parameter("S4910-01.1.1", "UINT8", ",\"NameMnemonic\":\"COOLANT_OVERRIDE\",\"Min\":0,\"Max\":255"),
                 MscmSystem.Feature(id, "{\"Id\":\"" + id + "\",\"Mnemonic\":\"SCM_OVERRIDE\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"GRID\",\"Type\":\"GRID\",\"Columns\":[{\"DisplayOrder\":1,\"Type\":\"LABEL\",\"Mnemonic\":\"NAME\"}]}," +
                     "{\"Id\":\"BUTTONS\",\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"SEND_TO_SCM_BUTTON\",\"Type\":\"BUTTON\"}]}]}]}")))
             {
@@ -145,6 +148,11 @@ namespace CyvoDex.Tests
                 var inputs = scm.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs;
                 scm.Shutdown();
                 Assert.Equal(36, inputs.OfType<DTSFGRidInput>().Single().Items.Count);
+                // A refreshed reading (as the monitor brings it) shows in its row.
+                Assert.True(inputs.OfType<DTSFGRidInput>().Single().Items[0].TryGetAttachedPropertyValue("OverrideParameter", out CyvoDex.Services.Features.DTSF.ModifiedOverrideValue row));
+                Assert.Equal("5", row.DisplayValue);
+                ((Parameter)row.ParameterValue1).DisplayValue = "9";
+                Assert.Equal("9", row.DisplayValue);
                 Assert.NotNull(inputs.OfType<DTSFArrayInput>().Single().Elements.Single().PerformActionCommand);
             }
         }
@@ -160,6 +168,39 @@ namespace CyvoDex.Tests
                 Assert.Equal((@"\w+$", true, true), (tree["VIN"].ValueValidationRegex, tree["VIN"].Adjustable, tree["VIN"].IsVisible));
                 Assert.Equal(("^.*$", false), (tree["ECMSN"].ValueValidationRegex, tree["ECMSN"].Adjustable));
             }
+        }
+    }
+
+    /// <summary>The MSCM comm service on the adapter stand-in, as the program opens it for a live module.</summary>
+    [Collection("Adapter")] // the adapter stand-in is one for the process
+    public class MscmCommTests : IDisposable
+    {
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mscmcomm" + Guid.NewGuid().ToString("N"))).FullName;
+        private MSCMCommService comm;
+
+        public void Dispose()
+        {
+            comm?.CloseConnection();
+            RP1210ExplorerWrapper.Instance.Ecu = null;
+        }
+
+        [Fact]
+        public void AFieldReadAgainIsTakenFromTheReplyKeptForItsDid()
+        {
+            new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "MSCM_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('S4910-01', '{\"Id\":\"S4910-01\",\"DID\":\"4910\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":255}', 0, 0, NULL)", db).ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            comm = new MSCMCommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            Assert.True(comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "MSCM", SystemId = "MSCM", SystemType = "MSCM" }).Result.IsSuccess);
+            Assert.Equal(7L, Convert.ToInt64(comm.Read("S4910-01", false).Value));
+            Assert.Equal(7L, Convert.ToInt64(comm.Read("S4910-01", true)?.Value));   // a field named apart from its DID, from the reply kept
         }
     }
 }

@@ -82,8 +82,9 @@ namespace CyvoDex.Services.Comms
                 {
                     // A one-byte request holds only the service byte. That means
                     // BuildSingleReadRequest found a cached reply, so the reply is taken from the
-                    // cache under the part of the id before the separator and no request is sent.
-                    response = idToRawBytes[id.Substring(0, id.IndexOf(FPARAM_SEPARATOR))];
+                    // cache under the key it found (the parameter's DID, or the part of the id
+                    // before the separator) and no request is sent.
+                    response = idToRawBytes[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf(FPARAM_SEPARATOR))];
                 }
 
                 var retVal = ParseSingleReadResponse(response, id);

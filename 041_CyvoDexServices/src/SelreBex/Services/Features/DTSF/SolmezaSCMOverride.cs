@@ -257,7 +257,6 @@ namespace SelreBex.Services.Features.DTSF
                     overrideStatusCellDropdown.PropertyChanged += OverrideStatusCellDropdown_PropertyChanged;
 
                     item.AttachProperty(ATTACHED_PROPERTY_OVERRIDE_STATUS, overrideStatusCellDropdown);
-                    item.AttachProperty(ATTACHED_PROPERTY_OVERRIDE_PARAMETER, parameter);
 
                     var modifiedValue = new ModifiedOverrideValue(parameter, overrideStatusCellDropdown, _metadataService, _dataService);
                     // Enum parameters take their new value from a dropdown. Numeric parameters
@@ -275,9 +274,9 @@ namespace SelreBex.Services.Features.DTSF
                     SetModifiedOverrideDisplayValue(modifiedValue, parameter);
                     parameter.PropertyChanged += Parameter_PropertyChanged;
 
-                    // The dropdown and the row both carry the ModifiedOverrideValue. This replaces
-                    // the IParameter attached to the row above, so lookups by this key on a row
-                    // yield the ModifiedOverrideValue.
+                    // The dropdown and the row both carry the ModifiedOverrideValue (an attached
+                    // property is never overwritten, so nothing else is attached to the row under
+                    // this key), and lookups by this key on a row yield the ModifiedOverrideValue.
                     overrideStatusCellDropdown.AttachProperty(ATTACHED_PROPERTY_OVERRIDE_PARAMETER, modifiedValue);
                     item.AttachProperty(ATTACHED_PROPERTY_OVERRIDE_PARAMETER, modifiedValue);
 
@@ -343,9 +342,9 @@ namespace SelreBex.Services.Features.DTSF
         /// <param name="e">The e.</param>
         private void Parameter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // This reacts only to the "value" property, compared with exact case. It updates the
-            // first grid row bound to the same parameter ID and then stops.
-            if (sender is IParameter parameter && _grid != null && e.PropertyName.Equals("value"))
+            // A parameter raises its refreshed value as DisplayValue. It updates the first grid row
+            // bound to the same parameter ID and then stops.
+            if (sender is IParameter parameter && _grid != null && e.PropertyName.Equals(nameof(IParameter.DisplayValue)))
             {
                 foreach (var item in _grid.Items)
                 {
