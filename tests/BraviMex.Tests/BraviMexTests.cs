@@ -39,7 +39,7 @@ namespace BraviMex.Tests
             new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
         };
 
-        /// <summary>The pack: CANopen node 5 (heartbeat on NMT start, SDO objects, 0x2000 holding 0x1234); J1939 node 243 (address claim, DM1 with SPN 520 FMI 3, empty DM2 and DM4, PGN 0xFF00).</summary>
+        /// <summary>The pack: CANopen node 5 (heartbeat on NMT start, SDO objects, 0x2000 holding 0x1234); J1939 node 243 (address claim, DM1 with SPN 520 FMI 3, empty DM2, a DM4 freeze frame, PGN 0xFF00).</summary>
         private readonly Dictionary<int, byte[]> _objects = new Dictionary<int, byte[]> { { 0x2000, new byte[] { 0x34, 0x12, 0, 0 } } };
 
         private IEnumerable<CANMessageWrapper> Pack(CANMessageWrapper frame)
@@ -60,7 +60,8 @@ namespace BraviMex.Tests
                 case 0xEE00: data = new byte[8]; break;
                 case 0xFECA: data = new byte[] { 0x00, 0xFF, 0x08, 0x02, 0x03, 0x01, 0xFF, 0xFF }; break;
                 case 0xFECB: data = new byte[] { 0x00, 0xFF }; break;
-                case 0xFECD: data = new byte[] { 0x00 }; break;
+                // One freeze frame: a DTC, then its 39-byte snapshot ending in the time stamp, 900000 tenths of a second (25 h).
+                case 0xFECD: data = new byte[] { 0x01, 0x08, 0x02, 0x03, 0x01 }.Concat(new byte[35]).Concat(BitConverter.GetBytes(900000)).ToArray(); break;
                 case 0xFF00: data = new byte[] { 0x01, 0x02, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }; break;
                 default: return new CANMessageWrapper[0];
             }
@@ -110,7 +111,7 @@ namespace BraviMex.Tests
             var dtc = ((BP74EDTCRow)Grid(SectionIdConstants.SectionActiveDTC).Rows.Single()).DTC;
             Assert.Equal((520, 3, "P0520"), (dtc.SPN, dtc.FMI, dtc.FaultCode));
             Assert.Empty(Grid(SectionIdConstants.SectionInactiveDTC).Rows);
-            Assert.Empty(Grid(SectionIdConstants.SectionFreezeFrame).Rows);
+            Assert.Equal("25:00:00.000", ((BP74EDTCFreezeFrameRow)Grid(SectionIdConstants.SectionFreezeFrame).Rows.Single()).FreezeFrame.TimeStamp);
             system.CloseService();
         }
 
@@ -130,6 +131,9 @@ namespace BraviMex.Tests
             var log = folder.GetFiles("BP7.*.log").Where(f => !before.Contains(f.Name)).FirstOrDefault(f =>
                 File.ReadAllLines(f.FullName) is var lines && lines.Length > 1 && lines[0].StartsWith("Time") && lines[1].Contains("258"));
             Assert.NotNull(log);
+            // The header has a column for the time and one for each parameter, as each row has.
+            var written = File.ReadAllLines(log.FullName);
+            Assert.Equal(written[1].Split(',').Length, written[0].Split(',').Length);
             log.Delete();
             system.CloseService();
         }

@@ -26,7 +26,7 @@ namespace FendeDex.Tests
     [Collection("adapter")]
     public class GalrotecTests : IDisposable
     {
-        private const uint Volt = 0x400, Setpoint = 0x300, Radio = 0xF0, Fcvm = 0xD0;
+        private const uint Volt = 0x400, Setpoint = 0x300, Radio = 0xF0, Fcvm = 0xD0, Finger = 0x500;
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "galrotec" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly ConcurrentQueue<CANMessageWrapper> sent = new ConcurrentQueue<CANMessageWrapper>();
         private GalrotecCommService comm;
@@ -59,14 +59,14 @@ namespace FendeDex.Tests
                 ["Features"] = new[]
                 {
                     Feature("Overview", ("MAIN", "Volt")), Feature("ServiceTab"), Feature("FccConfiguration", ("CFG", "Gain")),
-                    Feature("FcpmSystemDiagnostics", ("SET", "Setpoint")),
-                    Feature("FCVMDiagnostics", (C.EFCVMCELLVOTAGEVALUESA1, "Volt"), (C.EFCVMCELLVOLTAGESRESPONSEA1A2A3, "Volt"), (C.EFCVMFINGERSTATUSRESPONSEA1A2A3, "Volt")),
+                    Feature("FcpmSystemDiagnostics", ("SET", "Setpoint"), ("SET2", "Setpoint2")),
+                    Feature("FCVMDiagnostics", (C.EFCVMCELLVOTAGEVALUESA1, "Volt"), (C.EFCVMCELLVOLTAGESRESPONSEA1A2A3, "Volt"), (C.EFCVMFINGERSTATUSRESPONSEA1A2A3, "Volt"), (C.EFCVMFINGERSTATUSWRITEA1, "Finger1"), ("F2", "Finger2")),
                     Feature(C.FCCSYSTEM, (C.FCC, "Volt"), (C.FCCINFO, null), (C.FCCSSA, null), (C.FCCSSB, null)),
                     Feature(C.SSA, (C.SSAFCPMA1, null), (C.SSAFCPMA1STATUS, null), (C.SSAFCPMA2, null), (C.SSAFCPMA2STATUS, null), (C.SSAFCPMA3, null), (C.SSAFCPMA3STATUS, null)),
                     Feature(C.SSB, (C.SSBFCPMB1, null), (C.SSBFCPMB1STATUS, null), (C.SSBFCPMB2, null), (C.SSBFCPMB2STATUS, null), (C.SSBFCPMB3, null), (C.SSBFCPMB3STATUS, null)),
                     Feature(C.OCB, (C.SSAOCBSTATUSSTRINGENABLE, null), (C.SSAOCBSTATUSBATTARYENABLE, null), (C.SSBOCBSTATUSSTRINGENABLE, null), (C.SSBOCBSTATUSBATTARYENABLE, null)),
                 },
-                ["Parameters (ID, Metadata)"] = new[] { Parameter("Volt", Volt, 0), Parameter("Gain", 0x310, 0, 7), Parameter("Setpoint", Setpoint, 48, 5) },
+                ["Parameters (ID, Metadata)"] = new[] { Parameter("Volt", Volt, 0), Parameter("Gain", 0x310, 0, 7), Parameter("Setpoint", Setpoint, 48, 32), Parameter("Setpoint2", Setpoint, 40, 32), Parameter("Finger1", Finger, 56), Parameter("Finger2", Finger, 48) },
                 ["Products"] = new[] { new[] { "ADOBE-M3", "{\"Id\":\"ADOBE-M3\",\"SupportedFeatures\":[\"Overview\",\"ServiceTab\"]}" } },
             };
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Galrotec_Metadata.db")))
@@ -157,13 +157,14 @@ namespace FendeDex.Tests
             fcpm.ReadInitialState();
             fcpm.MonitoringService.Start(100);
             Until(() => sent.Any(f => f.Id == Setpoint));
-            // A value shorter than its field fills the field from its low bits.
-            fcpm.WriteParameter(new Dictionary<string, object> { { "Setpoint", 20 } });
+            // A value shorter than its field fills the field from its low bits; values on the same frame and mux share it
+            // (mux 32: the JSON reader shares the boxes of small numbers only, so the mux values are told equal by value).
+            fcpm.WriteParameter(new Dictionary<string, object> { { "Setpoint", 20 }, { "Setpoint2", 30 } });
 
             // The periodic frames go out on the comm service's timer.
             Thread.Sleep(500);
             fcpm.MonitoringService.Stop();
-            Assert.True(sent.Count(f => f.Id == Setpoint && f.Data[0] == 5 && f.Data[1] == 20) >= 2);
+            Assert.True(sent.Count(f => f.Id == Setpoint && f.Data[0] == 32 && f.Data[1] == 20 && f.Data[2] == 30) >= 2);
         }
 
         [Fact]
@@ -171,6 +172,13 @@ namespace FendeDex.Tests
         {
             var fcvm = (IFCVMService)(await Connect()).GetFeatureService("FCVMDiagnostics");
             fcvm.ReadInitialState();
+            fcvm.MonitoringService.Start(100);
+            Until(() => sent.Any(f => f.Id == Finger));
+            fcvm.MonitoringService.Stop();
+            // A finger written later goes out in the frame with the fingers written before it.
+            fcvm.WriteFingerStatus(new Dictionary<string, object> { { "Finger1", 1 } });
+            fcvm.WriteFingerStatus(new Dictionary<string, object> { { "Finger2", 1 } });
+            Assert.True(Sent(Finger, 1, 1));
             fcvm.SystemHydrognIDChange("A1", 1, true);
             Until(() => Sent(Fcvm, 1, 1, 0xFF) && Sent(Fcvm, 1, 2, 0xFF, 0xFF, 0xFF, 0xFF, 0, 0));
             fcvm.ReadCellVoltages(0, 1, false);

@@ -239,10 +239,10 @@ namespace BraviMex.Services.Comms
                     freezeFrame.SeverityLevel = $"{freezeFrameData[soc_indx++]}";
                     uint millisecond = BitConverter.ToUInt32(freezeFrameData, soc_indx);
                     soc_indx += 4;
-                    // Each count is 0.1 s, so 36000 shows as 01:00:00.000. The format shows only
-                    // the hours component, so whole days do not appear.
+                    // Each count is 0.1 s, so 36000 shows as 01:00:00.000. The hours are the total
+                    // hours, so whole days are counted in them (900000 shows as 25:00:00.000).
                     TimeSpan time = TimeSpan.FromSeconds(millisecond * .1);
-                    freezeFrame.TimeStamp = time.ToString(@"hh\:mm\:ss\.fff");
+                    freezeFrame.TimeStamp = ((int)time.TotalHours).ToString("00") + time.ToString(@"\:mm\:ss\.fff");
 
                     // The index moves past the whole record, which positions the list loop at the
                     // next record.

@@ -160,7 +160,7 @@ namespace BraviMex.Services.Feature
             if (_parameterIds != null && _parameterIds.Count > 0)
             {
                 StringBuilder firstRow = new StringBuilder();
-                firstRow.Append("Time");
+                firstRow.Append("Time,");
                 foreach (var parameters in _parameterIds)
                 {
                     byte node = parameters.Key;

@@ -120,8 +120,8 @@ namespace FendeDex.Services.Comms
                 {
                     GalrotecParameterProperties prop = GetProperties(id) as GalrotecParameterProperties;
 
-                    if (prop != null &&
-                        writeParamMuxData == prop.Mux)
+                    if (prop != null && prop.Mux != null && writeParamMuxData.Count == prop.Mux.Count &&
+                        writeParamMuxData.Select((m, i) => Equals(m.Index, prop.Mux[i].Index) && Equals(m.Value, prop.Mux[i].Value)).All(same => same))
                     {
                         idList.Add(prop.Id);
                     }
@@ -249,8 +249,8 @@ namespace FendeDex.Services.Comms
 
                                     for (int i = 0; isValid && i < prop.Mux.Count; i++)
                                     {
-                                        if (prop.Mux[i].Index != paramProp.Mux[i].Index
-                                            || prop.Mux[i].Value != paramProp.Mux[i].Value)
+                                        if (!Equals(prop.Mux[i].Index, paramProp.Mux[i].Index)
+                                            || !Equals(prop.Mux[i].Value, paramProp.Mux[i].Value))
                                         {
                                             isValid = false;
                                         }

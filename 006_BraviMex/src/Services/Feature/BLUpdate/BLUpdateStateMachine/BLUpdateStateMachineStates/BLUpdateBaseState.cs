@@ -422,7 +422,7 @@ namespace BraviMex.Services.Feature.BLUpdate.BLUpdateStateMachine.BLUpdateStateM
                         }
 
                         // After a timeout this flag keeps its last value. A timeout on the first
-                        // wait ends the loop with the flag still false.
+                        // wait ends the loop with the flag still false and no frame sent.
                         resendMissedMessages = messageIndex < programMessages.Length;
 
                         stopwatch.Reset();
@@ -455,7 +455,7 @@ namespace BraviMex.Services.Feature.BLUpdate.BLUpdateStateMachine.BLUpdateStateM
                     UpdateStatus(string.Format(_metadataService.TranslationMetadata.Get("BP74EBLUpdate_MODULE_SENT_DETAILS", TranslationType), crc, moduleSize, Environment.NewLine));
                 }
 
-                isTransferComplete = !resendMissedMessages;
+                isTransferComplete = messageIndex >= programMessages.Length;
             }
             else
             {
