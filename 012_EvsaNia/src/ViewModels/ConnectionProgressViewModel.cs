@@ -702,9 +702,11 @@ namespace EvsaNia.ViewModels
                 _currentConnectibleItem.System.Controller.SystemIdentifiers.TryGetValue("ControllerName", out object identifierObj);
                 // A missing key or a value that is not a ParameterValue both end up as null here
                 // and fall back to the title.
+                // The unit's programming-mode name is used while this connection reports it in
+                // its bootloader (the item's own run location is set only when the dialog ends).
                 var identifierFromSystem = (identifierObj as ParameterValue)?.Value?.ToString();
                 var inProgrammingModeName = string.IsNullOrEmpty(identifierFromSystem) ? _currentConnectibleItem.System.Title : identifierFromSystem;
-                retVal = _currentConnectibleItem.CurrentRunLocation != RunLocation.Bootloader ? _currentConnectibleItem.System.Title : inProgrammingModeName;
+                retVal = CurrentRunLocation != RunLocation.Bootloader ? _currentConnectibleItem.System.Title : inProgrammingModeName;
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Exiting ", _className, methodName, returnValue: new ReturnValue { Type = "string", Value = retVal }));

@@ -629,8 +629,9 @@ namespace EvsaNia.ViewModels
             var logger = ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>() as ActivityLogger; try
             {
                 // First throws when no parameter has this ID, so the catch logs "Failed To Read"
-                // the same way as an empty value.
-                var data = parameters.Where(p => p.ID == "182").First();
+                // the same way as an empty value. The SCM code is the "0182" parameter, as the
+                // report header reads it.
+                var data = parameters.Where(p => p.ID == "0182").First();
                 if(data == null || string.IsNullOrEmpty(data.DisplayValue))
                 {
                     logger.Log("Dataplate", "SCM Code: Failed To Read");
