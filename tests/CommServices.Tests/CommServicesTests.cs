@@ -163,6 +163,16 @@ namespace CommServices.Tests
             Assert.Equal(0x31, missing.ErrorCode);
         }
 
+        // The faults screen shows a DTC's occurrence count from its extended data record (59 06 DTC status record count-hi count-lo ...).
+        [Fact]
+        public async Task ReadsTheOccurrenceCountOfADtc()
+        {
+            var ecu = new Bench.UdsEcu();
+            var uds = await Open(ecu);
+            Bench.Wire.Ecu = (id, r) => r[0] == 0x19 ? new byte[] { 0x59, 0x06, 0x12, 0x34, 0x56, 0x08, 0x01, 0x00, 0x02, 0x00, 0x04, 0x00, 0x04 } : ecu.Answer(id, r);
+            Assert.Equal(2, uds.ReadDTCExtendedDataRecordByDTCNumber(new DTCValue { Code = 0x123456 }).DTCCount);
+        }
+
         [Fact]
         public async Task RunsRoutinesAndReportsTheirRefusal()
         {
@@ -239,6 +249,17 @@ namespace CommServices.Tests
             Assert.Equal(0x124u, received.Task.Result.Id);
             Assert.Equal(new byte[] { 3, 2, 1 }, received.Task.Result.Data);
             can.CloseConnection();
+        }
+    }
+
+    public class PartialWriteTests
+    {
+        // The families write a value inside a DID by patching the cached reply (2E DID data) at StartBit + 24, as BMS and CYLADOR call it.
+        [Fact]
+        public void AValueInsideAByteLandsAtItsBitPosition()
+        {
+            Assert.Equal(0x91, ByteArrayHelper.WriteBytes(new byte[] { 0x2E, 0x01, 0x02, 0x81 }, 4 + 24, 1, new byte[] { 0x01 })[3]);
+            Assert.Equal(0x85, ByteArrayHelper.WriteBytes(new byte[] { 0x2E, 0x01, 0x02, 0x81 }, 1 + 24, 2, new byte[] { 0x02 })[3]);
         }
     }
 

@@ -247,7 +247,7 @@ namespace CommServices.Helper
                     {
                         int availableBits = bitLength % 8;
                         byte mask = (byte)((1 << availableBits) - 1);
-                        byte val = (byte)(source[destinationIndex] >> bitShift);
+                        byte val = (byte)(source[destinationIndex] & mask);
 
                         // The mask is moved to the field position so bits below bitShift in the
                         // destination byte are kept.
@@ -257,7 +257,7 @@ namespace CommServices.Helper
                     else
                     {
                         byte mask = (byte)((1 << maxCanUsed) - 1);
-                        byte val = (byte)(source[destinationIndex] >> bitShift);
+                        byte val = (byte)(source[destinationIndex] & mask);
 
                         destination[sourceIndex] = (byte)(destination[sourceIndex] & ~(mask << bitShift));
                         destination[sourceIndex] |= (byte)(val << bitShift);

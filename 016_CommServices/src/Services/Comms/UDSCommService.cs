@@ -392,7 +392,7 @@ namespace CommServices.Services.Comms
             // response to either ReadDtcInfo 0x06 request.
             int startIndex = 0x07;
 
-            var data = ExtractBytes(response, startIndex, 2, false, true);
+            var data = ExtractBytes(response, startIndex, 2, false, false);
             var occurenceDataLength = (long)ConvertTo<ulong>(data, 0, false);
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.TRACE, SubEvent.MethodOut, _className, methodName, null, new ReturnValue { Value = occurenceDataLength, Type = "Long" }), LogLevel.TRACE);
