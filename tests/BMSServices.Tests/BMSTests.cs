@@ -54,6 +54,7 @@ namespace BMSServices.Tests
                 connection.Open();
                 const string Parameter = "INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", Feature = "INSERT OR REPLACE INTO Features VALUES (@id, @json)";
                 var rows = new[] { (Parameter, "F186", "{\"Id\":\"F186\",\"NameMnemonic\":\"SESSION\",\"DID\":\"F186\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
+                    (Parameter, "USAGE$Axis5", "{\"Id\":\"USAGE$Axis5\",\"DID\":\"0105\",\"DataType\":\"UNSIGNED\",\"StartBit\":40,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
                     (Feature, "DIAGNOSTICSTESTS", "{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\"},{\"Id\":\"DFT_TIS\",\"Mnemonic\":\"TIS\",\"FTIS\":{}}]}"),
                     (Feature, "DFT_HISTOGRAM", "{\"Id\":\"DFT_HISTOGRAM\",\"Mnemonic\":\"HIST\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"HIST\",\"Type\":\"GRID\",\"TextMnemonic\":\"HIST\"}]}]}") };
                 // The usage histogram record 0x0105: its raw (virtual fault) parameter and 75 one-byte axes.
@@ -126,6 +127,9 @@ namespace BMSServices.Tests
             // One row an axis, showing the axis's byte of record 0x0105.
             Assert.Equal(75, histogram.Rows.Count);
             Assert.Equal(("0105$Axis5", "5"), (histogram.Rows[5].Id, histogram.Rows[5].Metadata));
+            // A field named apart from its record's DID, read again from the record kept (it read as null and no bytes).
+            _comm.Read("USAGE$Axis5", false);
+            Assert.Equal((5L, 113), (Convert.ToInt64(_comm.Read("USAGE$Axis5", true)?.Value), _comm.ReadRawValue("USAGE$Axis5").Length));
             // The export writes the grid as CSV: the column names, then a line a row.
             string csv = Path.Combine(_dir, "DXC.csv");
             Assert.True(((System.Threading.Tasks.Task<bool>)test.GetType().GetMethod("SaveCSV").Invoke(test, new object[] { csv })).Result);

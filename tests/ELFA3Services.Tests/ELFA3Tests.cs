@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -22,6 +23,7 @@ using EltaNia.Models.Metadata;
 using EltaNia.Services.DTSF;
 using MetadataServices.Metadata;
 using MetadataServices.Models;
+using MetadataServices.Services;
 using Xunit;
 
 namespace ELFA3Services.Tests
@@ -168,6 +170,30 @@ namespace ELFA3Services.Tests
 
             // The calibration service hands these on; the screen reads parameters["ECUState"] (a missing key ends its refresh and install in their catch).
             Assert.Equal("Application", (await data.ReadECUCalibrationParameters(ReadWriteFlags.None))["ECUState"]);
+        }
+
+        [Fact]
+        public async Task V31FieldReadAgainIsTakenFromTheReplyKeptForItsDid()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elfa3comm" + Guid.NewGuid().ToString("N"))).FullName;
+            new MetadataService(dir, "ELFA3", "ELFA3").SystemMetadata.GetAllParameterIds();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "ELFA3" + MetadataConstants.SystemMetaDataFile)))
+            using (var command = new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db))
+            {
+                db.Open();
+                command.Parameters.AddWithValue("@id", "Gear-Count");
+                command.Parameters.AddWithValue("@json", "{\"Id\":\"Gear-Count\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
+                command.ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            var comm = new ELFA3_V3_1CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+            Assert.Equal(7L, Convert.ToInt64(comm.Read("Gear-Count", false).Value));
+            Assert.Equal(7L, Convert.ToInt64(comm.Read("Gear-Count", true)?.Value));   // a field named apart from its DID, from the reply kept
+            comm.CloseConnection();
         }
 
         [Fact]

@@ -205,10 +205,9 @@ namespace BMSServices.Services.Comms
                 else
                 {
                     // A one-byte request means PrepareReadRequest found a cached record, so the
-                    // sub-parameter is served from the cache keyed by the text before "$". That
-                    // key must match what was cached; when the properties lookup succeeded, the
-                    // check used properties.DID instead, so both must agree.
-                    rawResponse = _cachedResponses[id.Substring(0, id.IndexOf("$"))];
+                    // sub-parameter is served from the cache under the key it found: the
+                    // parameter's DID, or the text before "$".
+                    rawResponse = _cachedResponses[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf("$"))];
                 }
                 var parameterValue = ParseSingleReadResponse(rawResponse, id);
 
@@ -249,7 +248,7 @@ namespace BMSServices.Services.Comms
 
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, MethodBase.GetCurrentMethod().GetHashCode().ToString(), _className, methodName));
 
-                return _cachedResponses[id.Substring(0, id.IndexOf("$"))];
+                return _cachedResponses[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf("$"))];
             }
             catch (Exception ex)
             {

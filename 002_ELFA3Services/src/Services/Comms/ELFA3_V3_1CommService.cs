@@ -152,10 +152,11 @@ namespace ELFA3Services.Services.Comms
                 {
                     // A one-byte request is only the bare 0x22 service byte, which
                     // BuildSingleReadRequest returns when the cached response can be used. The
-                    // cache is then looked up by the text before the first "-". An id without "-"
+                    // cache is then looked up under the key it found: the parameter's DID, or the
+                    // text before the first "-". An id without "-"
                     // cannot reach this branch, because ids without "-" always get identifier
                     // bytes appended and so make a longer request.
-                    response = dataStore[id.Substring(0, id.IndexOf("-"))];
+                    response = dataStore[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf("-"))];
                 }
                 // A response taken from the cache is parsed again and written back into the cache
                 // unchanged.
