@@ -26,7 +26,7 @@ namespace CanY2Services.Tests
     public class CanY2Tests : IDisposable
     {
         // Computed ids start with the comm service's hidden prefix; its placeholder is the key, "2138".
-        private const string Kmh = "2138_KMH", Version = "2138_VER", Container = "CanY2DTSF.CanY2DTSF_Container";
+        private const string Kmh = "2138_KMH", Hot = "2138_HOT", Version = "2138_VER", Container = "CanY2DTSF.CanY2DTSF_Container";
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cany2" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly Dictionary<uint, Queue<byte[]>> replies = new Dictionary<uint, Queue<byte[]>>();
         private CanY2CommService comm;
@@ -60,6 +60,7 @@ namespace CanY2Services.Tests
             {
                 Parameter("SPEED", 0x100, 8, mux: 1),
                 Parameter(Kmh, 0, 0, new { Exp = "s*2", ExpParameters = new { s = "SPEED" } }),
+                Parameter(Hot, 0, 0, new { Exp = "s==60, 7", ExpParameters = new { s = "SPEED" } }),
                 Parameter("MAJ", 0x200, 0), Parameter("MIN", 0x200, 8),
                 Parameter(Version, 0, 0, new { CustomEvaluator = "348", ExpParameters = new { a = "MAJ", b = "MIN" } }),
             };
@@ -116,7 +117,7 @@ namespace CanY2Services.Tests
         {
             await Connect();
             Reply(0x100, new byte[] { 2, 100, 0, 0, 0, 0, 0, 0 });
-            comm.Read(new List<string> { "SPEED", Kmh });
+            comm.Read(new List<string> { "SPEED", Kmh, Hot });
             Until(() => received >= 1);
             Assert.Equal(0.0, comm.Read("SPEED").Value);
 
@@ -124,6 +125,7 @@ namespace CanY2Services.Tests
             comm.Read(new List<string> { "SPEED" });
             Until(() => Equals(comm.Read("SPEED").Value, 60.0));
             Until(() => Equals(comm.Read(Kmh).Value, 120.0));
+            Until(() => Equals(comm.Read(Hot).Value, 7.0));
             Assert.Throws<Common.Exceptions.DiagnosticException>(() => comm.Read("UNKNOWN"));
         }
 
@@ -155,6 +157,8 @@ namespace CanY2Services.Tests
             var grid = container.GetService("PE_MA20G_F").ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.OfType<DTSFGRidInput>().Single();
             Assert.Equal(new[] { "VarValueObject", "UnitStrObject" }, grid.Columns.Select(c => c.BindingPropertyName));
             Assert.Equal(3, grid.Items.Count);
+            Assert.True(grid.Items[2].TryGetAttachedPropertyValue("UnitStrObject", out string unit));
+            Assert.Equal("PE_parameterCustomGrid_GP_param3_VAR", unit);
             Assert.True(grid.Items[2].TryGetAttachedPropertyValue("VarValueObject", out IParameter value));
             Until(() => Equals(((Parameter)value).RawValue?.Value, 2.0));
         }

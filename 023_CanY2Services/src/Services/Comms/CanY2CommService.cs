@@ -394,9 +394,8 @@ public class CanY2CommService : RawCANCommService
         {
             if (checkState.Contains(','))
             {
-                // The text before the comma is cut one character short, dropping the character
-                // just before the comma.
-                string str = checkState.StartsWith(SecureLoader.GetString(2562)) ? checkState.Substring(1, checkState.IndexOf(',') - 1) : checkState.Substring(0, checkState.IndexOf(',') - 1);
+                // The text before the comma, without the leading prefix character, is the condition.
+                string str = checkState.StartsWith(SecureLoader.GetString(2562)) ? checkState.Substring(1, checkState.IndexOf(',') - 1) : checkState.Substring(0, checkState.IndexOf(','));
                 Expression expression = builder.Parse(str);
                 if (expression.Evaluate(context) == 1f)
                 {

@@ -132,7 +132,7 @@ namespace CanY2Services.Services.Feature
 
             item2.AttachProperty<IParameter>("FixedRangeObject", this._dataService.Read("PE_parameterCustomGrid_GP_param2_I_fixed_range"));
             monitorService.AddParameter("PE_parameterCustomGrid_GP_param2_I_fixed_range");
-            item2.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param1_VAR"));
+            item2.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param2_VAR"));
             this._boundParameters.Add(item2);
 
             var item3 = new GridItemAddOnProperties
@@ -145,7 +145,7 @@ namespace CanY2Services.Services.Feature
 
             item3.AttachProperty<IParameter>("FixedRangeObject", this._dataService.Read("PE_parameterCustomGrid_GP_param3_I_fixed_range"));
             monitorService.AddParameter("PE_parameterCustomGrid_GP_param3_I_fixed_range");
-            item3.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param1_VAR"));
+            item3.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param3_VAR"));
             this._boundParameters.Add(item3);
 
             // Started only when not already running, with 1000 passed as the start argument.
