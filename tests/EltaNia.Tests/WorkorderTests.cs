@@ -23,7 +23,7 @@ namespace EltaNia.Tests
                 foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
                     field.SetValue(order, "-");   // what the technician fills in
                 var image = orders.BuildNewImageProperties(order);
-                image.IName = image.IFileName = "Image_" + System.Guid.NewGuid().ToString("N");   // the name the technician gives (temporary files are named by it)
+                image.IName = "Image_" + System.Guid.NewGuid().ToString("N");   // the name the technician gives (temporary files are named by it); the file name stays the default
                 System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);   // the user's application data
                 BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });   // set at start
                 Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out var failed));
@@ -34,6 +34,10 @@ namespace EltaNia.Tests
                 var nodes = orders.ImageServices.GetImageNodesData(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files\\" + image.IName, new List<string> { "Parameters", "DTCs" });
                 Assert.Contains("<P ID=\"COOLANT_TEMP\" T=\"UINT8\" V=\"90\" />", nodes["Parameters"].OuterXml);   // with its value, as the simulator reads it back
                 Assert.Contains("CODE=\"1A2B\"", nodes["DTCs"].OuterXml);   // in hex, as the sim reads an image back
+
+                var again = orders.BuildNewImageProperties(order);
+                again.IName = image.IName;   // the same name again
+                Assert.Contains("already exists", Assert.Throws<Common.Exceptions.DiagnosticException>(() => orders.CreateNewImage(order, again, new ImageInputArguments(), CancellationToken.None)).ErrorDesc);   // not a second image over the first one's file
             }
         }
 

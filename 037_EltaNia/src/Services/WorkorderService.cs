@@ -761,7 +761,7 @@ namespace EltaNia.Services
 
         private bool ImageWithDuplicateName(string workOrderImage, string workOrderId)
         {
-            return _WOImages.Find(e => e.IFileName == workOrderImage && e.WOID == workOrderId) != null;
+            return _WOImages.Find(e => e.IName == workOrderImage && e.WOID == workOrderId) != null;
         }
 
         public void DeleteWorkOrders(List<WorkOrder> selectedWorkOrders)
