@@ -284,7 +284,6 @@ namespace EvsaNia.ViewModels
                             if (result > YAxes[0].MaxLimit)
                             {
                                 YAxes[0].MaxLimit = result + YAxes[0].MinStep;
-                                YAxes[0].MinLimit = result + YAxes[0].MinStep;
                             }
                             if (result < YAxes[0].MinLimit)
                             {
