@@ -26,6 +26,7 @@ namespace CyvoDex.Tests
         private readonly ConcurrentQueue<byte[]> received = new ConcurrentQueue<byte[]>();
         private readonly List<ReflashState> states = new List<ReflashState>();
         private MSCMRawCANCommService comm;
+        private int standardFrames;
 
         public void Dispose()
         {
@@ -39,6 +40,7 @@ namespace CyvoDex.Tests
             RP1210ExplorerWrapper.Instance.Bus = frame =>
             {
                 received.Enqueue(frame.Data);
+                if (!frame.IsExtended) standardFrames++;
                 return new[] { new CANMessageWrapper { Id = 0x18DAF100, Data = new byte[] { 0x06 } } };
             };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
@@ -60,6 +62,7 @@ namespace CyvoDex.Tests
             File.WriteAllBytes(Path.Combine(dir, "MSCM.rpg"), Enumerable.Range(0, 20).Select(i => (byte)i).ToArray());
             Assert.True(raptor.Reflash(Path.Combine(dir, "MSCM.rpg")).Result);
             Assert.Equal(new[] { 0, 8, 16 }, received.Select(f => (int)f[0]));
+            Assert.Equal(0, standardFrames); // the library's frames carry 29-bit ids
             Assert.Equal(new[] { ReflashState.Connecting, ReflashState.PreparingToReflash, ReflashState.Reflashing, ReflashState.EraseMemory, ReflashState.Boot, ReflashState.Started, ReflashState.Resetting, ReflashState.VerifyingECU, ReflashState.FINISHED },
                 states.Distinct().ToArray());
         }

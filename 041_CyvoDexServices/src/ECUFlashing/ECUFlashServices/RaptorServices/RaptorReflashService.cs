@@ -217,8 +217,8 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.RaptorServices
             if (_commService.IsConnected)
             {
                 // The buffer is sized from MessageLength, so only that many bytes of e.Data are
-                // copied.
-                var message = new CANMessageEx(e.ID, new byte[(int)e.MessageLength]);
+                // copied; the frame keeps the library's extended flag (a 29-bit id has no bit 31).
+                var message = new CANMessageEx(e.ID, new byte[(int)e.MessageLength], e.Extended);
                 for (int i =0; i < message.Data.Length; i++)
                 {
                     message.Data[i] = e.Data[i];
