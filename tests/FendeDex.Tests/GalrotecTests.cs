@@ -194,6 +194,9 @@ namespace FendeDex.Tests
             {
                 Until(() => File.Exists(file) && File.ReadAllLines(file).Skip(1).Any(l => l.EndsWith(",123,")));
                 Assert.StartsWith("Time,", File.ReadAllLines(file)[0]);
+                // A row is stamped with the 24-hour time (an afternoon row read 12 hours early).
+                var stamp = DateTime.ParseExact(File.ReadAllLines(file)[1].Split(',')[0], "yyyy-MM-dd HH:mm:ss.ffff", System.Globalization.CultureInfo.InvariantCulture);
+                Assert.True(Math.Abs((DateTime.Now - stamp).TotalMinutes) < 5);
             }
             finally
             {

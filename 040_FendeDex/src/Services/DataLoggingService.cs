@@ -278,7 +278,7 @@ namespace FendeDex.Services
 			StringBuilder builder = new StringBuilder();
 			// Invariant culture keeps the date separators independent of the machine's settings.
 			// Each timestamp has four fractional-second digits.
-			builder.Append(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.ffff", System.Globalization.CultureInfo.InvariantCulture) + ",");
+			builder.Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffff", System.Globalization.CultureInfo.InvariantCulture) + ",");
 			foreach (IParameter parameter in parameters)
 			{
 				if (parameter != null)
