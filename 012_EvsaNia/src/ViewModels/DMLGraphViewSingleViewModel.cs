@@ -129,7 +129,7 @@ public class DMLGraphViewSingleViewModel : ViewModel
                     GeometrySize = 2,
                     Fill = null,
                     LineSmoothness = 0,
-                    ScalesYAt = 0
+                    ScalesYAt = 1
                 },
 
                  new LineSeries<double>
@@ -140,7 +140,7 @@ public class DMLGraphViewSingleViewModel : ViewModel
                     GeometrySize = 2,
                     Fill = null,
                     LineSmoothness = 0,
-                    ScalesYAt = 1
+                    ScalesYAt = 2
                 },
                  new LineSeries<double>
                 {
@@ -150,12 +150,11 @@ public class DMLGraphViewSingleViewModel : ViewModel
                     GeometrySize = 2,
                     Fill = null,
                     LineSmoothness = 0,
-                    ScalesYAt = 2
+                    ScalesYAt = 3
                 }
             };
-            // Axis order matters: series reference these by index through ScalesYAt. The first two
-            // series share index 0, the third uses 1 and the fourth uses 2, so the fourth axis is
-            // never used by any series.
+            // Axis order matters: series reference these by index through ScalesYAt, each series
+            // its own axis in the series' colour (pink, red, green, yellow).
             YAxes = new Axis[]
             {
                 new Axis()

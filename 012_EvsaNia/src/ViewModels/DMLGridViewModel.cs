@@ -461,8 +461,8 @@ namespace EvsaNia.ViewModels
         /// <summary>
         /// Saves the monitored parameters as a new group under the name typed in the save dialog.
         /// An empty name shows a message and then opens the dialog again. An existing name is only
-        /// overwritten after a Yes; the old stored group is not deleted first, unlike
-        /// Execute_SaveGroupCommand.
+        /// overwritten after a Yes; its map entry is dropped first, as in Execute_SaveGroupCommand,
+        /// so the refresh rebuilds it with the new members only.
         /// </summary>
         private async void Execute_Confirm(object obj)
         {
@@ -520,6 +520,7 @@ namespace EvsaNia.ViewModels
 
                 if (rtnvalue == true)
                 {
+                    ParameterGroupMap.Remove(NewGroupName);
                     customServiceGroup.Description_Mnemonic = NewGroupName;
                     customServiceGroup.SystemVariant = _connectionViewModel.ConnectedItem.System.Controller.SystemType.ToString();
                     // This cast assumes every monitoring item is a DMLParameterViewModel, although

@@ -1948,9 +1948,8 @@ namespace EvsaNia.ViewModels
                     // not in the folder the user picked.
                     string recordedFileName = Path.Combine(Path.GetDirectoryName(_pathToRecordedFileIncludingName), Path.ChangeExtension(userFilePath, ".rec"));
 
-                    // An existing spreadsheet file at the chosen path is left untouched, and its
-                    // temporary file is kept.
-                    if (!File.Exists(saveFileDialog.FileName))
+                    // The save dialog has already asked before replacing an existing file, and the
+                    // .rec header takes its total log time from here either way.
                     {
                         // User selected csv file
                         UpdateTotalLogTimeAndDestinationPathInHeader(Application.Current.Resources["DESTINATION_FILE_PATH"].ToString() + "," + Path.GetDirectoryName(saveFileDialog.FileName));

@@ -1314,11 +1314,11 @@ namespace EvsaNia.ViewModels
                     };
                     IDialog dialog = _dialogService.CreateDialog(dialogContext);
                     dialog.ShowDialog();
-                    // Ok sends the changes. The rebuild below runs only when the result is still
-                    // NoOperation, the value the dialog context started with.
+                    // Ok sends the changes; Cancel (the "No" of the prompt) drops them and reads
+                    // the parameters again below.
                     if (dialogContext.Result == DialogResult.Ok)
                         SendToSCMCommand.Execute(null);
-                    else if (dialogContext.Result == DialogResult.NoOperation)
+                    else if (dialogContext.Result == DialogResult.Cancel)
                     {
                         //For clearing Rows and UI that can read in DashBoardView Refresh
                         //FnPDashBoardView will read only One time since controller state is connected only One time.

@@ -1448,9 +1448,10 @@ namespace EvsaNia.ViewModels
                             // A null result from ReadDTCs counts as a failed read, not as "no
                             // faults". Only this branch sets IsFaultDataNullOrEmpty and the
                             // contact-support error message. An empty list instead shows the "no
-                            // faults detected" information message.
+                            // faults detected" information message. The shown list is
+                            // forgotten, so the next read rebuilds the grid even when it is empty.
                             FaultDataView = null;
-                            _currentDtcItems?.Clear();
+                            _currentDtcItems = null;
                             IsFaultDataNullOrEmpty = true;
                             StatusMessage = new Message(Application.Current.Resources["ERROR_READING_FAULTS"].ToString() + Environment.NewLine + Application.Current.Resources["PLEASE_CONTACT_SUPPORT"].ToString(), MessageType.Error);
                         }
