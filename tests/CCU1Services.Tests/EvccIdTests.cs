@@ -100,7 +100,7 @@ namespace CCU1Services.Tests
             var input = Input(OpenEvccIdFeature());
             Assert.Equal(("WM24011", "WM", "24011"), (input.EVCCIDText, input.Parameters[0].Text, input.Parameters[1].Text));
             Send(input, "HC", "25022");
-            Assert.Equal("HC25022", Encoding.ASCII.GetString(evccId));
+            Assert.Equal(("HC25022", "HC25022"), (Encoding.ASCII.GetString(evccId), input.EVCCIDText));   // the id shown is the one now held
             Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x03);
         }
 
@@ -120,7 +120,7 @@ namespace CCU1Services.Tests
             refuseWrite = true;
             Send(input, "HC", "25022");
             Assert.Equal("WM24011", Encoding.ASCII.GetString(evccId));
-            Assert.Equal("HC25022", input.EVCCIDText);
+            Assert.Equal("WM24011", input.EVCCIDText);   // the id shown is the one the controller still holds, not the refused one
             Assert.All(input.Parameters, p => Assert.Equal("WM24011", p.ValueParameter.DisplayValue));
         }
     }

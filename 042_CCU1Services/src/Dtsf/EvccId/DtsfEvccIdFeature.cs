@@ -207,6 +207,8 @@ namespace Dtsf.EvccId
                         // Write returns the ids that failed to write, so an empty list means the value was written.
                         if (writtenParameters != null && writtenParameters.Count == 0)
                         {
+                            // The controller now holds the value sent.
+                            _evccIdInput.EVCCIDText = inputValue;
                             context = new DialogContext(_metadataService.TranslationMetadata.Get("TXT_SendToControllerCompleteMsg"), MessageType.Information, ResultSelectionOptions.OK, DialogResult.OK);
                             dialog = instance.CreateDialog(context);
                             dialog.ShowDialog();
@@ -227,9 +229,9 @@ namespace Dtsf.EvccId
                             // the send command until the user edits a field again.
                             _evccIdInput.Parameters.FirstOrDefault((EVCCIDParameter o) => o.Name == "TXT_TT_PartNumber").OriginalValue = null;
                             _evccIdInput.Parameters.FirstOrDefault((EVCCIDParameter o) => o.Name == "TXT_MCMMCMVersion").OriginalValue = null;
-                            // The combined text is rebuilt as part followed by version, in the
-                            // same order used when the value is sent.
-                            _evccIdInput.EVCCIDText = _evccIdInput.Parameters.FirstOrDefault((EVCCIDParameter o) => o.Name == "TXT_TT_PartNumber").Text + _evccIdInput.Parameters.FirstOrDefault((EVCCIDParameter o) => o.Name == "TXT_MCMMCMVersion").Text;
+                            // The combined text shows the value read back, which the controller
+                            // still holds (not the refused one typed in the fields).
+                            _evccIdInput.EVCCIDText = parameter?.DisplayValue;
                         }
                     }
                 }
