@@ -766,9 +766,9 @@ namespace EvsaNia.ViewModels
                             contxt.Message = dialogMessage;
                             if (dialogService.CreateDialog(contxt).ShowDialog() == DialogResult.Yes)
                             {
-                                // Only the backing field is written, so the SelectedIndex setter
-                                // logic (row selection and menu rebuild) does not run here.
-                                _selectedIndex = replacementIndex;
+                                // Through the setter, so the grid moves to the replacement row
+                                // and it is selected as a click would select it.
+                                SelectedIndex = replacementIndex;
 
                             }
                         }

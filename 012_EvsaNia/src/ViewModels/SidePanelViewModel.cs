@@ -688,8 +688,7 @@ namespace EvsaNia.ViewModels
                 domainDetail.SecurityDomain = domain;
                 domainDetail.LockStatus = GetLockStatus(domain);
                 // The status property is set from the computed status first, for example Pending
-                // when the user has typed a new password. The collection entry below can still be
-                // overwritten with Lock.
+                // when the user has typed a new password.
                 SetDomainStatus(domainDetail);
                 UpdateItemsLockStatusFromDomainCollection();
 
@@ -702,9 +701,9 @@ namespace EvsaNia.ViewModels
                     index = this.DomainListWithLockStatus.IndexOf(this.DomainListWithLockStatus.FirstOrDefault(x => x.SecurityDomain == domain));
                     if (index >= 0)
                     {
-                        // An existing entry is forced to Lock whatever GetLockStatus computed.
-                        // Only a first-time entry keeps the computed status.
-                        this.DomainListWithLockStatus[index].LockStatus = LockStatus.Lock;
+                        // An existing entry takes the status GetLockStatus computed, as a
+                        // first-time entry does.
+                        this.DomainListWithLockStatus[index].LockStatus = domainDetail.LockStatus;
                     }
                     else
                     {
