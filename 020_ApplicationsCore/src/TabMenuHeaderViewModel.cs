@@ -22,9 +22,9 @@ namespace Applications.Core
 
             set
             {
-                // Each public property passes true together with a qualified name such as
-                // "TabMenuHeaderViewModel.Text" to SetPropertyValue.
-                this.SetPropertyValue(ref this.text, value, true, $"{nameof(TabMenuHeaderViewModel)}.{nameof(this.Text)}");
+                // Raised under the property's own name, the one a binding to Header.Text listens
+                // for, so a tab's caption follows a change of language.
+                this.SetPropertyValue(ref this.text, value, true, nameof(this.Text));
             }
         }
 
