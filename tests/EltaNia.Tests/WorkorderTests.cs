@@ -41,6 +41,40 @@ namespace EltaNia.Tests
             }
         }
 
+        // A controller whose faults carry no freeze frame, and whose faults are cleared after the first capture.
+        private sealed class NoFramesData : SimDataService
+        {
+            public bool Cleared;
+            public NoFramesData(SimSystem sim) : base(sim.Comm, sim.Metadata) { }
+            public override List<BaseServices.Models.DTCFreezeFrameRecord> ReadFFData(Common.Models.DTCValue dtc) => new List<BaseServices.Models.DTCFreezeFrameRecord>();
+            public override List<Common.Models.DTCValue> ReadDTCs(byte statusMask) => Cleared ? new List<Common.Models.DTCValue>() : base.ReadDTCs(statusMask);
+        }
+
+        // CreateNewImage: the failed-faults dialog and its report list the faults of this capture only.
+        [Fact]
+        public void ImageOfAClearedSystemListsNoFaultOfTheImageBefore()
+        {
+            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P0117\",\"Code\":6699,\"DescMnemonic\":\"COOLANT_HIGH\",\"SPN\":110,\"FMI\":0}],\"DTCStatus\":[]}")))
+            {
+                var data = new NoFramesData(sim);
+                var orders = new WorkorderService(data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
+                var order = orders.BuildNewWorkOrderProperties();
+                foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
+                    field.SetValue(order, "-");
+                var image = orders.BuildNewImageProperties(order);
+                image.IName = "Image_" + System.Guid.NewGuid().ToString("N");
+                System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);
+                BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out var failed));
+                Assert.Equal("P0117", failed.FFFailedDTC?.Values.Single().Id);
+
+                data.Cleared = true;
+                var second = orders.BuildNewImageProperties(order);
+                second.IName = "Image_" + System.Guid.NewGuid().ToString("N");
+                Assert.Null(orders.CreateNewImage(order, second, new ImageInputArguments(), CancellationToken.None).FFFailedDTC);
+            }
+        }
+
         [Fact]
         public void ImageConvertedToTemplateIsSentBackToTheSystem()
         {

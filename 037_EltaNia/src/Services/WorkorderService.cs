@@ -361,6 +361,7 @@ namespace EltaNia.Services
         {
             try
             {
+                _failedDtcList.Clear();
                 if (dtcList?.Count > 0 && imageData != null)
                 {
                     var dataservice = dataService as UDSDataService;
@@ -368,7 +369,6 @@ namespace EltaNia.Services
                     {
                         var sDTCExtendedDataRecords = new Dictionary<long, List<DTCExtendedDataRecord>>();
                         var sDTCFreezeFrameRecords = new Dictionary<long, List<DTCFreezeFrameRecord>>();
-                        _failedDtcList.Clear();
                         var dtcMetadata = _metadataService.SystemMetadata.GetFeatureMetadata<EltaNia.Models.Metadata.DTCMetadata>("DTCs");
                         foreach (var dtc in dtcList)
                         {
