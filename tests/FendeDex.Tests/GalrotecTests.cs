@@ -181,7 +181,14 @@ namespace FendeDex.Tests
             Assert.True(Sent(Finger, 1, 1));
             fcvm.SystemHydrognIDChange("A1", 1, true);
             Until(() => Sent(Fcvm, 1, 1, 0xFF) && Sent(Fcvm, 1, 2, 0xFF, 0xFF, 0xFF, 0xFF, 0, 0));
+            // Stopped and started again within the interval, one loop asks once a second (the stopped one went on beside it).
             fcvm.ReadCellVoltages(0, 1, false);
+            fcvm.ReadCellVoltages(0, 1, true);
+            int before = sent.Count(f => f.Id == Fcvm && f.Data[1] == 1);
+            Thread.Sleep(4500);
+            int requests = sent.Count(f => f.Id == Fcvm && f.Data[1] == 1) - before;
+            fcvm.ReadCellVoltages(0, 1, false);
+            Assert.InRange(requests, 1, 5);
         }
 
         [Fact]

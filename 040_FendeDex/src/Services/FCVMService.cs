@@ -269,8 +269,8 @@ namespace FendeDex.Services
                 _samplingRate = samplingRate * 1000;
                 _continueReading = true;
                 // Each call starts a new thread and overwrites the reference to the old one
-                // without joining it. If the flag is set true again before the old loop has
-                // checked it, both loops keep running and share _hydrogenID and _samplingRate.
+                // without joining it; the old loop ends at its next check, as it is no longer
+                // the current thread, even when the flag is set true again.
                 _backgroundThread = new Thread(this.ReadingCellVoltageFingerHandler);
                 _backgroundThread.Start();
             }
@@ -290,7 +290,7 @@ namespace FendeDex.Services
             // sets the flag: a thread already inside Sleep sends one more pair of requests after
             // waking. A stop that comes in the middle of a cycle takes effect only at the next
             // check, so up to one full interval can pass before this thread exits.
-            while (_continueReading)
+            while (_continueReading && _backgroundThread == Thread.CurrentThread)
             {
                 // Each cycle sends the cell voltage request and then the finger request to the
                 // same node, and only then sleeps.
