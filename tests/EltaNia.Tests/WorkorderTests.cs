@@ -75,6 +75,36 @@ namespace EltaNia.Tests
             }
         }
 
+        // Cancel in the progress dialog, then a new image: its progress ends at the dialog's maximum (the cancelled capture's
+        // progress handler stayed on the image service, so each parameter written counted twice and the dialog closed halfway).
+        [Fact]
+        public void ImageAfterACancelledCaptureReportsItsProgressOnce()
+        {
+            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
+            {
+                var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
+                var order = orders.BuildNewWorkOrderProperties();
+                foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
+                    field.SetValue(order, "-");
+                var image = orders.BuildNewImageProperties(order);
+                image.IName = "Image_" + System.Guid.NewGuid().ToString("N");
+                System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);
+                BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });
+                var cancel = new CancellationTokenSource();
+                double last = 0;
+                int testThread = Thread.CurrentThread.ManagedThreadId;
+                orders.ImageCreationStatus += (s, e) => { last = e.Progress; if (Thread.CurrentThread.ManagedThreadId != testThread) cancel.Cancel(); };   // Cancel while the image is written
+                Assert.ThrowsAny<System.OperationCanceledException>(() => orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), cancel.Token, out _));
+
+                cancel = new CancellationTokenSource();
+                var second = orders.BuildNewImageProperties(order);
+                second.IName = "Image_" + System.Guid.NewGuid().ToString("N");
+                testThread = -1;   // no cancel this time
+                orders.CreateNewImage(order, second, new ImageInputArguments(), CancellationToken.None);
+                Assert.Equal(orders.PrepareForWOCreation(), last, 6);   // the dialog's maximum
+            }
+        }
+
         [Fact]
         public void ImageConvertedToTemplateIsSentBackToTheSystem()
         {

@@ -328,8 +328,8 @@ namespace EltaNia.Services
 
                 _imageServices.ImageCreationStatus += ImageCreationCompleteCallback;
                 _imagePostProcessingStart = totalImageCreationProgress - _imageCreationStart;
-                CreateSCMImage(WOFileOperationType.Create, token, imageInputArguments, workOrderImage, imageData);
-                _imageServices.ImageCreationStatus -= ImageCreationCompleteCallback;
+                try { CreateSCMImage(WOFileOperationType.Create, token, imageInputArguments, workOrderImage, imageData); }
+                finally { _imageServices.ImageCreationStatus -= ImageCreationCompleteCallback; }   // also after a cancel, or the next image counts each step twice
 
                 if (token.IsCancellationRequested)
                 {
@@ -578,7 +578,6 @@ namespace EltaNia.Services
                         _fnpService.BuildTree();
                     }
                 }
-                _imageServices.ImageCreationStatus += ImageCreationCompleteCallback;
                 _imagePostProcessingStart = totalImageCreationProgress - _imageCreationStart;
                 WorkOrderImage _imageCreationResult = workOrderImage;
                 var dtcMetadata = _metadataService.SystemMetadata.GetFeatureMetadata<EltaNia.Models.Metadata.DTCMetadata>("DTCs");
@@ -586,8 +585,9 @@ namespace EltaNia.Services
                 var imageData = new ImageData();
                 ProcessFailedDTCs(dtcList, imageData, _dataService);
                 imageData.Parameters = parameters;
-                CreateSCMImage(WOFileOperationType.Create, token, imageInputArguments, _imageCreationResult, imageData);
-                _imageServices.ImageCreationStatus -= ImageCreationCompleteCallback;
+                _imageServices.ImageCreationStatus += ImageCreationCompleteCallback;
+                try { CreateSCMImage(WOFileOperationType.Create, token, imageInputArguments, _imageCreationResult, imageData); }
+                finally { _imageServices.ImageCreationStatus -= ImageCreationCompleteCallback; }
                 if (_dbService.AddImageRecordToDB(_imageCreationResult))
                 {
                     _WOImages.Add(workOrderImage);
