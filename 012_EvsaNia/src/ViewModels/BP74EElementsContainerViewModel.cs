@@ -24,8 +24,8 @@ namespace EvsaNia.ViewModels
         private IBP74EFeatureService FeatureService { get; set; }
 
         /// <summary>
-        /// These flags make the initial read and StartFeature run once per instance; a null read
-        /// leaves _isInitialized false so the next selection retries.
+        /// These flags make the initial read run once per instance; a null read leaves
+        /// _isInitialized false so the next selection retries.
         /// </summary>
         private bool _isInitialized = false;
         private bool _isInitializing = false;
@@ -149,6 +149,12 @@ namespace EvsaNia.ViewModels
 
                             return true;
                         });
+                    }
+                    else if (_isInitialized)
+                    {
+                        // A loaded tab selected again restarts the monitoring its deselection
+                        // stopped.
+                        FeatureService.StartFeature();
                     }
                 }
                 else
