@@ -19,13 +19,7 @@ namespace EltaNia.Tests
                 SimSystem.Parameter("UNANSWERED_1", "UINT8"), SimSystem.Parameter("UNANSWERED_2", "UINT8")))
             {
                 var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
-                var order = orders.BuildNewWorkOrderProperties();
-                foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
-                    field.SetValue(order, "-");   // what the technician fills in
-                var image = orders.BuildNewImageProperties(order);
-                image.IName = "Image_" + System.Guid.NewGuid().ToString("N");   // the name the technician gives (temporary files are named by it); the file name stays the default
-                System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);   // the user's application data
-                BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });   // set at start
+                var image = NewImage(sim, orders, out var order);
                 Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out var failed));
                 Assert.Equal(2, failed.FailedToReadParams?.Count);   // both are listed in the failed-parameters dialog
 
@@ -39,6 +33,21 @@ namespace EltaNia.Tests
                 again.IName = image.IName;   // the same name again
                 Assert.Contains("already exists", Assert.Throws<Common.Exceptions.DiagnosticException>(() => orders.CreateNewImage(order, again, new ImageInputArguments(), CancellationToken.None)).ErrorDesc);   // not a second image over the first one's file
             }
+        }
+
+        // As the work-order screen starts a capture: the technician fills in the work order and names the image (the file
+        // name stays the default); the user's application data and the tool id are set at start.
+        private static Common.Models.WorkOrderImage NewImage(SimSystem sim, WorkorderService orders, out Common.Models.WorkOrder order)
+        {
+            var workOrder = orders.BuildNewWorkOrderProperties();
+            foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(workOrder) == null))
+                field.SetValue(workOrder, "-");
+            order = workOrder;
+            var image = orders.BuildNewImageProperties(workOrder);
+            image.IName = "Image_" + System.Guid.NewGuid().ToString("N");
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);
+            BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });
+            return image;
         }
 
         // A controller whose faults carry no freeze frame, and whose faults are cleared after the first capture.
@@ -58,13 +67,7 @@ namespace EltaNia.Tests
             {
                 var data = new NoFramesData(sim);
                 var orders = new WorkorderService(data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
-                var order = orders.BuildNewWorkOrderProperties();
-                foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
-                    field.SetValue(order, "-");
-                var image = orders.BuildNewImageProperties(order);
-                image.IName = "Image_" + System.Guid.NewGuid().ToString("N");
-                System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);
-                BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });
+                var image = NewImage(sim, orders, out var order);
                 Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out var failed));
                 Assert.Equal("P0117", failed.FFFailedDTC?.Values.Single().Id);
 
@@ -83,13 +86,7 @@ namespace EltaNia.Tests
             using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
             {
                 var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
-                var order = orders.BuildNewWorkOrderProperties();
-                foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
-                    field.SetValue(order, "-");
-                var image = orders.BuildNewImageProperties(order);
-                image.IName = "Image_" + System.Guid.NewGuid().ToString("N");
-                System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);
-                BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });
+                var image = NewImage(sim, orders, out var order);
                 var cancel = new CancellationTokenSource();
                 double last = 0;
                 int testThread = Thread.CurrentThread.ManagedThreadId;
@@ -115,13 +112,8 @@ namespace EltaNia.Tests
                 SimSystem.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120,\"IncludeInTemplate\":true")))
             {
                 var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
-                var order = orders.BuildNewWorkOrderProperties();
-                foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
-                    field.SetValue(order, "-");
-                var image = orders.BuildNewImageProperties(order);
-                image.IName = image.IFileName = "Image_" + System.Guid.NewGuid().ToString("N");   // the name the technician gives (temporary files are named by it)
-                System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sim.Dir);
-                BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new BaseServices.Models.AppConfiguration { ToolID = new byte[] { 0, 7 } });
+                var image = NewImage(sim, orders, out var order);
+                image.IFileName = image.IName;   // the file named as the image (temporary files are named by it)
                 // The arguments WorkOrderDashboardViewModel builds for a connected controller.
                 var arguments = new ImageInputArguments { CanWrite = true, ImageVersion = "1.0.0", SystemTag = "J2534", ToolInstance = "01" };
                 Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out _));
