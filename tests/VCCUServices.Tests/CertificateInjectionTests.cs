@@ -44,6 +44,7 @@ namespace VCCUServices.Tests
         {
             requests.Add(r);
             if (r[0] == 0x11 && refuseReset) return new byte[] { 0x7F, 0x11, 0x22 };
+            if (r[0] == 0x22) return new byte[] { 0x62, r[1], r[2], 7 };
             return r[0] == 0x10 ? new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
         }
 
@@ -90,6 +91,20 @@ namespace VCCUServices.Tests
             refuseReset = true;
             comm.OpenConnection(comm.Controller).Wait();
             Assert.EndsWith("FAIL", RunUntilDone(() => input.FactoryResetCommand.Execute(null)).Value);
+        }
+
+        [Fact]
+        public void FieldReadAgainIsTakenFromTheReplyKeptForItsDid()
+        {
+            OpenCertificateInput();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db) { Parameters = { new SQLiteParameter("@id", "Gear~Count"), new SQLiteParameter("@json", "{\"Id\":\"Gear~Count\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") } }.ExecuteNonQuery();
+            }
+            comm.Read("Gear~Count", false);
+            // A field named apart from its DID, read again from the reply kept for that DID (it read as null and no bytes).
+            Assert.Equal((7L, 4), (Convert.ToInt64(comm.Read("Gear~Count", true)?.Value), comm.ReadRawValue("Gear~Count").Length));
         }
 
         [Fact]

@@ -307,10 +307,10 @@ namespace VCCUServices.Services.Comms
                 }
                 else
                 {
-                    // Cache entries for "~" ids are keyed by the text before the first "~". An id
-                    // without "~" never yields a one-byte request, so it never reaches this
-                    // branch.
-                    bytes = _cachedPayloads[id.Substring(0, id.IndexOf('~'))];
+                    // Cache entries for "~" ids are looked up under the key GetRequestForRead found:
+                    // the parameter's DID, or the text before the first "~". An id without "~" never
+                    // yields a one-byte request, so it never reaches this branch.
+                    bytes = _cachedPayloads[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf('~'))];
                 }
                 return ParseSingleReadResponse(bytes, id);
             }
@@ -339,7 +339,7 @@ namespace VCCUServices.Services.Comms
                 {
                     return _controller.VCIChannel.ExecuteRawRequest(_connectionID, request, 2000);
                 }
-                return _cachedPayloads[id.Substring(0, id.IndexOf('~'))];
+                return _cachedPayloads[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf('~'))];
             }
             catch (Exception ex)
             {
@@ -736,7 +736,7 @@ namespace VCCUServices.Services.Comms
                 }
                 else
                 {
-                    bytes = _cachedPayloads[id.Substring(0, id.IndexOf('~'))];
+                    bytes = _cachedPayloads[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf('~'))];
                 }
                 return ParseSingleReadResponseEx(bytes, id);
             }
