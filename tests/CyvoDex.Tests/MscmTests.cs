@@ -193,14 +193,29 @@ namespace CyvoDex.Tests
                 db.Open();
                 new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('S4910-01', '{\"Id\":\"S4910-01\",\"DID\":\"4910\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":255}', 0, 0, NULL)", db).ExecuteNonQuery();
             }
-            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            Open();
+            Assert.Equal(7L, Convert.ToInt64(comm.Read("S4910-01", false).Value));
+            Assert.Equal(7L, Convert.ToInt64(comm.Read("S4910-01", true)?.Value));   // a field named apart from its DID, from the reply kept
+        }
+
+        [Fact]
+        public void LiveFaultSpnAndFmiAreTakenFromTheThreeDtcBytes()
+        {
+            new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
+            Open();
+            var dtc = comm.ReadDTCs(0xFF).Single();
+            // SPN 0x1A1A | (0x20 << 11) and FMI 3 from the third byte (only two bytes were read: SPN 0x1A00, FMI 26).
+            Assert.Equal((0x11A1Au, (byte)3), (dtc.SPN, dtc.FMI));
+        }
+
+        private void Open()
+        {
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == 0x19 ? new byte[] { 0x59, 0x02, 0xFF, 0x1A, 0x1A, 0x23, 0x09 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
             VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
             comm = new MSCMCommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
             Assert.True(comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "MSCM", SystemId = "MSCM", SystemType = "MSCM" }).Result.IsSuccess);
-            Assert.Equal(7L, Convert.ToInt64(comm.Read("S4910-01", false).Value));
-            Assert.Equal(7L, Convert.ToInt64(comm.Read("S4910-01", true)?.Value));   // a field named apart from its DID, from the reply kept
         }
     }
 }

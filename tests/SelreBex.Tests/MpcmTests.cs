@@ -51,7 +51,7 @@ namespace SelreBex.Tests
                 case 0x22 when r[1] == 0xF1 && r[2] == 0xB0: return new byte[] { 0x62, 0xF1, 0xB0 }.Concat(Encoding.ASCII.GetBytes(build)).ToArray();
                 case 0x22 when r[1] == 0x01: return new byte[] { 0x62, 0x01, r[2], 7 };
                 case 0x22: return new byte[] { 0x7F, 0x22, 0x31 };
-                case 0x19: return r[1] == 0x02 ? new byte[] { 0x59, 0x02, 0xFF, 0x1A, 0x1A, 0x00, 0x09 } : new byte[] { 0x59, r[1] };
+                case 0x19: return r[1] == 0x02 ? new byte[] { 0x59, 0x02, 0xFF, 0x1A, 0x1A, 0x23, 0x09 } : new byte[] { 0x59, r[1] };
                 case 0x34: return refuseDownload ? new byte[] { 0x7F, 0x34, 0x70 } : new byte[] { 0x74, 0x20, 0x00, 0x06 };
                 default: return new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
             }
@@ -97,6 +97,15 @@ namespace SelreBex.Tests
             Assert.IsType<DMLService>(system.GetFeatureService("DML"));
             Assert.IsType<AuditTrailService>(system.GetFeatureService("AUDITTRAIL"));
             Assert.Throws<ArgumentException>(() => system.GetFeatureService("WORKORDER"));
+        }
+
+        [Fact]
+        public void FaultSpnAndFmiAreTakenFromTheThreeDtcBytes()
+        {
+            Open();
+            var dtc = comm.ReadDTCs(0xFF).Single();
+            // SPN 0x1A1A | (0x20 << 11) and FMI 3 from the third byte (only two bytes were read: SPN 0x1A00, FMI 26).
+            Assert.Equal((0x11A1Au, (byte)3), (dtc.SPN, dtc.FMI));
         }
 
         [Theory]

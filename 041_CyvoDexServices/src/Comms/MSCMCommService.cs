@@ -281,14 +281,16 @@ namespace CyvoDex.Services.Comms
                     UInt32 temp = payload[currentOffset];
                     temp <<= 8;
                     temp += payload[currentOffset + 1];
+                    temp <<= 8;
+                    temp += payload[currentOffset + 2];
 
-                    // FMI is the low five bits of the record's second byte. For bytes 0x12 0x34,
-                    // temp is 0x1234 and FMI is 0x14.
+                    // FMI is the low five bits of the record's third byte. For bytes 0x12 0x34
+                    // 0x56, temp is 0x123456 and FMI is 0x16.
                     UInt32 FMI = temp & 0x1F;
 
-                    // SPN moves the top three bits of the second byte up to bits 16–18 and keeps
-                    // the first byte in bits 8–15. For 0x12 0x34 that gives 0x10000 + 0x1200 =
-                    // 0x11200. The third term contributes nothing while temp holds only 16 bits.
+                    // SPN moves the top three bits of the third byte up to bits 16–18, keeps the
+                    // second byte in bits 8–15 and moves the first byte to bits 0–7. For 0x12 0x34
+                    // 0x56 that gives 0x20000 + 0x3400 + 0x12 = 0x23412.
                     UInt32 SPN = 0;
                     SPN += (temp & 0xE0) << 11;
                     SPN += temp & 0xFF00;

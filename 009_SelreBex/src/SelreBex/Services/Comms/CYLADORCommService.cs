@@ -492,18 +492,20 @@ namespace SelreBex.Services.Comms
                         byte[] status = ExtractBytes(payload, i + 3, 1, false, false);
                         byte[] pid_dtc = ExtractBytes(payload, i, 3, false, false);
 
-                        // spn holds only the first two bytes of the entry. For bytes 0x12 0x34,
-                        // spn is 0x1234 and fmi is 0x14 (the low five bits).
+                        // spn holds the three DTC bytes of the entry; fmi is the low five bits of
+                        // the third. For bytes 0x12 0x34 0x56, spn is 0x123456 and fmi is 0x16.
                         spn = payload[i];
                         spn = (spn << 8);
                         spn += payload[i + 1];
+                        spn = (spn << 8);
+                        spn += payload[i + 2];
 
                         uint fmi = spn & (31);
 
                         uint pid = 0;
-                        // The mask 16711680 selects bits 16 to 23, which are always zero in a
-                        // 16-bit spn, so that term always adds zero. For spn 0x1234 the result is
-                        // ((0x20 << 11) + 0x1200) = 0x11200.
+                        // The top three bits of the third byte become bits 16 to 18, the second
+                        // byte stays in bits 8 to 15 and the first byte moves to bits 0 to 7. For
+                        // spn 0x123456 the result is ((0x40 << 11) + 0x3400 + 0x12) = 0x23412.
                         pid += ((spn & 224) << 11);
                         pid += spn & (65280);
                         pid += ((spn & 16711680) >> 16);
