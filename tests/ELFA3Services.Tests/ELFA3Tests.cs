@@ -6,6 +6,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using BaseServices.Models;
 using BaseServices.Services;
+using BaseServices.Services.ECUFlashing.DataServices;
+using BaseServices.Services.ECUFlashing.Readers;
 using Common;
 using Common.Models;
 using CommServices.Services;
@@ -216,6 +218,37 @@ namespace ELFA3Services.Tests
             Assert.Equal(new byte[] { 0x02, 0x11, 0x01, 0x55, 0x55, 0x55, 0x55, 0x55 }, sent[1]);
             Assert.False(await can.GoToBootloaderAsync(0x7E0, unlock, 0x7E8, new byte[] { 0x66 }, 100));
             can.CloseConnection();
+        }
+
+        [Fact]
+        public async Task ReflashChunkRefusedAfterAnAcceptedOneEndsTheTransferAsFailed()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elfa3flash" + Guid.NewGuid().ToString("N"))).FullName;
+            new MetadataService(dir, "ELFA3", "ELFA3").SystemMetadata.GetAllParameterIds();
+            File.WriteAllText(Path.Combine(dir, "app.hex"), ":020000040000FA\n:080000000102030405060708D4\n:00000001FF\n");
+            var hex = new IntelHexFile();
+            hex.Load(Path.Combine(dir, "app.hex"));
+            var block = new ELFA3Services.Models.ConfigurationFile { Name = "Application", EraseLength = "0", EraseStart = "0", ProgStart = "0", ProgLength = "8" };
+            var blockData = new ELFA3_V3_1ConfigFlashData();
+            Assert.True(blockData.Load(block, hex));
+            var package = new ELFA3_V3_1FlashPackageData { ApplicableConfigsForFlashing = { { 1, block } } };
+            package.ApplicableBlocksWithFlashFiles.Add(block, hex);
+            package.ConfigurationsFlashData.Add(block, blockData);
+            // Download accepted with 6-byte requests (4 data bytes each): the first chunk is taken, the second refused.
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x34 ? new byte[] { 0x74, 0x20, 0x00, 0x06 } : r[0] == 0x36 && r[1] == 2 ? new byte[] { 0x7F, 0x36, 0x72 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            var comm = new ELFA3CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+            var reports = new List<ITransferSegmentsResultDataOM>();
+
+            await new ELFA3_V3_1DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(package, 500, reports.Add);
+            comm.CloseConnection();
+
+            // The install step takes its outcome from the last report.
+            Assert.Equal(TransferSegmentsSteps.DataTransfer, reports.Last().Step);
+            Assert.False(reports.Last().Status);
         }
 
         [Fact]

@@ -433,6 +433,7 @@ namespace ELFA3Services.Services
                                             blockSequenceCount, data, timeoutMilliSeconds)
                                             == false)
                                     {
+                                        transferSegResult = false;
                                         statusMonitorCallback(
                                             new TransferSegmentsResultDataOM(
                                                 TransferSegmentsSteps.DataTransfer,
