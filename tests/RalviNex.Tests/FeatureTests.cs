@@ -76,6 +76,16 @@ namespace RalviNex.Tests
         }
     
         [Fact]
+        public void TestsScreenListsATestWithoutTis()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("DIAGNOSTICSTESTS", "{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"CoolingFansControl\",\"Mnemonic\":\"FANS\"}]}")))
+            {
+                var tests = (OTISDTSFContainerService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("DIAGNOSTICSTESTS", sim.Data, sim.Metadata);
+                Assert.Equal("CoolingFansControl", Assert.Single(tests.GetAvailableDTSFs()).Id);
+            }
+        }
+
+        [Fact]
         public void RealTimeClockIsWrittenAsSecondsSince1985()
         {
             using (var sim = new TelmerioSim(TelmerioSim.Parameter("RTCValueDID", "UINT32"), "<P ID=\"RTCValueDID\" T=\"UINT32\" V=\"0\" />"))

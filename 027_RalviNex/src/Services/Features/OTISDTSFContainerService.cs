@@ -143,7 +143,7 @@ namespace RalviNex.Services.Features
         }
 
         /// <summary>
-        /// Keeps only functions whose FTIS is set and that the data service reports as supported
+        /// Keeps functions without FTIS, and those whose FTIS the data service reports as supported
         /// and enabled. Order from the metadata is preserved.
         /// </summary>
         protected override List<SupportedDTSF> FilterDTSFs(DTSFFeatureMetadata metadata)
@@ -167,7 +167,7 @@ namespace RalviNex.Services.Features
 
             foreach (SupportedDTSF dTSF in metadata.SupportedDTSFs)
             {
-                // A function with no FTIS is always dropped, not kept by default.
+                // A function with no FTIS is always kept, as in the other families.
                 if (dTSF.FTIS != null)
                 {
                     // If _dataService is not an TELMERIODataService, nothing passes this check and the
@@ -176,6 +176,10 @@ namespace RalviNex.Services.Features
                     {
                         filteredDTSFs.Add(dTSF);
                     }
+                }
+                else
+                {
+                    filteredDTSFs.Add(dTSF);
                 }
             }
 
