@@ -65,6 +65,20 @@ namespace RalviNex.Tests
             }
         }
     
+        [Fact]
+        public void ANonStandardParameterIsWrittenThroughItsStandardOne()
+        {
+            // Shown from MAX_SPEED (its read expression), written to MAX_SPEED (its write expression, which reads nothing first).
+            object[] setup = { TelmerioSim.Parameter("MAX_SPEED", "UINT8"), "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />", TelmerioSim.Parameter("NonStdPrefixSPEED", "UINT8",
+                ",\"ReadExp\":{\"Exp\":\"A\",\"ExpParameters\":{\"A\":\"MAX_SPEED\"}},\"WriteExp\":{\"Exp\":\"write by std: MAX_SPEED\",\"ExpParameters\":{}}") };
+            using (var sim = new TelmerioSim(Passwords().Concat(setup).ToArray()))
+            {
+                sim.Data.RefreshSupportedEnabledPasswordOnConnection();
+                Assert.True(string.IsNullOrEmpty(sim.Data.Write("NonStdPrefixSPEED", 80, ReadWriteFlags.None)));
+                Assert.Equal("80", sim.Comm.Read("MAX_SPEED").Value.ToString());
+            }
+        }
+
         // A row of the Rules table: the rule's JSON under its type, as GetRule reads it.
         static object Rule(string id, string type, string access, string more) => TelmerioSim.Sql("INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES (@p0, @p1, @p0, 1)", id,
             Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = type, Rule = $"{{\"Id\":\"{id}\",\"Type\":\"{type}\",\"RuleAccessType\":\"{access}\"{more}}}" }));

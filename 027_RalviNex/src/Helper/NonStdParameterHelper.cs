@@ -103,10 +103,10 @@ namespace RalviNex.Helper
                 }
 
 
-                // The write goes ahead when the read rule has no inputs, or when at least one
-                // write rule input was read successfully. If every input read fails and the read
+                // The write goes ahead when the write rule has no inputs, or when at least one
+                // write rule input was read successfully. If every input read fails and the write
                 // rule has inputs, nothing is written and the parameter's own id is returned.
-                if (parameterProperties.ReadExp.ExpParameters.Count == 0 || context.ParamterCount() > 0)
+                if (parameterProperties.WriteExp.ExpParameters.Count == 0 || context.ParamterCount() > 0)
                 {
                     var did = WriteParameter(parameterProperties, value, flags);
                     // An empty or whitespace id means the standard write did not succeed; the
@@ -170,10 +170,10 @@ namespace RalviNex.Helper
                 }
 
 
-                // The write goes ahead when the read rule has no inputs, or when at least one
+                // The write goes ahead when the write rule has no inputs, or when at least one
                 // write rule input was read successfully; otherwise the initial DriverError result
                 // is returned.
-                if (parameterProperties.ReadExp.ExpParameters.Count == 0 || context.ParamterCount() > 0)
+                if (parameterProperties.WriteExp.ExpParameters.Count == 0 || context.ParamterCount() > 0)
                 {
                     // Only rules of the form "write by std:<target>" are forwarded; any other rule
                     // keeps the initial DriverError result.
