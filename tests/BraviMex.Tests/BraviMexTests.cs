@@ -26,7 +26,7 @@ namespace BraviMex.Tests
         private const uint RequestToPack = 0x18EAF3FA; // J1939 request (PF 0xEA) from the tool (250) to node 243
         private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bp74e" + Guid.NewGuid().ToString("N"))).FullName;
 
-        public void Dispose() => Directory.Delete(_dir, true);
+        public void Dispose() { RP1210ExplorerWrapper.Instance.Unprompted = null; Directory.Delete(_dir, true); }
 
         private static Controller Controller(string protocol) => new Controller
         {
@@ -39,21 +39,21 @@ namespace BraviMex.Tests
             new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
         };
 
-        /// <summary>The pack: CANopen node 5 (heartbeat on NMT start, SDO objects, 0x2000 holding 0x1234); J1939 node 243 (address claim, DM1 with SPN 520 FMI 3, empty DM2, a DM4 freeze frame, PGN 0xFF00).</summary>
+        /// <summary>The pack: CANopen node 5 or 100 (heartbeat on NMT start, SDO objects, 0x2000 holding 0x1234); J1939 node 243 (address claim, DM1 with SPN 520 FMI 3, empty DM2, a DM4 freeze frame, PGN 0xFF00).</summary>
         private readonly Dictionary<int, byte[]> _objects = new Dictionary<int, byte[]> { { 0x2000, new byte[] { 0x34, 0x12, 0, 0 } } };
 
         private IEnumerable<CANMessageWrapper> Pack(CANMessageWrapper frame)
         {
-            if (frame.Id == 0) return new[] { new CANMessageWrapper { Id = 0x705, Data = new byte[] { 0x05 } } };
-            if (frame.Id == 0x605)
+            if (frame.Id == 0) return new[] { new CANMessageWrapper { Id = 0x705, Data = new byte[] { 0x05 } }, new CANMessageWrapper { Id = 0x764, Data = new byte[] { 0x05 } } };
+            if (frame.Id == 0x605 || frame.Id == 0x664)
             {
                 // Expedited SDO: an upload (0x40) answers the object's 4 bytes, a download (0x2n) stores its bytes.
                 int index = frame.Data[2] << 8 | frame.Data[1];
                 if (frame.Data[0] != 0x40) _objects[index] = frame.Data.Skip(4).Take(4 - (frame.Data[0] >> 2 & 3)).Concat(new byte[4]).Take(4).ToArray();
                 var answer = frame.Data[0] == 0x40 ? new byte[] { 0x43 }.Concat(frame.Data.Skip(1).Take(3)).Concat(_objects[index]) : new byte[] { 0x60 }.Concat(frame.Data.Skip(1).Take(7));
-                return new[] { new CANMessageWrapper { Id = 0x585, Data = answer.ToArray() } };
+                return new[] { new CANMessageWrapper { Id = frame.Id - 0x80, Data = answer.ToArray() } };
             }
-            if (frame.Id != RequestToPack) return new CANMessageWrapper[0];
+            if (frame.Id != RequestToPack || frame.Data.Length != 3) return new CANMessageWrapper[0]; // a J1939 request (PGN 59904) carries 3 bytes, the requested PGN
             byte[] data;
             switch (frame.Data[1] << 8 | frame.Data[0])
             {
@@ -156,6 +156,34 @@ namespace BraviMex.Tests
             var info = (IDL5LIBINFOService)system.GetFeatureService("BP74E_DL5INFO_SVC");
             Assert.True(info.WriteSerialNumber(5, "12"));
             Assert.Equal((ulong)('2' << 8 | '1'), Convert.ToUInt64(info.ReadSerialNumber(5).RawValue.Value));
+            system.CloseService();
+        }
+
+        [Fact]
+        public async Task BootloaderUpdateLoadsTheXmc1404RamLoaderIntoTheXmc1404()
+        {
+            // The two RAM loaders the update sends, where it looks for them (the user's application data, here the test's folder).
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
+            var misc = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), BP74EBLUpdateConfig.BOOTLOADER_UPDATE, BP74EBLUpdateConfig.MISC)).FullName;
+            File.WriteAllBytes(Path.Combine(misc, BP74EBLUpdateConfig.RAMBSL2_BIN), new byte[8]);
+            File.WriteAllBytes(Path.Combine(misc, BP74EBLUpdateConfig.RAMBSL1_BIN), new byte[4]);
+            var system = await Connect("CANopen", 100, "BP74E_BLUpdate_SVC", Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_BLUpdate_SVC", "{\"Id\":\"BP74E_BLUpdate_SVC\",\"Mnemonic\":\"B\"}"));
+            var begins = new List<byte[]>();
+            var pack = RP1210ExplorerWrapper.Instance.Bus;
+            RP1210ExplorerWrapper.Instance.Bus = f =>
+            {
+                if (f.Id == 0x258) begins.Add(f.Data);
+                uint answer = f.Id == 0x555 ? 0x13u : f.Id == 0x64 ? 0x2DAu : f.Id == 0x25A ? 701u : 0; // ROM loader ready, RAM loader status, transfer CRC
+                return answer != 0 ? new[] { new CANMessageWrapper { Id = answer, Data = new byte[8] } } : pack(f);
+            };
+            // After a transfer's start frame (0x258) the module asks for the whole 4-byte image (700).
+            RP1210ExplorerWrapper.Instance.Unprompted = () => begins.Count == 1 ? new[] { new CANMessageWrapper { Id = 700, Data = new byte[] { 0, 0, 0, 0, 4, 0, 0, 0 } } } : null;
+            var update = (IBP74EBLUpdateService)system.GetFeatureService("BP74E_BLUpdate_SVC");
+            update.ReadInitialState();
+            try { await update.Reflash(new BP74EBLUpdateConfig()); }
+            finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null); }
+            // The first transfer is RAM loader 1 of the XMC1404, to its RAM at 0x20000000: the start frame names that region.
+            Assert.Equal(new byte[] { (byte)RamBSLRegion.XMC1404, 0, 0, 0, 0x20, 4, 0, 0 }, begins[0]);
             system.CloseService();
         }
 

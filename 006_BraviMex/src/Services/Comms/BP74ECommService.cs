@@ -53,7 +53,7 @@ namespace BraviMex.Services.Comms
                 {
                     ParamGroup[i] = bytearray[i];
                 }
-                var newmessage = new J1939Message(new CANMessageEx(message.Id, bytearray));
+                var newmessage = new J1939Message(new CANMessageEx(message.Id, ParamGroup));
                 return AddReadRequest(newmessage, properties);
             }
             catch (Exception ex)
@@ -122,7 +122,7 @@ namespace BraviMex.Services.Comms
                 }
                 var key = string.Format("{0}_{1}", pgn, nodeId);
                
-                var newmessage = new J1939Message(new CANMessageEx(message.Id, bytearray));
+                var newmessage = new J1939Message(new CANMessageEx(message.Id, ParamGroup));
 
 
                 var request = new BraviMex.Models.J1939ReadRequest

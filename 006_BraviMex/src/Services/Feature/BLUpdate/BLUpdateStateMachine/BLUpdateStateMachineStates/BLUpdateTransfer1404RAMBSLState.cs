@@ -39,9 +39,9 @@ namespace BraviMex.Services.Feature.BLUpdate.BLUpdateStateMachine.BLUpdateStateM
 					string fotaFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ConfigData.BOOTLOADER_UPDATE);
 					fileFullName = Path.Combine(fotaFolder, ConfigData.MISC, ConfigData.RAMBSL1_BIN);
 
-					// The image is written starting at address 0x20000000 in the XMC4400 region.
+					// The image is written starting at address 0x20000000 (XMC1404_RAMBSL) in the XMC1404 region.
 					// Every failure, including a missing file, is reported as UNKNOWN.
-					if (TransferFile(fileFullName, RamBSLRegion.XMC4400, 0x20000000))
+					if (TransferFile(fileFullName, RamBSLRegion.XMC1404, 0x20000000))
 					{
 							return BP74BLUpdateErrorCodes.NOERROR;
 					}
