@@ -160,7 +160,8 @@ namespace BMSServices.Tests
                 + $"{{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"}},{{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":{rid},\"Type\":\"CodedValue\"}}{args}],\"OutputArgs\":[{outputs}]}}";
             Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "Routine_Initialize", Routine("Routine_Initialize", 0x300, "," + Arg("targetVoltageHSorLS", 4, 8, "Long") + "," + Arg("targetVoltage", 5, 8, "Long"), ""),
                 "Routine_Result", Routine("Routine_Result", 0x301, "", "{\"Id\":\"ECHO\",\"BytePosition\":0,\"BitLength\":32,\"Type\":\"CodedValue\"}," + Arg("STATE", 4, 160, "String")));
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
+            // The status parameter (F186, 1 in the default session) shows the test open, as its screen starts it.
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\",\"ParameterId\":\"F186\",\"StatusInfo\":[{\"Key\":1,\"Mnemonic\":\"DT_STATUS_ACTIVE\"}]},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
                 + string.Join(",", new[] { "TARGETVOLTAGE", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"ArgumentName\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
             // The result routine (0x0301) answers that the BMS records the balancing.
             _refuse = r => r[0] == 0x31 && r[3] == 0x01 ? new byte[] { 0x71, 0x01, 0x03, 0x01 }.Concat(Encoding.ASCII.GetBytes("inRecordingData")).ToArray() : null;
@@ -179,6 +180,27 @@ namespace BMSServices.Tests
             _refuse = r => r[0] == 0x31 && r[3] == 0x01 ? new byte[] { 0x71, 0x01, 0x03, 0x01 }.Concat(Encoding.ASCII.GetBytes("outRecordingComplete")).ToArray() : null;
             inputs[3].PerformActionCommand.Execute(null);
             Assert.True(SpinWait.SpinUntil(() => status.Status.Contains("DT_STATUS_NO_FILE_CREATED"), 10000), status.Status);
+            // The run has ended, so Start is offered again (it stayed locked as if balancing still ran).
+            Assert.True(inputs[3].PerformActionCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void CellBalancingStartShowsEachSocInItsOwnField()
+        {
+            // A simulated BMS, as 011 joins one: the feature reads its three values by name from the sim file.
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
+                + string.Join(",", new[] { "TARGETVOLTAGE", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"ArgumentName\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
+            Insert("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", new[] { "CRStargetVolt", "SOC", "manipulatedSOC" }.SelectMany(id => new[] { id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"STRING\"}}" }).ToArray());
+            string simDir = Directory.CreateDirectory(Path.Combine(_dir, "sim")).FullName;
+            File.WriteAllText(Path.Combine(simDir, "Template_SimFile_BMS_J2534.xml"), "<Image><Parameters><P ID=\"CRStargetVolt\" T=\"STRING\" V=\"3.7\" />"
+                + "<P ID=\"SOC\" T=\"STRING\" V=\"20\" /><P ID=\"manipulatedSOC\" T=\"STRING\" V=\"30\" /></Parameters></Image>");
+            var sim = new GTIS5Services.Services.Comms.GTIS5SimCommService(simDir, new List<ICommsConfiguration>());
+            sim.SetMetadataService(_comm.MetadataService);
+            Assert.True(sim.OpenConnection(new Controller { SystemType = "BMS", SystemId = "BMS", CommType = CommType.J2534 }).Result.IsSuccess);
+            var test = ((BMSDTSFContainerService)new BMSSystemService(sim, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCEWITHVTGT");
+            var inputs = ((DTSFArrayInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
+            Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
+            Assert.Equal(("3.7", "30", "20"), (inputs[0].Text, inputs[1].Text, inputs[2].Text));
         }
 
         [Fact]

@@ -213,10 +213,9 @@ namespace BMSServices.Services.Features.DTSF
             {
                 if (dataVoltSOC is BaseServices.Models.Parameter actualRTEValue)
                 {
-                    // The SOC reading goes to the manipulated-SOC field, and the manipulated-SOC
-                    // reading goes to the actual-SOC field below. The parameter-to-field pairing
-                    // is kept exactly as written.
-                    soc = AssignTextValue(actualRTEValue, UtilityConstants.DTSFInputId_ManipulatedSOC);
+                    // The SOC reading goes to the actual-SOC field, the manipulated-SOC reading
+                    // to the manipulated-SOC field below.
+                    soc = AssignTextValue(actualRTEValue, UtilityConstants.DTSFInputId_ActualSOC);
                 }
 
             }
@@ -230,7 +229,7 @@ namespace BMSServices.Services.Features.DTSF
             {
                 if (dataVoltManipulateTarget is BaseServices.Models.Parameter actualSOC)
                 {
-                    manipulatedTarget = AssignTextValue(actualSOC, UtilityConstants.DTSFInputId_ActualSOC);
+                    manipulatedTarget = AssignTextValue(actualSOC, UtilityConstants.DTSFInputId_ManipulatedSOC);
                 }
 
             }
@@ -457,6 +456,7 @@ namespace BMSServices.Services.Features.DTSF
             }
             else if (bRecordingOn == false & bRecordingDone & TestComplete == false)
             {
+                Cancelcmd = false;
                 UpdateTestStatus(UtilityConstants.OperatinStatusMnemonic_NoFileCreated);
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, "Method Ended", classname, methodName, null,
                    new ReturnValue { Type = "Bool", Value = new DTSFResult { Success = true } }), LogLevel.INFORMATION);
