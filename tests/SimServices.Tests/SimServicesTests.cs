@@ -50,6 +50,8 @@ namespace SimServices.Tests
             DTCExtendedDataRecord record = sim.ReadDTCExtendedDataRecordByDTCNumber(dtc);
             Assert.Equal((LampColor.Amber, 1L, 3L), (record.LampColor, record.LampStatus, record.DTCCount));
             Assert.Equal(3, sim.ReadDTCCount(dtc));
+            Assert.True(sim.ClearDTCs());
+            Assert.Empty(sim.ReadDTCs(0xFF));   // the cleared fault is not read again (the sim kept it)
 
             sim.CloseConnection();
             Assert.False(sim.IsConnected);

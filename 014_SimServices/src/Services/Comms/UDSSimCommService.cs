@@ -46,6 +46,7 @@ namespace SimServices.Services.Comms
         /// <returns>True if DTCs were successfully cleared, false otherwise.</returns>
         public bool ClearDTCs()
         {
+            _monitoredDTCs.Clear();
             return true;
         }
 
