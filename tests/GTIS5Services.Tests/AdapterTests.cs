@@ -16,13 +16,13 @@ namespace GTIS5Services.Tests
     /// </summary>
     public class AdapterTests
     {
-        private static GTIS5CommService Open(Func<byte[], byte[]> ecu, List<byte[]> requests)
+        internal static GTIS5CommService Open(Func<byte[], byte[]> ecu, List<byte[]> requests, string dir = null)
         {
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => { requests.Add(r); return r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : ecu(r); };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
             VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
-            var comm = new GTIS5CommService(AppDomain.CurrentDomain.BaseDirectory, new List<ICommsConfiguration>
+            var comm = new GTIS5CommService(dir ?? AppDomain.CurrentDomain.BaseDirectory, new List<ICommsConfiguration>
             {
                 new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
             });

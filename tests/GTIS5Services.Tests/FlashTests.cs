@@ -15,6 +15,9 @@ using Diagnostics.Communications;
 using EltaNia.Services;
 using GTIS5Services.Services.Comms;
 using GTIS5Services.Services.ECUFlashing.ECUFlashServices;
+using GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachines;
+using GTIS5Services.Services.Features;
+using MetadataServices.Metadata;
 using Xunit;
 
 // AdapterTests and the flash tests share the adapter stand-in: one test at a time.
@@ -91,6 +94,25 @@ namespace GTIS5Services.Tests
                 var result = (ECUFlashStateActionData)flash.Reflash(null).Result;
                 Assert.Equal(FlashServiceErrorCodes.InvalidFlashPackage, result.Status);
                 Assert.True(completed);
+            }
+        }
+
+        /// <summary>A unit running its application is unlocked and switched into its bootloader (the step refused every unit not already there).</summary>
+        [Fact]
+        public void SecureLogonTakesAUnitFromItsApplicationIntoTheBootloader()
+        {
+            var requests = new List<byte[]>();
+            using (var sim = new SimGtis5(SimGtis5.Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "ActiveDiagnosticSessionStatus",
+                "{\"Id\":\"ActiveDiagnosticSessionStatus\",\"NameMnemonic\":\"S\",\"DID\":\"F186\",\"StartBit\":0,\"BitLength\":32,\"ScalarMultiplier\":1,\"DataType\":\"UNSIGNED\",\"Max\":4294967295}")))
+            {
+                File.Copy(Path.Combine(sim.Dir, "GTIS5" + MetadataConstants.SystemMetaDataFile), Path.Combine(sim.Dir, "GTIS5_LORNETIA" + MetadataConstants.SystemMetaDataFile));
+                // The application reports a session status above 0xFFFF, the bootloader (after a session request) 0x40; seeds are zero (unlocked).
+                var comm = AdapterTests.Open(r => r[0] == 0x22 ? (requests.Any(q => q[0] == 0x10) ? new byte[] { 0x62, 0xF1, 0x86, 0x40, 0, 0, 0 } : new byte[] { 0x62, 0xF1, 0x86, 1, 0, 0, 1 })
+                    : r[0] == 0x27 ? new byte[] { 0x67, r[1], 0, 0, 0, 0 } : new byte[] { (byte)(r[0] + 0x40), r[1], 0, 0x32, 0x01, 0xF4 }, requests, sim.Dir);
+                var result = (ECUFlashStateActionData)new ECUFlashSecureLogonState(new GTIS5DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric), ProgressType.FromZeroTo0).ExecuteAction().Result;
+                comm.CloseConnection();
+                Assert.Equal(FlashServiceErrorCodes.NOERROR, result.Status);
+                Assert.Equal(new byte[] { 0x27, 0x61 }, requests.Last());
             }
         }
 

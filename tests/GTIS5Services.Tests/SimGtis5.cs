@@ -59,7 +59,7 @@ namespace GTIS5Services.Tests
             System = new GTIS5SystemService(Comm, Dir, Dir, UnitGroup.UnitGroupMetric);
         }
 
-        private static Action<SQLiteConnection> Sql(string sql, params object[] values) => db =>
+        public static Action<SQLiteConnection> Sql(string sql, params object[] values) => db =>
         {
             using (var command = new SQLiteCommand(sql, db))
             {

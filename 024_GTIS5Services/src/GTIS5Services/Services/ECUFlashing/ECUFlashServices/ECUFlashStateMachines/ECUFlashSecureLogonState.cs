@@ -14,7 +14,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
     using System.Threading.Tasks;
 
     /// <summary>
-    /// Flashing step that confirms boot mode and unlocks access, then switches into the bootloader
+    /// Flashing step that confirms application mode and unlocks access, then switches into the bootloader
     /// and unlocks it again. It reports progress between PercentageMin and PercentageMax.
     /// </summary>
     public class ECUFlashSecureLogonState : ECUFlashBaseState
@@ -66,7 +66,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
                 {
                     TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.IN_PROGRESS, PercentageMin + 80, PercentageMax));
                     // Bootloader security is enabled again after the switch, at the same level and
-                    // timeout as in the boot-mode check, because that earlier unlock came before
+                    // timeout as in the application-mode check, because that earlier unlock came before
                     // the controller entered the bootloader.
                     if ((_dataService as GTIS5DataService).EnableSecurity(SecurityAccessLevel.SADBL, 2000) == true)
                     {
@@ -143,9 +143,10 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
             Task<FlashServiceErrorCodes> task1 = Task.Run(() =>
             {
                 FlashServiceErrorCodes result = FlashServiceErrorCodes.ERROR_INVALID_STATUS;
-                // Security access is attempted only when the controller already reports boot mode;
-                // otherwise this reports the same security-access error as a failed unlock.
-                if ((_dataService as GTIS5DataService).IsControllerInBootState())
+                // Security access is attempted while the controller still runs its application,
+                // before the switch into the bootloader; a controller already in boot mode gets the
+                // same security-access error as a failed unlock.
+                if (!(_dataService as GTIS5DataService).IsControllerInBootState())
                 {
                     // Security Access
                     if ((_dataService as GTIS5DataService).EnableSecurity(SecurityAccessLevel.SADBL, 2000) == true)
