@@ -93,15 +93,15 @@ namespace SpeedCalibration
                         (int)ECMErrorCodes.ECMCalibrationUpdateCheckError7));
             }
 
-            AcceleraCalibrationUpdateCheckResultDataOM request = null;
+            ZenvivanCalibrationUpdateCheckResultDataOM request = null;
 
-            // Only this server goes through the base lookup; the cast assumes the base returns the
-            // Accelera result type.
+            // Only this server goes through the base lookup, which returns the Zenvivan result type
+            // (a cast to the Accelera type threw, so every web check ended without a result).
             if (calibrationDetailsContext.TargetCalibrationServer.Equals(ZenvivanCalibrationServers.TorlalorCalibrationOverWeb))
             {
                 // this will utilize the base when not Accelera
                 request =
-                    (AcceleraCalibrationUpdateCheckResultDataOM)
+                    (ZenvivanCalibrationUpdateCheckResultDataOM)
                     await base.ExecuteIsCalibrationRevisionAvailable(
                         accessToken,
                         calibrationDetailsContext);
