@@ -68,7 +68,7 @@ namespace GEN45Services.Tests
             {
                 db.Open();
                 Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
-                foreach (var row in new[] { Parameter("F190_A", 0), Parameter("F190_B", 8), Parameter("Gear_Count", 8) })
+                foreach (var row in new[] { Parameter("F190_A", 0), Parameter("F190_B", 8), Parameter("Gear_Count", 8), Parameter("PCMActiveSpeedState", 0), Parameter("AftProbe1_AE_B1_PlausibilityROS", 0) })
                     Run(db, "INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
                 Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1), (@p2, @p3)", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F190_B\"]}", "DT_eAxle_Shift_Actuator_Test", grid);
             }
@@ -83,6 +83,7 @@ namespace GEN45Services.Tests
                     case 0x31: return new byte[] { 0x71, r[1], r[2], r[3] };
                     case 0x22: return did;
                     case 0x2E: return did[0] == 0x7F ? did : new byte[] { 0x6E, r[1], r[2] };
+                    case 0x19 when r[1] == 0x04: return new byte[] { 0x59, 0x04, 0x12, 0x34, 0x05, 0x09, 0x02, 0x01, 0x00, 0x02, 0x07, 0x00, 0x02, 0x08 };
                     case 0x19: return r[1] == 0x06 ? new byte[] { 0x59, 0x06, 0x12, 0x34, 0x05, 0x09, 0x03, 0, 0, 0, 0x04, 0, 0 } : new byte[] { 0x59, 0x02, 0xFF, 0x12, 0x34, 0x05, 0x09, 0xAA };
                     default: return new byte[] { 0x7F, r[0], 0x11 };
                 }
@@ -149,6 +150,14 @@ namespace GEN45Services.Tests
         }
 
         [Fact]
+        public void AParameterNamedApartFromItsDidIsReadFromThatDid()
+        {
+            // As the installation-angle calibration reads its standstill state.
+            Assert.Equal(7.0, comm.Read("PCMActiveSpeedState", false)?.Value);
+            Assert.Equal(new byte[] { 0x22, 0xF1, 0x90 }, requests.Last(r => r[0] == 0x22));
+        }
+
+        [Fact]
         public void DataplateReadsItsParametersFromTheController()
         {
             var plate = ((DataplateService)Open().GetFeatureService("GEN45DataPlate")).ReadDataplate();
@@ -176,6 +185,13 @@ namespace GEN45Services.Tests
             ((GEN45DTCService)Open().GetFeatureService("GEN45DTC")).UpdateDTCExtendedDataRecordByDTCNumber(element, dtc);
             Assert.Equal("3", element.Count);
             Assert.Equal(new byte[] { 0x19, 0x06, 0x12, 0x34, 0x05, 0xFF }, requests.Last(r => r[0] == 0x19));
+        }
+
+        [Fact]
+        public void EachSnapshotRecordOfAFaultKeepsItsOwnFreezeFrameValues()
+        {
+            var records = comm.ReadFreezeFrameData(comm.ReadDTCs(0xFF).Single());
+            Assert.Equal(new[] { 7.0, 8.0 }, records.Values.Select(r => Convert.ToDouble(r[0].Value)));
         }
 
         [Fact]

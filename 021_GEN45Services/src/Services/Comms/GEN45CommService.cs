@@ -228,6 +228,7 @@ namespace GEN45Services.Services.Comms
                 
                 for (int i = 0; i < snapshotRecordCount; i++)
                 {
+                    paramList = new List<ParameterValue>();
                     for (int j = 0; j < identifierCount; j++)
                     {
                         var pv = GetParameterValueFromResponse(Parameter.AftProbe1_AE_B1_PlausibilityROS, firstIdentifierIndex, 1, response);
@@ -237,9 +238,9 @@ namespace GEN45Services.Services.Comms
                         paramList.Add(pv);
                         firstIdentifierIndex += 3; //Add 2 bytes for TID0002 and 1 byte bfor TI0000
                     }
-                    // Every record is added under key 0 and shares the same paramList, so a second
-                    // pass of this loop throws on the duplicate key.
-                    retVal.Add(0, paramList);
+                    // Each record is added under its own index (the first under 0) with its own
+                    // values.
+                    retVal.Add(i, paramList);
                 }
             }
             else if (response != null && response.Length > 0 && response[0] == (byte)(UDS_SID.NegativeReponse))
@@ -395,8 +396,8 @@ namespace GEN45Services.Services.Comms
             };
 
             // An id with an underscore names a field inside a DID, and the text before the first
-            // underscore, or the parameter's DID, picks the request. An id without one is sent
-            // whole as the DID.
+            // underscore, or the parameter's DID, picks the request. An id without one asks for
+            // its parameter's DID, or is sent whole as the DID when it is no known parameter.
             if (id.Contains("_"))
             {
                 var parameter = GetProperties(id);
@@ -421,7 +422,7 @@ namespace GEN45Services.Services.Comms
             }
             else
             {
-                retVal.AddRange(StringToByteArray(id));
+                retVal.AddRange(StringToByteArray(GetProperties(id)?.DID ?? id));
             }
             return retVal.ToArray();
         }
@@ -444,8 +445,8 @@ namespace GEN45Services.Services.Comms
             if (parameter != null)
             {
                 // Field ids are cached under their DID so that all fields of one DID share a
-                // single raw response. Other ids are cached under the id itself, and line 430 then
-                // expects that id to equal the DID.
+                // single raw response. Other known ids are cached under their DID too, where the
+                // lines below read the response.
                 if (id.Contains('_'))
                 {
                     if (readResponseBytes.ContainsKey(parameter.DID) == false)
@@ -458,14 +459,14 @@ namespace GEN45Services.Services.Comms
                         readResponseBytes.Add(parameter.DID, payload);
                     }
                 }
-                else if (readResponseBytes.ContainsKey(id) == true)
+                else if (readResponseBytes.ContainsKey(parameter.DID) == true)
                 {
-                    readResponseBytes.Remove(id);
-                    readResponseBytes.Add(id, payload);
+                    readResponseBytes.Remove(parameter.DID);
+                    readResponseBytes.Add(parameter.DID, payload);
                 }
                 else
                 {
-                    readResponseBytes.Add(id, payload);
+                    readResponseBytes.Add(parameter.DID, payload);
                 }
                 var data = readResponseBytes[parameter.DID].ToList();
 
