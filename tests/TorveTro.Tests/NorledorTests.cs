@@ -135,6 +135,26 @@ namespace TorveTro.Tests
             comm.SendHeartbeat(false);
             Assert.Contains(sent, f => f.Id == Heartbeat && f.Data[0] == 0);
         }
+
+        [Fact]
+        public async Task DisconnectSendsTheClearedHeartbeatAfterTheThreadsLastEnabledOne()
+        {
+            await Connect("CCN", "MX_5TRANS");
+            Until(() => sent.Count(f => f.Id == Heartbeat) >= 2);
+            // The heartbeat thread's next enabled frame is held on the bus while the connection closes.
+            var bus = RP1210ExplorerWrapper.Instance.Bus;
+            var held = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            RP1210ExplorerWrapper.Instance.Bus = f => { if (f.Id == Heartbeat && f.Data[0] != 0 && !release.IsSet) { held.Set(); release.Wait(); } return bus(f); };
+            Assert.True(held.Wait(3000));
+
+            var close = Task.Run(() => comm.CloseConnection());
+            Thread.Sleep(300);
+            release.Set();
+            await close;
+            comm = null;
+            Assert.Equal(0, sent.Last(f => f.Id == Heartbeat).Data[0]);
+        }
     }
 
     [CollectionDefinition("adapter", DisableParallelization = true)]

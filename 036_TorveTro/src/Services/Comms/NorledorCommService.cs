@@ -654,19 +654,17 @@ namespace TorveTro.Services.Comms
             {
                 // Kill the thread
                 Stopwatch stopwatch = new Stopwatch();
-
+                _healthCheckMsgFlag = false;
                 stopwatch.Start();
-                // The loop runs only while the heartbeat thread flag is set and more than 5000 ms
-                // have passed. Because the stopwatch starts at zero, the first test is false and
-                // the loop body never runs.
-                while (_healthCheckThreadFlag && (5000 < stopwatch.ElapsedMilliseconds))
+                // With the session flag cleared, the thread stops sending and clears its own flag
+                // on its next pass; this waits for that, for at most 5000 ms.
+                while (_healthCheckThreadFlag && (stopwatch.ElapsedMilliseconds < 5000))
                 { 
                     Thread.Sleep(10);
                 }
                 stopwatch.Stop();
                 // Sends one heartbeat with the enable bits cleared before the thread is told to
-                // stop. The thread may still send one more frame with the bits set, because
-                // _healthCheckMsgFlag is never cleared here.
+                // stop; the thread no longer sends, so this is the last heartbeat.
                 SendHeartbeat(false);
                 // The stop request is only read by the thread at the top of its loop, after it has
                 // slept up to 1000 ms. The 500 ms wait below does not guarantee that the thread
