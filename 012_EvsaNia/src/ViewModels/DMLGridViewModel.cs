@@ -1403,8 +1403,8 @@ namespace EvsaNia.ViewModels
         #endregion ImportGroup
 
         /// <summary>
-        /// Filters by case-insensitive substring of Name. The left filter text wins whenever both
-        /// are set, so the right grid's filter has no effect while the left one is non-empty.
+        /// Filters by case-insensitive substring of Name for the left list. The right grid filters
+        /// by its own text in FilterRightGridItems, so a left filter does not hide its items.
         /// </summary>
         private bool filterByName(object param)
         {
@@ -1452,7 +1452,7 @@ namespace EvsaNia.ViewModels
                     }
                     if (!string.IsNullOrEmpty(_textToFilterRightGrid))
                     {
-                        List<DMLParameterViewModel> tempparam = SelectedGroupItems.Where(item => item != null && filterByName(item)).ToList();
+                        List<DMLParameterViewModel> tempparam = SelectedGroupItems.Where(item => item != null && item.Name != null && item.Name.IndexOf(_textToFilterRightGrid, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
                         SelectedGroupItems = new ObservableCollection<DMLParameterViewModel>(tempparam);
                     }
                 }
