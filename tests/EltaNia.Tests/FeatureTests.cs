@@ -38,12 +38,15 @@ namespace EltaNia.Tests
                 SimSystem.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Max\":1"), SimSystem.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120")))
             {
                 var fnp = new FnPService(sim.Data, sim.Metadata);
+                var statuses = new System.Collections.Generic.List<Common.ECUConnectionStatus>();
+                sim.Comm.CommServiceConnectionStatusChanged += (s, e) => statuses.Add(e);
                 var feature = fnp.BuildTree().Single();
                 var speed = (EltaNia.Models.Feature.FnPElement)feature.ChildElements.Single();
                 Assert.Equal(("IDLE_SHUTDOWN", "MAX_SPEED", "90", true), (feature.Parameter.ID, speed.Parameter.ID, speed.Parameter.DisplayValue, speed.IsVisible));
                 speed.ECMValue = "80";
                 var result = fnp.WriteAdjustments(false).Result;
                 Assert.Empty(result.FailedParameters);
+                Assert.Contains(Common.ECUConnectionStatus.Suspended, statuses);   // the key cycle after the write suspends the connection for the key-off
                 Assert.Equal("80", sim.Comm.Read("MAX_SPEED").Value.ToString());
                 Assert.Equal("80", fnp.BuildTree().Single().ChildElements.Single().Parameter.DisplayValue);
             }

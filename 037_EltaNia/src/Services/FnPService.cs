@@ -506,10 +506,10 @@ namespace EltaNia.Services
                         MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN, MethodInfo.Instance, ServiceName, methodName, null, null), LogLevel.WARN);
                     }
 
-                    // The key cycle is prompted only when some part of the write failed. A failure
-                    // in the prompt is recorded in IsKeyCycleOperationFailed and does not change
-                    // the write status.
-                    if (result.Status != WriteAdjustmentStatus.Success)
+                    // The key cycle is prompted when at least one value was written, so the
+                    // controller takes it up. A failure in the prompt is recorded in
+                    // IsKeyCycleOperationFailed and does not change the write status.
+                    if (result.Status != WriteAdjustmentStatus.AllFailed)
                     {
                         try
                         {
