@@ -29,8 +29,7 @@ namespace EltaNia.Tests
         [Fact]
         public void HealthMonitorTellsWhenARuleLimitIsPassed()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("CONTROLLERHEALTHMONITOR", "{\"Id\":\"CONTROLLERHEALTHMONITOR\",\"HealthParameters\":[{\"Id\":\"COOLANT\",\"Did\":\"COOLANT_TEMP\",\"StaticMessageTemplate\":\"Coolant {value}\",\"Rules\":[{\"Limit\":{\"operator\":\">\",\"value\":100},\"Message\":\"Coolant hot: {value}\"}]}]}"),
-                SimSystem.Sql("UPDATE Parameters SET Metadata = json_set(Metadata, '$.DID', @p0) WHERE ID = @p0", "COOLANT_TEMP")))
+            using (var sim = new SimSystem(SimSystem.Feature("CONTROLLERHEALTHMONITOR", "{\"Id\":\"CONTROLLERHEALTHMONITOR\",\"HealthParameters\":[{\"Id\":\"COOLANT\",\"Did\":\"COOLANT_TEMP\",\"StaticMessageTemplate\":\"Coolant {value}\",\"Rules\":[{\"Limit\":{\"operator\":\">\",\"value\":100},\"Message\":\"Coolant hot: {value}\"}]}]}")))   // the coolant's metadata names no DID
             {
                 var monitor = new ControllerHealthMonitorService(sim.Data, sim.Metadata);
                 var coolant = monitor.InitParameters()["COOLANT"];

@@ -186,10 +186,9 @@ namespace EltaNia.Services
         {
             var methodName = nameof(EvaluateRules);
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Enter", _location, methodName));
-            // Reads again with numerical flags and no cache flag, so the value is fresh. A null
-            // result replaces the stored parameter, and the next tick would then fail on
-            // item.Parameter.Properties.
-            item.Parameter = _dataService.Read(item.Parameter.Properties.DID, ReadWriteFlags.Numerical, false);
+            // Reads the parameter again, by the id it was first read under, with numerical flags
+            // and no cache flag, so the value is fresh.
+            item.Parameter = _dataService.Read(item.Parameter.ID, ReadWriteFlags.Numerical, false);
             // A value that is not numeric skips evaluation and keeps the previous message.
             if (!double.TryParse(item.Parameter?.RawValue?.Value?.ToString(), out double value))
             {
