@@ -84,6 +84,12 @@ namespace BaseServices.Tests
             public override ParameterValue Read(string id, bool useCachedIfAvailable = true) => new ParameterValue { Id = id, Type = ValueDataType.String, Value = Values[id] };
         }
 
+        /// <summary>An ECU whose software version reads as a number.</summary>
+        private sealed class VersionIdentifiedComm : DataTests.SimulatedEcuComm
+        {
+            public override ParameterValue Read(string id, bool useCachedIfAvailable = true) => new ParameterValue { Id = id, Type = ValueDataType.Double, Value = 2.5 };
+        }
+
         /// <summary>The ECU side of a gateway: records the controller it is opened on.</summary>
         private sealed class Gateway : ICommsGatewayService
         {
@@ -151,6 +157,19 @@ namespace BaseServices.Tests
 
             // The part number differs, so the unit is another system even though its hardware id matches.
             Assert.Equal(CommsErrorCode.SystemIdentificationFailed, (await service.ConnectSystemAsync(system, false)).ErrorCode);
+        }
+
+        [Fact]
+        public async Task AUnitIsIdentifiedByItsNumericVersion()
+        {
+            var service = NewService(new Factories { Comm = new VersionIdentifiedComm() }, new Products { Identifications = new Identification { Condition = "ANY", Identifiers = new List<Identifier>
+            {
+                new Identifier { Id = "SW", Type = "GREATER_THAN_OR_EQUAL_TO", Value = "2" }
+            } } });
+            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            // Version 2.5 is at least 2, so the unit is this system and connects.
+            Assert.Equal(CommsErrorCode.NoError, (await service.ConnectSystemAsync(system, false)).ErrorCode);
         }
 
         // ConnectionViewModel.Connect connects an auto-scanned system through the gateway and reads IsSuccess of the

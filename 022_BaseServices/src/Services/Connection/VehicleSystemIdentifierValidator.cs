@@ -534,6 +534,7 @@ namespace BaseServices.Services.Connection
                     case ValueDataType.SI_Double:
                     case ValueDataType.SI_Float:
                     case ValueDataType.SI_Integer:
+                    case ValueDataType.Double:
                         MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, Constants.LOG_PARSED_NUMERIC_VALUE, _logMsgHeader, _logMsg,
                             returnValue: new ReturnValue() { Value = value, Type = "identifierValue" }), LogLevel.Verbose);
                         return Convert.ToDouble(value);
@@ -571,9 +572,7 @@ namespace BaseServices.Services.Connection
                 case ValueDataType.SI_Float:
                 case ValueDataType.SI_Integer:
                 case ValueDataType.Double:
-                    // Double is accepted for the read value, although ParseIdentifierValue has no
-                    // Double case. A configured Double identifier with a non-empty value therefore
-                    // throws ArgumentException there.
+                    // Double is parsed on both sides, as ParseIdentifierValue does for the configured value.
                     return (double)parameterValue;
 
                 case ValueDataType.String:
