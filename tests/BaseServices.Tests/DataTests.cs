@@ -70,6 +70,7 @@ namespace BaseServices.Tests
                 paramId == "Speed" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Min = 0, Max = 250 }
                 : paramId == "Mode" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.ENUM, Enumerations = new List<EnumInfo> { new EnumInfo { Key = 1, Mnemonic = "TxtOn" }, new EnumInfo { Key = 2, Mnemonic = "TxtOff" } } }
                 : paramId == "Scaled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3) * 0.5", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
+                : paramId == "Level" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, DisplayFormat = "%D..." }
                 : paramId == "Moving" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "Speed || 0", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : null;
 
@@ -114,6 +115,16 @@ namespace BaseServices.Tests
 
             // Any nonzero value is true in a logical OR, not only 1.
             Assert.Equal(1.0, new EcuDataService(comm).ReadComputed("Moving").RawValue.Value);
+        }
+
+        [Fact]
+        public void APercentFormatShowsOneDecimalPerDot()
+        {
+            var comm = new SimulatedEcuComm();
+            comm.Values["Level"] = 12.3456;
+
+            // Live data and FnP show a "%D..." parameter with three decimals.
+            Assert.Equal(12.3456.ToString("F3") + "%", new EcuDataService(comm).Read("Level", ReadWriteFlags.None).DisplayValue);
         }
     }
 }

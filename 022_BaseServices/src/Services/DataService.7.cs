@@ -44,12 +44,11 @@ namespace BaseServices.Services
                 if (match != null && match.Success)
                 {
                     string displayFormatDecimalPlaces = "F2";
-                    // With (\.)* the group keeps only the last dot it captured, so its length is 1
-                    // whenever it succeeds. "xD." and "xD..." both give "F1", while "xD" with no
-                    // dots keeps the default "F2".
+                    // Each dot after the D is one decimal place (the group captures once per dot):
+                    // "xD." gives "F1", "xD..." gives "F3", while "xD" with no dots keeps the default "F2".
                     if( match.Groups[2].Success )
                     {
-                        displayFormatDecimalPlaces = "F" + string.Format("{0}", match.Groups[2].Value.Length);
+                        displayFormatDecimalPlaces = "F" + string.Format("{0}", match.Groups[2].Captures.Count);
                     }
                     // Parses with the current culture. A null value gives 0 and text that is not a
                     // number throws FormatException, so a value of "12.5" under "xD" becomes
