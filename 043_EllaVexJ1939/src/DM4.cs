@@ -25,7 +25,7 @@ namespace EllaVex.J1939
 
     public static class DM4
     {
-        public const UInt32 PGN = 0x00FEC5;
+        public const UInt32 PGN = 0x00FECD;
 
         /// <summary>
         /// Walks the data as length-prefixed records. Each length byte counts the bytes after it,

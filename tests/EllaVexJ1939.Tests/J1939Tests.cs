@@ -69,4 +69,18 @@ public class J1939Tests
             bus.CompleteAdding();
         }
     }
+
+    // Reading freeze frames requests DM4 (PGN 65229, 0xFECD); it asked for 0xFEC5, which no ECU answers with freeze frames.
+    [Fact]
+    public void FreezeFrameRequestAsksForDm4()
+    {
+        var frames = new List<ProtocolMessageEventArgs>();
+        using (var node = new J1939(0xF9))
+        {
+            node.NewProtocolMessage += (s, e) => frames.Add(e);
+            node.Init();
+            node.RequestPGN(DM4.PGN, 0x00);
+            Assert.Equal(new byte[] { 0xCD, 0xFE, 0x00 }, frames.Single().Data);
+        }
+    }
 }
