@@ -210,6 +210,16 @@ namespace MetadataServices.Tests
         }
 
         [Fact]
+        public void AnImageImportedForAStoredWorkOrderIsRecorded()
+        {
+            IWorkOrderDBService orders = new WorkOrderDBService(_dir);
+            orders.AddWorkOrderRecordToDB(Order("WO1", new DateTime(2024, 1, 1)));
+            // An import first asks whether the image's work order is stored, then records the image.
+            Assert.True(orders.IsWorkOrderPresent("WO1"));
+            Assert.True(orders.AddImageRecordToDB(new WorkOrderImage { WOID = "WO1", IName = "front", IType = WorkOrderImageType.Final, IDate = new DateTime(2024, 1, 2), SystemTypeName = "BMS", ImageStatus = "Inactive" }));
+        }
+
+        [Fact]
         public void AppTokensAreStoredReplacedAndGuarded()
         {
             IAppSecurityMetadataService tokens = new AppSecurityMetadataService(_dir);

@@ -69,8 +69,9 @@ namespace MetadataServices.Services
                 {
                     command.Parameters.AddWithValue("@WOID", woId);
                     // If the query throws, the catch below logs the error and the method reports
-                    // false, the same result as when no row is found.
-                    var reader = command.ExecuteReader();
+                    // false, the same result as when no row is found. The reader is disposed on return,
+                    // so an open read does not keep the database locked for the next write.
+                    using var reader = command.ExecuteReader();
                     if (reader.Read())
                     {
                         MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, mn, returnValue: new ReturnValue() { Type = "bool", Value = true }), LogLevel.VERBOSE);
