@@ -101,6 +101,7 @@ namespace CCU1Services.Tests
             Assert.Equal(("WM24011", "WM", "24011"), (input.EVCCIDText, input.Parameters[0].Text, input.Parameters[1].Text));
             Send(input, "HC", "25022");
             Assert.Equal(("HC25022", "HC25022"), (Encoding.ASCII.GetString(evccId), input.EVCCIDText));   // the id shown is the one now held
+            Assert.All(input.Parameters, p => Assert.Equal("HC25022", p.ValueParameter.DisplayValue));   // the cached controller value is the one written
             Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x03);
         }
 

@@ -145,10 +145,9 @@ namespace CCU1Services.Services
                 {
                     failedParams = service.Write(pvalues);
 
-                    // Cached parameters are refreshed only when at least one write failed. In that
-                    // case, each id that did not fail gets its cache entry updated from the value
-                    // that was sent.
-                    if(failedParams != null && failedParams.Count > 0)
+                    // Each id that did not fail gets its cache entry updated from the value that
+                    // was sent (a write where all succeeded included).
+                    if(failedParams != null)
                     {
                         foreach (string paramId in pvalues.Keys)
                         {
