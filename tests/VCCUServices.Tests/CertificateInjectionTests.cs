@@ -108,6 +108,23 @@ namespace VCCUServices.Tests
         }
 
         [Fact]
+        public void AWriteWhereAllSucceededKeepsTheWrittenValue()
+        {
+            OpenCertificateInput();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db) { Parameters = { new SQLiteParameter("@id", "F191"), new SQLiteParameter("@json", "{\"Id\":\"F191\",\"DID\":\"F191\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}") } }.ExecuteNonQuery();
+            }
+            var data = new VCCUDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
+            data.Initialize();
+            Assert.Equal("7", data.Read("F191", ReadWriteFlags.None).DisplayValue);
+            Assert.Empty(data.Write(new Dictionary<string, object> { { "F191", 9 } }, ReadWriteFlags.None));
+            // The cache holds the value written (it kept 7 unless some other value failed).
+            Assert.Equal("9", data.Read("F191", ReadWriteFlags.UseCached).DisplayValue);
+        }
+
+        [Fact]
         public void CertificateIsNotGeneratedWithoutInternet()
         {
             Environment.SetEnvironmentVariable("INTERNET_CHECK_URIS", "http://127.0.0.1:9/");

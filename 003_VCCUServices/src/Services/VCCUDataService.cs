@@ -293,9 +293,9 @@ namespace VCCUServices.Services
                 {
                     failedParameters = commService.Write(commVals);
 
-                    // The cache is updated only when at least one parameter failed. Then only the
-                    // parameters that succeeded are refreshed from the values that were sent.
-                    if (failedParameters != null && failedParameters.Count > 0)
+                    // The parameters that succeeded are refreshed from the values that were sent
+                    // (a write where all succeeded included).
+                    if (failedParameters != null)
                     {
                         foreach (string key in commVals.Keys)
                         {
