@@ -101,7 +101,7 @@ namespace CommServices.Tests
             protected override string GetPublicKey() => "";
             protected override byte[] CalculateKey(int accessLevel, string publicKey, byte[] seed) => seed.Select(b => (byte)(b ^ accessLevel)).ToArray();
             protected override ParameterProperties ReadProperties(string id) =>
-                new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.STRING, BitLength = 24 };
+                new ParameterProperties { Id = id, DID = id == "VIN" ? "F190" : id, DataType = ValueDataType.STRING, BitLength = 24 };
             public RoutineResponse Run(int routine) => ExecuteRoutine(new RoutineProperties
             {
                 InputArgs = new List<RoutineArg> { new RoutineArg { Type = RoutineArgType.CodedValue, CodedValue = routine, BitLength = 32 } },
@@ -161,6 +161,17 @@ namespace CommServices.Tests
             var missing = uds.ReadEx("F18C");
             Assert.Equal(Status.FAILED, missing.OperationStatus);
             Assert.Equal(0x31, missing.ErrorCode);
+        }
+
+        // The FnP screen saves its changed parameters in one write; a parameter named without '_' goes out under its DID.
+        [Fact]
+        public async Task GroupWriteSendsANamedParameterUnderItsDid()
+        {
+            var ecu = new Bench.UdsEcu();
+            var uds = await Open(ecu);
+            uds.EnableSecurity(SecurityAccessLevel.SolmezaDiagnostic);
+            Assert.Empty(uds.Write(new Dictionary<string, ParameterValue> { { "VIN", new ParameterValue("VIN", ValueDataType.String, "ABC") } }));
+            Assert.Equal(new byte[] { 0x41, 0x42, 0x43 }, ecu.Dids[0xF190]);
         }
 
         // The faults screen shows a DTC's occurrence count from its extended data record (59 06 DTC status record count-hi count-lo ...).
@@ -260,6 +271,19 @@ namespace CommServices.Tests
         {
             Assert.Equal(0x91, ByteArrayHelper.WriteBytes(new byte[] { 0x2E, 0x01, 0x02, 0x81 }, 4 + 24, 1, new byte[] { 0x01 })[3]);
             Assert.Equal(0x85, ByteArrayHelper.WriteBytes(new byte[] { 0x2E, 0x01, 0x02, 0x81 }, 1 + 24, 2, new byte[] { 0x02 })[3]);
+        }
+    }
+
+    public class ParameterValueHelperTests
+    {
+        // BP74E decodes an array parameter read from a node: a 2-byte element count, then the elements.
+        [Fact]
+        public void ArrayElementsFollowTheirCount()
+        {
+            var array = new ParameterProperties { Id = "A", DataType = ValueDataType.Array, Elements = new List<ParameterProperties> { new ParameterProperties { Id = "E", DataType = ValueDataType.UInt8, BitLength = 8, ScalarMultiplier = 1 } } };
+            int bitIndex = 0;
+            var value = new ParameterValueHelper().BuildParameterValue(new byte[] { 0x02, 0x00, 0x11, 0x22 }, array, ref bitIndex);
+            Assert.Equal(new double[] { 0x11, 0x22 }, value.Elements.Select(e => System.Convert.ToDouble(e.Value)));
         }
     }
 

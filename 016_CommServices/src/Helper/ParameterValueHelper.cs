@@ -145,10 +145,10 @@ namespace CommServices.Helper
 
             if (properties.Elements != null && properties.Elements.Count > 0)
             {
-                // The element count is a 2-byte prefix taken in host byte order. It is read at
-                // bitIndex, which is used here as a byte index, and the cursor then advances by 2.
-                int elementCount = BitConverter.ToUInt16(payload.ToList().GetRange(bitIndex, 2).ToArray(), 0);
-                bitIndex += 2;
+                // The element count is a 2-byte prefix taken in host byte order, at the byte the
+                // bit cursor points to; the cursor then moves past its 16 bits.
+                int elementCount = BitConverter.ToUInt16(payload.ToList().GetRange(bitIndex / 8, 2).ToArray(), 0);
+                bitIndex += 16;
                 // Every element uses the first element definition. Any further definitions are not
                 // used.
                 ParameterProperties parameterProperties = properties.Elements[0];

@@ -1603,7 +1603,7 @@ namespace CommServices.Services.Comms
             foreach (var data in values.Keys)
             {
                 var parameter = GetProperties(data);
-                if (data.Contains("_"))
+                if (data.Contains("_") || data.Any(c => !Uri.IsHexDigit(c)))
                 {
                     request.AddRange(StringToByteArray(parameter.DID));
                 }
