@@ -119,6 +119,10 @@ namespace EvsaNia.ViewModels
                         this.InfoControlParameters.HeaderText = section.DisplayName;
                         DataModelBuilder.GetDataModelPanelData(section.Rows, this.InfoControlParameters.Parameters);
                         break;
+                    case "FCCAB":
+                        this.ABControlParameters.HeaderText = section.DisplayName;
+                        DataModelBuilder.GetDataModelPanelData(section.Rows, this.ABControlParameters.Parameters);
+                        break;
                     case "FCCSSA":
                         this.SSAParameters.HeaderText = section.DisplayName;
                         DataModelBuilder.GetDataModelPanelData(section.Rows, this.SSAParameters.Parameters);
