@@ -46,5 +46,19 @@ namespace RalviNex.Tests
                 Assert.Equal("1400", rows[3].KeyOnTime);
             }
         }
+
+        [Fact]
+        public void PowerTrainControlLogShowsModeTripDurationAndSourceInTheirColumns()
+        {
+            string Column(string name) => $"{{\"Mnemonic\":\"D1 - ECM - Power-Train Control_{name}\"}}";
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("SaeJ1939PowerTrainControl", "{\"Id\":\"SaeJ1939PowerTrainControl\",\"Mnemonic\":\"P\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"LOG\",\"Type\":\"GRID\",\"Columns\":["
+                + Column("Mode [3.4.1 - 63]") + "," + Column("Trip Duration [3.4.1 - 69]") + "," + Column("Source Address [3.4.1 - 35]") + "]}]}]}")))
+            {
+                var test = ((OTISDTSFContainerService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("DIAGNOSTICSTESTS", sim.Data, sim.Metadata)).GetService("SaeJ1939PowerTrainControl");
+                var log = (DTSFGRidInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single();
+                // Each column binds the row property its log field is read into.
+                Assert.Equal(new[] { nameof(GridItem.Mode), nameof(GridItem.Duration), nameof(GridItem.Source) }, log.Columns.Select(c => c.BindingPropertyName));
+            }
+        }
     }
 }

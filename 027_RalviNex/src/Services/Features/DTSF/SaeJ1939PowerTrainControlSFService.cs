@@ -91,7 +91,7 @@ namespace RalviNex.Services.Features.DTSF
                 }
                 if (col.Name == _metadataService.TranslationMetadata.Get("D1 - ECM - Power-Train Control_Mode [3.4.1 - 63]", TargetMetadataType.Mnemonic))
                 {
-                    col.BindingPropertyName = "RawModeValue";
+                    col.BindingPropertyName = "Mode";
                 }
                 else if (col.Name == _metadataService.TranslationMetadata.Get("D1 - ECM - Power-Train Control_Data [3.4.1 - 70]", TargetMetadataType.Mnemonic))
                 {
@@ -99,7 +99,7 @@ namespace RalviNex.Services.Features.DTSF
                 }
                 else if (col.Name == _metadataService.TranslationMetadata.Get("D1 - ECM - Power-Train Control_Trip Duration [3.4.1 - 69]", TargetMetadataType.Mnemonic))
                 {
-                    col.BindingPropertyName = "KeyOnTimeRawValue";
+                    col.BindingPropertyName = "Duration";
                 }
                 else if (col.Name == _metadataService.TranslationMetadata.Get("D1 - ECM - Power-Train Control_Last Trip Duration [3.4.1 - 90]", TargetMetadataType.Mnemonic))
                 {
@@ -107,7 +107,7 @@ namespace RalviNex.Services.Features.DTSF
                 }
                 else if (col.Name == _metadataService.TranslationMetadata.Get("D1 - ECM - Power-Train Control_Source Address [3.4.1 - 35]", TargetMetadataType.Mnemonic))
                 {
-                    col.BindingPropertyName = "SourceAddrOriginalValue";
+                    col.BindingPropertyName = "Source";
                 }
                 else if (col.Name == _metadataService.TranslationMetadata.Get("D1 - ECM - Power-Train Control_ECM Real-Time [3.4.1 - 84]", TargetMetadataType.Mnemonic))
                 {
