@@ -160,6 +160,20 @@ namespace BaseServices.Tests
         }
 
         [Fact]
+        public async Task AUnitWhosePartNumberEqualsTheExcludedOneIsNotThisSystem()
+        {
+            var comm = new TextIdentifiedComm();
+            comm.Values["PN"] = "PN-7";
+            var service = NewService(new Factories { Comm = comm }, new Products { Identifications = new Identification { Condition = "ANY", Identifiers = new List<Identifier>
+            {
+                new Identifier { Id = "PN", Type = "NOT_EQUAL", Value = "PN-7" }
+            } } });
+            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            Assert.Equal(CommsErrorCode.SystemIdentificationFailed, (await service.ConnectSystemAsync(system, false)).ErrorCode);
+        }
+
+        [Fact]
         public async Task AUnitIsIdentifiedByItsNumericVersion()
         {
             var service = NewService(new Factories { Comm = new VersionIdentifiedComm() }, new Products { Identifications = new Identification { Condition = "ANY", Identifiers = new List<Identifier>

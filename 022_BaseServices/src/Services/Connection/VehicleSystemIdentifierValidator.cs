@@ -366,6 +366,11 @@ namespace BaseServices.Services.Connection
                     {
                         identifierResult = SystemIdentifierMatchResult.Matched;
                     }
+                    // A read equal to the configured value is the one NOT_EQUAL rejects.
+                    else if (identifierResult == SystemIdentifierMatchResult.Matched)
+                    {
+                        identifierResult = SystemIdentifierMatchResult.Mismatched;
+                    }
                     break;
 
                 case "GREATER_THAN":
