@@ -102,6 +102,38 @@ namespace EltaNia.Tests
             }
         }
 
+        // Connect to a saved image: an image whose name has a dot is unpacked for the simulator too (its archive entry was
+        // renamed to "<name up to the dot>.img" and read back as "<name>.img", so the simulator was handed no file).
+        [Fact]
+        public void ImageNamedWithADotIsUnpackedForTheSimulator()
+        {
+            using (var sim = new SimSystem())
+            {
+                var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
+                var image = NewImage(sim, orders, out var order);
+                image.IName += " v1.5";   // as the technician names it
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out _));
+                Assert.Contains("<P ID=\"COOLANT_TEMP\" T=\"UINT8\" V=\"90\" />", File.ReadAllText(orders.GetImageFilePath(image.IName)));
+            }
+        }
+
+        // Export a template: one whose name has a dot is exported too (its archive entry was renamed to "<name up to the
+        // dot>.xml" and read back as "<name>.xml", so the export failed).
+        [Fact]
+        public void TemplateNamedWithADotIsExported()
+        {
+            using (var sim = new SimSystem())
+            {
+                var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
+                var image = NewImage(sim, orders, out var order);
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { ImageVersion = "1.0.0", SystemTag = "J2534" }, CancellationToken.None, out _));
+                var template = orders.BuildNewTemplateProperties(image);
+                template.TName = "Template_" + System.Guid.NewGuid().ToString("N") + " v1.5";   // as the technician names it
+                Assert.True(orders.CreateTemplate(template, image, "1"));
+                Assert.True(orders.ExportTemplate(sim.Dir + "\\" + template.TName + ".adt", template, "1"));
+            }
+        }
+
         [Fact]
         public void ImageConvertedToTemplateIsSentBackToTheSystem()
         {

@@ -103,8 +103,9 @@ namespace EltaNia.Services
                     {
                         source = Path.Combine(tempPath, zip.EntryFileNames.ElementAt(0));
                         // The first entry is renamed to the ".img" extension whatever its original
-                        // extension was, and it is then loaded under that name below.
-                        File.Move(source, Path.ChangeExtension(source, "img"));
+                        // extension was, and source takes the new name, so it is loaded under that
+                        // name below (an entry "Image v1.5" becomes "Image v1.img", not "Image v1.5.img").
+                        File.Move(source, source = Path.ChangeExtension(source, "img"));
                         extractedtofile = true;
 
                     }

@@ -419,7 +419,8 @@ namespace EltaNia.Services
 					{
 
 						extractedFilePath = Path.Combine(tempDirPath, zipFile.EntryFileNames.ElementAt(0));
-						File.Move(extractedFilePath, Path.ChangeExtension(extractedFilePath, Resources.XML));
+						// The path takes the renamed file's name, which is loaded below (an entry "T v1.5" becomes "T v1.xml").
+						File.Move(extractedFilePath, extractedFilePath = Path.ChangeExtension(extractedFilePath, Resources.XML));
 
 						extracted = true;
 
@@ -432,11 +433,11 @@ namespace EltaNia.Services
 					var newXmlDoc = new XmlDocument();
 					if (extractedFilePath.EndsWith(Resources.DOT_ZIP) || extractedFilePath.EndsWith(Resources.DOT_ZST))
 					{
-						// The same 4-character extension strip as in ReadZipFile, so that the Load
-						// path matches the file renamed to .xml above.
+						// ReadZipFile's 4-character extension strip; the path here already names the
+						// file renamed to .xml above, so it does not apply.
 						extractedFilePath = extractedFilePath.Substring(0, extractedFilePath.Length - 4);
 					}
-					newXmlDoc.Load(extractedFilePath + Resources.XML);
+					newXmlDoc.Load(extractedFilePath);
 					xmlDoc = newXmlDoc;
 
 				}
