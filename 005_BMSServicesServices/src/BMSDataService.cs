@@ -740,7 +740,8 @@ namespace BMSServices.Services
                 if (commService != null)
                 {
                     failedParameters = commService.Write(converted_values);
-                    if (failedParameters != null && failedParameters.Count > 0)
+                    // The parameters that succeeded take the values sent (a write where all succeeded included).
+                    if (failedParameters != null)
                     {
                         foreach (string id in converted_values.Keys)
                         {

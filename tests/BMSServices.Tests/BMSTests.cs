@@ -204,6 +204,17 @@ namespace BMSServices.Tests
         }
 
         [Fact]
+        public void AWriteWhereAllSucceededKeepsTheWrittenValue()
+        {
+            var data = new BMSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric);
+            data.Initialize();
+            Assert.Equal("1", data.Read("F186", ReadWriteFlags.None).DisplayValue);
+            Assert.Empty(data.Write(new Dictionary<string, object> { { "F186", 9 } }, ReadWriteFlags.None));
+            // The cache holds the value written (it kept 1 unless some other value failed).
+            Assert.Equal("9", data.Read("F186", ReadWriteFlags.UseCached).DisplayValue);
+        }
+
+        [Fact]
         public void NewWorkOrderIsActiveAndNamedAfterItsSession()
         {
             var system = new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric);
