@@ -39,13 +39,13 @@ namespace BraviMex.Tests
             new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
         };
 
-        /// <summary>The pack: CANopen node 5 or 100 (heartbeat on NMT start, SDO objects, 0x2000 holding 0x1234); J1939 node 243 (address claim, DM1 with SPN 520 FMI 3, empty DM2, a DM4 freeze frame, PGN 0xFF00).</summary>
+        /// <summary>The pack: CANopen node 5, 100 or 28 (heartbeat on NMT start, SDO objects, 0x2000 holding 0x1234); J1939 node 243 (address claim, DM1 with SPN 520 FMI 3, empty DM2, a DM4 freeze frame, PGN 0xFF00).</summary>
         private readonly Dictionary<int, byte[]> _objects = new Dictionary<int, byte[]> { { 0x2000, new byte[] { 0x34, 0x12, 0, 0 } } };
 
         private IEnumerable<CANMessageWrapper> Pack(CANMessageWrapper frame)
         {
-            if (frame.Id == 0) return new[] { new CANMessageWrapper { Id = 0x705, Data = new byte[] { 0x05 } }, new CANMessageWrapper { Id = 0x764, Data = new byte[] { 0x05 } } };
-            if (frame.Id == 0x605 || frame.Id == 0x664)
+            if (frame.Id == 0) return new[] { 0x705u, 0x764u, 0x71Cu }.Select(id => new CANMessageWrapper { Id = id, Data = new byte[] { 0x05 } });
+            if (frame.Id == 0x605 || frame.Id == 0x664 || frame.Id == 0x61C)
             {
                 // Expedited SDO: an upload (0x40) answers the object's 4 bytes, a download (0x2n) stores its bytes.
                 int index = frame.Data[2] << 8 | frame.Data[1];
@@ -145,6 +145,17 @@ namespace BraviMex.Tests
                 Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}]}]}"), Parameter("SOC", 0x2000));
             var feature = ((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState();
             var row = (BP74ENameValueRow)feature.Sections.Single().Rows.Single();
+            Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
+            system.CloseService();
+        }
+
+        [Fact]
+        public async Task FeatureRowsShowTheParameterOfThePmuOnNode28()
+        {
+            // Node 28's heartbeat also registers its BMUs 1 to 15; the PMU itself must get a node service too.
+            var system = await Connect("CANopen", 28, "BP74E_PACK",
+                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":28}""}]}]}"), Parameter("SOC", 0x2000));
+            var row = (BP74ENameValueRow)((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState().Sections.Single().Rows.Single();
             Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
             system.CloseService();
         }

@@ -407,13 +407,14 @@ namespace BraviMex.Services
                                 _bootUpTimer.Interval = 10000;
                                 _bootUpTimer.Start();
                                 break;
-                            // A heartbeat from id 28 registers services for nodes 1 to 15. The id
-                            // 28 node itself gets no service because nodeService stays null.
+                            // A heartbeat from id 28 (the PMU) registers services for nodes 1 to 15
+                            // and for the id 28 node itself.
                             case 28:
                                 for (int i = 1; i < 16; i++)
                                 {
                                     AddNodeService(new BP74ECANOpenNodeService((byte)i, this));
                                 }
+                                nodeService = tempService;
                                 break;
                             // For id 111 the temporary service is not kept, so setting Stopped
                             // here only affects a node that is thrown away.
@@ -431,8 +432,8 @@ namespace BraviMex.Services
                         node.ReflashInitiated += OnReflashInitiated;
                         node.ReflashCompleted += OnReflashCompleted;
 
-                        // AddNodeService ignores null, so only the default branch, which assigns
-                        // nodeService, actually registers a new service at this point.
+                        // AddNodeService ignores null, so only the branches that assign
+                        // nodeService (id 28 and the default) register a new service here.
                         AddNodeService(nodeService);
                     }
                 }
