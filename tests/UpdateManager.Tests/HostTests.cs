@@ -34,5 +34,24 @@ namespace UpdateManager.Tests
             manager.UnInitialize();
             Assert.False(Directory.Exists(cache));
         }
+
+        [Fact]
+        public void ShadowCopyManagerFallbackForwardsTheMatchingArgument()
+        {
+            string baseDir = Path.GetDirectoryName(typeof(ShadowCopyManager).Assembly.Location);
+            string program = Path.Combine(baseDir, "1342");
+            string marker = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(program, "#!/bin/sh\necho \"$1\" > " + marker + "\n");
+            Process.Start("chmod", "+x " + program).WaitForExit();
+            var manager = new ShadowCopyManager();
+            manager.Initialize();
+
+            // The argument ending in the hidden suffix (placeholder key 2686) is the one to forward.
+            manager.ExecuteAssembly(new[] { "/checknow", "package.2686" });
+            for (int i = 0; i < 50 && !File.Exists(marker); i++)
+                Thread.Sleep(100);
+            manager.UnInitialize();
+            Assert.Equal("package.2686", File.ReadAllText(marker).Trim());
+        }
     }
 }

@@ -96,9 +96,9 @@ internal class ShadowCopyManager
 			};
 			if (!string.IsNullOrEmpty(matchingArgument))
 			{
-				// Only the first argument is forwarded; when none is given, an empty one or the
-				// default, the default argument is used.
-				processStartInfo.Arguments = cmdLine[0];
+				// The argument that matches is forwarded; otherwise the first one, and when none is
+				// given, an empty one or the default, the default argument is used.
+				processStartInfo.Arguments = matchingArgument;
 			}
 			else if (cmdLine.Length == 0 || cmdLine[0] == StringLookup.nFi63yeK2c(2066) || cmdLine[0] == "")
 			{
