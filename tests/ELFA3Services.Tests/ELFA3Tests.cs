@@ -199,6 +199,36 @@ namespace ELFA3Services.Tests
         }
 
         [Fact]
+        public async Task FnPWriteWhereAllSucceededKeepsTheWrittenValue()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elfa3write" + Guid.NewGuid().ToString("N"))).FullName;
+            new MetadataService(dir, "ELFA3", "ELFA3").SystemMetadata.GetAllParameterIds();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "ELFA3" + MetadataConstants.SystemMetaDataFile)))
+            using (var command = new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db))
+            {
+                db.Open();
+                command.Parameters.AddWithValue("@id", "F190");
+                command.Parameters.AddWithValue("@json", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
+                command.ExecuteNonQuery();
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == 0x2E ? new byte[] { 0x6E, r[1], r[2] } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            var comm = new ELFA3CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+            var data = new ELFA3DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
+            data.Initialize();
+            Assert.Equal("7", data.Read("F190", ReadWriteFlags.None).DisplayValue);
+
+            Assert.Empty(data.Write(new Dictionary<string, object> { { "F190", 9 } }, ReadWriteFlags.None));
+
+            // FnP shows the cache: it holds the value written (it kept 7 unless some other value failed).
+            Assert.Equal("9", data.Read("F190", ReadWriteFlags.UseCached).DisplayValue);
+            comm.CloseConnection();
+        }
+
+        [Fact]
         public async Task RawCanBootloaderEntrySendsUnlockThenModeRequestAndWaitsForTheAnswer()
         {
             var sent = new List<byte[]>();

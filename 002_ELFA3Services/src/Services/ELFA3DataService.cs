@@ -271,10 +271,9 @@ namespace ELFA3Services.Services
                     {
                         resp = commService.Write(converted);
 
-                        // The returned list is read as the keys that failed. The cache is only
-                        // updated when at least one key failed, so a fully successful write leaves
-                        // cached values unchanged.
-                        if (resp != null && resp.Count > 0)
+                        // The returned list is read as the keys that failed. The cache takes
+                        // the values of the keys written (a write where all succeeded included).
+                        if (resp != null)
                         {
                             foreach (var key in converted.Keys)
                             {
