@@ -710,10 +710,12 @@ namespace EltaNia.Services.DTSF
             IsTestRunning = statusParameter.RawValueAs<int>() == 1;
 
             // Monitoring stops itself once the controller reports that the routine is no longer
-            // running, for example when the routine ends on its own.
+            // running, for example when the routine ends on its own; the inputs are unlocked as
+            // after a stop.
             if (!IsTestRunning && _monitorService.IsRunning)
             {
                 StopMonitoring();
+                EnableDisableInputs(true);
             }
 
             if (_startStopInput != null)
