@@ -208,6 +208,38 @@ namespace CyvoDex.Tests
             Assert.Equal((0x11A1Au, (byte)3), (dtc.SPN, dtc.FMI));
         }
 
+        [Fact]
+        public void AnEnumOverrideRefusedByItsLimitsIsSentAtTheModuleValue()
+        {
+            const string id = "SelreBex.Services.Features.DTSF.SolmezaSCMOverride";
+            new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "MSCM_Metadata.db")))
+            {
+                db.Open();
+                MscmSystem.Parameter("S4910-01.1.1", "ENUM", ",\"DID\":\"4910\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":8,\"Enumerations\":[{\"Key\":7,\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
+                MscmSystem.Feature(id, "{\"Id\":\"" + id + "\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"GRID\",\"Type\":\"GRID\",\"Columns\":[]},{\"Id\":\"BUTTONS\",\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"SEND_TO_SCM_BUTTON\",\"Type\":\"BUTTON\"}]}]}]}")(db);
+            }
+            Open();
+            var writes = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
+            var ecu = RP1210ExplorerWrapper.Instance.Ecu;
+            RP1210ExplorerWrapper.Instance.Ecu = (i, r) => { if (r[0] == 0x2E) writes.Enqueue(r); return ecu(i, r); };
+            var system = new MSCMSystemService(comm, dir, UnitGroup.UnitGroupMetric);
+            system.OpenService(new Controller(), new Dictionary<string, ICommService>());
+            var scm = ((IDTSFContainerService)system.GetFeatureService("DIAGNOSTICSTESTS")).GetService(id);
+            Console.SetIn(new StringReader("\n\n\n\n\n\n")); // the notices (OK)
+            var inputs = scm.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs;
+            var item = inputs.OfType<DTSFGRidInput>().Single().Items.Single(e => e.TryGetAttachedPropertyValue("OverrideParameter", out CyvoDex.Services.Features.DTSF.ModifiedOverrideValue v) && v.ParameterValue1.ID == "S4910-01.1.1");
+            item.TryGetAttachedPropertyValue("OverrideStatus", out DTSFDropdownInput status);
+            item.TryGetAttachedPropertyValue("OverrideParameter", out CyvoDex.Services.Features.DTSF.ModifiedOverrideValue row);
+            status.SelectedOption = status.Options[1]; // On
+            row.Items.SelectedOption = row.Items.Options.Single(o => o.Index == 9); // above Max: refused
+            inputs.OfType<DTSFArrayInput>().Single().Elements.Single().PerformActionCommand.Execute(null);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => row.Text == null, 10000));
+            scm.Shutdown();
+            // Status On with the module's value 7 (the refused 9 was sent).
+            Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 7, 1 }, writes.Single());
+        }
+
         private void Open()
         {
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == 0x19 ? new byte[] { 0x59, 0x02, 0xFF, 0x1A, 0x1A, 0x23, 0x09 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };

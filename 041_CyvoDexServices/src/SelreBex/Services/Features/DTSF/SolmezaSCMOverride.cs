@@ -429,11 +429,11 @@ namespace SelreBex.Services.Features.DTSF
                     if (!ValidateValueAgainstLimit(modifiedOverrideValue, newValueCellDropdown.SelectedOption.Index.ToString()))
                     {
                         // The entry failed validation. If the status was also changed, the pending
-                        // entry is kept and its value set to the selected index. If only the value
-                        // was changed, the pending entry is dropped.
+                        // entry is kept and its value reset to the module's value (as for a typed
+                        // value). If only the value was changed, the pending entry is dropped.
                         if (_modifiedParametersCollection.ContainsKey(modifiedOverrideValue.BindedParameter.ID) && modifiedOverrideValue.DesiredStatusIsDirty)
                         {
-                            _modifiedParametersCollection[modifiedOverrideValue.BindedParameter.ID].DesiredValue = Convert.ToDouble(newValueCellDropdown.SelectedOption.Index);
+                            _modifiedParametersCollection[modifiedOverrideValue.BindedParameter.ID].DesiredValue = Convert.ToDouble(modifiedOverrideValue.ParameterValue1.RawValue.Value);
                         }
                         else if (_modifiedParametersCollection.ContainsKey(modifiedOverrideValue.BindedParameter.ID))
                         {
