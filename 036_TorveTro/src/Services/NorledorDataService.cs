@@ -105,20 +105,17 @@ namespace TorveTro.Services
                 double rawValue;
                 if (double.TryParse(parameter.RawValue.Value.ToString(), out rawValue))
                 {
-                    // Without a unit family the target unit is empty, so the conversion is asked
-                    // to go from the parameter's unit to the empty unit.
-                    string uom = parameter.Properties.UnitFamily != null ? parameter.Properties.UnitMnemonic : string.Empty;
+                    // Without a unit family an empty family is passed, as the base class does.
+                    string uom = parameter.Properties.UnitFamily != null ? parameter.Properties.UnitFamily : string.Empty;
                     object rawValueBase;
                     UoMService.ConvertToBase(rawValue, parameter.Properties.UnitMnemonic, uom, out rawValueBase);
 
-                    // The limits are compared with the value as entered, before base-unit
-                    // conversion, so Min and Max are read in the parameter's own unit. The
-                    // converted value is stored only after it passes.
+                    // Min and Max are in the parameter's own (base) unit, so the converted value
+                    // is compared, as the base class does, and stored when it passes.
+                    rawValue = (double)rawValueBase;
                     if (rawValue >= parameter.Properties.Min &&
                         rawValue <= parameter.Properties.Max)
                     {
-                        rawValue = (double)rawValueBase;
-
                         // The raw value can wrap another ParameterValue; the converted number then
                         // goes into the inner one.
                         if (parameter.RawValue.Value is ParameterValue)
