@@ -40,5 +40,17 @@ namespace SimServices.Tests
             Assert.True(sim.OpenConnection(controller).Result.IsSuccess);
             Assert.Equal(0x1A2BL, sim.ReadDTCs(0xFF).Single().Code);
         }
+
+        // DataService.Read(list) (dataplate, FnP) reads a sim file's byte array (hex text) as bytes, as a single read gives it.
+        [Fact]
+        public void ListReadGivesAByteArrayAsBytes()
+        {
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(_dir, "img")).FullName, "SimFile.xml");
+            File.WriteAllText(file, "<Image><Parameters><P ID=\"PART_NO\" T=\"ByteArray\" V=\"0A-FF\" /></Parameters></Image>");
+            var sim = new UDSSimCommService(_dir, new List<ICommsConfiguration>());
+            sim.OverrideSimulatorFile(file);
+            Assert.True(sim.OpenConnection(new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.Simulated }).Result.IsSuccess);
+            Assert.Equal(new byte[] { 0x0A, 0xFF }, sim.Read(new List<string> { "PART_NO" }).Single().Value);
+        }
     }
 }

@@ -334,7 +334,8 @@ namespace SimServices.Services.Comms
 
                 if (this.UnderlyingDictionary != null && this.UnderlyingDictionary.TryGetValue(pid, out value))
                 {
-                    result.Add(value);
+                    // Read by id, so a byte array held as hex text comes back as bytes here too.
+                    result.Add(this.Read(pid));
                 }
             }
 
