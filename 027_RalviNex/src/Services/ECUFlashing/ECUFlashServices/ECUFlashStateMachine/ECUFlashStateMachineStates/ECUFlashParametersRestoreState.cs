@@ -131,8 +131,8 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             }
             if (errorCode == FlashServiceErrorCodes.NoError)
             {
-                // Carries only the optional parameters whose write completed. Mandatory parameters
-                // are never reported here.
+                // Carries the optional parameters whose write did not complete (the screen lists
+                // them as failed to restore). Mandatory parameters are never reported here.
                 var resultData = new RestoringParametersResultData(FlashServiceErrorCodes.NoError, _resetNvmOptionalParameters);
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.END_STATE, 100, 100, resultData));
             }
@@ -473,10 +473,9 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                     parameterOperationResult = _dataService.WriteEx(id: parameter.ID, value: GetValueToSet(parameter: parameter as Parameter), flags: ReadWriteFlags.None);
                 }
 
-                // Only writes that report Completed get display name, value or unit resolved and
-                // are added to the result list. Failed writes still advance progress and are only
-                // logged.
-                if (parameterOperationResult != null && parameterOperationResult.OperationStatus == Status.Completed)
+                // Only writes that do not report Completed get display name, value or unit resolved
+                // and are added to the failed-to-restore list, so the user can set them by hand.
+                if (parameterOperationResult?.OperationStatus != Status.Completed)
                 {
                     //set display name and value for O.SnR parameters
                     var parameterProperty = _metadataService.SystemMetadata.GetParameterProperties<ParameterProperties>(id: parameter.ID);
