@@ -108,6 +108,15 @@ namespace SelreBex.Tests
             Assert.Equal((0x11A1Au, (byte)3), (dtc.SPN, dtc.FMI));
         }
 
+        [Fact]
+        public void AFaultsCountAndLampAreAskedForByItsThreeDtcBytes()
+        {
+            var system = Open();
+            ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs();
+            // The fault's DTC is 1A 1A 23 (Code holds 1A 1A only, which went out as 00 1A 1A).
+            Assert.Equal(new byte[] { 0x19, 0x06, 0x1A, 0x1A, 0x23, 0xFF }, requests.Last(r => r[0] == 0x19 && r[1] == 0x06));
+        }
+
         [Theory]
         [InlineData("00A", false)]
         [InlineData("00B", true)]

@@ -567,6 +567,15 @@ namespace SelreBex.Services.Comms
         }
 
         /// <summary>
+        /// The extended data record (count and lamps) is asked for by the DTC's three bytes, PCode,
+        /// as the freeze frame is; Code holds only its first two.
+        /// </summary>
+        protected override byte[] BuildDTCExtendedDataRecordRequest(DTCValue dTCValue)
+        {
+            return base.BuildDTCExtendedDataRecordRequest(new DTCValue { Code = dTCValue.PCode });
+        }
+
+        /// <summary>
         /// Parses the response bytes from a Read Freeze Frame (UDS service 0x19) request and returns a
         /// dictionary keyed by the snapshot (freeze frame record) identifier containing the list of parameter values
         /// found in that snapshot.
