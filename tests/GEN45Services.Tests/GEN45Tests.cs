@@ -158,6 +158,14 @@ namespace GEN45Services.Tests
         }
 
         [Fact]
+        public void AParameterNamedApartFromItsDidIsWrittenToThatDid()
+        {
+            // An FnP save of such a parameter (its name went out as hex and the write failed).
+            Assert.Empty(comm.Write(new Dictionary<string, ParameterValue> { { "PCMActiveSpeedState", new ParameterValue("PCMActiveSpeedState", ValueDataType.ULong, 5.0, null) } }));
+            Assert.Equal(new byte[] { 0x2E, 0xF1, 0x90, 5 }, requests.First(r => r[0] == 0x2E));
+        }
+
+        [Fact]
         public void DataplateReadsItsParametersFromTheController()
         {
             var plate = ((DataplateService)Open().GetFeatureService("GEN45DataPlate")).ReadDataplate();

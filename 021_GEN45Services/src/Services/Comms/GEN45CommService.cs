@@ -535,7 +535,8 @@ namespace GEN45Services.Services.Comms
             }
             else
             {
-                retVal.AddRange(StringToByteArray(id));
+                // A parameter named apart from its DID is written to that DID, as it is read.
+                retVal.AddRange(StringToByteArray(properties?.DID ?? id));
                 ConvertParameterValueToBytes(value, properties, ref retVal, true);
             }
             return retVal.ToArray();
