@@ -71,6 +71,7 @@ namespace BaseServices.Tests
                 : paramId == "Mode" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.ENUM, Enumerations = new List<EnumInfo> { new EnumInfo { Key = 1, Mnemonic = "TxtOn" }, new EnumInfo { Key = 2, Mnemonic = "TxtOff" } } }
                 : paramId == "Scaled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3) * 0.5", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : paramId == "Level" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, DisplayFormat = "%D..." }
+                : paramId == "Version" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 16, DisplayFormat = "Binary Coded Decimal" }
                 : paramId == "Moving" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "Speed || 0", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : null;
 
@@ -125,6 +126,16 @@ namespace BaseServices.Tests
 
             // Live data and FnP show a "%D..." parameter with three decimals.
             Assert.Equal(12.3456.ToString("F3") + "%", new EcuDataService(comm).Read("Level", ReadWriteFlags.None).DisplayValue);
+        }
+
+        [Fact]
+        public void ABinaryCodedDecimalFormatShowsTheDigitsNotAPercent()
+        {
+            var comm = new SimulatedEcuComm();
+            comm.Values["Version"] = new byte[] { 0x12, 0x34 };
+
+            // The dataplate shows a BCD software version by its digits; the percent format's "D" must not take it.
+            Assert.Equal("1234", new EcuDataService(comm).Read("Version", ReadWriteFlags.None).DisplayValue);
         }
     }
 }

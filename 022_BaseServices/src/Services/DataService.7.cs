@@ -39,7 +39,7 @@ namespace BaseServices.Services
             if (displayFormat != null)
             {
                 //Regex to extract the number of decimal places
-                Regex regex = new Regex(@".(D(\.)*)");
+                Regex regex = new Regex(@".(D(\.)*)$");
                 Match match = regex.Match(displayFormat);
                 if (match != null && match.Success)
                 {
