@@ -112,5 +112,20 @@ namespace RalviNex.Tests
                 Assert.Equal((true, "LOCKED"), (result.IsBlocking, result.BlockingRuleID));
             }
         }
+
+        [Fact]
+        public void AnFnPParameterLockedByARuleShowsItsDependencyValueInTheTooltip()
+        {
+            using (var sim = new TelmerioSim(Passwords().Concat(new[] { TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MIN_MAX\"],\"Elements\":[{\"DID\":\"MIN_MAX\",\"Adjustable\":true}]}"),
+                TelmerioSim.Parameter("268435456", "UINT8"), TelmerioSim.Parameter("MIN_MAX", "UINT8", ",\"Rules\":[\"LOCKED\"]"),
+                Rule("LOCKED", "SimpleRule", "Service", ",\"DependencyParameterId\":\"268435456\",\"Operator\":\"Equal\",\"OperandType\":\"FixedValue\",\"Operand\":\"0\""),
+                "<P ID=\"268435456\" T=\"UINT8\" V=\"0\" />", "<P ID=\"MIN_MAX\" T=\"UINT8\" V=\"1\" />" }).ToArray()))
+            {
+                sim.Data.RefreshSupportedEnabledPasswordOnConnection();
+                var fnp = (TELMERIOFnPService)new RalviNex.Factory.TELMERIOFeatureServiceFactory(sim.Dir).Get("Flash n Program", sim.Data, sim.Metadata);
+                var element = (EltaNia.Models.Feature.FnPElement)fnp.BuildTree().Single();
+                Assert.EndsWith(": 0", element.ToolTip);
+            }
+        }
     }
 }

@@ -249,7 +249,7 @@ protected string BuildDynamicToolTip(IFnPElement element,
             StringBuilder toolTip = new StringBuilder();
             toolTip.Append(GetTooltipHeader(element, TooltipHeaderType.Information));
             toolTip.Append(Environment.NewLine);
-            AcceleraRuleEvaluationResult acceleraRuleEval = result as AcceleraRuleEvaluationResult;
+            ZenvivanRuleEvaluationResult acceleraRuleEval = result as ZenvivanRuleEvaluationResult;
             if(acceleraRuleEval != null)
             {
                 SimpleRule blockingRule = acceleraRuleEval.BlockingRule as SimpleRule;
@@ -292,7 +292,7 @@ protected bool GetToolTipForDependencyParamterReadFailed(IFnPElement element, Ru
             StringBuilder ToolTip = new StringBuilder();
             ToolTip.Append(GetTooltipHeader(element, TooltipHeaderType.Information));
             ToolTip.Append(Environment.NewLine);
-            AcceleraRuleEvaluationResult acceleraRuleEval = result as AcceleraRuleEvaluationResult;
+            ZenvivanRuleEvaluationResult acceleraRuleEval = result as ZenvivanRuleEvaluationResult;
             if (acceleraRuleEval != null)
             {
                 SimpleRule blockingRule = acceleraRuleEval.BlockingRule as SimpleRule;
@@ -336,7 +336,7 @@ protected override string BuildLimitRuleToolTip(IFnPElement element, RuleEvaluat
                 // base formatting.
                 if (result.BlockingRuleType == BlockingRuleType.LimitMinRefLibRule)
                 {
-                    AcceleraRuleEvaluationResult eval = result as AcceleraRuleEvaluationResult;
+                    ZenvivanRuleEvaluationResult eval = result as ZenvivanRuleEvaluationResult;
                     if (eval != null)
                     {
                         LimitRule blockingRule = eval.BlockingRule as LimitRule;
@@ -408,7 +408,7 @@ private string BuildOperandExpression(IFnPElement element, RuleEvaluationResult 
             StringBuilder s = new StringBuilder();
             try
             {
-                AcceleraRuleEvaluationResult eval = result as AcceleraRuleEvaluationResult;
+                ZenvivanRuleEvaluationResult eval = result as ZenvivanRuleEvaluationResult;
                 if (eval != null &&
                     eval.BlockingRule is LimitRule)
                 {
@@ -623,13 +623,13 @@ private bool CheckForStringLengthLimitToolTip(IFnPElement element, RuleEvaluatio
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-private string GetFormattedLimitValueForTooltip(AcceleraRuleEvaluationResult evaluationResult,
+private string GetFormattedLimitValueForTooltip(ZenvivanRuleEvaluationResult evaluationResult,
             IFnPElement modifiedFnPElement)
         {
             string logHeader = nameof(GetFormattedLimitValueForTooltip);
             if (MsgLogger.Instance.CanLogMsg(LogLevel.MethodEntryExitMsg))
             {
-                List<Argument> args = new List<Argument> { new Argument() { Name = nameof(evaluationResult), Value = evaluationResult, Type = nameof(AcceleraRuleEvaluationResult) },
+                List<Argument> args = new List<Argument> { new Argument() { Name = nameof(evaluationResult), Value = evaluationResult, Type = nameof(ZenvivanRuleEvaluationResult) },
                     new Argument() { Name = nameof(modifiedFnPElement), Value = modifiedFnPElement, Type = nameof(IFnPElement) } };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MethodEntryExitMsg, LogHeader.OnEntry, _objectType, logHeader, args, null, null), LogLevel.MethodEntryExitMsg);
             }
