@@ -641,6 +641,9 @@ namespace EvsaNia.ViewModels
             _displayView = ApplicationContext.ServiceLocator.GetInstance<ReflashViewModel>(string.Empty);
             NotifyPropertyChanged("IsReflashView");
             NotifyPropertyChanged("DisplayView");
+            // The reflash screen is one instance for the session: removed before added, so each
+            // install keeps one handler and a flash's end is handled (and its dialog shown) once.
+            (_displayView as ReflashViewModel).OnReturnToDashboardButtonExecuted -= OnReturnToDashboardButtonExecuted;
             (_displayView as ReflashViewModel).OnReturnToDashboardButtonExecuted += OnReturnToDashboardButtonExecuted;
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Diagnostic, "Exiting ", _className, FUNCTION_NAME));
