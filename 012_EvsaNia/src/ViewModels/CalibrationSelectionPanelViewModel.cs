@@ -2321,6 +2321,8 @@ namespace EvsaNia.ViewModels
                                     }
                                     else
                                     {
+                                        // No signed image can be chosen: the install stops here.
+                                        hexFilePath = string.Empty;
                                         errorCode = 33624579;
                                         msg = Application.Current.Resources["FLASH_ERROR_DIGITAL_SIGNATURE_ERROR"].ToString();
                                     }
