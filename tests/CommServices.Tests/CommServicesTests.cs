@@ -232,7 +232,7 @@ namespace CommServices.Tests
             public void RequestPgn(int pgn, int node, int tool) => ReadParameter(pgn, node, tool);
         }
 
-        // Norledor asks its PGN parameters this way (node's address, tool 0xF1): a J1939 request, PF 0xEA to the node from the tool.
+        // Norledor asks its PGN parameters this way (node's address, tool 0xF1): a J1939 request, PF 0xEA to the node from the tool, carrying the 3-byte PGN.
         [Fact]
         public async Task PgnRequestGoesFromTheToolToTheNode()
         {
@@ -244,6 +244,7 @@ namespace CommServices.Tests
             can.RequestPgn(0xFEEE, 0x00, 0xF1);
             can.CloseConnection();
             lock (sent) Assert.Equal(0x18EA00F1u, sent.Single().Id);
+            Assert.Equal(new byte[] { 0xEE, 0xFE, 0x00 }, sent.Single().Data);
         }
 
         [Fact]

@@ -179,10 +179,9 @@ namespace CommServices.Services.RawCAN
         /// <returns></returns>
         protected byte[] GetPayload(int pgn)
         {
-            // This yields the four bytes of pgn in machine order, low byte first on little-endian
-            // hosts. For example, 0xFEEE becomes EE FE 00 00. The payload is always four bytes
-            // long.
-            byte[] payload = BitConverter.GetBytes(pgn);
+            // A J1939 request carries the PGN in three bytes, low byte first. For example, 0xFEEE
+            // becomes EE FE 00.
+            byte[] payload = new byte[] { (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16) };
             return payload;
         }
 
