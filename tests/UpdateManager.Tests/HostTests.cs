@@ -13,11 +13,7 @@ namespace UpdateManager.Tests
         public void ShadowCopyManagerStartsUpdateManagerAndCleansItsCache()
         {
             string baseDir = Path.GetDirectoryName(typeof(ShadowCopyManager).Assembly.Location);
-            // The UI program's name is a hidden string; its placeholder is the key 1342.
-            string program = Path.Combine(baseDir, "1342");
-            string marker = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            File.WriteAllText(program, "#!/bin/sh\necho \"$1\" > " + marker + "\n");
-            Process.Start("chmod", "+x " + program).WaitForExit();
+            string marker = WriteEchoProgram();
 
             var manager = new ShadowCopyManager();
             manager.Initialize();
@@ -25,9 +21,7 @@ namespace UpdateManager.Tests
             Assert.Equal(baseDir, domain.SetupInformation.ApplicationBase.TrimEnd('/'));
 
             manager.ExecuteAssembly(new[] { "/checknow" });
-            for (int i = 0; i < 50 && !File.Exists(marker); i++)
-                Thread.Sleep(100);
-            Assert.Equal("/checknow", File.ReadAllText(marker).Trim());
+            Assert.Equal("/checknow", ReadWhenWritten(marker));
 
             string cache = domain.SetupInformation.CachePath;
             Directory.CreateDirectory(cache);
@@ -38,20 +32,32 @@ namespace UpdateManager.Tests
         [Fact]
         public void ShadowCopyManagerFallbackForwardsTheMatchingArgument()
         {
-            string baseDir = Path.GetDirectoryName(typeof(ShadowCopyManager).Assembly.Location);
-            string program = Path.Combine(baseDir, "1342");
-            string marker = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            File.WriteAllText(program, "#!/bin/sh\necho \"$1\" > " + marker + "\n");
-            Process.Start("chmod", "+x " + program).WaitForExit();
+            string marker = WriteEchoProgram();
             var manager = new ShadowCopyManager();
             manager.Initialize();
 
             // The argument ending in the hidden suffix (placeholder key 2686) is the one to forward.
             manager.ExecuteAssembly(new[] { "/checknow", "package.2686" });
+            string forwarded = ReadWhenWritten(marker);
+            manager.UnInitialize();
+            Assert.Equal("package.2686", forwarded);
+        }
+
+        /// <summary>The UI program's name is a hidden string (its placeholder is the key 1342): a script under that name writes its first argument to the returned file.</summary>
+        private static string WriteEchoProgram()
+        {
+            string program = Path.Combine(Path.GetDirectoryName(typeof(ShadowCopyManager).Assembly.Location), "1342");
+            string marker = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(program, "#!/bin/sh\necho \"$1\" > " + marker + "\n");
+            Process.Start("chmod", "+x " + program).WaitForExit();
+            return marker;
+        }
+
+        private static string ReadWhenWritten(string marker)
+        {
             for (int i = 0; i < 50 && !File.Exists(marker); i++)
                 Thread.Sleep(100);
-            manager.UnInitialize();
-            Assert.Equal("package.2686", File.ReadAllText(marker).Trim());
+            return File.ReadAllText(marker).Trim();
         }
     }
 }

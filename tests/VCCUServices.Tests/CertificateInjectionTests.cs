@@ -93,15 +93,21 @@ namespace VCCUServices.Tests
             Assert.EndsWith("FAIL", RunUntilDone(() => input.FactoryResetCommand.Execute(null)).Value);
         }
 
-        [Fact]
-        public void FieldReadAgainIsTakenFromTheReplyKeptForItsDid()
+        /// <summary>The certificate input opened, with one more parameter in the unit's metadata.</summary>
+        private void OpenWithParameter(string id, string json)
         {
             OpenCertificateInput();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
             {
                 db.Open();
-                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db) { Parameters = { new SQLiteParameter("@id", "Gear~Count"), new SQLiteParameter("@json", "{\"Id\":\"Gear~Count\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") } }.ExecuteNonQuery();
+                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db) { Parameters = { new SQLiteParameter("@id", id), new SQLiteParameter("@json", json) } }.ExecuteNonQuery();
             }
+        }
+
+        [Fact]
+        public void FieldReadAgainIsTakenFromTheReplyKeptForItsDid()
+        {
+            OpenWithParameter("Gear~Count", "{\"Id\":\"Gear~Count\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
             comm.Read("Gear~Count", false);
             // A field named apart from its DID, read again from the reply kept for that DID (it read as null and no bytes).
             Assert.Equal((7L, 4), (Convert.ToInt64(comm.Read("Gear~Count", true)?.Value), comm.ReadRawValue("Gear~Count").Length));
@@ -110,12 +116,7 @@ namespace VCCUServices.Tests
         [Fact]
         public void AWriteWhereAllSucceededKeepsTheWrittenValue()
         {
-            OpenCertificateInput();
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
-            {
-                db.Open();
-                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db) { Parameters = { new SQLiteParameter("@id", "F191"), new SQLiteParameter("@json", "{\"Id\":\"F191\",\"DID\":\"F191\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}") } }.ExecuteNonQuery();
-            }
+            OpenWithParameter("F191", "{\"Id\":\"F191\",\"DID\":\"F191\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
             var data = new VCCUDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
             data.Initialize();
             Assert.Equal("7", data.Read("F191", ReadWriteFlags.None).DisplayValue);
