@@ -174,19 +174,26 @@ namespace ELFA3Services.Tests
             Assert.Equal("Application", (await data.ReadECUCalibrationParameters(ReadWriteFlags.None))["ECUState"]);
         }
 
-        [Fact]
-        public async Task V31FieldReadAgainIsTakenFromTheReplyKeptForItsDid()
+        /// <summary>A working folder whose ELFA3 metadata holds one more parameter.</summary>
+        private static string DirWithParameter(string name, string id, string json)
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elfa3comm" + Guid.NewGuid().ToString("N"))).FullName;
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N"))).FullName;
             new MetadataService(dir, "ELFA3", "ELFA3").SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "ELFA3" + MetadataConstants.SystemMetaDataFile)))
             using (var command = new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db))
             {
                 db.Open();
-                command.Parameters.AddWithValue("@id", "Gear-Count");
-                command.Parameters.AddWithValue("@json", "{\"Id\":\"Gear-Count\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
+                command.Parameters.AddWithValue("@id", id);
+                command.Parameters.AddWithValue("@json", json);
                 command.ExecuteNonQuery();
             }
+            return dir;
+        }
+
+        [Fact]
+        public async Task V31FieldReadAgainIsTakenFromTheReplyKeptForItsDid()
+        {
+            string dir = DirWithParameter("elfa3comm", "Gear-Count", "{\"Id\":\"Gear-Count\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
@@ -201,16 +208,7 @@ namespace ELFA3Services.Tests
         [Fact]
         public async Task FnPWriteWhereAllSucceededKeepsTheWrittenValue()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elfa3write" + Guid.NewGuid().ToString("N"))).FullName;
-            new MetadataService(dir, "ELFA3", "ELFA3").SystemMetadata.GetAllParameterIds();
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "ELFA3" + MetadataConstants.SystemMetaDataFile)))
-            using (var command = new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db))
-            {
-                db.Open();
-                command.Parameters.AddWithValue("@id", "F190");
-                command.Parameters.AddWithValue("@json", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
-                command.ExecuteNonQuery();
-            }
+            string dir = DirWithParameter("elfa3write", "F190", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == 0x2E ? new byte[] { 0x6E, r[1], r[2] } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
