@@ -416,7 +416,8 @@ namespace BMSServices.Services
 
             CommServices.Services.Comms.RoutineResponse response = new CommServices.Services.Comms.RoutineResponse();
             var inputArgs = new Dictionary<string, ParameterValue>();
-            var routine_properties = (this.CommService as BMSCommService).GetRoutineProperties(id);
+            // The live BMS and its simulator both serve routine definitions through this interface.
+            var routine_properties = (this.CommService as EltaNia.Services.Comms.IZenvivanUDSCommsService).GetRoutineProperties(id);
 
             if (routine_properties != null && args != null)
             {
