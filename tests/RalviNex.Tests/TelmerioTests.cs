@@ -79,6 +79,17 @@ namespace RalviNex.Tests
             }
         }
 
+        [Fact]
+        public void AnFnPWriteOfANonStandardParameterWhoseStandardWriteFailsIsListedAsFailed()
+        {
+            // Written through MAX_SPEED, which the controller does not answer; the FnP screen writes its adjustments as one dictionary.
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("MAX_SPEED", "UINT8"), TelmerioSim.Parameter("NonStdPrefixSPEED", "UINT8",
+                ",\"WriteExp\":{\"Exp\":\"write by std: MAX_SPEED\",\"ExpParameters\":{}}")))
+            {
+                Assert.Equal(new[] { "NonStdPrefixSPEED" }, sim.Data.Write(new Dictionary<string, object> { ["NonStdPrefixSPEED"] = 80 }, ReadWriteFlags.None));
+            }
+        }
+
         // A row of the Rules table: the rule's JSON under its type, as GetRule reads it.
         static object Rule(string id, string type, string access, string more) => TelmerioSim.Sql("INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES (@p0, @p1, @p0, 1)", id,
             Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = type, Rule = $"{{\"Id\":\"{id}\",\"Type\":\"{type}\",\"RuleAccessType\":\"{access}\"{more}}}" }));

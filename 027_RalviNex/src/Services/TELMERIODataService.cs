@@ -411,7 +411,7 @@ namespace RalviNex.Services
         /// </summary>
         /// <param name="values">Dictionary of parameters DIDs and values.</param>
         /// <param name="flags">Used to control the write operation.</param>
-        /// <returns>A list of strings containing successfully written parameter DIDs.</returns>
+        /// <returns>A list of strings containing the parameter DIDs that failed to write.</returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override List<string> Write(Dictionary<string, object> values, ReadWriteFlags flags)
         {
@@ -426,16 +426,16 @@ namespace RalviNex.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, Constants.EnteringMethod, ClassName, sourceMethodName, logArgs));
             }
             var rList = new List<string>();
-            // Each key is written one by one through the single-value overload. A key counts as
-            // written only when that overload returns the same id, so a failed or remapped write
-            // is simply left out of rList.
+            // Each key is written one by one through the single-value overload. A non-blank
+            // result (the key, or the standard id a non-standard write went to) marks the key as
+            // failed, as in WriteNonStdParameters; rList holds the failed keys, as the base's does.
             foreach (var key in values.Keys)
             {
                 var id = Write(key, values[key], flags);
-                if (id == key) rList.Add(id);
+                if (!string.IsNullOrWhiteSpace(id)) rList.Add(key);
             }
 
-            // SaveChange is called only when at least one write did not return its own key. With
+            // SaveChange is called only when at least one write succeeded. With
             // an empty dictionary both counts are 0, and it is not called.
             if (rList.Count < values.Count)
             {
