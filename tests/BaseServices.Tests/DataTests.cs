@@ -10,6 +10,8 @@ using CommServices.Services;
 using CommServices.Services.Comms;
 using MetadataServices.Metadata;
 using MetadataServices.Models;
+using Newtonsoft.Json;
+using System.Data.SQLite;
 using Xunit;
 
 namespace BaseServices.Tests
@@ -73,6 +75,7 @@ namespace BaseServices.Tests
                 : paramId == "Level" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, DisplayFormat = "%D..." }
                 : paramId == "Version" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 16, DisplayFormat = "Binary Coded Decimal" }
                 : paramId == "Moving" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "Speed || 0", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
+                : paramId == "Guarded" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Rules = new List<string> { "AT_42" } }
                 : null;
 
             // Computed parameters are read as the system data services read them.
@@ -119,6 +122,21 @@ namespace BaseServices.Tests
         }
 
         [Fact]
+        public void AReadRuleOfTheMetadataBlocksTheRead()
+        {
+            var comm = new SimulatedEcuComm();
+            comm.Values["Speed"] = 42;
+            comm.Values["Guarded"] = 7;
+            var data = new EcuDataService(comm);
+            string rule = JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", RuleAccessType = "Read", DependencyParameterId = "Speed", Operator = "Equal", OperandType = "FixedValue", Operand = "42" });
+            // The metadata names a rule's type as the rule types are named ("SimpleRule").
+            data.MetadataService.SystemMetadata.ExecuteQuery("INSERT INTO Rules (ID, Metadata) VALUES ('AT_42', @m)", new SQLiteParameter("@m", JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", Rule = rule })));
+
+            // FnP and live data get no value for a parameter whose read rule holds.
+            Assert.Equal(Status.Accessdenied, data.Read("Guarded", ReadWriteFlags.None).ReadStatus.Status);
+        }
+
+        [Fact]
         public void APercentFormatShowsOneDecimalPerDot()
         {
             var comm = new SimulatedEcuComm();
@@ -132,10 +150,10 @@ namespace BaseServices.Tests
         public void ABinaryCodedDecimalFormatShowsTheDigitsNotAPercent()
         {
             var comm = new SimulatedEcuComm();
-            comm.Values["Version"] = new byte[] { 0x12, 0x34 };
+            comm.Values["Version"] = new byte[] { 0x12, 0x05 };
 
-            // The dataplate shows a BCD software version by its digits; the percent format's "D" must not take it.
-            Assert.Equal("1234", new EcuDataService(comm).Read("Version", ReadWriteFlags.None).DisplayValue);
+            // The dataplate shows a BCD software version by its digits, two per byte; the percent format's "D" must not take it.
+            Assert.Equal("1205", new EcuDataService(comm).Read("Version", ReadWriteFlags.None).DisplayValue);
         }
     }
 }

@@ -114,13 +114,13 @@ namespace BaseServices.Services
                 if (ruleMetadata != null)
                 {
                     // The metadata Type string selects the concrete class for deserialization. The
-                    // comparison is ordinal and case-sensitive, and any other type falls back to
-                    // the general Rule model.
-                    if (ruleMetadata.Type.Equals("SIMPLERULE"))
+                    // metadata spells it as the rule types are named ("SimpleRule"), so case is
+                    // ignored; any other type falls back to the general Rule model.
+                    if (ruleMetadata.Type.Equals("SIMPLERULE", StringComparison.OrdinalIgnoreCase))
                     {
                         returnValue = JsonConvert.DeserializeObject<SimpleRule>(ruleMetadata.Rule);
                     }
-                    else if (ruleMetadata.Type.Equals("LIMITRULE"))
+                    else if (ruleMetadata.Type.Equals("LIMITRULE", StringComparison.OrdinalIgnoreCase))
                     {
                         returnValue = JsonConvert.DeserializeObject<LimitRule>(ruleMetadata.Rule);
                     }

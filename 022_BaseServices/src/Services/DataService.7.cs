@@ -358,9 +358,8 @@ namespace BaseServices.Services
                 // low nibble.
                 tempByte = (uint)(10 * (bytes[i + (int)offset] >> 4));
                 tempByte += (uint)(bytes[i + (int)offset] & 0xf);
-                // Byte values are joined with no separator and no zero padding, so 0x01,0x05 gives
-                // "15", not "0105".
-                bcdBuilder.Append(tempByte.ToString());
+                // Each byte shows its two digits, so 0x01,0x05 gives "0105".
+                bcdBuilder.Append(tempByte.ToString("D2"));
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, SText.Exit, this._className, CurrentMethod, null, new ReturnValue { Value = bcdBuilder.ToString(), Type = SText.AsString }), LogLevel.Info);
