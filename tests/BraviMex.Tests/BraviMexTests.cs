@@ -9,6 +9,7 @@ using BraviMex.Models;
 using BraviMex.Services;
 using BraviMex.Services.Comms;
 using BraviMex.Services.Feature;
+using BraviMex.Services.Feature.BLUpdate.BLUpdateStateMachine;
 using Common;
 using Common.Exceptions;
 using CommServices.Services;
@@ -195,6 +196,20 @@ namespace BraviMex.Tests
             finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null); }
             // The first transfer is RAM loader 1 of the XMC1404, to its RAM at 0x20000000: the start frame names that region.
             Assert.Equal(new byte[] { (byte)RamBSLRegion.XMC1404, 0, 0, 0, 0x20, 4, 0, 0 }, begins[0]);
+            system.CloseService();
+        }
+
+        [Fact]
+        public async Task BootloaderUpdateWhoseRamLoaderIsMissingEndsWithItsError()
+        {
+            // No RAM loaders where the update looks for them (the test's empty folder as the user's application data).
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
+            var system = await Connect("CANopen", 100, "BP74E_BLUpdate_SVC", Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_BLUpdate_SVC", "{\"Id\":\"BP74E_BLUpdate_SVC\",\"Mnemonic\":\"B\"}"));
+            var update = (IBP74EBLUpdateService)system.GetFeatureService("BP74E_BLUpdate_SVC");
+            var feature = (BP74EBLUpdateFeature)update.ReadInitialState();
+            try { Assert.Equal(BP74BLUpdateErrorCodes.BUILDING_STATES_FAILED, ((BP74BLUpdateStateActionData)await update.Reflash(new BP74EBLUpdateConfig())).Status); }
+            finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null); }
+            Assert.NotEqual(100, feature.ProgressUpdate.Progress);
             system.CloseService();
         }
 

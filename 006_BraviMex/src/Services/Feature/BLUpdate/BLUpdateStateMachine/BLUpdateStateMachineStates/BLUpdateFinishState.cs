@@ -34,20 +34,20 @@ namespace BraviMex.Services.Feature.BLUpdate.BLUpdateStateMachine.BLUpdateStateM
         {
             await Task.Factory.StartNew(() => base.ExecuteAction(inputActionData).Result);
 
-            // Starts as UNKNOWN but is always overwritten, since the task below can only return
-            // NOERROR.
-            BP74BLUpdateErrorCodes ret = BP74BLUpdateErrorCodes.UNKNOWN;
+            // A step that failed jumps here with its error: the update then ends with that error,
+            // not as a success.
+            BP74BLUpdateErrorCodes ret = (inputActionData as BP74BLUpdateStateActionData)?.Status ?? BP74BLUpdateErrorCodes.NOERROR;
 
             ret = await Task.Factory.StartNew(() =>
             {
-                UpdateStatus(100, _metadataService.TranslationMetadata.Get(BMCFeatureTranslationKeyEnum.UPDATE_SUCESSFULL));
+                if (ret == BP74BLUpdateErrorCodes.NOERROR)
+                    UpdateStatus(100, _metadataService.TranslationMetadata.Get(BMCFeatureTranslationKeyEnum.UPDATE_SUCESSFULL));
                 (_dataService as IBP74EDataService).ResumeCANOpenCommunication();
-                return BP74BLUpdateErrorCodes.NOERROR;
+                return ret;
 
             });
 
-            // The error branch cannot be reached with the current task body, so this step always
-            // completes successfully.
+            // The error is kept in the output; with no next state the update ends here.
             if (ret == BP74BLUpdateErrorCodes.NOERROR)
                 OnSuccessfulStateCompletion();
             else
