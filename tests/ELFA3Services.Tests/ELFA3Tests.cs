@@ -174,6 +174,20 @@ namespace ELFA3Services.Tests
             Assert.Equal("Application", (await data.ReadECUCalibrationParameters(ReadWriteFlags.None))["ECUState"]);
         }
 
+        [Fact]
+        public async Task V31CalibrationParametersGiveAControllerInBootTheStateNameTheCalibrationScreenKnows()
+        {
+            var metadata = new Metadata();
+            var ecu = new Ecu("3.1", metadata);
+            metadata.Parameters["ECUState"] = new ParameterProperties { Id = "ECUState", DID = "F186", DataType = ValueDataType.STRING };
+            ecu.Values["ECUState"] = "1";
+            var data = new ELFA3_V3_1DataService(ecu, metadata, UnitGroup.UnitGroupMetric, null);
+
+            // A controller that answers the state parameter is in boot; the screen's ConvertRunLocation knows
+            // "Bootloader" and "Application" (any other text is UNKNOWN).
+            Assert.Equal("Bootloader", (await data.ReadECUCalibrationParameters(ReadWriteFlags.None))["ECUState"]);
+        }
+
         /// <summary>A working folder whose ELFA3 metadata holds one more parameter.</summary>
         private static string DirWithParameter(string name, string id, string json)
         {
@@ -248,34 +262,55 @@ namespace ELFA3Services.Tests
             can.CloseConnection();
         }
 
-        [Fact]
-        public async Task ReflashChunkRefusedAfterAnAcceptedOneEndsTheTransferAsFailed()
+        /// <summary>The reports of a V3.1 transfer to the given unit of a package whose blocks each take the same 8 bytes at address 0.</summary>
+        private static async Task<List<ITransferSegmentsResultDataOM>> TransferReports(Func<byte[], byte[]> unit, params string[] blocks)
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elfa3flash" + Guid.NewGuid().ToString("N"))).FullName;
             new MetadataService(dir, "ELFA3", "ELFA3").SystemMetadata.GetAllParameterIds();
             File.WriteAllText(Path.Combine(dir, "app.hex"), ":020000040000FA\n:080000000102030405060708D4\n:00000001FF\n");
             var hex = new IntelHexFile();
             hex.Load(Path.Combine(dir, "app.hex"));
-            var block = new ELFA3Services.Models.ConfigurationFile { Name = "Application", EraseLength = "0", EraseStart = "0", ProgStart = "0", ProgLength = "8" };
-            var blockData = new ELFA3_V3_1ConfigFlashData();
-            Assert.True(blockData.Load(block, hex));
-            var package = new ELFA3_V3_1FlashPackageData { ApplicableConfigsForFlashing = { { 1, block } } };
-            package.ApplicableBlocksWithFlashFiles.Add(block, hex);
-            package.ConfigurationsFlashData.Add(block, blockData);
-            // Download accepted with 6-byte requests (4 data bytes each): the first chunk is taken, the second refused.
-            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x34 ? new byte[] { 0x74, 0x20, 0x00, 0x06 } : r[0] == 0x36 && r[1] == 2 ? new byte[] { 0x7F, 0x36, 0x72 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            var package = new ELFA3_V3_1FlashPackageData();
+            foreach (string name in blocks)
+            {
+                var block = new ELFA3Services.Models.ConfigurationFile { Name = name, EraseLength = "0", EraseStart = "0", ProgStart = "0", ProgLength = "8" };
+                var blockData = new ELFA3_V3_1ConfigFlashData();
+                Assert.True(blockData.Load(block, hex));
+                package.ApplicableConfigsForFlashing.Add(package.ApplicableConfigsForFlashing.Count + 1, block);
+                package.ApplicableBlocksWithFlashFiles.Add(block, hex);
+                package.ConfigurationsFlashData.Add(block, blockData);
+            }
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => unit(r) ?? new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
             VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
             var comm = new ELFA3CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
             Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
             var reports = new List<ITransferSegmentsResultDataOM>();
-
             await new ELFA3_V3_1DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(package, 500, reports.Add);
             comm.CloseConnection();
+            return reports;
+        }
+
+        [Fact]
+        public async Task ReflashChunkRefusedAfterAnAcceptedOneEndsTheTransferAsFailed()
+        {
+            // Download accepted with 6-byte requests (4 data bytes each): the first chunk is taken, the second refused.
+            var reports = await TransferReports(r => r[0] == 0x34 ? new byte[] { 0x74, 0x20, 0x00, 0x06 } : r[0] == 0x36 && r[1] == 2 ? new byte[] { 0x7F, 0x36, 0x72 } : null, "Application");
 
             // The install step takes its outcome from the last report.
             Assert.Equal(TransferSegmentsSteps.DataTransfer, reports.Last().Step);
+            Assert.False(reports.Last().Status);
+        }
+
+        [Fact]
+        public async Task ReflashBlockWhoseDownloadIsRefusedEndsTheTransferAsFailed()
+        {
+            int downloads = 0;
+            var reports = await TransferReports(r => r[0] == 0x34 ? (++downloads == 1 ? new byte[] { 0x7F, 0x34, 0x70 } : new byte[] { 0x74, 0x20, 0x00, 0x0A }) : null, "Application", "Restart");
+
+            // The install step takes its outcome from the last report: the refused block's, not that of the block after it.
+            Assert.Equal(TransferSegmentsSteps.Downloading, reports.Last().Step);
             Assert.False(reports.Last().Status);
         }
 

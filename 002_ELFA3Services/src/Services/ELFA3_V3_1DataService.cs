@@ -378,7 +378,7 @@ namespace ELFA3Services.Services
                                         new TransferSegmentsResultDataOM(
                                             TransferSegmentsSteps.Downloading, transferSegResult,
                                             elfa3FlashPackageData.EffectiveReflashSize, numberBytesTransffered));
-                                    break;
+                                    return;
                                 }
                                 // RequestDownload reports the per-request byte limit, which
                                 // includes the 0x36 service byte and the block sequence counter,
@@ -440,8 +440,7 @@ namespace ELFA3Services.Services
                                                 transferSegResult,
                                                 elfa3FlashPackageData.EffectiveReflashSize, numberBytesTransffered));
                                         // This flag marks a failed chunk, not success; it stops
-                                        // the remaining blocks of this configuration without
-                                        // sending RequestTransferExit.
+                                        // the transfer without sending RequestTransferExit.
                                         transferBlockResult = true;
                                         break;
                                     }
@@ -474,7 +473,7 @@ namespace ELFA3Services.Services
                                 }
                                 if (transferBlockResult == true)
                                 {
-                                    break;
+                                    return;
                                 }
                                 else
                                 {
@@ -485,7 +484,7 @@ namespace ELFA3Services.Services
                                             new TransferSegmentsResultDataOM(
                                                 TransferSegmentsSteps.TransferExit, transferSegResult,
                                                 elfa3FlashPackageData.EffectiveReflashSize, numberBytesTransffered));
-                                        break;
+                                        return;
                                     }
 
                                     else
@@ -676,7 +675,7 @@ namespace ELFA3Services.Services
             {
                 // A failed read yields "Application" here, and an exception while reading is also
                 // recorded as "Application".
-                var value = IsControllerInBootState() ? "Boot" : "Application";
+                var value = IsControllerInBootState() ? "Bootloader" : "Application";
                 result.Add(MetaDataConstants.ControllerSwStatusParameterId, value);
             }
             catch (Exception e)
