@@ -106,8 +106,8 @@ namespace GTIS5Services.Tests
                 "{\"Id\":\"ActiveDiagnosticSessionStatus\",\"NameMnemonic\":\"S\",\"DID\":\"F186\",\"StartBit\":0,\"BitLength\":32,\"ScalarMultiplier\":1,\"DataType\":\"UNSIGNED\",\"Max\":4294967295}")))
             {
                 File.Copy(Path.Combine(sim.Dir, "GTIS5" + MetadataConstants.SystemMetaDataFile), Path.Combine(sim.Dir, "GTIS5_LORNETIA" + MetadataConstants.SystemMetaDataFile));
-                // The application reports a session status above 0xFFFF, the bootloader (after a session request) 0x40; seeds are zero (unlocked).
-                var comm = AdapterTests.Open(r => r[0] == 0x22 ? (requests.Any(q => q[0] == 0x10) ? new byte[] { 0x62, 0xF1, 0x86, 0x40, 0, 0, 0 } : new byte[] { 0x62, 0xF1, 0x86, 1, 0, 0, 1 })
+                // The application reports a session status above 0xFFFF, the bootloader (after the programming session request, 10 02) 0x40; seeds are zero (unlocked).
+                var comm = AdapterTests.Open(r => r[0] == 0x22 ? (requests.Any(q => q[0] == 0x10 && q[1] == 0x02) ? new byte[] { 0x62, 0xF1, 0x86, 0x40, 0, 0, 0 } : new byte[] { 0x62, 0xF1, 0x86, 1, 0, 0, 1 })
                     : r[0] == 0x27 ? new byte[] { 0x67, r[1], 0, 0, 0, 0 } : new byte[] { (byte)(r[0] + 0x40), r[1], 0, 0x32, 0x01, 0xF4 }, requests, sim.Dir);
                 var result = (ECUFlashStateActionData)new ECUFlashSecureLogonState(new GTIS5DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric), ProgressType.FromZeroTo0).ExecuteAction().Result;
                 comm.CloseConnection();

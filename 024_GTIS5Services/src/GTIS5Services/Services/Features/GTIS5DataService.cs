@@ -661,9 +661,10 @@ namespace GTIS5Services.Services.Features
 
             await Task.Factory.StartNew(() =>
             {
-                // If the extended session cannot be entered, one failure is reported with the full
-                // retry count and no boot-state check is made.
-                if (!this.SetSession(SessionType.Extended, 2000, 0, 1000))
+                // The programming session takes the unit into its bootloader. If it cannot be
+                // entered, one failure is reported with the full retry count and no boot-state
+                // check is made.
+                if (!this.SetSession(SessionType.Programming, 2000, 0, 1000))
                 {
                     statusMonitorCallback(false, retryCount);
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, LogCategory.Return, classDotName, methodName, null, null));
