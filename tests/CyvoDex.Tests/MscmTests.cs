@@ -171,6 +171,10 @@ namespace CyvoDex.Tests
         }
     }
 
+    /// <summary>The adapter stand-in and the console the screens' notices read are one for the process: these tests run alone.</summary>
+    [CollectionDefinition("Adapter", DisableParallelization = true)]
+    public class AdapterCollection { }
+
     /// <summary>The MSCM comm service on the adapter stand-in, as the program opens it for a live module.</summary>
     [Collection("Adapter")] // the adapter stand-in is one for the process
     public class MscmCommTests : IDisposable
@@ -211,12 +215,37 @@ namespace CyvoDex.Tests
         [Fact]
         public void AnEnumOverrideRefusedByItsLimitsIsSentAtTheModuleValue()
         {
+            var write = SendScmOverride(8, (status, row) =>
+            {
+                status.SelectedOption = status.Options[1]; // On
+                row.Items.SelectedOption = row.Items.Options.Single(o => o.Index == 9); // above Max: refused
+            });
+            // Status On with the module's value 7 (the refused 9 was sent).
+            Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 7, 1 }, write);
+        }
+
+        [Fact]
+        public void AnOverrideTurnedOffAfterItsValueChangedIsSentWithStatusOff()
+        {
+            var write = SendScmOverride(9, (status, row) =>
+            {
+                status.SelectedOption = status.Options[1]; // On
+                row.Items.SelectedOption = row.Items.Options.Single(o => o.Index == 9);
+                status.SelectedOption = status.Options[2]; // Off
+            });
+            // The new value with status Off (it went out with status On).
+            Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 9, 2 }, write);
+        }
+
+        /// <summary>The SCM override screen on the live module: one enum row (module value 7), edited, then sent; gives the write sent.</summary>
+        private byte[] SendScmOverride(int max, Action<DTSFDropdownInput, CyvoDex.Services.Features.DTSF.ModifiedOverrideValue> edit)
+        {
             const string id = "SelreBex.Services.Features.DTSF.SolmezaSCMOverride";
             new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "MSCM_Metadata.db")))
             {
                 db.Open();
-                MscmSystem.Parameter("S4910-01.1.1", "ENUM", ",\"DID\":\"4910\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":8,\"Enumerations\":[{\"Key\":7,\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
+                MscmSystem.Parameter("S4910-01.1.1", "ENUM", ",\"DID\":\"4910\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":" + max + ",\"Enumerations\":[{\"Key\":7,\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
                 MscmSystem.Feature(id, "{\"Id\":\"" + id + "\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"GRID\",\"Type\":\"GRID\",\"Columns\":[]},{\"Id\":\"BUTTONS\",\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"SEND_TO_SCM_BUTTON\",\"Type\":\"BUTTON\"}]}]}]}")(db);
             }
             Open();
@@ -231,13 +260,11 @@ namespace CyvoDex.Tests
             var item = inputs.OfType<DTSFGRidInput>().Single().Items.Single(e => e.TryGetAttachedPropertyValue("OverrideParameter", out CyvoDex.Services.Features.DTSF.ModifiedOverrideValue v) && v.ParameterValue1.ID == "S4910-01.1.1");
             item.TryGetAttachedPropertyValue("OverrideStatus", out DTSFDropdownInput status);
             item.TryGetAttachedPropertyValue("OverrideParameter", out CyvoDex.Services.Features.DTSF.ModifiedOverrideValue row);
-            status.SelectedOption = status.Options[1]; // On
-            row.Items.SelectedOption = row.Items.Options.Single(o => o.Index == 9); // above Max: refused
+            edit(status, row);
             inputs.OfType<DTSFArrayInput>().Single().Elements.Single().PerformActionCommand.Execute(null);
             Assert.True(System.Threading.SpinWait.SpinUntil(() => row.Text == null, 10000));
             scm.Shutdown();
-            // Status On with the module's value 7 (the refused 9 was sent).
-            Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 7, 1 }, writes.Single());
+            return writes.Single();
         }
 
         private void Open()

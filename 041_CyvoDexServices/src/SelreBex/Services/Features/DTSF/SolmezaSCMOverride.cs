@@ -525,7 +525,9 @@ namespace SelreBex.Services.Features.DTSF
                 else
                 {
                     // With the status set to Off, the entry is dropped only if no value change is
-                    // pending. The value cells are locked either way.
+                    // pending; a pending value goes out with the Off status. The value cells are
+                    // locked either way.
+                    modifiedOverrideValue._DesiredStatus = (uint)overrideStatusCellDropdown.SelectedOption.Index;
                     if (_modifiedParametersCollection.ContainsKey(modifiedOverrideValue.BindedParameter.ID) && !modifiedOverrideValue.DesiredValueIsDirty)
                     {
                         _modifiedParametersCollection.Remove(modifiedOverrideValue.BindedParameter.ID);
