@@ -166,7 +166,7 @@ namespace Torlalor.UpdateManager.UpdateService
                                 commandLineArgs = string.Empty;
                                 ProcessSpawner.SpawnProcessAsActiveUser(System.IO.Path.Combine(new string[] {
                 Environment.GetFolderPath(
-                                    Environment.SpecialFolder.ProgramFilesX86) + UpdateManagerConstants.UpdateAppBaseAppendPath
+                                    Environment.SpecialFolder.ProgramFilesX86) + UpdateManagerConstants.UpdateAppBaseAppendPath, UpdateManagerConstants.UpdateManagerFileName
                             }), commandLineArgs);
                                 Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(UpdateManagerMessageCodes.UTILITIES_40));
                                 Settings.Default.UMLaunchRequired = false;
@@ -180,7 +180,7 @@ namespace Torlalor.UpdateManager.UpdateService
                                 commandLineArgs = string.Empty;
                                 ProcessSpawner.SpawnProcessAsActiveUser(System.IO.Path.Combine(new string[] {
                 Environment.GetFolderPath(
-                                    Environment.SpecialFolder.ProgramFilesX86) + UpdateManagerConstants.UpdateAppBaseAppendPath
+                                    Environment.SpecialFolder.ProgramFilesX86) + UpdateManagerConstants.UpdateAppBaseAppendPath, UpdateManagerConstants.UpdateManagerFileName
                             }), commandLineArgs);
                                 Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(UpdateManagerMessageCodes.UTILITIES_40));
                                 Settings.Default.UMLaunchRequired = false;
