@@ -47,6 +47,9 @@ namespace GEN45Services.Tests
             Id = id, NameMnemonic = id, DID = "F190", StartBit = startBit, BitLength = 8, ScalarMultiplier = 1, DataType = "UNSIGNED", Max = 255
         }) };
 
+        private static string Arg(string id, int position, int bits, string coded) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{position},\"BitLength\":{bits},"
+            + (coded != null ? $"\"CodedValue\":{coded},\"Type\":\"CodedValue\"}}" : $"\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":{bits},\"DataType\":\"Long\",\"Scalar\":1}}}}");
+
         private static void Run(SQLiteConnection db, string sql, params object[] values)
         {
             using (var command = new SQLiteCommand(sql, db))
@@ -217,8 +220,6 @@ namespace GEN45Services.Tests
         [Fact]
         public void InstallationAngleResetRunsTheOdsRoutineWithDidOne()
         {
-            string Arg(string id, int position, int bits, string coded) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{position},\"BitLength\":{bits},"
-                + (coded != null ? $"\"CodedValue\":{coded},\"Type\":\"CodedValue\"}}" : $"\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":{bits},\"DataType\":\"Long\"}}}}");
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
             {
                 db.Open();
@@ -233,6 +234,28 @@ namespace GEN45Services.Tests
             ods.PerformActionCommand.Execute(ods);
             Assert.Equal(new byte[] { 0x31, 0x01, 0x10, 0xDA, 0x00, 0x01 }, requests.Last());
             Assert.StartsWith("Alignment Reset", feature.Sections.OfType<DTSFStatusSection>().Single().Status);
+        }
+
+        [Fact]
+        public void ShiftActuatorTestPollsItsResultIntoTheGrid()
+        {
+            // The poll runs while the test is marked running (it was marked only after the poll thread started, which could end the poll at once).
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
+            {
+                db.Open();
+                Run(db, "INSERT INTO Routines (ID, Metadata) VALUES (@p0, @p1), (@p2, @p3)", "TSD_DTSF_LP_ENTRY_SHIFT", $"{{\"Id\":\"E\",\"InputArgs\":[{Arg("SID", 0, 8, "49")},{Arg("RID", 1, 24, "256")}]}}",
+                    "TSD_DTSF_LP_RESULT_SHIFT", $"{{\"Id\":\"R\",\"InputArgs\":[{Arg("SID", 0, 8, "49")},{Arg("RID", 1, 24, "257")}],\"OutputArgs\":[{Arg("RSID", 0, 32, "0")},{Arg("_14D9F4F6", 4, 8, null)},{Arg("BIT0", 5, 8, null)}]}}");
+                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DT_eAxle_Shift_Actuator_Test", "{\"Id\":\"DT_eAxle_Shift_Actuator_Test\",\"OperationParameterId\":\"SHIFT\",\"SectionInfo\":["
+                    + "{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"POS\",\"Type\":\"DROPDOWN\",\"DefaultValue\":\"0\",\"Options\":[{\"Index\":0,\"Text\":\"P\"}]}]},"
+                    + "{\"Type\":\"Outputs\",\"Outputs\":[{\"Id\":\"RESULTS\",\"Type\":\"GRID\",\"Inputs\":[{\"Id\":\"BIT0\"}]}]}]}");
+            }
+            var ecu = RP1210ExplorerWrapper.Instance.Ecu;
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x31 ? new byte[] { 0x71, r[1], r[2], r[3], 1, 5 } : ecu(id, r);
+            var test = ((GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF")).GetService("DT_eAxle_Shift_Actuator_Test");
+            var grid = (DTSFInputSection)test.ReadInitialState().Sections.Single(s => s.Type == DTSFFeatureSectionType.InputSection_DataGrid);
+            Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
+            System.Threading.SpinWait.SpinUntil(() => grid.IsVisible, 10000);
+            Assert.Equal("5", ((DTSFGRidInput)grid.Inputs.Single()).Items.Single().Value);
         }
 
         [Fact]

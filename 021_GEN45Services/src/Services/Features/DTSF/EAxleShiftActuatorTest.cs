@@ -271,6 +271,9 @@ namespace GEN45Services.Services.Features.DTSF
                     // exists.
                     _feature.Sections.Find(s => s.Type == DTSFFeatureSectionType.InputSection_DataGrid).IsVisible = false;
                     result = StartStopTest("TSD_DTSF_LP_ENTRY_" + _metadata.OperationId, OnPrepareInputsForStart());
+                    // The running flag is set before the poll thread starts: the poll loop runs
+                    // only while it is set.
+                    IsTestRunning = result.Success;
                     if (result.Success)
                     {
                         // The poll runs on a background thread so the caller is not blocked, and
@@ -278,10 +281,6 @@ namespace GEN45Services.Services.Features.DTSF
                         _fetchResultThread = new Thread(() => FetchResult()) { IsBackground = true };
                         _fetchResultThread.Start();
                     }
-                    // The running flag is set only after the poll thread has started. The poll
-                    // loop checks this flag, so an immediate first check can see false and end at
-                    // once.
-                    IsTestRunning = result.Success;
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Exit", CLASS_NAME, METHOD_NAME, null,
                        new ReturnValue { Type = nameof(DTSFResult), Value = result }, null), LogLevel.Debug);
                     return result;
