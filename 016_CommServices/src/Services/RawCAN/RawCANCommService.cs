@@ -530,10 +530,6 @@ namespace CommServices.Services.RawCAN
                     // Each parameter triggers a full message rebuild for its identifier. Several
                     // parameters on one identifier send that message once per parameter.
                     WriteCANMessage((int)properties.CANId);
-                }
-                else
-                {
-                    // Like every comm service, the list returned holds the ids not written.
                     result.Add(parameter.Key);
                 }
             }
@@ -564,10 +560,9 @@ namespace CommServices.Services.RawCAN
                 List<string> parameterCopy = new List<string>(parameterNames);
                 if (parameterCopy.Count > 0)
                 {
-                    // This builds a 64-character bit string (digits only, as base 2 parsing
-                    // takes them) in which every field is written at positions worked out from the
-                    // parameter properties.
-                    var payload = "".PadRight(64, '0');
+                    // This builds a 64-character bit string in which every field is written at
+                    // positions worked out from the parameter properties.
+                    var payload = "0x".PadRight(64, '0');
                     foreach (var parameter in parameterCopy)
                     {
                         var parameterValue = _parameterCache[parameter];
