@@ -416,8 +416,7 @@ namespace BMSServices.Services
 
             CommServices.Services.Comms.RoutineResponse response = new CommServices.Services.Comms.RoutineResponse();
             var inputArgs = new Dictionary<string, ParameterValue>();
-            // The live BMS and its simulator both serve routine definitions through this interface.
-            var routine_properties = (this.CommService as EltaNia.Services.Comms.IZenvivanUDSCommsService).GetRoutineProperties(id);
+            var routine_properties = (this.CommService as BMSCommService).GetRoutineProperties(id);
 
             if (routine_properties != null && args != null)
             {

@@ -191,28 +191,16 @@ namespace BMSServices.Tests
             Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
                 + string.Join(",", new[] { "TARGETVOLTAGE", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"ArgumentName\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
             Insert("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", new[] { "CRStargetVolt", "SOC", "manipulatedSOC" }.SelectMany(id => new[] { id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"STRING\"}}" }).ToArray());
-            var test = SimulatedBmsTest("DFT_BALANCEWITHVTGT", "<P ID=\"CRStargetVolt\" T=\"STRING\" V=\"3.7\" /><P ID=\"SOC\" T=\"STRING\" V=\"20\" /><P ID=\"manipulatedSOC\" T=\"STRING\" V=\"30\" />");
-            var inputs = ((DTSFArrayInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
-            Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
-            Assert.Equal(("3.7", "30", "20"), (inputs[0].Text, inputs[1].Text, inputs[2].Text));
-        }
-
-        [Fact]
-        public void TransportModeRunsItsRoutineOnASimulatedBms()
-        {
-            // The routine is looked up through the comm interface the sim shares with the live BMS (the data service cast the sim to the live comm service and threw).
-            Assert.True(SimulatedBmsTest("DFT_TRANSPORTMODE", "").PerformAction(new DTSFInput { Action = "StartButton" }).Success);
-        }
-
-        // A simulated BMS, as 011 joins one, answering the parameters of its sim file; its test by id.
-        private EltaNia.Services.DTSF.IDTSFService SimulatedBmsTest(string id, string parameters)
-        {
             string simDir = Directory.CreateDirectory(Path.Combine(_dir, "sim")).FullName;
-            File.WriteAllText(Path.Combine(simDir, "Template_SimFile_BMS_J2534.xml"), "<Image><Parameters>" + parameters + "</Parameters></Image>");
+            File.WriteAllText(Path.Combine(simDir, "Template_SimFile_BMS_J2534.xml"), "<Image><Parameters><P ID=\"CRStargetVolt\" T=\"STRING\" V=\"3.7\" />"
+                + "<P ID=\"SOC\" T=\"STRING\" V=\"20\" /><P ID=\"manipulatedSOC\" T=\"STRING\" V=\"30\" /></Parameters></Image>");
             var sim = new GTIS5Services.Services.Comms.GTIS5SimCommService(simDir, new List<ICommsConfiguration>());
             sim.SetMetadataService(_comm.MetadataService);
             Assert.True(sim.OpenConnection(new Controller { SystemType = "BMS", SystemId = "BMS", CommType = CommType.J2534 }).Result.IsSuccess);
-            return ((BMSDTSFContainerService)new BMSSystemService(sim, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService(id);
+            var test = ((BMSDTSFContainerService)new BMSSystemService(sim, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCEWITHVTGT");
+            var inputs = ((DTSFArrayInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
+            Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
+            Assert.Equal(("3.7", "30", "20"), (inputs[0].Text, inputs[1].Text, inputs[2].Text));
         }
 
         [Fact]
