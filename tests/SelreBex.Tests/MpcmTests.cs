@@ -157,6 +157,21 @@ namespace SelreBex.Tests
             Assert.Equal(TransferSegmentsSteps.transferDataBlockRequestFailed, reports.Last().Step);
         }
 
+        [Fact]
+        public void SecureLogonEndsFinishedAndCheckIsNotFinishedBeforeARefusedReset()
+        {
+            Open();
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x11 ? new byte[] { 0x7F, 0x11, 0x22 } : Answer(id, r);
+            var flash = new MPCMECUFlashService(new ECUFlashServiceContext(new Vehicle(controller), comm, dir, null), UnitGroup.UnitGroupMetric);
+            var steps = flash.PrepareForFlashing(new ECUFlashConnectionConfig()).FlashingSteps;
+            var events = new List<IFlashingProgressEventArgs>();
+            flash.ProgressChanged += (s, e) => events.Add(e);
+            File.WriteAllText(Path.Combine(dir, "app.hex"), ":0600000001020304050610\n:00000001FF\n");
+            flash.Reflash(Path.Combine(dir, "app.hex")).Wait();
+            Assert.Equal(FlashingStateStatus.Finished, events.Last(e => e.StateDescription == steps[1].Description).StepStatus);
+            Assert.Equal(FlashingStateStatus.Failed, events.First(e => e.StateDescription == steps[3].Description && e.StepStatus != FlashingStateStatus.InProgress).StepStatus);
+        }
+
         private sealed class Vehicle : IVehicleSystem
         {
             public Vehicle(Controller controller) { Controller = controller; }

@@ -42,17 +42,17 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             // finishes before any checks begin. Any exception it throws surfaces from this await.
             await Task.Factory.StartNew(() => base.ExecuteAction(inputActionData).Result);
 
-            this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Successful));
+            this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress));
 
             // Check data integrity
             if ((this._dataService as CYLADORDataService).CheckDataIntegrity(FlashFileReader))
             {
-                this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Successful, 30));
+                this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress, 30));
 
                 // Check that programming session can start on this ECU
                 if ((this._dataService as CYLADORDataService).CheckProgrammingDependencies())
                 {
-                    this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Successful, 60));
+                    this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress, 60));
                     // Progress was last reported at 60 just above, and the wait continues from
                     // that value.
                     var resultFromWaitForECUReset = await WaitForFinalECUState();
@@ -102,7 +102,7 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 // Wait some time to ensure the ECU actually has started the resetting process, otherwise next request could change the state of the machine before ECU is triggered to reset
                 int iTimeToWaitBeforeNextStateCheckRequest = iIntervalMs * 10;
                 await Task.Delay(iTimeToWaitBeforeNextStateCheckRequest);
-                this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Successful, dblProgress));
+                this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress, dblProgress));
 
                 // The window is measured from before the initial 5000 ms delay, so only about 2000
                 // ms of 500 ms ticks remain, roughly 4 or 5 of them. Progress therefore usually
@@ -113,7 +113,7 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
 
                     // Increment progress
                     dblProgress = Math.Min(dblProgress + dblProgressInc, 90);
-                    this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Successful, dblProgress));
+                    this.TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress, dblProgress));
                 }
             }
             else

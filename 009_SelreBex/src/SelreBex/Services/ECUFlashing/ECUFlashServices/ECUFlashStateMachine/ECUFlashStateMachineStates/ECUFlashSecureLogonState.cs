@@ -100,13 +100,13 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                 }
             }
 
-            // On success progress is pushed to 100 and then reset to NEW at 0, so the next state
+            // On success progress is pushed to 100 and then reported Completed at 0, so the next state
             // starts from an empty bar. On failure neither event fires and the error path decides
             // the final state.
             if (errorCode == FlashServiceErrorCodes.NO_ERROR)
 			{
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.INPROGRESS, 100, ProgressBarMaxValue));
-                TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.NEW,     0   
+                TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Completed,     0   
                                                                           , ProgressBarMaxValue));
 			}
             else
