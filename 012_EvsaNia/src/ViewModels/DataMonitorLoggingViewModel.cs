@@ -1220,7 +1220,7 @@ namespace EvsaNia.ViewModels
                     {
                         if (parameter != null && parameter.Name != null)
                         {
-                            if (parameter.Value != null)
+                            if (!string.IsNullOrEmpty(parameter.Value))
                             {
                                 if (double.TryParse(parameter.Value, out double numericalValue))
                                 {
@@ -1248,7 +1248,7 @@ namespace EvsaNia.ViewModels
                             else
                             {
                                 const string NAString = "Error reading parameter";
-                                // A null value is recorded as the localized error text, so every
+                                // A value not read (null for NA, empty for a failed read) is recorded as the localized error text, so every
                                 // row still has all fields and passes the writer's completeness
                                 // check.
                                 string safeValue = Application.Current.Resources["ERROR_READING_PARAMETER"] as string ?? NAString;
