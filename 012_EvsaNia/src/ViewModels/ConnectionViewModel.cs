@@ -1176,9 +1176,9 @@ namespace EvsaNia.ViewModels
                     _className, functionName, arguments));
             }
 
-            // Disconnect the image.
+            // Disconnect the image (the work-order screen connects images as Simulated).
             if (this.ConnectedItem != null && this.ConnectedItem.System != null &&
-                CommType.Image == this.ConnectedItem.System.Controller.CommType)
+                CommType.Simulated == this.ConnectedItem.System.Controller.CommType)
             {
                 WorkOrderDashboardViewModel viewModel;
                 if (Applications.Core.ApplicationContext.ServiceLocator.TryGetInstance<WorkOrderDashboardViewModel>(out viewModel))
