@@ -106,6 +106,12 @@ namespace CommServices.Tests
             {
                 InputArgs = new List<RoutineArg> { new RoutineArg { Type = RoutineArgType.CodedValue, CodedValue = routine, BitLength = 32 } },
             }, new Dictionary<string, ParameterValue>());
+            // As a family's I/O control (e.g. the BMS contactor drive) joins it: one numeric input byte.
+            public string Drive(object state) => ExecuteInputOutputControlById(new RoutineProperties
+            {
+                Id = "D001",
+                InputArgs = new List<RoutineArg> { new RoutineArg { Name = "state", Type = RoutineArgType.BYTE_INPUT, Properties = new RoutineArgProperties { DataType = ValueDataType.ULong, BitLength = 8 } } },
+            }, new Dictionary<string, ParameterValue> { { "state", new ParameterValue("state", ValueDataType.ULong, state) } });
         }
 
         private static async Task<EcuService> Open(Bench.UdsEcu ecu, IVCIChannel channel = null)
@@ -156,6 +162,7 @@ namespace CommServices.Tests
             Assert.Equal("F190", uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
             Assert.Equal(0x33, uds.WriteEx(new Dictionary<string, ParameterValue> { { "F190", new ParameterValue("F190", ValueDataType.String, "ABC") } }).Single().ErrorCode);
             uds.EnableSecurity(SecurityAccessLevel.SolmezaDiagnostic);
+            Assert.Equal("F190", uds.Write("F190", new ParameterValue("F190", ValueDataType.ULong, "abc")));
             Assert.Null(uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
             Assert.Equal("ABC", uds.ReadEx("F190").Value.Value);
             var missing = uds.ReadEx("F18C");
@@ -192,6 +199,14 @@ namespace CommServices.Tests
             var refused = uds.Run(0x3101FF01);
             Assert.False(refused.IsSuccesful);
             Assert.Equal(0x22, refused.ReturnCode);
+        }
+
+        // A contactor drive whose value cannot be encoded sends nothing: its id comes back as failed, as for a refusal.
+        [Fact]
+        public async Task IoControlThatCannotBeBuiltReportsItsId()
+        {
+            var uds = await Open(new Bench.UdsEcu());
+            Assert.Equal("D001", uds.Drive("abc"));
         }
 
         [Fact]

@@ -739,7 +739,8 @@ namespace CommServices.Services.Comms
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.TRACE, SubEvent.MethodIn, _className, methodName, arguments), LogLevel.TRACE);
             }
 
-            string failedId = null;
+            // The id counts as failed until a positive response says otherwise.
+            string failedId = id;
 
             try
             {
@@ -1685,7 +1686,7 @@ namespace CommServices.Services.Comms
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.CRITICAL, SubEvent.Exception, _className, "ExecuteInputOutputControlById", null, null, ex), LogLevel.CRITICAL);
             }
 
-            return null;
+            return properties?.Id;
         }
 
         /// <summary>
