@@ -203,6 +203,7 @@ namespace GEN45Services.Tests
         {
             var records = comm.ReadFreezeFrameData(comm.ReadDTCs(0xFF).Single());
             Assert.Equal(new[] { 7.0, 8.0 }, records.Values.Select(r => Convert.ToDouble(r[0].Value)));
+            Assert.Equal(new[] { 1, 2 }, records.Keys);
         }
 
         [Fact]

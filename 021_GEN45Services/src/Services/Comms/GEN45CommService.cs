@@ -238,9 +238,9 @@ namespace GEN45Services.Services.Comms
                         paramList.Add(pv);
                         firstIdentifierIndex += 3; //Add 2 bytes for TID0002 and 1 byte bfor TI0000
                     }
-                    // Each record is added under its own index (the first under 0) with its own
-                    // values.
-                    retVal.Add(i, paramList);
+                    // Each record is added under its UDS snapshot record number (the first under 1,
+                    // as the fault readers expect) with its own values.
+                    retVal.Add(i + 1, paramList);
                 }
             }
             else if (response != null && response.Length > 0 && response[0] == (byte)(UDS_SID.NegativeReponse))
