@@ -117,6 +117,15 @@ namespace SelreBex.Tests
             Assert.Equal(new byte[] { 0x19, 0x06, 0x1A, 0x1A, 0x23, 0xFF }, requests.Last(r => r[0] == 0x19 && r[1] == 0x06));
         }
 
+        [Fact]
+        public void AFaultsSnapshotIsTheFirstRecord()
+        {
+            var system = Open();
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x19 && r[1] == 0x04 ? new byte[] { 0x59, 0x04, 0x1A, 0x1A, 0x23, 0x09, 0x01, 0x00 } : Answer(id, r);
+            // The fault view shows the first occurrence only from record 1 (it was keyed 0: "not available").
+            Assert.Equal(1, ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs().Single().DataRecords.Single().RecordId);
+        }
+
         [Theory]
         [InlineData("00A", false)]
         [InlineData("00B", true)]

@@ -584,7 +584,7 @@ namespace SelreBex.Services.Comms
         /// positive response packet starting with the DTC byte and include the snapshot data according to the expected
         /// format.</param>
         /// <returns>
-        /// A dictionary where the key is the snapshot identifier (always 0) and the value is a list of ParameterValue objects
+        /// A dictionary where the key is the snapshot identifier (always 1, the first UDS snapshot record) and the value is a list of ParameterValue objects
         /// representing the decoded parameters in that snapshot. Returns null for a negative response and an empty
         /// dictionary if the response cannot be parsed.
         /// </returns>
@@ -687,8 +687,8 @@ namespace SelreBex.Services.Comms
                         }
                     }
 
-                    // All parameters go into the single snapshot key 0.
-                    freezeFrame.Add(0, returnList);
+                    // All parameters go into the single snapshot record 1 (UDS record numbers start at 1).
+                    freezeFrame.Add(1, returnList);
                     MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.DEBUG, ClassName, msourName, CurrentMethodName, null,
                         new Common.Models.ReturnValue() { Value = freezeFrame, Type = TypeInformation.Get(freezeFrame) }), LogLevel.DEBUG);
                     return freezeFrame;
