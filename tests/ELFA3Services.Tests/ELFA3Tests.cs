@@ -6,6 +6,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using BaseServices.Models;
 using BaseServices.Services;
+using BaseServices.Services.Connection;
+using BaseServices.Services.ECUFlashing.ECUFlashServices;
+using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using BaseServices.Services.ECUFlashing.DataServices;
 using BaseServices.Services.ECUFlashing.Readers;
 using Common;
@@ -265,6 +268,14 @@ namespace ELFA3Services.Tests
         /// <summary>The reports of a V3.1 transfer to the given unit of a package whose blocks each take the same 8 bytes at address 0.</summary>
         private static async Task<List<ITransferSegmentsResultDataOM>> TransferReports(Func<byte[], byte[]> unit, params string[] blocks)
         {
+            var reports = new List<ITransferSegmentsResultDataOM>();
+            await WithReflashUnit(unit, (comm, dir, package) => new ELFA3_V3_1DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(package, 500, reports.Add), blocks);
+            return reports;
+        }
+
+        /// <summary>Runs the act against the given unit, connected, with a package whose blocks each take the same 8 bytes at address 0.</summary>
+        private static async Task WithReflashUnit(Func<byte[], byte[]> unit, Func<ELFA3CommService, string, ELFA3_V3_1FlashPackageData, Task> act, params string[] blocks)
+        {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elfa3flash" + Guid.NewGuid().ToString("N"))).FullName;
             new MetadataService(dir, "ELFA3", "ELFA3").SystemMetadata.GetAllParameterIds();
             File.WriteAllText(Path.Combine(dir, "app.hex"), ":020000040000FA\n:080000000102030405060708D4\n:00000001FF\n");
@@ -286,10 +297,8 @@ namespace ELFA3Services.Tests
             VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
             var comm = new ELFA3CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
             Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
-            var reports = new List<ITransferSegmentsResultDataOM>();
-            await new ELFA3_V3_1DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(package, 500, reports.Add);
+            await act(comm, dir, package);
             comm.CloseConnection();
-            return reports;
         }
 
         [Fact]
@@ -312,6 +321,38 @@ namespace ELFA3Services.Tests
             // The install step takes its outcome from the last report: the refused block's, not that of the block after it.
             Assert.Equal(TransferSegmentsSteps.Downloading, reports.Last().Step);
             Assert.False(reports.Last().Status);
+        }
+
+        /// <summary>The flash service's own install step, as BuildFlashingStates makes it and Reflash hands it the package.</summary>
+        private sealed class Flash : ELFA3_V3_1ECUFlashService
+        {
+            public Flash(ICommService comm, string dir) : base(new ECUFlashServiceContext(new Vehicle(), comm, dir, null), UnitGroup.UnitGroupMetric) { }
+            public ECUFlashBaseState Install(IFlashPackageData package) { BuildFlashingStates(); SetFlashPackageDataToAllStates(package); return (ECUFlashBaseState)_ecuFlashStates[2]; }
+        }
+
+        private sealed class Vehicle : IVehicleSystem
+        {
+            public string Id => "3.1"; public string Title => Id; public string Description => Id; public string ProductType => Id;
+            public Controller Controller { get; } = new Controller { SystemId = "3.1" };
+            public ISystemService SystemService => null; public bool IsSystemPrimary => true; public int ConnectionPriority => 0; public bool IsActive() => true;
+            public List<IVehicleSystem> Children { get; } = new List<IVehicleSystem>(); public List<IVehicleSystem> Parents => Children; public List<IVehicleSystem> SubSystems => Children;
+            public bool IsHidden => false; public bool IsSystemRecoverySupported => false; public string SystemRecoverableOn => ""; public object Clone() => this;
+        }
+
+        [Fact]
+        public async Task ReflashInstallReportsNoFinishedBeforeTheLastChunk()
+        {
+            var events = new List<IFlashingProgressEventArgs>();
+            // Download accepted with 6-byte requests: the 8-byte block goes out in two chunks of 4.
+            await WithReflashUnit(r => r[0] == 0x34 ? new byte[] { 0x74, 0x20, 0x00, 0x06 } : null, async (comm, dir, package) =>
+            {
+                var install = new Flash(comm, dir).Install(package);
+                install.ProgressChanged += (s, e) => events.Add(e);
+                await install.ExecuteAction();
+            }, "Application");
+
+            // The reflash screen marks Install finished at the first Finished event.
+            Assert.DoesNotContain(events.TakeWhile(e => e.ProgressValue < 8), e => e.StepStatus == FlashingStateStatus.Finished);
         }
 
         [Fact]

@@ -105,7 +105,7 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
       {
         // Fired once per callback, with bytes sent so far against the total, so listeners can
         // track progress as data is sent.
-        this.TriggerProgressChangedEvent((IFlashingProgressEventArgs) new FlashingProgressEventArgs(this._description, FlashingStateStatus.Completed, x.TransfferedSoFar, x.TotalDataSizeToTransfer));
+        this.TriggerProgressChangedEvent((IFlashingProgressEventArgs) new FlashingProgressEventArgs(this._description, FlashingStateStatus.InProgress, x.TransfferedSoFar, x.TotalDataSizeToTransfer));
         // Keeps only the latest callback payload, so the caller sees the final status, step and
         // sizes; it stays null if no callback arrives.
         transferSegmentsResultDataOm = x;
