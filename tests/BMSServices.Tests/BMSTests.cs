@@ -215,6 +215,20 @@ namespace BMSServices.Tests
         }
 
         [Fact]
+        public void FaultsReadShowsTheJ1939SpnFmiAndTheSnapshotUnderItsRecordNumber()
+        {
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "FAULTS", "{\"Id\":\"FAULTS\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}");
+            // An unknown code 08 F0 E3 and its one snapshot, record 1 (record number, count, then the values from byte 8).
+            _refuse = r => r[0] != 0x19 ? null : r[1] == 0x02 ? new byte[] { 0x59, 0x02, 0xFF, 0x08, 0xF0, 0xE3, 0x09 }
+                : r[1] == 0x04 ? new byte[] { 0x59, 0x04, 0x08, 0xF0, 0xE3, 0x09, 0x01, 0x06, 0x00, 0x78, 1, 2, 3, 4, 5 } : null;
+            var fault = ((DTCService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("FAULTS")).ReadDTCs().Single();
+            // J1939: SPN 0xF008 plus the top three bits of 0xE3 as bits 16-18, FMI its low five bits (it showed 61448 and 227).
+            Assert.Equal(("520200", "3"), (fault.SPN, fault.FMI));
+            // The snapshot keeps the reply's record number, 1 = first occurrence (it was keyed 0, shown as not available).
+            Assert.Equal(1, fault.DataRecords.Single().RecordId);
+        }
+
+        [Fact]
         public void NewWorkOrderIsActiveAndNamedAfterItsSession()
         {
             var system = new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric);

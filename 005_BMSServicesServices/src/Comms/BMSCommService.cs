@@ -133,7 +133,8 @@ namespace BMSServices.Services.Comms
                     parameterValues.Add(parameterValue);
                     startByte += sizeList[i];
                 }
-                parameterValuesDictionary.Add(0, parameterValues);
+                // Keyed by the record number the reply gives (byte 6), as the readers expect (1 = first occurrence).
+                parameterValuesDictionary.Add(response[6], parameterValues);
             }
             else if (response != null && response.Length > 0
                 && response[0] == 0x7f)
@@ -510,10 +511,10 @@ namespace BMSServices.Services.Comms
                 {
                     var code = base.ExtractBytes(payload, i, 3);
                     var status = base.ExtractBytes(payload, i + 3, 1);
-                    // SPN is built little-endian from the first two code bytes; FMI is the third
-                    // code byte.
-                    var spn = (uint)(payload[i + 1] << 8) | payload[i];
-                    var fmi = payload[i + 2];
+                    // J1939 layout: SPN is the first two code bytes little-endian plus the top three
+                    // bits of the third as bits 16-18; FMI is the low five bits of the third.
+                    var spn = (uint)(((payload[i + 2] >> 5) << 16) | (payload[i + 1] << 8) | payload[i]);
+                    var fmi = (byte)(payload[i + 2] & 0x1F);
                     var dtc = new DTCValue
                     {
                         Code = (long)base.ConvertTo<ulong>(code),
