@@ -138,5 +138,20 @@ namespace RalviNex.Tests
                 Assert.EndsWith(": 0", element.ToolTip);
             }
         }
+
+        [Fact]
+        public void AnFnPValueAboveALimitRuleShowsTheLimitInTheTooltip()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}"),
+                TelmerioSim.Parameter("MAX_SPEED", "UINT8", ",\"Rules\":[\"LO\",\"HI\"]"), "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />",
+                Rule("LO", "LimitRule", "ALWAYS", ",\"LimitType\":\"Low\",\"OperandType\":\"Constant\",\"Operand\":\"10\""),
+                Rule("HI", "LimitRule", "ALWAYS", ",\"LimitType\":\"High\",\"OperandType\":\"Constant\",\"Operand\":\"100\"")))
+            {
+                var fnp = (TELMERIOFnPService)new RalviNex.Factory.TELMERIOFeatureServiceFactory(sim.Dir).Get("Flash n Program", sim.Data, sim.Metadata);
+                var element = (EltaNia.Models.Feature.FnPElement)fnp.BuildTree().Single();
+                element.ECMValue = "110";
+                Assert.EndsWith("100", element.ToolTip);
+            }
+        }
     }
 }

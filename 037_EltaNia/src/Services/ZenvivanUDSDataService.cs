@@ -903,7 +903,7 @@ namespace EltaNia.Services
 					{
 						result.IsBlocking = true;
 						result.BlockingRuleID = lowLimit.Id;
-						result.BlockingRuleType = BlockingRuleType.ZenvivanServiceWriteRule;
+						result.BlockingRuleType = BlockingRuleType.LimitMinRefLibRule;
 						result.BlockingRule = lowLimit;
 						result.LimitingValue = lowLimitValue.ToString();
 						result.LimitingParameter = lowParameter;
@@ -917,7 +917,7 @@ namespace EltaNia.Services
 					{
 						result.IsBlocking = true;
 						result.BlockingRuleID = highLimit.Id;
-						result.BlockingRuleType = BlockingRuleType.ZenvivanServiceWriteRule;
+						result.BlockingRuleType = BlockingRuleType.LimitMinRefLibRule;
 						result.BlockingRule = highLimit;
 						result.LimitingValue = highLimitValue.ToString();
 						result.LimitingParameter = highParameter;
