@@ -435,6 +435,18 @@ namespace CyvoDex.Services
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public override IParameterGroup Read(List<string> ids, ReadWriteFlags flags, bool updateCache = true, CancellationToken cancellationToken = default)
+        {
+            // The list read (FnP) takes the prefix-specific ids through the single read below, as
+            // the ref overload does; the base reads only the standard ids (it would send every id
+            // to the controller). The ref overload reaches this one with standard ids only.
+            IParameterGroup result = base.Read(ids.Where(item => !item.StartsWith(MSCMConstants.MSCMSpecificIdPrefix)).ToList(), flags, updateCache, cancellationToken);
+            foreach (IParameter parameter in ids.Where(item => item.StartsWith(MSCMConstants.MSCMSpecificIdPrefix)).Select(id => Read(id, flags, updateCache)).Where(p => p != null))
+                result.Add(parameter);
+            return result;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override IParameter Read(string id, ReadWriteFlags flags, bool updateCache = true)
         {
             string functionName = $"Read";

@@ -92,7 +92,7 @@ namespace CyvoDex.Services
             {
                 return GetCoolantTooltip();
             }
-            else if (element.Parameter.ID.Equals(CyvoDexConstants.VINParam))
+            else if (element.Parameter.ID.Equals(CyvoDexConstants.VINParam) && result != null)
             {
                 // A regex failure on the VIN gets the incorrect-length tooltip; any other blocking
                 // rule gets the invalid-VIN tooltip.

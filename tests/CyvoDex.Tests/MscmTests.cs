@@ -169,6 +169,29 @@ namespace CyvoDex.Tests
                 Assert.Equal(("^.*$", false), (tree["ECMSN"].ValueValidationRegex, tree["ECMSN"].Adjustable));
             }
         }
+
+        /// <summary>The FnP tree of an MSCM with a VIN not adjustable and an adjustable MSCM-specific (NSS_) value worked out from its read expression.</summary>
+        private static Dictionary<string, EltaNia.Models.Feature.FnPElement> FnpTreeWithVinAndNssLimit()
+        {
+            using (var mscm = new MscmSystem(Ids + "<P ID=\"VIN\" T=\"STRING\" V=\"1ABC\" />",
+                MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"VIN\",\"NSS_LIMIT\"],\"Elements\":[{\"DID\":\"VIN\"},{\"DID\":\"NSS_LIMIT\",\"Adjustable\":true}]}"),
+                MscmSystem.Parameter("VIN", "STRING"), MscmSystem.Parameter("NSS_LIMIT", "DOUBLE", ",\"ReadExp\":{\"Exp\":\"42\",\"ExpParameters\":{}}")))
+                return ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToDictionary(e => e.Parameter.ID);
+        }
+
+        [Fact]
+        public void FnpTreeShowsAVinThatCannotBeAdjusted()
+        {
+            var vin = FnpTreeWithVinAndNssLimit()["VIN"];
+            Assert.Equal(("1ABC", false), (vin.Parameter.DisplayValue, vin.Adjustable));
+        }
+
+        [Fact]
+        public void FnpLetsAnAdjustableMscmSpecificParameterBeAdjusted()
+        {
+            var limit = FnpTreeWithVinAndNssLimit()["NSS_LIMIT"];
+            Assert.Equal(("42", true), (limit.Parameter.DisplayValue, limit.Adjustable));
+        }
     }
 
     /// <summary>The adapter stand-in and the console the screens' notices read are one for the process: these tests run alone.</summary>
