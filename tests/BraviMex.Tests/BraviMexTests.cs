@@ -40,7 +40,7 @@ namespace BraviMex.Tests
             new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }),
         };
 
-        /// <summary>The pack: CANopen node 5, 100 or 28 (heartbeat on NMT start, SDO objects, 0x2000 holding 0x1234); J1939 node 243 (address claim, DM1 with SPN 520 FMI 3, empty DM2, a DM4 freeze frame, PGN 0xFF00).</summary>
+        /// <summary>The pack: CANopen node 5, 100 or 28 (heartbeat on NMT start, SDO objects, 0x2000 holding 0x1234); J1939 node 243 (address claim, DM1 with SPN 520 FMI 3, empty DM2, a DM4 freeze frame, PGNs 0xFF00 and 0xEF00).</summary>
         private readonly Dictionary<int, byte[]> _objects = new Dictionary<int, byte[]> { { 0x2000, new byte[] { 0x34, 0x12, 0, 0 } } };
 
         private IEnumerable<CANMessageWrapper> Pack(CANMessageWrapper frame)
@@ -64,9 +64,10 @@ namespace BraviMex.Tests
                 // One freeze frame: a DTC, then its 39-byte snapshot ending in the time stamp, 900000 tenths of a second (25 h).
                 case 0xFECD: data = new byte[] { 0x01, 0x08, 0x02, 0x03, 0x01 }.Concat(new byte[35]).Concat(BitConverter.GetBytes(900000)).ToArray(); break;
                 case 0xFF00: data = new byte[] { 0x01, 0x02, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }; break;
+                case 0xEF00: data = new byte[] { 0x34, 0x12, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }; break;
                 default: return new CANMessageWrapper[0];
             }
-            uint pgn = (uint)(frame.Data[1] << 8 | (frame.Data[1] < 0xF0 ? 0xFF : frame.Data[0]));
+            uint pgn = (uint)(frame.Data[1] << 8 | (frame.Data[1] < 0xF0 ? 0xFA : frame.Data[0])); // a PDU1 reply goes to the tool (250)
             return new[] { new CANMessageWrapper { Id = 0x18000000u | pgn << 8 | 0xF3, IsExtended = true, Data = data } };
         }
 
@@ -146,6 +147,18 @@ namespace BraviMex.Tests
                 Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}]}]}"), Parameter("SOC", 0x2000));
             var feature = ((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState();
             var row = (BP74ENameValueRow)feature.Sections.Single().Rows.Single();
+            Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
+            system.CloseService();
+        }
+
+        [Fact]
+        public async Task FeatureRowsShowTheJ1939ParameterOnAPdu1Pgn()
+        {
+            // PGN 0xEF00 (proprietary A, PDU1): the pack's reply names the tool as its destination.
+            var system = await Connect("J1939", 243, "BP74E_PACK",
+                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":243}""}]}]}"),
+                Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, @p2, NULL, NULL)", "SOC", "{\"Id\":\"SOC\",\"DataType\":\"UINT16\",\"BitLength\":16,\"ScalarMultiplier\":1,\"PGN\":61184}", 61184));
+            var row = (BP74ENameValueRow)((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState().Sections.Single().Rows.Single();
             Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
             system.CloseService();
         }

@@ -155,7 +155,8 @@ namespace BraviMex.Services.Comms
         /// </summary>
         public bool ProcessRxMessage(J1939Message rxMessage)
         {
-            var key = string.Format("{0}_{1}", rxMessage.PGN, rxMessage.SourceAddress);
+            // A PDU1 reply (PF < 240) carries its destination in the PGN's low byte; requests are keyed without it.
+            var key = string.Format("{0}_{1}", rxMessage.PDUFormat < 240 ? rxMessage.PGN & 0xFF00 : rxMessage.PGN, rxMessage.SourceAddress);
 
             if (_responseMessages.TryGetValue(key, out BraviMex.Models.J1939ReadRequest request))
             {
