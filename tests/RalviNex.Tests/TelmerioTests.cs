@@ -21,19 +21,19 @@ namespace RalviNex.Tests
             }
         }
     
-        // The controller's supported and enabled MLS passwords (ids under hidden names): BA_YOPE, Vehicle; Vehicle enabled.
+        // The controller's supported and enabled MLS passwords (ids under hidden names), numbered as the settings panel sets them: BA_YOPE (Master, 1), TECHNICIAN_PRIVILEGED (Adjustment, 3).
         static object[] Passwords(params int[] enabled) => new object[] {
-            TelmerioSim.Parameter("j8ZZEJSJy", "Collection"), TelmerioSim.Parameter("PUIEJgveK", "Collection"), "<P ID=\"j8ZZEJSJy\" T=\"Collection\"><Elements><P ID=\"s1\" T=\"INT32\" V=\"17\" /><P ID=\"s2\" T=\"INT32\" V=\"12\" /></Elements></P>" +
+            TelmerioSim.Parameter("j8ZZEJSJy", "Collection"), TelmerioSim.Parameter("PUIEJgveK", "Collection"), "<P ID=\"j8ZZEJSJy\" T=\"Collection\"><Elements><P ID=\"s1\" T=\"INT32\" V=\"1\" /><P ID=\"s2\" T=\"INT32\" V=\"3\" /></Elements></P>" +
             "<P ID=\"PUIEJgveK\" T=\"Collection\"><Elements>" + string.Concat(enabled.Select(e => $"<P ID=\"e{e}\" T=\"INT32\" V=\"{e}\" />")) + "</Elements></P>" };
 
         [Fact]
         public void EnabledVehiclePasswordLocksServiceAccessUntilUnlocked()
         {
-            using (var sim = new TelmerioSim(Passwords(12).Append(TelmerioSim.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")).ToArray()))
+            using (var sim = new TelmerioSim(Passwords(1).Append(TelmerioSim.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")).ToArray()))
             {
                 sim.Data.RefreshSupportedEnabledPasswordOnConnection();
                 var mls = new CyveVo.Services.OTISMLSService(sim.Data, sim.Metadata);
-                Assert.Equal(new List<SecurityDomain> { SecurityDomain.BA_YOPE, SecurityDomain.Vehicle }, mls.GetSupportedPasswordList());
+                Assert.Equal(new List<SecurityDomain> { SecurityDomain.BA_YOPE, SecurityDomain.TECHNICIAN_PRIVILEGED }, mls.GetSupportedPasswordList());
                 Assert.Equal(SecurityDomain.Vehicle, Assert.Single(mls.GetEnablePasswordList()));
                 Assert.Equal(SecurityDomain.Vehicle, Assert.Single(mls.GetLockedToolSecurityDomains()));
                 Assert.True(new OTISDTCService(sim.Data, sim.Metadata).IsClearDTCLocked());
@@ -55,7 +55,7 @@ namespace RalviNex.Tests
                 Assert.True(string.IsNullOrEmpty(sim.Data.Write("MAX_SPEED", 100, ReadWriteFlags.AccessControl)));
                 Assert.Equal(100d, Convert.ToDouble(sim.Data.Read("MAX_SPEED", ReadWriteFlags.None, true).RawValue.Value));
             }
-            using (var sim = new TelmerioSim(Passwords(12).Concat(speed).ToArray()))
+            using (var sim = new TelmerioSim(Passwords(1).Concat(speed).ToArray()))
             {
                 sim.Data.RefreshSupportedEnabledPasswordOnConnection();
                 sim.Data.Read("MAX_SPEED", ReadWriteFlags.None, true);
