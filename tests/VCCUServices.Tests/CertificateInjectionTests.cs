@@ -126,6 +126,17 @@ namespace VCCUServices.Tests
         }
 
         [Fact]
+        public void ParameterNamedApartFromItsDidIsReadByItsDid()
+        {
+            OpenWithParameter("R_Cert_UnixTime", "{\"Id\":\"R_Cert_UnixTime\",\"DID\":\"F1A0\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
+            var data = new VCCUDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
+            data.Initialize();
+            // It read as failed: the name went out as if it were hex digits, and the reply was kept under the name.
+            Assert.Equal("7", data.Read("R_Cert_UnixTime", ReadWriteFlags.None).DisplayValue);
+            Assert.Equal(new byte[] { 0x22, 0xF1, 0xA0 }, requests.Last());
+        }
+
+        [Fact]
         public void CertificateIsNotGeneratedWithoutInternet()
         {
             Environment.SetEnvironmentVariable("INTERNET_CHECK_URIS", "http://127.0.0.1:9/");

@@ -384,7 +384,7 @@ namespace VCCUServices.Services.Comms
             }
             else
             {
-                request.AddRange(StringToByteArray(id));
+                request.AddRange(StringToByteArray(GetProperties(id)?.DID ?? id));
             }
             return request.ToArray();
         }
@@ -430,7 +430,8 @@ namespace VCCUServices.Services.Comms
         /// <param name="finalBytes"></param>
         private void StoreInCache(string id, ParameterProperties properties, byte[] finalBytes)
         {
-            if (id.Contains("~"))
+            // A "~" id or a named id (e.g. "R_Cert_UnixTime") is kept under its DID, where the parsers look it up.
+            if (id.Contains("~") || id != properties.DID)
             {
                 // Remove then Add replaces the entry; an indexer assignment would do the same.
                 if (!_cachedPayloads.ContainsKey(properties.DID))
@@ -513,7 +514,7 @@ namespace VCCUServices.Services.Comms
                 // DID bytes.
                 return ByteArrayHelper.WriteBytes(newBytes, properties.StartBit + 24, properties.BitLength, bytesToWrite.ToArray(), ByteOrder.MSB, ByteOrder.MSB);
             }
-            request.AddRange(StringToByteArray(id));
+            request.AddRange(StringToByteArray(properties?.DID ?? id));
             ConvertParameterValueToBytes(value, properties, ref request, true);
             return request.ToArray();
         }
