@@ -59,7 +59,8 @@ namespace EltaNia.Tests
             public override List<Common.Models.DTCValue> ReadDTCs(byte statusMask) => Cleared ? new List<Common.Models.DTCValue>() : base.ReadDTCs(statusMask);
         }
 
-        // CreateNewImage: the failed-faults dialog and its report list the faults of this capture only.
+        // CreateNewImage: the failed-faults dialog and its report list the faults of this capture only, and so does the image
+        // file (the work-order screen passes one ImageInputArguments to every capture of a connection).
         [Fact]
         public void ImageOfAClearedSystemListsNoFaultOfTheImageBefore()
         {
@@ -68,13 +69,15 @@ namespace EltaNia.Tests
                 var data = new NoFramesData(sim);
                 var orders = new WorkorderService(data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
                 var image = NewImage(sim, orders, out var order);
-                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out var failed));
+                var args = new ImageInputArguments();
+                Assert.True(orders.CreateNewWorkOrder(order, image, args, CancellationToken.None, out var failed));
                 Assert.Equal("P0117", failed.FFFailedDTC?.Values.Single().Id);
 
                 data.Cleared = true;
                 var second = orders.BuildNewImageProperties(order);
                 second.IName = "Image_" + System.Guid.NewGuid().ToString("N");
-                Assert.Null(orders.CreateNewImage(order, second, new ImageInputArguments(), CancellationToken.None).FFFailedDTC);
+                Assert.Null(orders.CreateNewImage(order, second, args, CancellationToken.None).FFFailedDTC);
+                Assert.DoesNotContain("1A2B", File.ReadAllText(orders.GetImageFilePath(second.IName)));
             }
         }
 

@@ -282,6 +282,7 @@ namespace EltaNia.Services
         /// </summary>
         private void CreateDTCImageNodes(ImageData imageData, ImageInputArguments imageInputArguments)
         {
+            imageInputArguments.ImageDTCGroup = null; imageInputArguments.ImageDTCFFGroup = null; imageInputArguments.ImageDTCEDRGroup = null;   // none of the capture before
             bool isDTCAvailable = imageData.DTCs != null && imageData.DTCs.Any();
             if (isDTCAvailable)
             {
