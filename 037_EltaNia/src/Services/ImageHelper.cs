@@ -282,7 +282,10 @@ namespace EltaNia.Services
         /// </summary>
         private void CreateDTCImageNodes(ImageData imageData, ImageInputArguments imageInputArguments)
         {
-            imageInputArguments.ImageDTCGroup = null; imageInputArguments.ImageDTCFFGroup = null; imageInputArguments.ImageDTCEDRGroup = null;   // none of the capture before
+            // The groups of the capture before are dropped; only a group with content is set again.
+            imageInputArguments.ImageDTCGroup = null;
+            imageInputArguments.ImageDTCFFGroup = null;
+            imageInputArguments.ImageDTCEDRGroup = null;
             bool isDTCAvailable = imageData.DTCs != null && imageData.DTCs.Any();
             if (isDTCAvailable)
             {
