@@ -74,6 +74,7 @@ namespace BaseServices.Tests
                 : paramId == "Scaled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3) * 0.5", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : paramId == "Level" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, DisplayFormat = "%D..." }
                 : paramId == "Version" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 16, DisplayFormat = "Binary Coded Decimal" }
+                : paramId == "Ver4" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 32, DisplayFormat = "Unsigned integer version number with Slashed" }
                 : paramId == "Moving" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "Speed || 0", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : paramId == "Guarded" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Rules = new List<string> { "AT_42" } }
                 : null;
@@ -154,6 +155,16 @@ namespace BaseServices.Tests
 
             // The dataplate shows a BCD software version by its digits, two per byte; the percent format's "D" must not take it.
             Assert.Equal("1205", new EcuDataService(comm).Read("Version", ReadWriteFlags.None).DisplayValue);
+        }
+
+        [Fact]
+        public void AFixedLengthVersionShowsEachOfItsBytes()
+        {
+            var comm = new SimulatedEcuComm();
+            comm.Values["Ver4"] = new byte[] { 1, 2, 3, 4 };
+
+            // A four-byte software version on the dataplate: the bytes as read, from the first.
+            Assert.Equal("1.2.3.4", new EcuDataService(comm).Read("Ver4", ReadWriteFlags.None).DisplayValue);
         }
     }
 }

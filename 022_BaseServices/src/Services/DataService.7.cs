@@ -252,7 +252,7 @@ namespace BaseServices.Services
             {
                 for (int i = 0; i < byteSize; i++)
                 {
-                    uint tempByte = Byte[i + 1 + (int)offset];
+                    uint tempByte = Byte[i + (int)offset];
                     unParsedVersion = unParsedVersion + tempByte.ToString() + ".";
                 }
             }
