@@ -152,6 +152,21 @@ namespace BraviMex.Tests
         }
 
         [Fact]
+        public async Task FeatureRowOfAParameterAlreadyReadOnTheNodeUpdatesWhileMonitoring()
+        {
+            // Two rows of SOC on node 5: the second reads a parameter already read on that node.
+            var row = @"{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}";
+            var system = await Connect("CANopen", 5, "BP74E_PACK", Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK",
+                @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[" + row + "," + row + "]}]}"), Parameter("SOC", 0x2000));
+            var service = (IBP74EFeatureService)system.GetFeatureService("BP74E_PACK");
+            var second = (BP74ENameValueRow)service.ReadInitialState().Sections.Single().Rows[1];
+            _objects[0x2000] = new byte[] { 0x78, 0x56, 0, 0 };
+            service.StartFeature();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => Convert.ToUInt64(second.Parameter.RawValue.Value) == 0x5678UL, 5000));
+            system.CloseService();
+        }
+
+        [Fact]
         public async Task FeatureRowsShowTheJ1939ParameterOnAPdu1Pgn()
         {
             // PGN 0xEF00 (proprietary A, PDU1): the pack's reply names the tool as its destination.

@@ -279,7 +279,7 @@ namespace BraviMex.Services
                 // A null value, from a missing comm service or a failed read, falls through to the
                 // failure result below.
                 if (value != null)
-                    return BuildAndUpdateCachedParameter(GetProperties(id), value, nodeId, true);
+                    return NodeCached(BuildAndUpdateCachedParameter(GetProperties(id), value, nodeId, true), id, nodeId);
             }
             catch (Exception ex)
             {
@@ -288,8 +288,12 @@ namespace BraviMex.Services
 
             // A failed read still yields a parameter built from its properties with
             // OperationFailed status, so callers check the status rather than a null result.
-            return BuildAndUpdateCachedParameter(GetProperties(id), null, nodeId, new ReadWriteStatus() { Status = Common.Status.OperationFailed }, true);
+            return NodeCached(BuildAndUpdateCachedParameter(GetProperties(id), null, nodeId, new ReadWriteStatus() { Status = Common.Status.OperationFailed }, true), id, nodeId);
         }
+
+        // The base cache lookup misses BP74E's per-node cache, so the node's live cached object is returned.
+        private IParameter NodeCached(IParameter built, string id, byte nodeId) =>
+            _nodes.TryGetValue(nodeId, out BP74ENode node) && node.ParametersCache.TryGetValue(id, out IParameter cached) ? cached : built;
 
         public bool Write(string id, byte nodeId, byte[] data, ReadWriteFlags flags = ReadWriteFlags.None)
         {
