@@ -13,6 +13,7 @@ using Common.Models;
 using CommServices.Services;
 using CommServices.Services.Comms;
 using CommServices.Services.Gateways;
+using CommServices.Services.VCIs;
 using MetadataServices.Metadata;
 using MetadataServices.Models;
 using Xunit;
@@ -88,6 +89,12 @@ namespace BaseServices.Tests
         private sealed class VersionIdentifiedComm : DataTests.SimulatedEcuComm
         {
             public override ParameterValue Read(string id, bool useCachedIfAvailable = true) => new ParameterValue { Id = id, Type = ValueDataType.Double, Value = 2.5 };
+        }
+
+        /// <summary>An ECU whose identifiers read as raw bytes (Clob).</summary>
+        private sealed class ClobIdentifiedComm : DataTests.SimulatedEcuComm
+        {
+            public override ParameterValue Read(string id, bool useCachedIfAvailable = true) => new ParameterValue { Id = id, Type = ValueDataType.Clob, Value = new byte[] { 0x41, 0x42 } };
         }
 
         /// <summary>The ECU side of a gateway: records the controller it is opened on.</summary>
@@ -184,6 +191,34 @@ namespace BaseServices.Tests
 
             // Version 2.5 is at least 2, so the unit is this system and connects.
             Assert.Equal(CommsErrorCode.NoError, (await service.ConnectSystemAsync(system, false)).ErrorCode);
+        }
+
+        [Fact]
+        public async Task AConnectThatWorksOnTheActiveAdapterStaysOnItsDefaultChannel()
+        {
+            var service = NewService(new Factories());
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            object loader = ((System.Collections.IList)typeof(VCIServiceRegistry).GetField("_vciDriverLoaders", flags).GetValue(VCIServiceRegistry.Instance))[0];
+            var loaded = (Dictionary<VCIDriverType, List<IVehicleCommunicationInterface>>)typeof(VCIServiceRegistry).GetField("_driverLoaders", flags).GetValue(VCIServiceRegistry.Instance);
+            loaded[VCIDriverType.UNKNOW] = (List<IVehicleCommunicationInterface>)loader.GetType().GetMethod("Load").Invoke(loader, null);   // a second adapter
+            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            ISystemConnectionResult result = await service.ConnectSystemAsync(system, false);
+            loaded.Remove(VCIDriverType.UNKNOW);
+
+            Assert.Equal(CommsErrorCode.NoError, result.ErrorCode);
+            Assert.Same(VCIServiceRegistry.Instance.ActiveVCI.DefaultChannel, system.Controller.VCIChannel);
+        }
+
+        [Fact]
+        public void AByteIdentifierIsRecordedAsTheHexTextItIsComparedAs()
+        {
+            var controller = new Controller { Identifications = new Identification { Condition = "ANY", Identifiers = new List<Identifier> { new Identifier { Id = "ID", Type = "CONTAINS", Value = "99" } } } };
+
+            VehicleSystemIdentifierValidator.Instance.IdentifySystem(controller, new ClobIdentifiedComm(), out List<string> detected, false);
+
+            // The scan matches other systems by this text when the system could not be identified.
+            Assert.Equal("4142", Assert.Single(detected));
         }
 
         // ConnectionViewModel.Connect connects an auto-scanned system through the gateway and reads IsSuccess of the

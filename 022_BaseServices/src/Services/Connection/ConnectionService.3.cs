@@ -445,11 +445,14 @@ namespace BaseServices.Services.Connection
                 // Bench while connecting
                 result = await ConnectSystemControllerOnGivenChannel(controller, channelToBeConnected, startTesterPresent, identifySystem, overrideIfUnableToIdentify, cancellationToken);
 
-                // Connect using the channel provided by VCIs
-                var resultSecondaryChannel = await TryConnectionOnSecondaryChannels(connectionChannels, controller, startTesterPresent, identifySystem, overrideIfUnableToIdentify, cancellationToken);
+                // Connect using the channel provided by VCIs, only when the primary attempt failed
+                if (result?.CommsResult?.IsSuccess != true)
+                {
+                    var resultSecondaryChannel = await TryConnectionOnSecondaryChannels(connectionChannels, controller, startTesterPresent, identifySystem, overrideIfUnableToIdentify, cancellationToken);
 
-                // Merge secondary connection to the primary connection in terms of results.
-                MergeSecondaryResultToPrimaryResult(ref result, ref resultSecondaryChannel);
+                    // Merge secondary connection to the primary connection in terms of results.
+                    MergeSecondaryResultToPrimaryResult(ref result, ref resultSecondaryChannel);
+                }
             }
             // This will work only when primark channel (Active default channel) fails. The result obtained here shall be used in the identification and then overriden by the result.
             else if (channelToBeConnected == null && identifySystem == true)

@@ -82,7 +82,7 @@ namespace BaseServices.Services.Connection
 
                         //Detected Identifier values
                         if (parameterValue is not null && parameterValue.Value is not null)
-                            detectedIdentifier.Add(parameterValue.Value.ToString());
+                            detectedIdentifier.Add(GetParameterValue(parameterValue.Value, parameterValue.Type).ToString());
                     }
                     break;
 
@@ -94,7 +94,7 @@ namespace BaseServices.Services.Connection
 
                         //Detected Identifier values
                         if (parameterValue is not null && parameterValue.Value is not null)
-                            detectedIdentifier.Add(parameterValue.Value.ToString());
+                            detectedIdentifier.Add(GetParameterValue(parameterValue.Value, parameterValue.Type).ToString());
 
                         // Every identifier must match: one that does not decides, a later match does not undo it.
                         if (overallIdentifierResult == SystemIdentifierMatchResult.Mismatched) { break; }
