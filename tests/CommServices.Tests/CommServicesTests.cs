@@ -101,7 +101,8 @@ namespace CommServices.Tests
             protected override string GetPublicKey() => "";
             protected override byte[] CalculateKey(int accessLevel, string publicKey, byte[] seed) => seed.Select(b => (byte)(b ^ accessLevel)).ToArray();
             protected override ParameterProperties ReadProperties(string id) =>
-                new ParameterProperties { Id = id, DID = id == "VIN" ? "F190" : id, DataType = ValueDataType.STRING, BitLength = 24 };
+                id == "F1F0" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.FLOAT, BitLength = 32, ScalarMultiplier = 0.1, ByteOrder = ByteOrder.MSB }
+                : new ParameterProperties { Id = id, DID = id == "VIN" ? "F190" : id, DataType = ValueDataType.STRING, BitLength = 24 };
             public RoutineResponse Run(int routine) => ExecuteRoutine(new RoutineProperties
             {
                 InputArgs = new List<RoutineArg> { new RoutineArg { Type = RoutineArgType.CodedValue, CodedValue = routine, BitLength = 32 } },
@@ -165,6 +166,9 @@ namespace CommServices.Tests
             Assert.Equal("F190", uds.Write("F190", new ParameterValue("F190", ValueDataType.ULong, "abc")));
             Assert.Null(uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
             Assert.Equal("ABC", uds.ReadEx("F190").Value.Value);
+            // A scaled float goes out as the raw value its read scales back (it went out unscaled and read back a tenth).
+            Assert.Null(uds.Write("F1F0", new ParameterValue("F1F0", ValueDataType.Float, 12.5)));
+            Assert.Equal(12.5, (double)uds.Read("F1F0", false).Value, 3);
             var missing = uds.ReadEx("F18C");
             Assert.Equal(Status.FAILED, missing.OperationStatus);
             Assert.Equal(0x31, missing.ErrorCode);

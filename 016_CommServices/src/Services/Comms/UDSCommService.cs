@@ -1088,7 +1088,13 @@ namespace CommServices.Services.Comms
 
                 case ValueDataType.Float:
                     {
-                        valueAsBytes = ValueToByteArray(parameterValue.Value, typeof(float), 0, properties.BitLength, isLittleEndian);
+                        // As for the integer types, the read's scale and offset are undone before encoding.
+                        if (double.TryParse(parameterValue.Value.ToString(), out double doubleValue))
+                        {
+                            value = (doubleValue - properties.Offset) / properties.ScalarMultiplier;
+                        }
+
+                        valueAsBytes = ValueToByteArray(value, typeof(float), 0, properties.BitLength, isLittleEndian);
                         break;
                     }
             }
