@@ -104,6 +104,15 @@ namespace VCCUServices.Tests
             }
         }
 
+        /// <summary>The VCCU data service over the live link, with one unsigned byte parameter read from its DID.</summary>
+        private VCCUDataService DataWithParameter(string id, string did, string more = "")
+        {
+            OpenWithParameter(id, $"{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0{more}}}");
+            var data = new VCCUDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
+            data.Initialize();
+            return data;
+        }
+
         [Fact]
         public void FieldReadAgainIsTakenFromTheReplyKeptForItsDid()
         {
@@ -116,9 +125,7 @@ namespace VCCUServices.Tests
         [Fact]
         public void AWriteWhereAllSucceededKeepsTheWrittenValue()
         {
-            OpenWithParameter("F191", "{\"Id\":\"F191\",\"DID\":\"F191\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
-            var data = new VCCUDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
-            data.Initialize();
+            var data = DataWithParameter("F191", "F191", ",\"Max\":255");
             Assert.Equal("7", data.Read("F191", ReadWriteFlags.None).DisplayValue);
             Assert.Empty(data.Write(new Dictionary<string, object> { { "F191", 9 } }, ReadWriteFlags.None));
             // The cache holds the value written (it kept 7 unless some other value failed).
@@ -128,9 +135,7 @@ namespace VCCUServices.Tests
         [Fact]
         public void ParameterNamedApartFromItsDidIsReadByItsDid()
         {
-            OpenWithParameter("R_Cert_UnixTime", "{\"Id\":\"R_Cert_UnixTime\",\"DID\":\"F1A0\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
-            var data = new VCCUDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
-            data.Initialize();
+            var data = DataWithParameter("R_Cert_UnixTime", "F1A0");
             // It read as failed: the name went out as if it were hex digits, and the reply was kept under the name.
             Assert.Equal("7", data.Read("R_Cert_UnixTime", ReadWriteFlags.None).DisplayValue);
             Assert.Equal(new byte[] { 0x22, 0xF1, 0xA0 }, requests.Last());
