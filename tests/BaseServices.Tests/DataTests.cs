@@ -75,6 +75,7 @@ namespace BaseServices.Tests
                 : paramId == "Level" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, DisplayFormat = "%D..." }
                 : paramId == "Version" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 16, DisplayFormat = "Binary Coded Decimal" }
                 : paramId == "Ver4" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 32, DisplayFormat = "Unsigned integer version number with Slashed" }
+                : paramId == "HexId" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 32, DisplayFormat = "Decimal Hex ASCII" }
                 : paramId == "Moving" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "Speed || 0", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : paramId == "Guarded" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Rules = new List<string> { "AT_42" } }
                 : null;
@@ -165,6 +166,16 @@ namespace BaseServices.Tests
 
             // A four-byte software version on the dataplate: the bytes as read, from the first.
             Assert.Equal("1.2.3.4", new EcuDataService(comm).Read("Ver4", ReadWriteFlags.None).DisplayValue);
+        }
+
+        [Fact]
+        public void AHexByteArrayShowsTwoDigitsPerByte()
+        {
+            var comm = new SimulatedEcuComm();
+            comm.Values["HexId"] = new byte[] { 0x01, 0x23, 0x0A, 0x00 };
+
+            // A byte array shown in hex on the dataplate or live data keeps each byte's leading zero.
+            Assert.Equal("01230A00", new EcuDataService(comm).Read("HexId", ReadWriteFlags.None).DisplayValue);
         }
     }
 }

@@ -150,8 +150,7 @@ namespace BaseServices.Services
                     //calculate bytesArrayLength from first 4 bytes byteArray[0]=0x14,byteArray[1]=0x00,byteArray[2]=0x00,byteArray[3]=0x00
                     for (int i = 0; i < (bytes)[0]; i++)
                     {
-                        // "X" writes no leading zero, so 0x05 gives "5" and 0x6d gives "6D".
-                        returnValue += (bytes)[i + (int)offset].ToString("X");
+                        returnValue += (bytes)[i + (int)offset].ToString("X2");
                         returnValue += " ";
                     }
                 }
@@ -165,11 +164,9 @@ namespace BaseServices.Services
                 }
                 else
                 {
-                    // Without separators, single-digit and two-digit hex values run together, so
-                    // 0x01,0x23 and 0x12,0x03 both give "123".
                     for (int i = 0; i < (bytes)[0]; i++)
                     {
-                        returnValue += (bytes)[i + (int)offset].ToString("X");
+                        returnValue += (bytes)[i + (int)offset].ToString("X2");
                     }
                 }
             }
@@ -180,7 +177,7 @@ namespace BaseServices.Services
                 {
                     for (int i = 0; i < bytesArrayLength; i++)
                     {
-                        returnValue += (bytes)[i + (int)offset].ToString("X");
+                        returnValue += (bytes)[i + (int)offset].ToString("X2");
                         returnValue += " ";
                     }
                 }
@@ -196,7 +193,7 @@ namespace BaseServices.Services
                 {
                     for (int i = 0; i < bytesArrayLength; i++)
                     {
-                        returnValue += (bytes)[i + (int)offset].ToString("X");
+                        returnValue += (bytes)[i + (int)offset].ToString("X2");
                     }
                 }
             }
