@@ -56,7 +56,7 @@ namespace UpdateMangerHost
                     EnAbleLogger();
                     LogFilename = logName + StringTable.StringLookup.nFi63yeK2c(2206);
                     LogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), StringTable.StringLookup.nFi63yeK2c(1592));
-                    OriginalLogPath = LogFilePath;
+                    OriginalLogPath = Path.Combine(LogFilePath, LogFilename);
 
                     // Clear any previous listeners.
                     Trace.Listeners.Clear();
