@@ -480,14 +480,14 @@ namespace BMSServices.Services
                 {
                     var arg = routine_properties.InputArgs.Find(e => e.Name == name);
                     // Only BYTE_INPUT arguments are forwarded to the I/O control request. Other
-                    // argument types are dropped.
+                    // argument types are dropped. A "0x.." text (the contactor drive values) is sent as its number.
                     if (arg.Type == RoutineArgType.BYTE_INPUT)
                     {
                         var pv = new ParameterValue(null)
                         {
                             Id = arg.Id,
                             Type = arg.Properties.DataType,
-                            Value = args[name]
+                            Value = args[name] is string text && text.StartsWith("0x") ? (object)Convert.ToUInt64(text.Substring(2), 16) : args[name]
                         };
                         inputArgs.Add(name, pv);
                     }

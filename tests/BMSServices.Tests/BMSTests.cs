@@ -204,6 +204,21 @@ namespace BMSServices.Tests
         }
 
         [Fact]
+        public void ContactorTestDrivesTheMainContactorAndHandsItBack()
+        {
+            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "PackContactorOperationByteId", "{\"Id\":\"PackContactorOperationByteId\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":47,\"Type\":\"CodedValue\"},"
+                + "{\"Id\":\"DID\",\"BytePosition\":1,\"BitLength\":16,\"CodedValue\":50945,\"Type\":\"CodedValue\"},{\"Id\":\"control_type\",\"Name\":\"control_type\",\"BytePosition\":3,\"BitLength\":8,\"CodedValue\":3,\"Type\":\"CodedValue\"},"
+                + "{\"Id\":\"control_option\",\"Name\":\"control_option\",\"BytePosition\":4,\"Type\":\"BYTE_INPUT\",\"Properties\":{\"Id\":\"control_option\",\"BitLength\":8,\"DataType\":\"ULong\"}}],\"OutputArgs\":[]}");
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_CONTACTOROPERATION", "{\"Id\":\"DFT_CONTACTOROPERATION\",\"Mnemonic\":\"CON\",\"SectionInfo\":[{\"Type\":\"Status\"}]}");
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_CONTACTOROPERATION");
+            test.ReadInitialState();
+            test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });
+            Assert.True(SpinWait.SpinUntil(() => !((EltaNia.Services.DTSF.DTSFService)test).IsTestRunning, 30000));
+            // Drive "0x00" for about 5 s, then "0xFF" hands it back (the hex text failed to convert: nothing was sent).
+            Assert.Equal(new[] { new byte[] { 0x2F, 0xC7, 0x01, 0x03, 0x00 }, new byte[] { 0x2F, 0xC7, 0x01, 0x03, 0xFF } }, _requests.Where(r => r[0] == 0x2F));
+        }
+
+        [Fact]
         public void AWriteWhereAllSucceededKeepsTheWrittenValue()
         {
             var data = new BMSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric);
