@@ -57,6 +57,8 @@ namespace BaseServices.ExpressionEvaluator
                     {
                         i++;
                     }
+                    // A lone & | = or ! is a token of its own (the parser then rejects it), so the loop moves on.
+                    i = i == start ? i + 1 : i;
                     tokens.Add(expression.Substring(start, i - start));
                 }
             }
