@@ -1338,6 +1338,8 @@ namespace EvsaNia.ViewModels
                         };
                         dialog = _dialogService.CreateDialog(dialogContext);
 
+                        // The edits are dropped (as the Read command does) before the tree is built again.
+                        _fnpService.ReReadCommand();
                         // The progress dialog is shown after this task starts and closes in its
                         // finally block. This task is never awaited.
                         var task = Task.Run(async () =>
