@@ -1330,6 +1330,13 @@ namespace EvsaNia.ViewModels
 
                     while (_keepWriterThreadAlive)
                     {
+                        // A row is taken only once every parameter has its sample of the pass; taking the first
+                        // before the others arrived lost it and left the later columns one sample behind.
+                        if (_recordedValues.Values.Any(q => q.IsEmpty))
+                        {
+                            _keepWriterThreadAlive = _keepWriterThreadAlive && _dMLGridViewVM.IsRecording;
+                            continue;
+                        }
                         //Add Values to Recorded File
                         StringBuilder line = new StringBuilder();
                         StringBuilder engineeringLine = new StringBuilder();
