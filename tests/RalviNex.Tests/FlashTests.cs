@@ -7,7 +7,12 @@ using BaseServices.Services.Connection;
 using CommServices.Services;
 using CommServices.Services.Comms;
 using Common;
+using DiagnosticFrameworkStateMachine;
+using DiagnosticFrameworkStateMachine.DiagnosticFrameworkStateMachines;
+using EltaNia.Services.ECUFlashServices.FlashFileReaders;
+using MetadataServices.Metadata;
 using RalviNex.Services.ECUFlashing.ECUFlashServices;
+using RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using Xunit;
 
 namespace RalviNex.Tests
@@ -59,6 +64,27 @@ namespace RalviNex.Tests
                 var result = (ECUFlashStateActionData)flash.Reflash(System.IO.Path.Combine(sim.Dir, "missing.bin")).Result;
                 Assert.Equal(FlashServiceErrorCodes.INVALID_FLASH_FILE, result.Status);
                 Assert.True(completed);
+            }
+        }
+
+        [Fact]
+        public void FactoryRestoreListsAnOptionalParameterWhoseRestoreFailed()
+        {
+            // ENGINE_HOURS: the shipped metadata's optional save-and-restore parameter, in the FnP view; the sim's checked write fails.
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("FUNCTION4", "{\"Id\":\"FUNCTION4\",\"Elements\":[{\"DID\":\"ENGINE_HOURS\"}]}"),
+                TelmerioSim.Parameter("PID", "STRING"), "<P ID=\"PID\" T=\"STRING\" V=\"S01\" />"))
+            {
+                var reader = new TELMERIOFlashFileReader();
+                System.IO.File.WriteAllText(System.IO.Path.Combine(sim.Dir, "cal.hex"), "<ProductID>S01</ProductID>\n");
+                Assert.True(reader.LoadFile(System.IO.Path.Combine(sim.Dir, "cal.hex")));
+                // Saved then restored, as the factory reflash chains them; the sim stops the restore's session set-up (superuser), so its restore pass is run by itself.
+                var restore = new ECUFlashParametersRestoreState(sim.Data, new OTISECUFlashConnectionConfig(""), sim.Metadata, ProgressType.GENERAL);
+                var save = new ECUFlashParametersSaveState(sim.Data, sim.Metadata, true, ProgressType.GENERAL, sim.Metadata.TranslationMetadata.Get(TranslationCodes.MSGID_WIZ_PAGE_MSG__CLEAR_SAVE, TargetMetadataType.PageMessage), new List<IState> { restore });
+                typeof(ECUFlashBaseState).GetProperty(nameof(ECUFlashBaseState.FlashFileReader)).SetValue(restore, reader);
+                new DiagnosticFrameworkAutoTransitionFSM(save).Run().Wait();
+                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                Assert.Equal(FlashServiceErrorCodes.NoError, typeof(ECUFlashParametersRestoreState).GetMethod("PerformRestore", flags).Invoke(restore, null));
+                Assert.Equal("ENGINE_HOURS", Assert.Single((List<IParameter>)typeof(ECUFlashParametersRestoreState).GetField("_resetNvmOptionalParameters", flags).GetValue(restore)).ID);
             }
         }
     }

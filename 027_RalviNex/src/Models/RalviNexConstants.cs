@@ -341,7 +341,7 @@ namespace RalviNex
 
     internal static class MetadataFnPFeatures
     {
-        internal const string OVERALL_FUNCTIONALITY_VIEW = "OVERALL_FUNCTIONALITY_VIEW";
+        internal const string OVERALL_FUNCTIONALITY_VIEW = "FUNCTION4";
     }
 
     internal static class SystemIdentifiers
