@@ -789,8 +789,9 @@ namespace EvsaNia.ViewModels
                 // window.
                 _isWOModeWindowOpen = true;
                 // ShowDialog blocks here until the shell window closes, for example when Progress
-                // reaches 100.
+                // reaches 100. A window closed without a choice no longer counts as the caller.
                 workOrderDialogShellView.ShowDialog();
+                _isWOModeWindowOpen = false;
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INTERNALINFO, "Exiting ", _className, functionName), LogLevel.INTERNALINFO);
         }
