@@ -106,10 +106,9 @@ namespace EvsaNia.ViewModels
             }
             catch (Exception unexpectedException)
             {
-                // The cached status still holds its value from before the failed step, so a "Lock"
-                // value here selects the locking-failure message and anything else the unlocking
-                // one.
-                if (this.SidePanelViewModel.AdjustmentDomainStatus.ToString() == "Lock")
+                // The cached status still holds its value from before the failed step: a domain
+                // that was not locked failed to lock, a locked one failed to unlock (as on Master).
+                if (this.SidePanelViewModel.AdjustmentDomainStatus.ToString() != "Lock")
                 {
                     string message = string.Empty;
                     // The resource string is a format pattern whose {0} receives the currently

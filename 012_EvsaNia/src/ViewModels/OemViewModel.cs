@@ -192,8 +192,9 @@ namespace EvsaNia.ViewModels
 			catch (Exception exception)
 			{
 				// Chooses the lock or unlock error text from the stored status, which is not
-				// refreshed before an exception, so it shows the state from before this attempt.
-				if (this.SidePanelViewModel.OEMDomainStatus.ToString() == LockStatus.Lock.ToString())
+				// refreshed before an exception, so it shows the state from before this attempt
+				// (not locked before: the lock failed).
+				if (this.SidePanelViewModel.OEMDomainStatus.ToString() != LockStatus.Lock.ToString())
 				{
 					string msg = string.Empty;
 					msg = string.Format(Convert.ToString(Application.Current.Resources["UNKNOWN_ERROR_LOCKING_PASSWORD"]), this.SidePanelViewModel.CurrentDomainSelected);

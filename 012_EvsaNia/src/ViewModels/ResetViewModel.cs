@@ -181,8 +181,8 @@ namespace EvsaNia.ViewModels
 			catch (Exception exception)
 			{
 				// Uses the stored status, which still holds the state from before this attempt, to
-				// choose the lock or unlock error text.
-				if (this.SidePanelViewModel.ResetDomainStatus.ToString() == LockStatus.Lock.ToString())
+				// choose the lock or unlock error text (not locked before: the lock failed).
+				if (this.SidePanelViewModel.ResetDomainStatus.ToString() != LockStatus.Lock.ToString())
 				{
 					string msg = string.Empty;
 					msg = string.Format(Convert.ToString(Application.Current.Resources["UNKNOWN_ERROR_LOCKING_PASSWORD"]), this.SidePanelViewModel.CurrentDomainSelected);
