@@ -204,6 +204,23 @@ namespace BMSServices.Tests
         }
 
         [Fact]
+        public void SocRecalibrationRunsItsRoutineAndShowsTheClearStatusItReads()
+        {
+            string Routine(string id, int rid, string outputs) => $"{{\"Id\":\"{id}\",\"InputArgs\":[{{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"}},"
+                + $"{{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"}},{{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":{rid},\"Type\":\"CodedValue\"}}],\"OutputArgs\":[{outputs}]}}";
+            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "StartSocRecalibration", Routine("StartSocRecalibration", 0x302, ""),
+                "GetClearStatus", Routine("GetClearStatus", 0x303, "{\"Id\":\"ECHO\",\"BytePosition\":0,\"BitLength\":32,\"Type\":\"CodedValue\"},{\"Id\":\"CLEAR\",\"Name\":\"CLEAR\",\"BytePosition\":4,\"Type\":\"Value\",\"Properties\":{\"Id\":\"CLEAR\",\"BitLength\":8,\"DataType\":\"Long\",\"Scalar\":1}}"));
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_SOC_RECAL", "{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\",\"SectionInfo\":[{\"Type\":\"Status\"}]}");
+            // The clear-status routine (0x0303), run once the recalibration (0x0302) is accepted, answers 5.
+            _refuse = r => r[0] == 0x31 && r[3] == 0x03 ? new byte[] { 0x71, 0x01, 0x03, 0x03, 5 } : null;
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_SOC_RECAL");
+            var status = test.ReadInitialState().Sections.OfType<DTSFStatusSection>().Single();
+
+            Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
+            Assert.Contains(" 5) ", status.Status);
+        }
+
+        [Fact]
         public void ContactorTestDrivesTheMainContactorAndHandsItBack()
         {
             Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "PackContactorOperationByteId", "{\"Id\":\"PackContactorOperationByteId\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":47,\"Type\":\"CodedValue\"},"

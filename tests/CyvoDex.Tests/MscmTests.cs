@@ -236,6 +236,16 @@ namespace CyvoDex.Tests
         }
 
         [Fact]
+        public void LiveFaultCountIsTakenFromItsExtendedDataRecord()
+        {
+            new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
+            Open();
+            var ecu = RP1210ExplorerWrapper.Instance.Ecu;
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x19 && r[1] == 0x06 ? new byte[] { 0x59, 0x06, 0x1A, 0x1A, 0x23, 0x09, 0x01, 5 } : ecu(id, r);
+            Assert.Equal(5, comm.ReadDTCExtendedDataRecordByDTCNumber(comm.ReadDTCs(0xFF).Single()).DTCCount);
+        }
+
+        [Fact]
         public void AnEnumOverrideRefusedByItsLimitsIsSentAtTheModuleValue()
         {
             var write = SendScmOverride(8, (status, row) =>

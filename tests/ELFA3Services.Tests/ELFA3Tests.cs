@@ -244,6 +244,24 @@ namespace ELFA3Services.Tests
         }
 
         [Fact]
+        public async Task FreezeFrameOfAFaultGivesEachRecordItsValues()
+        {
+            string dir = DirWithParameter("elfa3ff", "F190", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
+            // Record 1 holds one value: DID F190 = 7.
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x19 ? new byte[] { 0x59, 0x04, 0x12, 0x34, 0x56, 0x09, 0x01, 0x01, 0xF1, 0x90, 7 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            var comm = new ELFA3CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
+            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+
+            var record = new ELFA3DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).ReadFFData(new DTCValue { Code = 0x123456 }).Single();
+
+            Assert.Equal((1, "7"), (record.RecordId, record.DataItems.Single().DisplayValue));
+            comm.CloseConnection();
+        }
+
+        [Fact]
         public async Task RawCanBootloaderEntrySendsUnlockThenModeRequestAndWaitsForTheAnswer()
         {
             var sent = new List<byte[]>();

@@ -62,5 +62,18 @@ namespace UpdateManager.Tests
             Assert.Equal(UpdateResult.DestinationFileNotSpecified, installer.InstallUpdate(noDestination, out _));
             Assert.Equal(UpdateResult.UnspecifiedError, installer.InstallUpdate(new Update(), out _));
         }
+
+        [Fact]
+        public void SelfUpdateStartsItsInstallerWithItsArgumentsAndReportsItInstalling()
+        {
+            string dir = NewDir();
+            File.WriteAllText(dir + "umsetup.sh", "#!/bin/sh\necho \"$1\" > \"$(dirname \"$0\")/self.txt\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + dir + "umsetup.sh").WaitForExit();
+            var installer = new UpdateInstaller();
+            var installing = new System.Threading.ManualResetEventSlim();
+            installer.SelfUpdateInstalling += (s, e) => installing.Set();
+            Assert.True(installer.StartSelfUpdate(new ExecutableUpdate { LocalDirectory = dir, PrimaryFile = new FileInformation { FileName = "umsetup.sh" }, InstallArguments = "/self" }, -1));
+            Assert.True(installing.Wait(10000) && System.Threading.SpinWait.SpinUntil(() => File.Exists(dir + "self.txt") && File.ReadAllText(dir + "self.txt").Trim() == "/self", 5000));
+        }
     }
 }
