@@ -102,6 +102,9 @@ namespace CommServices.Tests
             protected override byte[] CalculateKey(int accessLevel, string publicKey, byte[] seed) => seed.Select(b => (byte)(b ^ accessLevel)).ToArray();
             protected override ParameterProperties ReadProperties(string id) =>
                 id == "F1F0" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.FLOAT, BitLength = 32, ScalarMultiplier = 0.1, ByteOrder = ByteOrder.MSB }
+                : id == "F1F1" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.UNSIGNED, BitLength = 16, ScalarMultiplier = 0.5, ByteOrder = ByteOrder.MSB }
+                : id == "F1F2" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.UNSIGNED, BitLength = 16, ScalarMultiplier = 1, ByteOrder = ByteOrder.LSB }
+                : id == "F1F3" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.BYTE_FIELD, BitLength = 16 }
                 : new ParameterProperties { Id = id, DID = id == "VIN" ? "F190" : id, DataType = ValueDataType.STRING, BitLength = 24 };
             public RoutineResponse Run(int routine) => ExecuteRoutine(new RoutineProperties
             {
@@ -169,6 +172,13 @@ namespace CommServices.Tests
             // A scaled float goes out as the raw value its read scales back (it went out unscaled and read back a tenth).
             Assert.Null(uds.Write("F1F0", new ParameterValue("F1F0", ValueDataType.Float, 12.5)));
             Assert.Equal(12.5, (double)uds.Read("F1F0", false).Value, 3);
+            // An unsigned integer, as its read types it, goes out as its raw count (no value byte went out).
+            Assert.Null(uds.Write("F1F1", new ParameterValue("F1F1", ValueDataType.UNSIGNED, 300)));
+            Assert.Equal(300.0, System.Convert.ToDouble(uds.Read("F1F1", false).Value));
+            // A little-endian value goes out low byte first and a byte field as its bytes, as their reads take them (both went out wrong or empty).
+            Assert.Null(uds.Write("F1F2", new ParameterValue("F1F2", ValueDataType.UNSIGNED, 300)) ?? uds.Write("F1F3", new ParameterValue("F1F3", ValueDataType.BYTE_FIELD, "0AFF")));
+            Assert.Equal(new byte[] { 0x2C, 0x01 }, ecu.Dids[0xF1F2]);
+            Assert.Equal("0AFF", uds.Read("F1F3", false).Value);
             var missing = uds.ReadEx("F18C");
             Assert.Equal(Status.FAILED, missing.OperationStatus);
             Assert.Equal(0x31, missing.ErrorCode);

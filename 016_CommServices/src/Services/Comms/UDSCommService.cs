@@ -1028,6 +1028,8 @@ namespace CommServices.Services.Comms
                 case ValueDataType.LongInverted2:
                 case ValueDataType.LongIntel:
                 case ValueDataType.LongMotorola:
+                // The signed kinds a read decodes (BuildParameterValue) are written back the same way.
+                case ValueDataType.SIGNED: case ValueDataType.ENUMERATED: case ValueDataType.MATH_ALIAS: case ValueDataType.ENUMERATION:
                     {
                         double doubleValue;
                         bool success = double.TryParse(parameterValue.Value.ToString(), out doubleValue);
@@ -1049,6 +1051,8 @@ namespace CommServices.Services.Comms
                 case ValueDataType.ULongInverted2:
                 case ValueDataType.ULongIntel:
                 case ValueDataType.ULongMotorola:
+                // The unsigned kinds a read decodes (BuildParameterValue) are written back the same way.
+                case ValueDataType.UNSIGNED: case ValueDataType.DISCRETE: case ValueDataType.RATIONAL: case ValueDataType.MAPPED: case ValueDataType.ID_REFERENCE: case ValueDataType.BOOLEAN:
                     {
                         double doubleValue;
                         bool success = double.TryParse(parameterValue.Value.ToString(), out doubleValue);
@@ -1086,6 +1090,14 @@ namespace CommServices.Services.Comms
                         break;
                     }
 
+                case ValueDataType.BYTE_FIELD:
+                case ValueDataType.BYTE_ARRAY:
+                    {
+                        // Written as the read gives it: the bytes, or their hex text ("0AFF", or a template's "0A-FF").
+                        valueAsBytes = value as byte[] ?? StringToByteArray(Convert.ToString(value).Replace("-", ""));
+                        break;
+                    }
+
                 case ValueDataType.Float:
                     {
                         // As for the integer types, the read's scale and offset are undone before encoding.
@@ -1101,7 +1113,12 @@ namespace CommServices.Services.Comms
 
             if(valueAsBytes!=null)
             {
-                // Only the scalar and string branches set valueAsBytes; Array and Structure append
+                // The value goes out in the byte order its read takes (a byte field's hex text is in wire order).
+                if (properties.ByteOrder == ByteOrder.LITTLE_ENDIAN && parameterValue.Type != ValueDataType.String && parameterValue.Type != ValueDataType.BYTE_FIELD)
+                {
+                    Array.Reverse(valueAsBytes);
+                }
+                // Only the scalar, byte and string branches set valueAsBytes; Array and Structure append
                 // their elements straight into valueToWriteBytes through the recursive call, so
                 // nothing more is added for them here.
                 valueToWriteBytes.AddRange(valueAsBytes);
