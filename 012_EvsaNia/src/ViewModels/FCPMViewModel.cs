@@ -106,19 +106,18 @@ namespace EvsaNia.ViewModels
                         DataModelBuilder.GetDataModelPanelData(section.Rows, this.FCPMA3Parameters.Parameters);
                         break;
 
-                    // The B-panel case strings are spelled "FCMPB", unlike the A panels, and they
-                    // must equal the section IDs exactly for these panels to fill.
-                    case "FCMPB1":
+                    // The case strings must equal the section IDs exactly for these panels to fill.
+                    case "FCPMB1":
                         FCPMB1Parameters.HeaderText = section.DisplayName;
                         DataModelBuilder.GetDataModelPanelData(section.Rows, this.FCPMB1Parameters.Parameters);
                         break;
 
-                    case "FCMPB2":
+                    case "FCPMB2":
                         FCPMB2Parameters.HeaderText = section.DisplayName;
                         DataModelBuilder.GetDataModelPanelData(section.Rows, this.FCPMB2Parameters.Parameters);
                         break;
 
-                    case "FCMPB3":
+                    case "FCPMB3":
                         FCPMB3Parameters.HeaderText = section.DisplayName;
                         DataModelBuilder.GetDataModelPanelData(section.Rows, this.FCPMB3Parameters.Parameters);
                         
