@@ -259,7 +259,7 @@ namespace EvsaNia.ViewModels.Torlalor.BatteryDashboard
 				{
 					try
 					{
-						if (_isInitialized == false)
+						if (currentIsSelectedValue && _isInitialized == false)
 						{
 							await FetchDashboard();
 							// The flag is set only after a fetch that did not throw, so a failed
