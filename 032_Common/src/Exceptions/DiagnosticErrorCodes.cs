@@ -106,7 +106,7 @@ namespace Common.Exceptions
         FILE_NOT_FOUND = FailedToLoadMetadata,
         RoutineNotExists = 0x0E_000301, WriteNotAllowed, FEATURE_UNAVAILABLE = FeatureNotSupported, NullOrEmptyParameter = InvalidArgument,
         INVALID_PARAMETER_PASSED_TO_FN = InvalidArgument, INVALID_PARAMS = InvalidArgument, BadArgument = InvalidArgument, PARAMETER_IS_NULL = InvalidArgument, NotImplemented = APINotImplemented,
-        NoError = Unknown, success = Unknown, WritePackMigrationError = UNKNOWN_ERROR_WHILE_EXTRACTING_PACK_DATA, PmuExpDirectoryError = DISK_ACCESS_DENIED, PmuExpDirectoryDisk = INSUFFICIENT_DISK_SPACE, ParameterioException = PARAMETER_READ_FAILED,
+        NoError = Unknown, success = Unknown, WritePackMigrationError = PARAMETER_READ_FAILED, PmuExpDirectoryError = DISK_ACCESS_DENIED, PmuExpDirectoryDisk = INSUFFICIENT_DISK_SPACE, ParameterioException = UNKNOWN_ERROR_WHILE_EXTRACTING_PACK_DATA,
         failure_to_show_dialog_window__orphanedprocess_exception = PARAMETER_WRITE_FAILED, failure_to_parse_with_extractor__stream_exception = INVALID_PACK_DATA_FILE, failure_to_parse_with_extractor__malformedpackageexception = INVALID_PACK_DATA_FILE, failure_to_authenticate_cyclic_redundancy_check = DISK_ACCESS_DENIED,
         CommunicationAdapterIsBusy = 0x0E_000303,
         GENERAL_ERROR, WriteError,
