@@ -49,7 +49,7 @@ namespace Common
         BYTE, Int, Long, LongInverted, LongInverted2, LongIntel, LongMotorola,
         ULong, ULongInverted, ULongInverted2, ULongIntel, ULongMotorola,
         Multiplex, Collection,
-        GROUP, LIST, PHYSICAL_LIST, BIT, UINT, DTC_STRING, DTC_ID, UTC, ST_Enum, FLOAT64, FLOAT32, CHAR,
+        GROUP, LIST, PHYSICAL_LIST, BIT, UINT, DTC_STRING, DTC_ID, UTC, FLOAT64, FLOAT32, CHAR,
         DTRaw, ARRAYOFCOMPOSITES,
         CHAR_ARRAY, ASCII, Time, Clob, Short, SI_Double, SI_Float, SI_Integer, SAE_ENCODED_VALUE, VALUE_CONTAINER, ENUM_ARRAY, FloatArray, UInt32Array,
         // TELMERIO (027) parameter and routine argument types.
@@ -57,6 +57,8 @@ namespace Common
         NaturalNumber, NON_NEGATIVE_INTEGER, POSITIVE_INTEGER,
 
         // Other names the parts use for the values above.
+        // The work-order template transfer's name for an enumeration (compared by its key, as templates hold it).
+        ST_Enum = ENUMERATION,
         Undefined = UNKNOWN, String = STRING, Double = DOUBLE, FLOAT = SINGLE, Float = SINGLE,
         Int16 = INT16, Int32 = INT32, Int64 = INT64, SByte = INT8,
         Byte = BYTE, UInt8 = UINT8, UInt16 = UINT16, UInt32 = UINT32, UInt64 = UINT64,

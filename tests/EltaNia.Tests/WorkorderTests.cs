@@ -165,5 +165,38 @@ namespace EltaNia.Tests
                 Assert.Equal("90", sim.Comm.Read("MAX_SPEED").Value.ToString());
             }
         }
+
+        // Transfer a template: an enumeration the controller already holds at the template's value is left out of the write
+        // (it was compared by its display text with the template's key, so it was written again; a read-only one then failed).
+        [Fact]
+        public void TemplateEnumerationAlreadyHeldIsNotWrittenAgain()
+        {
+            using (var sim = new SimSystem(SimSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"IDLE_SHUTDOWN\"],\"Elements\":[{\"DID\":\"IDLE_SHUTDOWN\",\"Feature\":true,\"Adjustable\":true}]}"),
+                SimSystem.Parameter("IDLE_SHUTDOWN", "ENUMERATION", ",\"Enumerations\":[{\"Key\":0,\"Mnemonic\":\"Off\"},{\"Key\":1,\"Mnemonic\":\"On\"}],\"IncludeInTemplate\":true")))
+            {
+                var data = new WriteRecordingData(sim);
+                var orders = new WorkorderService(data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
+                var image = NewImage(sim, orders, out var order);
+                image.IFileName = image.IName;
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { CanWrite = true, ImageVersion = "1.0.0", SystemTag = "J2534", ToolInstance = "01" }, CancellationToken.None, out _));
+                var template = orders.BuildNewTemplateProperties(image);
+                template.TName = "Template_" + System.Guid.NewGuid().ToString("N");
+                Assert.True(orders.CreateTemplate(template, image, "1"));
+
+                orders.TransferTemplateToSCM(template, out _);
+                Assert.DoesNotContain("IDLE_SHUTDOWN", data.Written);
+            }
+        }
+
+        private sealed class WriteRecordingData : SimDataService
+        {
+            public readonly List<string> Written = new List<string>();
+            public WriteRecordingData(SimSystem sim) : base(sim.Comm, sim.Metadata) { }
+            public override List<string> Write(Dictionary<string, object> values, BaseServices.Models.ReadWriteFlags flags)
+            {
+                Written.AddRange(values.Keys);
+                return base.Write(values, flags);
+            }
+        }
     }
 }
