@@ -454,6 +454,8 @@ namespace EltaNia.Services
                 // The numeric types the metadata gives a parameter (and its read value) keep their value too.
                 case Common.ValueDataType.INT8: case Common.ValueDataType.INT16: case Common.ValueDataType.INT32: case Common.ValueDataType.INT64: case Common.ValueDataType.DOUBLE:
                 case Common.ValueDataType.UINT8: case Common.ValueDataType.UINT16: case Common.ValueDataType.UINT32: case Common.ValueDataType.UINT64: case Common.ValueDataType.ENUMERATION:
+                // So do the kinds a UDS read gives them (CommService.BuildParameterValue).
+                case Common.ValueDataType.SIGNED: case Common.ValueDataType.UNSIGNED: case Common.ValueDataType.ENUMERATED: case Common.ValueDataType.BYTE_FIELD:
                     paramArg.Type = parameter.RawValue?.Type.ToString();
                     paramArg.Value = parameter.RawValue?.Value?.ToString();
                     break;
