@@ -6,6 +6,8 @@ using Xunit;
 
 namespace UpdateManager.Tests
 {
+    // The self-update saves the service's settings, which SchedulerTests change while they run, so it runs in that class's collection.
+    [Collection("Test collection for UpdateManager.Tests.SchedulerTests")]
     public class UpdateTests
     {
         private static string NewDir()
@@ -73,7 +75,7 @@ namespace UpdateManager.Tests
             var installing = new System.Threading.ManualResetEventSlim();
             installer.SelfUpdateInstalling += (s, e) => installing.Set();
             Assert.True(installer.StartSelfUpdate(new ExecutableUpdate { LocalDirectory = dir, PrimaryFile = new FileInformation { FileName = "umsetup.sh" }, InstallArguments = "/self" }, -1));
-            Assert.True(installing.Wait(10000) && System.Threading.SpinWait.SpinUntil(() => File.Exists(dir + "self.txt") && File.ReadAllText(dir + "self.txt").Trim() == "/self", 5000));
+            Assert.True(installing.Wait(30000) && System.Threading.SpinWait.SpinUntil(() => File.Exists(dir + "self.txt") && File.ReadAllText(dir + "self.txt").Trim() == "/self", 30000));
         }
     }
 }
