@@ -192,6 +192,19 @@ namespace ELFA3Services.Tests
         }
 
         /// <summary>A working folder whose ELFA3 metadata holds one more parameter.</summary>
+        private static List<ICommsConfiguration> UsEnglish() => new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) };
+
+        /// <summary>The comm service connected through the adapter stand-in to a unit that answers as given, else with a positive echo.</summary>
+        private static async Task<T> Connected<T>(T comm, Func<byte[], byte[]> unit) where T : CommService
+        {
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => unit(r) ?? new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
+            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
+            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
+            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+            return comm;
+        }
+
         private static string DirWithParameter(string name, string id, string json)
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N"))).FullName;
@@ -211,12 +224,7 @@ namespace ELFA3Services.Tests
         public async Task V31FieldReadAgainIsTakenFromTheReplyKeptForItsDid()
         {
             string dir = DirWithParameter("elfa3comm", "Gear-Count", "{\"Id\":\"Gear-Count\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
-            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
-            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
-            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
-            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
-            var comm = new ELFA3_V3_1CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
-            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+            var comm = await Connected(new ELFA3_V3_1CommService(dir, UsEnglish()), r => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : null);
             Assert.Equal(7L, Convert.ToInt64(comm.Read("Gear-Count", false).Value));
             Assert.Equal(7L, Convert.ToInt64(comm.Read("Gear-Count", true)?.Value));   // a field named apart from its DID, from the reply kept
             comm.CloseConnection();
@@ -226,12 +234,7 @@ namespace ELFA3Services.Tests
         public async Task FnPWriteWhereAllSucceededKeepsTheWrittenValue()
         {
             string dir = DirWithParameter("elfa3write", "F190", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
-            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == 0x2E ? new byte[] { 0x6E, r[1], r[2] } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
-            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
-            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
-            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
-            var comm = new ELFA3CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
-            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+            var comm = await Connected(new ELFA3CommService(dir, UsEnglish()), r => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == 0x2E ? new byte[] { 0x6E, r[1], r[2] } : null);
             var data = new ELFA3DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
             data.Initialize();
             Assert.Equal("7", data.Read("F190", ReadWriteFlags.None).DisplayValue);
@@ -248,12 +251,7 @@ namespace ELFA3Services.Tests
         {
             string dir = DirWithParameter("elfa3ff", "F190", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
             // Record 1 holds one value: DID F190 = 7.
-            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x19 ? new byte[] { 0x59, 0x04, 0x12, 0x34, 0x56, 0x09, 0x01, 0x01, 0xF1, 0x90, 7 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
-            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
-            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
-            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
-            var comm = new ELFA3CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
-            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+            var comm = await Connected(new ELFA3CommService(dir, UsEnglish()), r => r[0] == 0x19 ? new byte[] { 0x59, 0x04, 0x12, 0x34, 0x56, 0x09, 0x01, 0x01, 0xF1, 0x90, 7 } : null);
 
             var record = new ELFA3DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).ReadFFData(new DTCValue { Code = 0x123456 }).Single();
 
@@ -309,12 +307,7 @@ namespace ELFA3Services.Tests
                 package.ApplicableBlocksWithFlashFiles.Add(block, hex);
                 package.ConfigurationsFlashData.Add(block, blockData);
             }
-            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => unit(r) ?? new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
-            VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
-            Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
-            VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
-            var comm = new ELFA3CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
-            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+            var comm = await Connected(new ELFA3CommService(dir, UsEnglish()), unit);
             await act(comm, dir, package);
             comm.CloseConnection();
         }
