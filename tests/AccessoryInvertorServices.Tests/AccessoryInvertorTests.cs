@@ -91,7 +91,7 @@ namespace AccessoryInvertorServices.Tests
             var system = Open(r => r[0] == 0x19 ? new byte[] { 0x59, 0x02, 0xFF, 0x00, 0x1A, 0x2B, 0x2F, 0x00, 0x00, 0x07, 0x01 } : null, Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DTCs", Faults));
             var faults = ((AccessoryInvertorDTCService)system.GetFeatureService("FAULTS")).ReadDTCs();
             Assert.Equal(2, faults.Count);
-            Assert.Equal(("110", "0"), (faults[0].SPN, faults[0].FMI));
+            Assert.Equal(("P0117", "110", "0"), (faults[0].Id, faults[0].SPN, faults[0].FMI));
             Assert.NotNull(faults[0].Status);
             Assert.Null(faults[1].Status);
             Assert.Equal(new byte[] { 0x19, 0x02, 0x09 }, requests.Last());

@@ -13,7 +13,7 @@ using MetadataServices.Metadata;
 namespace AccessoryInvertorServices.Services.Feature
 {
     /// <summary>
-    /// Reads trouble codes over UDS and fills each element's description, SPN, FMI and status from
+    /// Reads trouble codes over UDS and fills each element's code (Id), description, SPN, FMI and status from
     /// the DTC metadata of this feature type.
     /// </summary>
     public class AccessoryInvertorDTCService : DTCService
@@ -57,6 +57,7 @@ namespace AccessoryInvertorServices.Services.Feature
                 MetadataServices.Models.DTCProperties properties = dtcMetadata.DTC.Find((Predicate<MetadataServices.Models.DTCProperties> )(o => o.Code == dtc.Code));
                 if (properties != null)
                 {
+                  element.Id = properties.Id;
                   element.Description = this._metadataService.TranslationMetadata.Get(properties.DescMnemonic, TargetMetadataType.DTCLiteral);
                   element.SPN = properties.SPN.ToString();
                   element.FMI = properties.FMI.ToString();
