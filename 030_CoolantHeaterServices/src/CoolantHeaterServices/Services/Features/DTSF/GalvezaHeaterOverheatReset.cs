@@ -169,6 +169,9 @@ namespace CoolantHeaterServices.Services.Features.DTSF
                 _resetButton.PerformActionCommand = ResetCommand;
             }
 
+            // Monitoring is (re)started here: a screen that saw several heaters stops it, and a screen
+            // opened again must see the heaters to keep the reset blocked.
+            (_dataService as CoolantHeaterDataService).StartMonitoring();
             UpdateTestStatus("MONITORING_IN_PROGRESS");
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(
                  Applications.Core.LogLevel.Info, $"Exiting ",
