@@ -338,7 +338,9 @@ namespace Torlalor.UpdateManager.UpdateModel
         {
             bool targetVersionApplies = false;
 
-            if (targetProductVersion.Length == 0 || targetProductVersion.Contains(installedProductVersion))
+            // A listed version applies when it is the installed version itself (not a longer version that contains it,
+            // such as 11.2.3.4 for 1.2.3.4); an unknown (empty) installed version applies, as it always did.
+            if (targetProductVersion.Length == 0 || installedProductVersion.Length == 0 || Array.Exists(targetProductVersion.Split(','), v => v.Trim() == installedProductVersion))
             {
                 targetVersionApplies = true;
             }
@@ -381,7 +383,7 @@ namespace Torlalor.UpdateManager.UpdateModel
                         string[] targetVersionSplit = version.Split('.');
                         string[] productVersionSplit = installedProductVersion.Split('.');
 
-                        for (int index = 0; index < installedProductVersion.Length; index++)
+                        for (int index = 0; index < productVersionSplit.Length; index++)
                         {
                             if (targetVersionSplit[index] == UpdateManagerConstants.PackageVersionAll)
                             {
@@ -428,7 +430,7 @@ namespace Torlalor.UpdateManager.UpdateModel
             }
             else
             {
-                if (dependantVersion.Contains(productVersion))
+                if (Array.Exists(dependantVersion.Split(','), v => v.Trim() == productVersion))
                 {
                     dependantVersionApplies = true;
                 }
@@ -471,7 +473,7 @@ namespace Torlalor.UpdateManager.UpdateModel
                             string[] targetVersionSplit = version.Split('.');
                             string[] productVersionSplit = productVersion.Split('.');
 
-                            for (int index = 0; index < productVersion.Length; index++)
+                            for (int index = 0; index < productVersionSplit.Length; index++)
                             {
                                 if (targetVersionSplit[index] == UpdateManagerConstants.PackageVersionAll)
                                 {

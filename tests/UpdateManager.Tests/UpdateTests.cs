@@ -32,6 +32,15 @@ namespace UpdateManager.Tests
         }
 
         [Fact]
+        public void UpdateForALongerVersionDoesNotApplyToTheVersionItContains()
+        {
+            var update = new Update();
+            Assert.False(update.TargetProductUpdateApplies("2.0.0-2.5.0,11.2.3.4", "1.2.3.4"));
+            string product = typeof(FactAttribute).Assembly.Location;
+            Assert.False(update.DependantVersionUpdateApplies("1" + update.isinstalled(product), product));
+        }
+
+        [Fact]
         public void InstallsFileUpdateAndExecutableUpdate()
         {
             string dir = NewDir();
