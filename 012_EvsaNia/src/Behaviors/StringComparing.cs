@@ -32,8 +32,8 @@ namespace EvsaNia.Behaviors
             if (nullX && nullY) return 0;
             // Nulls are placed last no matter which way the sort runs, so these results are not
             // negated later.
-            if (nullX) return _direction == ListSortDirection.Ascending ? 1 : -1;
-            if (nullY) return _direction == ListSortDirection.Ascending ? -1 : 1;
+            if (nullX) return 1;
+            if (nullY) return -1;
 
             string strX = valX.ToString();
             string strY = valY.ToString();
