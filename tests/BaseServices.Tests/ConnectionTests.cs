@@ -150,47 +150,24 @@ namespace BaseServices.Tests
         }
 
         [Fact]
-        public async Task AUnitIsIdentifiedOnlyWhenAllItsIdentifiersMatch()
+        public async Task AUnitIsIdentifiedAsItsIdentifiersConditionAndTypesSay()
         {
+            async Task<CommsErrorCode> Connect(DataTests.SimulatedEcuComm comm, string condition, params Identifier[] identifiers)
+            {
+                var service = NewService(new Factories { Comm = comm }, new Products { Identifications = new Identification { Condition = condition, Identifiers = identifiers.ToList() } });
+                return (await service.ConnectSystemAsync(Assert.Single(service.GetAllSupportedSystems(CommType.CAN)), false)).ErrorCode;
+            }
             var comm = new TextIdentifiedComm();
             comm.Values["PN"] = "PN-7";
             comm.Values["HW"] = "HW-2";
-            var factories = new Factories { Comm = comm };
-            var service = NewService(factories, new Products { Identifications = new Identification { Condition = "ALL", Identifiers = new List<Identifier>
-            {
-                new Identifier { Id = "PN", Type = "MATCH", Value = "PN-9" }, new Identifier { Id = "HW", Type = "MATCH", Value = "HW-2" }
-            } } });
-            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
 
             // The part number differs, so the unit is another system even though its hardware id matches.
-            Assert.Equal(CommsErrorCode.SystemIdentificationFailed, (await service.ConnectSystemAsync(system, false)).ErrorCode);
-        }
-
-        [Fact]
-        public async Task AUnitWhosePartNumberEqualsTheExcludedOneIsNotThisSystem()
-        {
-            var comm = new TextIdentifiedComm();
-            comm.Values["PN"] = "PN-7";
-            var service = NewService(new Factories { Comm = comm }, new Products { Identifications = new Identification { Condition = "ANY", Identifiers = new List<Identifier>
-            {
-                new Identifier { Id = "PN", Type = "NOT_EQUAL", Value = "PN-7" }
-            } } });
-            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
-
-            Assert.Equal(CommsErrorCode.SystemIdentificationFailed, (await service.ConnectSystemAsync(system, false)).ErrorCode);
-        }
-
-        [Fact]
-        public async Task AUnitIsIdentifiedByItsNumericVersion()
-        {
-            var service = NewService(new Factories { Comm = new VersionIdentifiedComm() }, new Products { Identifications = new Identification { Condition = "ANY", Identifiers = new List<Identifier>
-            {
-                new Identifier { Id = "SW", Type = "GREATER_THAN_OR_EQUAL_TO", Value = "2" }
-            } } });
-            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
-
+            Assert.Equal(CommsErrorCode.SystemIdentificationFailed, await Connect(comm, "ALL",
+                new Identifier { Id = "PN", Type = "MATCH", Value = "PN-9" }, new Identifier { Id = "HW", Type = "MATCH", Value = "HW-2" }));
+            // A part number equal to the excluded one is not this system.
+            Assert.Equal(CommsErrorCode.SystemIdentificationFailed, await Connect(comm, "ANY", new Identifier { Id = "PN", Type = "NOT_EQUAL", Value = "PN-7" }));
             // Version 2.5 is at least 2, so the unit is this system and connects.
-            Assert.Equal(CommsErrorCode.NoError, (await service.ConnectSystemAsync(system, false)).ErrorCode);
+            Assert.Equal(CommsErrorCode.NoError, await Connect(new VersionIdentifiedComm(), "ANY", new Identifier { Id = "SW", Type = "GREATER_THAN_OR_EQUAL_TO", Value = "2" }));
         }
 
         [Fact]

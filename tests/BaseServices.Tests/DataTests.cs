@@ -139,43 +139,23 @@ namespace BaseServices.Tests
         }
 
         [Fact]
-        public void APercentFormatShowsOneDecimalPerDot()
+        public void DisplayFormatsShowTheValueAsTheScreensShowIt()
         {
             var comm = new SimulatedEcuComm();
             comm.Values["Level"] = 12.3456;
-
-            // Live data and FnP show a "%D..." parameter with three decimals.
-            Assert.Equal(12.3456.ToString("F3") + "%", new EcuDataService(comm).Read("Level", ReadWriteFlags.None).DisplayValue);
-        }
-
-        [Fact]
-        public void ABinaryCodedDecimalFormatShowsTheDigitsNotAPercent()
-        {
-            var comm = new SimulatedEcuComm();
             comm.Values["Version"] = new byte[] { 0x12, 0x05 };
-
-            // The dataplate shows a BCD software version by its digits, two per byte; the percent format's "D" must not take it.
-            Assert.Equal("1205", new EcuDataService(comm).Read("Version", ReadWriteFlags.None).DisplayValue);
-        }
-
-        [Fact]
-        public void AFixedLengthVersionShowsEachOfItsBytes()
-        {
-            var comm = new SimulatedEcuComm();
             comm.Values["Ver4"] = new byte[] { 1, 2, 3, 4 };
-
-            // A four-byte software version on the dataplate: the bytes as read, from the first.
-            Assert.Equal("1.2.3.4", new EcuDataService(comm).Read("Ver4", ReadWriteFlags.None).DisplayValue);
-        }
-
-        [Fact]
-        public void AHexByteArrayShowsTwoDigitsPerByte()
-        {
-            var comm = new SimulatedEcuComm();
             comm.Values["HexId"] = new byte[] { 0x01, 0x23, 0x0A, 0x00 };
+            var data = new EcuDataService(comm);
 
+            // Live data and FnP show a "%D..." parameter with one decimal per dot (three here).
+            Assert.Equal(12.3456.ToString("F3") + "%", data.Read("Level", ReadWriteFlags.None).DisplayValue);
+            // The dataplate shows a BCD software version by its digits, two per byte; the percent format's "D" must not take it.
+            Assert.Equal("1205", data.Read("Version", ReadWriteFlags.None).DisplayValue);
+            // A four-byte software version on the dataplate: the bytes as read, from the first.
+            Assert.Equal("1.2.3.4", data.Read("Ver4", ReadWriteFlags.None).DisplayValue);
             // A byte array shown in hex on the dataplate or live data keeps each byte's leading zero.
-            Assert.Equal("01230A00", new EcuDataService(comm).Read("HexId", ReadWriteFlags.None).DisplayValue);
+            Assert.Equal("01230A00", data.Read("HexId", ReadWriteFlags.None).DisplayValue);
         }
     }
 }

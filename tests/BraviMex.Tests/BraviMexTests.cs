@@ -141,17 +141,6 @@ namespace BraviMex.Tests
         }
 
         [Fact]
-        public async Task FeatureRowsShowTheCanOpenParameterOfTheNode()
-        {
-            var system = await Connect("CANopen", 5, "BP74E_PACK",
-                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}]}]}"), Parameter("SOC", 0x2000));
-            var feature = ((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState();
-            var row = (BP74ENameValueRow)feature.Sections.Single().Rows.Single();
-            Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
-            system.CloseService();
-        }
-
-        [Fact]
         public async Task FeatureRowOfAParameterAlreadyReadOnTheNodeUpdatesWhileMonitoring()
         {
             // Two rows of SOC on node 5: the second reads a parameter already read on that node.

@@ -77,19 +77,6 @@ namespace CommServices.Tests
             Assert.Equal(CommsErrorCode.OpenConnectionFailed, (await channel.Connect(badProtocol)).ErrorCode);
             Assert.False(channel.IsConnected);
         }
-
-        [Fact]
-        public async Task SimulatorChannelOpensPingsAndCloses()
-        {
-            var simulator = Bench.Adapter().SimulationChannel;
-            var result = await simulator.Connect(new VCIChannelConfiguration<string, object>());
-            Assert.True(result.IsSuccess);
-            Assert.True(simulator.IsConnected && simulator.Ping(result.ConnectionID));
-            Assert.True(simulator.Disconnect(result.ConnectionID));
-            Assert.False(simulator.IsConnected);
-            var aborted = await simulator.Connect(new VCIChannelConfiguration<string, object>(), new CancellationToken(true));
-            Assert.Equal(CommsErrorCode.ConnectionRequestAborted, aborted.ErrorCode);
-        }
     }
 
     [Collection("adapter")]
@@ -230,6 +217,8 @@ namespace CommServices.Tests
             Assert.True(uds.IsConnected && uds.PingController());
             uds.CloseConnection();
             Assert.False(uds.Controller.VCIChannel.IsConnected);
+            var aborted = await uds.Controller.VCIChannel.Connect(new VCIChannelConfiguration<string, object>(), new CancellationToken(true));
+            Assert.Equal(CommsErrorCode.ConnectionRequestAborted, aborted.ErrorCode);
         }
     }
 

@@ -161,12 +161,13 @@ namespace CyvoDex.Tests
         public void FnpElementsTakeTheVinPatternAndTheirAdjustabilityFromMetadata()
         {
             using (var mscm = new MscmSystem(Ids + "<P ID=\"VIN\" T=\"STRING\" V=\"1ABC\" />",
-                MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"VIN\",\"ECMSN\"],\"Elements\":[{\"DID\":\"VIN\",\"Adjustable\":true},{\"DID\":\"ECMSN\"}]}"),
+                MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"VIN\",\"ECMSN\"],\"Elements\":[{\"DID\":\"VIN\"},{\"DID\":\"ECMSN\",\"Adjustable\":true}]}"),
                 MscmSystem.Parameter("VIN", "STRING"), MscmSystem.Parameter("ECMSN", "STRING")))
             {
+                // The tree shows a VIN that cannot be adjusted (its tooltip once read a rule result that is null there).
                 var tree = ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToDictionary(e => e.Parameter.ID);
-                Assert.Equal((@"\w+$", true, true), (tree["VIN"].ValueValidationRegex, tree["VIN"].Adjustable, tree["VIN"].IsVisible));
-                Assert.Equal(("^.*$", false), (tree["ECMSN"].ValueValidationRegex, tree["ECMSN"].Adjustable));
+                Assert.Equal((@"\w+$", false, true, "1ABC"), (tree["VIN"].ValueValidationRegex, tree["VIN"].Adjustable, tree["VIN"].IsVisible, tree["VIN"].Parameter.DisplayValue));
+                Assert.Equal(("^.*$", true), (tree["ECMSN"].ValueValidationRegex, tree["ECMSN"].Adjustable));
             }
         }
 
@@ -177,13 +178,6 @@ namespace CyvoDex.Tests
                 MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"VIN\",\"NSS_LIMIT\"],\"Elements\":[{\"DID\":\"VIN\"},{\"DID\":\"NSS_LIMIT\",\"Adjustable\":true}]}"),
                 MscmSystem.Parameter("VIN", "STRING"), MscmSystem.Parameter("NSS_LIMIT", "DOUBLE", ",\"ReadExp\":{\"Exp\":\"42\",\"ExpParameters\":{}}")))
                 return ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToDictionary(e => e.Parameter.ID);
-        }
-
-        [Fact]
-        public void FnpTreeShowsAVinThatCannotBeAdjusted()
-        {
-            var vin = FnpTreeWithVinAndNssLimit()["VIN"];
-            Assert.Equal(("1ABC", false), (vin.Parameter.DisplayValue, vin.Adjustable));
         }
 
         [Fact]

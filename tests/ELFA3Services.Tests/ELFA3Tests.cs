@@ -142,7 +142,7 @@ namespace ELFA3Services.Tests
             var v3 = new ELFA3SystemService(new Ecu("ELFA3_1", metadata), Path.GetTempPath(), Path.GetTempPath(), UnitGroup.UnitGroupMetric);
 
             Assert.IsType<ELFA3_V3_1DTCService>(v31.GetFeatureService("FAULTS"));
-            Assert.IsType<ELFA3_V3_1DTSFContainerService>(v31.GetFeatureService("DTSFContainer"));
+            Assert.IsType<ELFA3_V3_1DTSFContainerService>(v31.GetFeatureService("SPECIALFEATURES"));
             Assert.IsType<EltaNia.Services.DTCService>(v3.GetFeatureService("FAULTS"));
             Assert.Throws<ArgumentException>(() => v3.GetFeatureService("DTSFContainer"));
         }

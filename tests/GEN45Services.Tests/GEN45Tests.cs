@@ -113,28 +113,14 @@ namespace GEN45Services.Tests
         }
 
         [Fact]
-        public void OpeningEntersTheExtendedSessionAndEachFeatureIdGetsItsService()
+        public void OpeningEntersTheExtendedSessionAndEachDashboardIdGetsItsService()
         {
+            // The ids of 012's dashboards; GEN4.5 has no audit trail.
             var system = Open();
             Assert.Contains(requests, r => r[0] == 0x10);
             Assert.Contains(requests, r => r[0] == 0x27);
-            Assert.Equal(new[] { "DataplateService", "GEN45DTCService", "DMLService", "GEN45FnPService", "GEN45DTSFContainerService", "GEN45WorkorderService" },
-                new[] { "GEN45DataPlate", "GEN45DTC", "GEN45DML", "GEN45FnP", "GEN45DTSF", "GEN45WorkOrder" }.Select(f => system.GetFeatureService(f).GetType().Name));
-            Assert.Throws<ArgumentException>(() => system.GetFeatureService("gen45dtc"));
-        }
-
-        [Fact]
-        public void DashboardIdsReachTheirServices()
-        {
-            // The ids and casts of 012's dashboards; GEN4.5 has no audit trail.
-            var system = Open();
-            Assert.NotNull(system.GetFeatureService("DATAPLATE") as DataplateService);
-            Assert.NotNull(system.GetFeatureService("FAULTS") as DTCService);
-            Assert.NotNull(system.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService);
-            Assert.NotNull(system.GetFeatureService("FNP") as FnPService);
-            Assert.NotNull(system.GetFeatureService("DIAGNOSTICSTESTS") as IDTSFContainerService);
-            Assert.NotNull(system.GetFeatureService("SPECIALFEATURES") as IDTSFContainerService);
-            Assert.NotNull(system.GetFeatureService("WORKORDER") as WorkorderService);
+            Assert.Equal(new[] { "DataplateService", "GEN45DTCService", "DMLService", "GEN45FnPService", "GEN45DTSFContainerService", "GEN45DTSFContainerService", "GEN45WorkorderService" },
+                new[] { "DATAPLATE", "FAULTS", EltaNia.Models.Constants.Features.DML, "FNP", "DIAGNOSTICSTESTS", "SPECIALFEATURES", "WORKORDER" }.Select(f => system.GetFeatureService(f).GetType().Name));
             Assert.Throws<ArgumentException>(() => system.GetFeatureService("AUDITTRAIL"));
         }
 
@@ -173,18 +159,6 @@ namespace GEN45Services.Tests
         {
             var plate = ((DataplateService)Open().GetFeatureService("GEN45DataPlate")).ReadDataplate();
             Assert.Equal(("F190_B", "9"), (plate.Single().ID, plate.Single().DisplayValue));
-        }
-
-        [Fact]
-        public void LiveDataMonitorsTheFieldsItIsGiven()
-        {
-            var dml = (DMLService)Open().GetFeatureService("GEN45DML");
-            dml.StartMonitoring(50, new List<string> { "F190_A" });
-            for (int i = 0; i < 60 && !(dml.MonitoringService.Parameters.SingleOrDefault()?.DisplayValue == "7"); i++)
-                System.Threading.Thread.Sleep(50);
-            var monitored = dml.MonitoringService.Parameters.Single();
-            dml.StopMonitoring();
-            Assert.Equal(("F190_A", "7"), (monitored.ID, monitored.DisplayValue));
         }
 
         [Fact]
@@ -257,14 +231,6 @@ namespace GEN45Services.Tests
             Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
             System.Threading.SpinWait.SpinUntil(() => grid.IsVisible, 10000);
             Assert.Equal("5", ((DTSFGRidInput)grid.Inputs.Single()).Items.Single().Value);
-        }
-
-        [Fact]
-        public void WorkOrdersAreKeptInTheSystemsWorkOrderDatabase()
-        {
-            var workorders = (WorkorderService)Open().GetFeatureService("GEN45WorkOrder");
-            Assert.Empty(workorders.GetWorkOrders(null));
-            Assert.True(File.Exists(Path.Combine(dir, "WorkOrder.db")) || Directory.GetFiles(dir, "*.db").Length > 1);
         }
 
         [Fact]

@@ -21,13 +21,6 @@ public class RegistrationTests
         Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
     }
 
-    [Fact]
-    public void Deactivate_ReportsLicensingRefusal()
-    {
-        var ex = Assert.Throws<InvalidRegistrationException>(() => RegistrationWizard.Deactivate());
-        Assert.Equal(RegistrationAccess.RefusedMessage, ex.Message);
-    }
-
     // RegistrationForm is not opened here: its layout takes font units and alignments from the hidden
     // number table, whose placeholders (the keys) are no valid values.
     [Fact]

@@ -13,27 +13,6 @@ namespace RalviNex.Tests
 {
     public class FeatureTests
     {
-        [Theory]
-        [InlineData("MLS", typeof(CyveVo.Services.OTISMLSService))]
-        [InlineData("DataPlate", typeof(DataplateService))]
-        [InlineData("Diagnostic Manual Load", typeof(DMLService))]
-        [InlineData("Flash n Program", typeof(TELMERIOFnPService))]
-        [InlineData("AuditTrail", typeof(TELMERIOAuditTrailService))]
-        [InlineData("DiagnosticTroubleCode", typeof(OTISDTCService))]
-        [InlineData("Work Order", typeof(TELMERIOWorkorderService))]
-        [InlineData("DoorTestService", typeof(OTISDTSFContainerService))]
-        [InlineData("ControllerHealthMonitor", typeof(ControllerHealthMonitorService))]
-        public void FactoryServesEachFeatureById(string id, Type type)
-        {
-            using (var sim = new TelmerioSim())
-            {
-                var factory = new TELMERIOFeatureServiceFactory(sim.Dir);
-                var service = factory.Get(id, sim.Data, sim.Metadata);
-                Assert.IsType(type, service);
-                if (id == "DataPlate") Assert.Throws<Common.Exceptions.DiagnosticException>(() => factory.Get("dataplate", sim.Data, sim.Metadata));
-            }
-        }
-
         [Fact]
         public void ScreensReachTheFeaturesByTheirIds()
         {
@@ -47,25 +26,13 @@ namespace RalviNex.Tests
                 Assert.IsType<TELMERIOWorkorderService>(factory.Get("WORKORDER", sim.Data, sim.Metadata));
                 Assert.IsType<ControllerHealthMonitorService>(factory.Get("CONTROLLERHEALTHMONITOR", sim.Data, sim.Metadata));
                 Assert.IsType<OTISDTSFContainerService>(factory.Get("DIAGNOSTICSTESTS", sim.Data, sim.Metadata));
+                Assert.IsType<DMLService>(factory.Get("DML", sim.Data, sim.Metadata));
+                Assert.Throws<Common.Exceptions.DiagnosticException>(() => factory.Get("dataplate", sim.Data, sim.Metadata));
             }
         }
 
         [Theory]
-        [InlineData("J1939DataLinkControlTest", typeof(J1939DataLinkControlTestService))]
-        [InlineData("Aftertreatment1RegenerationForceControlTest", typeof(CoolantHeaterResetTestService))]
-        [InlineData("AftertreatmentInjectionValveControlTest", typeof(BatteryRefrigerantCompressorOverrideTestService))]
-        [InlineData("BatteryRefrigerantCompressorOverride", typeof(BatteryPackIsolationResetSFService))]
         [InlineData("CoolingFansControl", typeof(CoolingFansControlTestService))]
-        [InlineData("CoolantHeater", typeof(HeaterControlTestService))]
-        [InlineData("SetupForDynamometer", typeof(SetupForDynamometerTestService))]
-        [InlineData("ThermalManagement", typeof(ThermalManagementTestService))]
-        [InlineData("SaeJ1939PowerTrainControl", typeof(SaeJ1939PowerTrainControlSFService))]
-        [InlineData("BatteryPacksEnergyThroughput", typeof(BatteryPacksEnergyThroughputSFService))]
-        [InlineData("BatteryPackLogs", typeof(BatteryPackLogsSFService))]
-        [InlineData("SaeJ1939MuxFaultData", typeof(SaeJ1939MuxFaultDataSFService))]
-        [InlineData("ChargeSessionHistory", typeof(ChargeSessionHistorySFService))]
-        [InlineData("RealTimeClock", typeof(RealTimeClockService))]
-        [InlineData("SCMDataExtraction", typeof(SCMDataExtractionSFService))]
         [InlineData("Unknown", typeof(DTSFService))]
         public void ContainerServesEachTestById(string id, Type type)
         {

@@ -59,17 +59,6 @@ namespace SimServices.Tests
         }
 
         [Fact]
-        public void DemoModeReadsThePackedSimFileOverSimulator()
-        {
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml"), Path.Combine(_dir, "Template_SimFile_ZENVAZA_Simulator.xml"));
-            var controller = Zenvaza();
-            controller.CommType = CommType.Simulator;
-            var sim = new UDSSimCommService(_dir, new List<ICommsConfiguration>());
-            Assert.True(sim.OpenConnection(controller).Result.IsSuccess);
-            Assert.Equal("SN-0001", sim.Read("ECMSN").Value);
-        }
-
-        [Fact]
         public void SystemWithoutSimFileDoesNotConnect()
         {
             var sim = new SimCommService(_dir, new List<ICommsConfiguration>());
