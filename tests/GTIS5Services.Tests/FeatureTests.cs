@@ -101,5 +101,23 @@ namespace GTIS5Services.Tests
                 Assert.Equal("DtsfSectionFeatureService", container.GetService("3624").GetType().Name);
             }
         }
+
+        [Fact]
+        public void MonitorSpecialFeatureRunAgainStillRefreshesItsLogSection()
+        {
+            using (var sim = new SimGtis5(SimGtis5.Parameter("COOLANT_TEMP", "UINT8"), SimGtis5.Feature("3584", "{\"Id\":\"3584\",\"SectionInfo\":["
+                + "{\"Type\":\"Logs\",\"Logs\":[\"COOLANT_TEMP\"]},{\"Type\":\"Footer\",\"Items\":[{\"Id\":\"DT_INPUT_BTNSTARTSTOP\",\"Action\":\"DT_INPUT_BTNSTART\"}]}]}")))
+            {
+                sim.System.OpenService(new CommServices.Services.Comms.Controller { SystemType = "GTIS5", SystemId = "GTIS5_LORNETIA", CommType = CommServices.Services.Comms.CommType.J2534 }, new System.Collections.Generic.Dictionary<string, CommServices.Services.Comms.ICommService>());
+                var monitor = ((IDTSFContainerService)sim.System.GetFeatureService("SPECIALFEATURES")).GetService("3584");
+                var feature = monitor.ReadInitialState();
+                var button = feature.Sections.OfType<EltaNia.Models.Feature.DTSF.DTSFFooterSection>().Single().Items.Single();
+                // First run started and stopped, then started again.
+                monitor.PerformAction(button); monitor.PerformAction(button); monitor.PerformAction(button);
+                sim.Comm.Write("COOLANT_TEMP", new ParameterValue("COOLANT_TEMP", ValueDataType.UINT8, 97));
+                var logged = feature.Sections.OfType<EltaNia.Models.Feature.DTSF.DTSFMonitorSection>().Single().Monitors.Single();
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => logged.DisplayValue == "97", 5000), logged.DisplayValue);
+            }
+        }
     }
 }

@@ -82,9 +82,10 @@ namespace DtsfFeatureMonitor
 				// the current state fails, and IsTestRunning then stays unchanged.
 				if (base.IsTestRunning && CheckStopPrecondition())
 				{
-					StopMonitoring();
-					// The flag changes only after StopMonitoring returns, so an exception leaves
-					// the test marked as running.
+					// Stopped without clearing: the Monitor and Log ids registered once by
+					// ReadInitialState stay for the next start. The flag changes only after the
+					// stop returns, so an exception leaves the test marked as running.
+					_monitorService.Stop();
 					base.IsTestRunning = false;
 					result.Success = true;
 				}
