@@ -287,8 +287,8 @@ namespace BraviMex.Models
                                                                     // Both dictionaries are keyed by display name, and
                                                                     // only the first entry for a name is kept. The
                                                                     // stored value is the parameter's DisplayValue, not
-                                                                    // the bytes just written. They are not cleared here,
-                                                                    // so entries accumulate across runs of the command.
+                                                                    // the bytes just written. The dialog's view model
+                                                                    // clears both before each run of the command.
                                                                     if (!_parametersWrittenSuccessfully.ContainsKey(migrationParameter.Parameter.DisplayName))
                                                                     {
                                                                         _parametersWrittenSuccessfully.Add(migrationParameter.Parameter.DisplayName, migrationParameter.Parameter.DisplayValue);

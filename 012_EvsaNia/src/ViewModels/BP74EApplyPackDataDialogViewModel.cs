@@ -116,8 +116,9 @@ namespace EvsaNia.ViewModels
             // Rechecked because the command can be invoked without going through CanExecute.
             if (OnCanExecute_OKCommand(commandParameter))
             {
-                // Clears failures from a previous apply so only this run's errors are reported.
+                // Clears failures and successes from a previous apply so only this run's are reported.
                 _parametersFailedToWrite.Clear();
+                ((ObservableDictionary<string, object>)Data.ParametersWrittenSuccessfully).Clear();
                 // Removing before adding keeps exactly one subscription across repeated applies,
                 // so each error shows one dialog.
                 Data.ErrorOccurred -= HandleError;
