@@ -450,9 +450,9 @@ namespace RalviNex.Services.Features.DTSF
         {
             var methodName = nameof(RefreshGridData);
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, _className, _srcFileName, methodName), LogLevel.DEBUG);
-            // The grid is cleared before loading; without this, refreshed rows would be appended
-            // after the old ones.
-            _grid.Clear();
+            // A new list is loaded, so refreshed rows are not appended after the old ones and the
+            // list the screen shows keeps the rows of the first load, updated below.
+            _grid = new List<GridItem>();
             LoadGridData(false);
 
             // Copying field by field keeps the objects held in _grandgridData, so anything bound
