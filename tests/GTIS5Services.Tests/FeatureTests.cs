@@ -114,6 +114,8 @@ namespace GTIS5Services.Tests
                 var button = feature.Sections.OfType<EltaNia.Models.Feature.DTSF.DTSFFooterSection>().Single().Items.Single();
                 // First run started and stopped, then started again.
                 monitor.PerformAction(button); monitor.PerformAction(button); monitor.PerformAction(button);
+                // The tab left and selected again (DiagnosticTestViewModel.OnIsSelectedChanged).
+                monitor.Shutdown(); monitor.Startup();
                 sim.Comm.Write("COOLANT_TEMP", new ParameterValue("COOLANT_TEMP", ValueDataType.UINT8, 97));
                 var logged = feature.Sections.OfType<EltaNia.Models.Feature.DTSF.DTSFMonitorSection>().Single().Monitors.Single();
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => logged.DisplayValue == "97", 5000), logged.DisplayValue);

@@ -138,7 +138,8 @@ namespace DtsfFeatureMonitor
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Shutdown()
 		{
-			StopMonitoring();
+			// Leaving the tab stops without clearing, as a stopped run does, so Startup reads the Log ids again.
+			_monitorService.Stop();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
