@@ -115,6 +115,15 @@ namespace CCU1Services.Tests
         }
 
         [Fact]
+        public void SendIsDisabledAgainOnceTheEvccIdIsWritten()
+        {
+            var input = Input(OpenEvccIdFeature());
+            Send(input, "HC", "25022");
+            // The fields show what the controller now holds: nothing is left to send (it stayed enabled after the write).
+            Assert.False(input.SendToControllerCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void RefusedWriteRebindsTheFieldsToTheControllerValue()
         {
             var input = Input(OpenEvccIdFeature());

@@ -207,8 +207,10 @@ namespace Dtsf.EvccId
                         // Write returns the ids that failed to write, so an empty list means the value was written.
                         if (writtenParameters != null && writtenParameters.Count == 0)
                         {
-                            // The controller now holds the value sent.
+                            // The controller now holds the value sent, so neither field counts as edited any more
+                            // and the send command is disabled until the user edits again (as after a refusal).
                             _evccIdInput.EVCCIDText = inputValue;
+                            foreach (EVCCIDParameter field in _evccIdInput.Parameters) field.OriginalValue = null;
                             context = new DialogContext(_metadataService.TranslationMetadata.Get("TXT_SendToControllerCompleteMsg"), MessageType.Information, ResultSelectionOptions.OK, DialogResult.OK);
                             dialog = instance.CreateDialog(context);
                             dialog.ShowDialog();
