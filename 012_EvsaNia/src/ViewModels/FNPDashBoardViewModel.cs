@@ -1107,6 +1107,8 @@ namespace EvsaNia.ViewModels
             }
             catch (DiagnosticException dex)
             {
+                // A failed read ends the read as the success path does, so Read is enabled again.
+                _isBackgroundReadInProgress = false;
                 // The exception's ErrorDesc is used as a resource key for the message shown to the
                 // user.
                 string message = Application.Current.Resources[dex.ErrorDesc].ToString();
@@ -1128,6 +1130,7 @@ namespace EvsaNia.ViewModels
             }
             catch (System.Exception ex)
             {
+                _isBackgroundReadInProgress = false;
                 string message = Application.Current.Resources["UNKNOWN_ERROR_IN_PARAMETERS_READING"].ToString();
 
                 var dialogContext = new ZenvivanDialogContextViewModel(
