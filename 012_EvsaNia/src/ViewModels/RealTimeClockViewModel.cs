@@ -286,6 +286,8 @@ namespace EvsaNia.ViewModels
                 IsEnableRTCCheckBoxChecked = true;
             else
             {
+                // A box ticked on an earlier visit (RTC still not set) is unticked, as its area is hidden again.
+                this.IsEnableRTCCheckBoxChecked = false;
                 this.IsEnableRTCCheckBoxEnabled = true;
                 this.SetRTCAreaVisibility = Visibility.Collapsed;
             }
