@@ -204,6 +204,25 @@ namespace BMSServices.Tests
         }
 
         [Fact]
+        public void CellBalancingOffersStartAgainAfterAStartTheBmsLeftUnanswered()
+        {
+            string Arg(string id, int pos) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{pos},\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":8,\"DataType\":\"Long\"}}}}";
+            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "Routine_BattBalNoTgtVolt", "{\"Id\":\"Routine_BattBalNoTgtVolt\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},"
+                + Arg("TestElementIndex", 1) + "," + Arg("ApproxVoltageMSB", 2) + "," + Arg("ApproxVoltageLSB", 3) + "],\"OutputArgs\":[]}");
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCE", "{\"Id\":\"DFT_BALANCE\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\",\"ParameterId\":\"F186\",\"StatusInfo\":[{\"Key\":1,\"Mnemonic\":\"DT_STATUS_ACTIVE\"}]},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
+                + "{\"Id\":\"CELLINDEX\",\"ArgumentName\":\"C\",\"Type\":\"TEXTBOX\"},{\"Id\":\"APPROXIMATEDVALUE\",\"ArgumentName\":\"V\",\"Type\":\"TEXTBOX\"},{\"Id\":\"Button_Start\",\"Type\":\"BUTTON\"}]}]}]}");
+            // The BMS does not answer the balancing start.
+            _refuse = r => r[0] == 0x31 ? new byte[0] : null;
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCE");
+            var elements = ((DTSFArrayInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
+            (elements[0].Text, elements[1].Text) = ("7", "2.5");
+            elements[2].PerformActionCommand.Execute(null);
+            Assert.Contains(_requests, r => r[0] == 0x31);
+            // The failed start no longer counts as running: Start is offered again (it stayed disabled, and the test could not be stopped).
+            Assert.True(elements[2].PerformActionCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void SocRecalibrationRunsItsRoutineAndShowsTheClearStatusItReads()
         {
             string Routine(string id, int rid, string outputs) => $"{{\"Id\":\"{id}\",\"InputArgs\":[{{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"}},"

@@ -346,6 +346,8 @@ namespace BMSServices.Services.Features.DTSF
             catch (Exception e)
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Common.Resource.Exception, featureName, functionName, null, null, e), LogLevel.ERROR);
+                // A start that failed ends the run as a rejected start does, so Start is offered again.
+                TestRunningFlag = false;
                 UpdateTestStatus(OperatinStatusMnemonic_Unknown);
             }
 
