@@ -1164,6 +1164,8 @@ namespace EvsaNia.ViewModels
                     }
                     catch (Exception ex)
                     {                        //Add error +ve log to Activity log
+                        // No read will complete to close the progress dialog while recording, so it is closed here.
+                        _RecordCycleDialogContxt.Result = DialogResult.OK;
                         string headerMsg = string.Empty;
                         headerMsg = Application.Current.Resources["UNKNOWN_ERROR_IN_MONITORING"].ToString();
                         var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
