@@ -20,6 +20,16 @@ namespace RalviNex.Tests
                 Assert.False(dtc.IsClearDTCLocked());
             }
         }
+
+        [Fact]
+        public void ADemoFaultsSnapshotIsItsFirstOccurrenceRecord()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
+            {
+                // The snapshot window shows a record's values as the first occurrence only for record 1 (keyed by the fault's code: "not available").
+                Assert.Equal(1, new OTISDTCService(sim.Data, sim.Metadata).ReadDTCs().First().DataRecords.Single().RecordId);
+            }
+        }
     
         // The controller's supported and enabled MLS passwords (ids under hidden names), numbered as the settings panel sets them: BA_YOPE (Master, 1), TECHNICIAN_PRIVILEGED (Adjustment, 3).
         static object[] Passwords(params int[] enabled) => new object[] {

@@ -54,11 +54,11 @@ namespace RalviNex.Services.Comms
                 new ParameterValue("ZZ_PER_SEV", ValueDataType.Int, 50, null)
             };
 
-            // The dictionary holds exactly one entry, keyed by the requested DTC's Code cast to
-            // int. For example, a DTC with Code 3524 yields key 3524.
+            // The dictionary holds exactly one entry, the fault's snapshot record 1 (its first
+            // occurrence, as the fault readers number records).
             return new Dictionary<int, List<ParameterValue>>
             {
-                {(int)dTCValue.Code, commaLinkStatus }
+                {1, commaLinkStatus }
             };
         }
 
