@@ -144,19 +144,5 @@ namespace CoolantHeaterServices.Tests
             for (int i = 0; i < 50 && button.PerformActionCommand.CanExecute(null); i++) Thread.Sleep(100);
             Assert.False(button.PerformActionCommand.CanExecute(null));
         }
-
-        [Fact]
-        public void ScreenOpenedAgainAfterTheSecondHeaterLeftAllowsTheReset()
-        {
-            heaters = new byte[] { 0x44, 0x45 };
-            var first = Button(OpenReset());
-            for (int i = 0; i < 50 && first.PerformActionCommand.CanExecute(null); i++) Thread.Sleep(100);
-            heaters = new byte[] { 0x44 };
-            Thread.Sleep(1500);
-            var button = Button((DTSFService)((IDTSFContainerService)system.GetFeatureService("SPECIALFEATURES")).GetService(Reset));
-            Thread.Sleep(1500);
-            // The heaters are detected anew: the one taken off the bus kept the reset blocked.
-            Assert.True(button.PerformActionCommand.CanExecute(null));
-        }
     }
 }

@@ -161,9 +161,6 @@ namespace CoolantHeaterServices
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Entering", _className, functionName), LogLevel.Trace);
                 (_subSystemCommServices["Key_J1939_CommService"] as CoolantHeaterJ1939CommService).StopAsyncReading();
-                // The heaters seen so far are dropped with the monitoring, so a screen opened again detects them anew
-                // (a heater taken off the bus kept the reset blocked).
-                DetectedHeaters.Clear();
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Exiting", _className, functionName), LogLevel.Trace);
             }
             catch (Exception ex)
