@@ -29,7 +29,7 @@ namespace CCU1Services.Tests
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ccu1" + Guid.NewGuid().ToString("N"))).FullName;
         private byte[] evccId = Encoding.ASCII.GetBytes("WM24011");
         private readonly List<byte[]> requests = new List<byte[]>();
-        private bool refuseWrite;
+        private bool refuseWrite, refuseSession;
         private CCU1CommService comm;
 
         public void Dispose()
@@ -43,6 +43,7 @@ namespace CCU1Services.Tests
             requests.Add(r);
             switch (r[0])
             {
+                case 0x10 when refuseSession && r[1] == 0x03: return new byte[] { 0x7F, 0x10, 0x22 };
                 case 0x10: return new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 };
                 case 0x27: return new byte[] { 0x67, r[1], 0, 0, 0, 0 };
                 case 0x22: return r[1] == 0xF1 && r[2] == 0x8C ? new byte[] { 0x62, 0xF1, 0x8C }.Concat(evccId).ToArray() : new byte[] { 0x7F, 0x22, 0x31 };
@@ -132,6 +133,30 @@ namespace CCU1Services.Tests
             Assert.Equal("WM24011", Encoding.ASCII.GetString(evccId));
             Assert.Equal("WM24011", input.EVCCIDText);   // the id shown is the one the controller still holds, not the refused one
             Assert.All(input.Parameters, p => Assert.Equal("WM24011", p.ValueParameter.DisplayValue));
+        }
+
+        private sealed class Dialogs : Applications.Core.IDialogService, Applications.Core.IDialog
+        {
+            public int Open;
+            public Applications.Core.IDialog CreateDialog(Applications.Core.IDialogContext context) => this;
+            public event EventHandler<Applications.Core.DialogResultEventArgs> ResultSet { add { } remove { } }
+            public Applications.Core.DialogResult Result => Applications.Core.DialogResult.Yes;
+            public void Show() => Open++;
+            public Applications.Core.DialogResult ShowDialog() => Result;
+            public void Close() => Open--;
+            public Type PresenterType => null;
+        }
+
+        [Fact]
+        public void RefusedSessionClosesTheSendProgressDialog()
+        {
+            var input = Input(OpenEvccIdFeature());
+            var dialogs = new Dialogs();
+            Applications.Core.ApplicationContext.ServiceLocator.Register<Applications.Core.IDialogService>(dialogs);
+            refuseSession = true;
+            try { Send(input, "HC", "25022"); }
+            finally { Applications.Core.ApplicationContext.ServiceLocator.Register<Applications.Core.IDialogService>(new Applications.Core.ConsoleDialogService()); }
+            Assert.Equal(0, dialogs.Open);   // the progress dialog stayed open over the screen when the session was refused
         }
     }
 }

@@ -198,8 +198,8 @@ namespace Dtsf.EvccId
                     Dictionary<string, object> dictionary = new Dictionary<string, object>();
                     dictionary.Add("MCPBaseECUPartNumber", inputValue);
                     // The write is attempted only after the controller enters the extended
-                    // diagnostic session. If entering the session fails, nothing is written and no
-                    // result message is shown.
+                    // diagnostic session. If entering the session fails, nothing is written, no
+                    // result message is shown and the progress dialog is closed.
                     if ((_dataService as CCU1DataService).GotoExtendedDiagnosticSession())
                     {
                         List<string> writtenParameters = (_dataService as CCU1DataService).Write(dictionary);
@@ -235,6 +235,10 @@ namespace Dtsf.EvccId
                             // still holds (not the refused one typed in the fields).
                             _evccIdInput.EVCCIDText = parameter?.DisplayValue;
                         }
+                    }
+                    else
+                    {
+                        dialog.Close();
                     }
                 }
             }
