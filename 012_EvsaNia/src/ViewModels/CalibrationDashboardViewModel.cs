@@ -1052,13 +1052,13 @@ namespace EvsaNia.ViewModels
                 _labelSeeCalInfoCloudVisibility = false;
                 _labelLatestSCMCode = string.Empty;
             }
-            // LabelCurrentInstalledSCM is notified here even though this method never changes it.
+            // The else branch writes the fields directly, so each one it sets is raised here.
             NotifyPropertyChanged("IsSCMConnectedVisibility");
             NotifyPropertyChanged("IsNewCalibrationFileAvailableVisibility");
             NotifyPropertyChanged("SeparatorVisibility");
             NotifyPropertyChanged("LabelNewSCMCodeAvailable");
             NotifyPropertyChanged("DownloadAndInstallBtnVisibility");
-            NotifyPropertyChanged("LabelCurrentInstalledSCM");
+            NotifyPropertyChanged("LabelSeeCalInfoCloudVisibility");
             NotifyPropertyChanged("LabelLatestSCMCode");
             NotifyPropertyChanged("LabelCurrentSCMCode");
 
