@@ -92,6 +92,7 @@ namespace CommServices.Tests
                 : id == "F1F1" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.UNSIGNED, BitLength = 16, ScalarMultiplier = 0.5, ByteOrder = ByteOrder.MSB }
                 : id == "F1F2" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.UNSIGNED, BitLength = 16, ScalarMultiplier = 1, ByteOrder = ByteOrder.LSB }
                 : id == "F1F3" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.BYTE_FIELD, BitLength = 16 }
+                : id.StartsWith("NO_") ? null
                 : new ParameterProperties { Id = id, DID = id == "VIN" ? "F190" : id, DataType = ValueDataType.STRING, BitLength = 24 };
             public RoutineResponse Run(int routine) => ExecuteRoutine(new RoutineProperties
             {
@@ -200,6 +201,8 @@ namespace CommServices.Tests
             var refused = uds.Run(0x3101FF01);
             Assert.False(refused.IsSuccesful);
             Assert.Equal(0x22, refused.ReturnCode);
+            Bench.Wire.Ecu = (id, r) => new byte[0];
+            Assert.False(uds.Run(0x3101FF00).IsSuccesful);
         }
 
         // A contactor drive whose value cannot be encoded sends nothing: its id comes back as failed, as for a refusal.
@@ -208,6 +211,81 @@ namespace CommServices.Tests
         {
             var uds = await Open(new Bench.UdsEcu());
             Assert.Equal("D001", uds.Drive("abc"));
+        }
+
+        // The run-location check and the reflash logon rest on a refused session or seed failing (an empty seed is not "already unlocked").
+        [Fact]
+        public async Task RefusedSessionOrSeedFails()
+        {
+            var ecu = new Bench.UdsEcu();
+            var uds = await Open(ecu);
+            Bench.Wire.Ecu = (id, r) => r[0] == 0x10 || (r[0] == 0x27 && r[1] % 2 == 1) ? new byte[] { 0x7F, r[0], 0x22 } : ecu.Answer(id, r);
+            Assert.False(uds.SetSession(SessionType.Programming));
+            Assert.False(uds.EnableSecurity(SecurityAccessLevel.SolmezaDiagnostic) || ecu.Unlocked);
+        }
+
+        // The faults screen tells a refused read (null) from a unit without faults (an empty list).
+        [Fact]
+        public async Task RefusedFaultReadsGiveNoList()
+        {
+            var ecu = new Bench.UdsEcu();
+            var uds = await Open(ecu);
+            Bench.Wire.Ecu = (id, r) => r[0] == 0x19 ? new byte[] { 0x7F, 0x19, 0x31 } : ecu.Answer(id, r);
+            Assert.Null(uds.ReadDTCs(0xFF));
+            Assert.Null(uds.ReadFreezeFrameData(new DTCValue { Code = 0x123456 }));
+        }
+
+        // A named parameter the metadata lacks reads as nothing and sends no request.
+        [Fact]
+        public async Task ReadOfAParameterTheMetadataLacksSendsNothing()
+        {
+            var ecu = new Bench.UdsEcu();
+            var uds = await Open(ecu);
+            Assert.Null(uds.Read("NO_SUCH"));
+            Assert.DoesNotContain(ecu.Requests, r => r[0] == 0x22);
+        }
+
+        // A contactor drive that goes out and is refused (7F 2F) comes back as failed by its id.
+        [Fact]
+        public async Task RefusedIoControlReportsItsId()
+        {
+            var uds = await Open(new Bench.UdsEcu());
+            byte[] sent = null;
+            Bench.Wire.Ecu = (id, r) => { sent = r; return new byte[] { 0x7F, 0x2F, 0x22 }; };
+            Assert.Equal("D001", uds.Drive(1));
+            Assert.Equal(new byte[] { 0x01 }, sent);
+        }
+
+        // A reflash stops on a refused download request (no block length) or a refused block.
+        [Fact]
+        public async Task RefusedDownloadStepsReportFailure()
+        {
+            var uds = await Open(new Bench.UdsEcu());
+            Assert.Equal(0UL, uds.RequestDownload(0x00, 0x44, 0x8000, 0x100));
+            Assert.False(uds.TransferData(1, new byte[] { 0x01, 0x02 }));
+        }
+
+        [Theory]
+        [InlineData("K-LINE", false, CommsErrorCode.OpenConnectionFailed)]
+        [InlineData("CAN", true, CommsErrorCode.ConnectionRequestAborted)]
+        public async Task AConnectThatFailsOrIsCancelledLeavesNoLink(string protocol, bool cancelled, CommsErrorCode code)
+        {
+            Bench.Adapter();
+            var uds = new EcuService();
+            Assert.Equal(code, (await uds.OpenConnection(Bench.Controller(protocol), true, new CancellationToken(cancelled))).ErrorCode);
+            Assert.False(uds.IsConnected);
+        }
+
+        // A resume that cannot reconnect (no stored settings after a close) tells the screens ResumeFail.
+        [Fact]
+        public async Task AResumeThatCannotReconnectReportsResumeFail()
+        {
+            var uds = await Open(new Bench.UdsEcu());
+            uds.CloseConnection();
+            var statuses = new List<ECUConnectionStatus>();
+            uds.CommServiceConnectionStatusChanged += (s, e) => statuses.Add(e);
+            Assert.False((await uds.ResumeConnection()).IsSuccess || uds.IsConnected);
+            Assert.Equal(ECUConnectionStatus.ResumeFail, Assert.Single(statuses));
         }
 
         [Fact]

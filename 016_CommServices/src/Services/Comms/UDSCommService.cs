@@ -1233,10 +1233,9 @@ namespace CommServices.Services.Comms
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.TRACE, SubEvent.MethodIn, _className, methodName, args), LogLevel.TRACE);
 
             RoutineResponse routineResponse = new RoutineResponse();
-            // response[0] is read without a length check, so an empty array throws and
-            // ExecuteRoutine lets the exception escape. If the reply is neither positive nor
-            // negative, a default RoutineResponse is returned.
-            if (response != null && response[0] == Response.Positive + Request.Routine)
+            // No answer (an empty reply, as the channel gives it) or a reply neither positive nor
+            // negative returns a default, failed RoutineResponse.
+            if (response?.Length > 0 && response[0] == Response.Positive + Request.Routine)
             {
                 routineResponse.IsSuccesful = true;
                 routineResponse.ReturnCode = 0;
@@ -1246,7 +1245,7 @@ namespace CommServices.Services.Comms
                     routineResponse.OutputArg = GetOutputArgsFromResponse(properties, response);
                 }
             }
-            else if (response != null && response[0] == Response.Negative)
+            else if (response?.Length > 0 && response[0] == Response.Negative)
             {
                 routineResponse.IsSuccesful = false;
                 // In a negative response, byte 2 holds the negative response code.
