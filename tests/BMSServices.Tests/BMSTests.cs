@@ -240,6 +240,81 @@ namespace BMSServices.Tests
         }
 
         [Fact]
+        public void SocRecalibrationTheBmsRefusesShowsItsCodeAndReadsNoClearStatus()
+        {
+            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "StartSocRecalibration", "{\"Id\":\"StartSocRecalibration\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},"
+                + "{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"},{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":770,\"Type\":\"CodedValue\"}],\"OutputArgs\":[]}");
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_SOC_RECAL", "{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Action\",\"StatusInfo\":[{\"Key\":34,\"Mnemonic\":\"DT_STATUS_KEY_ON\"}]}]}");
+            // The BMS refuses the recalibration (0x0302): conditions not correct.
+            _refuse = r => r[0] == 0x31 ? new byte[] { 0x7F, 0x31, 0x22 } : null;
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_SOC_RECAL");
+            var status = test.ReadInitialState().Sections.OfType<DTSFStatusSection>().Single();
+            var result = test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });
+            // The code is given back and shown by its Action-section text; the clear status (0x0303) is not asked for.
+            Assert.Equal((false, "34", 1), (result.Success, result.ErrorDesc, _requests.Count(r => r[0] == 0x31)));
+            Assert.Contains("DT_STATUS_KEY_ON", status.Status);
+        }
+
+        [Fact]
+        public void TransportModeResultTheBmsRefusesShowsItsCodeFromTheRoutineSection()
+        {
+            Insert("INSERT OR REPLACE INTO Routines (ID, Metadata) VALUES (@id, @json)", "ResultsRoutine", "{\"Id\":\"ResultsRoutine\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},"
+                + "{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":3,\"Type\":\"CodedValue\"},{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":772,\"Type\":\"CodedValue\"}],\"OutputArgs\":[]}");
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_TRANSPORTMODE", "{\"Id\":\"DFT_TRANSPORTMODE\",\"Mnemonic\":\"TM\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Routine\",\"StatusInfo\":[{\"Key\":34,\"Mnemonic\":\"DT_STATUS_KEY_ON\"}]}]}");
+            _refuse = r => r[0] == 0x31 ? new byte[] { 0x7F, 0x31, 0x22 } : null;
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_TRANSPORTMODE");
+            var status = test.ReadInitialState().Sections.OfType<DTSFStatusSection>().Single();
+            var result = test.PerformAction(new DTSFInput { Action = "ResultsButton" });
+            Assert.Equal((false, "34"), (result.Success, result.ErrorDesc));
+            Assert.Contains("DT_STATUS_KEY_ON", status.Status);
+        }
+
+        [Fact]
+        public void CellBalancingRefusesAVoltageOutsideItsRangeAndSendsNothing()
+        {
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCE", "{\"Id\":\"DFT_BALANCE\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
+                + "{\"Id\":\"CELLINDEX\",\"ArgumentName\":\"C\",\"Type\":\"TEXTBOX\"},{\"Id\":\"APPROXIMATEDVALUE\",\"ArgumentName\":\"V\",\"Type\":\"TEXTBOX\"},{\"Id\":\"Button_Start\",\"Type\":\"BUTTON\"}]}]}]}");
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCE");
+            var feature = test.ReadInitialState();
+            var elements = ((DTSFArrayInput)feature.Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
+            // 7 V passes the field's pattern but lies above the 6.5536 V a 0.1 mV step count can carry.
+            (elements[0].Text, elements[1].Text) = ("7", "7");
+            elements[2].PerformActionCommand.Execute(null);
+            Assert.Contains("DT_STATUS_BAD_INPUT_DATA", feature.Sections.OfType<DTSFStatusSection>().Single().Status);
+            Assert.DoesNotContain(_requests, r => r[0] == 0x31);
+        }
+
+        [Fact]
+        public void ContactorTestTheBmsRefusesStopsAtTheFirstDriveAndShowsWhichFailed()
+        {
+            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "PackContactorOperationByteId", "{\"Id\":\"PackContactorOperationByteId\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":47,\"Type\":\"CodedValue\"},"
+                + "{\"Id\":\"DID\",\"BytePosition\":1,\"BitLength\":16,\"CodedValue\":50945,\"Type\":\"CodedValue\"},{\"Id\":\"control_type\",\"Name\":\"control_type\",\"BytePosition\":3,\"BitLength\":8,\"CodedValue\":3,\"Type\":\"CodedValue\"},"
+                + "{\"Id\":\"control_option\",\"Name\":\"control_option\",\"BytePosition\":4,\"Type\":\"BYTE_INPUT\",\"Properties\":{\"Id\":\"control_option\",\"BitLength\":8,\"DataType\":\"ULong\"}}],\"OutputArgs\":[]}");
+            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_CONTACTOROPERATION", "{\"Id\":\"DFT_CONTACTOROPERATION\",\"Mnemonic\":\"CON\",\"SectionInfo\":[{\"Type\":\"Status\"}]}");
+            _refuse = r => r[0] == 0x2F ? new byte[] { 0x7F, 0x2F, 0x31 } : null;
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_CONTACTOROPERATION");
+            var status = test.ReadInitialState().Sections.OfType<DTSFStatusSection>().Single();
+            test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });
+            Assert.True(SpinWait.SpinUntil(() => !((EltaNia.Services.DTSF.DTSFService)test).IsTestRunning, 10000));
+            // The refused drive ends the run at once: no hold, no second contactor, and the failure is shown.
+            Assert.Single(_requests, r => r[0] == 0x2F);
+            Assert.Contains("DT_CONTACTOR_MAIN_ON_FAILED", status.Status);
+        }
+
+        [Fact]
+        public void AWriteTheBmsRefusesForOneParameterListsItAndKeepsItsOldValue()
+        {
+            Insert("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "F187", "{\"Id\":\"F187\",\"NameMnemonic\":\"F187\",\"DID\":\"F187\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
+            var data = new BMSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric);
+            data.Initialize();
+            data.Read("F187", ReadWriteFlags.None);
+            data.Read("F186", ReadWriteFlags.None);
+            _refuse = r => r[0] == 0x2E && r[2] == 0x87 ? new byte[] { 0x7F, 0x2E, 0x31 } : null;
+            Assert.Equal(new[] { "F187" }, data.Write(new Dictionary<string, object> { { "F186", 9 }, { "F187", 7 } }, ReadWriteFlags.None));
+            Assert.Equal(("9", "1"), (data.Read("F186", ReadWriteFlags.UseCached).DisplayValue, data.Read("F187", ReadWriteFlags.UseCached).DisplayValue));
+        }
+
+        [Fact]
         public void ContactorTestDrivesTheMainContactorAndHandsItBack()
         {
             Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "PackContactorOperationByteId", "{\"Id\":\"PackContactorOperationByteId\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":47,\"Type\":\"CodedValue\"},"

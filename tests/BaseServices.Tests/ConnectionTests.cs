@@ -46,7 +46,8 @@ namespace BaseServices.Tests
             public IOfflineFeatureFactory OfflineFeatureFactory => null;
             public ICommService Get(Controller controller, LanguageCode code, bool useCached = true) => Comm;
             public void Close() { }
-            public ISystemService Get(string systemType, ICommService commService, UnitGroup unitGroup) => new EcuSystemService(commService);
+            public System.Func<ICommService, ISystemService> MakeSystemService = comm => new EcuSystemService(comm);
+            public ISystemService Get(string systemType, ICommService commService, UnitGroup unitGroup) => MakeSystemService(commService);
         }
 
         private sealed class Products : IApplicationMetadataService
@@ -246,6 +247,56 @@ namespace BaseServices.Tests
             Assert.Same(system.Controller, gateway.OpenedOn);
             Assert.Equal("BMS", gateway.GatewaySystemName);
             Assert.Equal(CommsErrorCode.NoError, result.ErrorCode);
+        }
+
+        /// <summary>An ECU that gives no answer to the connection request.</summary>
+        private sealed class SilentComm : DataTests.SimulatedEcuComm
+        {
+            public override Task<ICommsResult> OpenConnection(Controller controller, bool startTesterPresent = true, CancellationToken cancellationToken = default) =>
+                Task.FromResult<ICommsResult>(new CommsResult(false, CommsErrorCode.FAILURE_NO_RESPONSE));
+        }
+
+        /// <summary>A system service whose data service is missing, so it cannot open.</summary>
+        private sealed class UnopenableSystemService : SystemService
+        {
+            public UnopenableSystemService(ICommService comm) : base(comm) { }
+        }
+
+        [Theory]
+        [InlineData(0, CommsErrorCode.FAILURE_NO_RESPONSE)]
+        [InlineData(1, CommsErrorCode.CannotCreateSystemService)]
+        [InlineData(2, CommsErrorCode.ErrorCode_OpenSystemNegGeneralFailure)]
+        public async Task AConnectThatFailsReportsItsCodeAndAttachesNoService(int failure, CommsErrorCode expected)
+        {
+            var factories = new Factories();
+            if (failure == 0) factories.Comm = new SilentComm();
+            if (failure == 1) factories.MakeSystemService = comm => null;
+            if (failure == 2) factories.MakeSystemService = comm => new UnopenableSystemService(comm);
+            var service = NewService(factories);
+            var updates = new List<IConnectionStatusEventArgs>();
+            service.ConnectionStatusUpdate += (s, e) => updates.Add(e);
+            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            ISystemConnectionResult result = await service.ConnectSystemAsync(system, false);
+
+            Assert.Equal(expected, result.ErrorCode);
+            Assert.Null(system.SystemService);
+            Assert.Equal(ConnectionProgressStatus.FailedToConnect, updates.Last().Status);
+        }
+
+        [Theory]
+        [InlineData(false, VehicleSystemScanProgressStatus.NoSystemFound)]
+        [InlineData(true, VehicleSystemScanProgressStatus.RequestAborted)]
+        public async Task AScanWithoutAnAnsweringUnitOrCancelledEndsSayingSo(bool cancelled, VehicleSystemScanProgressStatus expected)
+        {
+            var service = NewService(new Factories { Comm = new SilentComm() });
+            var statuses = new List<VehicleSystemScanProgressStatus>();
+            service.VehicleSystemScanStatusChanged += (s, e) => statuses.Add(e.Status);
+            Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            await service.ScanVehicleSystemAsync(CommType.CAN, new CancellationToken(cancelled));
+
+            Assert.Equal(expected, statuses.Last());
         }
 
         [Fact]

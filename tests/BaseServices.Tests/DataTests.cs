@@ -66,7 +66,7 @@ namespace BaseServices.Tests
 
         internal sealed class EcuDataService : DataService
         {
-            public EcuDataService(ICommService comm) : base(comm, new Metadata(), UnitGroup.UnitGroupUK, null) { }
+            public EcuDataService(ICommService comm, UOMService units = null) : base(comm, new Metadata(), UnitGroup.UnitGroupUK, units) { }
 
             protected override ParameterProperties ReadProperties(string paramId) =>
                 paramId == "Speed" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Min = 0, Max = 250 }
@@ -78,6 +78,8 @@ namespace BaseServices.Tests
                 : paramId == "HexId" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 32, DisplayFormat = "Decimal Hex ASCII" }
                 : paramId == "Moving" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "Speed || 0", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : paramId == "Guarded" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Rules = new List<string> { "AT_42" } }
+                : paramId == "Name" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.STRING, BitLength = 32 }
+                : paramId == "Broken" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
                 : null;
 
             // Computed parameters are read as the system data services read them.

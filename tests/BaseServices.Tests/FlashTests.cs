@@ -155,6 +155,19 @@ namespace BaseServices.Tests
         }
 
         [Fact]
+        public async Task AFailingStepPassesOverItsUsualSuccessorToTheFinalState()
+        {
+            var finish = new FinishState();
+            var verify = new WriteState(new SimulatedEcu(), new List<IState> { finish });
+            var write = new WriteState(new SimulatedEcu { FailWrite = true }, new List<IState> { verify, finish });
+
+            var result = (ECUFlashStateActionData)await new ECUFlashFiniteStateMachine(write).Run();
+
+            Assert.Equal(FlashServiceErrorCodes.TRANSFER_DATA_FAILED, result.Status);
+            Assert.Same(write, finish.PreviousState);
+        }
+
+        [Fact]
         public async Task MissingFileStopsBeforeTheStateMachine()
         {
             var outcome = await Flash(new SimulatedEcu(), null);

@@ -17,4 +17,15 @@ public class WorkOrderTests
         Assert.False(image.HasError);
         Assert.Equal("Image 1", image.IName);
     }
+
+    // Saving an image as a template: a blank name or one that is no file name is refused.
+    [Fact]
+    public void TemplateNameMustBeAFileNameAndNotBlank()
+    {
+        var template = new WorkOrderTemplate { TName = "" };
+        Assert.Equal(WorkOrderTemplate.TemplateNameErrorEmptyMnemonic, template[nameof(WorkOrderTemplate.TName)]);
+
+        template.TName = "a/b";
+        Assert.Equal(WorkOrderTemplate.TemplateNameErrorInvalidCharactersMnemonic, template[nameof(WorkOrderTemplate.TName)]);
+    }
 }

@@ -120,6 +120,30 @@ namespace ELFA3Services.Tests
             Assert.EndsWith(metadata.TranslationMetadata.Get("DT_STATUS_HV_ACTIVE") + Environment.NewLine, status.Status);
         }
 
+        [Fact]
+        public void HvdcTestTheUnitRefusesShowsItsCodeAndOffersStartAgain()
+        {
+            var ecu = new RoutineEcu { ReturnCode = 0x22 };
+            var metadata = new Metadata();
+            metadata.Features["DT_HVDC_Short_Circuit_Test"] = new DTSFMetadata
+            {
+                Id = "DT_HVDC_Short_Circuit_Test",
+                SectionInfo = new List<DTSFSectionMetadata> { new DTSFSectionMetadata { Type = DTSFFeatureSectionType.Status, StatusInfo = new List<StatusInfoMetadata> { new StatusInfoMetadata { Key = 0x22, Mnemonic = "DT_STATUS_KEY_ON" } } } },
+            };
+            var container = (ELFA3_V3_1DTSFContainerService)new ELFA3_V3_1FeatureServiceFactory(Path.GetTempPath()).Get("DTSFContainer", new DataService(ecu, metadata, UnitGroup.UnitGroupMetric), metadata);
+            var test = container.GetService("DT_HVDC_Short_Circuit_Test");
+            var status = (DTSFStatusSection)test.ReadInitialState().Sections.Single(s => s.Type == DTSFFeatureSectionType.Status);
+
+            var result = test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });
+
+            Assert.Equal((false, "34"), (result.Success, result.ErrorDesc));
+            Assert.Contains(metadata.TranslationMetadata.Get("DT_STATUS_KEY_ON") + Environment.NewLine, status.Status);
+            // The refused start left the test idle: the next press starts it again (it is not taken as a stop).
+            ecu.ReturnCode = 0;
+            Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
+            Assert.Equal(2, ecu.Routines.Count);
+        }
+
         /// <summary>A connected controller of the given SystemId, as SystemFactory hands it to the system service.</summary>
         private sealed class Ecu : CommService
         {
@@ -243,6 +267,47 @@ namespace ELFA3Services.Tests
 
             // FnP shows the cache: it holds the value written (it kept 7 unless some other value failed).
             Assert.Equal("9", data.Read("F190", ReadWriteFlags.UseCached).DisplayValue);
+            comm.CloseConnection();
+        }
+
+        [Theory]
+        [InlineData(0x10, false)]   // the unit refuses the extended session: nothing is written
+        [InlineData(0x2E, true)]    // the unit refuses the write itself
+        public async Task FnPWriteTheUnitRefusesListsTheParameterAndKeepsItsValue(int refusedService, bool written)
+        {
+            string dir = DirWithParameter("elfa3refuse", "F190", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
+            var requests = new List<byte[]>();
+            var comm = await Connected(new ELFA3CommService(dir, UsEnglish()), r => { requests.Add(r); return r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == refusedService && r[1] != 0x01 ? new byte[] { 0x7F, r[0], 0x22 } : null; });
+            var data = new ELFA3DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
+            data.Initialize();
+            data.Read("F190", ReadWriteFlags.None);
+
+            Assert.Equal(new[] { "F190" }, data.Write(new Dictionary<string, object> { { "F190", 9 } }, ReadWriteFlags.None));
+
+            Assert.Equal((written, "7"), (requests.Any(r => r[0] == 0x2E), data.Read("F190", ReadWriteFlags.UseCached).DisplayValue));
+            comm.CloseConnection();
+        }
+
+        [Fact]
+        public async Task V31FnPWriteTheUnitRefusesForOneOfTwoKeepsEachValueItsUnitHolds()
+        {
+            string Byte(string id) => "{\"Id\":\"" + id + "\",\"DID\":\"" + id + "\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}";
+            string dir = DirWithParameter("elfa3v31write", "F190", Byte("F190"));
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "ELFA3" + MetadataConstants.SystemMetaDataFile)))
+            {
+                db.Open();
+                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db) { Parameters = { new SQLiteParameter("@id", "F191"), new SQLiteParameter("@json", Byte("F191")) } }.ExecuteNonQuery();
+            }
+            // The unit takes F190 and refuses F191.
+            var comm = await Connected(new ELFA3_V3_1CommService(dir, UsEnglish()), r => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == 0x2E ? (r[2] == 0x91 ? new byte[] { 0x7F, 0x2E, 0x31 } : new byte[] { 0x6E, r[1], r[2] }) : null);
+            var data = new ELFA3_V3_1DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric, null);
+            data.Initialize();
+            data.Read("F190", ReadWriteFlags.None);
+            data.Read("F191", ReadWriteFlags.None);
+
+            Assert.Equal(new[] { "F191" }, data.Write(new Dictionary<string, object> { { "F190", 9 }, { "F191", 9 } }, ReadWriteFlags.None));
+
+            Assert.Equal(("9", "7"), (data.Read("F190", ReadWriteFlags.UseCached).DisplayValue, data.Read("F191", ReadWriteFlags.UseCached).DisplayValue));
             comm.CloseConnection();
         }
 

@@ -59,6 +59,20 @@ namespace EltaNia.Tests
             }
         }
 
+        // The calibration server fails: no newer revision is reported, and the next check is still sent (the wrapper lets
+        // one request through at a time).
+        [Fact]
+        public async Task CalibrationServerFailureReportsNoRevisionAndLetsTheNextCheckThrough()
+        {
+            using (var server = new LocalServer(500, "down"))
+            {
+                var wrapper = new CalOverWebWebservicesWrapper(new CalOverWebServiceConfiguration { Base_URL = server.Url + "calibrations" });
+                Assert.Null(await wrapper.ExecuteIsCalibrationRevisionAvailable("token-1", "AB12.003", "tech"));
+                Assert.Null(await wrapper.ExecuteIsCalibrationRevisionAvailable("token-1", "AB12.003", "tech"));
+                Assert.Equal(2, server.Requests.Count);
+            }
+        }
+
         [Fact]
         public async Task DigitalCertificateTokenIsRequestedAndAFailureGivesNone()
         {

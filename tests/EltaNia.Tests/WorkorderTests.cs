@@ -9,6 +9,7 @@ using Xunit;
 
 namespace EltaNia.Tests
 {
+    [Collection("adapter")]   // the application-data folder its captures set is process-wide, as is the adapter
     public class WorkorderTests
     {
         [Fact]
@@ -37,7 +38,7 @@ namespace EltaNia.Tests
 
         // As the work-order screen starts a capture: the technician fills in the work order and names the image (the file
         // name stays the default); the user's application data and the tool id are set at start.
-        private static Common.Models.WorkOrderImage NewImage(SimSystem sim, WorkorderService orders, out Common.Models.WorkOrder order)
+        internal static Common.Models.WorkOrderImage NewImage(SimSystem sim, WorkorderService orders, out Common.Models.WorkOrder order)
         {
             var workOrder = orders.BuildNewWorkOrderProperties();
             foreach (var field in typeof(Common.Models.WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(workOrder) == null))

@@ -6,6 +6,7 @@ using System.Linq;
 using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.Connection;
+using BaseServices.Services.DialogService;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using Common;
@@ -13,6 +14,7 @@ using Common.Models;
 using CommServices.Models;
 using CommServices.Services;
 using CommServices.Services.Comms;
+using CommServices.Services.Gateways;
 using CommServices.Services.VCIs;
 using Diagnostics.Communications;
 using EltaNia.Models.Feature;
@@ -244,6 +246,37 @@ namespace GEN45Services.Tests
             var result = (ECUFlashStateActionData)flash.Reflash(Path.Combine(dir, "missing.hex")).Result;
             Assert.Equal(FlashServiceErrorCodes.FAILED_READING_FLASH_FILE, result.Status);
             Assert.True(completed);
+        }
+
+        /// <summary>
+        /// The adapter lost during the key cycle (the unit is not resumed) or right after it (the reconnect fails): the finish
+        /// step reports Failed with its code, and Reflash returns that code to the screen.
+        /// </summary>
+        [Theory]
+        [InlineData(ECUConnectionStatus.BroadcastMode, FlashServiceErrorCodes.FlashKeyCyleFailed)]
+        [InlineData(ECUConnectionStatus.ResumeSuccess, FlashServiceErrorCodes.FlashConnectionInitFailed)]
+        public void AnAdapterLostAroundTheKeyCycleFailsTheFinishStepWithItsCode(ECUConnectionStatus lostAt, FlashServiceErrorCodes code)
+        {
+            var flash = new GEN45ECUFlashService(new ECUFlashServiceContext(new Vehicle(controller, Open()), comm, dir, null), UnitGroup.UnitGroupMetric);
+            var failures = new List<IFlashingProgressEventArgs>();
+            flash.ProgressChanged += (s, e) => { if (e.StepStatus == FlashingStateStatus.Failed) failures.Add(e); };
+            Assert.True(flash.PrepareForFlashing(new ECUFlashConnectionConfig()).Result.Success);
+            KeyCycleService.Instance.Initialize(new CommsGatewayRegistry());   // as the connection service does at start
+            comm.CommServiceConnectionStatusChanged += (s, status) => { if (status == lostAt) RP1210ExplorerWrapper.Instance.Teardown(); };
+            File.WriteAllText(Path.Combine(dir, "app.hex"), ":020000040000FA\n:080000000102030405060708D4\n:00000001FF\n");
+            TextReader oldIn = Console.In;
+            Console.SetIn(new StringReader("ok\nok\nok\n"));   // the technician confirms the key cycle
+            try
+            {
+                var result = (ECUFlashStateActionData)flash.Reflash(Path.Combine(dir, "app.hex")).Result;
+                Assert.Equal(code, result.Status);
+                Assert.Equal(code, failures.Single().Data.Error);
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                RP1210ExplorerWrapper.Instance.Initialize(null);   // the adapter back for the next test
+            }
         }
 
         private class Vehicle : IVehicleSystem

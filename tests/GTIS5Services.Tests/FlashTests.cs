@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using BaseServices.Services;
 using BaseServices.Services.Connection;
+using BaseServices.Services.DialogService;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using BaseServices.Models;
@@ -65,6 +66,7 @@ namespace GTIS5Services.Tests
         {
             public Flash(IECUFlashServiceContext context) : base(context, UnitGroup.UnitGroupMetric) { }
             public ECUFlashBaseState Install() { LoadFlashFile(null); return (ECUFlashBaseState)_ecuFlashStates[3]; }
+            public List<ECUFlashBaseState> States() { LoadFlashFile(null); return _ecuFlashStates.Cast<ECUFlashBaseState>().ToList(); }
         }
 
         [Fact]
@@ -157,6 +159,99 @@ namespace GTIS5Services.Tests
             {
                 comm.CloseConnection();
                 RP1210ExplorerWrapper.Instance.Ecu = null;
+            }
+        }
+
+        /// <summary>
+        /// A unit on the adapter stand-in that answers every request of a reflash, except those starting with
+        /// <paramref name="refused"/> (7F, conditions not correct); the flash service prepared with a one-block package.
+        /// </summary>
+        private static Flash Prepared(SimGtis5 sim, byte[] refused, List<IFlashingProgressEventArgs> failures, out GTIS5CommService comm)
+        {
+            File.Copy(Path.Combine(sim.Dir, "GTIS5" + MetadataConstants.SystemMetaDataFile), Path.Combine(sim.Dir, "GTIS5_LORNETIA" + MetadataConstants.SystemMetaDataFile));
+            var requests = new List<byte[]>();
+            // The session status reads the application (above 0xFFFF) until the programming session (10 02) takes the unit into its bootloader (0x40).
+            comm = AdapterTests.Open(r => r.Take(refused.Length).SequenceEqual(refused) ? new byte[] { 0x7F, r[0], 0x22 }
+                : r[0] == 0x22 ? (requests.Any(q => q[0] == 0x10 && q[1] == 0x02) ? new byte[] { 0x62, 0xF1, 0x86, 0x40, 0, 0, 0 } : new byte[] { 0x62, 0xF1, 0x86, 1, 0, 0, 1 })
+                : r[0] == 0x27 ? new byte[] { 0x67, r[1], 0, 0, 0, 0 } : r[0] == 0x34 ? new byte[] { 0x74, 0x20, 0x00, 0x06 }
+                : new byte[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0, 0, 0x32, 0x01, 0xF4 }, requests, sim.Dir);
+            File.WriteAllText(Path.Combine(sim.Dir, "app.H3h"), ":020000040000FA\n:04100000DEADBEEFB4\n:00000001FF\n");
+            File.WriteAllText(Path.Combine(sim.Dir, "pkg.6972"), Odx);
+            var vehicle = new Gtis5Vehicle();
+            // Identified as a reconnected unit is: by the identifiers of its controller (none here).
+            vehicle.Controller.Identifications = new MetadataServices.Models.Identification { Condition = "ANY", Identifiers = new List<MetadataServices.Models.Identifier>() };
+            var flash = new Flash(new ECUFlashServiceContext(vehicle, comm, sim.Dir, null));
+            flash.ProgressChanged += (s, e) => { if (e.StepStatus == FlashingStateStatus.Failed) failures.Add(e); };
+            Assert.True(flash.PrepareForFlashing(new ECUFlashConnectionConfig { FilesInFlashPackage = new List<string> { Path.Combine(sim.Dir, "pkg.6972"), Path.Combine(sim.Dir, "app.H3h") } }).Result.Success);
+            return flash;
+        }
+
+        private static SimGtis5 SessionStatusSim() => new SimGtis5(SimGtis5.Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "ActiveDiagnosticSessionStatus",
+            "{\"Id\":\"ActiveDiagnosticSessionStatus\",\"NameMnemonic\":\"S\",\"DID\":\"F186\",\"StartBit\":0,\"BitLength\":32,\"ScalarMultiplier\":1,\"DataType\":\"UNSIGNED\",\"Max\":4294967295}"));
+
+        /// <summary>Each step of the chain, refused by the unit where it fails, reports Failed with its code and hands on to the finish step.</summary>
+        [Theory]
+        [InlineData(1, new byte[] { 0x27 }, FlashServiceErrorCodes.ERROR_ENABLING_SECURITY_ACCESS)]
+        [InlineData(1, new byte[] { 0x10, 0x02 }, FlashServiceErrorCodes.ERROR_GOTO_BOOT_STATE)]
+        [InlineData(2, new byte[] { 0x31, 0x01, 0xFF, 0x00 }, FlashServiceErrorCodes.EraseMemoryFailed)]
+        [InlineData(3, new byte[] { 0x34 }, FlashServiceErrorCodes.FLASH_DATA_TRANSFER_FAILED)]
+        [InlineData(4, new byte[] { 0x31, 0x01, 0xFF, 0x01 }, FlashServiceErrorCodes.ProgrammingDependenciesNotMet)]
+        [InlineData(4, new byte[] { 0x11 }, FlashServiceErrorCodes.ECUResetNotSucceeded)]
+        public void ARefusedStepFailsWithItsCodeIntoTheFinishStep(int step, byte[] refused, FlashServiceErrorCodes code)
+        {
+            var failures = new List<IFlashingProgressEventArgs>();
+            using (var sim = SessionStatusSim())
+            {
+                var states = Prepared(sim, refused, failures, out GTIS5CommService comm).States();
+                try
+                {
+                    var result = (ECUFlashStateActionData)states[step].ExecuteAction(new ECUFlashStateActionData()).Result;
+                    Assert.Equal(code, result.Status);
+                    Assert.Same(states.Last(), states[step].NextState);
+                    Assert.Equal((states[step].Description, code), (failures.Single().StateDescription, failures.Single().Data.Error));
+                }
+                finally { comm.CloseConnection(); }
+            }
+        }
+
+        /// <summary>A unit that refuses the extended session fails the reflash in its first step; the finish step closes without a key cycle and hands that code to the screen.</summary>
+        [Fact]
+        public void AReflashRefusedAtInitializationReturnsThatStepsCode()
+        {
+            var failures = new List<IFlashingProgressEventArgs>();
+            using (var sim = SessionStatusSim())
+            {
+                var flash = Prepared(sim, new byte[] { 0x10, 0x03 }, failures, out GTIS5CommService comm);
+                var result = (ECUFlashStateActionData)flash.Reflash(null).Result;
+                Assert.Equal(FlashServiceErrorCodes.PreProgrammingConditionsNotMet, result.Status);
+                Assert.Equal(flash.States()[0].Description, failures.Single().StateDescription);
+                Assert.False(comm.IsConnected);
+            }
+        }
+
+        /// <summary>After the steps succeeded, a key cycle that cannot resume the link (the adapter is lost) fails the finish step with its own code.</summary>
+        [Fact]
+        public void AKeyCycleThatCannotResumeTheLinkFailsTheFinishStep()
+        {
+            var failures = new List<IFlashingProgressEventArgs>();
+            using (var sim = SessionStatusSim())
+            {
+                var finish = Prepared(sim, new byte[] { 0x99 }, failures, out GTIS5CommService comm).States().Last();
+                KeyCycleService.Instance.Initialize(new CommsGatewayRegistry());   // as the connection service does at start
+                comm.CommServiceConnectionStatusChanged += (s, status) => { if (status == ECUConnectionStatus.BroadcastMode) RP1210ExplorerWrapper.Instance.Teardown(); };
+                TextReader oldIn = Console.In;
+                Console.SetIn(new StringReader("ok\nok\nok\n"));   // the technician confirms the key cycle
+                try
+                {
+                    var result = (ECUFlashStateActionData)finish.ExecuteAction(new ECUFlashStateActionData()).Result;
+                    Assert.Equal(FlashServiceErrorCodes.ErrorKeyOffTimeout, result.Status);
+                    Assert.Equal((finish.Description, FlashServiceErrorCodes.ErrorKeyOffTimeout), (failures.Single().StateDescription, failures.Single().Data.Error));
+                }
+                finally
+                {
+                    Console.SetIn(oldIn);
+                    RP1210ExplorerWrapper.Instance.Initialize(null);   // the adapter back for the next test
+                }
             }
         }
     }

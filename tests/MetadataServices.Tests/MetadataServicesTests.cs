@@ -249,5 +249,66 @@ namespace MetadataServices.Tests
                 Assert.Empty(store.GetRecords(client));
             }
         }
+
+        private static WorkOrderImage Image(string name, string woid, string status) => new WorkOrderImage
+        {
+            WOID = woid, IName = name, IFileName = name, IType = WorkOrderImageType.User, IDate = new DateTime(2024, 2, 2), ECMName = "BMS", SystemTypeName = "BMS",
+            ImageStatus = status, IECMState = "ok", SECMMktName = "BMS", ProductId = "BMS", CreatedInVer = "1", ImgWONotes = "n", IsTemplateCreationSupported = true
+        };
+
+        // A new capture (or import) is stored as the active image: the earlier images of its work order become inactive,
+        // those of other work orders stay as they are.
+        [Fact]
+        public void ANewActiveImageLeavesTheOtherImagesOfItsWorkOrderInactive()
+        {
+            IWorkOrderDBService orders = new WorkOrderDBService(_dir);
+            orders.AddImageRecordToDB(Image("first", "WO1", WorkOrderDBConstants.ActiveWorkOrderStatus));
+            orders.AddImageRecordToDB(Image("other", "WO2", WorkOrderDBConstants.ActiveWorkOrderStatus));
+            orders.AddImageRecordToDB(Image("second", "WO1", WorkOrderDBConstants.ActiveWorkOrderStatus));
+            Assert.Equal("first:Inactive other:Active second:Active", string.Join(" ", orders.FetchImagesFromDB("BMS").Select(i => i.IName + ":" + i.ImageStatus)));
+        }
+
+        // An image the store cannot take is reported (the capture then fails) and nothing of it is listed.
+        [Fact]
+        public void AnImageTheStoreRefusesIsReportedAndNotListed()
+        {
+            IWorkOrderDBService orders = new WorkOrderDBService(_dir);
+            Assert.False(orders.AddImageRecordToDB(Image(null, "WO1", WorkOrderDBConstants.InActiveWorkOrderStatus)));
+            Assert.Empty(orders.FetchImagesFromDB("BMS"));
+        }
+
+        // The work-order screen opened with no system connected lists every order and leaves none active; an
+        // imported image whose work order is not stored is told so, and brings its work order in.
+        [Fact]
+        public void WithoutASystemNoWorkOrderStaysActiveAndAnUnstoredOneIsNotPresent()
+        {
+            IWorkOrderDBService orders = new WorkOrderDBService(_dir);
+            orders.AddWorkOrderRecordToDB(Order("WO1", new DateTime(2024, 1, 1)));
+            Assert.Equal(WorkOrderDBConstants.ActiveWorkOrderStatus, orders.FetchWorkOrdersFromDB("BMS").Single().WOStatus);
+            Assert.Equal(WorkOrderDBConstants.InActiveWorkOrderStatus, orders.FetchWorkOrdersFromDB("").Single().WOStatus);
+            Assert.False(orders.IsWorkOrderPresent("WO9"));
+        }
+
+        // A work-order database kept from an earlier version lacks the newer columns: listing adds them, with their
+        // defaults, so the stored orders are listed as before and new images are stored.
+        [Fact]
+        public void AnEarlierWorkOrderDatabaseGainsItsNewColumnsWhenListed()
+        {
+            IWorkOrderDBService orders = new WorkOrderDBService(_dir);
+            orders.AddWorkOrderRecordToDB(Order("WO1", new DateTime(2024, 1, 1)));
+            orders.AddImageRecordToDB(Image("front", "WO1", WorkOrderDBConstants.ActiveWorkOrderStatus));
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, WorkOrderDBConstants.WorkOrderDatabase)))
+            {
+                connection.Open();
+                foreach (string sql in new[] { "ALTER TABLE WorkOrders DROP COLUMN CustomerUnitNumber", "ALTER TABLE Images DROP COLUMN IsTemplateCreationSupported" })
+                    using (var command = new SQLiteCommand(sql, connection))
+                        command.ExecuteNonQuery();
+            }
+            // As the work-order screen starts: its orders and images are listed; then a new capture is stored.
+            orders = new WorkOrderDBService(_dir);
+            Assert.Equal(("WO1", ""), orders.FetchWorkOrdersFromDB("BMS").Select(o => (o.WOID, o.CustomerUnitNumber)).Single());
+            orders.FetchImagesFromDB("BMS");
+            Assert.True(orders.AddImageRecordToDB(Image("back", "WO1", WorkOrderDBConstants.ActiveWorkOrderStatus)));
+        }
     }
 }

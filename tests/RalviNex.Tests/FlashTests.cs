@@ -19,13 +19,13 @@ namespace RalviNex.Tests
 {
     public class FlashTests
     {
-        private sealed class TelmerioVehicle : IVehicleSystem
+        internal sealed class TelmerioVehicle : IVehicleSystem
         {
             public string Id => "TELMERIO";
             public string Title => Id;
             public string Description => Id;
             public string ProductType => Id;
-            public Controller Controller { get; } = new Controller { SystemType = "Telmerio DCP/SCP", SystemId = "TELMERIO" };
+            public Controller Controller { get; } = new Controller { SystemType = "Telmerio DCP/SCP", SystemId = "TELMERIO", Identifications = new MetadataServices.Models.Identification { Condition = "ANY", Identifiers = new List<MetadataServices.Models.Identifier>() } };
             public ISystemService SystemService => null;
             public bool IsSystemPrimary => true;
             public int ConnectionPriority => 0;
@@ -64,6 +64,22 @@ namespace RalviNex.Tests
                 var result = (ECUFlashStateActionData)flash.Reflash(System.IO.Path.Combine(sim.Dir, "missing.bin")).Result;
                 Assert.Equal(FlashServiceErrorCodes.INVALID_FLASH_FILE, result.Status);
                 Assert.True(completed);
+            }
+        }
+
+        [Theory]
+        [InlineData(false, FlashServiceErrorCodes.NO_COMMUNICATION)]
+        [InlineData(true, FlashServiceErrorCodes.CONNECTION_FAILED)]
+        public void ReflashOfAUnitThatCannotBeReprogrammedEndsAtTheFinishWithItsCode(bool connected, FlashServiceErrorCodes code)
+        {
+            // Neither in boot state nor with its boot-mode interface enabled: the preparing step refuses it (or finds no link) and the run goes to the finish step.
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH", "UINT8"), "<P ID=\"BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH\" T=\"UINT8\" V=\"0\" />"))
+            {
+                var flash = new OTISECUFlashService(new ECUFlashServiceContext(new TelmerioVehicle(), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
+                Assert.True(flash.PrepareForFlashing(new OTISECUFlashConnectionConfig("") { CurrentRunLocation = RunLocation.Vehicle }).Result.Success);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(sim.Dir, "cal.hex"), "<ProductID>S01</ProductID>\n");
+                if (!connected) sim.Comm.CloseConnection();
+                Assert.Equal(code, ((ECUFlashStateActionData)flash.Reflash(System.IO.Path.Combine(sim.Dir, "cal.hex")).Result).Status);
             }
         }
 

@@ -149,6 +149,23 @@ namespace RalviNex.Tests
             }
         }
 
+        [Theory]
+        [InlineData("@0473.0461", true, Status.CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH)]          // the unit's main software family differs
+        [InlineData("@0185.0185", true, Status.CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH)]          // that unread, its calibration part number differs
+        [InlineData(null, true, Status.CALIBRATION_COMPATIBILITY_CHECK_NOT_IMPLEMENTED)]                    // neither read
+        [InlineData("@0473.0461", false, Status.CALIBRATION_COMPATIBILITY_CHECK_NO_INFORMATION_AVAILABLE)] // the calibration names no validity area
+        public void ACalibrationTheUnitsPartNumberDoesNotMatchIsRefused(string unitPartNumber, bool validityArea, Status code)
+        {
+            using (var sim = new TelmerioSim(unitPartNumber == null ? new object[0] : new object[] { TelmerioSim.Parameter(unitPartNumber, "STRING"), $"<P ID=\"{unitPartNumber}\" T=\"STRING\" V=\"PN-1\" />" }))
+            {
+                var check = new Dictionary<string, string> { ["PartNumber"] = "PN-2" };
+                if (validityArea) check["SWLevel.validityArea"] = "PN-2";
+                var result = (EltaNia.Services.ECUCalibration.CalibrationCompatibilityCheckResultOM)sim.Data.CheckCalibrationCompatibility(check);
+                Assert.Equal((int)code, result.ErrorCode);
+                if (code == Status.CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH) Assert.Equal("PN-1", result.CalibrationCompatibilityCheckFailedParameters["SWLevel.validityArea"]);   // the unit's own value is shown
+            }
+        }
+
         [Fact]
         public void AnFnPValueAboveALimitRuleShowsTheLimitInTheTooltip()
         {

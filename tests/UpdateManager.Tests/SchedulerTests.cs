@@ -105,5 +105,40 @@ namespace UpdateManager.Tests
             restarted.AppRunningDelayedAttempts = 3;
             restarted.SaveSettings();
         }
+
+        [Fact]
+        public void DueCheckThatItsHandlerPostponesComesAgain()
+        {
+            int checks = 0;
+            using (var again = new ManualResetEventSlim())
+            using (var updateScheduler = new UpdateScheduler())
+            {
+                // As the service's handler does when no user is logged on: a due delayed check is postponed again.
+                updateScheduler.ScheduleElapsed += (s, e) => { if (++checks == 1) updateScheduler.DelayNotification(TimeSpan.FromMilliseconds(100)); else again.Set(); };
+                updateScheduler.DelayNotification(TimeSpan.FromMilliseconds(100));
+                updateScheduler.Start();
+                Assert.True(again.Wait(5000));
+            }
+        }
+
+        [Fact]
+        public void PushRoundThatFailsAfterAskingForADelayRunsAgainAfterIt()
+        {
+            int rounds = 0;
+            using (var again = new ManualResetEventSlim())
+            using (var pushScheduler = new PushScheduler())
+            {
+                // As the service's push round does when no user is logged on: it sets the delay, then fails.
+                pushScheduler.ScheduleElapsed += (s, e) =>
+                {
+                    if (++rounds > 1) { again.Set(); return; }
+                    pushScheduler.Delay = TimeSpan.FromMilliseconds(100);
+                    throw new NoActiveUserException("no user");
+                };
+                pushScheduler.Delay = TimeSpan.FromMilliseconds(10);
+                pushScheduler.Start();
+                Assert.True(again.Wait(5000));
+            }
+        }
     }
 }

@@ -29,6 +29,7 @@ namespace VCCUServices.Tests
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "vccu" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly List<byte[]> requests = new List<byte[]>();
         private bool refuseReset;
+        private Func<byte[], byte[]> refuse = r => null;
         private VCCUCommService comm;
 
         // The setting that points the certificate web service at this machine (its address in the program is a hidden string).
@@ -43,6 +44,7 @@ namespace VCCUServices.Tests
         private byte[] Answer(uint id, byte[] r)
         {
             requests.Add(r);
+            if (refuse(r) is byte[] refusal) return refusal;
             if (r[0] == 0x11 && refuseReset) return new byte[] { 0x7F, 0x11, 0x22 };
             if (r[0] == 0x22) return new byte[] { 0x62, r[1], r[2], 7 };
             return r[0] == 0x10 ? new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
@@ -130,6 +132,44 @@ namespace VCCUServices.Tests
             Assert.Empty(data.Write(new Dictionary<string, object> { { "F191", 9 } }, ReadWriteFlags.None));
             // The cache holds the value written (it kept 7 unless some other value failed).
             Assert.Equal("9", data.Read("F191", ReadWriteFlags.UseCached).DisplayValue);
+        }
+
+        [Fact]
+        public void AWriteTheUnitRefusesIsListedAndTheCacheKeepsTheValueRead()
+        {
+            var data = DataWithParameter("F191", "F191", ",\"Max\":255");
+            data.Read("F191", ReadWriteFlags.None);
+            refuse = r => r[0] == 0x2E ? new byte[] { 0x7F, 0x2E, 0x31 } : null;
+            Assert.Equal(new[] { "F191" }, data.Write(new Dictionary<string, object> { { "F191", 9 } }, ReadWriteFlags.None));
+            Assert.Equal("7", data.Read("F191", ReadWriteFlags.UseCached).DisplayValue);
+        }
+
+        [Fact]
+        public void SecurityAccessWhoseKeyTheUnitRefusesIsNotGranted()
+        {
+            var data = DataWithParameter("F191", "F191");
+            refuse = r => r[0] == 0x27 && r[1] == 0x04 ? new byte[] { 0x7F, 0x27, 0x35 } : null;
+            // The certificate injection stops at "Security not Unlocked" on false.
+            Assert.False(data.EnableSecurity(SecurityAccessLevel.STANDARD_LEVEL));
+            Assert.Equal(new byte[] { 0x27, 0x04 }, requests.Last().Take(2));
+        }
+
+        [Theory]
+        [InlineData(new byte[] { 0x7F, 0x31, 0x22 }, 0x22)]   // refused: the reply's code
+        [InlineData(new byte[0], -1)]                          // no answer: no code
+        public void RoutineTheUnitRefusesOrLeavesUnansweredFailsWithItsCode(byte[] reply, int code)
+        {
+            OpenWithParameter("F191", "{\"Id\":\"F191\",\"DID\":\"F191\",\"DataType\":\"UNSIGNED\",\"BitLength\":8}");
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
+            {
+                db.Open();
+                new SQLiteCommand("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", db) { Parameters = { new SQLiteParameter("@id", "CommsCmd_ECCID_From_EOLRegionInfo"), new SQLiteParameter("@json", "{\"Id\":\"CommsCmd_ECCID_From_EOLRegionInfo\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},"
+                    + "{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"},{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":4660,\"Type\":\"CodedValue\"}],\"OutputArgs\":[]}") } }.ExecuteNonQuery();
+            }
+            refuse = r => r[0] == 0x31 ? reply : null;
+            var result = new VCCUDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).Execute("CommsCmd_ECCID_From_EOLRegionInfo");
+            Assert.Equal((false, code), (result.IsSuccesful, result.ReturnCode));
+            Assert.Equal(new byte[] { 0x31, 0x01, 0x12, 0x34 }, requests.Last());
         }
 
         [Fact]

@@ -1,0 +1,29 @@
+using Common.Models;
+using Xunit;
+
+public class ConversionsTests
+{
+    // The CAN ids of a reflash package's configuration: with or without "0x"; other text, or none, is refused
+    // (the flash step then stops with InvalidCANID).
+    [Theory]
+    [InlineData("0x7E0", true, 0x7E0u)]
+    [InlineData("18DA00F1", true, 0x18DA00F1u)]
+    [InlineData("7G0", false, 0u)]
+    [InlineData(" ", false, 0u)]
+    public void HexIdsParseWithOrWithoutPrefixAndRefuseOtherText(string text, bool parsed, uint value)
+    {
+        Assert.Equal((parsed, value), (Conversions.TryParseHexToUInt32(text, out uint id), id));
+    }
+
+    // The yes/no flags of a flash configuration (CRC check, flash driver): a word that is neither leaves the
+    // flag as it was, so it must be refused, not read as false.
+    [Theory]
+    [InlineData(" Yes ", true, true)]
+    [InlineData("n", true, false)]
+    [InlineData("maybe", false, false)]
+    [InlineData(null, false, false)]
+    public void FlagsReadYesAndNoWordsAndRefuseOthers(string text, bool parsed, bool value)
+    {
+        Assert.Equal((parsed, value), (Conversions.TryParseToBoolean(text, out bool flag), flag));
+    }
+}
