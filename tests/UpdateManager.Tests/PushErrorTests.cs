@@ -52,11 +52,12 @@ namespace UpdateManager.Tests
             public override object InitializeLifetimeService() => null;
         }
 
-        /// <summary>Runs one push round of the service's push manager against the push application (none: it is not running).</summary>
-        private static TimeSpan PushRound(PushManager manager, PushApp app)
+        private static PushApp _hosted;
+
+        /// <summary>The push application with a fresh offer. It is served once for the whole run: a channel registered again under the same name makes Mono's cached client connection fail.</summary>
+        private static PushApp App(Update offered, DialogResult answer = DialogResult.OK)
         {
-            IpcChannel channel = null;
-            if (app != null)
+            if (_hosted == null)
             {
                 var properties = new Hashtable
                 {
@@ -64,12 +65,22 @@ namespace UpdateManager.Tests
                     ["secure"] = RemotingConstants.UseSecureChannels, ["protectionLevel"] = RemotingConstants.ProtectionLevel,
                     ["authorizedGroup"] = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null).Translate(typeof(NTAccount)).Value
                 };
-                channel = new IpcChannel(properties, null, new BinaryServerFormatterSinkProvider { TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full });
-                ChannelServices.RegisterChannel(channel, false);
-                RemotingServices.Marshal(app, RemotingConstants.PushUIName);
+                ChannelServices.RegisterChannel(new IpcChannel(properties, null, new BinaryServerFormatterSinkProvider { TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full }), false);
+                RemotingServices.Marshal(_hosted = new PushApp(), RemotingConstants.PushUIName);
             }
+            _hosted.Offered = new List<Update> { offered };
+            _hosted.Answer = answer;
+            _hosted.Installing.Clear();
+            _hosted.Failed.Clear();
+            _hosted.SomeFailed = null;
+            return _hosted;
+        }
+
+        /// <summary>Runs one push round of the service's push manager, with the push application running or not.</summary>
+        private static TimeSpan PushRound(PushManager manager, bool pushAppRunning)
+        {
             RemotingProvider._runningUnderTestEnvironment = true;
-            RemotingProvider._isPushRunningTest = app != null;
+            RemotingProvider._isPushRunningTest = pushAppRunning;
             try
             {
                 return manager.Process();
@@ -78,11 +89,6 @@ namespace UpdateManager.Tests
             {
                 RemotingProvider._runningUnderTestEnvironment = false;
                 RemotingProvider._isPushRunningTest = false;
-                if (app != null)
-                {
-                    RemotingServices.Disconnect(app);
-                    ChannelServices.UnregisterChannel(channel);
-                }
             }
         }
 
@@ -99,16 +105,16 @@ namespace UpdateManager.Tests
             bool attemptFailed = false;
             manager.PushAttemptFail += (s, e) => attemptFailed = true;
 
-            Assert.Equal(Torlalor.UpdateManager.UpdateManagerConstants.UndefinedPushFrequency, PushRound(manager, null));
+            Assert.Equal(Torlalor.UpdateManager.UpdateManagerConstants.UndefinedPushFrequency, PushRound(manager, false));
             Assert.True(attemptFailed);
         }
 
         [Fact]
         public void PushRoundReportsTheUpdateThatFailsToInstall()
         {
-            var app = new PushApp { Offered = { MissingFileUpdate() } };
+            var app = App(MissingFileUpdate());
 
-            PushRound(new PushManager(new UpdateInstaller()), app);
+            PushRound(new PushManager(new UpdateInstaller()), true);
 
             Assert.Equal(new[] { "rules" }, app.Failed);
             Assert.True(app.SomeFailed);
@@ -119,14 +125,14 @@ namespace UpdateManager.Tests
         [InlineData(false)] // the user postpones the push updates
         public void LockedOrPostponedPushRoundInstallsNothingAndWaits(bool locked)
         {
-            var app = new PushApp { Offered = { MissingFileUpdate() }, Answer = locked ? DialogResult.OK : DialogResult.Cancel };
+            var app = App(MissingFileUpdate(), locked ? DialogResult.OK : DialogResult.Cancel);
             var manager = new PushManager(new UpdateInstaller());
             if (locked)
                 Assert.True(manager.LockUpdates());
             TimeSpan? delay = null;
             manager.PushDelayRequested += (s, e) => delay = e.Delay;
 
-            PushRound(manager, app);
+            PushRound(manager, true);
 
             Assert.Equal(TimeSpan.FromMinutes(PushManager.PushSchedulerDelayTime), delay);
             Assert.Empty(app.Installing);
