@@ -103,5 +103,13 @@ namespace AccessoryInvertorServices.Tests
             var system = Open(r => new byte[] { 0x7F, r[0], 0x31 }, Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DTCs", Faults));
             Assert.Null(((AccessoryInvertorDTCService)system.GetFeatureService("FAULTS")).ReadDTCs());
         }
+
+        [Fact]
+        public void FaultReadWithoutFaultMetadataFailsBeforeAsking()
+        {
+            var system = Open(r => new byte[] { 0x59, 0x02, 0xFF }, Sql("DELETE FROM Features WHERE ID = @p0", "DTCs"));
+            Assert.Equal(0, Assert.Throws<Common.Exceptions.DiagnosticException>(() => ((AccessoryInvertorDTCService)system.GetFeatureService("FAULTS")).ReadDTCs()).ErrorCode);
+            Assert.DoesNotContain(requests, r => r[0] == 0x19);
+        }
     }
 }

@@ -22,7 +22,7 @@ using Xunit;
 namespace BraviMex.Tests
 {
     /// <summary>A BP74E pack on the adapter stand-in, on the DL3 channel, connected as the program does it.</summary>
-    public class BraviMexTests : IDisposable
+    public partial class BraviMexTests : IDisposable
     {
         private const uint RequestToPack = 0x18EAF3FA; // J1939 request (PF 0xEA) from the tool (250) to node 243
         private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bp74e" + Guid.NewGuid().ToString("N"))).FullName;

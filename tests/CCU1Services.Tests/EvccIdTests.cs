@@ -29,7 +29,7 @@ namespace CCU1Services.Tests
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ccu1" + Guid.NewGuid().ToString("N"))).FullName;
         private byte[] evccId = Encoding.ASCII.GetBytes("WM24011");
         private readonly List<byte[]> requests = new List<byte[]>();
-        private bool refuseWrite, refuseSession;
+        private bool refuseWrite, refuseSession, refuseRead, refuseKey;
         private CCU1CommService comm;
 
         public void Dispose()
@@ -45,7 +45,9 @@ namespace CCU1Services.Tests
             {
                 case 0x10 when refuseSession && r[1] == 0x03: return new byte[] { 0x7F, 0x10, 0x22 };
                 case 0x10: return new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 };
+                case 0x27 when refuseKey: return r[1] == 0x01 ? new byte[] { 0x67, 0x01, 0x12, 0x34, 0x56, 0x78 } : new byte[] { 0x7F, 0x27, 0x35 };
                 case 0x27: return new byte[] { 0x67, r[1], 0, 0, 0, 0 };
+                case 0x22 when refuseRead: return new byte[] { 0x7F, 0x22, 0x31 };
                 case 0x22: return r[1] == 0xF1 && r[2] == 0x8C ? new byte[] { 0x62, 0xF1, 0x8C }.Concat(evccId).ToArray() : new byte[] { 0x7F, 0x22, 0x31 };
                 case 0x2E when refuseWrite: return new byte[] { 0x7F, 0x2E, 0x33 };
                 case 0x2E: evccId = r.Skip(3).ToArray(); return new byte[] { 0x6E, r[1], r[2] };
@@ -133,6 +135,24 @@ namespace CCU1Services.Tests
             Assert.Equal("WM24011", Encoding.ASCII.GetString(evccId));
             Assert.Equal("WM24011", input.EVCCIDText);   // the id shown is the one the controller still holds, not the refused one
             Assert.All(input.Parameters, p => Assert.Equal("WM24011", p.ValueParameter.DisplayValue));
+        }
+
+        [Fact]
+        public void EvccIdTheControllerRefusesToReadShowsThePlaceholderFields()
+        {
+            refuseRead = true;
+            var input = Input(OpenEvccIdFeature());
+            Assert.Equal(("xxxxxxx", "HC", "Serie6"), (input.EVCCIDText, input.Parameters[0].Text, input.Parameters[1].Text));
+        }
+
+        [Fact]
+        public void RefusedSecurityKeyWritesNothing()
+        {
+            var input = Input(OpenEvccIdFeature());
+            refuseKey = true;   // a seed is given, the key sent for it is refused (7F 27 35)
+            Send(input, "HC", "25022");
+            Assert.Contains(requests, r => r[0] == 0x27 && r[1] == 0x02);
+            Assert.DoesNotContain(requests, r => r[0] == 0x2E);
         }
 
         private sealed class Dialogs : Applications.Core.IDialogService, Applications.Core.IDialog

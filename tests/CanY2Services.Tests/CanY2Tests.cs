@@ -26,7 +26,7 @@ namespace CanY2Services.Tests
     public class CanY2Tests : IDisposable
     {
         // Computed ids start with the comm service's hidden prefix; its placeholder is the key, "2138".
-        private const string Kmh = "2138_KMH", Hot = "2138_HOT", Version = "2138_VER", Container = "CanY2DTSF.CanY2DTSF_Container";
+        private const string Kmh = "2138_KMH", Hot = "2138_HOT", Version = "2138_VER", NoEvaluator = "2138_ODD", Container = "CanY2DTSF.CanY2DTSF_Container";
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cany2" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly Dictionary<uint, Queue<byte[]>> replies = new Dictionary<uint, Queue<byte[]>>();
         private CanY2CommService comm;
@@ -63,6 +63,7 @@ namespace CanY2Services.Tests
                 Parameter(Hot, 0, 0, new { Exp = "s==60, 7", ExpParameters = new { s = "SPEED" } }),
                 Parameter("MAJ", 0x200, 0), Parameter("MIN", 0x200, 8),
                 Parameter(Version, 0, 0, new { CustomEvaluator = "348", ExpParameters = new { a = "MAJ", b = "MIN" } }),
+                Parameter(NoEvaluator, 0, 0, new { CustomEvaluator = "999", ExpParameters = new { a = "MAJ" } }),
             };
             rows.AddRange(new[] { "param1", "param2", "param3" }.SelectMany(p => new[] { Parameter($"PE_parameterCustomGrid_GP_{p}_VAR", 0x200, 0), Parameter($"PE_parameterCustomGrid_GP_{p}_I_fixed_range", 0x200, 8) }));
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CANY2_Metadata.db")))
@@ -161,6 +162,29 @@ namespace CanY2Services.Tests
             Assert.Equal("PE_parameterCustomGrid_GP_param3_VAR", unit);
             Assert.True(grid.Items[2].TryGetAttachedPropertyValue("VarValueObject", out IParameter value));
             Until(() => Equals(((Parameter)value).RawValue?.Value, 2.0));
+        }
+
+        [Fact]
+        public async Task ShortFrameLeavesTheLastDecodedValue()
+        {
+            await Connect();
+            Reply(0x100, new byte[] { 1, 200, 0, 0, 0, 0, 0, 0 });
+            comm.Read(new List<string> { "SPEED" });
+            Until(() => Equals(comm.Read("SPEED").Value, 60.0));
+            int before = received;
+            Reply(0x100, new byte[] { 1 });
+            comm.Read(new List<string> { "SPEED" });
+            Until(() => received > before);
+            Assert.Equal(60.0, comm.Read("SPEED").Value);
+        }
+
+        [Fact]
+        public async Task UnknownOrUnevaluableParametersAreRefused()
+        {
+            await Connect();
+            Assert.Equal((int)Common.Exceptions.DiagnosticErrorCodes.Unknown, Assert.Throws<Common.Exceptions.DiagnosticException>(() => comm.Read("2138_MISSING")).ErrorCode);
+            Assert.Null(comm.Read(NoEvaluator));
+            Assert.Empty(comm.Read(new List<string> { "UNKNOWN" }));
         }
     }
 

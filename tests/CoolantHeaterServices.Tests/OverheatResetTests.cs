@@ -31,6 +31,7 @@ namespace CoolantHeaterServices.Tests
         private byte[] heaters = { 0x44 };
         private byte heaterState = 4;
         private bool lockedForGood;
+        private bool refuseClear;
         private Timer broadcast;
         private CoolantHeaterSystemService system;
 
@@ -45,6 +46,7 @@ namespace CoolantHeaterServices.Tests
         private byte[] Answer(uint id, byte[] r)
         {
             requests.Add(r);
+            if (r[0] == 0x14 && refuseClear) return new byte[] { 0x7F, 0x14, 0x22 };
             if (r[0] == 0x14 && !lockedForGood) heaterState = 4;
             return new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
         }
@@ -117,6 +119,18 @@ namespace CoolantHeaterServices.Tests
         {
             heaterState = 3;
             lockedForGood = true;
+            var reset = OpenReset();
+            Thread.Sleep(500);
+            Assert.Contains("COOLANT_HEATER_RESET_FAILED", ResetAndWait(reset, Button(reset)));
+        }
+
+        [Theory]
+        [InlineData(true, 1)]   // the heater refuses the fault-code clear
+        [InlineData(false, 0)]  // no heater reports its work state
+        public void ResetFailsWhenTheClearIsRefusedOrNoHeaterIsSeen(bool refused, int heaterCount)
+        {
+            refuseClear = refused;
+            heaters = heaters.Take(heaterCount).ToArray();
             var reset = OpenReset();
             Thread.Sleep(500);
             Assert.Contains("COOLANT_HEATER_RESET_FAILED", ResetAndWait(reset, Button(reset)));

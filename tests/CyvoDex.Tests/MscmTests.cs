@@ -264,8 +264,20 @@ namespace CyvoDex.Tests
             Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 9, 2 }, write);
         }
 
+        [Fact]
+        public void AnOverrideTheModuleRefusesIsReportedFailed()
+        {
+            var shown = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(shown);   // the screens' notices
+            try { SendScmOverride(9, (status, row) => status.SelectedOption = status.Options[1], refused: true); }
+            finally { Console.SetOut(console); }
+            Assert.Contains("RSC_MessageBox3072", shown.ToString());   // the failure notice (untranslated here), not the success one
+            Assert.DoesNotContain("SendToSCMSuccessful", shown.ToString());
+        }
+
         /// <summary>The SCM override screen on the live module: one enum row (module value 7), edited, then sent; gives the write sent.</summary>
-        private byte[] SendScmOverride(int max, Action<DTSFDropdownInput, CyvoDex.Services.Features.DTSF.ModifiedOverrideValue> edit)
+        private byte[] SendScmOverride(int max, Action<DTSFDropdownInput, CyvoDex.Services.Features.DTSF.ModifiedOverrideValue> edit, bool refused = false)
         {
             const string id = "SelreBex.Services.Features.DTSF.SolmezaSCMOverride";
             new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
@@ -278,7 +290,7 @@ namespace CyvoDex.Tests
             Open();
             var writes = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
             var ecu = RP1210ExplorerWrapper.Instance.Ecu;
-            RP1210ExplorerWrapper.Instance.Ecu = (i, r) => { if (r[0] == 0x2E) writes.Enqueue(r); return ecu(i, r); };
+            RP1210ExplorerWrapper.Instance.Ecu = (i, r) => { if (r[0] == 0x2E) writes.Enqueue(r); return refused && r[0] == 0x2E ? new byte[] { 0x7F, 0x2E, 0x31 } : ecu(i, r); };
             var system = new MSCMSystemService(comm, dir, UnitGroup.UnitGroupMetric);
             system.OpenService(new Controller(), new Dictionary<string, ICommService>());
             var scm = ((IDTSFContainerService)system.GetFeatureService("DIAGNOSTICSTESTS")).GetService(id);

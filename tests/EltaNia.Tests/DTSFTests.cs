@@ -8,7 +8,7 @@ namespace EltaNia.Tests
     public class DTSFTests
     {
         private const string Tests = "{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"FAN_TEST\",\"Mnemonic\":\"FAN_TEST\"}]}";
-        private const string FanTest = "{\"Id\":\"FAN_TEST\",\"Mnemonic\":\"FAN_TEST\",\"OperationId\":\"0201\",\"SectionInfo\":["
+        private const string FanTest = "{\"Id\":\"FAN_TEST\",\"Mnemonic\":\"FAN_TEST\",\"OperationParameterId\":\"0201\",\"SectionInfo\":["
             + "{\"Type\":\"Monitors\",\"Monitors\":[\"COOLANT_TEMP\"]},"
             + "{\"Type\":\"Footer\",\"Items\":[{\"Id\":\"DT_INPUT_BTNSTARTSTOP\",\"Action\":\"DT_INPUT_BTNSTART\"}]}]}";
 

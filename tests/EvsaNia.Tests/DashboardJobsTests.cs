@@ -67,7 +67,7 @@ namespace EvsaNia.Tests
             system.SystemService.CommService.MetadataService.SystemMetadata.ExecuteQuery("INSERT OR REPLACE INTO " + table + " VALUES (@id, @json" + (table == "Features" ? ")" : ", 0, 0, NULL)"),
                 new SQLiteParameter("@id", id), new SQLiteParameter("@json", json));
 
-        private sealed class MachineFonts : IFontResolver
+        internal sealed class MachineFonts : IFontResolver
         {
             public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic) => new FontResolverInfo("DejaVuSans");
             public byte[] GetFont(string faceName) => File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");

@@ -60,7 +60,8 @@ namespace EvsaNia.Tests
 
                 // While a system is connected a change is refused and the settings stay.
                 Assert.False(DiagnosticAPIs.Instance.SetUnitGroup(UnitGroup.UK));
-                Assert.Equal(UnitGroup.USA, AppSettingsHandler.Instance.CurrentSettings.UnitGroup);
+                Assert.False(DiagnosticAPIs.Instance.SetLanguageCode(LanguageCode.EN));
+                Assert.Equal((UnitGroup.USA, LanguageCode.FR), (AppSettingsHandler.Instance.CurrentSettings.UnitGroup, AppSettingsHandler.Instance.CurrentSettings.LanguageCode));
                 connection.DisconnectSystem(system);
             }
             finally

@@ -30,7 +30,7 @@ namespace EvsaNia.Tests
     [Collection("App")]
     public class WorkOrderAndLiveDataScreenTests
     {
-        private static async Task<IVehicleSystem> ConnectGen45()
+        internal static async Task<IVehicleSystem> ConnectGen45()
         {
             string dir = Path.Combine(Path.GetTempPath(), "evsania-wo-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);

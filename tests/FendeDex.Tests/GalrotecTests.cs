@@ -203,6 +203,56 @@ namespace FendeDex.Tests
                 logging.StopDataLogging();
             }
         }
+
+        private void AddToMetadata(string table, params string[][] rows)
+        {
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Galrotec_Metadata.db")))
+            {
+                db.Open();
+                foreach (var row in rows) Run(db, $"INSERT OR REPLACE INTO {table} VALUES (@p0, @p1)", row);
+            }
+        }
+
+        [Fact]
+        public async Task LiveValueTakesOnlyTheFramesOfItsOwnMux()
+        {
+            AddToMetadata("Features", Feature("MuxPanel", ("M7", "Temp7"), ("M8", "Temp8")));
+            AddToMetadata("Parameters (ID, Metadata)", Parameter("Temp7", 0x320, 8, 7), Parameter("Temp8", 0x320, 8, 8));
+            var bus = RP1210ExplorerWrapper.Instance.Bus;
+            RP1210ExplorerWrapper.Instance.Bus = f => f.Id == 0x320
+                ? new[] { new CANMessageWrapper { Id = 0x320, Data = new byte[] { 7, 55, 0, 0, 0, 0, 0, 0 } }, new CANMessageWrapper { Id = 0x320, Data = new byte[] { 8, 99, 0, 0, 0, 0, 0, 0 } } }
+                : bus(f);
+            var panel = (IGalrotecFeatureService)(await Connect()).GetFeatureService("MuxPanel");
+            panel.ReadInitialState();
+            panel.MonitoringService.Start(100);
+            // The frame of mux 8 comes last; the mux 7 value must keep the byte of its own frame.
+            Until(() => Convert.ToDouble(comm.Read("Temp8").Value) == 99);
+            panel.MonitoringService.Stop();
+            Assert.Equal(55.0, Convert.ToDouble(comm.Read("Temp7").Value));
+        }
+
+        [Fact]
+        public async Task FingerWriteDropsTheOutOfRangeValueAndSendsTheOther()
+        {
+            var fcvm = (IFCVMService)(await Connect()).GetFeatureService("FCVMDiagnostics");
+            fcvm.ReadInitialState();
+            fcvm.MonitoringService.Start(100);
+            Until(() => sent.Any(f => f.Id == Finger));
+            fcvm.MonitoringService.Stop();
+            fcvm.WriteFingerStatus(new Dictionary<string, object> { { "Finger1", 5000 }, { "Finger2", 1 } });
+            Assert.Contains(sent, f => f.Id == Finger && f.Data[1] == 1);
+            Assert.DoesNotContain(sent, f => f.Id == Finger && f.Data[0] != 0);
+        }
+
+        [Fact]
+        public async Task FccWriteSendsTheValuesBeforeOneItCannotSendAndReturns()
+        {
+            var fcc = (IFCCConfigurationService)(await Connect()).GetFeatureService("FccConfiguration");
+            fcc.ReadInitialState();
+            // A value for a parameter the metadata lacks ends the write without an exception to the screen; what was sent stays sent.
+            fcc.WriteFCCConfiguration(new Dictionary<string, object> { { "Gain", 1.5 }, { "Missing", 2 } }, new Progress<int>());
+            Assert.Equal(new[] { "0207DC0500000000" }, sent.Where(f => f.Id == Radio && f.Data[0] == 2).Select(f => BitConverter.ToString(f.Data).Replace("-", "")));
+        }
     }
 
     [CollectionDefinition("adapter", DisableParallelization = true)]

@@ -194,8 +194,10 @@ namespace GEN45Services.Tests
             Assert.Equal(("BIT0", "Id"), (grid.Items.Single().Id, grid.Columns.Single().BindingPropertyName));
         }
 
-        [Fact]
-        public void InstallationAngleResetRunsTheOdsRoutineWithDidOne()
+        [Theory]
+        [InlineData(false, "Alignment Reset")]
+        [InlineData(true, "Failed to Reset")]   // the unit refuses the routine
+        public void InstallationAngleResetRunsTheOdsRoutineWithDidOne(bool refused, string status)
         {
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
             {
@@ -206,11 +208,36 @@ namespace GEN45Services.Tests
                 Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DT_Installation_Angle_Calibration",
                     "{\"Id\":\"DT_Installation_Angle_Calibration\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"ODS\",\"Type\":\"BUTTON\"}]}]}]}");
             }
+            var ecu = RP1210ExplorerWrapper.Instance.Ecu;
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => { var reply = ecu(id, r); return refused && r[0] == 0x31 ? new byte[] { 0x7F, 0x31, 0x22 } : reply; };
             var feature = ((GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF")).GetService("DT_Installation_Angle_Calibration").ReadInitialState();
             var ods = ((DTSFArrayInput)feature.Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements.Single();
             ods.PerformActionCommand.Execute(ods);
             Assert.Equal(new byte[] { 0x31, 0x01, 0x10, 0xDA, 0x00, 0x01 }, requests.Last());
-            Assert.StartsWith("Alignment Reset", feature.Sections.OfType<DTSFStatusSection>().Single().Status);
+            Assert.StartsWith(status, feature.Sections.OfType<DTSFStatusSection>().Single().Status);
+        }
+
+        [Fact]
+        public void AFaultOrSnapshotReadTheUnitRefusesGivesNothing()
+        {
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
+            {
+                db.Open();
+                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}");
+            }
+            var dtc = comm.ReadDTCs(0xFF).Single();
+            var ecu = RP1210ExplorerWrapper.Instance.Ecu;
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x19 ? new byte[] { 0x7F, 0x19, 0x31 } : ecu(id, r);
+            Assert.Null(((DTCService)Open().GetFeatureService("FAULTS")).ReadDTCs());
+            Assert.Null(comm.ReadFreezeFrameData(dtc));
+        }
+
+        [Fact]
+        public void AFieldWrittenBeforeItsDidIsReadIsListedFailedAndNothingIsSent()
+        {
+            // The write keeps the DID's other fields from its last reply: with none there is nothing to write into.
+            Assert.Equal(new[] { "F190_A" }, comm.Write(new Dictionary<string, ParameterValue> { { "F190_A", new ParameterValue("F190_A", ValueDataType.ULong, 1.0, null) } }));
+            Assert.DoesNotContain(requests, r => r[0] == 0x2E);
         }
 
         [Fact]
@@ -233,6 +260,25 @@ namespace GEN45Services.Tests
             Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
             System.Threading.SpinWait.SpinUntil(() => grid.IsVisible, 10000);
             Assert.Equal("5", ((DTSFGRidInput)grid.Inputs.Single()).Items.Single().Value);
+        }
+
+        [Fact]
+        public void AShiftActuatorTestWhoseEntryTheUnitRefusesDoesNotStartPolling()
+        {
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
+            {
+                db.Open();
+                Run(db, "INSERT INTO Routines (ID, Metadata) VALUES (@p0, @p1)", "TSD_DTSF_LP_ENTRY_SHIFT", $"{{\"Id\":\"E\",\"InputArgs\":[{Arg("SID", 0, 8, "49")},{Arg("RID", 1, 24, "256")}]}}");
+                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DT_eAxle_Shift_Actuator_Test", "{\"Id\":\"DT_eAxle_Shift_Actuator_Test\",\"OperationParameterId\":\"SHIFT\",\"SectionInfo\":["
+                    + "{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"POS\",\"Type\":\"DROPDOWN\",\"DefaultValue\":\"0\",\"Options\":[{\"Index\":0,\"Text\":\"P\"}]}]},"
+                    + "{\"Type\":\"Outputs\",\"Outputs\":[{\"Id\":\"RESULTS\",\"Type\":\"GRID\",\"Inputs\":[{\"Id\":\"BIT0\"}]}]}]}");
+            }
+            var ecu = RP1210ExplorerWrapper.Instance.Ecu;
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => { var reply = ecu(id, r); return r[0] == 0x31 ? new byte[] { 0x7F, 0x31, 0x22 } : reply; };
+            var test = ((GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF")).GetService("DT_eAxle_Shift_Actuator_Test");
+            test.ReadInitialState();
+            Assert.False(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
+            Assert.Single(requests, r => r[0] == 0x31);   // the entry only: no result poll
         }
 
         [Fact]

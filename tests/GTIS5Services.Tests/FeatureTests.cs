@@ -91,6 +91,28 @@ namespace GTIS5Services.Tests
         }
 
         [Fact]
+        public void WorkOrderOfAControllerWhoseProductIdDoesNotReadLeavesItUnset()
+        {
+            using (var sim = new SimGtis5(SimGtis5.Parameter("3782", "STRING")))   // 1574 is not in the metadata
+            {
+                var order = ((WorkorderService)sim.System.GetFeatureService("WORKORDER")).BuildNewWorkOrderProperties();
+                Assert.Equal(("SN-0005", ""), (order.ECMSN, order.ProductId));   // the work order's blank, not another value
+            }
+        }
+
+        [Fact]
+        public void AVinThatCannotBeReadIsLeftOutOfAListRead()
+        {
+            using (var sim = new SimGtis5(SimGtis5.Parameter("ECMSN", "STRING")))   // no VehicleIdentificationNumber in the metadata
+            {
+                var data = new GTIS5Services.Services.Features.GTIS5DataService(sim.Comm, sim.Metadata, BaseServices.Models.UnitGroup.UnitGroupMetric);
+                data.Initialize();
+                var read = data.Read(new System.Collections.Generic.List<string> { "VehicleIdentificationNumber", "ECMSN" }, BaseServices.Models.ReadWriteFlags.None);
+                Assert.Equal(new[] { "ECMSN" }, read.Select(p => p.ID));
+            }
+        }
+
+        [Fact]
         public void SpecialFeaturesRouteTheMonitorAndSectionTests()
         {
             using (var sim = new SimGtis5())

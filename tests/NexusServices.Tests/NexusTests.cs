@@ -90,6 +90,27 @@ namespace NexusServices.Tests
             Assert.Throws<ArgumentException>(() => _system.GetFeatureService("DATAPLATE"));
         }
 
+        [Fact]
+        public void PackThatRefusesTheReadGetsNoValueOnItsCard()
+        {
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : id == 0x7E0 ? new byte[] { 0x62, r[1], r[2], 80 } : new byte[] { 0x7F, 0x22, 0x31 };
+            var cards = ((BatteryDashboardService)_system.GetFeatureService("BATTERYDASHBOARD")).ReadBatteryDashboard(new Dictionary<int, string> { { 1, "PACK1" }, { 2, "PACK2" } }).Cards;
+            Assert.Equal("80", cards[0].Values["SOC"].DisplayValue);
+            Assert.Null(cards[1].Values["SOC"].RawValue);
+        }
+
+        [Fact]
+        public void FaultCountWithoutFaultMetadataFails()
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "Nexus" + MetadataConstants.SystemMetaDataFile)))
+            {
+                connection.Open();
+                new SQLiteCommand("DELETE FROM Features WHERE Id = 'DTCs'", connection).ExecuteNonQuery();
+            }
+            var dtcs = (NexusDTCService)_system.GetFeatureService("FAULTS");
+            Assert.Equal(0, Assert.Throws<DiagnosticException>(() => dtcs.ReadActiveFaultCountFunctional()).ErrorCode);
+        }
+
         public void Dispose() => Directory.Delete(_dir, true);
     }
 }

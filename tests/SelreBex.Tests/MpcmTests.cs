@@ -10,11 +10,13 @@ using BaseServices.Services.Connection;
 using BaseServices.Services.ECUFlashing.DataServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
+using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using CommServices.Services;
 using CommServices.Services.Comms;
 using CommServices.Services.VCIs;
 using Common;
 using Diagnostics.Communications;
+using EltaNia.Models;
 using EltaNia.Models.Feature.DTSF;
 using EltaNia.Services;
 using EltaNia.Services.DTSF;
@@ -32,6 +34,8 @@ namespace SelreBex.Tests
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mpcm" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly List<byte[]> requests = new List<byte[]>();
         private bool refuseDownload;
+        private string refused;   // the module answers a request that starts with these hex bytes with 7F <service> refusalCode
+        private byte refusalCode = 0x22;
         private string build = "00A";
         private CYLADORCommService comm;
         private readonly Controller controller = new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "CYLADOR", SystemId = "CYLADOR", SystemType = "CYLADOR" };
@@ -45,6 +49,7 @@ namespace SelreBex.Tests
         private byte[] Answer(uint id, byte[] r)
         {
             lock (requests) requests.Add(r);
+            if (refused != null && BitConverter.ToString(r).Replace("-", "").StartsWith(refused)) return new byte[] { 0x7F, r[0], refusalCode };
             switch (r[0])
             {
                 case 0x22 when r[1] == 0xF1 && r[2] == 0x8C: return new byte[] { 0x62, 0xF1, 0x8C }.Concat(Encoding.ASCII.GetBytes("MP1234")).ToArray();
@@ -58,7 +63,7 @@ namespace SelreBex.Tests
         }
 
         private static string Parameter(string id, string did, string type, int bits) =>
-            $"INSERT OR REPLACE INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"{type}\",\"BitLength\":{bits},\"ScalarMultiplier\":1,\"Max\":255}}', 0, 0, NULL);";
+            $"INSERT OR REPLACE INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"{type}\",\"BitLength\":{bits},\"ScalarMultiplier\":1,\"Max\":255,\"NameMnemonic\":\"{did}\"}}', 0, 0, NULL);";
 
         /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service.</summary>
         private CYLADORSystemService Open()
@@ -179,6 +184,88 @@ namespace SelreBex.Tests
             flash.Reflash(Path.Combine(dir, "app.hex")).Wait();
             Assert.Equal(FlashingStateStatus.Finished, events.Last(e => e.StateDescription == steps[1].Description).StepStatus);
             Assert.Equal(FlashingStateStatus.Failed, events.First(e => e.StateDescription == steps[3].Description && e.StepStatus != FlashingStateStatus.InProgress).StepStatus);
+        }
+
+        /// <summary>Each reflash step the module refuses routes the run to the finish step with that step's code, the step reported failed.</summary>
+        [Theory]
+        [InlineData("1003", 1, FlashServiceErrorCodes.ENTER_EXTENDED_SESSION_ERROR)]
+        [InlineData("31010203", 1, FlashServiceErrorCodes.CHECK_PROGRAMMING_PRECONDITION_ERROR)]
+        [InlineData("27", 1, FlashServiceErrorCodes.GET_SEED_ERROR)]
+        [InlineData("36", 2, FlashServiceErrorCodes.TransferDataError)]
+        [InlineData("37", 2, FlashServiceErrorCodes.TransferDataError)]
+        [InlineData("31010202", 3, FlashServiceErrorCodes.DataIntegrityCheckFailure)]
+        [InlineData("3101FF01", 3, FlashServiceErrorCodes.ProgrammingDependenciesCheckFailure)]
+        public void ARefusedReflashStepEndsInTheFinishStepWithItsCode(string refusedRequest, int failedStep, FlashServiceErrorCodes code)
+        {
+            Open();
+            refused = refusedRequest;
+            Assert.Equal((code, failedStep.ToString()), Reflash());
+        }
+
+        /// <summary>A reflash started when the link is down fails its first step with the connection error.</summary>
+        [Fact]
+        public void AReflashWithTheLinkClosedFailsItsFirstStep()
+        {
+            Open();
+            comm.CloseConnection();
+            Assert.Equal((FlashServiceErrorCodes.ECU_FLASH_CONNECTION_ERROR, "0"), Reflash());
+        }
+
+        /// <summary>Runs the reflash of a small hex file; returns Reflash's status and the numbers of the steps reported failed.</summary>
+        private (FlashServiceErrorCodes, string) Reflash()
+        {
+            var flash = new MPCMECUFlashService(new ECUFlashServiceContext(new Vehicle(controller), comm, dir, null), UnitGroup.UnitGroupMetric);
+            var steps = flash.PrepareForFlashing(new ECUFlashConnectionConfig()).FlashingSteps;
+            var failed = new List<string>();
+            flash.ProgressChanged += (s, e) => { if (e.StepStatus == FlashingStateStatus.Failed) lock (failed) failed.Add(e.StateDescription); };
+            File.WriteAllText(Path.Combine(dir, "app.hex"), ":0600000001020304050610\n:00000001FF\n");
+            var status = ((ECUFlashStateActionData)flash.Reflash(Path.Combine(dir, "app.hex")).Result).Status;
+            lock (failed) return (status, string.Join(",", failed.Select(f => steps.FindIndex(step => step.Description == f))));
+        }
+
+        /// <summary>
+        /// An FnP write the module refuses fails with both parameters listed; a refusal as out of range (0x31) stops the write
+        /// there, so the second parameter is not sent.
+        /// </summary>
+        [Theory]
+        [InlineData(0x22, 2)]
+        [InlineData(0x31, 1)]
+        public void RefusedFnPWriteFailsWithEachParameterListed(byte nrc, int writesSent)
+        {
+            build = "00B";
+            var fnp = (FnPService)Open().GetFeatureService("FNP");
+            foreach (var element in fnp.BuildTree().Cast<EltaNia.Models.Feature.FnPElement>()) element.ECMValue = "9";
+            (refused, refusalCode) = ("2E", nrc);
+            var result = fnp.WriteAdjustments(false).Result;
+            Assert.Equal((WriteAdjustmentStatus.Failure, 2), (result.Status, result.FailedParameters.Count));
+            Assert.Equal(writesSent, requests.Count(r => r[0] == 0x2E));
+        }
+
+        /// <summary>A fault read the module refuses comes back as a failed read (null), not as a unit with no faults.</summary>
+        [Fact]
+        public void RefusedFaultReadIsAFailedRead()
+        {
+            var system = Open();
+            refused = "1902";
+            Assert.Null(((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs());
+        }
+
+        /// <summary>A dataplate field the module refuses to read is listed as failed.</summary>
+        [Fact]
+        public void RefusedDataplateReadIsListedAsFailed()
+        {
+            var system = Open();
+            refused = "22F18C";
+            Assert.Equal(Status.Failed, ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate().Single().ReadStatus.Status);
+        }
+
+        /// <summary>A module that refuses the extended session on connect is not asked for security access; the connection stands.</summary>
+        [Fact]
+        public void RefusedSessionOnConnectAsksNoSecurityAccess()
+        {
+            refused = "1003";
+            Open();
+            Assert.DoesNotContain(requests, r => r[0] == 0x27);
         }
 
         private sealed class Vehicle : IVehicleSystem

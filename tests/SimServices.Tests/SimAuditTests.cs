@@ -41,7 +41,7 @@ namespace SimServices.Tests
             Assert.Equal(0x1A2BL, sim.ReadDTCs(0xFF).Single().Code);
         }
 
-        // DataService.Read(list) (dataplate, FnP) reads a sim file's byte array (hex text) as bytes, as a single read gives it.
+        // DataService.Read(list) (dataplate, FnP) reads a sim file's byte array (hex text) as bytes, as a single read gives it; an id the file lacks is left out.
         [Fact]
         public void ListReadGivesAByteArrayAsBytes()
         {
@@ -50,7 +50,7 @@ namespace SimServices.Tests
             var sim = new UDSSimCommService(_dir, new List<ICommsConfiguration>());
             sim.OverrideSimulatorFile(file);
             Assert.True(sim.OpenConnection(new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.Simulated }).Result.IsSuccess);
-            Assert.Equal(new byte[] { 0x0A, 0xFF }, sim.Read(new List<string> { "PART_NO" }).Single().Value);
+            Assert.Equal(new byte[] { 0x0A, 0xFF }, sim.Read(new List<string> { "PART_NO", "NO_SUCH" }).Single().Value);
         }
     }
 }

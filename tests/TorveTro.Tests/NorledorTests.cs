@@ -155,6 +155,40 @@ namespace TorveTro.Tests
             comm = null;
             Assert.Equal(0, sent.Last(f => f.Id == Heartbeat).Data[0]);
         }
+
+        private void AddToMetadata(string table, string id, string json)
+        {
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Norledor_Metadata.db")))
+            {
+                db.Open();
+                Run(db, $"INSERT OR REPLACE INTO {table} VALUES (@p0, @p1)", id, json);
+            }
+        }
+
+        [Theory]
+        [InlineData("Speed", "fast")] // not a number
+        [InlineData("Mode", 9)] // not in the parameter's list
+        public async Task CommissioningDropsTheValueThatFailsItsCheckAndWritesTheOthers(string id, object value)
+        {
+            AddToMetadata("Parameters (ID, Metadata)", "Level", "{\"Id\":\"Level\",\"CANId\":528,\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"DOUBLE\",\"Min\":0,\"Max\":100}");
+            AddToMetadata("Parameters (ID, Metadata)", "Mode", "{\"Id\":\"Mode\",\"CANId\":544,\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"ENUMERATION\",\"Enumerations\":[{\"Key\":1,\"Mnemonic\":\"On\"}]}");
+            var commissioning = (CommissioningService)(await Connect()).GetFeatureService("COMMISSIONING");
+            commissioning.ReadInitialState();
+            fieldWrite = 1;
+            comm.Read(new List<string> { "FieldWriteEnable_Read", "Level", "Mode" });
+            Until(() => Convert.ToDouble(comm.Read("FieldWriteEnable_Read").Value) == 1);
+
+            commissioning.WriteCommissioningData(new Dictionary<string, object> { { id, value }, { "Level", 7 } });
+            Assert.Contains(sent, f => f.Id == 528 && f.Data[0] == 7);
+            Assert.DoesNotContain(sent, f => f.Id == Speed || f.Id == 544);
+        }
+
+        [Fact]
+        public async Task NoHeartbeatForAnotherSystemTypeOnTheCCNNetwork()
+        {
+            await Connect("CCN");
+            Assert.DoesNotContain(sent, f => f.Id == Heartbeat);
+        }
     }
 
     [CollectionDefinition("adapter", DisableParallelization = true)]
