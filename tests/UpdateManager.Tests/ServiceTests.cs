@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Reflection;
 using System.Runtime.Remoting;
+using Torlalor.UpdateManager;
 using Torlalor.UpdateManager.UpdateService;
 using Torlalor.UpdateManager.UpdateServiceHost;
 using Xunit;
@@ -47,7 +48,11 @@ namespace UpdateManager.Tests
         {
             string bin = Path.GetDirectoryName(typeof(UpdateServiceHostApp).Assembly.Location);
             string lockFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            string shadowCache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torlalor/UpdateManager/assembly");
+            // The host's cache folder is named after the service, which is the name RemotingProvider looks the service up by.
+            string shadowCache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torlalor/UpdateManager", UpdateManagerConstants.ServiceName);
+            string kept = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + UpdateManagerConstants.HmiCheckCustomFiledAppendPath;
+            Directory.CreateDirectory(Path.GetDirectoryName(kept));
+            File.WriteAllText(kept, "");
             Process.Start(new ProcessStartInfo("mono-service", $"-l:{lockFile} -d:{bin} Torlalor.UpdateManager.exe") { UseShellExecute = false }).WaitForExit();
             for (int i = 0; i < 100 && !(File.Exists(lockFile) && Directory.Exists(shadowCache)); i++)
                 Thread.Sleep(100);
@@ -60,6 +65,7 @@ namespace UpdateManager.Tests
                 Thread.Sleep(100);
             Assert.False(Directory.Exists("/proc/" + pid), "the service exits");
             Assert.False(Directory.Exists(shadowCache), "stopping unloads the domain and removes its cache");
+            Assert.True(File.Exists(kept), "the push round's file under Torlalor/UpdateManager stays");
         }
     }
 }

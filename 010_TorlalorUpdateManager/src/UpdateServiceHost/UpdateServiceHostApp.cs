@@ -27,7 +27,7 @@ namespace Torlalor.UpdateManager.UpdateServiceHost
             this.actualUpdateService = null;
             this.actualAppDomain = null;
 
-            this.ServiceName = "";
+            this.ServiceName = UpdateManagerConstants.ServiceName;
         }
 
         #region main entry point
@@ -418,7 +418,7 @@ namespace Torlalor.UpdateManager.UpdateServiceHost
             // This must match the ServiceName set in the UpdateServiceHostApp constructor. The
             // service control manager looks the service up by this name, and it also names the
             // cache folder.
-            this.serviceInstaller.ServiceName = "";
+            this.serviceInstaller.ServiceName = UpdateManagerConstants.ServiceName;
             this.serviceInstaller.StartType = ServiceStartMode.Automatic;
 
             this.Installers.Add(this.processInstaller);
