@@ -338,8 +338,7 @@ namespace Torlalor.UpdateManager.UpdateModel
         {
             bool targetVersionApplies = false;
 
-            // A listed version applies when it is the installed version itself (not a longer version that contains it,
-            // such as 11.2.3.4 for 1.2.3.4); an unknown (empty) installed version applies, as it always did.
+            // The update applies when its list is empty, the installed version is unknown (empty) or an entry of the list equals it; ranges and wildcards are checked below.
             if (targetProductVersion.Length == 0 || installedProductVersion.Length == 0 || Array.Exists(targetProductVersion.Split(','), v => v.Trim() == installedProductVersion))
             {
                 targetVersionApplies = true;
