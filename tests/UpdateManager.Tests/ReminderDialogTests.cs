@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Forms;
+using Torlalor.UpdateManager.Model;
 using Torlalor.UpdateProcess.HelperDialogs;
 using Xunit;
 
@@ -20,14 +21,15 @@ namespace UpdateManager.Tests
         }
 
         [Fact]
-        public void RemindMeLaterOffersTheDelayItNames()
+        public void RemindMeLaterPostponesByTheChosenDelay()
         {
             using (var dialog = new AutomaticallyInstallUpdatesMsg())
             {
                 var selector = (ComboBox)typeof(AutomaticallyInstallUpdatesMsg).GetField("cbRemindMeLaterSelector", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                Assert.Equal("30 Minutes", selector.Text);
+                selector.SelectedIndex = 2; // the user picks the third option, two hours
                 typeof(AutomaticallyInstallUpdatesMsg).GetMethod("lnkListDelay_LinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, null });
-                Assert.Equal(TimeSpan.FromMinutes(30), dialog.SelectedDelay);
+                Assert.Equal(TimeSpan.FromHours(2), dialog.SelectedDelay);
+                Assert.Equal(ReminderDialogExitState.Remind, dialog.ExitState);
             }
         }
     }

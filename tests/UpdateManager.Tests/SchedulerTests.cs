@@ -89,21 +89,29 @@ namespace UpdateManager.Tests
         }
 
         [Fact]
-        public void SchedulerStateSurvivesRestartThroughSettingsFile()
+        public void CheckDelayedBeforeTheServiceStopsIsStillDelayedWhenItStartsAgain()
         {
-            var scheduler = new UpdateScheduler();
-            scheduler.AppRunningDelayNotification(TimeSpan.FromHours(2));
-            scheduler.AppRunningDelayedAttempts = 7;
-            scheduler.SaveSettings();
-            Torlalor.UpdateManager.UpdateService.Properties.Settings.Default.Reload();
-
-            var restarted = new UpdateScheduler();
-            restarted.LoadSettings();
-            Assert.True(restarted.AppRunningDelayed);
-            Assert.Equal(7, restarted.AppRunningDelayedAttempts);
-            restarted.AppRunningResumeSchedule();
-            restarted.AppRunningDelayedAttempts = 3;
-            restarted.SaveSettings();
+            // As the service does when it starts and stops: the scheduler loads its settings, where a check is overdue, and saves them.
+            var settings = Torlalor.UpdateManager.UpdateService.Properties.Settings.Default;
+            settings.LastCheckTime = DateTime.Now.AddYears(-1);
+            using (var stopped = new UpdateScheduler())
+            {
+                stopped.LoadSettings();
+                stopped.DelayNotification(TimeSpan.FromHours(1));
+                stopped.SaveSettings();
+            }
+            settings.Reload();
+            using (var check = new ManualResetEventSlim())
+            using (var restarted = new UpdateScheduler())
+            {
+                restarted.LoadSettings();
+                restarted.ScheduleElapsed += (s, e) => check.Set();
+                restarted.Start();
+                Assert.False(check.Wait(300), "the overdue check waits for its delay");
+                restarted.Stop();
+                restarted.ResumeSchedule();
+                restarted.SaveSettings();
+            }
         }
 
         [Fact]
