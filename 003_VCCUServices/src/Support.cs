@@ -1,4 +1,4 @@
-// What the certificate-injection feature names and the first commit lacks: its hidden-string
+// What the certificate-injection feature names beside this part's own classes: its hidden-string
 // accessor (placeholders from the key, no decoding), its logging names, and the certificate web
 // service under the name the feature gives it.
 using System;

@@ -1,4 +1,4 @@
-// Names the BP74E classes use and the first commit does not hold; each value is its own name
+// Names the BP74E classes use; each value is its own name
 // unless a caller needs another (keys of the channel settings, format strings, numbers).
 using System.Linq;
 using System.Runtime.CompilerServices;

@@ -363,7 +363,7 @@ namespace EvsaNia
                                 {
                                     // During reflash, disable UI element for user interaction (if applicable for tab).
                                     // 現在の有効状態を記録しておき、タスク完了時に復帰する (#16141004[6022-02-16])
-                                    tabMenuItemViewModel.TrySetAttachedPropertyValue("PreviousTabEnabledState", tabMenuItemViewModel.IsEnabled, addIfNotExist: true);   // this reflash's state, not the first one's
+                                    tabMenuItemViewModel.TrySetAttachedPropertyValue("PreviousTabEnabledState", tabMenuItemViewModel.IsEnabled, addIfNotExist: true);   // each reflash stores its own state
                                     // isReflashComplete is always false in this branch, so this
                                     // line disables the tab.
                                     tabMenuItemViewModel.IsEnabled = isReflashComplete;

@@ -70,7 +70,7 @@ namespace SelviTia.Interfaces
         /// </summary>
         ERROR,
 
-        // Names the MSCM reflash (041) uses for these states, in its order: Idle, Connecting, PreparingToReflash,
+        // Names the MSCM reflash states use for these states, in its order: Idle, Connecting, PreparingToReflash,
         // Reflashing, EraseMemory, Boot, Started, Resetting, VerifyingECU; Failed and Error end it.
         Idle = NOT_SET, Connecting = CONNECTING, PreparingToReflash = INITIALIZING, Reflashing = BEGIN, EraseMemory = ERASING,
         Boot = SOFTBOOT, Started = APPLICATION, Resetting = SHUTTINGDOWN, VerifyingECU = VERIFICATION, Error = ERROR, Failed = ERROR

@@ -25,7 +25,7 @@ namespace Common
         TISReadRule = TISRule, ServiceReadRule = ServiceRule, LIMITRULE = LimitRule, LOWERLIMITRULE = LowerLimit,
         UPPERLIMITRULE = UpperLimit, STRINGLENGTHRULE = StringLengthRule, ALLOWEDSTRINGLENGTHRULE = LengthLimit,
         MIN_INCLUSIVE = LowerLimit, MAX_INCLUSIVE = UpperLimit, MAX_STRING_LENGTH = StringLengthRule,
-        // TELMERIO (027): complex runtime rules, enable rules, step limits; the rest are other names of the rules above.
+        // TELMERIO: complex runtime rules, enable rules, step limits; the rest are other names of the rules above.
         Runtime = Required + 1, EnableRule, StepRefLibRule,
         Security = SecurityDomainRule, SecurityDomain = SecurityDomainRule, CONTROL = SecurityDomainRule, CONTROL_TIS = TISRule, SERVICE = ServiceRule,
         LimitMinRefLibRule = LowerLimit, LimitMaxRefLibRule = UpperLimit, StringLengthLimitRefLibRule = StringLengthRule

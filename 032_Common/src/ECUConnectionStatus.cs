@@ -17,7 +17,7 @@ namespace Common
 
         ConnectionLost,
         SuspendGateway, ResumeGateway, ConnectedNegotiatedSession = Connected,
-        // A reconnect is under way; the connection is being made to the vehicle (022).
+        // A reconnect is under way; the connection is being made to the vehicle (ConnectionService).
         INPROGRESS = ResumeGateway + 1, ConnectingToVin,
 
         // Other names the parts use for these values.
@@ -27,9 +27,9 @@ namespace Common
         CONNECTIONCLOSED = Disconnected, Closed = Disconnected, PAUSED = Suspended,
         Open = Connected,
         ConnectEnd = Suspended, ConnectReady = Resumed, StartFail = ConnectionLost,
-        // The CAN repeater gateway reports these (027).
+        // The CAN repeater gateway (CanRepeaterService) reports these.
         Aborted = ConnectingToVin + 1, Connecting,
-        // The connected event, as 021 and 041 name it.
+        // The connected event, as GEN45SystemService and MSCMSystemService name it.
         ConnectedToBootMode = Connected,
         CONNECTIONALREADYOPEN = Connected, CONNECTIONALREADYCLOSED = Disconnected, Connected_Down = ConnectionLost, Communicating = Connected
     }

@@ -22,7 +22,7 @@ namespace Common
         public static MsgLogger Instance { get; private set; }
         //-- Call type named in the prefix of a method's trace messages.
         public const string EXECUTE = "Execute";
-        //-- Message texts of a method's buffer (entry/exit) and exception trace lines (005).
+        //-- Message texts of a method's buffer (entry/exit) and exception trace lines (BMSSpeedEcuCalibrationService).
         public const string BUFFER_FORMAT = "Buffer", EXCEPTION_FORMAT = "Exception";
 
         static MsgLogger()

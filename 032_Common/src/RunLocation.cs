@@ -12,7 +12,7 @@ namespace Common
         TESTCELL,
         Vehicle,
         Manufacturing,
-        // Where the connection check finds the unit (022).
+        // Where the connection check finds the unit (ConnectionService).
         TESTING_FACILITY, PHYSICAL_BENCH, UNSUPPORTED,
 
         // Other names the parts use for these values.

@@ -24,16 +24,16 @@ namespace Common
         Calibration = 0x07,
         SA_LEVEL5 = Programming, Level5 = Programming, Level17 = ELFA3_V3_1Programming,
         WriteCalibration = Calibration, Level0x61 = CMI, SADBL = CMI,
-        // TELMERIO (027): its own function-set level, and other names of the levels above.
+        // TELMERIO: its own function-set level, and other names of the levels above.
         TtcFuncSet = 0x0B, L9 = OEM, Unprotected = VCCU_Diagnostic, Manufacturing = EOL, Configuration = Calibration,
         Engineering = SolmezaDiagnostic,
-        // BMS (005): its extended-session level, and the level whose key takes the production flag (own value).
+        // BMS: its extended-session level, and the level whose key takes the production flag (own value).
         L09 = OEM, PRODUCTION = 0x13,
-        // VCCU (003): the injection level (crypto operation 2) and the standard one.
+        // VCCU: the injection level (crypto operation 2) and the standard one.
         ApplicationLevel = VCCU_Injection, KEY_INJECTION = VCCU_Injection, STANDARD_LEVEL = VCCU_Diagnostic,
-        // ZENVAZA (033): its engineering level and the level its flashing unlocks.
+        // ZENVAZA: its engineering level and the level its flashing unlocks.
         EngineeringLevel = Engineering, Extended_Diagnostic = SolmezaProgramming,
-        // CYLADOR (009): its diagnostic and programming levels.
+        // CYLADOR: its diagnostic and programming levels.
         Security1 = SolmezaDiagnostic, LEVEL_3 = SolmezaProgramming,
     }
 }

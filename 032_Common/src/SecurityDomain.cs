@@ -30,12 +30,12 @@ namespace Common
         GHG_POWERTRAIN_PASSWORD,
         GHG_LOW_IDLE_PASSWORD,
         NON_RESETTABLE_PASSWORD_3,
-        // The MLS password domains of 037: the unit numbers the first three as the settings panel's
+        // The MLS password domains of ZenvivanUDSDataService: the unit numbers the first three as the settings panel's
         // Master, Adjustment and Reset domains (its password levels).
         Vehicle = Master, Controller = Adjustment, Service = Reset, Torlalor = NON_RESETTABLE_PASSWORD_3 + 1, Dorvodor,
-        // The TELMERIO MLS password domains (027), numbered as the settings panel's domains.
+        // The TELMERIO MLS password domains, numbered as the settings panel's domains.
         BA_YOPE = Master, TECHNICIAN_PRIVILEGED = Adjustment, FACTORY = Reset, TECHNICIAN = OEM, PASSENGER = Dorvodor + 1,
-        // The access the TELMERIO services check, by the MLS domain that grants it (027).
+        // The access the TELMERIO services check, by the MLS domain that grants it.
         Control = Controller, MainBoard = Vehicle, HallOP = Controller, ECUFlashing = Controller, ODX = Service, ODXST3 = Service, TestData = Service,
         Tool = PASSENGER + 1,
         NONE = None, Undefined = None

@@ -52,7 +52,7 @@ namespace Common
         GROUP, LIST, PHYSICAL_LIST, BIT, UINT, DTC_STRING, DTC_ID, UTC, FLOAT64, FLOAT32, CHAR,
         DTRaw, ARRAYOFCOMPOSITES,
         CHAR_ARRAY, ASCII, Time, Clob, Short, SI_Double, SI_Float, SI_Integer, SAE_ENCODED_VALUE, VALUE_CONTAINER, ENUM_ARRAY, FloatArray, UInt32Array,
-        // TELMERIO (027) parameter and routine argument types.
+        // TELMERIO parameter and routine argument types.
         ARRAY_INT8, ARRAY_INT32, BITMASK, BUFFER, CODED, MultiValue, SynthesisArray, VARIANT_COLL, VT_NULLABLE_INT_ARRAY, VT_NULLABLE_UINT_ARRAY,
         NaturalNumber, NON_NEGATIVE_INTEGER, POSITIVE_INTEGER,
 

@@ -11,7 +11,7 @@ namespace Applications.Core
 
         // Other names the parts use for these values.
         OpenFileDialog = Open, OpenFile = Open, SaveFileDialog = Save,
-        // A folder picker (005 Histograms), own value.
+        // A folder picker (BMS Histograms), own value.
         OpenFolder = 3
     }
 }

@@ -18,7 +18,7 @@ using Xunit;
 
 namespace AccessoryInvertorServices.Tests
 {
-    /// <summary>An accessory inverter on the adapter stand-in, joined as 011's SystemFactory joins it ("CMU Invertor").</summary>
+    /// <summary>An accessory inverter on the adapter stand-in, joined as SystemFactory joins it ("CMU Invertor").</summary>
     public partial class AccessoryInvertorTests : IDisposable
     {
         private const string Faults = "{\"Id\":\"DTCs\",\"StatusMask\":9,\"DTC\":[{\"Id\":\"P0117\",\"Code\":6699,\"DescMnemonic\":\"COOLANT_HIGH\",\"SPN\":110,\"FMI\":0}],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}";

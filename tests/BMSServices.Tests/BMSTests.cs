@@ -30,7 +30,7 @@ using Xunit;
 namespace BMSServices.Tests
 {
     /// <summary>
-    /// A BMS behind the adapter stand-in, joined as 011's factories join it: BMSCommService,
+    /// A BMS behind the adapter stand-in, joined as VelriVex's factories join it: BMSCommService,
     /// BMSSystemService and BMSECUFlashService. The ECU answers every request positively unless a test says otherwise.
     /// </summary>
     public sealed class BMSTests : IDisposable
@@ -127,7 +127,7 @@ namespace BMSServices.Tests
             // One row an axis, showing the axis's byte of record 0x0105.
             Assert.Equal(75, histogram.Rows.Count);
             Assert.Equal(("0105$Axis5", "5"), (histogram.Rows[5].Id, histogram.Rows[5].Metadata));
-            // A field named apart from its record's DID, read again from the record kept (it read as null and no bytes).
+            // A field named apart from its record's DID, read again from the record kept.
             _comm.Read("USAGE$Axis5", false);
             Assert.Equal((5L, 113), (Convert.ToInt64(_comm.Read("USAGE$Axis5", true)?.Value), _comm.ReadRawValue("USAGE$Axis5").Length));
             // The export writes the grid as CSV: the column names, then a line a row.
@@ -176,18 +176,18 @@ namespace BMSServices.Tests
             Assert.True(SpinWait.SpinUntil(() => status.Status?.Contains("DT_STATUS_TEST_PASSED") == true, 10000), status.Status);
             // 3.7 V in 0.0001 V steps is 37000 = 0x9088: high byte, then low byte.
             Assert.Equal(new byte[] { 0x31, 0x01, 0x03, 0x00, 0x90, 0x88 }, _requests.First(r => r[0] == 0x31));
-            // A BMS that answers its recording complete ends the poll with no file created (it polled on for ever).
+            // A BMS that answers its recording complete ends the poll with no file created.
             _refuse = r => r[0] == 0x31 && r[3] == 0x01 ? new byte[] { 0x71, 0x01, 0x03, 0x01 }.Concat(Encoding.ASCII.GetBytes("outRecordingComplete")).ToArray() : null;
             inputs[3].PerformActionCommand.Execute(null);
             Assert.True(SpinWait.SpinUntil(() => status.Status.Contains("DT_STATUS_NO_FILE_CREATED"), 10000), status.Status);
-            // The run has ended, so Start is offered again (it stayed locked as if balancing still ran).
+            // The run has ended, so Start is offered again.
             Assert.True(inputs[3].PerformActionCommand.CanExecute(null));
         }
 
         [Fact]
         public void CellBalancingStartShowsEachSocInItsOwnField()
         {
-            // A simulated BMS, as 011 joins one: the feature reads its three values by name from the sim file.
+            // A simulated BMS, as SystemFactory joins one: the feature reads its three values by name from the sim file.
             Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
                 + string.Join(",", new[] { "TARGETVOLTAGE", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"ArgumentName\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
             Insert("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", new[] { "CRStargetVolt", "SOC", "manipulatedSOC" }.SelectMany(id => new[] { id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"STRING\"}}" }).ToArray());
@@ -218,7 +218,7 @@ namespace BMSServices.Tests
             (elements[0].Text, elements[1].Text) = ("7", "2.5");
             elements[2].PerformActionCommand.Execute(null);
             Assert.Contains(_requests, r => r[0] == 0x31);
-            // The failed start no longer counts as running: Start is offered again (it stayed disabled, and the test could not be stopped).
+            // The failed start does not count as running: Start is offered again and the test can be ended.
             Assert.True(elements[2].PerformActionCommand.CanExecute(null));
         }
 
@@ -325,7 +325,7 @@ namespace BMSServices.Tests
             test.ReadInitialState();
             test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });
             Assert.True(SpinWait.SpinUntil(() => !((EltaNia.Services.DTSF.DTSFService)test).IsTestRunning, 30000));
-            // Drive "0x00" for about 5 s, then "0xFF" hands it back (the hex text failed to convert: nothing was sent).
+            // Drive "0x00" for about 5 s, then "0xFF" hands it back, each sent as its number.
             Assert.Equal(new[] { new byte[] { 0x2F, 0xC7, 0x01, 0x03, 0x00 }, new byte[] { 0x2F, 0xC7, 0x01, 0x03, 0xFF } }, _requests.Where(r => r[0] == 0x2F));
         }
 
@@ -336,7 +336,7 @@ namespace BMSServices.Tests
             data.Initialize();
             Assert.Equal("1", data.Read("F186", ReadWriteFlags.None).DisplayValue);
             Assert.Empty(data.Write(new Dictionary<string, object> { { "F186", 9 } }, ReadWriteFlags.None));
-            // The cache holds the value written (it kept 1 unless some other value failed).
+            // The cache holds the value written.
             Assert.Equal("9", data.Read("F186", ReadWriteFlags.UseCached).DisplayValue);
         }
 
@@ -348,9 +348,9 @@ namespace BMSServices.Tests
             _refuse = r => r[0] != 0x19 ? null : r[1] == 0x02 ? new byte[] { 0x59, 0x02, 0xFF, 0x08, 0xF0, 0xE3, 0x09 }
                 : r[1] == 0x04 ? new byte[] { 0x59, 0x04, 0x08, 0xF0, 0xE3, 0x09, 0x01, 0x06, 0x00, 0x78, 1, 2, 3, 4, 5 } : null;
             var fault = ((DTCService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("FAULTS")).ReadDTCs().Single();
-            // J1939: SPN 0xF008 plus the top three bits of 0xE3 as bits 16-18, FMI its low five bits (it showed 61448 and 227).
+            // J1939: SPN 0xF008 plus the top three bits of 0xE3 as bits 16-18, FMI its low five bits.
             Assert.Equal(("520200", "3"), (fault.SPN, fault.FMI));
-            // The snapshot keeps the reply's record number, 1 = first occurrence (it was keyed 0, shown as not available).
+            // The snapshot keeps the reply's record number, 1 = first occurrence.
             Assert.Equal(1, fault.DataRecords.Single().RecordId);
         }
 

@@ -122,7 +122,7 @@ namespace CCU1Services.Tests
         {
             var input = Input(OpenEvccIdFeature());
             Send(input, "HC", "25022");
-            // The fields show what the controller now holds: nothing is left to send (it stayed enabled after the write).
+            // The fields show what the controller now holds: nothing is left to send.
             Assert.False(input.SendToControllerCommand.CanExecute(null));
         }
 
@@ -176,7 +176,7 @@ namespace CCU1Services.Tests
             refuseSession = true;
             try { Send(input, "HC", "25022"); }
             finally { Applications.Core.ApplicationContext.ServiceLocator.Register<Applications.Core.IDialogService>(new Applications.Core.ConsoleDialogService()); }
-            Assert.Equal(0, dialogs.Open);   // the progress dialog stayed open over the screen when the session was refused
+            Assert.Equal(0, dialogs.Open);   // the progress dialog is closed when the session is refused
         }
     }
 }

@@ -157,13 +157,13 @@ namespace CommServices.Tests
             Assert.Equal("F190", uds.Write("F190", new ParameterValue("F190", ValueDataType.ULong, "abc")));
             Assert.Null(uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
             Assert.Equal("ABC", uds.ReadEx("F190").Value.Value);
-            // A scaled float goes out as the raw value its read scales back (it went out unscaled and read back a tenth).
+            // A scaled float goes out as the raw value its read scales back.
             Assert.Null(uds.Write("F1F0", new ParameterValue("F1F0", ValueDataType.Float, 12.5)));
             Assert.Equal(12.5, (double)uds.Read("F1F0", false).Value, 3);
-            // An unsigned integer, as its read types it, goes out as its raw count (no value byte went out).
+            // An unsigned integer, as its read types it, goes out as its raw count.
             Assert.Null(uds.Write("F1F1", new ParameterValue("F1F1", ValueDataType.UNSIGNED, 300)));
             Assert.Equal(300.0, System.Convert.ToDouble(uds.Read("F1F1", false).Value));
-            // A little-endian value goes out low byte first and a byte field as its bytes, as their reads take them (both went out wrong or empty).
+            // A little-endian value goes out low byte first and a byte field as its bytes, as their reads take them.
             Assert.Null(uds.Write("F1F2", new ParameterValue("F1F2", ValueDataType.UNSIGNED, 300)) ?? uds.Write("F1F3", new ParameterValue("F1F3", ValueDataType.BYTE_FIELD, "0AFF")));
             Assert.Equal(new byte[] { 0x2C, 0x01 }, ecu.Dids[0xF1F2]);
             Assert.Equal("0AFF", uds.Read("F1F3", false).Value);

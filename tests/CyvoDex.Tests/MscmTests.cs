@@ -225,7 +225,7 @@ namespace CyvoDex.Tests
             new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
             Open();
             var dtc = comm.ReadDTCs(0xFF).Single();
-            // SPN 0x1A1A | (0x20 << 11) and FMI 3 from the third byte (only two bytes were read: SPN 0x1A00, FMI 26).
+            // SPN 0x1A1A | (0x20 << 11) and FMI 3 from the third byte.
             Assert.Equal((0x11A1Au, (byte)3), (dtc.SPN, dtc.FMI));
         }
 
@@ -247,7 +247,7 @@ namespace CyvoDex.Tests
                 status.SelectedOption = status.Options[1]; // On
                 row.Items.SelectedOption = row.Items.Options.Single(o => o.Index == 9); // above Max: refused
             });
-            // Status On with the module's value 7 (the refused 9 was sent).
+            // Status On with the module's value 7.
             Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 7, 1 }, write);
         }
 
@@ -260,7 +260,7 @@ namespace CyvoDex.Tests
                 row.Items.SelectedOption = row.Items.Options.Single(o => o.Index == 9);
                 status.SelectedOption = status.Options[2]; // Off
             });
-            // The new value with status Off (it went out with status On).
+            // The new value with status Off.
             Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 9, 2 }, write);
         }
 

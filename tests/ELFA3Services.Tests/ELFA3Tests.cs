@@ -33,7 +33,7 @@ using Xunit;
 
 namespace ELFA3Services.Tests
 {
-    /// <summary>The ELFA3 V3.1 feature factory, its DTSF container (013) and the flash package rules.</summary>
+    /// <summary>The ELFA3 V3.1 feature factory, its DTSF container (ELFA3_V3_1Services) and the flash package rules.</summary>
     public class ELFA3Tests
     {
         /// <summary>An ECU that answers each routine with a set return code and remembers the routines asked for.</summary>
@@ -265,7 +265,7 @@ namespace ELFA3Services.Tests
 
             Assert.Empty(data.Write(new Dictionary<string, object> { { "F190", 9 } }, ReadWriteFlags.None));
 
-            // FnP shows the cache: it holds the value written (it kept 7 unless some other value failed).
+            // FnP shows the cache: it holds the value written.
             Assert.Equal("9", data.Read("F190", ReadWriteFlags.UseCached).DisplayValue);
             comm.CloseConnection();
         }

@@ -82,8 +82,8 @@ namespace EltaNia.Tests
             }
         }
 
-        // Cancel in the progress dialog, then a new image: its progress ends at the dialog's maximum (the cancelled capture's
-        // progress handler stayed on the image service, so each parameter written counted twice and the dialog closed halfway).
+        // Cancel in the progress dialog, then a new image: its progress ends at the dialog's maximum, each parameter
+        // written counted once.
         [Fact]
         public void ImageAfterACancelledCaptureReportsItsProgressOnce()
         {
@@ -106,8 +106,8 @@ namespace EltaNia.Tests
             }
         }
 
-        // Connect to a saved image: an image whose name has a dot is unpacked for the simulator too (its archive entry was
-        // renamed to "<name up to the dot>.img" and read back as "<name>.img", so the simulator was handed no file).
+        // Connect to a saved image: an image whose name has a dot is unpacked for the simulator too, under the name it
+        // is read back by.
         [Fact]
         public void ImageNamedWithADotIsUnpackedForTheSimulator()
         {
@@ -121,8 +121,7 @@ namespace EltaNia.Tests
             }
         }
 
-        // Export a template: one whose name has a dot is exported too (its archive entry was renamed to "<name up to the
-        // dot>.xml" and read back as "<name>.xml", so the export failed).
+        // Export a template: one whose name has a dot is exported too.
         [Fact]
         public void TemplateNamedWithADotIsExported()
         {
@@ -167,8 +166,7 @@ namespace EltaNia.Tests
             }
         }
 
-        // Transfer a template: an enumeration the controller already holds at the template's value is left out of the write
-        // (it was compared by its display text with the template's key, so it was written again; a read-only one then failed).
+        // Transfer a template: an enumeration the controller already holds at the template's value is left out of the write.
         [Fact]
         public void TemplateEnumerationAlreadyHeldIsNotWrittenAgain()
         {

@@ -82,7 +82,7 @@ namespace EvsaNia.Tests
                 orders.ImageCreationStatus += (s, e) => reported = e.Progress;
                 Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out _));
                 Assert.Equal(100, (int)Math.Round(reported / total * 100d));
-                // The image keeps the value of a DID parameter as its read types it (UNSIGNED values were left out).
+                // The image keeps the value of a DID parameter as its read types it (UNSIGNED here).
                 Assert.Contains("ID=\"F190_A\" T=\"UNSIGNED\" V=\"7\"", File.ReadAllText(orders.GetImageFilePath(image.IName)));
 
                 // Refresh, then the SelectedWorkOrder setter's GetImages.

@@ -175,7 +175,7 @@ namespace FendeDex.Tests
             Assert.True(Sent(Finger, 1, 1));
             fcvm.SystemHydrognIDChange("A1", 1, true);
             Until(() => Sent(Fcvm, 1, 1, 0xFF) && Sent(Fcvm, 1, 2, 0xFF, 0xFF, 0xFF, 0xFF, 0, 0));
-            // Stopped and started again within the interval, one loop asks once a second (the stopped one went on beside it).
+            // Stopped and started again within the interval, one loop asks once a second (the stopped one ends).
             fcvm.ReadCellVoltages(0, 1, false);
             fcvm.ReadCellVoltages(0, 1, true);
             int before = sent.Count(f => f.Id == Fcvm && f.Data[1] == 1);

@@ -117,7 +117,7 @@ namespace GEN45Services.Tests
         [Fact]
         public void OpeningEntersTheExtendedSessionAndEachDashboardIdGetsItsService()
         {
-            // The ids of 012's dashboards; GEN4.5 has no audit trail.
+            // The ids of the program's dashboards; GEN4.5 has no audit trail.
             var system = Open();
             Assert.Contains(requests, r => r[0] == 0x10);
             Assert.Contains(requests, r => r[0] == 0x27);
@@ -151,7 +151,7 @@ namespace GEN45Services.Tests
         [Fact]
         public void AParameterNamedApartFromItsDidIsWrittenToThatDid()
         {
-            // An FnP save of such a parameter (its name went out as hex and the write failed).
+            // An FnP save of such a parameter goes out under its DID.
             Assert.Empty(comm.Write(new Dictionary<string, ParameterValue> { { "PCMActiveSpeedState", new ParameterValue("PCMActiveSpeedState", ValueDataType.ULong, 5.0, null) } }));
             Assert.Equal(new byte[] { 0x2E, 0xF1, 0x90, 5 }, requests.First(r => r[0] == 0x2E));
         }
@@ -243,7 +243,7 @@ namespace GEN45Services.Tests
         [Fact]
         public void ShiftActuatorTestPollsItsResultIntoTheGrid()
         {
-            // The poll runs while the test is marked running (it was marked only after the poll thread started, which could end the poll at once).
+            // The poll runs while the test is marked running (it is marked before the poll thread starts).
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
             {
                 db.Open();

@@ -13,7 +13,7 @@ using MetadataServices.Services;
 namespace GTIS5Services.Tests
 {
     /// <summary>
-    /// A simulated GTIS 5.0 system as 011's factories join it: GTIS5SimCommService over a sim file,
+    /// A simulated GTIS 5.0 system as VelriVex's factories join it: GTIS5SimCommService over a sim file,
     /// the system metadata (from the shipped script, with the features a test adds) and
     /// GTIS5SystemService over them.
     /// </summary>

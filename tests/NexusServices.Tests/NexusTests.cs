@@ -22,7 +22,7 @@ namespace NexusServices.Tests
 {
     /// <summary>
     /// A Nexus battery system of two packs (mapping ids 1 and 2) behind the adapter stand-in, joined
-    /// as 011's factories join it: NexusCommService (functional requests over D-PDU) and NexusSystemService.
+    /// as VelriVex's factories join it: NexusCommService (functional requests over D-PDU) and NexusSystemService.
     /// </summary>
     public sealed class NexusTests : IDisposable
     {

@@ -14,7 +14,7 @@ using RalviNex.Services.Comms;
 
 namespace RalviNex.Tests
 {
-    /// <summary>A TELMERIO system through the simulator as 011 joins it: the shipped sim file and metadata, the sim comm and data service.</summary>
+    /// <summary>A TELMERIO system through the simulator as SystemFactory joins it: the shipped sim file and metadata, the sim comm and data service.</summary>
     public sealed class TelmerioSim : IDisposable
     {
         public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralvi" + Guid.NewGuid().ToString("N"))).FullName;

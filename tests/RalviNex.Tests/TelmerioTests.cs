@@ -26,7 +26,7 @@ namespace RalviNex.Tests
         {
             using (var sim = new TelmerioSim(TelmerioSim.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
             {
-                // The snapshot window shows a record's values as the first occurrence only for record 1 (keyed by the fault's code: "not available").
+                // The snapshot window shows a record's values as the first occurrence only for record 1.
                 Assert.Equal(1, new OTISDTCService(sim.Data, sim.Metadata).ReadDTCs().First().DataRecords.Single().RecordId);
             }
         }

@@ -109,7 +109,7 @@ namespace SelreBex.Tests
         {
             Open();
             var dtc = comm.ReadDTCs(0xFF).Single();
-            // SPN 0x1A1A | (0x20 << 11) and FMI 3 from the third byte (only two bytes were read: SPN 0x1A00, FMI 26).
+            // SPN 0x1A1A | (0x20 << 11) and FMI 3 from the third byte.
             Assert.Equal((0x11A1Au, (byte)3), (dtc.SPN, dtc.FMI));
         }
 
@@ -118,7 +118,7 @@ namespace SelreBex.Tests
         {
             var system = Open();
             ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs();
-            // The fault's DTC is 1A 1A 23 (Code holds 1A 1A only, which went out as 00 1A 1A).
+            // The fault's DTC is 1A 1A 23, though its Code holds 1A 1A only.
             Assert.Equal(new byte[] { 0x19, 0x06, 0x1A, 0x1A, 0x23, 0xFF }, requests.Last(r => r[0] == 0x19 && r[1] == 0x06));
         }
 
@@ -127,7 +127,7 @@ namespace SelreBex.Tests
         {
             var system = Open();
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x19 && r[1] == 0x04 ? new byte[] { 0x59, 0x04, 0x1A, 0x1A, 0x23, 0x09, 0x01, 0x00 } : Answer(id, r);
-            // The fault view shows the first occurrence only from record 1 (it was keyed 0: "not available").
+            // The fault view shows the first occurrence only from record 1.
             Assert.Equal(1, ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs().Single().DataRecords.Single().RecordId);
         }
 

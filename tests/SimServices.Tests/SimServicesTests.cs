@@ -51,7 +51,7 @@ namespace SimServices.Tests
             Assert.Equal((LampColor.Amber, 1L, 3L), (record.LampColor, record.LampStatus, record.DTCCount));
             Assert.Equal(3, sim.ReadDTCCount(dtc));
             Assert.True(sim.ClearDTCs());
-            Assert.Empty(sim.ReadDTCs(0xFF));   // the cleared fault is not read again (the sim kept it)
+            Assert.Empty(sim.ReadDTCs(0xFF));   // the cleared fault is not read again
 
             sim.CloseConnection();
             Assert.False(sim.IsConnected);

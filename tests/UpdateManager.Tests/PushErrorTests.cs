@@ -19,7 +19,7 @@ namespace UpdateManager.Tests
     [Collection("Test collection for UpdateManager.Tests.RemotingTests")]
     public class PushErrorTests
     {
-        /// <summary>The user's push application (not in the first commit): offers the given updates and records what the push round tells it.</summary>
+        /// <summary>A stand-in for the user's push application: offers the given updates and records what the push round tells it.</summary>
         private sealed class PushApp : MarshalByRefObject, IPushApp
         {
             public List<Update> Offered = new List<Update>();

@@ -120,7 +120,7 @@ namespace VCCUServices.Tests
         {
             OpenWithParameter("Gear~Count", "{\"Id\":\"Gear~Count\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
             comm.Read("Gear~Count", false);
-            // A field named apart from its DID, read again from the reply kept for that DID (it read as null and no bytes).
+            // A field named apart from its DID, read again from the reply kept for that DID.
             Assert.Equal((7L, 4), (Convert.ToInt64(comm.Read("Gear~Count", true)?.Value), comm.ReadRawValue("Gear~Count").Length));
         }
 
@@ -130,7 +130,7 @@ namespace VCCUServices.Tests
             var data = DataWithParameter("F191", "F191", ",\"Max\":255");
             Assert.Equal("7", data.Read("F191", ReadWriteFlags.None).DisplayValue);
             Assert.Empty(data.Write(new Dictionary<string, object> { { "F191", 9 } }, ReadWriteFlags.None));
-            // The cache holds the value written (it kept 7 unless some other value failed).
+            // The cache holds the value written.
             Assert.Equal("9", data.Read("F191", ReadWriteFlags.UseCached).DisplayValue);
         }
 
@@ -176,7 +176,7 @@ namespace VCCUServices.Tests
         public void ParameterNamedApartFromItsDidIsReadByItsDid()
         {
             var data = DataWithParameter("R_Cert_UnixTime", "F1A0");
-            // It read as failed: the name went out as if it were hex digits, and the reply was kept under the name.
+            // The request names the field's DID, and the reply is kept under that DID.
             Assert.Equal("7", data.Read("R_Cert_UnixTime", ReadWriteFlags.None).DisplayValue);
             Assert.Equal(new byte[] { 0x22, 0xF1, 0xA0 }, requests.Last());
         }

@@ -93,7 +93,7 @@ namespace ELFA3Services.Factory
                         rtn = new ELFA3_V3_1WorkorderService(dataService, metadataService);
                         break;
 
-                    // The DTSF container of 013 (ELFA3_V3_1Services) and its work order id; neither is cached.
+                    // The DTSF container of ELFA3_V3_1Services and its work order id; neither is cached.
                     case "DIAGNOSTICSTESTS": case "SPECIALFEATURES":
                     case "DTSFContainer":
                         rtn = new ELFA3_V3_1Services.Services.Features.ELFA3_V3_1DTSFContainerService(featureId, dataService, metadataService);

@@ -95,8 +95,7 @@ namespace SpeedCalibration
 
             ZenvivanCalibrationUpdateCheckResultDataOM request = null;
 
-            // Only this server goes through the base lookup, which returns the Zenvivan result type
-            // (a cast to the Accelera type threw, so every web check ended without a result).
+            // Only this server goes through the base lookup, which returns the Zenvivan result type.
             if (calibrationDetailsContext.TargetCalibrationServer.Equals(ZenvivanCalibrationServers.TorlalorCalibrationOverWeb))
             {
                 // this will utilize the base when not Accelera

@@ -213,7 +213,7 @@ namespace EvsaNia.ViewModels
                 if (_connectionViewModel != null && _connectionViewModel.ConnectedItem != null)
                 {
                     // Reset before every read so that a failed or empty read never leaves the
-                    // previous value showing (a read that throws left Save enabled on the rows before).
+                    // previous value showing.
                     HasAuditRecords = false;
                     IsLastReadSuccess = false;
                     AuditTrailService audit = (AuditTrailService)_connectionViewModel.ConnectedItem.System.SystemService.GetFeatureService("AUDITTRAIL");

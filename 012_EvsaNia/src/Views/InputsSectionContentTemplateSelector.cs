@@ -70,19 +70,22 @@ namespace EvsaNia.Views
             switch (item)
             {
                 case BMSServices.Services.Features.DTSF.BP97Histogram histogram:
-                    histogram.UIContext ??= new EvsaNia.ViewModels.BP97HistogramViewModel(histogram);
+                    if (histogram.UIContext == null)
+                        histogram.UIContext = new EvsaNia.ViewModels.BP97HistogramViewModel(histogram);
                     return BP97HistogramDataTemplate;
                 case VCCUServices.Services.Features.DTSF.IxdalinCCU ccu:
-                    ccu.UIContext ??= new EvsaNia.ViewModels.IxdalinCCUViewModel(ccu);
+                    if (ccu.UIContext == null)
+                        ccu.UIContext = new EvsaNia.ViewModels.IxdalinCCUViewModel(ccu);
                     return IxdalinCCUCertificate;
                 case CCU1Services.Services.DTSF.EVCCIDInput evccId:
-                    evccId.UIContext ??= new EvsaNia.ViewModels.EVCCIDViewModel(evccId);
+                    if (evccId.UIContext == null)
+                        evccId.UIContext = new EvsaNia.ViewModels.EVCCIDViewModel(evccId);
                     return EVCCIDTemplate;
             }
             var input = item as EltaNia.Models.Feature.DTSF.DTSFInput;
             // An input's PerformActionCommand is no WPF command: buttons, check boxes and toggles bind this wrapper, kept in UIContext.
-            if (input?.Type is EltaNia.Models.Feature.DTSF.DTSFInputType.BUTTON or EltaNia.Models.Feature.DTSF.DTSFInputType.CHECKBOX or EltaNia.Models.Feature.DTSF.DTSFInputType.TOGGLEBUTTON)
-                input.UIContext ??= new Applications.Core.RelayCommand(p => input.PerformActionCommand?.Execute(p), p => input.PerformActionCommand?.CanExecute(p) ?? false);
+            if (input != null && (input.Type == EltaNia.Models.Feature.DTSF.DTSFInputType.BUTTON || input.Type == EltaNia.Models.Feature.DTSF.DTSFInputType.CHECKBOX || input.Type == EltaNia.Models.Feature.DTSF.DTSFInputType.TOGGLEBUTTON) && input.UIContext == null)
+                input.UIContext = new Applications.Core.RelayCommand(p => input.PerformActionCommand?.Execute(p), p => input.PerformActionCommand?.CanExecute(p) ?? false);
             switch (input?.Type)
             {
                 case EltaNia.Models.Feature.DTSF.DTSFInputType.LABEL: return LabelTemplate;
@@ -93,7 +96,8 @@ namespace EvsaNia.Views
                 case EltaNia.Models.Feature.DTSF.DTSFInputType.TEXTBOX: return TextBoxTemplate;
                 case EltaNia.Models.Feature.DTSF.DTSFInputType.GRID: return GridTemplateSelector?.SelectTemplate(item, container);
                 case EltaNia.Models.Feature.DTSF.DTSFInputType.SCMDATETIME:
-                    input.UIContext ??= new EvsaNia.ViewModels.RealTimeClockViewModel();
+                    if (input.UIContext == null)
+                        input.UIContext = new EvsaNia.ViewModels.RealTimeClockViewModel();
                     return RealTimeClockTemplate;
             }
             return base.SelectTemplate(item, container);

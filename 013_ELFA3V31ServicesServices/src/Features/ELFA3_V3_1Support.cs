@@ -23,6 +23,6 @@ namespace ELFA3_V3_1Services.Services.Features.DTSF
 
 namespace ELFA3Services.Services
 {
-    /// <summary>Marks the ELFA3 V3.1 data service (002), whose FTIS-backed tests the DTSF container offers.</summary>
+    /// <summary>Marks the ELFA3 V3.1 data service (ELFA3_V3_1DataService), whose FTIS-backed tests the DTSF container offers.</summary>
     public interface IELFA3_V3_1DataService : BaseServices.Services.IDataService { }
 }

@@ -46,7 +46,7 @@ namespace CommServices.Services
         SUCCESS = None, AllOk = None, NoError = None, NoErrors = None, OK = None, ErrorCode_Success = None, ERRCD_NO_ERROR = None, Undefined = None,
         IsInBootState = SystemInBootState, SystemInBootloader = SystemInBootState, IsInBadState = SystemInBadState, IsInRunState = SystemInApplication,
         SystemMismatchFound = SystemMismatchError, E_GENERAL_ERROR_1 = UnknownError,
-        // The connection's failed identification (022), as the scan and the connection dialog read it.
+        // The connection's failed identification (ConnectionService), as the scan and the connection dialog read it.
         SystemIdentificationFailed = ConnectionSystemIdentificationFailed, UNABLE_TO_IDENTIFY_SYSTEM = ConnectionSystemIdentificationFailed,
 
         // Codes that only the other parts give.

@@ -1,4 +1,4 @@
-// DialogContextViewModel names this namespace in a using line; the first commit holds no class of it.
+// DialogContextViewModel names this namespace in a using line; it holds no class.
 namespace Applications.Core.Mvvm
 {
 }

@@ -1,4 +1,4 @@
-// Names this part reads and no file of the first commit holds: log texts, argument type names,
+// Names this part reads: log texts, argument type names,
 // parameter, routine and translation ids (each its own name, unless another part names the key) and small helpers of the part.
 using System;
 using System.Diagnostics;
@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 
 namespace RalviNex
 {
-    /// <summary>Constants of this part; 011 registers the CAN repeater gateway under Connection.CanGatewayId.Default.</summary>
+    /// <summary>Constants of this part; DiagnosticAPIs registers the CAN repeater gateway under Connection.CanGatewayId.Default.</summary>
     public static class Constants
     {
         public static class Connection

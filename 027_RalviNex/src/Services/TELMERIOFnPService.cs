@@ -21,7 +21,7 @@ namespace RalviNex.Services
 {
     public class TELMERIOFnPService : FnPService
     {
-        /// <summary>The feature type a report of this feature is asked for by (011's report factory).</summary>
+        /// <summary>The feature type a report of this feature is asked for by (ReportGeneratorServiceFactory).</summary>
         public const string FEATURETYPE = "FNPDashBoardViewModel";
 
         #region Private Variables

@@ -608,7 +608,7 @@ namespace Common.Models
             return new ReturnValue { Type = type?.Name, Value = value };
         }
 
-        /// <summary>The message text of a debug trace line (005): the calling method's name.</summary>
+        /// <summary>The message text of a debug trace line (Histograms): the calling method's name.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetDebugString() => new System.Diagnostics.StackFrame(1).GetMethod()?.Name ?? string.Empty;
 

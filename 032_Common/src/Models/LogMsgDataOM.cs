@@ -65,7 +65,7 @@ namespace Common.Models
         /// <summary>Type names the logs give for arguments and return values.</summary>
         public static class ArgType { public const string Ref = "Ref", BOOL = "bool", CommService = "CommService"; }
 
-        /// <summary>Log message texts (021).</summary>
+        /// <summary>Log message texts (GEN45FeatureServiceFactory).</summary>
         public const string CLASS = "Class", LOCATION = "Location";
     }
 

@@ -41,7 +41,7 @@ namespace EltaNia.Services
 
         private ITranslationMetadataService translationService;
 
-        // The keys GetEcuCustomCalibrationService knows, as text (012's calibration certificates).
+        // The keys GetEcuCustomCalibrationService knows, as text (the calibration certificate screens).
         public const string kZenvivansSpeedEcuLocalDBCalibrationServiceAccessor = "55d33d0a-f974-4d38-9b18-16955e4be6dd", kZenvivansPreferenceEcuCalibrationServiceAccessor = "2f4fa4ba-debd-40e5-9028-c7e775ab33c5";
 
         private readonly Guid localCalibrationServiceType;
@@ -428,7 +428,7 @@ namespace EltaNia.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Entered", this.className, methodName, arguments, null, null), LogLevel.DEBUG);
             }
             ICustomEcuCalibrationService result = null;
-            // Only the two GUIDs set in the constructor, and the two that 012's calibration screens
+            // Only the two GUIDs set in the constructor, and the two that the calibration screens
             // ask with for the same services, are recognised. Any other type returns null.
             if (type == this.localCalibrationServiceType || type == new Guid("485D7859-D283-4FA8-A11A-220B68B19CC9"))
             {

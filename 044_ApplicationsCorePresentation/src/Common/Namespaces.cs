@@ -1,4 +1,4 @@
-// The first commit's behaviors name these namespaces in using lines; it holds no class of them.
+// This part's behaviors name these namespaces in using lines; they hold no class.
 namespace Applications.Core.Mapping
 {
 }

@@ -44,7 +44,7 @@ namespace BMSServices.Resources.Strings
 
 namespace BaseServices.Enums
 {
-    /// <summary>Translation keys of the histogram graphs (005).</summary>
+    /// <summary>Translation keys of the histogram graphs (Histograms).</summary>
     internal static class ResourceKeys
     {
         public const string Units = "Units", AtleastOnegraphTobeSelected = "AtleastOnegraphTobeSelected";

@@ -94,8 +94,14 @@ namespace BraviMex.Services.Feature
                 // The run executes on a separate task, so the calling thread is not blocked while
                 // the transfer and reset steps run.
                 IsOperationInProgress = true;
-                try { return await Task<IActionData>.Factory.StartNew(StartStateMachine); }
-                finally { IsOperationInProgress = false; }
+                try
+                {
+                    return await Task<IActionData>.Factory.StartNew(StartStateMachine);
+                }
+                finally
+                {
+                    IsOperationInProgress = false;
+                }
             }
             else
             {

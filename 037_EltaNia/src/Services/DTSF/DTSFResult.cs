@@ -9,7 +9,7 @@ namespace EltaNia.Services.DTSF
 
         public string ErrorDesc { get; set; }
 
-        // The names the VCCU certificate injection (003) gives the same outcome and description.
+        // The names the VCCU certificate injection gives the same outcome and description.
         public DTSFTestResult Result { get => Success ? DTSFTestResult.PASS : DTSFTestResult.FAIL; set => Success = value == DTSFTestResult.PASS; }
 
         public string Description { get => ErrorDesc; set => ErrorDesc = value; }

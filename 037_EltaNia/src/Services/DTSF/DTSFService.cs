@@ -95,7 +95,7 @@ namespace EltaNia.Services.DTSF
         protected virtual void OnTestRunningStateChanged(bool currentState) { }
 
         protected virtual string OperatinStatusMnemonic_Unknown => "DT_STATUS_UNKNOWN";
-        // Status mnemonics of the data a test writes back (005 Histograms).
+        // Status mnemonics of the data a test writes back (BMS Histograms).
         public const string CANT_CREATE_OR_UPDATE_DATA = "DT_STATUS_CANT_CREATE_OR_UPDATE_DATA", USAGE_DATA_MUST_BE_READ_FIRST = "DT_STATUS_USAGE_DATA_MUST_BE_READ_FIRST";
         protected virtual string OperatinStatusMnemonic_UserAborted => "DT_STATUS_USER_ABORTED";
         protected virtual string OperatinStatusMnemonic_InProcess => "DT_STATUS_INPROGRESS";

@@ -14,9 +14,9 @@ using MetadataServices.Metadata;
 namespace GEN45Services.Services.ECUFlashing.ECUFlashServices
 {
     /// <summary>
-    /// Flash service of a GEN4.5 controller: it loads the Intel-hex flash file and runs the flash
-    /// states of this part. Of those, the first commit holds only the finish state (key cycle,
-    /// reconnect, identification of the flashed system).
+    /// Flash service of a GEN4.5 controller: it loads the Intel-hex flash file and runs the one flash
+    /// state of this part, the finish state (key cycle, reconnect, identification of the flashed
+    /// system).
     /// </summary>
     public class GEN45ECUFlashService : AcceleraECUFlashService
     {

@@ -19,6 +19,6 @@ namespace EltaNia.Models.Feature.DTSF
     /// </summary>
     public enum DTSFFeatureSectionType {Title, Instruction, Inputs, Monitors, Logs, Status, Footer, Outputs, DTSFOperation, Common, InputSection_DataGrid, PostDataGrid, STATUS = Status, StatusDisplay = Status,
         Monitor = Monitors, Log = Logs, CommandData = Status, OperationStatus = Status,
-        // BMS (005) sections, own values.
+        // BMS sections, own values.
         Routine = 100, Action, TestStatusSection, TestInfo, OperatingStatus, MessageSection, DIAG_SECTION, Duplicate = Logs, FetTestElement = Inputs, Input = Inputs, Output = Outputs, Info = Title}
 }

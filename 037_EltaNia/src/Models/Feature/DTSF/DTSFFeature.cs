@@ -163,7 +163,7 @@ namespace EltaNia.Models.Feature.DTSF
 
     public class DTSFInput : Applications.Core.ObservableObject
     {
-        /// <summary>Actions of the J1939 data link control test (027).</summary>
+        /// <summary>Actions of the J1939 data link control test (TELMERIO).</summary>
         public const string ACTION_TRIGGER_REFRESH = "REFRESH", ACTION_TRIGGER_BLOCK_ALL = "BLOCK_ALL", ACTION_TRIGGER_UNBLOCK_ALL = "UNBLOCK_ALL", ACTION_TRIGGER_CUSTOM_DEVICES = "CUSTOM_DEVICES";
         /// <summary>
         /// These auto-properties raise no change notifications. Only Enabled, Text, UIContext and

@@ -112,7 +112,7 @@ namespace EltaNia.Models.Feature.DTSF
         public string Status { get => _status; set => _status = value; }
         public string EnergyDelivered { get => _energyDelivered; set => _energyDelivered = value; }
         public string ConnectionDuration { get => _connectionDuration; set => _connectionDuration = value; }
-        // Row number, row text and greying of the BMS histogram grid (005).
+        // Row number, row text and greying of the BMS histogram grid.
         public int Index { get; set; }
         public string Metadata { get; set; }
         public bool IsGrayedOut { get; set; }
