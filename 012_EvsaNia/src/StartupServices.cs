@@ -45,6 +45,11 @@ namespace EvsaNia
             GlobalData.UserPreferences = DiagnosticAPIs.Instance.UserMetadataService.GetUserPreferences(GlobalData.UserName) ?? new UserPreferences { UserName = GlobalData.UserName };
             // A fresh profile has no language preference: it starts in English, the first language Settings lists.
             GlobalData.SelectedLanguage = GlobalData.UserPreferences.Preferences.TryGetValue(EvsaNia.Common.Constants.LanguagePreferenceKey, out Preference language) ? language.Value : "en-EN";
+            // The saved language and units reach the diagnostics API as Settings hands them on: a language id ends in
+            // its code ("ja-JP"), a unit family's name is its group's with no spaces ("Latin America").
+            DiagnosticAPIs.Instance.SetLanguageCode((LanguageCode)Enum.Parse(typeof(LanguageCode), GlobalData.SelectedLanguage.Substring(3)));
+            if (GlobalData.UserPreferences.Preferences.TryGetValue("UnitsSystem", out Preference units))
+                DiagnosticAPIs.Instance.SetUnitGroup((UnitGroup)Enum.Parse(typeof(UnitGroup), units.Value.Replace(" ", "")));
             return appConfiguration;
         }
 

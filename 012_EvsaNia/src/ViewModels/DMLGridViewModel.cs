@@ -1351,10 +1351,10 @@ namespace EvsaNia.ViewModels
             string text1;
             using (XmlReader reader = XmlReader.Create(fileName, readerSettings))
             {
-                // Only the first child node of the file's root element is kept and parsed again
-                // below. The group element therefore has to be the root's first child, and its
-                // attributes and children are read from that fragment alone.
-                text1 = XElement.Load(reader).FirstNode.ToString();
+                // Only the first child element of the file's root element is kept and parsed
+                // again below (the export's indentation before it is skipped). Its attributes and
+                // children are read from that fragment alone.
+                text1 = XElement.Load(reader).Elements().First().ToString();
             }
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(text1);

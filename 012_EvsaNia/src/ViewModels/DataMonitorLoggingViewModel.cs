@@ -908,9 +908,11 @@ namespace EvsaNia.ViewModels
         }
 
         /// <summary>
-        /// Writes a nine-line .rec metadata header, then copies the spreadsheet body. Its first two
-        /// lines are skipped because ExtractMetadataFromCsv already read them. The header's "Total
-        /// Log Time" is written empty, so the reader sets the target time to zero.
+        /// Writes an eight-line .rec metadata header, then the spreadsheet body. Its first two lines
+        /// are skipped because ExtractMetadataFromCsv already read them; its other metadata lines
+        /// are copied, the "Total Log Time" with its hh:mm:ss alone. The Date/Time column row and
+        /// each value row become the .rec's three columns per parameter (display value, numerical
+        /// value, timestamp ticks of the row's date and time).
         /// </summary>
         private void CreateRecFromCsv(string csvPath, string recPath, string startTime, string selectedSystem, string destinationFolder, bool skipCsvHeaderRow)
         {
@@ -932,7 +934,6 @@ namespace EvsaNia.ViewModels
                     writer.WriteLine("SMN," + selectedSystem);
                     writer.WriteLine("Destination File Path," + _saveFolder);
                     writer.WriteLine("Sampling Rate,");
-                    writer.WriteLine("Total Log Time,");
                     writer.WriteLine("User Timezone,");
                     writer.WriteLine("Feature Type,DML");
                     writer.WriteLine("File Type,.Rec");
@@ -944,7 +945,20 @@ namespace EvsaNia.ViewModels
                     string line;
                     while ((line = reader.ReadLine()) != null)
                     {
-                        writer.WriteLine(line);
+                        string[] cells = line.Split(',');
+                        if (cells[0] == "Date")
+                        {
+                            writer.WriteLine(string.Concat(cells.Skip(2).Take(cells.Length - 3).Select(c => c + " (DisplayValue)," + c + " (NumericalValue)," + c + " (TimeStamp),")));
+                        }
+                        else if (cells.Length > 2)
+                        {
+                            string ticks = DateTime.ParseExact(cells[0] + " " + cells[1], "dd-MMM-yy HH:mm:ss.fff", CultureInfo.InvariantCulture).Ticks.ToString();
+                            writer.WriteLine(string.Concat(cells.Skip(2).Take(cells.Length - 3).Select(c => c + "," + c + "," + ticks + ",")));
+                        }
+                        else
+                        {
+                            writer.WriteLine(line.StartsWith("Total Log Time") ? "Total Log Time," + cells[1].Trim().Split(' ')[0] : line);
+                        }
                     }
                 }
             }
@@ -1332,8 +1346,8 @@ namespace EvsaNia.ViewModels
 
                     while (_keepWriterThreadAlive)
                     {
-                        // A row is taken only once every parameter has its sample of the pass; taking the first
-                        // before the others arrived lost it and left the later columns one sample behind.
+                        // A row is taken only once every parameter has a sample waiting; once recording
+                        // has stopped, an empty queue ends the writer loop.
                         if (_recordedValues.Values.Any(q => q.IsEmpty))
                         {
                             _keepWriterThreadAlive = _keepWriterThreadAlive && _dMLGridViewVM.IsRecording;
@@ -1862,7 +1876,7 @@ namespace EvsaNia.ViewModels
 
                 //Prepare file headers
                 _stringBuilderExternalCSVHeader.Clear();
-                _stringBuilderExternalCSVHeader.AppendLine(Application.Current.Resources["LOGGING_START_DATE_TIME"].ToString() + "," + DateTime.Now.ToShortDateString() + ", " + DateTime.Now.ToLongTimeString());
+                _stringBuilderExternalCSVHeader.AppendLine(Application.Current.Resources["LOGGING_START_DATE_TIME"].ToString() + "," + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString());
                 _stringBuilderExternalCSVHeader.AppendLine(Application.Current.Resources["SYSTEM_NAME"].ToString() + "," + SelectedSyStem);
                 // The destination line and total time line are placeholders, filled in by
                 // UpdateTotalLogTimeAndDestinationPathInHeader once the user picks the save path.
