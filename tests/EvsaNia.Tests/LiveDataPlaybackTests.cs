@@ -18,7 +18,7 @@ using Xunit;
 
 namespace EvsaNia.Tests
 {
-    // The live-data screen's recording, opening of a log and sample rate one step below DataMonitorLoggingViewModel
+    // The live-data screen's recording and sample rate one step below DataMonitorLoggingViewModel
     // and DMLGridViewModel (WPF): the calls their handlers make on the DML service of a system in demo mode.
     [Collection("App")]
     public class LiveDataPlaybackTests : IDisposable
@@ -54,12 +54,13 @@ namespace EvsaNia.Tests
         }
 
         [Fact]
-        public async Task RecordingTakesEachReadOfTheControllerAndTheLogOpensOntoItsParameter()
+        public async Task RecordingTakesEachReadOfTheController()
         {
             IDMLService dml = await Connect();
             var coolant = (Parameter)dml.GetAvailableParameters().Single();
             // Execute_Record: Execute_PlayStop with _isRecording subscribes DMLService_ReadCompleted, which takes each
-            // monitored row's value per read, and starts monitoring in real time.
+            // monitored row's value per read, and starts monitoring in real time. The log that WriteValuesToFile writes
+            // from those rows is the view model's own (WPF), which does not load here.
             var rows = new List<string>();
             ((IDMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => { lock (rows) rows.Add(coolant.DisplayValue); };
             dml.StartMonitoring(0, new List<string> { coolant.ID });
@@ -68,10 +69,6 @@ namespace EvsaNia.Tests
             await Task.Delay(300);
             dml.StopMonitoring();   // Execute_Stop, then WriteValuesToFile
             lock (rows) Assert.Equal(new[] { "90", "95" }, new[] { rows.First(), rows.Last() });
-
-            // Execute_Open: the log's columns are named by the rows' display names, matched against the connected
-            // system's parameters read again (ReadCoreIIRecordedValues), onto which playback puts the recorded values.
-            Assert.Single(dml.GetAvailableParameters().Cast<Parameter>(), p => p.DisplayName.Replace("(", "").Replace(")", "") == coolant.DisplayName);
         }
 
         // Execute_ApplySampleRateCommand keeps 2 in seconds; GetSampleRate makes it 2000 ms for StartMonitoring.

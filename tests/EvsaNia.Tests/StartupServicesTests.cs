@@ -1,11 +1,16 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Applications.Core;
 using BaseServices;
 using BaseServices.Models;
 using Common;
 using EvsaNia;
+using EltaNia.Services;
 using EvsaNia.Common;
+using VelriVex;
 using Xunit;
 
 namespace EvsaNia.Tests
@@ -47,6 +52,38 @@ namespace EvsaNia.Tests
             Assert.False(StartupServices.IsEulaAccepted());
             GlobalData.UserPreferences.AddOrUpdatePreference("EULAcceptance", true.ToString());
             Assert.True(StartupServices.IsEulaAccepted());
+        }
+
+        // Settings' unit family, saved at Exit (App.OnExit), is read back by the next start, which hands it to the
+        // diagnostics API before any tab opens: CCU2's live data (DashboardJobsTests.ConnectInDemoMode) comes in its units.
+        [Fact]
+        public async Task AStartOnAProfileWithSavedUnitsShowsLiveDataInThoseUnits()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-units-" + Guid.NewGuid().ToString("N"))).FullName;
+            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
+            GlobalData.UserPreferences.AddOrUpdatePreference("UnitsSystem", "USA");
+            DiagnosticAPIs.Instance.UserMetadataService.AddOrUpdateUserPreferences(GlobalData.UserPreferences);
+            BaseServices.Services.Connection.IVehicleSystem system = null;
+            try
+            {
+                system = await DashboardJobsTests.ConnectInDemoMode(DashboardJobsTests.StartInDemoMode(dir), "CCU2");
+                var dml = (IDMLService)system.SystemService.GetFeatureService(EltaNia.Models.Constants.Features.DML);
+                var coolant = dml.GetAvailableParameters().Single(p => p.ID == "COOLANT_TEMP");
+                var read = new ManualResetEventSlim();
+                ((IDMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => read.Set();
+                dml.StartMonitoring(0, new System.Collections.Generic.List<string> { coolant.ID });
+                Assert.True(read.Wait(5000));
+                dml.StopMonitoring();
+                Assert.Equal("degF", coolant.DisplayUnit);
+            }
+            finally
+            {
+                GlobalData.DemoMode = false;
+                if (system != null) DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(system);
+                GlobalData.UserPreferences.AddOrUpdatePreference("UnitsSystem", "Metric");
+                DiagnosticAPIs.Instance.UserMetadataService.AddOrUpdateUserPreferences(GlobalData.UserPreferences);
+                AppSettingsHandler.Instance.SetUnit(UnitGroup.Metric);
+            }
         }
     }
 }

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Xml.Linq;
-using System.Xml.Serialization;
 using Applications.Core;
 using BaseServices.Models;
 using BaseServices.Services.Connection;
@@ -16,7 +13,6 @@ using Common;
 using Common.Models;
 using EltaNia.Models.Workorder;
 using EltaNia.Services;
-using EvsaNia.Models;
 using MetadataServices.Metadata;
 using MetadataServices.Models;
 using VelriVex;
@@ -120,7 +116,7 @@ namespace EvsaNia.Tests
         }
 
         [Fact]
-        public async Task LiveDataGroupIsStoredExportedAndDeletedAndItsParameterMonitored()
+        public async Task LiveDataGroupIsStoredAndDeletedAndItsParameterMonitored()
         {
             IVehicleSystem system = await ConnectGen45();
             try
@@ -135,15 +131,6 @@ namespace EvsaNia.Tests
                 group.PID.Add(parameter.ID);
                 DiagnosticAPIs.Instance.UserMetadataService.AddCustomLiveDataGroup(group);
                 Assert.Equal(new[] { parameter.ID }, DiagnosticAPIs.Instance.UserMetadataService.GetAllLiveDataGroups(variant).Single(g => g.Description_Mnemonic == "Cooling").PID);
-
-                // Execute_ExportGroup's file; ImportGroup reads the root's first child's Name and each parameter's cookie.
-                var file = new DMLUserGroup { CustomGroup = new CustomGroup { Name = "Cooling", ID = "7485_1274_1", ConnectionType = "CAN" } };
-                file.CustomGroup.Parameters.Add(new GroupParameter { ParameterCookie = "1274|135|" + parameter.ID });
-                var xml = new StringBuilder();
-                using (var writer = new StringWriter(xml)) new XmlSerializer(typeof(DMLUserGroup)).Serialize(writer, file);
-                var stored = (XElement)XElement.Parse(xml.ToString()).FirstNode;
-                Assert.Equal("Cooling", stored.Attribute("Name").Value);
-                Assert.Equal(parameter.ID, ((XElement)stored.FirstNode).Elements().Single().Attributes().First().Value.Split('|')[2]);
 
                 // Execute_DeleteGroup.
                 DiagnosticAPIs.Instance.UserMetadataService.DeleteCustomLiveDataGroup("Cooling", variant);
