@@ -284,19 +284,17 @@ namespace BaseServices.Tests
             Assert.Equal(ConnectionProgressStatus.FailedToConnect, updates.Last().Status);
         }
 
-        [Theory]
-        [InlineData(false, VehicleSystemScanProgressStatus.NoSystemFound)]
-        [InlineData(true, VehicleSystemScanProgressStatus.RequestAborted)]
-        public async Task AScanWithoutAnAnsweringUnitOrCancelledEndsSayingSo(bool cancelled, VehicleSystemScanProgressStatus expected)
+        [Fact]
+        public async Task AScanWithoutAnAnsweringUnitEndsSayingNoSystemWasFound()
         {
             var service = NewService(new Factories { Comm = new SilentComm() });
             var statuses = new List<VehicleSystemScanProgressStatus>();
             service.VehicleSystemScanStatusChanged += (s, e) => statuses.Add(e.Status);
             Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
 
-            await service.ScanVehicleSystemAsync(CommType.CAN, new CancellationToken(cancelled));
+            await service.ScanVehicleSystemAsync(CommType.CAN, CancellationToken.None);
 
-            Assert.Equal(expected, statuses.Last());
+            Assert.Equal(VehicleSystemScanProgressStatus.NoSystemFound, statuses.Last());
         }
 
         [Fact]

@@ -99,6 +99,7 @@ namespace BaseServices.Tests
             Assert.Equal(new[] { "Mode" }, data.Write(new Dictionary<string, object> { ["Speed"] = Value("Speed", 60), ["Mode"] = Value("Mode", 1) }, ReadWriteFlags.None));
             Assert.Equal("7F 2E 31", data.Write("Mode", Value("Mode", 1), ReadWriteFlags.None));
 
+            Assert.Equal("60", comm.Values["Speed"].ToString());
             Assert.Equal(60, speed.RawValue.Value);
             Assert.Equal(2, mode.RawValue.Value);
         }
