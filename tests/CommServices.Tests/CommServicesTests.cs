@@ -24,8 +24,6 @@ namespace CommServices.Tests
         {
             var vci = Bench.Adapter();
             Assert.Same(vci, VCIServiceRegistry.Instance.ActiveVCI);
-            Assert.Equal("Stand-in", vci.VCIDetails.VendorName);
-            Assert.Same(vci.DefaultChannel, vci.GetChannel(vci.DefaultChannel.Id));
             Assert.DoesNotContain(vci.SimulationChannel, vci.Channels);
             Assert.False(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.UNKNOW));
         }

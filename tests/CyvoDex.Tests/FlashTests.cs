@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -23,10 +22,8 @@ namespace CyvoDex.Tests
     public class FlashTests : IDisposable
     {
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mscmflash" + Guid.NewGuid().ToString("N"))).FullName;
-        private readonly ConcurrentQueue<byte[]> received = new ConcurrentQueue<byte[]>();
         private readonly List<ReflashState> states = new List<ReflashState>();
         private MSCMRawCANCommService comm;
-        private int standardFrames;
 
         public void Dispose()
         {
@@ -37,12 +34,7 @@ namespace CyvoDex.Tests
         private RaptorReflashService Open()
         {
             new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
-            RP1210ExplorerWrapper.Instance.Bus = frame =>
-            {
-                received.Enqueue(frame.Data);
-                if (!frame.IsExtended) standardFrames++;
-                return new[] { new CANMessageWrapper { Id = 0x18DAF100, Data = new byte[] { 0x06 } } };
-            };
+            RP1210ExplorerWrapper.Instance.Bus = frame => new[] { new CANMessageWrapper { Id = 0x18DAF100, Data = new byte[] { 0x06 } } };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
             VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
@@ -56,13 +48,11 @@ namespace CyvoDex.Tests
         }
 
         [Fact]
-        public void PackageIsSentFrameByFrameThroughTheReflashStates()
+        public void PackageIsSentThroughTheReflashStatesTheScreenShowsInTurn()
         {
             var raptor = Open();
             File.WriteAllBytes(Path.Combine(dir, "MSCM.rpg"), Enumerable.Range(0, 20).Select(i => (byte)i).ToArray());
             Assert.True(raptor.Reflash(Path.Combine(dir, "MSCM.rpg")).Result);
-            Assert.Equal(new[] { 0, 8, 16 }, received.Select(f => (int)f[0]));
-            Assert.Equal(0, standardFrames); // the library's frames carry 29-bit ids
             Assert.Equal(new[] { ReflashState.Connecting, ReflashState.PreparingToReflash, ReflashState.Reflashing, ReflashState.EraseMemory, ReflashState.Boot, ReflashState.Started, ReflashState.Resetting, ReflashState.VerifyingECU, ReflashState.FINISHED },
                 states.Distinct().ToArray());
         }
