@@ -24,12 +24,12 @@ namespace BMSServices.Tests
     public class BmsAdapterCollection { }
 
     [Collection("bms adapter")]
-    public class RoundThirteenTests
+    public class CellBalancingTests
     {
         [Fact]
         public void CellBalancingStartSendsTheEnteredVoltageAndCell()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bms13" + Guid.NewGuid().ToString("N"))).FullName;
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bmsbalance" + Guid.NewGuid().ToString("N"))).FullName;
             new MetadataService(dir, "BMS", "BMS").SystemMetadata.GetAllParameterIds();
             string Arg(string id, int pos) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{pos},\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":8,\"DataType\":\"Long\"}}}}";
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(dir, "BMS" + MetadataConstants.SystemMetaDataFile)))

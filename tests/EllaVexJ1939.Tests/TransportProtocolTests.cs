@@ -6,10 +6,10 @@ using EllaVex.J1939;
 using EllaVex.J1939.Interfaces;
 using Xunit;
 
-public class RoundEightTests
+public class TransportProtocolTests
 {
-    // The longest transfer, 255 packets in CTS windows of 8: each window grants the packets left up to the last
-    // (it granted one too few and stalled at packet 9), and packet 255 follows 254 (the receiver waited for 0).
+    // The longest transfer, 255 packets in CTS windows of 8: each window grants the packets left up to the last,
+    // and packet 255 follows 254.
     [Fact]
     public async Task LongestRtsTransferCompletes()
     {
@@ -36,8 +36,8 @@ public class RoundEightTests
         }
     }
 
-    // The receiver's first CTS is lost: it repeats the CTS once, and the windows after it are granted as before
-    // (they were not, the retried session got no further CTS nor its EndAck and was aborted).
+    // The receiver's first CTS is lost: it repeats the CTS once, and the windows after it are granted as before,
+    // up to the EndAck.
     [Fact]
     public async Task RtsTransferGoesOnAfterTheRepeatedCts()
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace EltaNia.Tests
 {
-    public class RoundEightEltaTests
+    public class ActiveWorkOrderTests
     {
         // A work order stored as the dashboard creates it (the service's own properties, the technician's
         // form left as it opens) is listed again for the connected system, as its active work order.

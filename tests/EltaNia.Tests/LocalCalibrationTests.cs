@@ -6,7 +6,7 @@ using Xunit;
 
 namespace EltaNia.Tests
 {
-    public class RoundSevenEltaTests
+    public class LocalCalibrationTests
     {
         // The calibration screens ask the local calibration service for a code's package in any product ("*"):
         // a copy in a product's folder of the workspace is found, with the revision its name carries.

@@ -20,9 +20,9 @@ using Xunit;
 
 namespace PelbeNor.Tests
 {
-    public class RoundSevenTests : IDisposable
+    public class FlashTransferTests : IDisposable
     {
-        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pddi7" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pdditransfer" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly List<byte[]> requests = new List<byte[]>();
         private ZENVAZACommService comm;
 
