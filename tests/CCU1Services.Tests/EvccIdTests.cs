@@ -105,6 +105,7 @@ namespace CCU1Services.Tests
             Send(input, "HC", "25022");
             Assert.Equal(("HC25022", "HC25022"), (Encoding.ASCII.GetString(evccId), input.EVCCIDText));   // the id shown is the one now held
             Assert.All(input.Parameters, p => Assert.Equal("HC25022", p.ValueParameter.DisplayValue));   // the cached controller value is the one written
+            Assert.False(input.SendToControllerCommand.CanExecute(null));   // the fields show what the controller now holds: nothing is left to send
             Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x03);
         }
 
@@ -115,15 +116,6 @@ namespace CCU1Services.Tests
             Assert.False(input.SendToControllerCommand.CanExecute(null));
             input.Parameters[0].Text = "HC";
             Assert.True(input.SendToControllerCommand.CanExecute(null));
-        }
-
-        [Fact]
-        public void SendIsDisabledAgainOnceTheEvccIdIsWritten()
-        {
-            var input = Input(OpenEvccIdFeature());
-            Send(input, "HC", "25022");
-            // The fields show what the controller now holds: nothing is left to send (it stayed enabled after the write).
-            Assert.False(input.SendToControllerCommand.CanExecute(null));
         }
 
         [Fact]

@@ -137,22 +137,13 @@ namespace CoolantHeaterServices.Tests
         }
 
         [Fact]
-        public void SecondHeaterOnTheBusBlocksTheReset()
-        {
-            heaters = new byte[] { 0x44, 0x45 };
-            var reset = OpenReset();
-            var button = Button(reset);
-            for (int i = 0; i < 50 && button.PerformActionCommand.CanExecute(null); i++) Thread.Sleep(100);
-            Assert.False(button.PerformActionCommand.CanExecute(null));
-        }
-
-        [Fact]
         public void SecondHeaterStillBlocksTheResetWhenTheScreenIsOpenedAgain()
         {
             // The first screen stops the heater monitoring when it sees two heaters; the screen opened again starts it anew.
             heaters = new byte[] { 0x44, 0x45 };
             var first = Button(OpenReset());
             for (int i = 0; i < 50 && first.PerformActionCommand.CanExecute(null); i++) Thread.Sleep(100);
+            Assert.False(first.PerformActionCommand.CanExecute(null));
             Thread.Sleep(1500);
             var button = Button((DTSFService)((IDTSFContainerService)system.GetFeatureService("SPECIALFEATURES")).GetService(Reset));
             for (int i = 0; i < 50 && button.PerformActionCommand.CanExecute(null); i++) Thread.Sleep(100);
