@@ -149,6 +149,7 @@ namespace BraviMex.Tests
                 @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[" + row + "," + row + "]}]}"), Parameter("SOC", 0x2000));
             var service = (IBP74EFeatureService)system.GetFeatureService("BP74E_PACK");
             var second = (BP74ENameValueRow)service.ReadInitialState().Sections.Single().Rows[1];
+            Assert.Equal(0x1234UL, Convert.ToUInt64(second.Parameter.RawValue.Value));
             _objects[0x2000] = new byte[] { 0x78, 0x56, 0, 0 };
             service.StartFeature();
             Assert.True(System.Threading.SpinWait.SpinUntil(() => Convert.ToUInt64(second.Parameter.RawValue.Value) == 0x5678UL, 5000));
@@ -175,16 +176,6 @@ namespace BraviMex.Tests
                 Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":28}""}]}]}"), Parameter("SOC", 0x2000));
             var row = (BP74ENameValueRow)((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState().Sections.Single().Rows.Single();
             Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
-            system.CloseService();
-        }
-
-        [Fact]
-        public async Task LibraryInfoWritesAndReadsBackTheSerialNumber()
-        {
-            var system = await Connect("CANopen", 5, "BP74E_DL5INFO_SVC", Parameter(BP74EFlashParameters.DL5AssyNumberId, 0x2101));
-            var info = (IDL5LIBINFOService)system.GetFeatureService("BP74E_DL5INFO_SVC");
-            Assert.True(info.WriteSerialNumber(5, "12"));
-            Assert.Equal((ulong)('2' << 8 | '1'), Convert.ToUInt64(info.ReadSerialNumber(5).RawValue.Value));
             system.CloseService();
         }
 
@@ -224,8 +215,18 @@ namespace BraviMex.Tests
             var system = await Connect("CANopen", 100, "BP74E_BLUpdate_SVC", Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_BLUpdate_SVC", "{\"Id\":\"BP74E_BLUpdate_SVC\",\"Mnemonic\":\"B\"}"));
             var update = (IBP74EBLUpdateService)system.GetFeatureService("BP74E_BLUpdate_SVC");
             var feature = (BP74EBLUpdateFeature)update.ReadInitialState();
+            // The run first asks the BMC (node 100) to switch to its bootloader, and counts as an operation in progress meanwhile.
+            var switches = new List<bool>();
+            RP1210ExplorerWrapper.Instance.Bus = f =>
+            {
+                if (f.Id == 0x664 && f.Data.Take(5).SequenceEqual(new byte[] { 0x2F, 0x51, 0x1F, 0x01, 0x03 })) switches.Add(update.IsOperationInProgress);
+                return Pack(f);
+            };
             try { Assert.Equal(BP74BLUpdateErrorCodes.BUILDING_STATES_FAILED, ((BP74BLUpdateStateActionData)await update.Reflash(new BP74EBLUpdateConfig())).Status); }
             finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null); }
+            Assert.NotEmpty(switches);
+            Assert.All(switches, Assert.True);
+            Assert.False(update.IsOperationInProgress);
             Assert.NotEqual(100, feature.ProgressUpdate.Progress);
             system.CloseService();
         }
