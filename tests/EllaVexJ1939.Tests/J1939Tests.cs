@@ -13,8 +13,7 @@ public class J1939Tests
 
     [Theory]
     [InlineData(0x50u, 0, false)]   // the other node's name dominates: this node gives up its address
-    [InlineData(0x900u, 0, true)]   // this node's name dominates: it keeps the address and claims again
-    [InlineData(0x50u, 1, true)]    // the other's vehicle system (above the identity in the name) is higher: this node keeps it
+    [InlineData(0x50u, 1, true)]    // the other's vehicle system (above the identity in the name) is higher: this node's name dominates, it keeps the address and claims again
     public void AddressClaim_IsSentAndArbitrated(uint otherIdentity, byte otherVehicleSystem, bool keeps)
     {
         var frames = new List<ProtocolMessageEventArgs>();

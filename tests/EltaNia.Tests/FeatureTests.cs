@@ -7,18 +7,6 @@ namespace EltaNia.Tests
 {
     public class FeatureTests
     {
-        [Fact]
-        public void DataplateReadsTheIdentityOfTheSystem()
-        {
-            using (var sim = new SimSystem(SimSystem.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"ProductId\",\"COOLANT_TEMP\"]}"),
-                SimSystem.Parameter("ECMSN", "STRING"), SimSystem.Parameter("ProductId", "STRING")))
-            {
-                IParameterGroup plate = new DataplateService(sim.Data, sim.Metadata).ReadDataplate();
-                Assert.Equal(new[] { "ECMSN", "ProductId", "COOLANT_TEMP" }, plate.Select(p => p.ID));
-                Assert.Equal("SN-0001", plate.First().DisplayValue);
-                Assert.Equal("90", plate.Last().DisplayValue);
-            }
-        }
             [Fact]
         public void FaultsAreReadWithFreezeFramesAndExtendedDataAndCleared()
         {

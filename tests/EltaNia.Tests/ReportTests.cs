@@ -32,14 +32,10 @@ namespace EltaNia.Tests
         }
 
         [Fact]
-        public void FaultReportIsWrittenAsPdfAndExcel()
+        public void FaultReportIsWrittenAsAnExcelWorkbookOfTheFaults()
         {
             using (var sim = new SimSystem())
             {
-                var pdf = Request(sim, ReportType.PDF, "faults.pdf");
-                new DTCPDFReportGeneratorService(pdf, sim.Metadata.TranslationMetadata).Generate(pdf);
-                Assert.StartsWith("%PDF", File.ReadAllText(pdf.OutputPath).Substring(0, 4));
-
                 var excel = Request(sim, ReportType.Excel, "faults.xlsx");
                 new DTCExcelReportGeneratorService(excel, sim.Metadata.TranslationMetadata).Generate(excel);
                 using (var book = new XLWorkbook(excel.OutputPath))

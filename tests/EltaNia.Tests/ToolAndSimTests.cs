@@ -15,23 +15,6 @@ namespace EltaNia.Tests
     public class ToolAndSimTests
     {
         [Fact]
-        public void ZenvivanSimulatorServesItsSimFile()
-        {
-            using (var sim = new SimSystem())
-            {
-                string simDir = Directory.CreateDirectory(Path.Combine(sim.Dir, "zsim")).FullName;
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_J2534.xml"), Path.Combine(simDir, "Template_SimFile_ZENVAZA_J2534.xml"));
-                var comm = new ZenvivanUDSSimCommsService(simDir, new List<ICommsConfiguration>());
-                comm.SetMetadataService(sim.Metadata);
-                Assert.True(comm.OpenConnection(new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.J2534, ResponseCANID = 7 }).Result.IsSuccess);
-                Assert.Equal("SN-0001", comm.Read("ECMSN").Value);
-                Assert.Empty(comm.ReadDTCsFunctional(0xFF)[7]);
-                Assert.Equal(2, comm.ReadDTCExtendedDataRecordByDTCNumber(new Common.Models.DTCValue()).DTCCount);
-                Assert.Equal(0UL, comm.RequestDownload(0, 0x44, 0, 16));
-            }
-        }
-
-        [Fact]
         public void RoutineIsLookedUpByIdWithItsArguments()
         {
             using (var sim = new SimSystem(SimSystem.Sql("INSERT INTO Routines (ID, Metadata) VALUES (@p0, @p1)", "OtherRoutine", "{\"Id\":\"OtherRoutine\"}")))

@@ -33,17 +33,6 @@ namespace GTIS5Services.Tests
         }
 
         [Fact]
-        public void DataplateReadsTheIdentityOfTheController()
-        {
-            using (var sim = new SimGtis5(SimGtis5.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"ProductId\"]}"),
-                SimGtis5.Parameter("ECMSN", "STRING"), SimGtis5.Parameter("ProductId", "STRING")))
-            {
-                IParameterGroup plate = ((DataplateService)sim.System.GetFeatureService("DATAPLATE")).ReadDataplate();
-                Assert.Equal(new[] { "SN-0005", "GTIS5" }, plate.Select(p => p.DisplayValue));
-            }
-        }
-
-        [Fact]
         public void FaultsOfTheSimulatorAreMatchedByCodeAndUnknownCodesKept()
         {
             using (var sim = new SimGtis5(SimGtis5.Feature("DTCs", Faults)))

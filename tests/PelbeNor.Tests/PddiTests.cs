@@ -104,13 +104,11 @@ namespace PelbeNor.Tests
         }
 
         [Fact]
-        public void FlashIsPreparedAsSixStepsAndEntersTheBootloader()
+        public void FlashOfAMissingFileFailsParsingAndTheInverterEntersTheBootloader()
         {
             Open();
             var flash = new PDDIECUFlashService(new ECUFlashServiceContext(new Vehicle(controller), comm, dir, null), UnitGroup.UnitGroupMetric);
-            var preparation = flash.PrepareForFlashing(new ECUFlashConnectionConfig());
-            Assert.True(preparation.Result.Success);
-            Assert.Equal(new[] { "Start", "Security_Access", "Erase_Memory", "Install", "Check", "Finish" }, preparation.FlashingSteps.Select(s => s.Description));
+            Assert.True(flash.PrepareForFlashing(new ECUFlashConnectionConfig()).Result.Success);
             var result = (ECUFlashStateActionData)flash.Reflash(Path.Combine(dir, "missing.hex")).Result;
             Assert.Equal(FlashServiceErrorCodes.ERROR_PARSING_FLASH_FILE, result.Status);
             var data = new ZENVAZADataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);

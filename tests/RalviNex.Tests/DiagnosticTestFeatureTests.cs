@@ -6,7 +6,7 @@ using Xunit;
 
 namespace RalviNex.Tests
 {
-    public class RoundThirteenTests
+    public class DiagnosticTestFeatureTests
     {
         [Fact]
         public void HeaterTestStartsOnceAGeneratorIsSwitchedOn()
@@ -44,22 +44,8 @@ namespace RalviNex.Tests
                 sim.Comm.Write("KeyOnTime", new Common.Models.ParameterValue((byte[])null) { Id = "KeyOnTime", Type = Common.ValueDataType.UINT32, Value = "1400" });
                 Assert.True(test.PerformAction(new DTSFInput { Action = "RefreshGridData" }).Success);
                 Assert.Equal("1400", rows[3].KeyOnTime);
-            }
-        }
-
-        [Fact]
-        public void PowerTrainControlGridKeepsItsSortedRowsAndKeyOnRowAfterARefresh()
-        {
-            string Row(string keyOn) => $"<P ID=\"row\" T=\"Collection\"><Elements><P ID=\"ECM_SA_Key_On_Time\" T=\"UINT32\" V=\"{keyOn}\" /></Elements></P>";
-            using (var sim = new TelmerioSim(TelmerioSim.Feature("SaeJ1939PowerTrainControl", "{\"Id\":\"SaeJ1939PowerTrainControl\",\"Mnemonic\":\"P\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"LOG\",\"Type\":\"GRID\"}]}]}"),
-                TelmerioSim.Parameter("ECM_SA_J1939_Control_See_Mode", "UINT8"), TelmerioSim.Parameter("LogParameter_SaeJ1939PowerTrainControl", "Collection"), TelmerioSim.Parameter("KeyOnTime", "UINT32"),
-                "<P ID=\"ECM_SA_J1939_Control_See_Mode\" T=\"UINT8\" V=\"1\" />", "<P ID=\"KeyOnTime\" T=\"UINT32\" V=\"1300\" />", "<P ID=\"LogParameter_SaeJ1939PowerTrainControl\" T=\"Collection\"><Elements>" + Row("900") + Row("1200") + "</Elements></P>"))
-            {
-                var test = ((OTISDTSFContainerService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("DIAGNOSTICSTESTS", sim.Data, sim.Metadata)).GetService("SaeJ1939PowerTrainControl");
-                var log = (DTSFGRidInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single();
-                test.PerformAction(new DTSFInput { Action = "RefreshGridData" });
                 // The grid the screen shows still lists the newest first, then the key-on row.
-                Assert.Equal(new[] { "1200", "900", "1300" }, log.Items.Select(i => i.KeyOnTimeRawValue ?? i.KeyOnTime));
+                Assert.Equal(new[] { "1200", "900", "85", "1400" }, log.Items.Select(i => i.KeyOnTimeRawValue ?? i.KeyOnTime));
             }
         }
 

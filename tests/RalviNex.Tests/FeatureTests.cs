@@ -69,17 +69,6 @@ namespace RalviNex.Tests
         }
     
         [Fact]
-        public void DataplateIsReadOverTheTelmerioDataService()
-        {
-            using (var sim = new TelmerioSim(TelmerioSim.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"ProductId\"]}"),
-                TelmerioSim.Parameter("ECMSN", "STRING"), TelmerioSim.Parameter("ProductId", "STRING")))
-            {
-                var plate = ((DataplateService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("DataPlate", sim.Data, sim.Metadata)).ReadDataplate();
-                Assert.Equal(new[] { "TM-0001", "TELMERIO" }, plate.Select(p => p.DisplayValue));
-            }
-        }
-
-        [Fact]
         public void FeaturesAndParametersAreEditedAndWritten()
         {
             using (var sim = new TelmerioSim(TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"IDLE_SHUTDOWN\",\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"IDLE_SHUTDOWN\",\"Feature\":true,\"Adjustable\":true,\"ChildElements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}]}"),
@@ -162,8 +151,10 @@ namespace RalviNex.Tests
                 var coolant = monitor.InitParameters()["COOLANT"];
                 monitor.StartMonitoring();
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => coolant.CurrentMessage.Text == "Coolant 90", 5000));
+                Assert.Equal(Applications.Core.MessageType.Info, coolant.CurrentMessage.Type);
                 sim.Comm.Write("COOLANT_TEMP", new Common.Models.ParameterValue((byte[])null) { Id = "COOLANT_TEMP", Type = Common.ValueDataType.UINT8, Value = "120" });
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => coolant.CurrentMessage.Text == "Coolant hot: 120", 5000));
+                Assert.Equal(Applications.Core.MessageType.Alert, coolant.CurrentMessage.Type);
                 monitor.StopMonitoring();
             }
         }
