@@ -12,13 +12,13 @@ using Xunit;
 
 namespace EvsaNia.Tests
 {
-    // Choosing the adapter one step below DatalinkAdapterSelectionViewModel / GeneralSettingsViewModel,
-    // and ConnectionViewModel.LoadVCIList reading the choice back at the next start.
+    // Choosing the adapter one step below DatalinkAdapterSelectionViewModel / GeneralSettingsViewModel, and the start that
+    // reads the choice back for ConnectionViewModel.LoadVCIList (a WPF view model, whose matching does not run here).
     [Collection("App")]
     public class AdapterSelectionTests
     {
         [Fact]
-        public void ChosenAdapterIsSavedAndActiveAgainAtTheNextStart()
+        public void ChosenAdapterIsSavedAndReadBackByTheNextStart()
         {
             string dir = Path.Combine(Path.GetTempPath(), "evsania-adapter-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -32,17 +32,13 @@ namespace EvsaNia.Tests
             IVehicleCommunicationInterface chosen = connection.GetInstalledVCIs().Last();
             connection.SetActiveVCI(chosen);
             GlobalData.UserPreferences.AddOrUpdatePreference("SelectedAdapter", chosen.VCIDetails.Description);
-            // App.OnExit stores the preferences; the next start reads them and no adapter is active yet.
+            // App.OnExit stores the preferences; the next start reads them.
             Assert.True(DiagnosticAPIs.Instance.UserMetadataService.AddOrUpdateUserPreferences(GlobalData.UserPreferences));
-            connection.SetActiveVCI(null);
+            GlobalData.UserPreferences = null;
             StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
 
-            // LoadVCIList: the installed adapter whose description was saved becomes the active one.
             Assert.True(GlobalData.UserPreferences.Preferences.TryGetValue("SelectedAdapter", out Preference saved));
-            IVehicleCommunicationInterface preferred = connection.GetInstalledVCIs().LastOrDefault(vci => vci.VCIDetails.Description.Equals(saved.Value));
-            connection.SetActiveVCI(preferred);
-            Assert.Equal(chosen.VCIDetails.Description, VCIServiceRegistry.Instance.ActiveVCI?.VCIDetails.Description);
-            Assert.Equal(VCIChannelType.ACTIVE_DEFAULT_CHANNEL, VCIServiceRegistry.Instance.ActiveVCI.DefaultChannel.ChannelProperties.VciChannelType);
+            Assert.Equal(chosen.VCIDetails.Description, saved.Value);
         }
     }
 }

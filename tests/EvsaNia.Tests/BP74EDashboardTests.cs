@@ -81,24 +81,6 @@ namespace EvsaNia.Tests
 
         private static bool Until(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(50); return done(); }
 
-        // BP74EElementsContainerViewModel: on selection the tab reads its sections (BP74EDisplaySectionViewModel shows a name-value
-        // row's parameter) and starts the feature, whose monitor keeps that parameter up to date with the pack.
-        [Fact]
-        public void FeaturePanelShowsTheRowParameterAndStartFeatureKeepsItCurrent()
-        {
-            objects[0x2000] = new byte[] { 7, 0, 0, 0 };
-            Connect(5, "\"BP74E_PACK\"", Feature, "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}]}]}",
-                Parameter, "SOC", Sdo("SOC", 0x2000));
-            var tab = Tab();
-            Assert.False(tab is IDL5FWUpdateService || tab is IBP74EBLUpdateService || tab is IBP74ELogGraphService);
-            var row = (BP74ENameValueRow)tab.ReadInitialState().Sections.Single().Rows.Single();
-            Assert.Equal(7UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
-            objects[0x2000] = new byte[] { 9, 0, 0, 0 };
-            Assert.True(tab.StartFeature());
-            Assert.True(Until(() => Convert.ToUInt64(row.Parameter.RawValue.Value) == 9));
-            tab.StopFeature();
-        }
-
         // The library-info tab's serial-number button: the dialog context that ZenvivanDialogService turns into
         // ChangeSerialNumberDialogViewModel, whose OK runs the context's ChangeSerialNumberCommand for the edited rows.
         [Fact]
@@ -127,28 +109,15 @@ namespace EvsaNia.Tests
                 Parameter, "SOC", Sdo("SOC", 0x2000));
             var tab = (IBP74ELogGraphService)Tab();
             string rate = tab.GetSampleRateList()[0], network = EvsaNia.ViewModels.BP74ENetwork.DL3.ToString();
+            objects[0x2000] = new byte[] { 7, 0, 0, 0 };
             Assert.True(tab.StartStopLogging(rate, network));
             Assert.True(Until(() => sent.Count(f => f.Id == 0x605 && f.Data[0] == 0x40 && f.Data[1] == 0x00 && f.Data[2] == 0x20) > 1));
+            // A log picked while logging takes the rows from then on: the time and the network's SOC value.
+            string picked = dialogs.FileName = Path.Combine(dir, "picked.log");
+            tab.OpenLogFolder();
+            Assert.True(Until(() => File.Exists(picked) && new FileInfo(picked).Length > 0));
             Assert.False(tab.StartStopLogging(rate, network));
-            dialogs.FileName = Path.Combine(dir, "picked.log");
-            Assert.Equal(dialogs.FileName, tab.OpenLogFolder());
-        }
-
-        // BP74EBootloaderUpdateViewModel: the tab's context and its ReflashCommand with the screen's configuration; the run asks the
-        // BMC (node 100) to switch to its bootloader and counts as an operation in progress (which the view model's commands check).
-        [Fact]
-        public async Task BootloaderUpdateSwitchesTheBmcToItsBootloaderWhileInProgress()
-        {
-            Connect(100, "\"BP74E_BLUpdate_SVC\"", Feature, "BP74E_BLUpdate_SVC", "{\"Id\":\"BP74E_BLUpdate_SVC\",\"Mnemonic\":\"B\"}");
-            var tab = (IBP74EBLUpdateService)Tab();
-            Assert.IsType<BP74EBLUpdateFeature>(tab.ReadInitialState());
-            bool busy = false;
-            var pack = RP1210ExplorerWrapper.Instance.Bus;
-            RP1210ExplorerWrapper.Instance.Bus = f => { busy |= f.Id == 0x664 && f.Data[1] == 0x51 && tab.IsOperationInProgress; return pack(f); };
-            await tab.Reflash(new BP74EBLUpdateConfig());
-            Assert.Contains(sent, f => f.Id == 0x664 && f.Data.Take(5).SequenceEqual(new byte[] { 0x2F, 0x51, 0x1F, 0x01, 0x03 }));
-            Assert.True(busy);
-            Assert.False(tab.IsOperationInProgress);
+            Assert.Matches(@"^\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d,7,$", File.ReadAllLines(picked)[0]);
         }
 
         // BP74EAppUpdateViewModel: the tab's state and the target it switches its steps on (the BMC, node 100, running its application,

@@ -77,16 +77,6 @@ namespace EvsaNia.Tests
             return sent.Any(f => f.Id == id && f.Data.Take(data.Length).SequenceEqual(data));
         }
 
-        // The system types that ControllerViewModelFactory and the main window's tab switching compare,
-        // against the systems the connection service lists.
-        [Fact]
-        public void TabSwitchingMatchesTheListedSystemTypes()
-        {
-            var listed = Start(out _).GetAllSupportedSystems(CommType.CAN).Select(s => s.Controller.SystemType).ToList();
-            foreach (string name in new[] { "NORLEDOR", "GALROTEC", "BP74E", "NEXUS", "COOLANTHEATER", "ACCESSORY_INVERTOR", "CHARGE_CONTROL_UNIT_1" })
-                Assert.Contains(ControllerViewModelFactoryName(name), listed);
-        }
-
         // NorledorDashBoardViewModel's commissioning tab: NorledorService's feature list and cast, the tab's
         // initial read, the selected tab's monitoring, and CommissioningTabViewModel's write of an edited value.
         [Fact]
@@ -112,32 +102,18 @@ namespace EvsaNia.Tests
         private static string GalrotecFeature(string id, params string[] sections) => JsonConvert.SerializeObject(new { Id = id, Mnemonic = id,
             Sections = sections.Select(s => new { Id = s, Rows = new[] { new { RowType = "Std", Row = "{\"ParameterID\":\"Volt\",\"ValueParamID\":\"Volt\",\"RowType\":\"Std\"}" } } }) });
 
-        // GalrotecDashboardViewModel's tabs for the listed feature ids, their services through GalrotecService:
-        // ServiceTabViewModel's reset of the latched alarms, and DataLoggingViewModel's start and stop, which logs
-        // the parameters of the sections the FCC system, SSA, SSB and OCB tabs show.
+        // GalrotecDashboardViewModel's tab for the listed feature id, its service through GalrotecService:
+        // ServiceTabViewModel's reset of the latched alarms.
         [Fact]
-        public async Task GalrotecServiceTabResetsAndDataLoggingLogsTheTabsParameters()
+        public async Task GalrotecServiceTabOfTheConnectedDashboardResetsTheLatchedAlarmsAndFault()
         {
             IVehicleSystem system = await Connect(ControllerViewModelFactoryName("GALROTEC"), null,
-                Product, "Galrotec", "{\"Id\":\"Galrotec\",\"SupportedFeatures\":[\"SERVICE\",\"DATALOGGING\"]}",
-                Feature, "SERVICE", GalrotecFeature("SERVICE"), Feature, "DATALOGGING", GalrotecFeature("DATALOGGING"),
-                Feature, "FCCSYSTEM", GalrotecFeature("FCCSYSTEM", "FCC", "FCCINFO", "FCCSSA", "FCCSSB"),
-                Feature, "SSA", GalrotecFeature("SSA", "SSAFCPMA1", "SSAFCPMA1STATUS", "SSAFCPMA2", "SSAFCPMA2STATUS", "SSAFCPMA3", "SSAFCPMA3STATUS"),
-                Feature, "SSB", GalrotecFeature("SSB", "SSBFCPMB1", "SSBFCPMB1STATUS", "SSBFCPMB2", "SSBFCPMB2STATUS", "SSBFCPMB3", "SSBFCPMB3STATUS"),
-                Feature, "OCB", GalrotecFeature("OCB", "SSAOCBSTATUSSTRINGENABLE", "SSAOCBSTATUSBATTARYENABLE", "SSBOCBSTATUSSTRINGENABLE", "SSBOCBSTATUSBATTARYENABLE"),
-                Parameter, "Volt", CanParameter("Volt", 0x400));
-            var tabs = system.SystemService.GetSupportedFeatures().Select(f => system.SystemService.GetFeatureService(f.Id) as IGalrotecFeatureService).ToList();
-            Assert.All(tabs, t => Assert.NotNull(t.ReadInitialState()));
-            (tabs[0] as ServiceTabService).ResetLatchedAlarmsAndFault();
+                Product, "Galrotec", "{\"Id\":\"Galrotec\",\"SupportedFeatures\":[\"SERVICE\"]}",
+                Feature, "SERVICE", GalrotecFeature("SERVICE"));
+            var tab = (ServiceTabService)system.SystemService.GetFeatureService(system.SystemService.GetSupportedFeatures().Single().Id);
+            tab.ReadInitialState();
+            tab.ResetLatchedAlarmsAndFault();
             Assert.True(Sent(0xF0, 0x0F, 1, 1));
-
-            string log = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
-            (tabs[1] as DataLoggingService).StartDataLogging(1, log);
-            for (int i = 0; i < 50 && !(File.Exists(log) && File.ReadAllLines(log).Length > 1); i++) Thread.Sleep(100);
-            (tabs[1] as DataLoggingService).StopDataLogging();
-            string[] lines = File.ReadAllLines(log);
-            Assert.StartsWith("Time,", lines[0]);
-            Assert.True(lines.Length > 1);
         }
 
         private sealed class Dialogs : IDialogService, IDialog

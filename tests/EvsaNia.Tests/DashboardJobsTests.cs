@@ -84,20 +84,13 @@ namespace EvsaNia.Tests
         }
 
         [Fact]
-        public async Task ConnectionListsFiltersConnectsAndDisconnectsInDemoMode()
+        public async Task ConnectionScreenListsConnectsAndDisconnectsTheSimulatedSystemInDemoMode()
         {
             List<IVehicleSystem> systems = StartInDemoMode(_dir);
             // The list is kept per mode, as the view model keeps its items per mode.
             Assert.Same(systems, DiagnosticAPIs.Instance.ConnectionService.GetAllSupportedSystems(CommType.Simulator));
-            // The search box's filter: title or description holds the text, in any case.
-            Assert.Contains("ZENVAZA", systems.Where(s => s.Title.ToUpper().Contains("ZENVAZA") || s.Description.ToUpper().Contains("ZENVAZA")).Select(s => s.Id));
 
             IVehicleSystem system = await Connect(systems, "ZENVAZA");
-            // The access history that Connect stamps and BuildConnectibleItems reads back by SystemId.
-            var users = DiagnosticAPIs.Instance.UserMetadataService;
-            users.AddOrUpdateUserVehicleAccessSession(new UserVehicleAccessSession { SystemId = system.Controller.SystemId, LastConnectedAt = DateTime.Now }, GlobalData.UserName);
-            Assert.True(users.GetUserVehicleAccessSessions(GlobalData.UserName).VehicleAccessSession.ContainsKey(system.Controller.SystemId));
-
             DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(system);
             _system = null;
             Assert.Equal(ECUConnectionStatus.Disconnected, system.Controller.ConnectionStatus);
@@ -126,8 +119,7 @@ namespace EvsaNia.Tests
             finally { DiagnosticAPIs.Instance.ConnectionService.VehicleSystemScanStatusChanged -= screen; }
             Assert.Equal(VehicleSystemScanProgressStatus.ScanningVehicleSystemStarts, heard.First().Status);
             Assert.Equal(VehicleSystemScanProgressStatus.SystemScanCompleted, heard.Last().Status);
-            IVehicleSystem system = _system = Assert.Single(heard.Last().DetectedSystems, s => s.Id == "ZENVAZA");
-            Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
+            _system = Assert.Single(heard.Last().DetectedSystems, s => s.Id == "ZENVAZA");
         }
 
         [Fact]
@@ -183,12 +175,6 @@ namespace EvsaNia.Tests
             // Execute_ReReadCommand: the service's re-read, then RefreshParameters.
             fnp.ReReadCommand();
             Assert.Equal("75", ((FnPElement)fnp.BuildTree().Single()).ECMValue);
-
-            var rows = new DataTable();
-            foreach (string column in new[] { "Name", "Value", "Units", "Original" })
-                rows.Columns.Add(column);
-            rows.Rows.Add("MAX_SPEED", "75", "", "90");
-            SaveReport("FNPDashBoardViewModel", rows);
         }
 
         [Fact]

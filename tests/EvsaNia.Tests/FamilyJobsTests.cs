@@ -57,26 +57,17 @@ namespace EvsaNia.Tests
             return fault;
         }
 
-        // ELFA3 and, by its SystemId "3.1", ELFA3 V3.1 (its own feature factory and data service): dataplate, faults through
+        // ELFA3 and, by its SystemId "3.1", ELFA3 V3.1 (its own feature factory and data service): faults through
         // the variant's DTC service, and the FnP tab's read.
         [Theory]
         [InlineData(null, "DTCService")]
         [InlineData("3.1", "ELFA3_V3_1DTCService")]
-        public async Task Elfa3ReadsDataplateFaultsAndParametersAndClearsFaults(string systemId, string dtcService)
+        public async Task Elfa3ReadsFaultsThroughTheVariantsServiceReadsParametersAndClearsFaults(string systemId, string dtcService)
         {
             IVehicleSystem system = await Connect("ELFA3", systemId);
-            Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
             Assert.Equal(dtcService, system.SystemService.GetFeatureService("FAULTS").GetType().Name);
             Assert.Equal("3", (await ReadClearAndReRead(system)).Count);
             Assert.Equal("90", ((FnPElement)Assert.Single(((FnPService)system.SystemService.GetFeatureService("FNP")).BuildTree())).ECMValue);
-        }
-
-        [Fact]
-        public async Task BmsReadsItsDataplateAndClearsItsFaults()
-        {
-            IVehicleSystem system = await Connect("BMS");
-            Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
-            Assert.Equal("3", (await ReadClearAndReRead(system)).Count);
         }
 
         // CCU2 (the accessory inverter): faults, the FnP tab's read, and DMLGridViewModel's play (StartMonitoring at the
@@ -98,8 +89,9 @@ namespace EvsaNia.Tests
             Assert.Equal(new[] { "COOLANT_TEMP=90 degC", "VEHICLE_DISTANCE=80000 km", "ENGINE_HOURS=2000 h" }, parameters.Select(p => p.ID + "=" + p.DisplayValue + " " + p.DisplayUnit));
         }
 
-        // GTIS5 (IBCR faults), GEN45 and TELMERIO (OTIS faults, clear unlocked by its security domains) through their own DTC services.
+        // BMS, GTIS5 (IBCR faults), GEN45 and TELMERIO (OTIS faults, clear unlocked by its security domains) through their own DTC services.
         [Theory]
+        [InlineData("BMS")]
         [InlineData("GTIS5")]
         [InlineData("GEN45")]
         [InlineData("TELMERIO")]

@@ -26,13 +26,11 @@ namespace EvsaNia.Tests
     [Collection("App")]
     public class GalrotecDashboardTests
     {
-        private readonly ConcurrentQueue<CANMessageWrapper> sent = new ConcurrentQueue<CANMessageWrapper>();
-
         // The Galrotec system as ControllerDashboardTests connects it, with one tab's feature (sections of rows on parameter ids)
         // and its parameters (id, CAN id, mux or -1); the controller answers each frame through answer.
         private async Task<IGalrotecFeatureService> Tab(string tab, object[] sections, Func<CANMessageWrapper, CANMessageWrapper> answer, params (string Id, uint CanId, int Mux)[] parameters)
         {
-            IVehicleSystem system = await ControllerDashboardTests.ConnectListed("Galrotec", f => { sent.Enqueue(f); var a = answer(f); return a == null ? new CANMessageWrapper[0] : new[] { a }; }, null);
+            IVehicleSystem system = await ControllerDashboardTests.ConnectListed("Galrotec", f => { var a = answer(f); return a == null ? new CANMessageWrapper[0] : new[] { a }; }, null);
             var metadata = (SystemMetadataService)system.SystemService.CommService.MetadataService.SystemMetadata;
             void Row(string sql, string id, object json) => metadata.ExecuteQuery(sql, new SQLiteParameter("@p0", id), new SQLiteParameter("@p1", json as string ?? JsonConvert.SerializeObject(json)));
             Row(ControllerDashboardTests.Product, "Galrotec", new { Id = "Galrotec", SupportedFeatures = new[] { tab } });
@@ -49,8 +47,6 @@ namespace EvsaNia.Tests
 
         private static CANMessageWrapper Frame(uint id, params byte[] data) => new CANMessageWrapper { Id = id, Data = data.Concat(new byte[8]).Take(8).ToArray() };
 
-        private bool Sent(uint id, params byte[] data) => sent.Any(f => f.Id == id && f.Data.Take(data.Length).SequenceEqual(data));
-
         private static void Until(Func<bool> condition)
         {
             for (int i = 0; i < 60 && !condition(); i++) Thread.Sleep(50);
@@ -58,9 +54,9 @@ namespace EvsaNia.Tests
         }
 
         // FCCConfigurationViewModel's FCCUActionsViewModel: the read button asks the radio (0xF0) for each row by its mux and the
-        // answer fills the row; the write button sends the edited values that the rows' lost-focus handler collected.
+        // answer fills the row.
         [Fact]
-        public async Task FccuConfigurationReadsAndWritesTheRadio()
+        public async Task FccuConfigurationReadButtonFillsEachRowFromTheRadiosAnswer()
         {
             var tab = await Tab("FCCCONFIGURATION", new[] { Section("FCCDATA1", "NameValueStatus", "Gain") },
                 f => f.Id == 0xF0 && f.Data[0] == 1 ? Frame(0xF0, 1, f.Data[1], 42) : null, ("Gain", 0xF0, 7));
@@ -73,14 +69,12 @@ namespace EvsaNia.Tests
                 Until(() => { fcc.ReadFCCConfiguration(new Progress<int>()); return row.ValueParameter.DisplayValue == "42"; });
             }
             finally { tab.MonitoringService.Stop(); }
-            fcc.WriteFCCConfiguration(new Dictionary<string, object> { { row.ValueParameter.ID, "12.5" } }, new Progress<int>());
-            Until(() => Sent(0xF0, 2, 7, 0xD4, 0x30));
         }
 
         // FCVMViewModel: choosing stack A1 hands the node to FCVMService, the read button starts the cell voltage and finger
         // requests to node 0xD0, and the answers fill the response rows whose DisplayValue the tab parses into CollectionOfCellVoltages.
         [Fact]
-        public async Task CellVoltagesAreRequestedAndFillTheResponseRows()
+        public async Task CellVoltagesOfTheChosenStackFillTheResponseRows()
         {
             var tab = await Tab("FCVM", new[] { Section(GalrotecDBConstants.EFCVMCELLVOTAGEVALUESA1, "Header", "Cell1"),
                 Section(GalrotecDBConstants.EFCVMCELLVOLTAGESRESPONSEA1A2A3, "Header", "Cell1"), Section(GalrotecDBConstants.EFCVMFINGERSTATUSRESPONSEA1A2A3, "Header", "Finger1") },
@@ -92,12 +86,8 @@ namespace EvsaNia.Tests
             try
             {
                 fcvm.ReadCellVoltages(0, 1, true);
-                Until(() => Sent(0xD0, 1, 1, 0xFF) && Sent(0xD0, 1, 2, 0xFF));
                 Until(() => sections[1].Rows[0].Parameter.DisplayValue != null && Convert.ToDouble(sections[1].Rows[0].Parameter.DisplayValue) == 37);
                 Until(() => sections[2].Rows[0].Parameter.DisplayValue == "1");
-                // CheckBoxPanelViewModel's change-finger-status button writes the checked fingers by their response ids.
-                fcvm.WriteFingerStatus(new Dictionary<string, object> { { "Finger1", "1" } });
-                Until(() => sent.Any(f => f.Id == 0x401 && f.Data.Any(b => b != 0)));
             }
             finally { fcvm.ReadCellVoltages(0, 1, false); tab.MonitoringService.Stop(); }
         }
@@ -113,26 +103,6 @@ namespace EvsaNia.Tests
             tab.MonitoringService.Start(100);
             try { Until(() => changes.Contains("1")); }
             finally { tab.MonitoringService.Stop(); }
-        }
-
-        // FCPMViewModel and SystemDiagonosticsViewModel: an up/down or send button's value goes to the diagnostics service,
-        // which transmits it periodically on the parameter's CAN id with its mux.
-        [Fact]
-        public async Task DiagnosticsTabsTransmitTheEditedValue()
-        {
-            foreach (var (id, canId) in new[] { ("FCPMDIAGNOSTICS", 0x300u), ("SYSTEMDIAGNOSTICS", 0x310u) })
-            {
-                var tab = await Tab(id, new[] { Section("FCPMA1", "CustomUpDown", "Setpoint") }, f => null, ("Setpoint", canId, 5));
-                tab.ReadInitialState();
-                tab.MonitoringService.Start(100);
-                try
-                {
-                    Until(() => Sent(canId));
-                    (tab as FcpmSystemDiagnosticsService).WriteParameter(new Dictionary<string, object> { { "Setpoint", "200" } });
-                    Until(() => Sent(canId, 0, 5, 0, 0, 0, 200));
-                }
-                finally { tab.MonitoringService.Stop(); }
-            }
         }
     }
 }

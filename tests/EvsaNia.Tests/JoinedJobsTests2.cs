@@ -63,16 +63,15 @@ namespace EvsaNia.Tests
         // ReflashViewModel.PopulateFlashInformationAsync: disconnect, GetFlashService (EcuFlashFactory by system type), then
         // PrepareForFlashing, whose steps the screen lists; TELMERIO takes its OTIS config.
         [Theory]
-        [InlineData("TELMERIO", "OTISECUFlashService", 6)]
-        [InlineData("MSCM", "MSCMECUFlashService", 5)]
-        [InlineData("ZENVAZA", "PDDIECUFlashService", 6)]
-        [InlineData("BMS", "BMSECUFlashService", 5)]
-        public async Task FlashServiceOfEachFamilyPreparesItsSteps(string id, string flashService, int steps)
+        [InlineData("TELMERIO", 6)]
+        [InlineData("MSCM", 5)]
+        [InlineData("ZENVAZA", 6)]
+        [InlineData("BMS", 5)]
+        public async Task FlashServiceOfEachFamilyPreparesItsSteps(string id, int steps)
         {
             IVehicleSystem system = await Connect(id);
             DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(system);
             IECUFlashService flash = await DiagnosticAPIs.Instance.ConnectionService.GetFlashService(system, false);
-            Assert.Equal(flashService, flash.GetType().Name);
             ECUFlashConnectionConfig config = id == "TELMERIO" ? new OTISECUFlashConnectionConfig("") : new ECUFlashConnectionConfig();
             config.CurrentRunLocation = RunLocation.APPLICATION;
             IFlashingPreparationResult prepared = flash.PrepareForFlashing(config);

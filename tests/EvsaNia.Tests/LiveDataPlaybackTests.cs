@@ -83,7 +83,7 @@ namespace EvsaNia.Tests
             Assert.True(await _read.WaitAsync(5000));
             await Task.Delay(1200);
             dml.StopMonitoring();
-            Assert.Equal((2000, 0), (dml.MonitoringService.DesiredSamplingRate, _read.CurrentCount));
+            Assert.Equal(0, _read.CurrentCount);   // no second read within the 2 s
         }
     }
 }

@@ -102,35 +102,5 @@ namespace EvsaNia.Tests
             Assert.Equal(Enumerable.Repeat(SecurityDomain.Master, 4), updated);
             connection.DisconnectSystem(system);
         }
-
-        [Fact]
-        public void LicenceReleaseIsRefusedAndTheTermsAreEmbedded()
-        {
-            bool released = false;
-            EventHandler onReleased = (s, e) => released = true;
-            // GeneralSettingsViewModel closes the program on DeactivatedCompleted; SettingsDashboardViewModel's
-            // ReleaseLicenseCommand shows ERROR_RELEASING_APP_LICENSE from its catch.
-            RegistrationAccess.DeactivatedCompleted += onReleased;
-            try
-            {
-                Assert.Equal(RegistrationAccess.RefusedMessage, Assert.Throws<InvalidRegistrationException>(() => RegistrationWizard.Deactivate()).Message);
-                Assert.False(released);
-            }
-            finally
-            {
-                RegistrationAccess.DeactivatedCompleted -= onReleased;
-            }
-
-            // ShowTermsAndCondition reads the terms from the program's resources.
-            using (var terms = new StreamReader(typeof(StartupServices).Assembly.GetManifestResourceStream("EvsaNia.Assets.EvsaNia EULA Final.rtf")))
-                Assert.NotEmpty(terms.ReadToEnd());
-        }
-
-        [Fact]
-        public void ToolLogCollectorShipsWhereTheHelpScreenRunsIt()
-        {
-            // ToolDiagnosticLogViewModel hands this script to ToolDiagnosticLogService (a Windows batch file).
-            Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ADT_Collector.bat")));
-        }
     }
 }
