@@ -105,6 +105,7 @@ namespace CCU1Services.Tests
             Send(input, "HC", "25022");
             Assert.Equal(("HC25022", "HC25022"), (Encoding.ASCII.GetString(evccId), input.EVCCIDText));   // the id shown is the one now held
             Assert.All(input.Parameters, p => Assert.Equal("HC25022", p.ValueParameter.DisplayValue));   // the cached controller value is the one written
+            Assert.False(input.SendToControllerCommand.CanExecute(null));   // the fields show what the controller now holds: nothing is left to send
             Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x03);
         }
 
@@ -115,15 +116,6 @@ namespace CCU1Services.Tests
             Assert.False(input.SendToControllerCommand.CanExecute(null));
             input.Parameters[0].Text = "HC";
             Assert.True(input.SendToControllerCommand.CanExecute(null));
-        }
-
-        [Fact]
-        public void SendIsDisabledAgainOnceTheEvccIdIsWritten()
-        {
-            var input = Input(OpenEvccIdFeature());
-            Send(input, "HC", "25022");
-            // The fields show what the controller now holds: nothing is left to send.
-            Assert.False(input.SendToControllerCommand.CanExecute(null));
         }
 
         [Fact]
@@ -176,7 +168,7 @@ namespace CCU1Services.Tests
             refuseSession = true;
             try { Send(input, "HC", "25022"); }
             finally { Applications.Core.ApplicationContext.ServiceLocator.Register<Applications.Core.IDialogService>(new Applications.Core.ConsoleDialogService()); }
-            Assert.Equal(0, dialogs.Open);   // the progress dialog is closed when the session is refused
+            Assert.Equal(0, dialogs.Open);   // the progress dialog stayed open over the screen when the session was refused
         }
     }
 }
