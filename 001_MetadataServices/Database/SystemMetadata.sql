@@ -60,9 +60,9 @@ INSERT INTO Features VALUES ('DIAGNOSTICSTESTS', '{"Id":"DIAGNOSTICSTESTS","Supp
 
 -- BMS: its diagnostic tests, the session parameter their status reads, the usage record of the histogram and the routines the tests run.
 INSERT INTO Features VALUES
-  ('DFT_BALANCE', '{"Id":"DFT_BALANCE","Mnemonic":"DFT_BALANCE","SectionInfo":[{"Type":"Status"},{"Type":"Inputs","Inputs":[{"Type":"ARRAY","Inputs":[
+  ('DFT_BALANCE', '{"Id":"DFT_BALANCE","Mnemonic":"DFT_BALANCE","SectionInfo":[{"Type":"Status","ParameterId":"F186","StatusInfo":[{"Key":1,"Mnemonic":"DT_STATUS_ACTIVE"}]},{"Type":"Inputs","Inputs":[{"Type":"ARRAY","Inputs":[
     {"Id":"CELLINDEX","ArgumentName":"CELLINDEX","Type":"TEXTBOX"},{"Id":"APPROXIMATEDVALUE","ArgumentName":"APPROXIMATEDVALUE","Type":"TEXTBOX"},{"Id":"Button_Start","Type":"BUTTON"}]}]}]}'),
-  ('DFT_BALANCEWITHVTGT', '{"Id":"DFT_BALANCEWITHVTGT","Mnemonic":"DFT_BALANCEWITHVTGT","SectionInfo":[{"Type":"Status"},{"Type":"Inputs","Inputs":[{"Type":"ARRAY","Inputs":[
+  ('DFT_BALANCEWITHVTGT', '{"Id":"DFT_BALANCEWITHVTGT","Mnemonic":"DFT_BALANCEWITHVTGT","SectionInfo":[{"Type":"Status","ParameterId":"F186","StatusInfo":[{"Key":1,"Mnemonic":"DT_STATUS_ACTIVE"}]},{"Type":"Inputs","Inputs":[{"Type":"ARRAY","Inputs":[
     {"Id":"TARGETVOLTAGE","ArgumentName":"TARGETVOLTAGE","Type":"TEXTBOX"},{"Id":"ManipulatedSOC","ArgumentName":"ManipulatedSOC","Type":"TEXTBOX"},
     {"Id":"ActualSOC","ArgumentName":"ActualSOC","Type":"TEXTBOX"},{"Id":"SeqStart","ArgumentName":"SeqStart","Type":"TEXTBOX"}]}]}]}'),
   ('DFT_CONTACTOROPERATION', '{"Id":"DFT_CONTACTOROPERATION","Mnemonic":"DFT_CONTACTOROPERATION","SectionInfo":[{"Type":"Status"}]}'),
@@ -74,8 +74,11 @@ INSERT INTO Parameters VALUES
   ('CRStargetVolt', '{"Id":"CRStargetVolt","NameMnemonic":"CRStargetVolt","DataType":"STRING"}', 0, 0, NULL),
   ('SOC', '{"Id":"SOC","NameMnemonic":"SOC","DataType":"STRING"}', 0, 0, NULL),
   ('manipulatedSOC', '{"Id":"manipulatedSOC","NameMnemonic":"manipulatedSOC","DataType":"STRING"}', 0, 0, NULL),
-  ('0105$VIRTUAL_FAULT_PARAMETER', '{"Id":"0105$VIRTUAL_FAULT_PARAMETER","NameMnemonic":"0105$VIRTUAL_FAULT_PARAMETER","DID":"0105","DataType":"UNSIGNED","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":0}', 0, 0, NULL),
-  ('0105$Axis0', '{"Id":"0105$Axis0","NameMnemonic":"0105$Axis0","DID":"0105","DataType":"UNSIGNED","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":0}', 0, 0, NULL);
+  ('0105$VIRTUAL_FAULT_PARAMETER', '{"Id":"0105$VIRTUAL_FAULT_PARAMETER","NameMnemonic":"0105$VIRTUAL_FAULT_PARAMETER","DID":"0105","DataType":"UNSIGNED","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":0}', 0, 0, NULL);
+-- The histogram's 75 axes, one byte each of the usage record 0x0105.
+WITH RECURSIVE Axis(i) AS (SELECT 0 UNION ALL SELECT i + 1 FROM Axis WHERE i < 74)
+INSERT INTO Parameters SELECT '0105$Axis' || i, json_object('Id', '0105$Axis' || i, 'NameMnemonic', '0105$Axis' || i, 'DID', '0105', 'DataType', 'UNSIGNED', 'StartBit', 8 * i, 'BitLength', 8,
+  'ScalarMultiplier', 1, 'Offset', 0), 0, 0, NULL FROM Axis;
 -- A routine's request: SID 0x31, start (1) or results (3), the routine id, then its input arguments.
 INSERT INTO Routines (ID, Metadata) SELECT column1, json_object('Id', column1, 'InputArgs', json('[' || json_object('Id', 'SID', 'BytePosition', 0, 'BitLength', 8, 'CodedValue', 49, 'Type', 'CodedValue')
   || ',' || json_object('Id', 'START', 'BytePosition', 1, 'BitLength', 8, 'CodedValue', column2, 'Type', 'CodedValue')

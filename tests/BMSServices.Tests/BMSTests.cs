@@ -49,24 +49,8 @@ namespace BMSServices.Tests
         public BMSTests()
         {
             new MetadataService(_dir, "BMS", "BMS").SystemMetadata.GetAllParameterIds();
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "BMS" + MetadataConstants.SystemMetaDataFile)))
-            {
-                connection.Open();
-                const string Parameter = "INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", Feature = "INSERT OR REPLACE INTO Features VALUES (@id, @json)";
-                var rows = new[] { (Parameter, "F186", "{\"Id\":\"F186\",\"NameMnemonic\":\"SESSION\",\"DID\":\"F186\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
-                    (Parameter, "USAGE$Axis5", "{\"Id\":\"USAGE$Axis5\",\"DID\":\"0105\",\"DataType\":\"UNSIGNED\",\"StartBit\":40,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
-                    (Feature, "DIAGNOSTICSTESTS", "{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\"},{\"Id\":\"DFT_TIS\",\"Mnemonic\":\"TIS\",\"FTIS\":{}}]}"),
-                    (Feature, "DFT_HISTOGRAM", "{\"Id\":\"DFT_HISTOGRAM\",\"Mnemonic\":\"HIST\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"HIST\",\"Type\":\"GRID\",\"TextMnemonic\":\"HIST\"}]}]}") };
-                // The usage histogram record 0x0105: its raw (virtual fault) parameter and 75 one-byte axes.
-                foreach (var (sql, id, json) in rows.Concat(new[] { "0105$VIRTUAL_FAULT_PARAMETER" }.Concat(Enumerable.Range(0, 75).Select(i => "0105$Axis" + i)).Select(id =>
-                    (Parameter, id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DID\":\"0105\",\"DataType\":\"UNSIGNED\",\"StartBit\":{(id.EndsWith("R") ? 0 : 8 * int.Parse(id.Substring(9)))},\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}}"))))
-                    using (var command = new SQLiteCommand(sql, connection))
-                    {
-                        command.Parameters.AddWithValue("@id", id);
-                        command.Parameters.AddWithValue("@json", json);
-                        command.ExecuteNonQuery();
-                    }
-            }
+            // A field of the usage record named apart from the record's DID (0x0105).
+            Insert("INSERT INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "USAGE$Axis5", "{\"Id\":\"USAGE$Axis5\",\"DID\":\"0105\",\"DataType\":\"UNSIGNED\",\"StartBit\":40,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
             {
                 if (r[0] == 0x3E) return new byte[] { 0x7E, r[1] };
@@ -109,9 +93,11 @@ namespace BMSServices.Tests
         {
             var system = new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric);
             var container = (BMSDTSFContainerService)system.GetFeatureService("DIAGNOSTICSTESTS");
-            Assert.Equal(new[] { "DFT_SOC_RECAL", "DFT_TIS" }, container.GetAvailableDTSFs().Select(f => f.Id));
+            var shipped = new[] { "DFT_BALANCE", "DFT_BALANCEWITHVTGT", "DFT_CONTACTOROPERATION", "DFT_SOC_RECAL", "DFT_TRANSPORTMODE", "DFT_HISTOGRAM" };
+            Assert.Equal(shipped, container.GetAvailableDTSFs().Select(f => f.Id));
+            // The histogram is listed with its FTIS settings, kept for the BMS's own data service only.
             var other = new BMSDTSFContainerService("DIAGNOSTICSTESTS", new ZenvivanUDSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric), _comm.MetadataService);
-            Assert.Equal(new[] { "DFT_SOC_RECAL" }, other.GetAvailableDTSFs().Select(f => f.Id));
+            Assert.Equal(shipped.Take(5), other.GetAvailableDTSFs().Select(f => f.Id));
             var tests = new[] { "DFT_BALANCE", "DFT_BALANCEWITHVTGT", "DFT_CONTACTOROPERATION", "DFT_HVWITHSTANDING", "DFT_ISOLATIONTEST", "DFT_SOC_RECAL", "DFT_TRANSPORTMODE", "DFT_HISTOGRAM", "DFT_SERIALNUMBERUPDATE" };
             Assert.Equal(new[] { "BattBalNoTgtVolt", "BattBalTgtVolt", "ContactorOperation", "HVWithstandTest", "IsolationTest", "SocRecal", "TransportMode", "Histograms", "SerialNumberUpdate" },
                 tests.Select(id => container.GetService(id).GetType().Name));
@@ -155,14 +141,7 @@ namespace BMSServices.Tests
         [Fact]
         public void CellBalancingSendsTheTargetVoltageAndPassesOnceTheBmsRecords()
         {
-            string Arg(string id, int pos, int bits, string type) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{pos},\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":{bits},\"DataType\":\"{type}\"}}}}";
-            string Routine(string id, int rid, string args, string outputs) => $"{{\"Id\":\"{id}\",\"InputArgs\":[{{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"}},"
-                + $"{{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"}},{{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":{rid},\"Type\":\"CodedValue\"}}{args}],\"OutputArgs\":[{outputs}]}}";
-            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "Routine_Initialize", Routine("Routine_Initialize", 0x300, "," + Arg("targetVoltageHSorLS", 4, 8, "Long") + "," + Arg("targetVoltage", 5, 8, "Long"), ""),
-                "Routine_Result", Routine("Routine_Result", 0x301, "", "{\"Id\":\"ECHO\",\"BytePosition\":0,\"BitLength\":32,\"Type\":\"CodedValue\"}," + Arg("STATE", 4, 160, "String")));
             // The status parameter (F186, 1 in the default session) shows the test open, as its screen starts it.
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\",\"ParameterId\":\"F186\",\"StatusInfo\":[{\"Key\":1,\"Mnemonic\":\"DT_STATUS_ACTIVE\"}]},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
-                + string.Join(",", new[] { "TARGETVOLTAGE", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"ArgumentName\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
             // The result routine (0x0301) answers that the BMS records the balancing.
             _refuse = r => r[0] == 0x31 && r[3] == 0x01 ? new byte[] { 0x71, 0x01, 0x03, 0x01 }.Concat(Encoding.ASCII.GetBytes("inRecordingData")).ToArray() : null;
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCEWITHVTGT");
@@ -187,16 +166,11 @@ namespace BMSServices.Tests
         [Fact]
         public void CellBalancingStartShowsEachSocInItsOwnField()
         {
-            // A simulated BMS, as 011 joins one: the feature reads its three values by name from the sim file.
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCEWITHVTGT", "{\"Id\":\"DFT_BALANCEWITHVTGT\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
-                + string.Join(",", new[] { "TARGETVOLTAGE", "ManipulatedSOC", "ActualSOC", "SeqStart" }.Select(id => $"{{\"Id\":\"{id}\",\"ArgumentName\":\"{id}\",\"Type\":\"TEXTBOX\"}}")) + "]}]}]}");
-            Insert("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", new[] { "CRStargetVolt", "SOC", "manipulatedSOC" }.SelectMany(id => new[] { id, $"{{\"Id\":\"{id}\",\"NameMnemonic\":\"{id}\",\"DataType\":\"STRING\"}}" }).ToArray());
-            string simDir = Directory.CreateDirectory(Path.Combine(_dir, "sim")).FullName;
-            File.WriteAllText(Path.Combine(simDir, "Template_SimFile_BMS_J2534.xml"), "<Image><Parameters><P ID=\"CRStargetVolt\" T=\"STRING\" V=\"3.7\" />"
-                + "<P ID=\"SOC\" T=\"STRING\" V=\"20\" /><P ID=\"manipulatedSOC\" T=\"STRING\" V=\"30\" /></Parameters></Image>");
-            var sim = new GTIS5Services.Services.Comms.GTIS5SimCommService(simDir, new List<ICommsConfiguration>());
-            sim.SetMetadataService(_comm.MetadataService);
-            Assert.True(sim.OpenConnection(new Controller { SystemType = "BMS", SystemId = "BMS", CommType = CommType.J2534 }).Result.IsSuccess);
+            // A simulated BMS, as 011 joins one in demo mode: the feature reads its three values by name from the shipped sim file,
+            // placed in the working directory as the README says.
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_BMS_Simulator.xml"), Path.Combine(_dir, "Template_SimFile_BMS_Simulator.xml"));
+            var sim = new SimServices.Services.Comms.UDSSimCommService(_dir, new List<ICommsConfiguration>());
+            Assert.True(sim.OpenConnection(new Controller { SystemType = "BMS", SystemId = "BMS", SystemCategory = "ECU", CommType = CommType.Simulator }).Result.IsSuccess);
             var test = ((BMSDTSFContainerService)new BMSSystemService(sim, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCEWITHVTGT");
             var inputs = ((DTSFArrayInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
             Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
@@ -206,11 +180,6 @@ namespace BMSServices.Tests
         [Fact]
         public void CellBalancingOffersStartAgainAfterAStartTheBmsLeftUnanswered()
         {
-            string Arg(string id, int pos) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{pos},\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":8,\"DataType\":\"Long\"}}}}";
-            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "Routine_BattBalNoTgtVolt", "{\"Id\":\"Routine_BattBalNoTgtVolt\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},"
-                + Arg("TestElementIndex", 1) + "," + Arg("ApproxVoltageMSB", 2) + "," + Arg("ApproxVoltageLSB", 3) + "],\"OutputArgs\":[]}");
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCE", "{\"Id\":\"DFT_BALANCE\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\",\"ParameterId\":\"F186\",\"StatusInfo\":[{\"Key\":1,\"Mnemonic\":\"DT_STATUS_ACTIVE\"}]},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
-                + "{\"Id\":\"CELLINDEX\",\"ArgumentName\":\"C\",\"Type\":\"TEXTBOX\"},{\"Id\":\"APPROXIMATEDVALUE\",\"ArgumentName\":\"V\",\"Type\":\"TEXTBOX\"},{\"Id\":\"Button_Start\",\"Type\":\"BUTTON\"}]}]}]}");
             // The BMS does not answer the balancing start.
             _refuse = r => r[0] == 0x31 ? new byte[0] : null;
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCE");
@@ -225,11 +194,6 @@ namespace BMSServices.Tests
         [Fact]
         public void SocRecalibrationRunsItsRoutineAndShowsTheClearStatusItReads()
         {
-            string Routine(string id, int rid, string outputs) => $"{{\"Id\":\"{id}\",\"InputArgs\":[{{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"}},"
-                + $"{{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"}},{{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":{rid},\"Type\":\"CodedValue\"}}],\"OutputArgs\":[{outputs}]}}";
-            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "StartSocRecalibration", Routine("StartSocRecalibration", 0x302, ""),
-                "GetClearStatus", Routine("GetClearStatus", 0x303, "{\"Id\":\"ECHO\",\"BytePosition\":0,\"BitLength\":32,\"Type\":\"CodedValue\"},{\"Id\":\"CLEAR\",\"Name\":\"CLEAR\",\"BytePosition\":4,\"Type\":\"Value\",\"Properties\":{\"Id\":\"CLEAR\",\"BitLength\":8,\"DataType\":\"Long\",\"Scalar\":1}}"));
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_SOC_RECAL", "{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\",\"SectionInfo\":[{\"Type\":\"Status\"}]}");
             // The clear-status routine (0x0303), run once the recalibration (0x0302) is accepted, answers 5.
             _refuse = r => r[0] == 0x31 && r[3] == 0x03 ? new byte[] { 0x71, 0x01, 0x03, 0x03, 5 } : null;
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_SOC_RECAL");
@@ -242,9 +206,6 @@ namespace BMSServices.Tests
         [Fact]
         public void SocRecalibrationTheBmsRefusesShowsItsCodeAndReadsNoClearStatus()
         {
-            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "StartSocRecalibration", "{\"Id\":\"StartSocRecalibration\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},"
-                + "{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"},{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":770,\"Type\":\"CodedValue\"}],\"OutputArgs\":[]}");
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_SOC_RECAL", "{\"Id\":\"DFT_SOC_RECAL\",\"Mnemonic\":\"SOC\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Action\",\"StatusInfo\":[{\"Key\":34,\"Mnemonic\":\"DT_STATUS_KEY_ON\"}]}]}");
             // The BMS refuses the recalibration (0x0302): conditions not correct.
             _refuse = r => r[0] == 0x31 ? new byte[] { 0x7F, 0x31, 0x22 } : null;
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_SOC_RECAL");
@@ -258,9 +219,6 @@ namespace BMSServices.Tests
         [Fact]
         public void TransportModeResultTheBmsRefusesShowsItsCodeFromTheRoutineSection()
         {
-            Insert("INSERT OR REPLACE INTO Routines (ID, Metadata) VALUES (@id, @json)", "ResultsRoutine", "{\"Id\":\"ResultsRoutine\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},"
-                + "{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":3,\"Type\":\"CodedValue\"},{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":772,\"Type\":\"CodedValue\"}],\"OutputArgs\":[]}");
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_TRANSPORTMODE", "{\"Id\":\"DFT_TRANSPORTMODE\",\"Mnemonic\":\"TM\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Routine\",\"StatusInfo\":[{\"Key\":34,\"Mnemonic\":\"DT_STATUS_KEY_ON\"}]}]}");
             _refuse = r => r[0] == 0x31 ? new byte[] { 0x7F, 0x31, 0x22 } : null;
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_TRANSPORTMODE");
             var status = test.ReadInitialState().Sections.OfType<DTSFStatusSection>().Single();
@@ -272,8 +230,6 @@ namespace BMSServices.Tests
         [Fact]
         public void CellBalancingRefusesAVoltageOutsideItsRangeAndSendsNothing()
         {
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCE", "{\"Id\":\"DFT_BALANCE\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
-                + "{\"Id\":\"CELLINDEX\",\"ArgumentName\":\"C\",\"Type\":\"TEXTBOX\"},{\"Id\":\"APPROXIMATEDVALUE\",\"ArgumentName\":\"V\",\"Type\":\"TEXTBOX\"},{\"Id\":\"Button_Start\",\"Type\":\"BUTTON\"}]}]}]}");
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCE");
             var feature = test.ReadInitialState();
             var elements = ((DTSFArrayInput)feature.Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
@@ -287,10 +243,6 @@ namespace BMSServices.Tests
         [Fact]
         public void ContactorTestTheBmsRefusesStopsAtTheFirstDriveAndShowsWhichFailed()
         {
-            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "PackContactorOperationByteId", "{\"Id\":\"PackContactorOperationByteId\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":47,\"Type\":\"CodedValue\"},"
-                + "{\"Id\":\"DID\",\"BytePosition\":1,\"BitLength\":16,\"CodedValue\":50945,\"Type\":\"CodedValue\"},{\"Id\":\"control_type\",\"Name\":\"control_type\",\"BytePosition\":3,\"BitLength\":8,\"CodedValue\":3,\"Type\":\"CodedValue\"},"
-                + "{\"Id\":\"control_option\",\"Name\":\"control_option\",\"BytePosition\":4,\"Type\":\"BYTE_INPUT\",\"Properties\":{\"Id\":\"control_option\",\"BitLength\":8,\"DataType\":\"ULong\"}}],\"OutputArgs\":[]}");
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_CONTACTOROPERATION", "{\"Id\":\"DFT_CONTACTOROPERATION\",\"Mnemonic\":\"CON\",\"SectionInfo\":[{\"Type\":\"Status\"}]}");
             _refuse = r => r[0] == 0x2F ? new byte[] { 0x7F, 0x2F, 0x31 } : null;
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_CONTACTOROPERATION");
             var status = test.ReadInitialState().Sections.OfType<DTSFStatusSection>().Single();
@@ -317,10 +269,6 @@ namespace BMSServices.Tests
         [Fact]
         public void ContactorTestDrivesTheMainContactorAndHandsItBack()
         {
-            Insert("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "PackContactorOperationByteId", "{\"Id\":\"PackContactorOperationByteId\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":47,\"Type\":\"CodedValue\"},"
-                + "{\"Id\":\"DID\",\"BytePosition\":1,\"BitLength\":16,\"CodedValue\":50945,\"Type\":\"CodedValue\"},{\"Id\":\"control_type\",\"Name\":\"control_type\",\"BytePosition\":3,\"BitLength\":8,\"CodedValue\":3,\"Type\":\"CodedValue\"},"
-                + "{\"Id\":\"control_option\",\"Name\":\"control_option\",\"BytePosition\":4,\"Type\":\"BYTE_INPUT\",\"Properties\":{\"Id\":\"control_option\",\"BitLength\":8,\"DataType\":\"ULong\"}}],\"OutputArgs\":[]}");
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_CONTACTOROPERATION", "{\"Id\":\"DFT_CONTACTOROPERATION\",\"Mnemonic\":\"CON\",\"SectionInfo\":[{\"Type\":\"Status\"}]}");
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_CONTACTOROPERATION");
             test.ReadInitialState();
             test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });

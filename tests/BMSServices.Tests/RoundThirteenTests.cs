@@ -31,23 +31,6 @@ namespace BMSServices.Tests
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bms13" + Guid.NewGuid().ToString("N"))).FullName;
             new MetadataService(dir, "BMS", "BMS").SystemMetadata.GetAllParameterIds();
-            string Arg(string id, int pos) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{pos},\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":8,\"DataType\":\"Long\"}}}}";
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(dir, "BMS" + MetadataConstants.SystemMetaDataFile)))
-            {
-                connection.Open();
-                foreach (var (sql, id, json) in new[] {
-                    ("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", "Routine_BattBalNoTgtVolt", "{\"Id\":\"Routine_BattBalNoTgtVolt\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},"
-                        + "{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"},{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":1024,\"Type\":\"CodedValue\"},"
-                        + Arg("TestElementIndex", 4) + "," + Arg("ApproxVoltageMSB", 5) + "," + Arg("ApproxVoltageLSB", 6) + "],\"OutputArgs\":[]}"),
-                    ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DFT_BALANCE", "{\"Id\":\"DFT_BALANCE\",\"Mnemonic\":\"BAL\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":["
-                        + "{\"Id\":\"CELLINDEX\",\"ArgumentName\":\"C\",\"Type\":\"TEXTBOX\"},{\"Id\":\"APPROXIMATEDVALUE\",\"ArgumentName\":\"V\",\"Type\":\"TEXTBOX\"},{\"Id\":\"Button_Start\",\"Type\":\"BUTTON\"}]}]}]}") })
-                    using (var command = new SQLiteCommand(sql, connection))
-                    {
-                        command.Parameters.AddWithValue("@id", id);
-                        command.Parameters.AddWithValue("@json", json);
-                        command.ExecuteNonQuery();
-                    }
-            }
             var requests = new List<byte[]>();
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
             {
