@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -58,19 +57,6 @@ namespace CCU1Services.Tests
         /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service, its feature factory.</summary>
         private IDTSFService OpenEvccIdFeature()
         {
-            new MetadataService(dir, "CCU1", "CCU1").SystemMetadata.GetAllParameterIds();
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CCU1_Metadata.db")))
-            {
-                db.Open();
-                foreach (var (sql, id, json) in new[] { ("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "MCPBaseECUPartNumber", "{\"Id\":\"MCPBaseECUPartNumber\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":56}"),
-                    ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DTSF_DatalogFileIDServiceImpl", "{\"Id\":\"DTSF_DatalogFileIDServiceImpl\",\"Mnemonic\":\"EVCC\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"EVCCID\",\"Type\":\"EVCCID\"}]}]}") })
-                    using (var command = new SQLiteCommand(sql, db))
-                    {
-                        command.Parameters.AddWithValue("@id", id);
-                        command.Parameters.AddWithValue("@json", json);
-                        command.ExecuteNonQuery();
-                    }
-            }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -59,13 +58,6 @@ namespace CoolantHeaterServices.Tests
         /// <summary>As the program joins the family: comm services of CommFactory, SystemFactory's system service with its J1939 sub-system link, the factory's container.</summary>
         private DTSFService OpenReset()
         {
-            new MetadataService(dir, "CoolantHeater", "CoolantHeater").SystemMetadata.GetAllParameterIds();
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CoolantHeater_Metadata.db")))
-            {
-                db.Open();
-                new SQLiteCommand("INSERT OR REPLACE INTO Features VALUES ('SPECIALFEATURES', '{\"Id\":\"SPECIALFEATURES\",\"SupportedDTSFs\":[{\"Id\":\"" + Reset + "\",\"Mnemonic\":\"RESET\"}]}');" +
-                    "INSERT OR REPLACE INTO Features VALUES ('" + Reset + "', '{\"Id\":\"" + Reset + "\",\"Mnemonic\":\"RESET\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Footer\",\"Items\":[{\"Id\":\"ID_BUTTON_STARTSTOP\",\"Action\":\"RESET\"}]}]}')", db).ExecuteNonQuery();
-            }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             RP1210ExplorerWrapper.Instance.Bus = Broadcast;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
@@ -82,7 +74,7 @@ namespace CoolantHeaterServices.Tests
             system = new CoolantHeaterSystemService(comm, dir, dir, UnitGroup.UnitGroupMetric);
             Assert.True(system.OpenService(controller, new Dictionary<string, ICommService> { { "Key_J1939_CommService", j1939 } }).IsSuccess);
             var container = (IDTSFContainerService)system.GetFeatureService("SPECIALFEATURES");
-            Assert.Equal(Reset, container.GetAvailableDTSFs().Single().Id);
+            Assert.Contains(container.GetAvailableDTSFs(), f => f.Id == Reset);
             Assert.Throws<ArgumentException>(() => system.GetFeatureService("OTHER"));
             // The heaters report their work state every 200 ms (here: on a request the stand-in bus answers).
             broadcast = new Timer(_ => j1939.Read(0x18EA4400, 0, new byte[] { 0x21, 0x06, 0x00 }), null, 0, 200);

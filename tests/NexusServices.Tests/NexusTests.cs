@@ -26,27 +26,11 @@ namespace NexusServices.Tests
     /// </summary>
     public sealed class NexusTests : IDisposable
     {
-        private const string Faults = "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}";
-        private const string Dashboard = "{\"Id\":\"BATTERYDASHBOARD\",\"Fields\":[{\"Id\":\"SOC\",\"Parameter\":\"F101_SOC\"}]}";
         private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nexus" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly NexusSystemService _system;
 
         public NexusTests()
         {
-            var metadata = new MetadataService(_dir, "Nexus", "Nexus");
-            metadata.SystemMetadata.GetAllParameterIds();
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "Nexus" + MetadataConstants.SystemMetaDataFile)))
-            {
-                connection.Open();
-                foreach (var (sql, id, json) in new[] { ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "DTCs", Faults), ("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "BATTERYDASHBOARD", Dashboard),
-                    ("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "F101_SOC", "{\"Id\":\"F101_SOC\",\"NameMnemonic\":\"SOC\",\"DID\":\"F101\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") })
-                    using (var command = new SQLiteCommand(sql, connection))
-                    {
-                        command.Parameters.AddWithValue("@id", id);
-                        command.Parameters.AddWithValue("@json", json);
-                        command.ExecuteNonQuery();
-                    }
-            }
             // Pack 1 answers on 0x7E8 (request 0x7E0), pack 2 on 0x7E9 (request 0x7E1).
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
                 r[0] == 0x3E ? new byte[] { 0x7E, r[1] }
@@ -102,7 +86,7 @@ namespace NexusServices.Tests
         [Fact]
         public void FaultCountWithoutFaultMetadataFails()
         {
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "Nexus" + MetadataConstants.SystemMetaDataFile)))
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "ECU" + MetadataConstants.SystemMetaDataFile)))
             {
                 connection.Open();
                 new SQLiteCommand("DELETE FROM Features WHERE Id = 'DTCs'", connection).ExecuteNonQuery();
