@@ -22,27 +22,40 @@ namespace EvsaNia.Tests
         private static string Type => (string)typeof(StartupServices).Assembly.GetType("EvsaNia.ViewModels.ControllerViewModelFactory")
             .GetField("NORLEDOR", BindingFlags.Static | BindingFlags.NonPublic).GetRawConstantValue();
 
-        private static Task<IVehicleSystem> Connect(params string[] rows) => ConnectListed(Type, f => new CANMessageWrapper[0], null, rows);
+        private static Task<IVehicleSystem> Connect() => ConnectListed(Type, f => new CANMessageWrapper[0], null);
 
-        private static string Tab(string id, int order, string section, string parameter) =>
-            $"{{\"Id\":\"{id}\",\"Mnemonic\":\"{id}\",\"DisplayOrder\":{order},\"Sections\":[{{\"Id\":\"{section}\",\"Rows\":[{{\"ParameterId\":\"{parameter}\",\"RowType\":\"NameValue\"}}]}}]}}";
+        // The tabs each dashboard switches on, from the shipped metadata alone: Norledor's commissioning, power-electronics and
+        // accessories tabs and Galrotec's screens, each served by its family's feature service with its sections.
+        [Theory]
+        [InlineData("Norledor", "COMMISSIONING,BMSSYSTEM,BMSPACK1,BMSPACK2,DCDCCONVERTER,DCFC,EM2,ONBOARDCHARGER,ACCESSORTINVERTERS")]
+        [InlineData("Galrotec", "TEMPERATUREMONITOR,FCCSTARTUP,SERVICE,ERROR,SSAGRAPH,SSBGRAPH,OCB,FCCCONFIGURATION,SSA,SSB,FCCSYSTEM,FCPMDIAGNOSTICS,SYSTEMDIAGNOSTICS,FCVM,DATALOGGING")]
+        public async Task DashboardsGiveTheirTabsFromTheShippedMetadata(string type, string tabs)
+        {
+            IVehicleSystem system = await ConnectListed(type, f => new CANMessageWrapper[0], null);
+            var features = system.SystemService.GetSupportedFeatures().Select(f => f.Id).ToList();
+            Assert.Equal(tabs.Split(','), features.Where(tabs.Split(',').Contains));
+            foreach (string tab in tabs.Split(','))
+            {
+                var service = system.SystemService.GetFeatureService(tab);
+                var sections = service is INorledorFeatureService norledor ? norledor.ReadInitialState().Sections.Count : ((FendeDex.Services.Feature.IGalrotecFeatureService)service).ReadInitialState().Sections.Count;
+                Assert.Equal(1, sections);
+            }
+        }
 
         // The power electronics sub-system: the tabs in display order, the selected tab's sections, and its
         // monitoring (started by the SelectedTab setter) showing the value the controller broadcasts.
         [Fact]
         public async Task PowerElectronicsTabsShowTheSelectedTabsLiveValues()
         {
-            IVehicleSystem system = await Connect(Product, Type, "{\"Id\":\"Norledor\",\"SupportedFeatures\":[\"BMSSYSTEM\",\"EM2\"]}",
-                Feature, "BMSSYSTEM", Tab("BMSSYSTEM", 2, "SOHPARAMETERS", "Soh"), Feature, "EM2", Tab("EM2", 1, "EM2FAULTS", "Em2Fault"),
-                Parameter, "Em2Fault", CanParameter("Em2Fault", 0x301));
+            IVehicleSystem system = await Connect();
             RP1210ExplorerWrapper.Instance.Unprompted = () => new[] { new CANMessageWrapper { Id = 0x301, Data = new byte[] { 7, 0, 0, 0, 0, 0, 0, 0 } } };
             NorledorFeatureService service = null;
             try
             {
-                var tabs = system.SystemService.GetSupportedFeatures().OrderBy(x => x.DisplayOrder).ToList();
-                Assert.Equal(new[] { "EM2", "BMSSYSTEM" }, tabs.Select(t => t.Id));
-                var selected = ((INorledorFeatureService)system.SystemService.GetFeatureService(tabs[0].Id)).ReadInitialState();
-                var row = selected.Sections.Single(s => s.ID == "EM2FAULTS").Rows.Single();
+                var tabs = new[] { "BMSSYSTEM", "BMSPACK1", "BMSPACK2", "DCDCCONVERTER", "DCFC", "EM2", "ONBOARDCHARGER" };
+                Assert.Equal(tabs, system.SystemService.GetSupportedFeatures().OrderBy(x => x.DisplayOrder).Select(t => t.Id).Where(tabs.Contains));
+                var selected = ((INorledorFeatureService)system.SystemService.GetFeatureService("EM2")).ReadInitialState();
+                var row = selected.Sections.Single(s => s.ID == "EM2").Rows.Single();
                 service = (NorledorFeatureService)system.SystemService.GetFeatureService(selected.ID);
                 service.StartMonitoring();
                 for (int i = 0; i < 50 && row.Parameter.DisplayValue != "7"; i++) Thread.Sleep(100);

@@ -74,7 +74,7 @@ namespace FendeDex.Tests
                 db.Open();
                 Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
                 foreach (var table in rows)
-                    foreach (var row in table.Value) Run(db, $"INSERT INTO {table.Key} VALUES (@p0, @p1)", row);
+                    foreach (var row in table.Value) Run(db, $"INSERT OR REPLACE INTO {table.Key} VALUES (@p0, @p1)", row);
             }
             RP1210ExplorerWrapper.Instance.Bus = frame =>
             {
