@@ -19,8 +19,11 @@ namespace Common
         BootLoader = Boot, Bootloader = Boot, BOOTLOADER = Boot, BOOT = Boot, ApplicationLoader = Application,
         OEM = UNSUPPORTED + 1, Cloud, Beacon = Cloud + 2, Zenvivantor,
         APPLICATION = Application, MainApp = Application, Normal = Application, BootloaderOnly = Boot, UNKNOWN = Unknown, None = Unknown,
-        InVehicle = Vehicle, USHostedCloud = Cloud,
-        // A unit running its application on a tool that is not the hosted cloud: what the connection dialog reports as Normal.
-        Local = Application, Standalone = Local
+        InVehicle = Vehicle,
+        // A unit running its application, connected from this tool: what the connection dialog reports as Normal, the
+        // main window's tabs read as the US-hosted tool and the work orders as a local connection.
+        Local = Application, USHostedCloud = Local,
+        // The tool run standalone, which the main window's tabs keep apart from USHostedCloud; no connect reports it.
+        Standalone = Zenvivantor + 1
     }
 }
