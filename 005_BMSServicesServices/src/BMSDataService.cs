@@ -552,7 +552,7 @@ namespace BMSServices.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DATA_SERVICE, CLASS_NAME, CLASS_NAME, METHOD_NAME, _args), LogLevel.DATA_SERVICE);
             }
 
-            var commService = CommService as BMSCommService;
+            var commService = CommService as IUDSCommService;
             if (commService != null)
             {
                 // 0xFF is passed as the record number, so all freeze-frame records for the DTC are
@@ -596,7 +596,7 @@ namespace BMSServices.Services
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DATA_SERVICE, CLASS_NAME, CLASS_NAME, METHOD_NAME,
                 returnValue: new ReturnValue() { Type = nameof(DTCFreezeFrameRecord), Value = new List<DTCFreezeFrameRecord>() }), LogLevel.DATA_SERVICE);
 
-            // Without a BMS comm service, no freeze frames are read and an empty list is returned.
+            // Without a UDS comm service, no freeze frames are read and an empty list is returned.
             return new List<DTCFreezeFrameRecord>();
         }
 

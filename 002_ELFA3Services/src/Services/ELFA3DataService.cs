@@ -98,7 +98,7 @@ namespace ELFA3Services.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Entering ", _className, methodName, argsList), LogLevel.DEBUG);
             }
 
-            if (CommService is ELFA3CommService UDSCommSvc)
+            if (CommService is IUDSCommService UDSCommSvc)
             {
                 // 0xFF is passed as the record selector on every call, so all records for this
                 // fault are requested together.
@@ -267,7 +267,7 @@ namespace ELFA3Services.Services
 
                     var resp = new List<string>();
 
-                    if (base.CommService is ELFA3CommService commService)
+                    if (base.CommService is IUDSCommService commService)
                     {
                         resp = commService.Write(converted);
 
