@@ -27,3 +27,13 @@ INSERT INTO Products SELECT Category, json_object('Id', Category, 'TitleMnemonic
 
 INSERT INTO SupportedDiagSessionOTAParameters VALUES ('ENGINE_HOURS', 1), ('COOLANT_TEMP', 2), ('VEHICLE_DISTANCE', 3);
 DROP TABLE Family;
+
+-- Products listed under the system ids that the code keys on: ELFA3 V3.1 ("3.1", the ELFA3 system service's and comm factory's
+-- key), the MSCM's flashing system (category MSCMFLASHING, which the reflash screen looks for) and GTIS5 LORNETIA (whose id the
+-- main window's tabs follow).
+INSERT INTO Products SELECT column1, json_object('Id', column1, 'TitleMnemonic', column2 || '_TITLE', 'SubTitleMnemonic', column2 || '_SUBTITLE',
+  'SystemType', column3, 'ProductCategory', column4, 'ProductId', column1, 'ProductType', 'ECU', 'SupportsSimulator', 'true', 'IsHidden', 'false',
+  'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', 'CAN', 'RequestCANID', 2016, 'ResponseCANID', 2024,
+    'PingRequest', '3E00', 'PingResponse', '{0}7E'),
+  'IsSystemRecoverySupported', 'false') FROM (VALUES ('3.1', 'ELFA3_V3_1', 'Tesla AM03', 'ELFA3'), ('MSCMFLASHING', 'MSCMFLASHING', 'MSCM', 'MSCMFLASHING'),
+  ('GTIS5_LORNETIA', 'GTIS5_LORNETIA', 'GTIS 5.0', 'GTIS5'));

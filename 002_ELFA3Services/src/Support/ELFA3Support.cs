@@ -73,7 +73,7 @@ namespace ELFA3Services.Services
 
 namespace ELFA3Services.Services.Comms
 {
-    /// <summary>Comm service of ELFA3 controllers other than "Mivarel Monaco" (CommFactory).</summary>
+    /// <summary>Comm service of ELFA3 controllers other than "3.1" (CommFactory).</summary>
     public class ELFA3CommService : EltaNia.Services.Comms.ZenvivanUDSCommsService
     {
         public ELFA3CommService(string workingDir, System.Collections.Generic.List<CommServices.Services.ICommsConfiguration> commsConfigurations = null)

@@ -194,6 +194,7 @@ namespace VelriVex.Factory
                         return new BMSCommService(_workingDir, configs);
                     }
                 case "MSCM":
+                case "MSCMFLASHING":
                     {
                         return new MSCMCommService(_workingDir, configs);
                     }
@@ -227,7 +228,7 @@ namespace VelriVex.Factory
                     {
                         // The ELFA3 variant is chosen by SystemId. Equals is called on SystemId,
                         // so a null SystemId throws here.
-                        if (controller.SystemId.Equals("Mivarel Monaco"))
+                        if (controller.SystemId.Equals("3.1"))
                         {
                             return new ELFA3_V3_1CommService(_workingDir, configs);
                         }
@@ -287,6 +288,7 @@ namespace VelriVex.Factory
                 case "TELMERIO":
                 case "BMS":
                 case "MSCM":
+                case "MSCMFLASHING":
                 case "ADU":
                 case "CYLADOR Raw CAN":
                 case "CYLADOR":
@@ -380,6 +382,7 @@ namespace VelriVex.Factory
                             }
                         case "CYLADOR":
                         case "MSCM":
+                        case "MSCMFLASHING":
                         case "ADU":
                             protocol = "J1939";
                             break;

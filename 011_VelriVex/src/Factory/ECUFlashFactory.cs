@@ -50,6 +50,7 @@ namespace VelriVex.Factory
                     ecuFlashService = new MPCMECUFlashService(stateContext, unitGroup);
                     break;
                 case "MSCM":
+                case "MSCMFLASHING":
                     ecuFlashService = new MSCMECUFlashService(stateContext, unitGroup);
                     break;
                 case "GTIS 5.0":

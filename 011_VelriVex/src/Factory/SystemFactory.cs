@@ -63,6 +63,7 @@ namespace VelriVex.Factory
                 case "BMS":
                     return new BMSSystemService(commService, _workingDirectory, _baseDirectory, unitGroup);
                 case "MSCM":
+                case "MSCMFLASHING":
                     return new MSCMSystemService(commService, _workingDirectory, unitGroup);
                 case "CYLADOR1":
                 case "CYLADOR":
