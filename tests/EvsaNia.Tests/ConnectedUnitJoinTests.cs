@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using BaseServices;
+using BaseServices.Services.Connection;
+using CommServices.Services.Comms;
+using Common;
+using EltaNia.Models;
+using EltaNia.Models.Feature;
+using EltaNia.Services;
+using EvsaNia.Common;
+using VelriVex;
+using Xunit;
+
+namespace EvsaNia.Tests
+{
+    // Connects as ConnectionViewModel.Connect does, on systems picked from the shipped list: in demo mode with the family's
+    // shipped sim file placed in the working directory, or over the adapter stand-in.
+    [Collection("App")]
+    public class ConnectedUnitJoinTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-join-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly List<IConnectionStatusEventArgs> _heard = new List<IConnectionStatusEventArgs>();
+        private IVehicleSystem _system;
+
+        public void Dispose()
+        {
+            GlobalData.DemoMode = false;
+            if (_system != null) DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(_system);
+        }
+
+        private async Task<IVehicleSystem> Connect(string id, bool demo)
+        {
+            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
+            List<IVehicleSystem> systems;
+            if (demo)
+                systems = DashboardJobsTests.StartInDemoMode(_dir);
+            else
+            {
+                StartupServices.Initialize(_dir, _dir, ReleaseEnvironment.Production);
+                connection.SetActiveVCI(connection.GetInstalledVCIs().First());
+                Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (i, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : null;
+                systems = connection.GetAllSupportedSystems(CommType.Actual);
+            }
+            IVehicleSystem system = systems.Single(s => s.Id == id);
+            if (demo)
+            {
+                string simFile = "Template_SimFile_" + system.Controller.SystemType + "_Simulator.xml";
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", simFile), Path.Combine(AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.WorkingDir, simFile), true);
+            }
+            system.Controller.CommType = demo ? CommType.Simulator : CommType.Actual;
+            EventHandler<IConnectionStatusEventArgs> dialog = (o, e) => _heard.Add(e);
+            connection.ConnectionStatusUpdate += dialog;
+            try { Assert.True((await connection.ConnectSystemAsync(system, false, CancellationToken.None)).IsSuccess); }
+            finally { connection.ConnectionStatusUpdate -= dialog; }
+            return _system = system;
+        }
+
+        // The connection dialog (ConnectionProgressViewModel) turns a successful Connected update into RunLocation.Normal, which
+        // ConnectionViewModel.Connect gives the item; the main window enables these families' diagnostics tabs on USHostedCloud,
+        // the work orders run on Local, and Calibration is the start tab only on Standalone.
+        [Theory]
+        [InlineData("ELFA3", true)]
+        [InlineData("GEN45", false)]
+        [InlineData("CYLADOR", false)]
+        [InlineData("MSCM", false)]
+        public async Task AConnectGivesTheRunLocationTheTabsRead(string id, bool demo)
+        {
+            await Connect(id, demo);
+            IConnectionStatusEventArgs connected = _heard.Last();
+            Assert.Equal(ConnectionProgressStatus.Connected, connected.Status);
+            RunLocation runLocation = connected.SystemConnectionResult.IsSuccess ? RunLocation.Normal : RunLocation.Unknown;
+            Assert.Equal(RunLocation.USHostedCloud, runLocation);
+            Assert.Equal(RunLocation.Local, runLocation);
+            Assert.NotEqual(RunLocation.Standalone, runLocation);
+        }
+
+        // FNPDashBoardViewModel on a demo ELFA3: the grid's edit, Execute_SendToSCMCommand, then Execute_ReReadCommand.
+        [Fact]
+        public async Task Elfa3FnPEditIsWrittenAndReadBackInDemoMode()
+        {
+            IVehicleSystem system = await Connect("ELFA3", true);
+            var fnp = (FnPService)system.SystemService.GetFeatureService("FNP");
+            var speed = (FnPElement)Assert.Single(fnp.BuildTree());
+            speed.ECMValue = "75";
+            Console.SetIn(new StringReader("ok\nok\nok\n"));
+            Assert.Equal(WriteAdjustmentStatus.Success, (await fnp.WriteAdjustments(false)).Status);
+            fnp.ReReadCommand();
+            Assert.Equal("75", ((FnPElement)fnp.BuildTree().Single()).ECMValue);
+        }
+
+        // FaultsDashBoardViewModel's read on a demo BMS; FaultSnapshotViewModel shows the fault's first record.
+        [Fact]
+        public async Task BmsFaultFreezeFramesAreReadFromItsSimFile()
+        {
+            IVehicleSystem system = await Connect("BMS", true);
+            DTCElement fault = Assert.Single(((DTCService)system.SystemService.GetFeatureService("FAULTS")).ReadDTCs());
+            Assert.Equal((1, "140"), (fault.DataRecords[0].RecordId, fault.DataRecords[0].DataItems[0].DisplayValue));
+        }
+
+        // ELFA3 V3.1 picked from the connection screen's list: its system service serves the V3.1 features.
+        [Fact]
+        public async Task Elfa3V31IsPickedFromTheListAndConnected()
+        {
+            IVehicleSystem system = await Connect("3.1", true);
+            Assert.Equal("ELFA3_V3_1DTCService", system.SystemService.GetFeatureService("FAULTS").GetType().Name);
+            Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
+        }
+
+        // ReflashViewModel on an MSCM: the listed MSCMFLASHING system, whose flash service GetFlashService connects and returns.
+        [Fact]
+        public async Task MscmReflashFindsItsFlashingSystem()
+        {
+            IVehicleSystem mscm = await Connect("MSCM", false);
+            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
+            connection.DisconnectSystem(mscm);
+            IVehicleSystem flashing = _system = connection.GetAllSupportedSystems(CommType.Actual).Where(s => s.Controller.SystemType == "MSCMFLASHING").FirstOrDefault();
+            Assert.Equal("MSCMECUFlashService", (await connection.GetFlashService(flashing, false)).GetType().Name);
+        }
+
+        // MainWindowViewModel enables a GTIS5's Dataplate tab (its start tab) for the system id GTIS5_LORNETIA.
+        [Fact]
+        public async Task Gtis5ListedUnderItsTabsIdServesItsDataplate()
+        {
+            IVehicleSystem system = await Connect("GTIS5_LORNETIA", true);
+            Assert.Equal("GTIS5", system.Controller.SystemType);
+            Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
+        }
+    }
+}
