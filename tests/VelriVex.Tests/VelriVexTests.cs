@@ -42,7 +42,7 @@ namespace VelriVex.Tests
 
         private static async Task<IVehicleSystem> Connect(string category)
         {
-            var system = Api().GetAllSupportedSystems(CommType.CAN).Single(s => s.Controller.SystemType == category);
+            var system = Api().GetAllSupportedSystems(CommType.CAN).Single(s => s.Id == category);
             var result = await Api().ConnectSystemAsync(system, false);
             Assert.True(result.IsSuccess, category + ": " + result.ErrorCode);
             return system;
