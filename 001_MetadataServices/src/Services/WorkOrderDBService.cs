@@ -71,11 +71,13 @@ namespace MetadataServices.Services
                     // If the query throws, the catch below logs the error and the method reports
                     // false, the same result as when no row is found. The reader is disposed on return,
                     // so an open read does not keep the database locked for the next write.
-                    using var reader = command.ExecuteReader();
-                    if (reader.Read())
+                    using (var reader = command.ExecuteReader())
                     {
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, mn, returnValue: new ReturnValue() { Type = "bool", Value = true }), LogLevel.VERBOSE);
-                        return true;
+                        if (reader.Read())
+                        {
+                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Exiting", THIS, mn, returnValue: new ReturnValue() { Type = "bool", Value = true }), LogLevel.VERBOSE);
+                            return true;
+                        }
                     }
                 }
             }

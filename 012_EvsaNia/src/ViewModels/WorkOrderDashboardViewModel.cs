@@ -789,7 +789,8 @@ namespace EvsaNia.ViewModels
                 // window.
                 _isWOModeWindowOpen = true;
                 // ShowDialog blocks here until the shell window closes, for example when Progress
-                // reaches 100. A window closed without a choice no longer counts as the caller.
+                // reaches 100; the flag is cleared however the window closes, with or without a
+                // choice.
                 workOrderDialogShellView.ShowDialog();
                 _isWOModeWindowOpen = false;
             }
@@ -927,7 +928,7 @@ namespace EvsaNia.ViewModels
                 {
                     // The service is told whether the image last requested for connection is a SIM
                     // image. This has to happen before the lists are fetched.
-                    _workorderService.IsSimImage = (requestedImage!=null && requestedImage.SystemTypeName == CommType.SIM.ToString());
+                    _workorderService.IsSimImage = (requestedImage!=null && requestedImage.SystemTypeName == nameof(CommType.SIM));
                     var workorderslist = _workorderService.GetWorkOrders(_connectionViewModel.ConnectedItem?.System, true);
                     // The collections are replaced rather than cleared. Bindings pick up the new
                     // instances through the explicit notifications further down.
@@ -984,7 +985,7 @@ namespace EvsaNia.ViewModels
                         imageInputArguments = new ImageInputArguments()
                         {
                             CanWrite = _connectionViewModel.ConnectedItem.System.Controller.CommType ==
-                                       CommType.J2534,
+                                       (EvsaNia.Common.GlobalData.DemoMode ? CommType.Simulator : CommType.Actual),
                             ImageVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(3),
                             SystemTag = _connectionViewModel.ConnectedItem.System.Controller.CommType.ToString(),
                             ToolInstance = BitConverter.ToString(
@@ -1134,12 +1135,8 @@ namespace EvsaNia.ViewModels
 
                     foreach (var image in SelectedExportImages)
                     {
-                        // Only images that already have a destination entry are updated. Images
-                        // without one are skipped.
-                        if (DestinationFilePaths.Keys.Contains(image.IName))
-                        {
-                            DestinationFilePaths[image.IName] = dirPath; // update path
-                        }
+                        // The batch export writes each image to the folder named here.
+                        DestinationFilePaths[image.IName] = dirPath;
                     }
 
                     NotifyPropertyChanged(nameof(DestinationFilePaths));
@@ -2633,6 +2630,13 @@ namespace EvsaNia.ViewModels
             }
             try
             {
+                // Images without a destination are named first in the export dialog: its Save As
+                // fills DestinationFilePaths, and its Export runs this batch again.
+                if (SelectedSCMImages.Any(image => !DestinationFilePaths.ContainsKey(image.IName)))
+                {
+                    new ZenvivanDialogService().CreateDialog(new ExportImageDialogContext(this, _workorderService)).ShowDialog();
+                    return;
+                }
                 ExportStatsMessageVisibility = false;
                 ExportFailedMessageVisibility = false;
                 _exportProcessHeader = Application.Current.Resources["EXPORTING"].ToString();

@@ -38,7 +38,7 @@ namespace EltaNia.Services
                 if (image != null)
                 {
                     string filename = string.Empty;
-                    XmlNode node = image.SelectSingleNode("/SCMImage_v2.0");
+                    XmlNode node = image.SelectSingleNode("/ExportedImage/Image");
                     // Splitting on backslash takes the last segment as the file name. A path with
                     // no backslash yields the whole string.
                     var path = sourceFilePath.Split('\\');
@@ -56,9 +56,9 @@ namespace EltaNia.Services
                     XmlDocument newimage = new XmlDocument();
                     XmlDeclaration xmldecl;
                     xmldecl = newimage.CreateXmlDeclaration("1.0", "UTF-8", null);
-                    // Only the SCMImage_v2.0 element is copied under a fresh UTF-8 declaration. If
-                    // that element is missing, node is null and the catch below turns it into a
-                    // failed import.
+                    // Only the exported file's Image element is copied under a fresh UTF-8
+                    // declaration, as the work order stores an image. If that element is missing,
+                    // node is null and the catch below turns it into a failed import.
                     newimage.LoadXml(xmldecl.OuterXml + node.OuterXml);
 
                     newimage.Save(tempfile);
@@ -170,19 +170,20 @@ namespace EltaNia.Services
 
                 if (image != null)
                 {
-                    // Keeps everything in the supplied content that comes before the first
-                    // "<SCMImage_v2.0", so that prefix wraps the element taken from the source
-                    // archive. If the marker is absent, IndexOf returns -1 and Substring throws,
-                    // which is caught as an export failure.
-                    string content = exportImageInputArguments.ExportedImageNodeContent.Substring(0, exportImageInputArguments.ExportedImageNodeContent.IndexOf("<SCMImage_v2.0"));
+                    // Keeps everything in the supplied content that comes before
+                    // "</ExportedImage>", so the exported header and the stored Image element taken
+                    // from the source archive go inside one ExportedImage element. If the marker is
+                    // absent, IndexOf returns -1 and Substring throws, which is caught as an export
+                    // failure.
+                    string content = exportImageInputArguments.ExportedImageNodeContent.Substring(0, exportImageInputArguments.ExportedImageNodeContent.IndexOf("</ExportedImage>"));
 
-                    XmlNode node = image.SelectSingleNode("/SCMImage_v2.0");
+                    XmlNode node = image.SelectSingleNode("/Image");
                     string xmlSourceFile = Path.Combine(Path.GetTempPath(), tempfile);
 
                     XmlDocument saveImagePacket = new XmlDocument();
                     string XmlContent = content;
                     XmlContent = XmlContent + node.OuterXml;
-                    XmlContent = XmlContent + "<SCMImage_v2.0";
+                    XmlContent = XmlContent + "</ExportedImage>";
                     saveImagePacket.LoadXml(XmlContent);
 
                     //save back to new format for PC

@@ -122,11 +122,11 @@ namespace EltaNia.Services
 				{
 
 					string tempDir1 = string.Empty;
-					// The template's feature node becomes the root of the imported document, and
-					// the rest of TemplateInputArguments is dropped. If the node is missing, the
-					// null dereference below is caught, and the import returns
+					// The exported file's Template element becomes the root of the imported document,
+					// as the work order stores a template, and the header is dropped. If the node is
+					// missing, the null dereference below is caught, and the import returns
 					// templateImportFailed.
-					XmlNode templateFeature = xmlDoc.SelectSingleNode("TemplateInputArguments/Features");
+					XmlNode templateFeature = xmlDoc.SelectSingleNode("ExportedTemplate/Template");
 					string[] tempa = sourceFilePath.Split('\\');
 
 					// The temp file is named after the source file with the .zst or .zip text
@@ -236,14 +236,14 @@ namespace EltaNia.Services
 				if (xmlDoc != null)
 				{
 					// The text up to the TEMPLATE_INPUT_ARGUMENT_TAG is used as the opening of the
-					// new document. The features taken from the file are then placed inside it,
-					// and the tag closes it. If the tag is absent, IndexOf returns -1, and
+					// new document. The stored Template element taken from the file is then placed
+					// inside it, and the tag closes it. If the tag is absent, IndexOf returns -1, and
 					// Substring throws into the general catch, which returns templateExportFailed.
 					string templateContentFirstNode = exportTemplateInputArguments.ExportedTemplateNodeContent.Substring(
 						0,
 						exportTemplateInputArguments.ExportedTemplateNodeContent.
 							IndexOf(Resources.TEMPLATE_INPUT_ARGUMENT_TAG));
-					XmlNode templateFeature = xmlDoc.SelectSingleNode(Resources.TEMPLATE_FEATURE_NODE);
+					XmlNode templateFeature = xmlDoc.DocumentElement;
 
 					string newDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), tempDir);
 
@@ -318,6 +318,7 @@ namespace EltaNia.Services
 		{
 			bool isSuccessful = false;
 			string extractedFilePath = "";
+			string extractedDirName = "";
 			xmlDocument = null;
 			try
 			{
@@ -331,7 +332,7 @@ namespace EltaNia.Services
 					sbDest.Append(destPath[i]);
 					sbDest.Append(@"\");
 				}
-				string extractedDirName = sbDest.ToString();
+				extractedDirName = sbDest.ToString();
 				// Extraction goes into a folder next to the archive, named by
 				// TEMP_EXPORT_TEMPLATE_FILENAME, and the folder is deleted afterwards. Write
 				// access to the archive's own folder is therefore needed, and its absence is
@@ -349,10 +350,9 @@ namespace EltaNia.Services
 						// Only the first entry is read. Archives made by CreateZippedFile hold
 						// exactly one entry, the temp XML file, stored at the archive root.
 						extractedFilePath = Path.Combine(extractedDirName, zipFile.EntryFileNames.ElementAt(0));
-						// The entry is renamed to end in .xml. The lines below remove a trailing
-						// ".zip"/".zst" of 4 characters and then append XML, so that the Load path
-						// matches this renamed file. For example "t.zst" becomes "t.xml".
-						File.Move(extractedFilePath, Path.ChangeExtension(extractedFilePath, Resources.XML));
+						// The entry is renamed to end in .xml, and the path takes the renamed file's
+						// name, which is loaded below. For example "t.adt" becomes "t.xml".
+						File.Move(extractedFilePath, extractedFilePath = Path.ChangeExtension(extractedFilePath, Resources.XML));
 
 						extracted = true;
 
@@ -363,17 +363,8 @@ namespace EltaNia.Services
 				if (extracted)
 				{
 					xmlDocument = new XmlDocument();
-					if (extractedFilePath.EndsWith(Resources.DOT_ZIP) || extractedFilePath.EndsWith(Resources.DOT_ZST))
-					{
-						extractedFilePath = extractedFilePath.Substring(0, extractedFilePath.Length - 4);
-					}
-					xmlDocument.Load(extractedFilePath + Resources.XML);
+					xmlDocument.Load(extractedFilePath);
 					isSuccessful = true;
-				}
-
-				if (Directory.Exists(extractedDirName))
-				{
-					Directory.Delete(extractedDirName, true);
 				}
 			}
 			catch (UnauthorizedAccessException)
@@ -391,6 +382,14 @@ namespace EltaNia.Services
 				xmlDocument = null;
 				isSuccessful = false;
 				MsgLogger.Instance.Log(ex);
+			}
+			finally
+			{
+				// The extraction folder goes whether or not the file could be read.
+				if (Directory.Exists(extractedDirName))
+				{
+					Directory.Delete(extractedDirName, true);
+				}
 			}
 
 			return isSuccessful;

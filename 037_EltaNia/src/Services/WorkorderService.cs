@@ -163,7 +163,7 @@ namespace EltaNia.Services
             {
                 if (_commType == CommServices.Services.Comms.CommType.VECOMDL)
                 {
-                    systemType = IsSimImage ? CommServices.Services.Comms.CommType.SIM.ToString() : _selectedSystem.Title;
+                    systemType = IsSimImage ? nameof(CommServices.Services.Comms.CommType.SIM) : _selectedSystem.Title;
                 }
                 else if (_commType == CommServices.Services.Comms.CommType.DATALINK)
                 {
@@ -171,7 +171,7 @@ namespace EltaNia.Services
                 }
                 else if (_commType == CommServices.Services.Comms.CommType.SIM)
                 {
-                    systemType = CommServices.Services.Comms.CommType.SIM.ToString();
+                    systemType = nameof(CommServices.Services.Comms.CommType.SIM);
                 }
                 else
                 {
@@ -328,8 +328,15 @@ namespace EltaNia.Services
 
                 _imageServices.ImageCreationStatus += ImageCreationCompleteCallback;
                 _imagePostProcessingStart = totalImageCreationProgress - _imageCreationStart;
-                try { CreateSCMImage(WOFileOperationType.Create, token, imageInputArguments, workOrderImage, imageData); }
-                finally { _imageServices.ImageCreationStatus -= ImageCreationCompleteCallback; }   // also after a cancel, or the next image counts each step twice
+                try
+                {
+                    CreateSCMImage(WOFileOperationType.Create, token, imageInputArguments, workOrderImage, imageData);
+                }
+                finally
+                {
+                    // Also after a cancel, or the next image counts each step twice.
+                    _imageServices.ImageCreationStatus -= ImageCreationCompleteCallback;
+                }
 
                 if (token.IsCancellationRequested)
                 {
@@ -586,8 +593,14 @@ namespace EltaNia.Services
                 ProcessFailedDTCs(dtcList, imageData, _dataService);
                 imageData.Parameters = parameters;
                 _imageServices.ImageCreationStatus += ImageCreationCompleteCallback;
-                try { CreateSCMImage(WOFileOperationType.Create, token, imageInputArguments, _imageCreationResult, imageData); }
-                finally { _imageServices.ImageCreationStatus -= ImageCreationCompleteCallback; }
+                try
+                {
+                    CreateSCMImage(WOFileOperationType.Create, token, imageInputArguments, _imageCreationResult, imageData);
+                }
+                finally
+                {
+                    _imageServices.ImageCreationStatus -= ImageCreationCompleteCallback;
+                }
                 if (_dbService.AddImageRecordToDB(_imageCreationResult))
                 {
                     _WOImages.Add(workOrderImage);
@@ -861,7 +874,7 @@ namespace EltaNia.Services
         {
             try
             {
-                var scmNames = new List<string>() { "SECM_FILES/Nodes/SECM", "SECM_FILES/Nodes/WorkOrderConfig" };
+                var scmNames = new List<string>() { "ExportedImage/Header", "ExportedImage/Image" };
                 var imageNodes = _imageServices.GetImageNodesData(filePath, scmNames);
                 if (imageNodes.Count == 0)
                 {
@@ -869,8 +882,8 @@ namespace EltaNia.Services
                 }
                 XmlNode scmNode = imageNodes[scmNames[0]];
                 XmlNode toolConfigNode = imageNodes[scmNames[1]];
-                var imageName = scmNode.Attributes["IName"].InnerText;
-                var imageFileName = scmNode.Attributes["IFileName"]?.InnerText ?? scmNode.Attributes["IName"]?.InnerText;
+                var imageName = scmNode.Attributes["ImageName"].InnerText;
+                var imageFileName = scmNode.Attributes["ImageFileName"]?.InnerText ?? scmNode.Attributes["ImageName"]?.InnerText;
 
                 if (toolConfigNode.Attributes["ToolId"] != null)
                 {
@@ -887,19 +900,19 @@ namespace EltaNia.Services
                 WorkOrderImage imageToImport = _WOImages.Find(x => x.IName == imageName);
                 WorkOrderImage importedImageDetail = new WorkOrderImage
                 {
-                    ECMName = scmNode.Attributes["ECMName"].InnerText,
+                    ECMName = scmNode.Attributes["ECM"].InnerText,
                     SystemTypeName = scmNode.Attributes["SystemTypeName"].InnerText,
-                    IName = scmNode.Attributes["IName"].InnerText,
+                    IName = scmNode.Attributes["ImageName"].InnerText,
                     IFileName = imageFileName,
-                    IType = Conversions.ConvertWorkOrderImageTypeToStringValue(scmNode.Attributes["IType"].InnerText),
-                    IDate = DateTime.Parse(scmNode.Attributes["IDate"].InnerText),
-                    IECMState = scmNode.Attributes["IECMState"].InnerText,
+                    IType = Conversions.ConvertWorkOrderImageTypeToStringValue(scmNode.Attributes["ImageType"].InnerText),
+                    IDate = DateTime.Parse(scmNode.Attributes["ImageCreationDate"].InnerText),
+                    IECMState = scmNode.Attributes["ECMState"].InnerText,
                     IFilePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files" + "\\" + string.Empty,
-                    ImgWONotes = scmNode.Attributes["ImgWONotes"].InnerText,
-                    ProductId = toolConfigNode.Attributes["Silhouette"].InnerText,
+                    ImgWONotes = scmNode.Attributes["ImgTechnicianNote"].InnerText,
+                    ProductId = scmNode.Attributes["ProductId"].InnerText,
                     SECMMktName = scmNode.Attributes["SystemTypeName"].InnerText,
                     ImageStatus = "Active",
-                    CreatedInVer = toolConfigNode.Attributes["Version"].InnerText,
+                    CreatedInVer = scmNode.ParentNode.Attributes["Version"].InnerText,
                     ModuleID = "",
                     WOID = scmNode.Attributes["WOID"].InnerText,
                     IsTemplateCreationSupported = scmNode?.Attributes["IsTemplateCreationSupported"] != null ? Convert.ToBoolean(scmNode.Attributes["IsTemplateCreationSupported"].InnerText) : true
@@ -943,28 +956,28 @@ namespace EltaNia.Services
                 currentWorkOrder = new WorkOrder
                 {
                     WOID = scmNode.Attributes["WOID"].InnerText,
-                    WOName = scmNode.Attributes["WOName"].InnerText,
+                    WOName = scmNode.Attributes["WorkOrderName"].InnerText,
                     CustomerName = scmNode.Attributes["CustomerName"].InnerText,
                     CustomerContact = scmNode.Attributes["CustomerContact"].InnerText,
                     TechnicianName = scmNode.Attributes["TechnicianName"].InnerText,
-                    ServSiteLocation = scmNode.Attributes["ServSiteLocation"].InnerText,
+                    ServSiteLocation = scmNode.Attributes["ServiceSite"].InnerText,
                     WOStatus = "Inactive",
-                    VMake = scmNode.Attributes["VMake"].InnerText,
-                    VModel = scmNode.Attributes["VModel"].InnerText,
-                    UNumber = scmNode.Attributes["UNumber"].InnerText,
-                    VID = scmNode.Attributes["VID"].InnerText,
-                    VOdometer = scmNode.Attributes["VOdometer"].InnerText,
-                    EMake = scmNode.Attributes["EMake"].InnerText,
-                    EModel = scmNode.Attributes["EModel"].InnerText,
-                    ECMSN = scmNode.Attributes["ECMSN"].InnerText,
+                    VMake = scmNode.Attributes["VehicleMake"].InnerText,
+                    VModel = scmNode.Attributes["VehicleModel"].InnerText,
+                    UNumber = scmNode.Attributes["VehicleUnitNumber"].InnerText,
+                    VID = scmNode.Attributes["VehicleId"].InnerText,
+                    VOdometer = scmNode.Attributes["VehicleOdometer"].InnerText,
+                    EMake = scmNode.Attributes["EngineMake"].InnerText,
+                    EModel = scmNode.Attributes["EngineModel"].InnerText,
+                    ECMSN = scmNode.Attributes["ECMSerialNumber"].InnerText,
                     StartRepairDate = DateTime.Parse(scmNode.Attributes["StartRepairDate"].InnerText),
                     LastModifiedDate = DateTime.Parse(scmNode.Attributes["LastModifiedDate"].InnerText),
-                    WONotes = scmNode.Attributes["WONotes"].InnerText,
+                    WONotes = scmNode.Attributes["WorkOrderTehnicianNotes"].InnerText,
                     ECMSerialNumbers = scmNode.Attributes["ECMSerialNumbers"].InnerText,
-                    ECMName = scmNode.Attributes["ECMName"].InnerText,
+                    ECMName = scmNode.Attributes["ECM"].InnerText,
                     SystemTypeName = scmNode.Attributes["SystemTypeName"].InnerText,
                     ProductId = scmNode.Attributes["ProductId"].InnerText,
-                    ToolVersion = toolConfigNode.Attributes["Version"].InnerText,
+                    ToolVersion = scmNode.ParentNode.Attributes["Version"].InnerText,
                     CustomerUnitNumber = scmNode.Attributes["CustomerUnitNumber"]?.InnerText ?? string.Empty
                 };
                 _dbService.AddWorkOrderRecordToDB(currentWorkOrder);
@@ -1009,7 +1022,7 @@ namespace EltaNia.Services
 
         public bool ImportTemplate(string filePath)
         {
-            var templateNames = new List<string>() { "SECM_T_FILE/Nodes/SECM_T", "SECM_T_FILE/Nodes/WorkOrderConfig" };
+            var templateNames = new List<string>() { "ExportedTemplate/Header", "ExportedTemplate/Template" };
             var templateNodes = _templateServices.GetTemplateNodesData(filePath, templateNames);
             if (templateNodes.Count == 0)
             {
@@ -1017,7 +1030,7 @@ namespace EltaNia.Services
             }
             XmlNode scmTemplateNode = templateNodes[templateNames[0]];
             XmlNode toolConfigNode = templateNodes[templateNames[1]];
-            var templateName = scmTemplateNode.Attributes["TName"].InnerText;
+            var templateName = scmTemplateNode.Attributes["TemplateName"].InnerText;
             if (toolConfigNode.Attributes["ToolId"] != null)
             {
                 if (toolConfigNode.Attributes["ToolId"].InnerText != GetToolId())
@@ -1041,13 +1054,13 @@ namespace EltaNia.Services
 
             try
             {
-                var templateNames = new List<string>() { "SECM_T_FILE/Nodes/SECM_T", "SECM_T_FILE/Nodes/WorkOrderConfig" };
+                var templateNames = new List<string>() { "ExportedTemplate/Header", "ExportedTemplate/Template" };
                 var templateNodes = _templateServices.GetTemplateNodesData(filePath, templateNames);
 
                 if (templateNodes.Count > 0)
                 {
                     XmlNode scmTemplateNode = templateNodes[templateNames[0]];
-                    templateName = scmTemplateNode.Attributes["TName"].InnerText;
+                    templateName = scmTemplateNode.Attributes["TemplateName"].InnerText;
                     isExistingTemplate = _WOTemplates.Find(x => x.TName == templateName) != null;
                 }
             }
@@ -1064,12 +1077,12 @@ namespace EltaNia.Services
             bool isExistingImage = false;
             try
             {
-                var scmNames = new List<string>() { "SECM_FILES/Nodes/SECM", "SECM_FILES/Nodes/WorkOrderConfig" };
+                var scmNames = new List<string>() { "ExportedImage/Header", "ExportedImage/Image" };
                 var imageNodes = _imageServices.GetImageNodesData(filePath, scmNames);
                 if (imageNodes.Count > 0)
                 {
                     XmlNode scmNode = imageNodes[scmNames[0]];
-                    imageName = scmNode.Attributes["IName"].InnerText;
+                    imageName = scmNode.Attributes["ImageName"].InnerText;
                     isExistingImage = _WOImages.Find(x => x.IName == imageName) != null;
                 }
             }
@@ -1115,17 +1128,17 @@ namespace EltaNia.Services
             WorkOrderTemplate importedTemplateDetail = new WorkOrderTemplate
             {
                 TID = System.Guid.NewGuid().ToString(),
-                TName = scmTemplateNode.Attributes["TName"].InnerText,
-                TDate = DateTime.Parse(scmTemplateNode.Attributes["TDate"].InnerText),
-                TNotes = scmTemplateNode.Attributes["TNotes"].InnerText,
-                TOrigin = scmTemplateNode.Attributes["TOrigin"].InnerText,
+                TName = scmTemplateNode.Attributes["TemplateName"].InnerText,
+                TDate = DateTime.Parse(scmTemplateNode.Attributes["TemplateCreationDate"].InnerText),
+                TNotes = scmTemplateNode.Attributes["TemplateTechnicianNote"].InnerText,
+                TOrigin = scmTemplateNode.Attributes["Origin"].InnerText,
                 TFilePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files" + "\\" + string.Empty,
                 CustomerName = scmTemplateNode.Attributes["CustomerName"].InnerText,
-                ECMName = scmTemplateNode.Attributes["ECMName"].InnerText,
+                ECMName = scmTemplateNode.Attributes["ECM"].InnerText,
                 SystemTypeName = scmTemplateNode.Attributes["SystemTypeName"].InnerText,
                 ProductId = scmTemplateNode.Attributes["ProductId"].InnerText,
-                ToolVersion = toolConfigNode.Attributes["Version"].InnerText,
-                CreatedInVer = toolConfigNode.Attributes["Version"].InnerText,
+                ToolVersion = scmTemplateNode.ParentNode.Attributes["Version"].InnerText,
+                CreatedInVer = scmTemplateNode.ParentNode.Attributes["Version"].InnerText,
                 ModuleID = ""
             };
 

@@ -19,7 +19,6 @@ namespace CommServices.Services.Comms
         CAN_FD_BRS,
         Direct,
         Ethernet,
-        FileSimulator,
         GATEWAY,
         ISIMULATE,
         Invalid,
@@ -32,18 +31,22 @@ namespace CommServices.Services.Comms
         Nato,
         OTA,
         SimDiag,
-        Simulated,
-        Simulation,
-        Simulator,
         Speed,
         UDS,
-        VECOMDL,
         VIRTUAL,
         VOCOM,
         WiFi,
         ZenvivanOiU,
         DoIP = DOIP,
         Sim = SIM,
+        // The names for the simulator of demo mode (the connection screen's, the status bar's).
+        Simulation = SIM,
+        Simulator = SIM,
+        // The names for a saved image connected as a simulated controller (the work-order screen
+        // connects it as Simulated; the status bar and the work orders read the others).
+        FileSimulator = Image,
+        Simulated = Image,
+        VECOMDL = Image,
         // The names for the live link over the adapter (the screens', the work orders'), which the
         // comm factory serves as CAN.
         Actual = CAN,
