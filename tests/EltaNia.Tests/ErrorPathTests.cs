@@ -138,7 +138,7 @@ namespace EltaNia.Tests
                 var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
                 var image = WorkorderTests.NewImage(sim, orders, out var order);
                 image.IFileName = image.IName;
-                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { CanWrite = true, ImageVersion = "1.0.0", SystemTag = "J2534", ToolInstance = "01" }, CancellationToken.None, out _));
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { ImageVersion = "1.0.0", SystemTag = "Simulator", ToolInstance = "01" }, CancellationToken.None, out _));
                 var template = orders.BuildNewTemplateProperties(image);
                 template.TName = "Template_" + Guid.NewGuid().ToString("N");
                 Assert.True(orders.CreateTemplate(template, image, "1"));

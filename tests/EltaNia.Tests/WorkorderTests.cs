@@ -130,7 +130,7 @@ namespace EltaNia.Tests
             {
                 var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
                 var image = NewImage(sim, orders, out var order);
-                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { ImageVersion = "1.0.0", SystemTag = "J2534" }, CancellationToken.None, out _));
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { ImageVersion = "1.0.0", SystemTag = "Simulator" }, CancellationToken.None, out _));
                 var template = orders.BuildNewTemplateProperties(image);
                 template.TName = "Template_" + System.Guid.NewGuid().ToString("N") + " v1.5";   // as the technician names it
                 Assert.True(orders.CreateTemplate(template, image, "1"));
@@ -150,8 +150,8 @@ namespace EltaNia.Tests
                 var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
                 var image = NewImage(sim, orders, out var order);
                 image.IFileName = image.IName;   // the file named as the image (temporary files are named by it)
-                // The arguments WorkOrderDashboardViewModel builds for a connected controller.
-                var arguments = new ImageInputArguments { CanWrite = true, ImageVersion = "1.0.0", SystemTag = "J2534", ToolInstance = "01" };
+                // The arguments WorkOrderDashboardViewModel builds for a controller in demo mode (writable, as CanWrite is by default).
+                var arguments = new ImageInputArguments { ImageVersion = "1.0.0", SystemTag = "Simulator", ToolInstance = "01" };
                 Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out _));
 
                 var template = orders.BuildNewTemplateProperties(image);
@@ -179,7 +179,7 @@ namespace EltaNia.Tests
                 var orders = new WorkorderService(data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
                 var image = NewImage(sim, orders, out var order);
                 image.IFileName = image.IName;
-                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { CanWrite = true, ImageVersion = "1.0.0", SystemTag = "J2534", ToolInstance = "01" }, CancellationToken.None, out _));
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { ImageVersion = "1.0.0", SystemTag = "Simulator", ToolInstance = "01" }, CancellationToken.None, out _));
                 var template = orders.BuildNewTemplateProperties(image);
                 template.TName = "Template_" + System.Guid.NewGuid().ToString("N");
                 Assert.True(orders.CreateTemplate(template, image, "1"));

@@ -29,7 +29,7 @@ namespace RalviNex.Tests
                 image.IName = image.IFileName = "Image_" + System.Guid.NewGuid().ToString("N");
                 System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ralvi-appdata")).FullName);
                 BaseServices.AppSettingsHandler.Instance.SetAppConfiguration(new AppConfiguration { ToolID = new byte[] { 0, 7 } });
-                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { CanWrite = true, ImageVersion = "1.0.0", SystemTag = "J2534", ToolInstance = "01" }, CancellationToken.None, out _));
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments { ImageVersion = "1.0.0", SystemTag = "Simulator", ToolInstance = "01" }, CancellationToken.None, out _));
                 var template = orders.BuildNewTemplateProperties(image);
                 template.TName = "Template_" + System.Guid.NewGuid().ToString("N");
                 Assert.True(orders.CreateTemplate(template, image, "1"));

@@ -17,6 +17,9 @@ using PdfSharp.Fonts;
 using SecurityServices;
 using Xunit;
 
+// The tests of this assembly share DiagnosticAPIs.Instance, which each initializes with its own folder.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace VelriVex.Tests
 {
     /// <summary>
@@ -68,7 +71,8 @@ namespace VelriVex.Tests
             Assert.NotNull(system.SystemService.GetFeatureService(featureId));
         }
 
-        // GEN45 enters its extended session as it opens, which the image's sim comm service answers.
+        // GEN45 enters its extended session as it opens, which the image's sim comm service answers. A fault saved in the
+        // image is read back with its code and saved count.
         [Theory]
         [InlineData("ZENVAZA")]
         [InlineData("GEN45")]
@@ -78,7 +82,10 @@ namespace VelriVex.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Dir);   // the user's application data
             // An image as the work-order service saves it (GenerateSCMImage's destination).
             var serial = new BaseServices.Models.Parameter(new MetadataServices.Models.ParameterProperties { Id = "ECMSN" }) { RawValue = new ParameterValue("ECMSN", ValueDataType.STRING, "SN-7", null) };
-            orders.ImageServices.CreateSCMImage(new EltaNia.Models.Workorder.Image.ImageData { Parameters = new ParameterGroup { serial } },
+            // With a fault, its code and its extended data (the count).
+            var dtc = new DTCValue { Code = 0x1A2B, Status = 8, SPN = 110, FMI = 3 };
+            orders.ImageServices.CreateSCMImage(new EltaNia.Models.Workorder.Image.ImageData { Parameters = new ParameterGroup { serial }, DTCs = new List<DTCValue> { dtc },
+                ExtendedDataRecords = new Dictionary<long, List<CommServices.Models.DTCExtendedDataRecord>> { { dtc.Code, new List<CommServices.Models.DTCExtendedDataRecord> { new CommServices.Models.DTCExtendedDataRecord { DTCCount = 4 } } } } },
                 new EltaNia.Models.Workorder.ImageInputArguments { DestinationPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files\\img1" }, System.Threading.CancellationToken.None);
             // As the work-order screen connects it: the image's controller points at the file and connects as Simulated.
             var system = Api().GetAllSupportedSystems(CommType.Image).First(s => s.Controller.SystemType == systemType);
@@ -90,6 +97,12 @@ namespace VelriVex.Tests
             Assert.True(result.IsSuccess, result.ErrorCode.ToString());
             Assert.Equal("SN-7", system.SystemService.CommService.Read("ECMSN").Value);
             Assert.Equal(LanguageCode.FR, system.SystemService.CommService.LanguageCode);
+            if (systemType == "GEN45")   // ZENVAZA serves no faults
+            {
+                EltaNia.Models.Feature.DTCElement fault = Assert.Single(((DTCService)system.SystemService.GetFeatureService("FAULTS")).ReadDTCs());
+                Assert.Equal(("4", "P1A2B"), (fault.Count, fault.Id));
+            }
+            Api().DisconnectSystem(system);
         }
 
         [Fact]

@@ -1016,7 +1016,8 @@ namespace EltaNia.Services
 
         private static bool IsPathInsideFolder(string folder, string path)
         {
-            string folderFull = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            // The image folder and its files are joined with "\\", as everywhere in this service.
+            string folderFull = Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
             return Path.GetFullPath(path).StartsWith(folderFull, StringComparison.OrdinalIgnoreCase);
         }
 
