@@ -7,6 +7,7 @@ using Applications.Core;
 using BaseServices;
 using BaseServices.Models;
 using Common;
+using CommServices.Services.Comms;
 using EvsaNia;
 using EltaNia.Services;
 using EvsaNia.Common;
