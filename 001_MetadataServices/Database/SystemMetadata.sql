@@ -24,10 +24,10 @@ INSERT INTO Features VALUES ('LIVEDATA', '{"Id":"LIVEDATA","DisplayOrder":1}'), 
 INSERT INTO ProductFeatures SELECT ID, 'SNR' FROM Products;
 
 INSERT INTO Parameters VALUES
-  ('COOLANT_TEMP', '{"Id":"COOLANT_TEMP","NameMnemonic":"COOLANT_TEMP","UnitMnemonic":"degC","UnitFamily":"TEMPERATURE","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":-40,"Min":-40,"Max":210,"Rules":["COOLANT_TEMP_RANGE"]}', 65262, 110, 'LIVEDATA'),
-  ('VEHICLE_DISTANCE', '{"Id":"VEHICLE_DISTANCE","NameMnemonic":"VEHICLE_DISTANCE","UnitMnemonic":"km","UnitFamily":"DISTANCE","StartBit":0,"BitLength":32,"ScalarMultiplier":0.125,"Offset":0,"Min":0,"Max":526385151.9}', 65248, 245, 'LIVEDATA'),
-  ('ENGINE_HOURS', '{"Id":"ENGINE_HOURS","NameMnemonic":"ENGINE_HOURS","UnitMnemonic":"h","UnitFamily":"TIME","StartBit":0,"BitLength":32,"ScalarMultiplier":0.05,"Offset":0,"Min":0,"Max":210554060.75}', 65260, 247, 'SNR'),
-  ('ECMSN', '{"Id":"ECMSN","NameMnemonic":"ECMSN","DataType":"STRING"}', 0, 0, 'DATAPLATE'),
+  ('COOLANT_TEMP', '{"Id":"COOLANT_TEMP","NameMnemonic":"COOLANT_TEMP","DID":"F105","UnitMnemonic":"degC","UnitFamily":"TEMPERATURE","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":-40,"Min":-40,"Max":210,"Rules":["COOLANT_TEMP_RANGE"]}', 65262, 110, 'LIVEDATA'),
+  ('VEHICLE_DISTANCE', '{"Id":"VEHICLE_DISTANCE","NameMnemonic":"VEHICLE_DISTANCE","DID":"F106","UnitMnemonic":"km","UnitFamily":"DISTANCE","StartBit":0,"BitLength":32,"ScalarMultiplier":0.125,"Offset":0,"Min":0,"Max":526385151.9}', 65248, 245, 'LIVEDATA'),
+  ('ENGINE_HOURS', '{"Id":"ENGINE_HOURS","NameMnemonic":"ENGINE_HOURS","DID":"F107","UnitMnemonic":"h","UnitFamily":"TIME","StartBit":0,"BitLength":32,"ScalarMultiplier":0.05,"Offset":0,"Min":0,"Max":210554060.75}', 65260, 247, 'SNR'),
+  ('ECMSN', '{"Id":"ECMSN","NameMnemonic":"ECMSN","DID":"F18C","DataType":"STRING"}', 0, 0, 'DATAPLATE'),
   ('MAX_SPEED', '{"Id":"MAX_SPEED","NameMnemonic":"MAX_SPEED","DataType":"UINT8","BitLength":8,"Min":0,"Max":255,"ScalarMultiplier":1,"IncludeInTemplate":true}', 0, 0, 'FNP');
 
 INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES ('COOLANT_TEMP_RANGE', '{"Id":"COOLANT_TEMP_RANGE","Type":"Range","Rule":"COOLANT_TEMP >= -40 && COOLANT_TEMP <= 150"}', 'COOLANT_TEMP_RANGE', 1);
@@ -41,3 +41,15 @@ INSERT INTO Routines (ID, Name, Metadata) VALUES ('StartRoutine', 'StartRoutine'
   {"Id":"RID","BytePosition":2,"BitLength":16,"CodedValue":515,"Type":"CodedValue"},{"Id":"SID","BytePosition":0,"BitLength":8,"CodedValue":49,"Type":"CodedValue"},
   {"Id":"START","BytePosition":1,"BitLength":8,"CodedValue":1,"Type":"CodedValue"}],
   "OutputArgs":[{"Id":"ECHO","BytePosition":0,"BitLength":32,"Type":"CodedValue"},{"Id":"STATUS","BytePosition":4,"Type":"Value","Properties":{"Id":"STATUS","BitLength":8,"DataType":"Long"}}]}');
+
+-- TELMERIO, CYLADOR, MSCM, GEN45, GTIS5, ELFA3 and ZENVAZA: the audit trail that TELMERIO's audit-trail service reads
+-- (its records as one collection), and the parameters these families' own services read by their data identifiers.
+INSERT INTO Features VALUES ('AuditTrail', '{"Id":"AuditTrail","ReadService":"AUDIT_TRAIL"}');
+INSERT INTO Parameters VALUES
+  ('AUDIT_TRAIL', '{"Id":"AUDIT_TRAIL","NameMnemonic":"AUDIT_TRAIL","DataType":"Collection"}', 0, 0, 'AuditTrail'),
+  ('S4910-01', '{"Id":"S4910-01","DID":"4910","DataType":"UNSIGNED","BitLength":8,"ScalarMultiplier":1,"Max":255}', 0, 0, NULL),
+  ('PART_NUMBER', '{"Id":"PART_NUMBER","DID":"F187","BitLength":8,"DataType":"UNSIGNED"}', 0, 0, NULL),
+  ('ActiveDiagnosticSessionStatus', '{"Id":"ActiveDiagnosticSessionStatus","NameMnemonic":"S","DID":"F186","StartBit":0,"BitLength":32,"ScalarMultiplier":1,"DataType":"UNSIGNED","Max":4294967295}', 0, 0, NULL),
+  ('APPID', '{"Id":"APPID","DID":"F1A0","DataType":"STRING","BitLength":40}', 0, 0, NULL),
+  ('APPVerInfo', '{"Id":"APPVerInfo","DID":"F1A1","DataType":"UNSIGNED","BitLength":16,"ScalarMultiplier":1,"Max":65535}', 0, 0, NULL),
+  ('SerialNumber', '{"Id":"SerialNumber","DID":"F190","DataType":"STRING","BitLength":48}', 0, 0, NULL);

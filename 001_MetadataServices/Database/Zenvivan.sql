@@ -19,7 +19,7 @@ INSERT INTO Categories (SymbolicName, Name, QualifierW, ConnectionType, Protocol
 
 -- A UDS controller's connection tester pings it with tester present (3E 00); the answer has 7E at byte 0.
 INSERT INTO Products SELECT Category, json_object('Id', Category, 'TitleMnemonic', upper(replace(Category, ' ', '_')) || '_TITLE',
-  'SubTitleMnemonic', upper(replace(Category, ' ', '_')) || '_SUBTITLE', 'SystemType', SystemType, 'ProductCategory', Category,
+  'SubTitleMnemonic', upper(replace(Category, ' ', '_')) || '_SUBTITLE', 'SystemType', SystemType, 'SystemCategories', json_array(Category), 'ProductCategory', Category,
   'ProductId', Category, 'ProductType', CASE Category WHEN 'Galrotec' THEN 'Fuel Cell Products' WHEN 'GEN45' THEN 'Electric Axles' ELSE 'ECU' END, 'SupportsSimulator', 'true', 'IsHidden', 'false',
   'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', 'CAN', 'RequestCANID', 2016, 'ResponseCANID', 2024,
     'PingRequest', CASE Protocol WHEN 'UDS' THEN '3E00' END, 'PingResponse', CASE Protocol WHEN 'UDS' THEN '{0}7E' END),

@@ -291,7 +291,8 @@ namespace SimServices.Services.Comms
 
         /// <summary>
         /// Types that do not parse leave the value with no Type or Value set, only its Id.
-        /// Multiplex and Collection types convert their Elements recursively.
+        /// Multiplex, Collection and Group types convert their Elements recursively; a Collection with no value holds
+        /// its elements as its value too, as a read of records (the audit trail) gives them.
         /// </summary>
         protected ParameterValue ConvertToParameterValue(SimParameter paramValue)
         {
@@ -301,7 +302,7 @@ namespace SimServices.Services.Comms
             if (Enum.TryParse<ValueDataType>(paramValue.Type, true, out tValue))
             {
                 parameterValue.Type = tValue;
-                if (parameterValue.Type == ValueDataType.Multiplex || parameterValue.Type == ValueDataType.Collection)
+                if (parameterValue.Type == ValueDataType.Multiplex || parameterValue.Type == ValueDataType.Collection || parameterValue.Type == ValueDataType.GROUP)
                 {
                     parameterValue.Elements = new List<ParameterValue>();
                     foreach (SimParameter item in paramValue.Elements)
@@ -309,7 +310,7 @@ namespace SimServices.Services.Comms
                         parameterValue.Elements.Add(this.ConvertToParameterValue(item));
                     }
                 }
-                parameterValue.Value = paramValue.Value;
+                parameterValue.Value = paramValue.Value ?? (parameterValue.Type == ValueDataType.Collection ? new ParameterValue(paramValue.ID, tValue, null) { Elements = parameterValue.Elements } : null);
             }
             return parameterValue;
         }
