@@ -26,7 +26,8 @@ namespace EvsaNia.Tests
             IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
             connection.SetActiveVCI(connection.GetInstalledVCIs().First());
             IVehicleSystem system = connection.GetAllSupportedSystems(CommType.Simulator).Single(s => s.Id == "ZENVAZA");
-            system.Controller.OverrideSimulatorFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml"),
+                Path.Combine(BaseServices.AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.WorkingDir, "Template_SimFile_ZENVAZA_Simulator.xml"), true);
             system.Controller.CommType = CommType.Simulator;
             var heard = new List<IConnectionStatusEventArgs>();
             EventHandler<IConnectionStatusEventArgs> dialog = (o, e) => heard.Add(e);

@@ -45,17 +45,18 @@ namespace EvsaNia.Tests
             IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
             connection.SetActiveVCI(connection.GetInstalledVCIs().First());
             GlobalData.DemoMode = true;
+            // The installer puts the shipped sim files in the working directory, where demo mode reads them.
+            foreach (string simFile in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles"), "*_Simulator.xml"))
+                File.Copy(simFile, Path.Combine(BaseServices.AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.WorkingDir, Path.GetFileName(simFile)), true);
             return connection.GetAllSupportedSystems(GlobalData.DemoMode ? CommType.Simulator : CommType.Actual);
         }
 
-        // ConnectionViewModel.Connect: the controller takes the screen's mode, then the service connects it. The
-        // controller is pointed at the shipped sim file, which the program itself does not place where it looks.
+        // ConnectionViewModel.Connect: the controller takes the screen's mode, then the service connects it.
         private async Task<IVehicleSystem> Connect(List<IVehicleSystem> systems, string id) => _system = await ConnectInDemoMode(systems, id);
 
         internal static async Task<IVehicleSystem> ConnectInDemoMode(List<IVehicleSystem> systems, string id)
         {
             IVehicleSystem system = systems.Single(s => s.Id == id);
-            system.Controller.OverrideSimulatorFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml");
             system.Controller.CommType = CommType.Simulator;
             ISystemConnectionResult result = await DiagnosticAPIs.Instance.ConnectionService.ConnectSystemAsync(system, false, CancellationToken.None);
             Assert.True(result.IsSuccess, "" + result.ErrorCode);
@@ -109,8 +110,6 @@ namespace EvsaNia.Tests
         public async Task AutoScanConnectsTheSimulatedSystemsAndStops()
         {
             List<IVehicleSystem> systems = StartInDemoMode(_dir);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml"),
-                Path.Combine(BaseServices.AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.WorkingDir, "Template_SimFile_ZENVAZA_Simulator.xml"), true);
             var heard = new List<IVehicleSystemScanStatusEventArgs>();
             EventHandler<IVehicleSystemScanStatusEventArgs> screen = (o, e) => heard.Add(e);
             DiagnosticAPIs.Instance.ConnectionService.VehicleSystemScanStatusChanged += screen;
@@ -126,6 +125,7 @@ namespace EvsaNia.Tests
             finally { DiagnosticAPIs.Instance.ConnectionService.VehicleSystemScanStatusChanged -= screen; }
             Assert.Equal(VehicleSystemScanProgressStatus.ScanningVehicleSystemStarts, heard.First().Status);
             Assert.Equal(VehicleSystemScanProgressStatus.SystemScanCompleted, heard.Last().Status);
+            Assert.Subset(new HashSet<string>(heard.Last().DetectedSystems.Select(s => s.Id)), new HashSet<string> { "TELMERIO", "CYLADOR", "MSCM", "GEN45", "GTIS5", "ELFA3", "ZENVAZA" });
             IVehicleSystem system = _system = Assert.Single(heard.Last().DetectedSystems, s => s.Id == "ZENVAZA");
             Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
         }

@@ -32,22 +32,14 @@ namespace EvsaNia.Tests
             if (_system != null) DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(_system);
         }
 
-        // A demo-mode MSCM (DashboardJobsTests.Connect) with one live-data parameter; RefreshDMLParameters' service.
+        // A demo-mode MSCM (its shipped sim file in the working directory) with the shipped live-data parameters; RefreshDMLParameters' service.
         private async Task<IDMLService> Connect()
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evdml-" + Guid.NewGuid().ToString("N"))).FullName;
-            StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
             IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
-            connection.SetActiveVCI(connection.GetInstalledVCIs().First());
-            GlobalData.DemoMode = true;
-            _system = connection.GetAllSupportedSystems(CommType.Simulator).Single(s => s.Id == "MSCM");
-            _system.Controller.OverrideSimulatorFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml");
+            _system = DashboardJobsTests.StartInDemoMode(dir).Single(s => s.Id == "MSCM");
             _system.Controller.CommType = CommType.Simulator;
             Assert.True((await connection.ConnectSystemAsync(_system, false, CancellationToken.None)).IsSuccess);
-            var metadata = _system.SystemService.CommService.MetadataService.SystemMetadata;
-            metadata.ExecuteQuery("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", new SQLiteParameter("@id", "COOLANT_TEMP"),
-                new SQLiteParameter("@json", "{\"Id\":\"COOLANT_TEMP\",\"NameMnemonic\":\"COOLANT_TEMP\",\"DID\":\"F105\",\"DataType\":\"UINT8\",\"BitLength\":8,\"Max\":255,\"ScalarMultiplier\":1}"));
-            metadata.ExecuteQuery("INSERT OR REPLACE INTO Features VALUES (@id, @json)", new SQLiteParameter("@id", "DML"), new SQLiteParameter("@json", "{\"Id\":\"DML\",\"Parameters\":[\"COOLANT_TEMP\"]}"));
             var dml = _system.SystemService.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService;
             ((IDMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => _read.Release();
             return dml;
@@ -57,7 +49,7 @@ namespace EvsaNia.Tests
         public async Task RecordingTakesEachReadOfTheControllerAndTheLogOpensOntoItsParameter()
         {
             IDMLService dml = await Connect();
-            var coolant = (Parameter)dml.GetAvailableParameters().Single();
+            var coolant = (Parameter)dml.GetAvailableParameters().Single(p => p.ID == "COOLANT_TEMP");
             // Execute_Record: Execute_PlayStop with _isRecording subscribes DMLService_ReadCompleted, which takes each
             // monitored row's value per read, and starts monitoring in real time.
             var rows = new List<string>();
@@ -79,7 +71,7 @@ namespace EvsaNia.Tests
         public async Task AppliedSampleRateSpacesTheControllerReads()
         {
             IDMLService dml = await Connect();
-            dml.StartMonitoring(2 * 1000, new List<string> { dml.GetAvailableParameters().Single().ID });
+            dml.StartMonitoring(2 * 1000, new List<string> { dml.GetAvailableParameters().Single(p => p.ID == "COOLANT_TEMP").ID });
             Assert.True(await _read.WaitAsync(5000));
             await Task.Delay(1200);
             dml.StopMonitoring();

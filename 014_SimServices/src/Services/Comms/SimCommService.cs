@@ -310,7 +310,7 @@ namespace SimServices.Services.Comms
                         parameterValue.Elements.Add(this.ConvertToParameterValue(item));
                     }
                 }
-                parameterValue.Value = paramValue.Value ?? (parameterValue.Type == ValueDataType.Collection ? new ParameterValue(paramValue.ID, tValue, null) { Elements = parameterValue.Elements } : null);
+                parameterValue.Value = (object)paramValue.Value ?? (parameterValue.Type == ValueDataType.Collection ? new ParameterValue(paramValue.ID, tValue, null) { Elements = parameterValue.Elements } : null);
             }
             return parameterValue;
         }
