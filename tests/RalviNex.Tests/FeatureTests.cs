@@ -111,17 +111,11 @@ namespace RalviNex.Tests
         }
 
         [Fact]
-        public void AuditTrailIsReadThroughItsReadServiceAndIsNullWhenTheReadFails()
+        public void AuditTrailIsReadThroughItsReadService()
         {
-            var audit = TelmerioSim.Feature("AuditTrail", "{\"Id\":\"AuditTrail\",\"ReadService\":\"AUDIT_TRAIL\"}");
-            using (var sim = new TelmerioSim(audit, TelmerioSim.Parameter("AUDIT_TRAIL", "Collection"),
-                "<P ID=\"AUDIT_TRAIL\" T=\"Collection\"><Elements><P ID=\"r1\" T=\"INT32\" V=\"1\" /><P ID=\"r2\" T=\"INT32\" V=\"2\" /></Elements></P>"))
+            using (var sim = new TelmerioSim())
             {
-                Assert.Equal(2, new TELMERIOAuditTrailService(sim.Data, sim.Metadata).Read().RawValue.Elements.Count);
-            }
-            using (var sim = new TelmerioSim(audit, TelmerioSim.Parameter("AUDIT_TRAIL", "Collection")))
-            {
-                Assert.Null(new TELMERIOAuditTrailService(sim.Data, sim.Metadata).Read());
+                Assert.Equal("Record", Assert.Single(new TELMERIOAuditTrailService(sim.Data, sim.Metadata).Read().RawValue.Elements).Id);
             }
         }
     

@@ -92,9 +92,9 @@ namespace RalviNex.Tests
         [Fact]
         public void AnFnPWriteOfANonStandardParameterWhoseStandardWriteFailsIsListedAsFailed()
         {
-            // Written through MAX_SPEED, which the controller does not answer; the FnP screen writes its adjustments as one dictionary.
-            using (var sim = new TelmerioSim(TelmerioSim.Parameter("MAX_SPEED", "UINT8"), TelmerioSim.Parameter("NonStdPrefixSPEED", "UINT8",
-                ",\"WriteExp\":{\"Exp\":\"write by std: MAX_SPEED\",\"ExpParameters\":{}}")))
+            // Written through MIN_SPEED, which the controller does not answer; the FnP screen writes its adjustments as one dictionary.
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("MIN_SPEED", "UINT8"), TelmerioSim.Parameter("NonStdPrefixSPEED", "UINT8",
+                ",\"WriteExp\":{\"Exp\":\"write by std: MIN_SPEED\",\"ExpParameters\":{}}")))
             {
                 Assert.Equal(new[] { "NonStdPrefixSPEED" }, sim.Data.Write(new Dictionary<string, object> { ["NonStdPrefixSPEED"] = 80 }, ReadWriteFlags.None));
             }
