@@ -43,13 +43,7 @@ INSERT INTO Routines (ID, Name, Metadata) VALUES ('StartRoutine', 'StartRoutine'
   "OutputArgs":[{"Id":"ECHO","BytePosition":0,"BitLength":32,"Type":"CodedValue"},{"Id":"STATUS","BytePosition":4,"Type":"Value","Properties":{"Id":"STATUS","BitLength":8,"DataType":"Long"}}]}');
 
 -- TELMERIO, CYLADOR, MSCM, GEN45, GTIS5, ELFA3 and ZENVAZA: the audit trail that TELMERIO's audit-trail service reads
--- (its records as one collection), and the parameters these families' own services read by their data identifiers.
+-- (its records as one collection).
 INSERT INTO Features VALUES ('AuditTrail', '{"Id":"AuditTrail","ReadService":"AUDIT_TRAIL"}');
 INSERT INTO Parameters VALUES
-  ('AUDIT_TRAIL', '{"Id":"AUDIT_TRAIL","NameMnemonic":"AUDIT_TRAIL","DataType":"Collection"}', 0, 0, 'AuditTrail'),
-  ('S4910-01', '{"Id":"S4910-01","NameMnemonic":"S4910-01","DID":"4910","DataType":"UNSIGNED","BitLength":8,"ScalarMultiplier":1,"Max":255}', 0, 0, NULL),
-  ('PART_NUMBER', '{"Id":"PART_NUMBER","NameMnemonic":"PART_NUMBER","DID":"F187","BitLength":8,"DataType":"UNSIGNED"}', 0, 0, NULL),
-  ('ActiveDiagnosticSessionStatus', '{"Id":"ActiveDiagnosticSessionStatus","NameMnemonic":"S","DID":"F186","StartBit":0,"BitLength":32,"ScalarMultiplier":1,"DataType":"UNSIGNED","Max":4294967295}', 0, 0, NULL),
-  ('APPID', '{"Id":"APPID","NameMnemonic":"APPID","DID":"F1A0","DataType":"STRING","BitLength":40}', 0, 0, NULL),
-  ('APPVerInfo', '{"Id":"APPVerInfo","NameMnemonic":"APPVerInfo","DID":"F1A1","DataType":"UNSIGNED","BitLength":16,"ScalarMultiplier":1,"Max":65535}', 0, 0, NULL),
-  ('SerialNumber', '{"Id":"SerialNumber","NameMnemonic":"SerialNumber","DID":"F190","DataType":"STRING","BitLength":48}', 0, 0, NULL);
+  ('AUDIT_TRAIL', '{"Id":"AUDIT_TRAIL","NameMnemonic":"AUDIT_TRAIL","DataType":"Collection"}', 0, 0, 'AuditTrail');

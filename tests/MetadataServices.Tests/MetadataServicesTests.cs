@@ -59,7 +59,7 @@ namespace MetadataServices.Tests
             Assert.Equal("Range", system.GetRuleMetadata(coolant.Rules.Single()).Type);
             Assert.Equal(new[] { "ENGINE_HOURS" }, system.GetAllOptionalSnRParameters());
             Assert.Empty(system.GetAllMandatorySnRParameters());
-            Assert.Equal(5, system.GetAllParameterIds().Count);
+            Assert.Equal(6, system.GetAllParameterIds().Count);
 
             Assert.Equal("km", system.GetUOMFamily()["DISTANCE"].MetricUnit);
             Assert.Equal(new[] { "DISTANCE" }, system.GetUnitsMetadata()["mi"].UnitFamilies);
