@@ -24,10 +24,10 @@ INSERT INTO Features VALUES ('LIVEDATA', '{"Id":"LIVEDATA","DisplayOrder":1}'), 
 INSERT INTO ProductFeatures SELECT ID, 'SNR' FROM Products;
 
 INSERT INTO Parameters VALUES
-  ('COOLANT_TEMP', '{"Id":"COOLANT_TEMP","NameMnemonic":"COOLANT_TEMP","UnitMnemonic":"degC","UnitFamily":"TEMPERATURE","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":-40,"Min":-40,"Max":210,"Rules":["COOLANT_TEMP_RANGE"]}', 65262, 110, 'LIVEDATA'),
-  ('VEHICLE_DISTANCE', '{"Id":"VEHICLE_DISTANCE","NameMnemonic":"VEHICLE_DISTANCE","UnitMnemonic":"km","UnitFamily":"DISTANCE","StartBit":0,"BitLength":32,"ScalarMultiplier":0.125,"Offset":0,"Min":0,"Max":526385151.9}', 65248, 245, 'LIVEDATA'),
-  ('ENGINE_HOURS', '{"Id":"ENGINE_HOURS","NameMnemonic":"ENGINE_HOURS","UnitMnemonic":"h","UnitFamily":"TIME","StartBit":0,"BitLength":32,"ScalarMultiplier":0.05,"Offset":0,"Min":0,"Max":210554060.75}', 65260, 247, 'SNR'),
-  ('ECMSN', '{"Id":"ECMSN","NameMnemonic":"ECMSN","DataType":"STRING"}', 0, 0, 'DATAPLATE'),
+  ('COOLANT_TEMP', '{"Id":"COOLANT_TEMP","NameMnemonic":"COOLANT_TEMP","DID":"F105","UnitMnemonic":"degC","UnitFamily":"TEMPERATURE","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":-40,"Min":-40,"Max":210,"Rules":["COOLANT_TEMP_RANGE"]}', 65262, 110, 'LIVEDATA'),
+  ('VEHICLE_DISTANCE', '{"Id":"VEHICLE_DISTANCE","NameMnemonic":"VEHICLE_DISTANCE","DID":"F106","UnitMnemonic":"km","UnitFamily":"DISTANCE","StartBit":0,"BitLength":32,"ScalarMultiplier":0.125,"Offset":0,"Min":0,"Max":526385151.9}', 65248, 245, 'LIVEDATA'),
+  ('ENGINE_HOURS', '{"Id":"ENGINE_HOURS","NameMnemonic":"ENGINE_HOURS","DID":"F107","UnitMnemonic":"h","UnitFamily":"TIME","StartBit":0,"BitLength":32,"ScalarMultiplier":0.05,"Offset":0,"Min":0,"Max":210554060.75}', 65260, 247, 'SNR'),
+  ('ECMSN', '{"Id":"ECMSN","NameMnemonic":"ECMSN","DID":"F18C","DataType":"STRING"}', 0, 0, 'DATAPLATE'),
   ('MAX_SPEED', '{"Id":"MAX_SPEED","NameMnemonic":"MAX_SPEED","DataType":"UINT8","BitLength":8,"Min":0,"Max":255,"ScalarMultiplier":1,"IncludeInTemplate":true}', 0, 0, 'FNP');
 
 INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES ('COOLANT_TEMP_RANGE', '{"Id":"COOLANT_TEMP_RANGE","Type":"Range","Rule":"COOLANT_TEMP >= -40 && COOLANT_TEMP <= 150"}', 'COOLANT_TEMP_RANGE', 1);
@@ -41,6 +41,12 @@ INSERT INTO Routines (ID, Name, Metadata) VALUES ('StartRoutine', 'StartRoutine'
   {"Id":"RID","BytePosition":2,"BitLength":16,"CodedValue":515,"Type":"CodedValue"},{"Id":"SID","BytePosition":0,"BitLength":8,"CodedValue":49,"Type":"CodedValue"},
   {"Id":"START","BytePosition":1,"BitLength":8,"CodedValue":1,"Type":"CodedValue"}],
   "OutputArgs":[{"Id":"ECHO","BytePosition":0,"BitLength":32,"Type":"CodedValue"},{"Id":"STATUS","BytePosition":4,"Type":"Value","Properties":{"Id":"STATUS","BitLength":8,"DataType":"Long"}}]}');
+
+-- TELMERIO, CYLADOR, MSCM, GEN45, GTIS5, ELFA3 and ZENVAZA: the audit trail that TELMERIO's audit-trail service reads
+-- (its records as one collection).
+INSERT INTO Features VALUES ('AuditTrail', '{"Id":"AuditTrail","ReadService":"AUDIT_TRAIL"}');
+INSERT INTO Parameters VALUES
+  ('AUDIT_TRAIL', '{"Id":"AUDIT_TRAIL","NameMnemonic":"AUDIT_TRAIL","DataType":"Collection"}', 0, 0, 'AuditTrail');
 
 -- BMS, CAN Y2, VCCU, CCU2, CCU1, Nexus, BP 74E, Norledor, Galrotec, the coolant heater, the accessory inverter and SelreBex/MPCM:
 -- the features each family's feature factory and DTSF container serve, one plainest row each, and the parameters and routines they read.
