@@ -32,7 +32,7 @@ DROP TABLE Family;
 -- key), the MSCM's flashing system (category MSCMFLASHING, which the reflash screen looks for) and GTIS5 LORNETIA (whose id the
 -- main window's tabs follow).
 INSERT INTO Products SELECT column1, json_object('Id', column1, 'TitleMnemonic', column2 || '_TITLE', 'SubTitleMnemonic', column2 || '_SUBTITLE',
-  'SystemType', column3, 'ProductCategory', column4, 'ProductId', column1, 'ProductType', 'ECU', 'SupportsSimulator', 'true', 'IsHidden', 'false',
+  'SystemType', column3, 'SystemCategories', json_array(column4), 'ProductCategory', column4, 'ProductId', column1, 'ProductType', 'ECU', 'SupportsSimulator', 'true', 'IsHidden', 'false',
   'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', 'CAN', 'RequestCANID', 2016, 'ResponseCANID', 2024,
     'PingRequest', '3E00', 'PingResponse', '{0}7E'),
   'IsSystemRecoverySupported', 'false') FROM (VALUES ('3.1', 'ELFA3_V3_1', 'Tesla AM03', 'ELFA3'), ('MSCMFLASHING', 'MSCMFLASHING', 'MSCM', 'MSCMFLASHING'),

@@ -38,18 +38,25 @@ namespace MetadataServices.Metadata
         {
             CloseConnection();
             string path = dbName == InMemoryDb ? dbName : Path.Combine(_workingDir ?? "", dbName ?? "");
-            string script = path == InMemoryDb || File.Exists(path) ? null : ScriptFor(dbName);
+            bool create = path != InMemoryDb && !File.Exists(path);
             _connection = new SQLiteConnection("Data Source=" + path);
             _connection.Open();
-            if (script != null)
-                ExecuteNonQuery(File.ReadAllText(script));
+            if (create)
+            {
+                foreach (string script in ScriptsFor(dbName))
+                    ExecuteNonQuery(File.ReadAllText(script));
+            }
         }
 
-        private static string ScriptFor(string dbName)
+        /// <summary>The scripts that create a database: a system metadata file takes the shared system script, then its
+        /// family's own ("&lt;category&gt;.sql") where one ships; any other database its own script.</summary>
+        private static IEnumerable<string> ScriptsFor(string dbName)
         {
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database");
-            string script = Path.Combine(dir, dbName.EndsWith(MetadataConstants.SystemMetaDataFile) ? "SystemMetadata.sql" : dbName + ".sql");
-            return File.Exists(script) ? script : null;
+            string[] scripts = dbName.EndsWith(MetadataConstants.SystemMetaDataFile)
+                ? new[] { "SystemMetadata.sql", dbName.Substring(0, dbName.Length - MetadataConstants.SystemMetaDataFile.Length) + ".sql" }
+                : new[] { dbName + ".sql" };
+            return scripts.Select(s => Path.Combine(dir, s)).Where(File.Exists);
         }
 
         public void CloseConnection()
