@@ -142,7 +142,7 @@ namespace RalviNex.Tests
                 TelmerioSim.Sql("UPDATE Parameters SET Metadata = json_set(Metadata, '$.DID', @p0) WHERE ID = @p0", "COOLANT_TEMP")))
             {
                 var monitor = (ControllerHealthMonitorService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("ControllerHealthMonitor", sim.Data, sim.Metadata);
-                var coolant = monitor.InitParameters()["COOLANT"];
+                var coolant = Assert.Single(monitor.InitParameters());
                 monitor.StartMonitoring();
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => coolant.CurrentMessage.Text == "Coolant 90", 5000));
                 Assert.Equal(Applications.Core.MessageType.Info, coolant.CurrentMessage.Type);

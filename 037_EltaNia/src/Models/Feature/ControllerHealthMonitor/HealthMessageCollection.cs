@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Applications.Core;
 using Applications.Core.DataModel;
@@ -7,9 +9,9 @@ namespace EltaNia.Models.Feature.ControllerHealthMonitor
 {
     /// <summary>
     /// Read-only lookup of monitored items by health parameter id over a shared observable
-    /// dictionary.
+    /// dictionary; enumerating it gives the items, as the status bar lists their messages.
     /// </summary>
-    public class HealthMessageCollection
+    public class HealthMessageCollection : IEnumerable<HealthMonitorItem>
     {
         #region Fields
 
@@ -41,6 +43,10 @@ namespace EltaNia.Models.Feature.ControllerHealthMonitor
             // Throws if the collection was built with a null source, unlike the indexer.
             return items.TryGetValue(healthParameterId, out item);
         }
+
+        public IEnumerator<HealthMonitorItem> GetEnumerator() => items.Values.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         #endregion Methods
         #region Indexers
