@@ -85,11 +85,13 @@ namespace EvsaNia.Tests
         }
 
         // ExportBatchImagesCommand writes each selected image to the folder Save As named for it; Execute_ImportImage in a
-        // fresh working folder lists it under its work order, with the SIM system type ConnectToImageCommand looks for.
+        // fresh working folder lists it under its work order, and it connects as ConnectToImageCommand connects an image
+        // (a simulated controller over the stored file) with the captured values.
         [Fact]
-        public async Task ImagesExportedInABatchAreImportedElsewhereAndListed()
+        public async Task ImagesExportedInABatchAreImportedElsewhereListedAndConnected()
         {
             WorkorderService orders = await Connect(_dir);
+            _system.SystemService.CommService.Write("MAX_SPEED", new ParameterValue((byte[])null) { Id = "MAX_SPEED", Type = ValueDataType.UINT8, Value = "80" });
             WorkOrderImage image = NewWorkOrder(orders, out WorkOrder order);
             WorkOrderImage second = NewWorkOrder(orders, out _);
             var destinations = new Dictionary<string, string> { [image.IName] = _dir, [second.IName] = _dir };   // Save As
@@ -107,6 +109,11 @@ namespace EvsaNia.Tests
             Assert.True(offline.ImportImage(image.IName, _dir + "\\" + image.IName + ".adi"));
             WorkOrderImage imported = offline.GetImages(offline.GetWorkOrders(null, false).Single(o => o.WOID == order.WOID)).Single();
             Assert.Equal((image.IName, "SIM"), (imported.IName, imported.SystemTypeName));
+            _system = connection.GetAllSupportedSystems(CommType.Image).First(s => s.Controller.SystemType == "TELMERIO");
+            _system.Controller.OverrideSimulatorFile = offline.GetImageFilePath(imported.IName);
+            _system.Controller.CommType = CommType.Simulated;   // as ConnectionViewModel.Connect sets it
+            Assert.True((await connection.ConnectSystemAsync(_system, false)).IsSuccess);
+            Assert.Equal("80", _system.SystemService.CommService.Read("MAX_SPEED").Value.ToString());
         }
 
         // ConvertToTemplateCommand's CreateTemplate, ExportTemplateCommand, then Execute_ImportTemplate of the exported file
@@ -125,7 +132,7 @@ namespace EvsaNia.Tests
             string picked = Path.Combine(_dir, template.TName + ".adt");   // as the open-file dialog of this machine names it
             File.Copy(_dir + "\\" + template.TName + ".adt", picked);
             Assert.True(orders.ImportTemplate(picked));
-            template = orders.GetTemplates().First(t => t.TName == template.TName);
+            template = orders.GetTemplates().Single(t => t.TName == template.TName);
             Assert.Equal(saved, orders.TemplateServices.ReadTemplate(template));
 
             var unit = _system.SystemService.CommService;

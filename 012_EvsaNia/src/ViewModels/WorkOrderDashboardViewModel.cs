@@ -1878,15 +1878,11 @@ namespace EvsaNia.ViewModels
                 // connectible images. The match is cloned, so the shared entry in Images is not
                 // the one being connected.
                 ConnectibleEntityViewModel connectibleItem = _connectionViewModel.Images.FirstOrDefault(x => x.System.Title == SelectedImage.SystemTypeName)?.Clone() as ConnectibleEntityViewModel;
-                // For "SIM" images with no title match, "TELMERIO_ROVER" is used. "TELMERIO_POLKA" is used
-                // instead when that entry is already connected. These fallbacks are not cloned.
+                // A "SIM" image is matched by the product id its unit reported, the id of the system it
+                // was captured from.
                 if (connectibleItem == null && SelectedImage.SystemTypeName == "SIM")
                 {
-                    connectibleItem = _connectionViewModel.Images.FirstOrDefault(x => x.System.Id == "TELMERIO_ROVER") as ConnectibleEntityViewModel;
-                    if (connectibleItem.IsConnected)
-                    {
-                        connectibleItem = _connectionViewModel.Images.FirstOrDefault(x => x.System.Id == "TELMERIO_POLKA") as ConnectibleEntityViewModel;
-                    }
+                    connectibleItem = _connectionViewModel.Images.FirstOrDefault(x => x.System.Id == SelectedImage.ProductId)?.Clone() as ConnectibleEntityViewModel;
                 }
 
                 if (connectibleItem != null)
@@ -3009,10 +3005,11 @@ namespace EvsaNia.ViewModels
                         if (doConnect	 == true )
                         {
                             ConnectibleEntityViewModel item = _connectionViewModel.Images.FirstOrDefault(x => x.System.Title == requestedImage.SystemTypeName);
-                            // SIM images with no title match fall back to "TELMERIO_ROVER".
+                            // SIM images are matched by the product id their unit reported, the id of the
+                            // system they were captured from.
                             if(item == null && requestedImage.SystemTypeName=="SIM")
                             {
-                                item = _connectionViewModel.Images.FirstOrDefault(x => x.System.Id == "TELMERIO_ROVER");
+                                item = _connectionViewModel.Images.FirstOrDefault(x => x.System.Id == requestedImage.ProductId);
                             }
                             if (item != null)
                             {

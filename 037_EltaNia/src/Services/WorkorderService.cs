@@ -462,7 +462,11 @@ namespace EltaNia.Services
                 scmTemplateName = _dbService.AddTemplateRecordToDB(workOrderTemplate);
                 TemplateInputArguments templateInputArguments = GetTemplateInputArguments(scmTemplateName, workOrderImage, elements, templateVersion);
                 status = _templateServices.CreateSCMTemplate(templateInputArguments) == ErrorCodes.SUCCESS;
-                if (!status)
+                if (status)
+                {
+                    _WOTemplates.Add(workOrderTemplate);
+                }
+                else
                 {
                     string templateFile = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\ZenvivanScm WO_Photo Files" + "\\" + workOrderTemplate.TName;
 
