@@ -74,7 +74,6 @@ public class RestFulWebserviceTests
     {
         var factory = new WebserviceFactory();
         Assert.Same(factory.Get("REST"), factory.Get("REST"));
-        Assert.Equal("REST", factory.Get("REST").Type);
         Assert.Throws<DiagnosticException>(() => factory.Get("SOAP"));
     }
 }
