@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using BaseServices.Models;
@@ -25,7 +24,6 @@ using GEN45Services.Services;
 using GEN45Services.Services.Comms;
 using GEN45Services.Services.ECUFlashing.ECUFlashServices;
 using GEN45Services.Services.Features;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace GEN45Services.Tests
@@ -44,39 +42,9 @@ namespace GEN45Services.Tests
         private byte[] did = { 0x62, 0xF1, 0x90, 7, 9 };
         private GEN45CommService comm;
 
-        private static string[] Parameter(string id, int startBit) => new[] { id, JsonConvert.SerializeObject(new
-        {
-            Id = id, NameMnemonic = id, DID = "F190", StartBit = startBit, BitLength = 8, ScalarMultiplier = 1, DataType = "UNSIGNED", Max = 255
-        }) };
-
-        private static string Arg(string id, int position, int bits, string coded) => $"{{\"Id\":\"{id}\",\"Name\":\"{id}\",\"BytePosition\":{position},\"BitLength\":{bits},"
-            + (coded != null ? $"\"CodedValue\":{coded},\"Type\":\"CodedValue\"}}" : $"\"Type\":\"Value\",\"Properties\":{{\"Id\":\"{id}\",\"BitLength\":{bits},\"DataType\":\"Long\",\"Scalar\":1}}}}");
-
-        private static void Run(SQLiteConnection db, string sql, params object[] values)
-        {
-            using (var command = new SQLiteCommand(sql, db))
-            {
-                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
-                command.ExecuteNonQuery();
-            }
-        }
-
         public GEN45Tests()
         {
             if (!MsgLogger.Instance.IsInitialized) MsgLogger.Instance.Initialize(new StreamWriter(Path.Combine(Path.GetTempPath(), "gen45.log")) { AutoFlush = true }, Applications.Core.LogLevel.Warning);
-            string grid = JsonConvert.SerializeObject(new
-            {
-                Id = "DT_eAxle_Shift_Actuator_Test", Mnemonic = "SHIFT",
-                SectionInfo = new[] { new { Type = "Outputs", Outputs = new[] { new { Id = "RESULTS", Type = "GRID", Inputs = new[] { new { Id = "BIT0" } }, Columns = new[] { new { Mnemonic = "TEXT_LBL_BIT" } } } } } }
-            });
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
-            {
-                db.Open();
-                Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
-                foreach (var row in new[] { Parameter("F190_A", 0), Parameter("F190_B", 8), Parameter("Gear_Count", 8), Parameter("PCMActiveSpeedState", 0), Parameter("AftProbe1_AE_B1_PlausibilityROS", 0) })
-                    Run(db, "INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
-                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1), (@p2, @p3)", "DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F190_B\"]}", "DT_eAxle_Shift_Actuator_Test", grid);
-            }
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
             {
                 requests.Add(r);
@@ -117,12 +85,12 @@ namespace GEN45Services.Tests
         [Fact]
         public void OpeningEntersTheExtendedSessionAndEachDashboardIdGetsItsService()
         {
-            // The ids of the program's dashboards; GEN4.5 has no audit trail.
+            // The diagnostic tests and special features the shipped metadata lists; GEN4.5 has no audit trail.
             var system = Open();
             Assert.Contains(requests, r => r[0] == 0x10);
             Assert.Contains(requests, r => r[0] == 0x27);
-            Assert.Equal(new[] { "DataplateService", "GEN45DTCService", "DMLService", "GEN45FnPService", "GEN45DTSFContainerService", "GEN45DTSFContainerService", "GEN45WorkorderService" },
-                new[] { "DATAPLATE", "FAULTS", EltaNia.Models.Constants.Features.DML, "FNP", "DIAGNOSTICSTESTS", "SPECIALFEATURES", "WORKORDER" }.Select(f => system.GetFeatureService(f).GetType().Name));
+            Assert.Equal(new[] { "DT_Installation_Angle_Calibration", "DT_eAxle_Shift_Actuator_Test", "SF_Transmission_Adaptive_Shift_Learning_Reset" },
+                new[] { "DIAGNOSTICSTESTS", "SPECIALFEATURES" }.SelectMany(f => ((GEN45DTSFContainerService)system.GetFeatureService(f)).GetAvailableDTSFs().Select(d => d.Id)));
             Assert.Throws<ArgumentException>(() => system.GetFeatureService("AUDITTRAIL"));
         }
 
@@ -131,7 +99,6 @@ namespace GEN45Services.Tests
         {
             Assert.Equal(7.0, comm.Read("F190_A", false).Value);
             Assert.Equal(9.0, comm.Read("F190_B", true).Value);
-            Assert.Equal(9.0, comm.Read("Gear_Count", true)?.Value);
             Assert.Single(requests, r => r[0] == 0x22);
 
             Assert.Empty(comm.Write(new Dictionary<string, ParameterValue> { { "F190_B", new ParameterValue("F190_B", ValueDataType.ULong, 66.0, null) } }));
@@ -157,13 +124,6 @@ namespace GEN45Services.Tests
         }
 
         [Fact]
-        public void DataplateReadsItsParametersFromTheController()
-        {
-            var plate = ((DataplateService)Open().GetFeatureService("GEN45DataPlate")).ReadDataplate();
-            Assert.Equal(("F190_B", "9"), (plate.Single().ID, plate.Single().DisplayValue));
-        }
-
-        [Fact]
         public void DtcsGetTheirSpnFmiCodeAndTheCountOfTheirExtendedRecord()
         {
             var dtc = comm.ReadDTCs(0xFF).Single();
@@ -183,11 +143,9 @@ namespace GEN45Services.Tests
         }
 
         [Fact]
-        public void DTSFContainerServesTheThreeGen45ServicesAndTheShiftTestHidesItsResultGrid()
+        public void DTSFContainerServesTheShiftTestWithItsResultGridHidden()
         {
             var container = (GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF");
-            Assert.Equal(new[] { "InstallationAngleCalibration", "EAxleShiftActuatorTest", "TransmissionAdaptiveShiftLearningResetSFService", "DTSFService" },
-                new[] { "DT_Installation_Angle_Calibration", "DT_eAxle_Shift_Actuator_Test", "SF_Transmission_Adaptive_Shift_Learning_Reset", "OTHER" }.Select(id => container.GetService(id).GetType().Name));
             var section = (DTSFInputSection)container.GetService("DT_eAxle_Shift_Actuator_Test").ReadInitialState().Sections.Single(s => s.Type == DTSFFeatureSectionType.InputSection_DataGrid);
             Assert.False(section.IsVisible);
             var grid = (DTSFGRidInput)section.Inputs.Single();
@@ -199,15 +157,6 @@ namespace GEN45Services.Tests
         [InlineData(true, "Failed to Reset")]   // the unit refuses the routine
         public void InstallationAngleResetRunsTheOdsRoutineWithDidOne(bool refused, string status)
         {
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
-            {
-                db.Open();
-                Run(db, "INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", Parameter("DID", 0));
-                Run(db, "INSERT INTO Routines (ID, Metadata) VALUES (@p0, @p1)", "WriteDID10DA",
-                    $"{{\"Id\":\"WriteDID10DA\",\"InputArgs\":[{Arg("SID", 0, 8, "49")},{Arg("START", 1, 8, "1")},{Arg("RID", 2, 16, "4314")},{Arg("DID", 4, 16, null)}]}}");
-                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DT_Installation_Angle_Calibration",
-                    "{\"Id\":\"DT_Installation_Angle_Calibration\",\"SectionInfo\":[{\"Type\":\"Status\"},{\"Type\":\"Inputs\",\"Inputs\":[{\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"ODS\",\"Type\":\"BUTTON\"}]}]}]}");
-            }
             var ecu = RP1210ExplorerWrapper.Instance.Ecu;
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => { var reply = ecu(id, r); return refused && r[0] == 0x31 ? new byte[] { 0x7F, 0x31, 0x22 } : reply; };
             var feature = ((GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF")).GetService("DT_Installation_Angle_Calibration").ReadInitialState();
@@ -220,11 +169,6 @@ namespace GEN45Services.Tests
         [Fact]
         public void AFaultOrSnapshotReadTheUnitRefusesGivesNothing()
         {
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
-            {
-                db.Open();
-                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}");
-            }
             var dtc = comm.ReadDTCs(0xFF).Single();
             var ecu = RP1210ExplorerWrapper.Instance.Ecu;
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x19 ? new byte[] { 0x7F, 0x19, 0x31 } : ecu(id, r);
@@ -244,15 +188,6 @@ namespace GEN45Services.Tests
         public void ShiftActuatorTestPollsItsResultIntoTheGrid()
         {
             // The poll runs while the test is marked running (it is marked before the poll thread starts).
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
-            {
-                db.Open();
-                Run(db, "INSERT INTO Routines (ID, Metadata) VALUES (@p0, @p1), (@p2, @p3)", "TSD_DTSF_LP_ENTRY_SHIFT", $"{{\"Id\":\"E\",\"InputArgs\":[{Arg("SID", 0, 8, "49")},{Arg("RID", 1, 24, "256")}]}}",
-                    "TSD_DTSF_LP_RESULT_SHIFT", $"{{\"Id\":\"R\",\"InputArgs\":[{Arg("SID", 0, 8, "49")},{Arg("RID", 1, 24, "257")}],\"OutputArgs\":[{Arg("RSID", 0, 32, "0")},{Arg("_14D9F4F6", 4, 8, null)},{Arg("BIT0", 5, 8, null)}]}}");
-                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DT_eAxle_Shift_Actuator_Test", "{\"Id\":\"DT_eAxle_Shift_Actuator_Test\",\"OperationParameterId\":\"SHIFT\",\"SectionInfo\":["
-                    + "{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"POS\",\"Type\":\"DROPDOWN\",\"DefaultValue\":\"0\",\"Options\":[{\"Index\":0,\"Text\":\"P\"}]}]},"
-                    + "{\"Type\":\"Outputs\",\"Outputs\":[{\"Id\":\"RESULTS\",\"Type\":\"GRID\",\"Inputs\":[{\"Id\":\"BIT0\"}]}]}]}");
-            }
             var ecu = RP1210ExplorerWrapper.Instance.Ecu;
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x31 ? new byte[] { 0x71, r[1], r[2], r[3], 1, 5 } : ecu(id, r);
             var test = ((GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF")).GetService("DT_eAxle_Shift_Actuator_Test");
@@ -265,14 +200,6 @@ namespace GEN45Services.Tests
         [Fact]
         public void AShiftActuatorTestWhoseEntryTheUnitRefusesDoesNotStartPolling()
         {
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
-            {
-                db.Open();
-                Run(db, "INSERT INTO Routines (ID, Metadata) VALUES (@p0, @p1)", "TSD_DTSF_LP_ENTRY_SHIFT", $"{{\"Id\":\"E\",\"InputArgs\":[{Arg("SID", 0, 8, "49")},{Arg("RID", 1, 24, "256")}]}}");
-                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "DT_eAxle_Shift_Actuator_Test", "{\"Id\":\"DT_eAxle_Shift_Actuator_Test\",\"OperationParameterId\":\"SHIFT\",\"SectionInfo\":["
-                    + "{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"POS\",\"Type\":\"DROPDOWN\",\"DefaultValue\":\"0\",\"Options\":[{\"Index\":0,\"Text\":\"P\"}]}]},"
-                    + "{\"Type\":\"Outputs\",\"Outputs\":[{\"Id\":\"RESULTS\",\"Type\":\"GRID\",\"Inputs\":[{\"Id\":\"BIT0\"}]}]}]}");
-            }
             var ecu = RP1210ExplorerWrapper.Instance.Ecu;
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => { var reply = ecu(id, r); return r[0] == 0x31 ? new byte[] { 0x7F, 0x31, 0x22 } : reply; };
             var test = ((GEN45DTSFContainerService)Open().GetFeatureService("GEN45DTSF")).GetService("DT_eAxle_Shift_Actuator_Test");

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using BaseServices.Models;
@@ -31,7 +30,8 @@ namespace GEN45Services.Tests
         {
             RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN",
             PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "GEN45", SystemId = "GEN45", SystemType = "GEN45",
-            // The product's identification: the controller is recognised once its part number DID answers.
+            // The product's identification (ECU.Identifications, which the shipped application metadata does not list): the
+            // controller is recognised once its part number DID answers; without one the finish step cannot identify it.
             Identifications = new MetadataServices.Models.Identification { Condition = "RESPONDPIDS", Identifiers = new List<MetadataServices.Models.Identifier> { new MetadataServices.Models.Identifier { Id = "PART_NUMBER" } } },
         };
 
@@ -51,12 +51,6 @@ namespace GEN45Services.Tests
         [Fact]
         public void ReflashOfAReadableFileKeyCyclesReconnectsAndSucceeds()
         {
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "GEN45_Metadata.db")))
-            {
-                db.Open();
-                new SQLiteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")), db).ExecuteNonQuery();
-                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('PART_NUMBER', '{\"Id\":\"PART_NUMBER\",\"DID\":\"F187\",\"BitLength\":8,\"DataType\":\"UNSIGNED\"}', 0, 0, NULL)", db).ExecuteNonQuery();
-            }
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 0x01, 0xF4 } : r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : new byte[] { 0x7F, r[0], 0x11 };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
