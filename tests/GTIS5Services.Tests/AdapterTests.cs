@@ -29,7 +29,7 @@ namespace GTIS5Services.Tests
             var opened = comm.OpenConnection(new Controller
             {
                 RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN",
-                PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ECU", SystemId = "GTIS5_LORNETIA",
+                PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "GTIS5", SystemId = "GTIS5_LORNETIA",
             }, false).Result;
             Assert.True(opened.IsSuccess, opened.ErrorCode.ToString());
             return comm;

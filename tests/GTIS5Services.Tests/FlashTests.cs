@@ -18,7 +18,6 @@ using GTIS5Services.Services.Comms;
 using GTIS5Services.Services.ECUFlashing.ECUFlashServices;
 using GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachines;
 using GTIS5Services.Services.Features;
-using MetadataServices.Metadata;
 using Xunit;
 
 // AdapterTests and the flash tests share the adapter stand-in: one test at a time.
@@ -104,10 +103,8 @@ namespace GTIS5Services.Tests
         public void SecureLogonTakesAUnitFromItsApplicationIntoTheBootloader()
         {
             var requests = new List<byte[]>();
-            using (var sim = new SimGtis5(SimGtis5.Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "ActiveDiagnosticSessionStatus",
-                "{\"Id\":\"ActiveDiagnosticSessionStatus\",\"NameMnemonic\":\"S\",\"DID\":\"F186\",\"StartBit\":0,\"BitLength\":32,\"ScalarMultiplier\":1,\"DataType\":\"UNSIGNED\",\"Max\":4294967295}")))
+            using (var sim = new SimGtis5())
             {
-                File.Copy(Path.Combine(sim.Dir, "GTIS5" + MetadataConstants.SystemMetaDataFile), Path.Combine(sim.Dir, "GTIS5_LORNETIA" + MetadataConstants.SystemMetaDataFile));
                 // The application reports a session status above 0xFFFF, the bootloader (after the programming session request, 10 02) 0x40; seeds are zero (unlocked).
                 var comm = AdapterTests.Open(r => r[0] == 0x22 ? (requests.Any(q => q[0] == 0x10 && q[1] == 0x02) ? new byte[] { 0x62, 0xF1, 0x86, 0x40, 0, 0, 0 } : new byte[] { 0x62, 0xF1, 0x86, 1, 0, 0, 1 })
                     : r[0] == 0x27 ? new byte[] { 0x67, r[1], 0, 0, 0, 0 } : new byte[] { (byte)(r[0] + 0x40), r[1], 0, 0x32, 0x01, 0xF4 }, requests, sim.Dir);
@@ -139,7 +136,7 @@ namespace GTIS5Services.Tests
             try
             {
                 Assert.True(comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN",
-                    PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ECU", SystemId = "GTIS5_LORNETIA" }, false).Result.IsSuccess);
+                    PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "GTIS5", SystemId = "GTIS5_LORNETIA" }, false).Result.IsSuccess);
                 File.WriteAllText(Path.Combine(dir, "a.H3h"), ":020000040000FA\n:04100000DEADBEEFB4\n:00000001FF\n");
                 File.WriteAllText(Path.Combine(dir, "b.H3h"), ":020000040000FA\n:0420000001020304D2\n:00000001FF\n");
                 File.WriteAllText(Path.Combine(dir, "pkg.6972"), @"<ODX MODEL-VERSION=""2.0.1""><FLASH ID=""F""><SHORT-NAME>F</SHORT-NAME><ECU-MEMS><ECU-MEM ID=""M""><SHORT-NAME>M</SHORT-NAME><MEM>
@@ -168,7 +165,6 @@ namespace GTIS5Services.Tests
         /// </summary>
         private static Flash Prepared(SimGtis5 sim, byte[] refused, List<IFlashingProgressEventArgs> failures, out GTIS5CommService comm)
         {
-            File.Copy(Path.Combine(sim.Dir, "GTIS5" + MetadataConstants.SystemMetaDataFile), Path.Combine(sim.Dir, "GTIS5_LORNETIA" + MetadataConstants.SystemMetaDataFile));
             var requests = new List<byte[]>();
             // The session status reads the application (above 0xFFFF) until the programming session (10 02) takes the unit into its bootloader (0x40).
             comm = AdapterTests.Open(r => r.Take(refused.Length).SequenceEqual(refused) ? new byte[] { 0x7F, r[0], 0x22 }
@@ -178,16 +174,14 @@ namespace GTIS5Services.Tests
             File.WriteAllText(Path.Combine(sim.Dir, "app.H3h"), ":020000040000FA\n:04100000DEADBEEFB4\n:00000001FF\n");
             File.WriteAllText(Path.Combine(sim.Dir, "pkg.6972"), Odx);
             var vehicle = new Gtis5Vehicle();
-            // Identified as a reconnected unit is: by the identifiers of its controller (none here).
+            // Identified as a reconnected unit is: by its product's identifiers (ECU.Identifications), which the shipped
+            // application metadata does not list; without them the finish step cannot identify the unit.
             vehicle.Controller.Identifications = new MetadataServices.Models.Identification { Condition = "ANY", Identifiers = new List<MetadataServices.Models.Identifier>() };
             var flash = new Flash(new ECUFlashServiceContext(vehicle, comm, sim.Dir, null));
             flash.ProgressChanged += (s, e) => { if (e.StepStatus == FlashingStateStatus.Failed) failures.Add(e); };
             Assert.True(flash.PrepareForFlashing(new ECUFlashConnectionConfig { FilesInFlashPackage = new List<string> { Path.Combine(sim.Dir, "pkg.6972"), Path.Combine(sim.Dir, "app.H3h") } }).Result.Success);
             return flash;
         }
-
-        private static SimGtis5 SessionStatusSim() => new SimGtis5(SimGtis5.Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "ActiveDiagnosticSessionStatus",
-            "{\"Id\":\"ActiveDiagnosticSessionStatus\",\"NameMnemonic\":\"S\",\"DID\":\"F186\",\"StartBit\":0,\"BitLength\":32,\"ScalarMultiplier\":1,\"DataType\":\"UNSIGNED\",\"Max\":4294967295}"));
 
         /// <summary>Each step of the chain, refused by the unit where it fails, reports Failed with its code and hands on to the finish step.</summary>
         [Theory]
@@ -200,7 +194,7 @@ namespace GTIS5Services.Tests
         public void ARefusedStepFailsWithItsCodeIntoTheFinishStep(int step, byte[] refused, FlashServiceErrorCodes code)
         {
             var failures = new List<IFlashingProgressEventArgs>();
-            using (var sim = SessionStatusSim())
+            using (var sim = new SimGtis5())
             {
                 var states = Prepared(sim, refused, failures, out GTIS5CommService comm).States();
                 try
@@ -219,7 +213,7 @@ namespace GTIS5Services.Tests
         public void AReflashRefusedAtInitializationReturnsThatStepsCode()
         {
             var failures = new List<IFlashingProgressEventArgs>();
-            using (var sim = SessionStatusSim())
+            using (var sim = new SimGtis5())
             {
                 var flash = Prepared(sim, new byte[] { 0x10, 0x03 }, failures, out GTIS5CommService comm);
                 var result = (ECUFlashStateActionData)flash.Reflash(null).Result;
@@ -234,7 +228,7 @@ namespace GTIS5Services.Tests
         public void AKeyCycleThatCannotResumeTheLinkFailsTheFinishStep()
         {
             var failures = new List<IFlashingProgressEventArgs>();
-            using (var sim = SessionStatusSim())
+            using (var sim = new SimGtis5())
             {
                 var finish = Prepared(sim, new byte[] { 0x99 }, failures, out GTIS5CommService comm).States().Last();
                 KeyCycleService.Instance.Initialize(new CommsGatewayRegistry());   // as the connection service does at start

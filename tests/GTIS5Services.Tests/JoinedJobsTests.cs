@@ -16,14 +16,13 @@ namespace GTIS5Services.Tests
         public void MonitorSpecialFeatureShowsTheValuesItReadsWhileRunningAndStops()
         {
             // The monitor feature's id is a hidden string: its placeholder is the key's number.
-            using (var sim = new SimGtis5(SimGtis5.Parameter("COOLANT_TEMP", "UINT8"), SimGtis5.Feature("3584", "{\"Id\":\"3584\",\"Mnemonic\":\"MON\",\"SectionInfo\":["
-                + "{\"Type\":\"Monitors\",\"Monitors\":[\"COOLANT_TEMP\"]},{\"Type\":\"Footer\",\"Items\":[{\"Id\":\"DT_INPUT_BTNSTARTSTOP\",\"Action\":\"DT_INPUT_BTNSTART\"}]}]}")))
+            using (var sim = new SimGtis5())
             {
                 // Opened as the connection service opens a system: its data service is initialized.
-                Assert.True(sim.System.OpenService(new Controller { SystemType = "GTIS5", SystemId = "GTIS5_LORNETIA", CommType = CommType.J2534 }, new Dictionary<string, ICommService>()).IsSuccess);
+                Assert.True(sim.System.OpenService(sim.Controller, new Dictionary<string, ICommService>()).IsSuccess);
                 var monitor = ((IDTSFContainerService)sim.System.GetFeatureService("SPECIALFEATURES")).GetService("3584");
                 var feature = monitor.ReadInitialState();
-                var coolant = feature.Sections.OfType<DTSFMonitorSection>().Single().Monitors.Single();
+                var coolant = feature.Sections.OfType<DTSFMonitorSection>().Single(s => s.Type == DTSFFeatureSectionType.Monitors).Monitors.Single();
                 var button = feature.Sections.OfType<DTSFFooterSection>().Single().Items.Single();
                 Assert.Equal("90", coolant.DisplayValue);
 
