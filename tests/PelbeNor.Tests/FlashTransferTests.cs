@@ -10,7 +10,6 @@ using CommServices.Services.Comms;
 using CommServices.Services.VCIs;
 using Common;
 using Diagnostics.Communications;
-using MetadataServices.Services;
 using PelbeNor.Services.Comms;
 using PelbeNor.Services.ECUFlashing.ECUFlashServices;
 using Xunit;
@@ -42,12 +41,6 @@ namespace PelbeNor.Tests
         [Fact]
         public void RefusedLaterChunkFailsTheFlashAsATransferError()
         {
-            new MetadataService(dir, "ZENVAZA", "ZENVAZA").SystemMetadata.GetAllParameterIds();
-            using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(dir, "ZENVAZA_Metadata.db")))
-            {
-                db.Open();
-                new System.Data.SQLite.SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('APPVerInfo', '{\"Id\":\"APPVerInfo\",\"DID\":\"F1A1\",\"DataType\":\"UNSIGNED\",\"BitLength\":16,\"ScalarMultiplier\":1,\"Max\":65535}', 0, 0, NULL)", db).ExecuteNonQuery();
-            }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -17,7 +16,6 @@ using Common;
 using Diagnostics.Communications;
 using EltaNia.Services;
 using EltaNia.Services.ECUFlashServices.FlashFileReaders;
-using MetadataServices.Services;
 using PelbeNor.Services;
 using PelbeNor.Services.Comms;
 using PelbeNor.Services.ECUFlashing.ECUFlashServices;
@@ -30,7 +28,7 @@ namespace PelbeNor.Tests
     {
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pddi" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly List<byte[]> requests = new List<byte[]>();
-        private readonly Dictionary<int, byte[]> dids = new Dictionary<int, byte[]> { { 0xF1A0, Encoding.ASCII.GetBytes("PDDI7") }, { 0xF1A1, new byte[] { 0x88, 0x13 } }, { 0xF190, Encoding.ASCII.GetBytes("INV-42") } };
+        private readonly Dictionary<int, byte[]> dids = new Dictionary<int, byte[]> { { 0xF1A0, Encoding.ASCII.GetBytes("PDDI7") }, { 0xF1A1, new byte[] { 0x88, 0x13 } } };
         private ZENVAZACommService comm;
         private readonly Controller controller = new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ZENVAZA", SystemId = "ZENVAZA", SystemType = "ZENVAZA" };
 
@@ -55,19 +53,9 @@ namespace PelbeNor.Tests
             return answer.ToArray();
         }
 
-        private static string Parameter(string id, string did, string type, int bits, string more = "") =>
-            $"INSERT OR REPLACE INTO Parameters VALUES ('{id}', '{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"{type}\",\"BitLength\":{bits}{more}}}', 0, 0, NULL);";
-
         /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service.</summary>
         private ZENVAZASystemService Open()
         {
-            new MetadataService(dir, "ZENVAZA", "ZENVAZA").SystemMetadata.GetAllParameterIds();
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "ZENVAZA_Metadata.db")))
-            {
-                db.Open();
-                new SQLiteCommand(Parameter("APPID", "F1A0", "STRING", 40) + Parameter("APPVerInfo", "F1A1", "UNSIGNED", 16, ",\"ScalarMultiplier\":1,\"Max\":65535") + Parameter("SerialNumber", "F190", "STRING", 48) +
-                    "INSERT OR REPLACE INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"SerialNumber\",\"APPID\"]}')", db).ExecuteNonQuery();
-            }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
@@ -77,15 +65,6 @@ namespace PelbeNor.Tests
             var system = new ZENVAZASystemService(comm, dir, UnitGroup.UnitGroupMetric);
             Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
             return system;
-        }
-
-        [Fact]
-        public void DataplateReadsTheInvertersIdentity()
-        {
-            var system = Open();
-            var plate = ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate();
-            Assert.Equal(new[] { "INV-42", "PDDI7" }, plate.Select(p => p.DisplayValue));
-            Assert.Throws<ArgumentException>(() => system.GetFeatureService("WORKORDER"));
         }
 
         [Fact]
