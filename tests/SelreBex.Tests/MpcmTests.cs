@@ -73,11 +73,10 @@ namespace SelreBex.Tests
             {
                 db.Open();
                 new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('F18C_SN', '{\"Id\":\"F18C_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":48}', 0, 0, NULL);" +
-                    Parameter("PCM_BUILD_VERSION", "F1B0", "STRING", 24) + Parameter("TRNM_P", "0101", "UNSIGNED", 8) + Parameter("IDLE_T", "0102", "UNSIGNED", 8) +
+                    Parameter("TRNM_P", "0101", "UNSIGNED", 8) + Parameter("IDLE_T", "0102", "UNSIGNED", 8) +
                     "INSERT OR REPLACE INTO Features VALUES ('FNP', '{\"Id\":\"FNP\",\"Parameters\":[\"TRNM_P\",\"IDLE_T\"],\"Elements\":[{\"DID\":\"TRNM_P\",\"Adjustable\":true},{\"DID\":\"IDLE_T\",\"Adjustable\":true}]}');" +
                     "INSERT OR REPLACE INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F18C_SN\"]}');" +
-                    "INSERT OR REPLACE INTO Features VALUES ('DTCs', '{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P1A1A\",\"Code\":6682,\"DescMnemonic\":\"PUMP\"}],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}');" +
-                    "INSERT OR REPLACE INTO Features VALUES ('DIAGNOSTICSTESTS', '{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"WriteSetParameters\",\"Mnemonic\":\"B\"},{\"Id\":\"FTISONLY\",\"Mnemonic\":\"F\",\"FTIS\":{}}]}')", db).ExecuteNonQuery();
+                    "INSERT OR REPLACE INTO Features VALUES ('DTCs', '{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P1A1A\",\"Code\":6682,\"DescMnemonic\":\"PUMP\"}],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}')", db).ExecuteNonQuery();
             }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
@@ -147,9 +146,10 @@ namespace SelreBex.Tests
         public void DtsfContainerServesEachTestByItsServiceName()
         {
             var container = (IDTSFContainerService)Open().GetFeatureService("DIAGNOSTICSTESTS");
-            Assert.Equal(new[] { "WriteSetParameters", "FTISONLY" }, container.GetAvailableDTSFs().Select(d => d.Id));
-            var names = new[] { "RetrieveControllerParamatersSettingError", "SetControllerInformationService", "SetFDBAIParametersService", "WriteSetParameters", "OTHER" };
-            Assert.Equal(new[] { "DtsfGridFeature", "DtsfGridService", "ExtendedDtsfService", "BasicDtsfService", "DTSFService" }, names.Select(n => container.GetService(n).GetType().Name));
+            // The tests the shipped metadata lists; no job test runs them, so their routing is checked here.
+            var names = container.GetAvailableDTSFs().Select(d => d.Id).ToList();
+            Assert.Equal(new[] { "RetrieveControllerParamatersSettingError", "SetControllerInformationService", "SetFDBAIParametersService", "WriteSetParameters" }, names);
+            Assert.Equal(new[] { "DtsfGridFeature", "DtsfGridService", "ExtendedDtsfService", "BasicDtsfService" }, names.Select(n => container.GetService(n).GetType().Name));
         }
 
         [Fact]
