@@ -62,7 +62,7 @@ namespace CCU1Services.Tests
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
             VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
             comm = new CCU1CommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
-            var controller = new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "CCU1", SystemId = "CCU1", SystemType = "CCU1 (ZENVAZA)" };
+            var controller = new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "CCU1 (ZENVAZA)", SystemId = "CCU1 (ZENVAZA)", SystemType = "CCU1 (ZENVAZA)" };
             Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
             var system = new CCU1SystemService(comm, dir, UnitGroup.UnitGroupMetric);
             // The factory accepts one feature id, a hidden string: its placeholder is the key's number.

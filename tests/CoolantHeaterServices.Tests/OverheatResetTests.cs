@@ -53,7 +53,7 @@ namespace CoolantHeaterServices.Tests
         private IEnumerable<CANMessageWrapper> Broadcast(CANMessageWrapper sent) =>
             heaters.Select(sa => new CANMessageWrapper { Id = 0x18062100u | sa, Data = new byte[] { 0, 0, 0, 0, 0, 0, 0, heaterState } }).ToList();
 
-        private static Controller Heater(string type) => new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_250K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "CoolantHeater", SystemId = "CoolantHeater", SystemType = type };
+        private static Controller Heater(string type) => new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_250K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "Coolant Heater (PWM)", SystemId = "Coolant Heater (PWM)", SystemType = type };
 
         /// <summary>As the program joins the family: comm services of CommFactory, SystemFactory's system service with its J1939 sub-system link, the factory's container.</summary>
         private DTSFService OpenReset()

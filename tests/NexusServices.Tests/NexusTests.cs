@@ -46,7 +46,7 @@ namespace NexusServices.Tests
             var opened = comm.OpenConnection(new Controller
             {
                 RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E",
-                SystemType = "Nexus", SystemId = "Nexus", SystemCategory = "ECU",
+                SystemType = "Nexus", SystemId = "Nexus", SystemCategory = "Nexus",
                 SubsystemAddressMappings = new List<SubsystemAddressMapping>
                 {
                     new SubsystemAddressMapping { SubsystemId = "PACK1", MappingId = 1, RequestCanId = 0x7E0, ResponseCanId = 0x7E8 },
@@ -86,7 +86,7 @@ namespace NexusServices.Tests
         [Fact]
         public void FaultCountWithoutFaultMetadataFails()
         {
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "ECU" + MetadataConstants.SystemMetaDataFile)))
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "Nexus" + MetadataConstants.SystemMetaDataFile)))
             {
                 connection.Open();
                 new SQLiteCommand("DELETE FROM Features WHERE Id = 'DTCs'", connection).ExecuteNonQuery();
