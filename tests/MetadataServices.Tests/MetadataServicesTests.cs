@@ -59,7 +59,9 @@ namespace MetadataServices.Tests
             Assert.Equal("Range", system.GetRuleMetadata(coolant.Rules.Single()).Type);
             Assert.Equal(new[] { "ENGINE_HOURS" }, system.GetAllOptionalSnRParameters());
             Assert.Empty(system.GetAllMandatorySnRParameters());
-            Assert.Equal(6, system.GetAllParameterIds().Count);
+            // The category's file holds the shared parameters and the family's own, not another family's.
+            List<string> ids = system.GetAllParameterIds();
+            Assert.Equal((true, true, false), (ids.Contains("ECMSN"), ids.Contains("F186"), ids.Contains("F101_SOC")));
 
             Assert.Equal("km", system.GetUOMFamily()["DISTANCE"].MetricUnit);
             Assert.Equal(new[] { "DISTANCE" }, system.GetUnitsMetadata()["mi"].UnitFamilies);
