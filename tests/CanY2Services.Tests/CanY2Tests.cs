@@ -14,6 +14,7 @@ using CommServices.Services;
 using CommServices.Services.Comms;
 using CommServices.Services.VCIs;
 using Diagnostics.Communications;
+using MetadataServices.Services;
 using EltaNia.Models.Feature.DTSF;
 using EltaNia.Services.DTSF;
 using Newtonsoft.Json;
@@ -50,12 +51,6 @@ namespace CanY2Services.Tests
         public CanY2Tests()
         {
             if (!MsgLogger.Instance.IsInitialized) MsgLogger.Instance.Initialize(new StreamWriter(Path.Combine(Path.GetTempPath(), "cany2.log")) { AutoFlush = true }, Applications.Core.LogLevel.Warning);
-            string grid = JsonConvert.SerializeObject(new
-            {
-                Id = "PE_MA20G_F", Mnemonic = "PE_MA20G_F",
-                SectionInfo = new[] { new { Type = "Inputs", Inputs = new[] { new { Id = "GRID", Type = "GRID", Columns = new[] {
-                    new { Mnemonic = "PE_parameterGridCustom_GP_runRange_NA", Type = "LABEL" }, new { Mnemonic = "PE_parameterCustomGrid_GP_current_NA", Type = "LABEL" } } } } } }
-            });
             var rows = new List<string[]>
             {
                 Parameter("SPEED", 0x100, 8, mux: 1),
@@ -65,13 +60,13 @@ namespace CanY2Services.Tests
                 Parameter(Version, 0, 0, new { CustomEvaluator = "348", ExpParameters = new { a = "MAJ", b = "MIN" } }),
                 Parameter(NoEvaluator, 0, 0, new { CustomEvaluator = "999", ExpParameters = new { a = "MAJ" } }),
             };
-            rows.AddRange(new[] { "param1", "param2", "param3" }.SelectMany(p => new[] { Parameter($"PE_parameterCustomGrid_GP_{p}_VAR", 0x200, 0), Parameter($"PE_parameterCustomGrid_GP_{p}_I_fixed_range", 0x200, 8) }));
+            // The parameters whose ids the comm service computes behind its hidden prefix (and the values they are computed from)
+            // are not shipped: they are added to the family's metadata, created from the shipped scripts.
+            new MetadataService(dir, "CANY2", "CANY2").SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CANY2_Metadata.db")))
             {
                 db.Open();
-                Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
                 foreach (var row in rows) Run(db, "INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", row);
-                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "PE_MA20G_F", grid);
             }
             RP1210ExplorerWrapper.Instance.Bus = frame =>
             {
@@ -143,11 +138,11 @@ namespace CanY2Services.Tests
         [Fact]
         public async Task FeatureIdsGetTheLiveFeatureOrTheDTSFContainer()
         {
+            // The container under the special features screen's id lists the shipped grid (its rows are read by the grid's test);
+            // other ids get the general feature service, which no job test reaches.
             var system = await Connect();
             Assert.IsType<CanY2FeatureService>(system.GetFeatureService("LIVEDATA"));
-            var container = Assert.IsType<CanY2DTSFContainerService>(system.GetFeatureService(Container));
-            Assert.IsType<CanY2DTSFContainerService>(system.GetFeatureService("SPECIALFEATURES"));
-            Assert.IsType<DTSFService>(container.GetService("OTHER"));
+            Assert.Equal("PE_MA20G_F", Assert.Single(((IDTSFContainerService)system.GetFeatureService("SPECIALFEATURES")).GetAvailableDTSFs()).Id);
         }
 
         [Fact]

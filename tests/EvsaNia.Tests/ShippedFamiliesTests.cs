@@ -36,9 +36,7 @@ namespace EvsaNia.Tests
         [InlineData("CYLADOR", true)]
         [InlineData("ZENVAZA", false)]
         [InlineData("ELFA3", true)]
-        [InlineData("CANY2", true)]
         [InlineData("GEN45", true)]
-        [InlineData("VCCU", true)]
         [InlineData("GTIS5", true)]
         [InlineData("CCU2", true)]
         public async Task EachDemoFamilyConnectsAndReadsItsDataplateAndFaults(string id, bool faults)
@@ -48,6 +46,17 @@ namespace EvsaNia.Tests
                 .Descendants("P").First(p => (string)p.Attribute("ID") == "ECMSN").Attribute("V").Value;
             Assert.Equal(serial, Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
             if (faults) Assert.NotEmpty(((DTCService)system.SystemService.GetFeatureService("FAULTS")).ReadDTCs());
+        }
+
+        // A VCCU and a CAN Y2 get no dataplate or faults tab (the main window enables Special Features, and Calibration for a
+        // CAN Y2): SpecialFeaturesViewModel's list of the container the family's factory serves.
+        [Theory]
+        [InlineData("VCCU")]
+        [InlineData("CANY2")]
+        public async Task SpecialFeaturesFamilyConnectsAndListsItsFeaturesInDemoMode(string id)
+        {
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), id);
+            Assert.NotEmpty(((EltaNia.Services.DTSF.IDTSFContainerService)system.SystemService.GetFeatureService("SPECIALFEATURES")).GetAvailableDTSFs());
         }
 
         // AuditTrailViewModel's GetAuditTrailData on a TELMERIO: the records its sim file holds.

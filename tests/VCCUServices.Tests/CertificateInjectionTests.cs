@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -25,7 +24,6 @@ namespace VCCUServices.Tests
     [Collection("settings")]
     public class CertificateInjectionTests : IDisposable
     {
-        private const string FeatureId = "052f1a34-3c1c-4e9f-85d7-80706b8bfed0";
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "vccu" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly List<byte[]> requests = new List<byte[]>();
         private bool refuseReset;
@@ -46,18 +44,12 @@ namespace VCCUServices.Tests
             requests.Add(r);
             if (refuse(r) is byte[] refusal) return refusal;
             if (r[0] == 0x11 && refuseReset) return new byte[] { 0x7F, 0x11, 0x22 };
-            if (r[0] == 0x22) return new byte[] { 0x62, r[1], r[2], 7 };
+            if (r[0] == 0x22) return r[1] == 0xF1 && r[2] == 0xA0 ? new byte[] { 0x62, r[1], r[2], 0, 0, 0, 7 } : new byte[] { 0x62, r[1], r[2], 7 };
             return r[0] == 0x10 ? new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 } : new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
         }
 
         private IxdalinCCU OpenCertificateInput()
         {
-            new MetadataService(dir, "VCCU", "VCCU").SystemMetadata.GetAllParameterIds();
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
-            {
-                db.Open();
-                new SQLiteCommand("INSERT OR REPLACE INTO Features VALUES (@id, @json)", db) { Parameters = { new SQLiteParameter("@id", FeatureId), new SQLiteParameter("@json", "{\"Id\":\"" + FeatureId + "\",\"Mnemonic\":\"CCU\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"CCU\",\"Type\":\"BOSCHCCU\"}]}]}") } }.ExecuteNonQuery();
-            }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
@@ -67,7 +59,7 @@ namespace VCCUServices.Tests
             Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
             // The id and cast of the special features screen (SpecialFeaturesViewModel), the only screen a VCCU enables.
             var container = (IDTSFContainerService)new VCCUSystemService(comm, dir, UnitGroup.UnitGroupMetric).GetFeatureService("SPECIALFEATURES");
-            return container.GetService(FeatureId).ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.OfType<IxdalinCCU>().Single();
+            return container.GetService(Assert.Single(container.GetAvailableDTSFs()).Id).ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.OfType<IxdalinCCU>().Single();
         }
 
         private static Notification RunUntilDone(Action command)
@@ -95,21 +87,10 @@ namespace VCCUServices.Tests
             Assert.EndsWith("FAIL", RunUntilDone(() => input.FactoryResetCommand.Execute(null)).Value);
         }
 
-        /// <summary>The certificate input opened, with one more parameter in the unit's metadata.</summary>
-        private void OpenWithParameter(string id, string json)
+        /// <summary>The VCCU data service over the live link.</summary>
+        private VCCUDataService Data()
         {
             OpenCertificateInput();
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
-            {
-                db.Open();
-                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", db) { Parameters = { new SQLiteParameter("@id", id), new SQLiteParameter("@json", json) } }.ExecuteNonQuery();
-            }
-        }
-
-        /// <summary>The VCCU data service over the live link, with one unsigned byte parameter read from its DID.</summary>
-        private VCCUDataService DataWithParameter(string id, string did, string more = "")
-        {
-            OpenWithParameter(id, $"{{\"Id\":\"{id}\",\"DID\":\"{did}\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0{more}}}");
             var data = new VCCUDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
             data.Initialize();
             return data;
@@ -118,36 +99,36 @@ namespace VCCUServices.Tests
         [Fact]
         public void FieldReadAgainIsTakenFromTheReplyKeptForItsDid()
         {
-            OpenWithParameter("Gear~Count", "{\"Id\":\"Gear~Count\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
-            comm.Read("Gear~Count", false);
+            OpenCertificateInput();
+            comm.Read("R_Cert_UnixTime", false);
             // A field named apart from its DID, read again from the reply kept for that DID.
-            Assert.Equal((7L, 4), (Convert.ToInt64(comm.Read("Gear~Count", true)?.Value), comm.ReadRawValue("Gear~Count").Length));
+            Assert.Equal((7L, 7), (Convert.ToInt64(comm.Read("R_Cert_UnixTime", true)?.Value), comm.ReadRawValue("R_Cert_UnixTime").Length));
         }
 
         [Fact]
         public void AWriteWhereAllSucceededKeepsTheWrittenValue()
         {
-            var data = DataWithParameter("F191", "F191", ",\"Max\":255");
-            Assert.Equal("7", data.Read("F191", ReadWriteFlags.None).DisplayValue);
-            Assert.Empty(data.Write(new Dictionary<string, object> { { "F191", 9 } }, ReadWriteFlags.None));
+            var data = Data();
+            Assert.Equal("7", data.Read("R_Cert_UnixTime", ReadWriteFlags.None).DisplayValue);
+            Assert.Empty(data.Write(new Dictionary<string, object> { { "R_Cert_UnixTime", 9 } }, ReadWriteFlags.None));
             // The cache holds the value written.
-            Assert.Equal("9", data.Read("F191", ReadWriteFlags.UseCached).DisplayValue);
+            Assert.Equal("9", data.Read("R_Cert_UnixTime", ReadWriteFlags.UseCached).DisplayValue);
         }
 
         [Fact]
         public void AWriteTheUnitRefusesIsListedAndTheCacheKeepsTheValueRead()
         {
-            var data = DataWithParameter("F191", "F191", ",\"Max\":255");
-            data.Read("F191", ReadWriteFlags.None);
+            var data = Data();
+            data.Read("R_Cert_UnixTime", ReadWriteFlags.None);
             refuse = r => r[0] == 0x2E ? new byte[] { 0x7F, 0x2E, 0x31 } : null;
-            Assert.Equal(new[] { "F191" }, data.Write(new Dictionary<string, object> { { "F191", 9 } }, ReadWriteFlags.None));
-            Assert.Equal("7", data.Read("F191", ReadWriteFlags.UseCached).DisplayValue);
+            Assert.Equal(new[] { "R_Cert_UnixTime" }, data.Write(new Dictionary<string, object> { { "R_Cert_UnixTime", 9 } }, ReadWriteFlags.None));
+            Assert.Equal("7", data.Read("R_Cert_UnixTime", ReadWriteFlags.UseCached).DisplayValue);
         }
 
         [Fact]
         public void SecurityAccessWhoseKeyTheUnitRefusesIsNotGranted()
         {
-            var data = DataWithParameter("F191", "F191");
+            var data = Data();
             refuse = r => r[0] == 0x27 && r[1] == 0x04 ? new byte[] { 0x7F, 0x27, 0x35 } : null;
             // The certificate injection stops at "Security not Unlocked" on false.
             Assert.False(data.EnableSecurity(SecurityAccessLevel.STANDARD_LEVEL));
@@ -159,13 +140,7 @@ namespace VCCUServices.Tests
         [InlineData(new byte[0], -1)]                          // no answer: no code
         public void RoutineTheUnitRefusesOrLeavesUnansweredFailsWithItsCode(byte[] reply, int code)
         {
-            OpenWithParameter("F191", "{\"Id\":\"F191\",\"DID\":\"F191\",\"DataType\":\"UNSIGNED\",\"BitLength\":8}");
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "VCCU_Metadata.db")))
-            {
-                db.Open();
-                new SQLiteCommand("INSERT INTO Routines (ID, Metadata) VALUES (@id, @json)", db) { Parameters = { new SQLiteParameter("@id", "CommsCmd_ECCID_From_EOLRegionInfo"), new SQLiteParameter("@json", "{\"Id\":\"CommsCmd_ECCID_From_EOLRegionInfo\",\"InputArgs\":[{\"Id\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},"
-                    + "{\"Id\":\"START\",\"BytePosition\":1,\"BitLength\":8,\"CodedValue\":1,\"Type\":\"CodedValue\"},{\"Id\":\"RID\",\"BytePosition\":2,\"BitLength\":16,\"CodedValue\":4660,\"Type\":\"CodedValue\"}],\"OutputArgs\":[]}") } }.ExecuteNonQuery();
-            }
+            OpenCertificateInput();
             refuse = r => r[0] == 0x31 ? reply : null;
             var result = new VCCUDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).Execute("CommsCmd_ECCID_From_EOLRegionInfo");
             Assert.Equal((false, code), (result.IsSuccesful, result.ReturnCode));
@@ -175,7 +150,7 @@ namespace VCCUServices.Tests
         [Fact]
         public void ParameterNamedApartFromItsDidIsReadByItsDid()
         {
-            var data = DataWithParameter("R_Cert_UnixTime", "F1A0");
+            var data = Data();
             // The request names the field's DID, and the reply is kept under that DID.
             Assert.Equal("7", data.Read("R_Cert_UnixTime", ReadWriteFlags.None).DisplayValue);
             Assert.Equal(new byte[] { 0x22, 0xF1, 0xA0 }, requests.Last());
