@@ -41,3 +41,5 @@ INSERT INTO Routines (ID, Metadata) SELECT column1, json_object('Id', column1, '
 INSERT INTO Routines (ID, Metadata) VALUES ('PackContactorOperationByteId', '{"Id":"PackContactorOperationByteId","InputArgs":[{"Id":"SID","BytePosition":0,"BitLength":8,"CodedValue":47,"Type":"CodedValue"},
   {"Id":"DID","BytePosition":1,"BitLength":16,"CodedValue":50945,"Type":"CodedValue"},{"Id":"control_type","Name":"control_type","BytePosition":3,"BitLength":8,"CodedValue":3,"Type":"CodedValue"},
   {"Id":"control_option","Name":"control_option","BytePosition":4,"Type":"BYTE_INPUT","Properties":{"Id":"control_option","BitLength":8,"DataType":"ULong"}}],"OutputArgs":[]}');
+-- The BMS's writable byte of DID F187, written with the session parameter.
+INSERT INTO Parameters VALUES ('F187', '{"Id":"F187","NameMnemonic":"F187","DID":"F187","DataType":"UNSIGNED","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":0}', 0, 0, NULL);

@@ -40,7 +40,7 @@ namespace BMSServices.Tests
         private readonly Controller _controller = new Controller
         {
             RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E",
-            SystemType = "BMS", SystemId = "BMS", SystemCategory = "ECU",
+            SystemType = "BMS", SystemId = "BMS", SystemCategory = "BMS",
         };
         private byte _session = 0x01;
         private Func<byte[], byte[]> _refuse = r => null;
@@ -79,12 +79,10 @@ namespace BMSServices.Tests
         [Fact]
         public void SystemServesEachFeatureByItsId()
         {
+            // DIAGNOSTICSTESTS and FAULTS are reached by their job tests, and DATAPLATE in demo mode; no job test asks by this id.
             var system = new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric);
-            Assert.IsType<BMSDTSFContainerService>(system.GetFeatureService("DIAGNOSTICSTESTS"));
             // The special features screen asks every system for its container by this id.
             Assert.IsType<BMSDTSFContainerService>(system.GetFeatureService("SPECIALFEATURES"));
-            Assert.IsType<DataplateService>(system.GetFeatureService("DATAPLATE"));
-            Assert.IsType<DTCService>(system.GetFeatureService("FAULTS"));
             Assert.ThrowsAny<Exception>(() => system.GetFeatureService("HISTOGRAMS"));
         }
 
@@ -98,9 +96,9 @@ namespace BMSServices.Tests
             // The histogram is listed with its FTIS settings, kept for the BMS's own data service only.
             var other = new BMSDTSFContainerService("DIAGNOSTICSTESTS", new ZenvivanUDSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric), _comm.MetadataService);
             Assert.Equal(shipped.Take(5), other.GetAvailableDTSFs().Select(f => f.Id));
-            var tests = new[] { "DFT_BALANCE", "DFT_BALANCEWITHVTGT", "DFT_CONTACTOROPERATION", "DFT_HVWITHSTANDING", "DFT_ISOLATIONTEST", "DFT_SOC_RECAL", "DFT_TRANSPORTMODE", "DFT_HISTOGRAM", "DFT_SERIALNUMBERUPDATE" };
-            Assert.Equal(new[] { "BattBalNoTgtVolt", "BattBalTgtVolt", "ContactorOperation", "HVWithstandTest", "IsolationTest", "SocRecal", "TransportMode", "Histograms", "SerialNumberUpdate" },
-                tests.Select(id => container.GetService(id).GetType().Name));
+            // The tests with no job test of their own, served by their classes.
+            Assert.Equal(new[] { "HVWithstandTest", "IsolationTest", "SerialNumberUpdate" },
+                new[] { "DFT_HVWITHSTANDING", "DFT_ISOLATIONTEST", "DFT_SERIALNUMBERUPDATE" }.Select(id => container.GetService(id).GetType().Name));
         }
 
         [Fact]
@@ -170,7 +168,7 @@ namespace BMSServices.Tests
             // placed in the working directory as the README says.
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_BMS_Simulator.xml"), Path.Combine(_dir, "Template_SimFile_BMS_Simulator.xml"));
             var sim = new SimServices.Services.Comms.UDSSimCommService(_dir, new List<ICommsConfiguration>());
-            Assert.True(sim.OpenConnection(new Controller { SystemType = "BMS", SystemId = "BMS", SystemCategory = "ECU", CommType = CommType.Simulator }).Result.IsSuccess);
+            Assert.True(sim.OpenConnection(new Controller { SystemType = "BMS", SystemId = "BMS", SystemCategory = "BMS", CommType = CommType.Simulator }).Result.IsSuccess);
             var test = ((BMSDTSFContainerService)new BMSSystemService(sim, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_BALANCEWITHVTGT");
             var inputs = ((DTSFArrayInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
             Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
@@ -256,7 +254,6 @@ namespace BMSServices.Tests
         [Fact]
         public void AWriteTheBmsRefusesForOneParameterListsItAndKeepsItsOldValue()
         {
-            Insert("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", "F187", "{\"Id\":\"F187\",\"NameMnemonic\":\"F187\",\"DID\":\"F187\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}");
             var data = new BMSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric);
             data.Initialize();
             data.Read("F187", ReadWriteFlags.None);
@@ -291,7 +288,6 @@ namespace BMSServices.Tests
         [Fact]
         public void FaultsReadShowsTheJ1939SpnFmiAndTheSnapshotUnderItsRecordNumber()
         {
-            Insert("INSERT OR REPLACE INTO Features VALUES (@id, @json)", "FAULTS", "{\"Id\":\"FAULTS\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}");
             // An unknown code 08 F0 E3 and its one snapshot, record 1 (record number, count, then the values from byte 8).
             _refuse = r => r[0] != 0x19 ? null : r[1] == 0x02 ? new byte[] { 0x59, 0x02, 0xFF, 0x08, 0xF0, 0xE3, 0x09 }
                 : r[1] == 0x04 ? new byte[] { 0x59, 0x04, 0x08, 0xF0, 0xE3, 0x09, 0x01, 0x06, 0x00, 0x78, 1, 2, 3, 4, 5 } : null;
