@@ -4,5 +4,3 @@ INSERT INTO Features VALUES ('SPECIALFEATURES', '{"Id":"SPECIALFEATURES","Suppor
 INSERT INTO Features VALUES ('SF_FAN', '{"Id":"SF_FAN","Mnemonic":"SF_FAN","OperationParameterId":"0201","SectionInfo":[{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Action":"DT_INPUT_BTNSTART"}]}]}');
 INSERT INTO Routines (ID, Metadata) VALUES ('RID_0201', '{"Id":"RID_0201","InputArgs":[{"Id":"SID","BytePosition":0,"BitLength":8,"CodedValue":49,"Type":"CodedValue"},
   {"Id":"START","BytePosition":1,"BitLength":8,"CodedValue":1,"Type":"CodedValue"},{"Id":"RID","BytePosition":2,"BitLength":16,"CodedValue":513,"Type":"CodedValue"}],"OutputArgs":[]}');
--- Its serial number (the dataplate's ECMSN, DID F18C) is 7 characters.
-INSERT OR REPLACE INTO Parameters VALUES ('ECMSN', '{"Id":"ECMSN","NameMnemonic":"ECMSN","DID":"F18C","DataType":"STRING","BitLength":56}', 0, 0, 'DATAPLATE');
