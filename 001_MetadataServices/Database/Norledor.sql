@@ -8,3 +8,6 @@ INSERT INTO Features SELECT column1, json_object('Id', column1, 'DisplayOrder', 
   ('DCDCCONVERTER', 4, 'Soh'), ('DCFC', 5, 'Soh'), ('EM2', 6, 'Em2Fault'), ('ONBOARDCHARGER', 7, 'Soh'), ('ACCESSORTINVERTERS', 1, 'Soh'));
 INSERT INTO Parameters (ID, Metadata) SELECT column1, json_object('Id', column1, 'NameMnemonic', column1, 'CANId', column2, 'StartBit', 0, 'BitLength', 8, 'ScalarMultiplier', 1, 'Offset', 0,
   'ByteOrder', 'MSB', 'DataType', 'DOUBLE', 'Min', 0, 'Max', column3) FROM (VALUES ('FieldWriteEnable_Read', 256, 1), ('Speed', 512, 100), ('Soh', 768, 100), ('Em2Fault', 769, 255));
+-- The fields of the transmission's heartbeat frame (CAN id 1CFF0E2F): the enable flags the heartbeat sets and its counter.
+INSERT INTO Parameters (ID, Metadata) SELECT column1, json_object('Id', column1, 'NameMnemonic', column1, 'CANId', 486477359, 'StartBit', column2, 'BitLength', column3, 'ScalarMultiplier', 1,
+  'Offset', 0, 'ByteOrder', 'MSB', 'DataType', 'DOUBLE', 'Min', 0, 'Max', 255) FROM (VALUES ('ParkingBrake_r', 0, 1), ('DumpBrakeProgEngEnable_r', 1, 1), ('HeartbeatCounter', 8, 8));

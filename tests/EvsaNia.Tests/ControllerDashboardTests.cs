@@ -22,7 +22,6 @@ using Diagnostics.Communications;
 using FendeDex.Services;
 using FendeDex.Services.Feature;
 using MetadataServices.Metadata;
-using Newtonsoft.Json;
 using TorveTro.Services;
 using TorveTro.Services.Feature;
 using VelriVex;
@@ -47,9 +46,9 @@ namespace EvsaNia.Tests
             return connection;
         }
 
-        // Connects the family's system as the connection service lists it, the adapter's bus answering through bus, then adds
-        // its metadata rows (sql, id, json triples) to the system's own metadata; args as the dashboard's configurator sets them.
-        internal static async Task<IVehicleSystem> ConnectListed(string systemType, Func<CANMessageWrapper, CANMessageWrapper[]> bus, Dictionary<string, string> args, params string[] rows)
+        // Connects the family's system as the connection service lists it, the adapter's bus answering through bus; args as the
+        // dashboard's configurator sets them.
+        internal static async Task<IVehicleSystem> ConnectListed(string systemType, Func<CANMessageWrapper, CANMessageWrapper[]> bus, Dictionary<string, string> args)
         {
             IConnectionService connection = Start(out _);
             RP1210ExplorerWrapper.Instance.Bus = bus;
@@ -57,19 +56,13 @@ namespace EvsaNia.Tests
             system.Controller.AdditionalArgs = args;
             var result = await connection.ConnectSystemAsync(system, false);
             Assert.True(result.IsSuccess, "" + result.ErrorCode);
-            var metadata = (SystemMetadataService)system.SystemService.CommService.MetadataService.SystemMetadata;
-            for (int i = 0; i < rows.Length; i += 3)
-                metadata.ExecuteQuery(rows[i], new SQLiteParameter("@p0", rows[i + 1]), new SQLiteParameter("@p1", rows[i + 2]));
             return system;
         }
 
-        private Task<IVehicleSystem> Connect(string systemType, Dictionary<string, string> args, params string[] rows) =>
-            ConnectListed(systemType, frame => { sent.Enqueue(frame); return frame.Id == 0x100 ? new[] { new CANMessageWrapper { Id = 0x100, Data = new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 } } } : new CANMessageWrapper[0]; }, args, rows);
+        private Task<IVehicleSystem> Connect(string systemType, Dictionary<string, string> args) =>
+            ConnectListed(systemType, frame => { sent.Enqueue(frame); return frame.Id == 0x100 ? new[] { new CANMessageWrapper { Id = 0x100, Data = new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 } } } : new CANMessageWrapper[0]; }, args);
 
         internal const string Product = "UPDATE Products SET Metadata = @p1 WHERE ID = @p0", Feature = "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", Parameter = "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)";
-
-        internal static string CanParameter(string id, uint canId) =>
-            $"{{\"Id\":\"{id}\",\"CANId\":{canId},\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"DOUBLE\",\"Min\":0,\"Max\":255}}";
 
         private bool Sent(uint id, params byte[] data)
         {
@@ -82,11 +75,8 @@ namespace EvsaNia.Tests
         [Fact]
         public async Task NorledorCommissioningTabWritesThroughTheConnectedSystem()
         {
-            IVehicleSystem system = await Connect(ControllerViewModelFactoryName("NORLEDOR"), null,
-                Product, "Norledor", "{\"Id\":\"Norledor\",\"SupportedFeatures\":[\"COMMISSIONING\"]}",
-                Feature, "COMMISSIONING", "{\"Id\":\"COMMISSIONING\",\"Mnemonic\":\"C\",\"Sections\":[{\"Id\":\"CONTROL INPUT\",\"Rows\":[{\"ParameterId\":\"FieldWriteEnable_Read\",\"RowType\":\"Status\"},{\"ParameterId\":\"Speed\",\"ValueParameterId\":\"Speed\",\"RowType\":\"Value\"}]}]}",
-                Parameter, "FieldWriteEnable_Read", CanParameter("FieldWriteEnable_Read", 0x100), Parameter, "Speed", CanParameter("Speed", 0x200));
-            var feature = system.SystemService.GetSupportedFeatures().Single();
+            IVehicleSystem system = await Connect(ControllerViewModelFactoryName("NORLEDOR"), null);
+            var feature = system.SystemService.GetSupportedFeatures().Single(f => f.Id == "COMMISSIONING");
             var service = (NorledorFeatureService)(system.SystemService.GetFeatureService(feature.Id) as INorledorFeatureService);
             Assert.Equal("Speed", service.ReadInitialState().Sections.Single().Rows[1].ValueParameter.ID);
             service.StartMonitoring();
@@ -99,18 +89,13 @@ namespace EvsaNia.Tests
             finally { service.StopMonitoring(); }
         }
 
-        private static string GalrotecFeature(string id, params string[] sections) => JsonConvert.SerializeObject(new { Id = id, Mnemonic = id,
-            Sections = sections.Select(s => new { Id = s, Rows = new[] { new { RowType = "Std", Row = "{\"ParameterID\":\"Volt\",\"ValueParamID\":\"Volt\",\"RowType\":\"Std\"}" } } }) });
-
         // GalrotecDashboardViewModel's tab for the listed feature id, its service through GalrotecService:
         // ServiceTabViewModel's reset of the latched alarms.
         [Fact]
         public async Task GalrotecServiceTabOfTheConnectedDashboardResetsTheLatchedAlarmsAndFault()
         {
-            IVehicleSystem system = await Connect(ControllerViewModelFactoryName("GALROTEC"), null,
-                Product, "Galrotec", "{\"Id\":\"Galrotec\",\"SupportedFeatures\":[\"SERVICE\"]}",
-                Feature, "SERVICE", GalrotecFeature("SERVICE"));
-            var tab = (ServiceTabService)system.SystemService.GetFeatureService(system.SystemService.GetSupportedFeatures().Single().Id);
+            IVehicleSystem system = await Connect(ControllerViewModelFactoryName("GALROTEC"), null);
+            var tab = (ServiceTabService)system.SystemService.GetFeatureService(system.SystemService.GetSupportedFeatures().Single(f => f.Id == "SERVICE").Id);
             tab.ReadInitialState();
             tab.ResetLatchedAlarmsAndFault();
             Assert.True(Sent(0xF0, 0x0F, 1, 1));

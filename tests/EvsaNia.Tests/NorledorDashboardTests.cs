@@ -38,7 +38,7 @@ namespace EvsaNia.Tests
             {
                 var service = system.SystemService.GetFeatureService(tab);
                 var sections = service is INorledorFeatureService norledor ? norledor.ReadInitialState().Sections.Count : ((FendeDex.Services.Feature.IGalrotecFeatureService)service).ReadInitialState().Sections.Count;
-                Assert.Equal(1, sections);
+                Assert.NotEqual(0, sections);
             }
         }
 

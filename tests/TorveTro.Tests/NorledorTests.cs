@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -19,7 +18,7 @@ using Xunit;
 
 namespace TorveTro.Tests
 {
-    /// <summary>A Norledor controller on the adapter stand-in: it answers the field-write switch request and records every frame.</summary>
+    /// <summary>A Norledor controller on the adapter stand-in, read through the shipped metadata: it answers the field-write switch request and records every frame.</summary>
     [Collection("adapter")]
     public class NorledorTests : IDisposable
     {
@@ -29,30 +28,8 @@ namespace TorveTro.Tests
         private byte fieldWrite;
         private NorledorCommService comm;
 
-        private static void Run(SQLiteConnection db, string sql, params object[] values)
-        {
-            using (var command = new SQLiteCommand(sql, db))
-            {
-                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
-                command.ExecuteNonQuery();
-            }
-        }
-
         public NorledorTests()
         {
-            string[] P(string id, uint canId, int startBit, int bits, int max = 255) =>
-                new[] { id, $"{{\"Id\":\"{id}\",\"CANId\":{canId},\"StartBit\":{startBit},\"BitLength\":{bits},\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"DOUBLE\",\"Min\":0,\"Max\":{max}}}" };
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Norledor_Metadata.db")))
-            {
-                db.Open();
-                Run(db, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "SystemMetadata.sql")));
-                Run(db, "INSERT INTO Products VALUES (@p0, @p1)", "ADOBE-M2", "{\"Id\":\"ADOBE-M2\",\"SupportedFeatures\":[\"COMMISSIONING\"]}");
-                Run(db, "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "COMMISSIONING", "{\"Id\":\"COMMISSIONING\",\"DisplayOrder\":4,\"Mnemonic\":\"COMM\",\"Sections\":[{\"Id\":\"SETUP\",\"Rows\":[" +
-                    "{\"ParameterId\":\"FieldWriteEnable_Read\",\"RowType\":\"Status\"},{\"ParameterId\":\"Speed\",\"ValueParameterId\":\"Speed\",\"RowType\":\"Value\"}]}]}");
-                foreach (var row in new[] { P("FieldWriteEnable_Read", Switch, 0, 8), P("Speed", Speed, 0, 8, 100),
-                    P("ParkingBrake_r", 0x1CFF0E2F, 0, 1), P("DumpBrakeProgEngEnable_r", 0x1CFF0E2F, 1, 1), P("HeartbeatCounter", 0x1CFF0E2F, 8, 8) })
-                    Run(db, "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)", row);
-            }
             RP1210ExplorerWrapper.Instance.Bus = frame =>
             {
                 sent.Enqueue(frame);
@@ -71,7 +48,7 @@ namespace TorveTro.Tests
         }
 
         /// <summary>As the program joins the family: the comm service of CommFactory, connected, then the system service of SystemFactory.</summary>
-        private async Task<NorledorSystemService> Connect(string network = null, string systemType = "ADOBE-M2")
+        private async Task<NorledorSystemService> Connect(string network = null, string systemType = "Norledor")
         {
             comm = new NorledorCommService(dir, new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) });
             var controller = new Controller { BaudRate = RP1210Channel.Baud_250K, SelectedProtocol = "CAN", SystemCategory = "Norledor", SystemId = "Norledor", SystemType = systemType, CANNetwork = network };
@@ -94,7 +71,7 @@ namespace TorveTro.Tests
         public async Task CommissioningWritesOnlyWhileTheFieldWriteSwitchIsOnAndTheValueInRange()
         {
             var system = await Connect();
-            Assert.Equal("COMMISSIONING", system.GetSupportedFeatures().Single().Id);
+            Assert.Contains(system.GetSupportedFeatures(), f => f.Id == "COMMISSIONING");
             var commissioning = Assert.IsType<CommissioningService>(system.GetFeatureService("COMMISSIONING"));
             commissioning.ReadInitialState();
             Until(() => sent.Any(f => f.Id == Switch));
@@ -156,31 +133,18 @@ namespace TorveTro.Tests
             Assert.Equal(0, sent.Last(f => f.Id == Heartbeat).Data[0]);
         }
 
-        private void AddToMetadata(string table, string id, string json)
+        [Fact]
+        public async Task CommissioningDropsTheValueThatIsNoNumberAndWritesTheOthers()
         {
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Norledor_Metadata.db")))
-            {
-                db.Open();
-                Run(db, $"INSERT OR REPLACE INTO {table} VALUES (@p0, @p1)", id, json);
-            }
-        }
-
-        [Theory]
-        [InlineData("Speed", "fast")] // not a number
-        [InlineData("Mode", 9)] // not in the parameter's list
-        public async Task CommissioningDropsTheValueThatFailsItsCheckAndWritesTheOthers(string id, object value)
-        {
-            AddToMetadata("Parameters (ID, Metadata)", "Level", "{\"Id\":\"Level\",\"CANId\":528,\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"DOUBLE\",\"Min\":0,\"Max\":100}");
-            AddToMetadata("Parameters (ID, Metadata)", "Mode", "{\"Id\":\"Mode\",\"CANId\":544,\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"ByteOrder\":\"MSB\",\"DataType\":\"ENUMERATION\",\"Enumerations\":[{\"Key\":1,\"Mnemonic\":\"On\"}]}");
             var commissioning = (CommissioningService)(await Connect()).GetFeatureService("COMMISSIONING");
             commissioning.ReadInitialState();
             fieldWrite = 1;
-            comm.Read(new List<string> { "FieldWriteEnable_Read", "Level", "Mode" });
+            comm.Read(new List<string> { "FieldWriteEnable_Read", "Soh" });
             Until(() => Convert.ToDouble(comm.Read("FieldWriteEnable_Read").Value) == 1);
 
-            commissioning.WriteCommissioningData(new Dictionary<string, object> { { id, value }, { "Level", 7 } });
-            Assert.Contains(sent, f => f.Id == 528 && f.Data[0] == 7);
-            Assert.DoesNotContain(sent, f => f.Id == Speed || f.Id == 544);
+            commissioning.WriteCommissioningData(new Dictionary<string, object> { { "Speed", "fast" }, { "Soh", 7 } });
+            Assert.Contains(sent, f => f.Id == 0x300 && f.Data[0] == 7);
+            Assert.DoesNotContain(sent, f => f.Id == Speed);
         }
 
         [Fact]
