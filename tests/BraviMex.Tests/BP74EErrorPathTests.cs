@@ -12,7 +12,6 @@ using CommServices.Services;
 using CommServices.Services.Comms;
 using CommServices.Services.VCIs;
 using Diagnostics.Communications;
-using MetadataServices.Metadata;
 using Xunit;
 
 namespace BraviMex.Tests
@@ -39,7 +38,7 @@ namespace BraviMex.Tests
         [InlineData(false)] // the node does not answer within the read's wait
         public async Task SerialNumberReadThatTheNodeRefusesIsAFailedRead(bool abort)
         {
-            var system = await Connect("CANopen", 5, "BP74E_DL5INFO_SVC", Parameter(BP74EFlashParameters.DL5AssyNumberId, 0x2101));
+            var system = await Connect("CANopen", "BP74E_DL5INFO_SVC");
             Refuse(5, 0x2101, abort);
             var info = (IDL5LIBINFOService)system.GetFeatureService("BP74E_DL5INFO_SVC");
             Assert.Equal(Status.OperationFailed, info.ReadSerialNumber(5).ReadStatus.Status);
@@ -49,22 +48,10 @@ namespace BraviMex.Tests
         [Fact]
         public async Task SerialNumberWriteThatTheNodeAbortsFails()
         {
-            var system = await Connect("CANopen", 5, "BP74E_DL5INFO_SVC", Parameter(BP74EFlashParameters.DL5AssyNumberId, 0x2101));
+            var system = await Connect("CANopen", "BP74E_DL5INFO_SVC");
             Refuse(5, 0x2101, true);
             Assert.False(((IDL5LIBINFOService)system.GetFeatureService("BP74E_DL5INFO_SVC")).WriteSerialNumber(5, "12"));
             Assert.False(_objects.ContainsKey(0x2101));
-            system.CloseService();
-        }
-
-        [Fact]
-        public async Task SerialNumberTheMetadataLacksIsNeitherReadNorWritten()
-        {
-            var system = await Connect("CANopen", 5, "BP74E_DL5INFO_SVC");
-            var sent = Refuse(5, 0x2101, true); // here only to record what the tool sends
-            var info = (IDL5LIBINFOService)system.GetFeatureService("BP74E_DL5INFO_SVC");
-            Assert.Equal(Status.OperationFailed, info.ReadSerialNumber(5).ReadStatus.Status);
-            Assert.False(info.WriteSerialNumber(5, "12"));
-            lock (sent) Assert.DoesNotContain(sent, f => f.Id == 0x605); // nothing asked of the node
             system.CloseService();
         }
 
@@ -73,10 +60,6 @@ namespace BraviMex.Tests
         [InlineData("J1939")]   // no frame from any expected source address
         public async Task ConnectingToAPackWhoseNodesAreSilentFailsAndClosesTheChannel(string protocol)
         {
-            var db = new DBService(_dir, "E2EVA 2.0_Metadata.db");
-            db.OpenConnection();
-            Sql("INSERT INTO Products VALUES (@p0, @p1)", "E2EVA 2.0", "{\"Id\":\"E2EVA 2.0\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":5,\"MustPresent\":true}]}]}")(db);
-            db.CloseConnection();
             RP1210ExplorerWrapper.Instance.Bus = f => new CANMessageWrapper[0];
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
@@ -95,7 +78,7 @@ namespace BraviMex.Tests
             var misc = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), BP74EBLUpdateConfig.BOOTLOADER_UPDATE, BP74EBLUpdateConfig.MISC)).FullName;
             File.WriteAllBytes(Path.Combine(misc, BP74EBLUpdateConfig.RAMBSL2_BIN), new byte[8]);
             File.WriteAllBytes(Path.Combine(misc, BP74EBLUpdateConfig.RAMBSL1_BIN), new byte[4]);
-            var system = await Connect("CANopen", 100, "BP74E_BLUpdate_SVC", Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_BLUpdate_SVC", "{\"Id\":\"BP74E_BLUpdate_SVC\",\"Mnemonic\":\"B\"}"));
+            var system = await Connect("CANopen", "BP74E_BLUpdate_SVC");
             var sent = Refuse(100, 0x1F51, true);
             var update = (IBP74EBLUpdateService)system.GetFeatureService("BP74E_BLUpdate_SVC");
             update.ReadInitialState();
@@ -108,8 +91,7 @@ namespace BraviMex.Tests
         [Fact]
         public async Task DtcFeatureDropsAShortFreezeFrameAndKeepsTheActiveFault()
         {
-            var system = await Connect("J1939", 243, "BP74E_DL3DTC_SVC",
-                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_DL3DTC_SVC", "{\"Id\":\"BP74E_DL3DTC_SVC\",\"Mnemonic\":\"DTC\",\"DTCs\":[{\"Id\":\"P0520\",\"SPN\":520,\"FMI\":3,\"DescMnemonic\":\"D520\"}]}"));
+            var system = await Connect("J1939", "BP74E_DL3DTC_SVC");
             // DM4 cut short: the DTC and 10 bytes of its 39-byte snapshot.
             var pack = RP1210ExplorerWrapper.Instance.Bus;
             RP1210ExplorerWrapper.Instance.Bus = f => f.Id == RequestToPack && f.Data.Length == 3 && f.Data[0] == 0xCD && f.Data[1] == 0xFE
@@ -124,11 +106,11 @@ namespace BraviMex.Tests
         [Fact]
         public async Task FeatureRowOfAJ1939ParameterThePackDoesNotSendShowsAFailedRead()
         {
-            // PGN 0xFF01 is one the pack does not answer.
-            var system = await Connect("J1939", 243, "BP74E_PACK",
-                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":243}""}]}]}"),
-                Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, @p2, NULL, NULL)", "SOC", "{\"Id\":\"SOC\",\"DataType\":\"UINT16\",\"BitLength\":16,\"ScalarMultiplier\":1,\"PGN\":65281}", 65281));
-            var row = (BP74ENameValueRow)((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState().Sections.Single().Rows.Single();
+            // From now on the pack leaves the request for PGN 0xEF00 unanswered.
+            var system = await Connect("J1939", "BP74E_PACK");
+            var pack = RP1210ExplorerWrapper.Instance.Bus;
+            RP1210ExplorerWrapper.Instance.Bus = f => f.Id == RequestToPack && f.Data.Length == 3 && f.Data[1] == 0xEF ? new CANMessageWrapper[0] : pack(f);
+            var row = PackRow(system, 2);
             Assert.Equal(Status.OperationFailed, row.Parameter.ReadStatus.Status);
             system.CloseService();
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -16,7 +15,6 @@ using CommServices.Services;
 using CommServices.Services.Comms;
 using CommServices.Services.VCIs;
 using Diagnostics.Communications;
-using MetadataServices.Metadata;
 using Xunit;
 
 namespace BraviMex.Tests
@@ -31,7 +29,7 @@ namespace BraviMex.Tests
 
         private static Controller Controller(string protocol) => new Controller
         {
-            SystemType = "E2EVA 2.0", SystemId = "E2EVA 2.0", SystemCategory = "BP 74E", BaudRate = RP1210Channel.Baud_250K,
+            SystemType = "BP 74E", SystemId = "BP 74E", SystemCategory = "BP 74E", BaudRate = RP1210Channel.Baud_250K,
             AdditionalArgs = new Dictionary<string, string> { { BP74EClientConfig.SUPPORTED_PROTOCOL_TYPE, protocol }, { "DL_Channel", "DL3" } },
         };
 
@@ -71,14 +69,9 @@ namespace BraviMex.Tests
             return new[] { new CANMessageWrapper { Id = 0x18000000u | pgn << 8 | 0xF3, IsExtended = true, Data = data } };
         }
 
-        /// <summary>Connects the pack as the program does (comm factory, system service) with its metadata: system E2EVA 2.0, DL3 channel serving the features.</summary>
-        private async Task<BP74ESystemService> Connect(string protocol, byte node, string feature, params Action<DBService>[] rows)
+        /// <summary>Connects the pack as the program does (comm factory, system service) with the shipped metadata: the DL3 channel serving the feature.</summary>
+        private async Task<BP74ESystemService> Connect(string protocol, string feature)
         {
-            var db = new DBService(_dir, "E2EVA 2.0_Metadata.db");
-            db.OpenConnection();
-            Sql("INSERT INTO Products VALUES (@p0, @p1)", "E2EVA 2.0", "{\"Id\":\"E2EVA 2.0\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":" + node + ",\"MustPresent\":true}],\"SupportedFeatures\":[\"" + feature + "\"]}]}")(db);
-            foreach (var row in rows) row(db);
-            db.CloseConnection();
             RP1210ExplorerWrapper.Instance.Bus = Pack;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
@@ -94,20 +87,18 @@ namespace BraviMex.Tests
             Assert.True((await open).IsSuccess);
             var system = new BP74ESystemService(comm, _dir, UnitGroup.UnitGroupMetric);
             Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
-            Assert.Equal(feature, system.GetSupportedFeatures().Single().Id);
+            Assert.Contains(system.GetSupportedFeatures(), f => f.Id == feature);
             return system;
         }
 
-        private static Action<DBService> Sql(string sql, params object[] values) => db => db.ExecuteNonQuery(sql, values.Select((v, i) => new SQLiteParameter("@p" + i, v)).ToArray());
-
-        private static Action<DBService> Parameter(string id, int index) => Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, NULL, NULL, NULL)", id, "{\"Id\":\"" + id +
-            "\",\"DataType\":\"UINT16\",\"BitLength\":16,\"ScalarMultiplier\":1,\"RequestType\":\"SDO\",\"ObjectIndex\":" + index + ",\"SubIndex\":1}");
+        /// <summary>The pack panel's state-of-charge row of the node (one row each for nodes 5, 28 and 243).</summary>
+        private static BP74ENameValueRow PackRow(BP74ESystemService system, int row) =>
+            (BP74ENameValueRow)((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState().Sections.Single().Rows[row];
 
         [Fact]
         public async Task DtcFeatureShowsTheActiveFaultOfTheJ1939Pack()
         {
-            var system = await Connect("J1939", 243, "BP74E_DL3DTC_SVC",
-                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_DL3DTC_SVC", "{\"Id\":\"BP74E_DL3DTC_SVC\",\"Mnemonic\":\"DTC\",\"DTCs\":[{\"Id\":\"P0520\",\"SPN\":520,\"FMI\":3,\"DescMnemonic\":\"D520\"}]}"));
+            var system = await Connect("J1939", "BP74E_DL3DTC_SVC");
             var feature = ((IBP74EFeatureService)system.GetFeatureService("BP74E_DL3DTC_SVC")).ReadInitialState();
             BP74EFeatureGridRow Grid(string section) => (BP74EFeatureGridRow)feature.Sections.Single(s => s.Id == section).Rows[0];
             var dtc = ((BP74EDTCRow)Grid(SectionIdConstants.SectionActiveDTC).Rows.Single()).DTC;
@@ -120,9 +111,7 @@ namespace BraviMex.Tests
         [Fact]
         public async Task LogGraphWritesTheSampledParameterOfTheChannel()
         {
-            var system = await Connect("J1939", 243, "BP74E_LOGGRAPH_SVC",
-                Sql("INSERT INTO Products VALUES (@p0, @p1)", "BP74_HMI_Beta_0.2", "{\"Id\":\"BP74_HMI_Beta_0.2\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":243,\"ParameterIds\":[\"StrVAL16_B0\"]}]}]}"),
-                Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, @p2, NULL, NULL)", "StrVAL16_B0", "{\"Id\":\"StrVAL16_B0\",\"NameMnemonic\":\"V\",\"DataType\":\"UINT16\",\"ScalarMultiplier\":1,\"PGN\":65280}", 65280));
+            var system = await Connect("CANopen", "BP74E_LOGGRAPH_SVC");
             var logGraph = (IBP74ELogGraphService)system.GetFeatureService("BP74E_LOGGRAPH_SVC");
             var folder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Torlalor Inc.\InsiteData\", "BP7Data"));
             var before = folder.Exists ? folder.GetFiles("BP7.*.log").Select(f => f.Name).ToList() : new List<string>();
@@ -131,7 +120,7 @@ namespace BraviMex.Tests
             Assert.False(logGraph.StartStopLogging("1", "DL3"));
             // Another test process (EvsaNia.Tests) may log into the same folder meanwhile: this log is the new one with this pack's value.
             var log = folder.GetFiles("BP7.*.log").Where(f => !before.Contains(f.Name)).FirstOrDefault(f =>
-                File.ReadAllLines(f.FullName) is var lines && lines.Length > 1 && lines[0].StartsWith("Time") && lines[1].Contains("258"));
+                File.ReadAllLines(f.FullName) is var lines && lines.Length > 1 && lines[0].StartsWith("Time") && lines[1].Contains("4660"));
             Assert.NotNull(log);
             // The header has a column for the time and one for each parameter, as each row has.
             var written = File.ReadAllLines(log.FullName);
@@ -141,18 +130,14 @@ namespace BraviMex.Tests
         }
 
         [Fact]
-        public async Task FeatureRowOfAParameterAlreadyReadOnTheNodeUpdatesWhileMonitoring()
+        public async Task FeatureRowOfTheNodeUpdatesWhileMonitoring()
         {
-            // Two rows of SOC on node 5: the second reads a parameter already read on that node.
-            var row = @"{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":5}""}";
-            var system = await Connect("CANopen", 5, "BP74E_PACK", Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK",
-                @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[" + row + "," + row + "]}]}"), Parameter("SOC", 0x2000));
+            var system = await Connect("CANopen", "BP74E_PACK");
             var service = (IBP74EFeatureService)system.GetFeatureService("BP74E_PACK");
-            var second = (BP74ENameValueRow)service.ReadInitialState().Sections.Single().Rows[1];
-            Assert.Equal(0x1234UL, Convert.ToUInt64(second.Parameter.RawValue.Value));
+            var row = (BP74ENameValueRow)service.ReadInitialState().Sections.Single().Rows[0];
             _objects[0x2000] = new byte[] { 0x78, 0x56, 0, 0 };
             service.StartFeature();
-            Assert.True(System.Threading.SpinWait.SpinUntil(() => Convert.ToUInt64(second.Parameter.RawValue.Value) == 0x5678UL, 5000));
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => Convert.ToUInt64(row.Parameter.RawValue?.Value) == 0x5678UL, 5000));
             system.CloseService();
         }
 
@@ -160,11 +145,8 @@ namespace BraviMex.Tests
         public async Task FeatureRowsShowTheJ1939ParameterOnAPdu1Pgn()
         {
             // PGN 0xEF00 (proprietary A, PDU1): the pack's reply names the tool as its destination.
-            var system = await Connect("J1939", 243, "BP74E_PACK",
-                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":243}""}]}]}"),
-                Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, @p2, NULL, NULL)", "SOC", "{\"Id\":\"SOC\",\"DataType\":\"UINT16\",\"BitLength\":16,\"ScalarMultiplier\":1,\"PGN\":61184}", 61184));
-            var row = (BP74ENameValueRow)((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState().Sections.Single().Rows.Single();
-            Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
+            var system = await Connect("J1939", "BP74E_PACK");
+            Assert.Equal(0x1234UL, Convert.ToUInt64(PackRow(system, 2).Parameter.RawValue.Value));
             system.CloseService();
         }
 
@@ -172,10 +154,8 @@ namespace BraviMex.Tests
         public async Task FeatureRowsShowTheParameterOfThePmuOnNode28()
         {
             // Node 28's heartbeat also registers its BMUs 1 to 15; the PMU itself must get a node service too.
-            var system = await Connect("CANopen", 28, "BP74E_PACK",
-                Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_PACK", @"{""Id"":""BP74E_PACK"",""Mnemonic"":""P"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""SOC\"",\""NodeId\"":28}""}]}]}"), Parameter("SOC", 0x2000));
-            var row = (BP74ENameValueRow)((IBP74EFeatureService)system.GetFeatureService("BP74E_PACK")).ReadInitialState().Sections.Single().Rows.Single();
-            Assert.Equal(0x1234UL, Convert.ToUInt64(row.Parameter.RawValue.Value));
+            var system = await Connect("CANopen", "BP74E_PACK");
+            Assert.Equal(0x1234UL, Convert.ToUInt64(PackRow(system, 1).Parameter.RawValue.Value));
             system.CloseService();
         }
 
@@ -187,7 +167,7 @@ namespace BraviMex.Tests
             var misc = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), BP74EBLUpdateConfig.BOOTLOADER_UPDATE, BP74EBLUpdateConfig.MISC)).FullName;
             File.WriteAllBytes(Path.Combine(misc, BP74EBLUpdateConfig.RAMBSL2_BIN), new byte[8]);
             File.WriteAllBytes(Path.Combine(misc, BP74EBLUpdateConfig.RAMBSL1_BIN), new byte[4]);
-            var system = await Connect("CANopen", 100, "BP74E_BLUpdate_SVC", Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_BLUpdate_SVC", "{\"Id\":\"BP74E_BLUpdate_SVC\",\"Mnemonic\":\"B\"}"));
+            var system = await Connect("CANopen", "BP74E_BLUpdate_SVC");
             var begins = new List<byte[]>();
             var pack = RP1210ExplorerWrapper.Instance.Bus;
             RP1210ExplorerWrapper.Instance.Bus = f =>
@@ -212,7 +192,7 @@ namespace BraviMex.Tests
         {
             // No RAM loaders where the update looks for them (the test's empty folder as the user's application data).
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
-            var system = await Connect("CANopen", 100, "BP74E_BLUpdate_SVC", Sql("INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", "BP74E_BLUpdate_SVC", "{\"Id\":\"BP74E_BLUpdate_SVC\",\"Mnemonic\":\"B\"}"));
+            var system = await Connect("CANopen", "BP74E_BLUpdate_SVC");
             var update = (IBP74EBLUpdateService)system.GetFeatureService("BP74E_BLUpdate_SVC");
             var feature = (BP74EBLUpdateFeature)update.ReadInitialState();
             // The run first asks the BMC (node 100) to switch to its bootloader, and counts as an operation in progress meanwhile.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -20,7 +19,6 @@ using CommServices.Services;
 using CommServices.Services.Comms;
 using CommServices.Services.RawCAN;
 using Diagnostics.Communications;
-using MetadataServices.Metadata;
 using VelriVex;
 using Xunit;
 
@@ -40,7 +38,7 @@ namespace EvsaNia.Tests
 
         public void Dispose() { system?.CloseService(); RP1210ExplorerWrapper.Instance.Unprompted = null; }
 
-        private void Connect(byte node, string features, params string[] rows)
+        private void Connect(byte node)
         {
             ApplicationContext.ServiceLocator.Register<IDialogService>(dialogs);
             dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-bp74e-" + Guid.NewGuid().ToString("N"))).FullName;
@@ -48,12 +46,6 @@ namespace EvsaNia.Tests
             var connection = DiagnosticAPIs.Instance.ConnectionService;
             connection.SetActiveVCI(connection.GetInstalledVCIs().First());
             const string type = "BP 74E";
-            var db = new DBService(dir, type + "_Metadata.db");
-            db.OpenConnection();
-            db.ExecuteNonQuery("UPDATE Products SET Metadata = @p1 WHERE ID = @p0", new SQLiteParameter("@p0", type), new SQLiteParameter("@p1", "{\"Id\":\"BP 74E\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":" + node + "}],\"SupportedFeatures\":[" + features + "]}]}"));
-            for (int i = 0; i < rows.Length; i += 3)
-                db.ExecuteNonQuery(rows[i], new SQLiteParameter("@p0", rows[i + 1]), new SQLiteParameter("@p1", rows[i + 2]));
-            db.CloseConnection();
             RP1210ExplorerWrapper.Instance.Unprompted = () => new[] { new CANMessageWrapper { Id = 0x700u + node, Data = new byte[] { 5 } } };
             RP1210ExplorerWrapper.Instance.Bus = f =>
             {
@@ -72,12 +64,8 @@ namespace EvsaNia.Tests
             Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
         }
 
-        // BP74ENetworkViewModel.Load: the tab's service for each supported feature, as the view model casts it.
-        private IBP74EFeatureService Tab() => system.GetFeatureService(system.GetSupportedFeatures().Single().Id) as IBP74EFeatureService;
-
-        private static string Sdo(string id, int index) => "{\"Id\":\"" + id + "\",\"DataType\":\"UINT16\",\"BitLength\":16,\"ScalarMultiplier\":1,\"RequestType\":\"SDO\",\"ObjectIndex\":" + index + ",\"SubIndex\":1}";
-
-        private const string Feature = "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", Parameter = "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)";
+        // BP74ENetworkViewModel.Load: the tab's service for a supported feature, as the view model casts it.
+        private IBP74EFeatureService Tab(string id) => system.GetFeatureService(system.GetSupportedFeatures().Single(f => f.Id == id).Id) as IBP74EFeatureService;
 
         private static bool Until(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(50); return done(); }
 
@@ -86,9 +74,8 @@ namespace EvsaNia.Tests
         [Fact]
         public void SerialNumberButtonWritesTheProposedSerialNumberToTheNode()
         {
-            Connect(5, "\"BP74E_DL5INFO_SVC\"", Feature, "BP74E_DL5INFO_SVC", @"{""Id"":""BP74E_DL5INFO_SVC"",""Mnemonic"":""I"",""Sections"":[{""Id"":""S"",""Mnemonic"":""S"",""Rows"":[{""RowType"":""IBP74EFeatureRow"",""Row"":""{\""ParameterId\"":\""RF_ID_SERIAL_NUMBERTAG\"",\""NodeId\"":5}""}]}]}",
-                Parameter, DataService.RF_ID_SERIAL_NUMBERTAG, Sdo(DataService.RF_ID_SERIAL_NUMBERTAG, 0x2102));
-            var buttons = Tab().ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ToList();
+            Connect(5);
+            var buttons = Tab("BP74E_DL5INFO_SVC").ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ToList();
             buttons[0].PerformActionCommand.Execute(null);
             var context = (BP74ESerialNumbersUpdateContext)dialogs.Contexts.Single();
             var row = context.Rows.Single(r => r.Node.Id == 5);
@@ -105,9 +92,8 @@ namespace EvsaNia.Tests
         [Fact]
         public void LogGraphLogsTheNetworksParametersAndOpensThePickedLog()
         {
-            Connect(5, "\"BP74E_LOGGRAPH_SVC\"", "INSERT INTO Products VALUES (@p0, @p1)", "BP74_HMI_Beta_0.2", "{\"Id\":\"BP74_HMI_Beta_0.2\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":5,\"ParameterIds\":[\"SOC\"]}]}]}",
-                Parameter, "SOC", Sdo("SOC", 0x2000));
-            var tab = (IBP74ELogGraphService)Tab();
+            Connect(5);
+            var tab = (IBP74ELogGraphService)Tab("BP74E_LOGGRAPH_SVC");
             string rate = tab.GetSampleRateList()[0], network = EvsaNia.ViewModels.BP74ENetwork.DL3.ToString();
             objects[0x2000] = new byte[] { 7, 0, 0, 0 };
             Assert.True(tab.StartStopLogging(rate, network));
@@ -125,8 +111,8 @@ namespace EvsaNia.Tests
         [Fact]
         public void ApplicationUpdateTargetsTheBmcAndAsksItToRebootIntoItsBootloader()
         {
-            Connect(100, "\"BP74E_FWUpdate_SVC\"", Feature, "BP74E_FWUpdate_SVC", "{\"Id\":\"BP74E_FWUpdate_SVC\",\"Mnemonic\":\"U\"}");
-            var tab = (IDL5FWUpdateService)Tab();
+            Connect(100);
+            var tab = (IDL5FWUpdateService)Tab("BP74E_FWUpdate_SVC");
             Assert.NotEmpty(((BP74EFWUpdateFeature)tab.ReadInitialState()).BMCStatusRow.Columns);
             Assert.Equal((100, NodeSelectionMode.Single), (tab.Target.Id, tab.BMCSelectionMode));
             Assert.True(Until(() => tab.Target.ExecutionMode == NodeExecutionMode.Application));
@@ -141,9 +127,8 @@ namespace EvsaNia.Tests
         public void ApplyPackDataButtonReportsAFileThatIsNoPackData()
         {
             objects[0x2103] = new byte[] { (byte)'8', (byte)'.', (byte)'1', 0 };
-            Connect(5, "\"BP74E_DL5INFO_SVC\"", Feature, "BP74E_DL5INFO_SVC", "{\"Id\":\"BP74E_DL5INFO_SVC\",\"Mnemonic\":\"I\",\"Sections\":[{\"Id\":\"S\",\"Mnemonic\":\"S\",\"Rows\":[]}]}",
-                Parameter, MetadataConstants.SidebandMetadataVersion.Id, "{\"Id\":\"SidebandMetadataVersion\",\"DataType\":\"STRING\",\"DisplayFormat\":\"\",\"BitLength\":32,\"RequestType\":\"SDO\",\"ObjectIndex\":8451,\"SubIndex\":1}");
-            Tab().ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ElementAt(2).PerformActionCommand.Execute(null);
+            Connect(5);
+            Tab("BP74E_DL5INFO_SVC").ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ElementAt(2).PerformActionCommand.Execute(null);
             var context = (ApplyPackDataDialogContext)dialogs.Contexts.Single();
             context.SelectedRow = context.Rows.Single(r => r.Node.Id == 5);
             Assert.True(context.ApplyPackDataCommand.CanExecute(null));

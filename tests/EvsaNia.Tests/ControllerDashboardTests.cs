@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -21,7 +20,6 @@ using Common;
 using Diagnostics.Communications;
 using FendeDex.Services;
 using FendeDex.Services.Feature;
-using MetadataServices.Metadata;
 using TorveTro.Services;
 using TorveTro.Services.Feature;
 using VelriVex;
@@ -61,8 +59,6 @@ namespace EvsaNia.Tests
 
         private Task<IVehicleSystem> Connect(string systemType, Dictionary<string, string> args) =>
             ConnectListed(systemType, frame => { sent.Enqueue(frame); return frame.Id == 0x100 ? new[] { new CANMessageWrapper { Id = 0x100, Data = new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 } } } : new CANMessageWrapper[0]; }, args);
-
-        internal const string Product = "UPDATE Products SET Metadata = @p1 WHERE ID = @p0", Feature = "INSERT OR REPLACE INTO Features VALUES (@p0, @p1)", Parameter = "INSERT OR REPLACE INTO Parameters (ID, Metadata) VALUES (@p0, @p1)";
 
         private bool Sent(uint id, params byte[] data)
         {
@@ -124,11 +120,6 @@ namespace EvsaNia.Tests
             ApplicationContext.ServiceLocator.Register<IDialogService>(dialogs);
             Start(out string dir);
             string type = ControllerViewModelFactoryName("BP74E");
-            var db = new DBService(dir, type + "_Metadata.db");
-            db.OpenConnection();
-            db.ExecuteNonQuery(Product, new SQLiteParameter("@p0", type), new SQLiteParameter("@p1", "{\"Id\":\"BP 74E\",\"Channels\":[{\"Id\":\"DL3\",\"Nodes\":[{\"Id\":5}],\"SupportedFeatures\":[\"BP74E_DL5INFO_SVC\"]}]}"));
-            db.ExecuteNonQuery(Feature, new SQLiteParameter("@p0", "BP74E_DL5INFO_SVC"), new SQLiteParameter("@p1", "{\"Id\":\"BP74E_DL5INFO_SVC\",\"Mnemonic\":\"I\",\"Sections\":[{\"Id\":\"S\",\"Mnemonic\":\"S\",\"Rows\":[]}]}"));
-            db.CloseConnection();
             RP1210ExplorerWrapper.Instance.Unprompted = () => new[] { new CANMessageWrapper { Id = 0x705, Data = new byte[] { 5 } } };
             RP1210ExplorerWrapper.Instance.Bus = f => f.Id != 0x605 ? new CANMessageWrapper[0]
                 : new[] { new CANMessageWrapper { Id = 0x585, Data = new byte[] { (byte)(f.Data[0] == 0x40 ? 0x43 : 0x60) }.Concat(f.Data.Skip(1).Take(3)).Concat(new byte[4]).ToArray() } };
@@ -140,7 +131,7 @@ namespace EvsaNia.Tests
             Assert.True(system.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
             try
             {
-                var service = system.GetFeatureService(system.GetSupportedFeatures().Single().Id) as IBP74EFeatureService;
+                var service = system.GetFeatureService(system.GetSupportedFeatures().Single(f => f.Id == "BP74E_DL5INFO_SVC").Id) as IBP74EFeatureService;
                 Assert.False(service is IDL5FWUpdateService || service is IBP74EBLUpdateService || service is IBP74ELogGraphService);
                 var buttons = service.ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ToList();
                 buttons[1].PerformActionCommand.Execute(null);
