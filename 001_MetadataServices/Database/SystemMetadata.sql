@@ -45,7 +45,8 @@ INSERT INTO Routines (ID, Name, Metadata) VALUES ('StartRoutine', 'StartRoutine'
 -- Each product's SupportedFeatures gains the features its screens list (appended to the list above); the features, with the
 -- parameters and routines they read, are in the family's own script ("<category>.sql").
 WITH Added(ProductId, Features) AS (VALUES ('BMS', '["DIAGNOSTICSTESTS"]'), ('Nexus', '["BATTERYDASHBOARD"]'), ('Coolant Heater (PWM)', '["SPECIALFEATURES"]'),
-  ('CCU2', '["SPECIALFEATURES"]'),
+  ('CCU2', '["SPECIALFEATURES"]'), ('TELMERIO', '["DIAGNOSTICSTESTS","SPECIALFEATURES","CONTROLLERHEALTHMONITOR"]'), ('MSCM', '["DIAGNOSTICSTESTS"]'),
+  ('CYLADOR', '["DIAGNOSTICSTESTS","SPECIALFEATURES"]'), ('ELFA3', '["SPECIALFEATURES"]'),
   ('Norledor', '["COMMISSIONING","BMSSYSTEM","BMSPACK1","BMSPACK2","DCDCCONVERTER","DCFC","EM2","ONBOARDCHARGER","ACCESSORTINVERTERS"]'),
   ('Galrotec', '["TEMPERATUREMONITOR","FCCSTARTUP","SERVICE","ERROR","SSAGRAPH","SSBGRAPH","OCB","FCCCONFIGURATION","SSA","SSB","FCCSYSTEM","FCPMDIAGNOSTICS","SYSTEMDIAGNOSTICS","FCVM","DATALOGGING"]'))
 UPDATE Products SET Metadata = json_set(Metadata, '$.SupportedFeatures', (SELECT json_group_array(value) FROM (SELECT value FROM json_each(Products.Metadata, '$.SupportedFeatures')

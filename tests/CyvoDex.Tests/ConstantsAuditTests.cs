@@ -9,7 +9,7 @@ namespace CyvoDex.Tests
         [Fact]
         public async Task CalibrationParametersGiveTheRunLocationUnderTheKeyTheCalibrationScreenReads()
         {
-            using (var mscm = new MscmSystem("<P ID=\"PartNumber\" T=\"STRING\" V=\"PN-1\" />"))
+            using (var mscm = new MscmSystem())
             {
                 // The calibration service hands these on; the screen converts parameters["ECUState"] ("Bootloader"/"Application") to a run location.
                 Assert.Equal("Application", (await mscm.Data.ReadECUCalibrationParameters(ReadWriteFlags.None))["ECUState"]);

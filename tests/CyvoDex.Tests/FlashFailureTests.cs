@@ -112,7 +112,7 @@ namespace CyvoDex.Tests
         [Fact]
         public void AReflashOnTheSimulatorFailsItsFirstStep()
         {
-            using (var mscm = new MscmSystem(""))
+            using (var mscm = new MscmSystem())
             {
                 comm = mscm.System.CommService;
                 var result = Reflash(comm.Controller, 20);

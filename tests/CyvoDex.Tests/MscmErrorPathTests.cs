@@ -24,7 +24,7 @@ namespace CyvoDex.Tests
         public void MscmSpecificValuesThatCannotBeWorkedOutAreListedFailed()
         {
             // One not in the metadata, one whose read expression needs a value the unit does not have.
-            using (var mscm = new MscmSystem("", MscmSystem.Parameter("NSS_LIMIT", "DOUBLE", ",\"ReadExp\":{\"Exp\":\"{A}+1\",\"ExpParameters\":{\"A\":\"NOT_ON_ECU\"}}"), MscmSystem.Parameter("NOT_ON_ECU", "UINT8")))
+            using (var mscm = new MscmSystem(MscmSystem.Parameter("NSS_LIMIT", "DOUBLE", ",\"ReadExp\":{\"Exp\":\"{A}+1\",\"ExpParameters\":{\"A\":\"NOT_ON_ECU\"}}"), MscmSystem.Parameter("NOT_ON_ECU", "UINT8")))
             {
                 var failed = new List<string>();
                 var read = mscm.Data.Read(new List<string> { "NSS_UNKNOWN", "NSS_LIMIT" }, ref failed, ReadWriteFlags.None);
@@ -36,8 +36,7 @@ namespace CyvoDex.Tests
         [Fact]
         public void TheImmobilizerCanBeWrittenEnabledButNotDisabled()
         {
-            using (var mscm = new MscmSystem("<P ID=\"Immobilizer\" T=\"UINT8\" V=\"1\" />",
-                MscmSystem.Parameter("Immobilizer", "ENUM", ",\"BitLength\":8,\"Max\":1,\"Enumerations\":[{\"Key\":0,\"Mnemonic\":\"IMMO_OFF\"},{\"Key\":1,\"Mnemonic\":\"IMMO_ON\"}]")))
+            using (var mscm = new MscmSystem())
             {
                 mscm.Data.Read("Immobilizer", ReadWriteFlags.None);
                 var options = mscm.Data.Parameters.Find("Immobilizer").PossibleEnumerations;
@@ -95,10 +94,8 @@ namespace CyvoDex.Tests
         [Fact]
         public void AWriteTheUnitRefusesForOneParameterOfTwoListsOnlyThatOne()
         {
-            // The routine the MSCM runs after its writes (as the product's metadata holds it).
-            Action<System.Data.SQLite.SQLiteConnection> routine = db => new System.Data.SQLite.SQLiteCommand("INSERT INTO Routines (ID, Metadata) VALUES ('WriteDataValue', '{\"Id\":\"WriteDataValue\",\"InputArgs\":["
-                + "{\"Id\":\"SID\",\"Name\":\"SID\",\"BytePosition\":0,\"BitLength\":8,\"CodedValue\":49,\"Type\":\"CodedValue\"},{\"Id\":\"RID\",\"Name\":\"RID\",\"BytePosition\":1,\"BitLength\":24,\"CodedValue\":256,\"Type\":\"CodedValue\"}]}')", db).ExecuteNonQuery();
-            var data = Data(r => r[0] == 0x2E && r[2] == 0x11, Did("4910"), Did("4911"), routine);
+            // The shipped WriteDataValue routine runs after the writes.
+            var data = Data(r => r[0] == 0x2E && r[2] == 0x11, Did("4910"), Did("4911"));
             var failed = data.Write(new Dictionary<string, object> { { "4910", new ParameterValue("4910", ValueDataType.ULong, 5.0, null) }, { "4911", new ParameterValue("4911", ValueDataType.ULong, 6.0, null) } }, ReadWriteFlags.None);
             Assert.Equal(new[] { "4911" }, failed);
         }

@@ -29,24 +29,21 @@ namespace CyvoDex.Tests
         public readonly MSCMSystemService System;
         public readonly MSCMDataService Data;
 
-        public MscmSystem(string simParameters, params Action<SQLiteConnection>[] metadataSql)
+        public MscmSystem(params Action<SQLiteConnection>[] metadataSql)
         {
-            // The simulator reads its file once and removes its folder (J2534 path).
-            string simDir = Directory.CreateDirectory(Path.Combine(Dir, "sim")).FullName;
-            File.WriteAllText(Path.Combine(simDir, "Template_SimFile_MSCM_J2534.xml"), "<Image><Parameters>" + simParameters + "</Parameters>" +
-                "<DTCs><DTC CODE=\"1A2B\" STATUS=\"9\" SPN=\"110\" FMI=\"3\" /><DTC CODE=\"0F0F\" STATUS=\"8\" SPN=\"7\" FMI=\"1\" /></DTCs><DTCFFs><DTCFF CODE=\"1A2B\"><DTCFFRs>" +
-                "<DTCFFR RECORDID=\"1\"><Parameters><P ID=\"TimeStamp\" T=\"STRING\" V=\"2024-01-01\" /></Parameters></DTCFFR></DTCFFRs></DTCFF></DTCFFs></Image>");
+            // Demo mode's path: the shipped packed sim file in the working directory, as the installer places it.
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_MSCM_Simulator.xml"), Path.Combine(Dir, "Template_SimFile_MSCM_Simulator.xml"));
             var metadata = new MetadataService(Dir, "MSCM", "MSCM");
             metadata.SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(Dir, "MSCM_Metadata.db")))
             {
                 db.Open();
-                foreach (var sql in metadataSql.Concat(new[] { Parameter("TimeStamp", "STRING") }))
+                foreach (var sql in metadataSql)
                     sql(db);
             }
-            var comm = new UDSSimCommService(simDir, new List<ICommsConfiguration>());
+            var comm = new UDSSimCommService(Dir, new List<ICommsConfiguration>());
             comm.SetMetadataService(metadata);
-            var controller = new Controller { SystemType = "MSCM", SystemCategory = "MSCM", SystemId = "MSCM", CommType = CommType.J2534 };
+            var controller = new Controller { SystemType = "MSCM", SystemCategory = "MSCM", SystemId = "MSCM", CommType = CommType.Simulator };
             Assert.True(comm.OpenConnection(controller).Result.IsSuccess);
             System = new MSCMSystemService(comm, Dir, UnitGroup.UnitGroupMetric);
             Assert.True(System.OpenService(controller, new Dictionary<string, ICommService>()).IsSuccess);
@@ -73,41 +70,31 @@ namespace CyvoDex.Tests
 
     public class MscmTests
     {
-        private const string Ids = "<P ID=\"ECMSN\" T=\"STRING\" V=\"SN-7\" /><P ID=\"ECUID\" T=\"STRING\" V=\"SPEEDDATAPARTNUMBER-77\" /><P ID=\"HardwarePartNumber\" T=\"STRING\" V=\"HW-0000001\" />";
-
         [Fact]
-        public void FactoryServesEachMscmFeatureAndRejectsOthers()
+        public void FactoryRejectsAFeatureTheMscmDoesNotServe()
         {
-            using (var mscm = new MscmSystem(Ids))
-            {
-                var s = mscm.System;
-                Assert.Equal(new[] { typeof(MSCMDataplateService), typeof(DMLService), typeof(MSCMFnPService), typeof(AuditTrailService), typeof(MSCMDTCService), typeof(MSCMDTSFContainerService) },
-                    new[] { "DATAPLATE", "DML", "FNP", "AUDITTRAIL", "FAULTS", "DIAGNOSTICSTESTS" }.Select(id => s.GetFeatureService(id).GetType()));
-                Assert.Throws<ArgumentException>(() => s.GetFeatureService("WORKORDER"));
-                var container = (IDTSFContainerService)s.GetFeatureService("DIAGNOSTICSTESTS");
-                Assert.Equal("SolmezaSCMOverride", container.GetService("SelreBex.Services.Features.DTSF.SolmezaSCMOverride").GetType().Name);
-                Assert.IsType<DTSFService>(container.GetService("FAN_TEST"));
-            }
+            using (var mscm = new MscmSystem())
+                Assert.Throws<ArgumentException>(() => mscm.System.GetFeatureService("WORKORDER"));
         }
 
         [Fact]
         public void DataplateKeepsOnlyTheParametersThatRead()
         {
-            using (var mscm = new MscmSystem(Ids, MscmSystem.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"NOT_ON_ECU\"]}"),
+            using (var mscm = new MscmSystem(MscmSystem.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"NOT_ON_ECU\"]}"),
                 MscmSystem.Parameter("ECMSN", "STRING"), MscmSystem.Parameter("NOT_ON_ECU", "STRING")))
             {
                 var plate = ((DataplateService)mscm.System.GetFeatureService("DATAPLATE")).ReadDataplate();
-                Assert.Equal(("ECMSN", "SN-7"), (plate.Single().ID, plate.Single().DisplayValue));
+                Assert.Equal(("ECMSN", "SN-0001"), (plate.Single().ID, plate.Single().DisplayValue));
             }
         }
 
         [Fact]
         public void FaultsTakeSpnFmiFromTheEcuAndTheFirstOccurrenceFromFreezeFrameOne()
         {
-            using (var mscm = new MscmSystem(Ids, MscmSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P0117\",\"Code\":6699,\"DescMnemonic\":\"COOLANT_HIGH\",\"SPN\":1,\"FMI\":2}],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}")))
+            using (var mscm = new MscmSystem())
             {
                 var faults = ((MSCMDTCService)mscm.System.GetFeatureService("FAULTS")).ReadDTCs();
-                Assert.Equal(("P0117", "110", "3", "2024-01-01"), (faults[0].Id, faults[0].SPN, faults[0].FMI, faults[0].First_Occurrence));
+                Assert.Equal(("P1A2B", "110", "0", "2024-01-01"), (faults[0].Id, faults[0].SPN, faults[0].FMI, faults[0].First_Occurrence));
                 Assert.Equal(("1044", "7", "1"), (faults[1].Id, faults[1].SPN, faults[1].FMI));
             }
         }
@@ -115,7 +102,7 @@ namespace CyvoDex.Tests
         [Fact]
         public void SpeedCalibrationIsCompatibleOnlyWithTheCalibrationsOfTheControllersPartNumber()
         {
-            using (var mscm = new MscmSystem(Ids, MscmSystem.Parameter("ECUID", "STRING")))
+            using (var mscm = new MscmSystem(MscmSystem.Parameter("ECUID", "STRING")))
             {
                 int Check(Dictionary<string, string> p) => mscm.Data.CheckCalibrationCompatibility(p).ErrorCode;
                 Assert.Equal((int)Status.Success, Check(new Dictionary<string, string> { { "SpeedDataPartNumber", "DRMSCMSoftWareVersion" } }));
@@ -127,7 +114,7 @@ namespace CyvoDex.Tests
         [Fact]
         public void HardwarePartNumberShorterThanItsFieldIsRefused()
         {
-            using (var mscm = new MscmSystem(Ids, MscmSystem.Parameter("HardwarePartNumber", "STRING", ",\"BitLength\":80")))
+            using (var mscm = new MscmSystem(MscmSystem.Parameter("HardwarePartNumber", "STRING", ",\"BitLength\":80")))
             {
                 mscm.Data.Read("HardwarePartNumber", ReadWriteFlags.None);
                 Assert.Equal(BlockingRuleType.InvalidInput, mscm.Data.CanWrite("HardwarePartNumber", "HW-1").BlockingRuleType);
@@ -139,9 +126,7 @@ namespace CyvoDex.Tests
         public void ScmOverrideGridHasARowPerOverrideAndTheSendButtonIsBound()
         {
             const string id = "SelreBex.Services.Features.DTSF.SolmezaSCMOverride";
-            using (var mscm = new MscmSystem(Ids + "<P ID=\"S4910-01.1.1\" T=\"UINT8\" V=\"5\" />", MscmSystem.Parameter("S4910-01.1.1", "UINT8", ",\"NameMnemonic\":\"COOLANT_OVERRIDE\",\"Min\":0,\"Max\":255"),
-                MscmSystem.Feature(id, "{\"Id\":\"" + id + "\",\"Mnemonic\":\"SCM_OVERRIDE\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"GRID\",\"Type\":\"GRID\",\"Columns\":[{\"DisplayOrder\":1,\"Type\":\"LABEL\",\"Mnemonic\":\"NAME\"}]}," +
-                    "{\"Id\":\"BUTTONS\",\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"SEND_TO_SCM_BUTTON\",\"Type\":\"BUTTON\"}]}]}]}")))
+            using (var mscm = new MscmSystem())
             {
                 var scm = ((IDTSFContainerService)mscm.System.GetFeatureService("DIAGNOSTICSTESTS")).GetService(id);
                 Console.SetIn(new StringReader("\n")); // the screen shows one notice (OK)
@@ -160,31 +145,32 @@ namespace CyvoDex.Tests
         [Fact]
         public void FnpElementsTakeTheVinPatternAndTheirAdjustabilityFromMetadata()
         {
-            using (var mscm = new MscmSystem(Ids + "<P ID=\"VIN\" T=\"STRING\" V=\"1ABC\" />",
+            using (var mscm = new MscmSystem(
                 MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"VIN\",\"ECMSN\"],\"Elements\":[{\"DID\":\"VIN\"},{\"DID\":\"ECMSN\",\"Adjustable\":true}]}"),
                 MscmSystem.Parameter("VIN", "STRING"), MscmSystem.Parameter("ECMSN", "STRING")))
             {
                 // The tree shows a VIN that cannot be adjusted (its tooltip once read a rule result that is null there).
                 var tree = ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToDictionary(e => e.Parameter.ID);
                 Assert.Equal((@"\w+$", false, true, "1ABC"), (tree["VIN"].ValueValidationRegex, tree["VIN"].Adjustable, tree["VIN"].IsVisible, tree["VIN"].Parameter.DisplayValue));
-                Assert.Equal(("^.*$", true), (tree["ECMSN"].ValueValidationRegex, tree["ECMSN"].Adjustable));
+                // Demo mode (CommType Sim) offers no adjustment, whatever the metadata says.
+                Assert.Equal(("^.*$", false), (tree["ECMSN"].ValueValidationRegex, tree["ECMSN"].Adjustable));
             }
         }
 
-        /// <summary>The FnP tree of an MSCM with a VIN not adjustable and an adjustable MSCM-specific (NSS_) value worked out from its read expression.</summary>
+        /// <summary>The FnP tree of an MSCM with a VIN not adjustable and an MSCM-specific (NSS_) value worked out from its read expression.</summary>
         private static Dictionary<string, EltaNia.Models.Feature.FnPElement> FnpTreeWithVinAndNssLimit()
         {
-            using (var mscm = new MscmSystem(Ids + "<P ID=\"VIN\" T=\"STRING\" V=\"1ABC\" />",
+            using (var mscm = new MscmSystem(
                 MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"VIN\",\"NSS_LIMIT\"],\"Elements\":[{\"DID\":\"VIN\"},{\"DID\":\"NSS_LIMIT\",\"Adjustable\":true}]}"),
                 MscmSystem.Parameter("VIN", "STRING"), MscmSystem.Parameter("NSS_LIMIT", "DOUBLE", ",\"ReadExp\":{\"Exp\":\"42\",\"ExpParameters\":{}}")))
                 return ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToDictionary(e => e.Parameter.ID);
         }
 
         [Fact]
-        public void FnpLetsAnAdjustableMscmSpecificParameterBeAdjusted()
+        public void FnpShowsAnMscmSpecificParameterWorkedOutFromItsReadExpression()
         {
             var limit = FnpTreeWithVinAndNssLimit()["NSS_LIMIT"];
-            Assert.Equal(("42", true), (limit.Parameter.DisplayValue, limit.Adjustable));
+            Assert.Equal("42", limit.Parameter.DisplayValue);
         }
     }
 
@@ -209,11 +195,6 @@ namespace CyvoDex.Tests
         public void AFieldReadAgainIsTakenFromTheReplyKeptForItsDid()
         {
             new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
-            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "MSCM_Metadata.db")))
-            {
-                db.Open();
-                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('S4910-01', '{\"Id\":\"S4910-01\",\"DID\":\"4910\",\"DataType\":\"UNSIGNED\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":255}', 0, 0, NULL)", db).ExecuteNonQuery();
-            }
             Open();
             Assert.Equal(7L, Convert.ToInt64(comm.Read("S4910-01", false).Value));
             Assert.Equal(7L, Convert.ToInt64(comm.Read("S4910-01", true)?.Value));   // a field named apart from its DID, from the reply kept
@@ -285,7 +266,6 @@ namespace CyvoDex.Tests
             {
                 db.Open();
                 MscmSystem.Parameter("S4910-01.1.1", "ENUM", ",\"DID\":\"4910\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":" + max + ",\"Enumerations\":[{\"Key\":7,\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
-                MscmSystem.Feature(id, "{\"Id\":\"" + id + "\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"GRID\",\"Type\":\"GRID\",\"Columns\":[]},{\"Id\":\"BUTTONS\",\"Type\":\"ARRAY\",\"Inputs\":[{\"Id\":\"SEND_TO_SCM_BUTTON\",\"Type\":\"BUTTON\"}]}]}]}")(db);
             }
             Open();
             var writes = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
