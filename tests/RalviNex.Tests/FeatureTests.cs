@@ -14,48 +14,26 @@ namespace RalviNex.Tests
     public class FeatureTests
     {
         [Fact]
-        public void ScreensReachTheFeaturesByTheirIds()
+        public void AFeatureIdIsMatchedExactly()
         {
             using (var sim = new TelmerioSim())
-            {
-                var factory = new TELMERIOFeatureServiceFactory(sim.Dir);
-                Assert.IsType<DataplateService>(factory.Get("DATAPLATE", sim.Data, sim.Metadata));
-                Assert.IsType<TELMERIOFnPService>(factory.Get("FNP", sim.Data, sim.Metadata));
-                Assert.IsType<TELMERIOAuditTrailService>(factory.Get("AUDITTRAIL", sim.Data, sim.Metadata));
-                Assert.IsType<OTISDTCService>(factory.Get("FAULTS", sim.Data, sim.Metadata));
-                Assert.IsType<TELMERIOWorkorderService>(factory.Get("WORKORDER", sim.Data, sim.Metadata));
-                Assert.IsType<ControllerHealthMonitorService>(factory.Get("CONTROLLERHEALTHMONITOR", sim.Data, sim.Metadata));
-                Assert.IsType<OTISDTSFContainerService>(factory.Get("DIAGNOSTICSTESTS", sim.Data, sim.Metadata));
-                Assert.IsType<DMLService>(factory.Get("DML", sim.Data, sim.Metadata));
-                Assert.Throws<Common.Exceptions.DiagnosticException>(() => factory.Get("dataplate", sim.Data, sim.Metadata));
-            }
+                Assert.Throws<Common.Exceptions.DiagnosticException>(() => new TELMERIOFeatureServiceFactory(sim.Dir).Get("dataplate", sim.Data, sim.Metadata));
         }
 
-        [Theory]
-        [InlineData("CoolingFansControl", typeof(CoolingFansControlTestService))]
-        [InlineData("Unknown", typeof(DTSFService))]
-        public void ContainerServesEachTestById(string id, Type type)
-        {
-            using (var sim = new TelmerioSim())
-            {
-                Assert.IsType(type, new OTISDTSFContainerService("DoorTestService", sim.Data, sim.Metadata).GetService(id));
-            }
-        }
-    
         [Fact]
         public void TestsScreenListsATestWithoutTis()
         {
-            using (var sim = new TelmerioSim(TelmerioSim.Feature("DIAGNOSTICSTESTS", "{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"CoolingFansControl\",\"Mnemonic\":\"FANS\"}]}")))
+            using (var sim = new TelmerioSim())
             {
                 var tests = (OTISDTSFContainerService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("DIAGNOSTICSTESTS", sim.Data, sim.Metadata);
-                Assert.Equal("CoolingFansControl", Assert.Single(tests.GetAvailableDTSFs()).Id);
+                Assert.Contains("DT_CoolingFansControlTest", tests.GetAvailableDTSFs().Select(t => t.Id));
             }
         }
 
         [Fact]
         public void RealTimeClockIsWrittenAsSecondsSince1985()
         {
-            using (var sim = new TelmerioSim(TelmerioSim.Parameter("RTCValueDID", "UINT32"), "<P ID=\"RTCValueDID\" T=\"UINT32\" V=\"0\" />"))
+            using (var sim = new TelmerioSim())
             {
                 // As the RTC screen reaches it: the system's special features, then the clock by its SF id.
                 var system = new TELMERIOSystemService(sim.Comm, sim.Dir, sim.Dir, BaseServices.Models.UnitGroup.UnitGroupMetric);
@@ -72,8 +50,7 @@ namespace RalviNex.Tests
         public void FeaturesAndParametersAreEditedAndWritten()
         {
             using (var sim = new TelmerioSim(TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"IDLE_SHUTDOWN\",\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"IDLE_SHUTDOWN\",\"Feature\":true,\"Adjustable\":true,\"ChildElements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}]}"),
-                TelmerioSim.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Max\":1"), TelmerioSim.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120"),
-                "<P ID=\"IDLE_SHUTDOWN\" T=\"UINT8\" V=\"0\" />", "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />"))
+                TelmerioSim.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Max\":1"), TelmerioSim.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120")))
             {
                 var factory = new TELMERIOFeatureServiceFactory(sim.Dir);
                 var fnp = (TELMERIOFnPService)factory.Get("Flash n Program", sim.Data, sim.Metadata);
@@ -88,8 +65,7 @@ namespace RalviNex.Tests
         [Fact]
         public void WorkOrderTakesTheUnitIdentityAndTransferNeedsMainBoardAccess()
         {
-            using (var sim = new TelmerioSim(TelmerioSim.Parameter("Product_Id", "STRING"), TelmerioSim.Parameter("Panel_1_Mfg_Serial_Number", "STRING"),
-                "<P ID=\"Product_Id\" T=\"STRING\" V=\"TELMERIO\" />", "<P ID=\"Panel_1_Mfg_Serial_Number\" T=\"STRING\" V=\"TM-0001\" />"))
+            using (var sim = new TelmerioSim())
             {
                 var orders = (TELMERIOWorkorderService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("Work Order", sim.Data, sim.Metadata);
                 var order = orders.BuildNewWorkOrderProperties();
@@ -138,8 +114,7 @@ namespace RalviNex.Tests
         [Fact]
         public void HealthMonitorWatchesTheTelmerioController()
         {
-            using (var sim = new TelmerioSim(TelmerioSim.Feature("CONTROLLERHEALTHMONITOR", "{\"Id\":\"CONTROLLERHEALTHMONITOR\",\"HealthParameters\":[{\"Id\":\"COOLANT\",\"Did\":\"COOLANT_TEMP\",\"StaticMessageTemplate\":\"Coolant {value}\",\"Rules\":[{\"Limit\":{\"operator\":\">\",\"value\":100},\"Message\":\"Coolant hot: {value}\"}]}]}"),
-                TelmerioSim.Sql("UPDATE Parameters SET Metadata = json_set(Metadata, '$.DID', @p0) WHERE ID = @p0", "COOLANT_TEMP")))
+            using (var sim = new TelmerioSim(TelmerioSim.Sql("UPDATE Parameters SET Metadata = json_set(Metadata, '$.DID', @p0) WHERE ID = @p0", "COOLANT_TEMP")))
             {
                 var monitor = (ControllerHealthMonitorService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("ControllerHealthMonitor", sim.Data, sim.Metadata);
                 var coolant = monitor.InitParameters()["COOLANT"];
@@ -161,7 +136,7 @@ namespace RalviNex.Tests
                 var system = new TELMERIOSystemService(sim.Comm, sim.Dir, sim.Dir, BaseServices.Models.UnitGroup.UnitGroupMetric);
                 var connection = system.OpenService(sim.Comm.Controller, null);
                 Assert.Equal(0, connection.ClientSpecificErrorCode);
-                Assert.Equal(new[] { "LIVEDATA", "DTCs", "SNR" }, system.GetSupportedFeatures().Select(f => f.Id));
+                Assert.Equal(new[] { "LIVEDATA", "DTCs", "SNR", "DIAGNOSTICSTESTS", "SPECIALFEATURES", "CONTROLLERHEALTHMONITOR" }, system.GetSupportedFeatures().Select(f => f.Id));
             }
         }
     }

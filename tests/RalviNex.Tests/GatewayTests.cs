@@ -26,15 +26,6 @@ namespace RalviNex.Tests
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralvigw" + Guid.NewGuid().ToString("N"))).FullName;
             new MetadataService(dir, "TELMERIO", "TELMERIO").SystemMetadata.GetAllParameterIds();
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(dir, "TELMERIO" + MetadataConstants.SystemMetaDataFile)))
-            {
-                connection.Open();
-                foreach (var sql in new[] { TelmerioSim.Sql("INSERT INTO Routines (ID, Name, Metadata) VALUES (@p0, @p0, @p1)", "SetCANRepeater", "{\"Id\":\"SetCANRepeater\",\"Name\":\"SetCANRepeater\"}"),
-                    TelmerioSim.Sql("INSERT INTO Routines (ID, Name, Metadata) VALUES (@p0, @p0, @p1)", "DisableCommunication", "{\"Id\":\"DisableCommunication\",\"Name\":\"DisableCommunication\"}"),
-                    TelmerioSim.Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "cnReadValTCR", "{\"Id\":\"cnReadValTCR\",\"DID\":\"F1A0\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}"),
-                    TelmerioSim.Sql("INSERT OR REPLACE INTO Parameters VALUES (@p0, @p1, 0, 0, NULL)", "cnCaptureValTCR", "{\"Id\":\"cnCaptureValTCR\",\"DID\":\"F1A1\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0}") })
-                    sql(connection);
-            }
             var requests = new List<byte[]>();
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
             {
@@ -69,11 +60,6 @@ namespace RalviNex.Tests
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralvigw" + Guid.NewGuid().ToString("N"))).FullName;
             var metadata = new MetadataService(dir, "TELMERIO", "TELMERIO");
             metadata.SystemMetadata.GetAllParameterIds();
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(dir, "TELMERIO" + MetadataConstants.SystemMetaDataFile)))
-            {
-                connection.Open();
-                TelmerioSim.Sql("INSERT INTO Routines (ID, Name, Metadata) VALUES (@p0, @p0, @p1)", "TELMERIO_SET_DIGITAL_SIGNATURE_KEY_INDEX", "{\"Id\":\"TELMERIO_SET_DIGITAL_SIGNATURE_KEY_INDEX\",\"Name\":\"TELMERIO_SET_DIGITAL_SIGNATURE_KEY_INDEX\"}")(connection);
-            }
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r.Length == 0 ? new byte[] { 0x71 } : r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0x00, 0x32, 0x01, 0xF4 } : null;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
