@@ -13,7 +13,7 @@ using SimServices.Services.Comms;
 namespace EltaNia.Tests
 {
     /// <summary>
-    /// The simulated ZENVAZA system the tests connect to: the shipped sim file, the system metadata
+    /// The simulated ZENVAZA system the tests connect to as demo mode does: the shipped packed sim file, the system metadata
     /// (made from the shipped script) with the features a test adds, and the data service over them.
     /// </summary>
     public sealed class SimSystem : IDisposable
@@ -25,8 +25,7 @@ namespace EltaNia.Tests
 
         public SimSystem(params Action<SQLiteConnection>[] metadataSql)
         {
-            string simDir = Directory.CreateDirectory(Path.Combine(Dir, "sim")).FullName;
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_J2534.xml"), Path.Combine(simDir, "Template_SimFile_ZENVAZA_J2534.xml"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml"), Path.Combine(Dir, "Template_SimFile_ZENVAZA_Simulator.xml"));
             Metadata = new MetadataService(Dir, "ZENVAZA", "ZENVAZA");
             Metadata.SystemMetadata.GetAllParameterIds();
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Dir, "ZENVAZA" + MetadataConstants.SystemMetaDataFile)))
@@ -35,9 +34,9 @@ namespace EltaNia.Tests
                 foreach (var sql in metadataSql)
                     sql(connection);
             }
-            Comm = new UDSSimCommService(simDir, new List<ICommsConfiguration>());
+            Comm = new UDSSimCommService(Dir, new List<ICommsConfiguration>());
             Comm.SetMetadataService(Metadata);
-            if (!Comm.OpenConnection(new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.J2534 }).Result.IsSuccess)
+            if (!Comm.OpenConnection(new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.Simulator }).Result.IsSuccess)
                 throw new InvalidOperationException("sim system did not connect");
             Data = new SimDataService(Comm, Metadata);
         }

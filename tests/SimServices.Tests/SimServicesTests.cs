@@ -14,27 +14,24 @@ namespace SimServices.Tests
 {
     public class SimServicesTests : IDisposable
     {
-        // The shipped sim file is copied into a fresh working directory: a J2534 open removes the folder it read.
+        // The shipped packed sim file in a fresh working directory, as demo mode reads it.
         private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sim" + Guid.NewGuid().ToString("N"))).FullName;
-        private readonly string _simDir;
 
         public SimServicesTests()
         {
-            _simDir = Directory.CreateDirectory(Path.Combine(_dir, "sim")).FullName;
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_J2534.xml"), Path.Combine(_simDir, "Template_SimFile_ZENVAZA_J2534.xml"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_Simulator.xml"), Path.Combine(_dir, "Template_SimFile_ZENVAZA_Simulator.xml"));
         }
 
         public void Dispose() { if (Directory.Exists(_dir)) Directory.Delete(_dir, true); }
 
-        private static Controller Zenvaza() => new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.J2534, ResponseCANID = 0x18DAF100 };
+        private static Controller Zenvaza() => new Controller { SystemType = "ZENVAZA", SystemId = "ZENVAZA", CommType = CommType.Simulator, ResponseCANID = 0x18DAF100 };
 
         [Fact]
         public void UdsSimulatorServesParametersAndFaultsOfItsSimFile()
         {
-            var sim = new UDSSimCommService(_simDir, new List<ICommsConfiguration>());
+            var sim = new UDSSimCommService(_dir, new List<ICommsConfiguration>());
             Assert.True(sim.OpenConnection(Zenvaza()).Result.IsSuccess);
             Assert.True(sim.IsConnected);
-            Assert.False(Directory.Exists(_simDir));
 
             Assert.Equal("SN-0001", sim.Read("ECMSN").Value);
             Assert.Equal(ValueDataType.STRING, sim.Read("ECMSN").Type);
