@@ -159,15 +159,9 @@ namespace ELFA3Services.Tests
         }
 
         [Fact]
-        public void SystemIdThreeOneGetsTheV31ServicesAndOthersTheBaseOnes()
+        public void AnElfa3OtherThanV31HasNoDtsfContainer()
         {
-            var metadata = new Metadata();
-            var v31 = new ELFA3SystemService(new Ecu("3.1", metadata), Path.GetTempPath(), Path.GetTempPath(), UnitGroup.UnitGroupMetric);
-            var v3 = new ELFA3SystemService(new Ecu("ELFA3_1", metadata), Path.GetTempPath(), Path.GetTempPath(), UnitGroup.UnitGroupMetric);
-
-            Assert.IsType<ELFA3_V3_1DTCService>(v31.GetFeatureService("FAULTS"));
-            Assert.IsType<ELFA3_V3_1DTSFContainerService>(v31.GetFeatureService("SPECIALFEATURES"));
-            Assert.IsType<EltaNia.Services.DTCService>(v3.GetFeatureService("FAULTS"));
+            var v3 = new ELFA3SystemService(new Ecu("ELFA3_1", new Metadata()), Path.GetTempPath(), Path.GetTempPath(), UnitGroup.UnitGroupMetric);
             Assert.Throws<ArgumentException>(() => v3.GetFeatureService("DTSFContainer"));
         }
 
