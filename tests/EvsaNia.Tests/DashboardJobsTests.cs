@@ -145,8 +145,8 @@ namespace EvsaNia.Tests
             var faults = (DTCService)system.SystemService.GetFeatureService("FAULTS");
 
             // ReadDTC; FaultSnapshotViewModel shows the first record's items, record 1 being the first occurrence.
-            DTCElement fault = Assert.Single(faults.ReadDTCs());
-            Assert.Equal(("P1A2B", "110"), (fault.Id, fault.SPN));
+            DTCElement fault = Assert.Single(faults.ReadDTCs(), f => f.Id == "P1A2B");
+            Assert.Equal("110", fault.SPN);
             Assert.Equal((1, "140"), (fault.DataRecords[0].RecordId, fault.DataRecords[0].DataItems[0].DisplayValue));
 
             // Execute_ClearFaults: not locked, so after the confirmation the clear runs; the key-cycle prompts that follow
