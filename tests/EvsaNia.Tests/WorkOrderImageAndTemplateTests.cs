@@ -109,7 +109,7 @@ namespace EvsaNia.Tests
             Assert.True(offline.ImportImage(image.IName, _dir + "\\" + image.IName + ".adi"));
             WorkOrderImage imported = offline.GetImages(offline.GetWorkOrders(null, false).Single(o => o.WOID == order.WOID)).Single();
             Assert.Equal((image.IName, "SIM"), (imported.IName, imported.SystemTypeName));
-            _system = connection.GetAllSupportedSystems(CommType.Image).First(s => s.Controller.SystemType == "TELMERIO");
+            _system = connection.GetAllSupportedSystems(CommType.Image).Single(s => s.Id == imported.ProductId);   // the system the screen picks for the image
             _system.Controller.OverrideSimulatorFile = offline.GetImageFilePath(imported.IName);
             _system.Controller.CommType = CommType.Simulated;   // as ConnectionViewModel.Connect sets it
             Assert.True((await connection.ConnectSystemAsync(_system, false)).IsSuccess);
