@@ -48,7 +48,7 @@ namespace EvsaNia
             // The saved language and units reach the diagnostics API as Settings hands them on: a language id ends in
             // its code ("ja-JP"), a unit family's name is its group's with no spaces ("Latin America").
             DiagnosticAPIs.Instance.SetLanguageCode((LanguageCode)Enum.Parse(typeof(LanguageCode), GlobalData.SelectedLanguage.Substring(3)));
-            if (GlobalData.UserPreferences.Preferences.TryGetValue("UnitsSystem", out Preference units))
+            if (GlobalData.UserPreferences.Preferences.TryGetValue(EvsaNia.Common.Constants.UnitsPreferenceKey, out Preference units))
                 DiagnosticAPIs.Instance.SetUnitGroup((UnitGroup)Enum.Parse(typeof(UnitGroup), units.Value.Replace(" ", "")));
             return appConfiguration;
         }
