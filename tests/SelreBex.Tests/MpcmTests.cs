@@ -56,7 +56,7 @@ namespace SelreBex.Tests
                 case 0x22 when r[1] == 0xF1 && r[2] == 0xB0: return new byte[] { 0x62, 0xF1, 0xB0 }.Concat(Encoding.ASCII.GetBytes(build)).ToArray();
                 case 0x22 when r[1] == 0x01: return new byte[] { 0x62, 0x01, r[2], 7 };
                 case 0x22: return new byte[] { 0x7F, 0x22, 0x31 };
-                case 0x19: return r[1] == 0x02 ? new byte[] { 0x59, 0x02, 0xFF, 0x1A, 0x1A, 0x23, 0x09 } : new byte[] { 0x59, r[1] };
+                case 0x19: return r[1] == 0x02 ? new byte[] { 0x59, 0x02, 0xFF, 0x1A, 0x2B, 0x23, 0x09 } : new byte[] { 0x59, r[1] };
                 case 0x34: return refuseDownload ? new byte[] { 0x7F, 0x34, 0x70 } : new byte[] { 0x74, 0x20, 0x00, 0x06 };
                 default: return new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
             }
@@ -68,6 +68,8 @@ namespace SelreBex.Tests
         /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service.</summary>
         private CYLADORSystemService Open()
         {
+            // The shipped CYLADOR sim file (demo mode) answers the shared ids ECMSN and MAX_SPEED, which the family's comm service cannot
+            // address on a unit (it sends an id without "_" as the DID itself), so the unit's "<DID>_<name>" dataplate and FnP rows are given here.
             new MetadataService(dir, "CYLADOR", "CYLADOR").SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CYLADOR_Metadata.db")))
             {
@@ -75,8 +77,7 @@ namespace SelreBex.Tests
                 new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('F18C_SN', '{\"Id\":\"F18C_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":48}', 0, 0, NULL);" +
                     Parameter("TRNM_P", "0101", "UNSIGNED", 8) + Parameter("IDLE_T", "0102", "UNSIGNED", 8) +
                     "INSERT OR REPLACE INTO Features VALUES ('FNP', '{\"Id\":\"FNP\",\"Parameters\":[\"TRNM_P\",\"IDLE_T\"],\"Elements\":[{\"DID\":\"TRNM_P\",\"Adjustable\":true},{\"DID\":\"IDLE_T\",\"Adjustable\":true}]}');" +
-                    "INSERT OR REPLACE INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F18C_SN\"]}');" +
-                    "INSERT OR REPLACE INTO Features VALUES ('DTCs', '{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P1A1A\",\"Code\":6682,\"DescMnemonic\":\"PUMP\"}],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}')", db).ExecuteNonQuery();
+                    "INSERT OR REPLACE INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F18C_SN\"]}')", db).ExecuteNonQuery();
             }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
@@ -97,7 +98,7 @@ namespace SelreBex.Tests
             comm.Read("PCM_BUILD_VERSION", false);
             Assert.Equal(build, comm.Read("PCM_BUILD_VERSION", true)?.Value);   // a field named apart from its DID (F1B0), read again from the response kept
             Assert.Equal("MP1234", ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate().Single().DisplayValue);
-            Assert.Equal("P1A1A", ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs().Single().Id);
+            Assert.Equal("P1A2B", ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs().Single().Id);
             Assert.IsType<DMLService>(system.GetFeatureService("DML"));
             Assert.IsType<AuditTrailService>(system.GetFeatureService("AUDITTRAIL"));
             Assert.Throws<ArgumentException>(() => system.GetFeatureService("WORKORDER"));
@@ -108,8 +109,8 @@ namespace SelreBex.Tests
         {
             Open();
             var dtc = comm.ReadDTCs(0xFF).Single();
-            // SPN 0x1A1A | (0x20 << 11) and FMI 3 from the third byte.
-            Assert.Equal((0x11A1Au, (byte)3), (dtc.SPN, dtc.FMI));
+            // SPN 0x2B1A (its low byte first) | (0x20 << 11) and FMI 3 from the third byte.
+            Assert.Equal((0x12B1Au, (byte)3), (dtc.SPN, dtc.FMI));
         }
 
         [Fact]
@@ -117,15 +118,15 @@ namespace SelreBex.Tests
         {
             var system = Open();
             ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs();
-            // The fault's DTC is 1A 1A 23, though its Code holds 1A 1A only.
-            Assert.Equal(new byte[] { 0x19, 0x06, 0x1A, 0x1A, 0x23, 0xFF }, requests.Last(r => r[0] == 0x19 && r[1] == 0x06));
+            // The fault's DTC is 1A 2B 23, though its Code holds 1A 2B only.
+            Assert.Equal(new byte[] { 0x19, 0x06, 0x1A, 0x2B, 0x23, 0xFF }, requests.Last(r => r[0] == 0x19 && r[1] == 0x06));
         }
 
         [Fact]
         public void AFaultsSnapshotIsTheFirstRecord()
         {
             var system = Open();
-            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x19 && r[1] == 0x04 ? new byte[] { 0x59, 0x04, 0x1A, 0x1A, 0x23, 0x09, 0x01, 0x00 } : Answer(id, r);
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x19 && r[1] == 0x04 ? new byte[] { 0x59, 0x04, 0x1A, 0x2B, 0x23, 0x09, 0x01, 0x00 } : Answer(id, r);
             // The fault view shows the first occurrence only from record 1.
             Assert.Equal(1, ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs().Single().DataRecords.Single().RecordId);
         }
