@@ -80,22 +80,10 @@ namespace CommServices.Tests
     [Collection("adapter")]
     public class UdsTests
     {
-        private sealed class EcuService : UDSCommService
+        /// <summary>The program's UDS comm service (ZENVAZA's) on the shipped ZENVAZA metadata; Drive joins an I/O control as a family does.</summary>
+        private sealed class EcuService : EltaNia.Services.Comms.ZenvivanUDSCommsService
         {
             public EcuService() : base(Bench.Dir, Bench.Connection()) { }
-            protected override string GetPublicKey() => "";
-            protected override byte[] CalculateKey(int accessLevel, string publicKey, byte[] seed) => seed.Select(b => (byte)(b ^ accessLevel)).ToArray();
-            protected override ParameterProperties ReadProperties(string id) =>
-                id == "F1F0" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.FLOAT, BitLength = 32, ScalarMultiplier = 0.1, ByteOrder = ByteOrder.MSB }
-                : id == "F1F1" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.UNSIGNED, BitLength = 16, ScalarMultiplier = 0.5, ByteOrder = ByteOrder.MSB }
-                : id == "F1F2" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.UNSIGNED, BitLength = 16, ScalarMultiplier = 1, ByteOrder = ByteOrder.LSB }
-                : id == "F1F3" ? new ParameterProperties { Id = id, DID = id, DataType = ValueDataType.BYTE_FIELD, BitLength = 16 }
-                : id.StartsWith("NO_") ? null
-                : new ParameterProperties { Id = id, DID = id == "VIN" ? "F190" : id, DataType = ValueDataType.STRING, BitLength = 24 };
-            public RoutineResponse Run(int routine) => ExecuteRoutine(new RoutineProperties
-            {
-                InputArgs = new List<RoutineArg> { new RoutineArg { Type = RoutineArgType.CodedValue, CodedValue = routine, BitLength = 32 } },
-            }, new Dictionary<string, ParameterValue>());
             // As a family's I/O control (e.g. the BMS contactor drive) joins it: one numeric input byte.
             public string Drive(object state) => ExecuteInputOutputControlById(new RoutineProperties
             {
@@ -135,11 +123,11 @@ namespace CommServices.Tests
         public async Task WrongKeyKeepsTheEcuLocked()
         {
             var ecu = new Bench.UdsEcu();
-            ecu.KeyLevelOffset = 1;
+            ecu.RefusesKey = true;
             var uds = await Open(ecu);
             Assert.False(uds.EnableSecurity(SecurityAccessLevel.Programming));
             Assert.False(ecu.Unlocked);
-            Assert.Equal(new byte[] { 0x27, 0x06, 0x12 ^ 0x05 }, ecu.Requests.Last().Take(3));
+            Assert.Equal(new byte[] { 0x27, 0x06 }, ecu.Requests.Last().Take(2));
         }
 
         [Fact]
@@ -147,25 +135,18 @@ namespace CommServices.Tests
         {
             var ecu = new Bench.UdsEcu();
             var uds = await Open(ecu);
-            Assert.Equal("VIN", uds.Read("F190").Value);
-            Assert.Equal("VIN", uds.Read(new List<string> { "F190" }).Single().Value);
-            Assert.Equal("F190", uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
-            Assert.Equal(0x33, uds.WriteEx(new Dictionary<string, ParameterValue> { { "F190", new ParameterValue("F190", ValueDataType.String, "ABC") } }).Single().ErrorCode);
+            Assert.Equal("ECM0001", uds.Read("ECMSN").Value);
+            Assert.Equal("ECM0001", uds.Read(new List<string> { "ECMSN" }).Single().Value);
+            Assert.Equal("ECMSN", uds.Write("ECMSN", new ParameterValue("ECMSN", ValueDataType.String, "ECM0002")));
+            Assert.Equal(0x33, uds.WriteEx(new Dictionary<string, ParameterValue> { { "ECMSN", new ParameterValue("ECMSN", ValueDataType.String, "ECM0002") } }).Single().ErrorCode);
             uds.EnableSecurity(SecurityAccessLevel.SolmezaDiagnostic);
-            Assert.Equal("F190", uds.Write("F190", new ParameterValue("F190", ValueDataType.ULong, "abc")));
-            Assert.Null(uds.Write("F190", new ParameterValue("F190", ValueDataType.String, "ABC")));
-            Assert.Equal("ABC", uds.ReadEx("F190").Value.Value);
-            // A scaled float goes out as the raw value its read scales back.
-            Assert.Null(uds.Write("F1F0", new ParameterValue("F1F0", ValueDataType.Float, 12.5)));
-            Assert.Equal(12.5, (double)uds.Read("F1F0", false).Value, 3);
-            // An unsigned integer, as its read types it, goes out as its raw count.
-            Assert.Null(uds.Write("F1F1", new ParameterValue("F1F1", ValueDataType.UNSIGNED, 300)));
-            Assert.Equal(300.0, System.Convert.ToDouble(uds.Read("F1F1", false).Value));
-            // A little-endian value goes out low byte first and a byte field as its bytes, as their reads take them.
-            Assert.Null(uds.Write("F1F2", new ParameterValue("F1F2", ValueDataType.UNSIGNED, 300)) ?? uds.Write("F1F3", new ParameterValue("F1F3", ValueDataType.BYTE_FIELD, "0AFF")));
-            Assert.Equal(new byte[] { 0x2C, 0x01 }, ecu.Dids[0xF1F2]);
-            Assert.Equal("0AFF", uds.Read("F1F3", false).Value);
-            var missing = uds.ReadEx("F18C");
+            Assert.Equal("ECMSN", uds.Write("ECMSN", new ParameterValue("ECMSN", ValueDataType.ULong, "abc")));
+            Assert.Null(uds.Write("ECMSN", new ParameterValue("ECMSN", ValueDataType.String, "ECM0002")));
+            Assert.Equal("ECM0002", uds.ReadEx("ECMSN").Value.Value);
+            // An unsigned value goes out as its raw count, in the byte order its read takes it.
+            Assert.Null(uds.Write("APPVerInfo", new ParameterValue("APPVerInfo", ValueDataType.UNSIGNED, 300)));
+            Assert.Equal(300.0, System.Convert.ToDouble(uds.Read("APPVerInfo", false).Value));
+            var missing = uds.ReadEx("ENGINE_HOURS");
             Assert.Equal(Status.FAILED, missing.OperationStatus);
             Assert.Equal(0x31, missing.ErrorCode);
         }
@@ -177,8 +158,8 @@ namespace CommServices.Tests
             var ecu = new Bench.UdsEcu();
             var uds = await Open(ecu);
             uds.EnableSecurity(SecurityAccessLevel.SolmezaDiagnostic);
-            Assert.Empty(uds.Write(new Dictionary<string, ParameterValue> { { "VIN", new ParameterValue("VIN", ValueDataType.String, "ABC") } }));
-            Assert.Equal(new byte[] { 0x41, 0x42, 0x43 }, ecu.Dids[0xF190]);
+            Assert.Empty(uds.Write(new Dictionary<string, ParameterValue> { { "ECMSN", new ParameterValue("ECMSN", ValueDataType.String, "ECM0002") } }));
+            Assert.Equal("ECM0002", System.Text.Encoding.ASCII.GetString(ecu.Dids[0xF18C]));
         }
 
         // The faults screen shows a DTC's occurrence count from its extended data record (59 06 DTC status record count-hi count-lo ...).
@@ -191,16 +172,20 @@ namespace CommServices.Tests
             Assert.Equal(2, uds.ReadDTCExtendedDataRecordByDTCNumber(new DTCValue { Code = 0x123456 }).DTCCount);
         }
 
+        // The shipped routine (31 01 02 03) as its id names it in the metadata.
         [Fact]
         public async Task RunsRoutinesAndReportsTheirRefusal()
         {
-            var uds = await Open(new Bench.UdsEcu());
-            Assert.True(uds.Run(0x3101FF00).IsSuccesful);
-            var refused = uds.Run(0x3101FF01);
+            var ecu = new Bench.UdsEcu();
+            var uds = await Open(ecu);
+            Assert.True(uds.Execute("StartRoutine", new Dictionary<string, ParameterValue>()).IsSuccesful);
+            Assert.Equal(new byte[] { 0x31, 0x01, 0x02, 0x03 }, ecu.Requests.Last());
+            Bench.Wire.Ecu = (id, r) => new byte[] { 0x7F, 0x31, 0x22 };
+            var refused = uds.Execute("StartRoutine", new Dictionary<string, ParameterValue>());
             Assert.False(refused.IsSuccesful);
             Assert.Equal(0x22, refused.ReturnCode);
             Bench.Wire.Ecu = (id, r) => new byte[0];
-            Assert.False(uds.Run(0x3101FF00).IsSuccesful);
+            Assert.False(uds.Execute("StartRoutine", new Dictionary<string, ParameterValue>()).IsSuccesful);
         }
 
         // A contactor drive whose value cannot be encoded sends nothing: its id comes back as failed, as for a refusal.
