@@ -24,15 +24,15 @@ using Xunit;
 namespace BaseServices.Tests
 {
     /// <summary>
-    /// Connects a vehicle system over the adapter stand-in: the connection service lists the
-    /// interfaces, builds the systems from the application metadata and opens the system's service;
-    /// then the gateway flag, disconnect, teardown and recovery through a sub-system.
+    /// The connection service's rules that no shipped product reaches: how a unit is identified by the identifiers a
+    /// product lists, and a system connecting through the gateway its product names. The connects of the shipped
+    /// systems are tested in VelriVex.Tests, as DiagnosticAPIs joins them.
     /// </summary>
     public class ConnectionTests
     {
         private sealed class EcuSystemService : SystemService
         {
-            public EcuSystemService(ICommService comm) : base(comm) { _dataService = new DataTests.EcuDataService(comm); }
+            public EcuSystemService(ICommService comm) : base(comm) { _dataService = DataTests.Data(comm); }
         }
 
         private sealed class Factories : IFactoryProvider, ICommFactory, ISystemFactory
@@ -46,38 +46,20 @@ namespace BaseServices.Tests
             public IOfflineFeatureFactory OfflineFeatureFactory => null;
             public ICommService Get(Controller controller, LanguageCode code, bool useCached = true) => Comm;
             public void Close() { }
-            public System.Func<ICommService, ISystemService> MakeSystemService = comm => new EcuSystemService(comm);
-            public ISystemService Get(string systemType, ICommService commService, UnitGroup unitGroup) => MakeSystemService(commService);
+            public ISystemService Get(string systemType, ICommService commService, UnitGroup unitGroup) => new EcuSystemService(commService);
         }
 
         private sealed class Products : IApplicationMetadataService
         {
             public List<CommunicationGateway> Gateways;
             public SystemStateIdentification Identification;
-            public Identification Identifications;
             public List<SupportedProductProperties> GetSupportedProducts() => new List<SupportedProductProperties>
             {
-                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SystemCategories = new List<string> { "BMS" }, SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU { CommunicationGateways = Gateways, SystemStateIdentifications = Identification, Identifications = Identifications } }
+                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SystemCategories = new List<string> { "BMS" }, SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU { CommunicationGateways = Gateways, SystemStateIdentifications = Identification } }
             };
             public List<string> GetSupportedProductCategories() => new List<string>();
             public List<string> GetDiagSessionOTAParameters() => new List<string>();
             public void UpdateDiagSessionOTAParameters(List<string> parameters) { }
-        }
-
-        /// <summary>A comm service whose ECU recovers on the third try; its first open registers the controller on the adapter stand-in as the lost connection had.</summary>
-        private sealed class RecoverableComm : CommService, IRecoverable
-        {
-            public int Attempts;
-
-            public RecoverableComm() : base(System.IO.Path.GetTempPath(), new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object>()) }) { }
-
-            public override async Task<ICommsResult> OpenConnection(Controller controller, bool startTesterPresent = true, CancellationToken cancellationToken = default)
-            {
-                if (Controller == null) { await base.OpenConnection(controller, startTesterPresent, cancellationToken); }
-                return new CommsResult(true);
-            }
-
-            public Task<ISystemRecoveryResult> TryRecoverAsync(CancellationToken cancellationToken = default) => Task.FromResult<ISystemRecoveryResult>(new SystemRecoveryResult(++Attempts == 3));
         }
 
         /// <summary>An ECU whose identifiers read as text, as part numbers do.</summary>
@@ -130,62 +112,23 @@ namespace BaseServices.Tests
             return service;
         }
 
+        // No shipped product lists identifiers: the connect's validator gets them on the controller, as from a product's metadata.
         [Fact]
-        public async Task ConnectsTheSystemDirectlyAndOpensItsService()
+        public void AUnitIsIdentifiedAsItsIdentifiersConditionAndTypesSay()
         {
-            var factories = new Factories();
-            ((DataTests.SimulatedEcuComm)factories.Comm).Values["F18C"] = "ECM-7";
-            var service = NewService(factories, new Products { Identification = new SystemStateIdentification { Identifiers = new List<Identifier> { new Identifier { Id = "F18C", Type = "DID", Name = "Name", Description = "ControllerName" } } } });
-            var updates = new List<IConnectionStatusEventArgs>();
-            service.ConnectionStatusUpdate += (s, e) => updates.Add(e);
-            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
-
-            ISystemConnectionResult result = await service.ConnectSystemAsync(system, false);
-
-            Assert.Equal(CommsErrorCode.NoError, result.ErrorCode);
-            Assert.IsType<EcuSystemService>(system.SystemService);
-            // The connection dialog hears on which channel the system is scanned; the work orders take the name read while connecting.
-            Assert.NotNull(system.Controller.VCIChannel);
-            Assert.Same(system.Controller.VCIChannel, updates.First(u => u.Status == ConnectionProgressStatus.Scanning).ScanningOnVCIChannel);
-            Assert.Equal("ECM-7", system.Controller.ControllerName);
-        }
-
-        [Fact]
-        public async Task AUnitIsIdentifiedAsItsIdentifiersConditionAndTypesSay()
-        {
-            async Task<CommsErrorCode> Connect(DataTests.SimulatedEcuComm comm, string condition, params Identifier[] identifiers)
-            {
-                var service = NewService(new Factories { Comm = comm }, new Products { Identifications = new Identification { Condition = condition, Identifiers = identifiers.ToList() } });
-                return (await service.ConnectSystemAsync(Assert.Single(service.GetAllSupportedSystems(CommType.CAN)), false)).ErrorCode;
-            }
+            SystemIdentifierMatchResult Identify(DataTests.SimulatedEcuComm comm, string condition, params Identifier[] identifiers) =>
+                VehicleSystemIdentifierValidator.Instance.IdentifySystem(new Controller { Identifications = new Identification { Condition = condition, Identifiers = identifiers.ToList() } }, comm, out List<string> detected, false);
             var comm = new TextIdentifiedComm();
             comm.Values["PN"] = "PN-7";
             comm.Values["HW"] = "HW-2";
 
             // The part number differs, so the unit is another system even though its hardware id matches.
-            Assert.Equal(CommsErrorCode.SystemIdentificationFailed, await Connect(comm, "ALL",
+            Assert.Equal(SystemIdentifierMatchResult.Mismatched, Identify(comm, "ALL",
                 new Identifier { Id = "PN", Type = "MATCH", Value = "PN-9" }, new Identifier { Id = "HW", Type = "MATCH", Value = "HW-2" }));
             // A part number equal to the excluded one is not this system.
-            Assert.Equal(CommsErrorCode.SystemIdentificationFailed, await Connect(comm, "ANY", new Identifier { Id = "PN", Type = "NOT_EQUAL", Value = "PN-7" }));
-            // Version 2.5 is at least 2, so the unit is this system and connects.
-            Assert.Equal(CommsErrorCode.NoError, await Connect(new VersionIdentifiedComm(), "ANY", new Identifier { Id = "SW", Type = "GREATER_THAN_OR_EQUAL_TO", Value = "2" }));
-        }
-
-        [Fact]
-        public async Task AConnectThatWorksOnTheActiveAdapterStaysOnItsDefaultChannel()
-        {
-            var service = NewService(new Factories());
-            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-            object loader = ((System.Collections.IList)typeof(VCIServiceRegistry).GetField("_vciDriverLoaders", flags).GetValue(VCIServiceRegistry.Instance))[0];
-            var loaded = (Dictionary<VCIDriverType, List<IVehicleCommunicationInterface>>)typeof(VCIServiceRegistry).GetField("_driverLoaders", flags).GetValue(VCIServiceRegistry.Instance);
-            loaded[VCIDriverType.UNKNOW] = (List<IVehicleCommunicationInterface>)loader.GetType().GetMethod("Load").Invoke(loader, null);   // a second adapter
-            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
-
-            ISystemConnectionResult result = await service.ConnectSystemAsync(system, false);
-            loaded.Remove(VCIDriverType.UNKNOW);
-
-            Assert.Equal(CommsErrorCode.NoError, result.ErrorCode);
-            Assert.Same(VCIServiceRegistry.Instance.ActiveVCI.DefaultChannel, system.Controller.VCIChannel);
+            Assert.Equal(SystemIdentifierMatchResult.Mismatched, Identify(comm, "ANY", new Identifier { Id = "PN", Type = "NOT_EQUAL", Value = "PN-7" }));
+            // Version 2.5 is at least 2, so the unit is this system.
+            Assert.Equal(SystemIdentifierMatchResult.Matched, Identify(new VersionIdentifiedComm(), "ANY", new Identifier { Id = "SW", Type = "GREATER_THAN_OR_EQUAL_TO", Value = "2" }));
         }
 
         [Fact]
@@ -199,44 +142,15 @@ namespace BaseServices.Tests
             Assert.Equal("4142", Assert.Single(detected));
         }
 
-        // ConnectionViewModel.Connect connects an auto-scanned system through the gateway and reads IsSuccess of the
-        // result once the progress dialog's Cancel ends it: the cancelled request comes back aborted, as a direct one.
-        [Fact]
-        public async Task ACancelledGatewayConnectionReportsTheAbortedRequest()
-        {
-            var service = NewService(new Factories());
-            var updates = new List<IConnectionStatusEventArgs>();
-            service.ConnectionStatusUpdate += (s, e) => updates.Add(e);
-            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
-
-            ISystemConnectionResult result = await service.ConnectSystemAsync(system, true, new CancellationToken(true));
-
-            Assert.False(result.IsSuccess);
-            Assert.Equal(ConnectionProgressStatus.CancelRequested, updates.Last().Status);
-        }
-
-        [Fact]
-        public async Task GatewayConnectionWithoutADetectedPrimarySystemGoesDirectAndDisconnectIsReported()
-        {
-            var service = NewService(new Factories());
-            var statuses = new List<ECUConnectionStatus>();
-            service.ConnectionStatusChanged += (s, e) => statuses.Add(e.ConnectionStatus);
-            service.AddOrUpdateGatewayService("CAN", null);
-            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
-
-            Assert.Equal(CommsErrorCode.NoError, (await service.ConnectSystemAsync(system, true)).ErrorCode);
-            service.DisconnectSystem(system);
-
-            Assert.Equal(ECUConnectionStatus.Disconnected, statuses.Last());
-            Assert.False(service.IsConnectionActive());
-            service.Teardown();
-            Assert.Empty(service.GetAllSupportedSystems(CommType.CAN));
-        }
-
+        // No shipped product names a gateway or an identifier of its state, so the product here names both; the
+        // work orders take the controller's name read while connecting.
         [Fact]
         public async Task TheScanDetectsThePrimarySystemAndItsSystemConnectsThroughTheRegisteredGateway()
         {
-            var service = NewService(new Factories(), new Products { Gateways = new List<CommunicationGateway> { new CommunicationGateway { Type = "BMS", Value = "CanGw" } } });
+            var factories = new Factories();
+            ((DataTests.SimulatedEcuComm)factories.Comm).Values["F18C"] = "ECM-7";
+            var service = NewService(factories, new Products { Gateways = new List<CommunicationGateway> { new CommunicationGateway { Type = "BMS", Value = "CanGw" } },
+                Identification = new SystemStateIdentification { Identifiers = new List<Identifier> { new Identifier { Id = "F18C", Type = "DID", Name = "Name", Description = "ControllerName" } } } });
             var gateway = new Gateway();
             service.AddOrUpdateGatewayService("CanGw", gateway);
             IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
@@ -247,77 +161,7 @@ namespace BaseServices.Tests
             Assert.Same(system.Controller, gateway.OpenedOn);
             Assert.Equal("BMS", gateway.GatewaySystemName);
             Assert.Equal(CommsErrorCode.NoError, result.ErrorCode);
-        }
-
-        /// <summary>An ECU that gives no answer to the connection request.</summary>
-        private sealed class SilentComm : DataTests.SimulatedEcuComm
-        {
-            public override Task<ICommsResult> OpenConnection(Controller controller, bool startTesterPresent = true, CancellationToken cancellationToken = default) =>
-                Task.FromResult<ICommsResult>(new CommsResult(false, CommsErrorCode.FAILURE_NO_RESPONSE));
-        }
-
-        /// <summary>A system service whose data service is missing, so it cannot open.</summary>
-        private sealed class UnopenableSystemService : SystemService
-        {
-            public UnopenableSystemService(ICommService comm) : base(comm) { }
-        }
-
-        [Theory]
-        [InlineData(0, CommsErrorCode.FAILURE_NO_RESPONSE)]
-        [InlineData(1, CommsErrorCode.CannotCreateSystemService)]
-        [InlineData(2, CommsErrorCode.ErrorCode_OpenSystemNegGeneralFailure)]
-        public async Task AConnectThatFailsReportsItsCodeAndAttachesNoService(int failure, CommsErrorCode expected)
-        {
-            var factories = new Factories();
-            if (failure == 0) factories.Comm = new SilentComm();
-            if (failure == 1) factories.MakeSystemService = comm => null;
-            if (failure == 2) factories.MakeSystemService = comm => new UnopenableSystemService(comm);
-            var service = NewService(factories);
-            var updates = new List<IConnectionStatusEventArgs>();
-            service.ConnectionStatusUpdate += (s, e) => updates.Add(e);
-            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
-
-            ISystemConnectionResult result = await service.ConnectSystemAsync(system, false);
-
-            Assert.Equal(expected, result.ErrorCode);
-            Assert.Null(system.SystemService);
-            Assert.Equal(ConnectionProgressStatus.FailedToConnect, updates.Last().Status);
-        }
-
-        [Fact]
-        public async Task AScanWithoutAnAnsweringUnitEndsSayingNoSystemWasFound()
-        {
-            var service = NewService(new Factories { Comm = new SilentComm() });
-            var statuses = new List<VehicleSystemScanProgressStatus>();
-            service.VehicleSystemScanStatusChanged += (s, e) => statuses.Add(e.Status);
-            Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
-
-            await service.ScanVehicleSystemAsync(CommType.CAN, CancellationToken.None);
-
-            Assert.Equal(VehicleSystemScanProgressStatus.NoSystemFound, statuses.Last());
-        }
-
-        [Fact]
-        public async Task RecoversThroughTheSubSystemNamedForRecoveryRetryingItsComm()
-        {
-            var comm = new RecoverableComm();
-            var service = NewService(new Factories { Comm = comm });
-            var updates = new List<IRecoveryStatusEventArgs>();
-            service.RecoveryStatusUpdated += (s, e) => updates.Add(e);
-            var sub = new FlashTests.TestSystem { Id = "Boot", IsSystemRecoverySupported = true };
-            sub.Controller.BaudRate = Diagnostics.Communications.RP1210Channel.Baud_250K;
-            sub.Controller.SelectedProtocol = "CAN";
-            await comm.OpenConnection(sub.Controller);
-            var system = new FlashTests.TestSystem { SystemRecoverableOn = "Boot" };
-            system.SubSystems.Add(sub);
-
-            ISystemRecoveryResult result = await service.TryRecoverSystemAsync(system, CancellationToken.None);
-
-            Assert.True(result.IsSuccess);
-            Assert.Equal(3, comm.Attempts);
-            system.SystemRecoverableOn = "Other";
-            Assert.Equal(0x0101000A, (await service.TryRecoverSystemAsync(system, CancellationToken.None)).ErrorCode);
-            Assert.Equal(0x0101000A, updates.Last().SystemRecoveryResult.ErrorCode);
+            Assert.Equal("ECM-7", system.Controller.ControllerName);
         }
     }
 }

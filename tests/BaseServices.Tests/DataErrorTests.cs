@@ -42,32 +42,32 @@ namespace BaseServices.Tests
         public void AParameterTheUnitLeavesUnansweredIsListedFailedAndShowsNoStaleValue()
         {
             var comm = new RefusingComm();
-            comm.Values["Speed"] = 42;
-            comm.Values["Mode"] = 2;
-            var data = new DataTests.EcuDataService(comm);
-            IParameter mode = data.Read("Mode", ReadWriteFlags.None);
-            comm.Refused.Add("Mode");
+            comm.Values["MAX_SPEED"] = 42;
+            comm.Values["ENGINE_HOURS"] = 2;
+            var data = DataTests.Data(comm);
+            IParameter hours = data.Read("ENGINE_HOURS", ReadWriteFlags.None);
+            comm.Refused.Add("ENGINE_HOURS");
             var failed = new List<string>();
 
             // The live-data monitor's read: the answered value comes back, the silent one is listed and marked timed out.
-            IParameterGroup read = data.Read(new List<string> { "Speed", "Mode" }, ref failed, ReadWriteFlags.None);
+            IParameterGroup read = data.Read(new List<string> { "MAX_SPEED", "ENGINE_HOURS" }, ref failed, ReadWriteFlags.None);
 
-            Assert.Equal(new[] { "Mode" }, failed);
-            Assert.Equal(Status.Timeout, mode.ReadStatus.Status);
-            Assert.Equal(Status.Failed, data.Read("Mode", ReadWriteFlags.None).ReadStatus.Status);
+            Assert.Equal(new[] { "ENGINE_HOURS" }, failed);
+            Assert.Equal(Status.Timeout, hours.ReadStatus.Status);
+            Assert.Equal(Status.Failed, data.Read("ENGINE_HOURS", ReadWriteFlags.None).ReadStatus.Status);
         }
 
         [Fact]
         public void ANegativeResponseToAReadIsListedFailedWithItsCode()
         {
             var comm = new RefusingComm();
-            comm.Values["Speed"] = 42;
-            comm.Refused.Add("Mode");
+            comm.Values["MAX_SPEED"] = 42;
+            comm.Refused.Add("ENGINE_HOURS");
             var failed = new List<string>();
 
-            List<IParameterReadResult> results = new DataTests.EcuDataService(comm).ReadEx(new List<string> { "Speed", "Mode" }, ref failed, ReadWriteFlags.None);
+            List<IParameterReadResult> results = DataTests.Data(comm).ReadEx(new List<string> { "MAX_SPEED", "ENGINE_HOURS" }, ref failed, ReadWriteFlags.None);
 
-            Assert.Equal(new[] { "Mode" }, failed);
+            Assert.Equal(new[] { "ENGINE_HOURS" }, failed);
             Assert.Equal(0x31, results[1].ErrorCode);
         }
 
@@ -76,9 +76,9 @@ namespace BaseServices.Tests
         {
             var comm = new RefusingComm();
             comm.Values["Guarded"] = 7;
-            comm.Refused.Add("Speed");
+            comm.Refused.Add("MAX_SPEED");
             var data = new DataTests.EcuDataService(comm);
-            string rule = JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", RuleAccessType = "Read", DependencyParameterId = "Speed", Operator = "Equal", OperandType = "FixedValue", Operand = "42" });
+            string rule = JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", RuleAccessType = "Read", DependencyParameterId = "MAX_SPEED", Operator = "Equal", OperandType = "FixedValue", Operand = "42" });
             data.MetadataService.SystemMetadata.ExecuteQuery("INSERT INTO Rules (ID, Metadata) VALUES ('AT_42', @m)", new SQLiteParameter("@m", JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", Rule = rule })));
 
             Assert.Equal(Status.Accessdenied, data.Read("Guarded", ReadWriteFlags.None).ReadStatus.Status);
@@ -88,31 +88,33 @@ namespace BaseServices.Tests
         public void AWriteTheUnitRefusesIsReportedAndKeepsTheShownValue()
         {
             var comm = new RefusingComm();
-            comm.Values["Speed"] = 42;
-            comm.Values["Mode"] = 2;
-            var data = new DataTests.EcuDataService(comm);
-            IParameter speed = data.Read("Speed", ReadWriteFlags.None);
-            IParameter mode = data.Read("Mode", ReadWriteFlags.None);
-            comm.Refused.Add("Mode");
+            comm.Values["MAX_SPEED"] = 42;
+            comm.Values["ENGINE_HOURS"] = 2;
+            var data = DataTests.Data(comm);
+            IParameter speed = data.Read("MAX_SPEED", ReadWriteFlags.None);
+            IParameter hours = data.Read("ENGINE_HOURS", ReadWriteFlags.None);
+            comm.Refused.Add("ENGINE_HOURS");
 
             // The FnP batch write: only the refused adjustment is listed failed, the other one is shown as written.
-            Assert.Equal(new[] { "Mode" }, data.Write(new Dictionary<string, object> { ["Speed"] = Value("Speed", 60), ["Mode"] = Value("Mode", 1) }, ReadWriteFlags.None));
-            Assert.Equal("7F 2E 31", data.Write("Mode", Value("Mode", 1), ReadWriteFlags.None));
+            Assert.Equal(new[] { "ENGINE_HOURS" }, data.Write(new Dictionary<string, object> { ["MAX_SPEED"] = Value("MAX_SPEED", 60), ["ENGINE_HOURS"] = Value("ENGINE_HOURS", 1) }, ReadWriteFlags.None));
+            Assert.Equal("7F 2E 31", data.Write("ENGINE_HOURS", Value("ENGINE_HOURS", 1), ReadWriteFlags.None));
 
-            Assert.Equal("60", comm.Values["Speed"].ToString());
+            Assert.Equal("60", comm.Values["MAX_SPEED"].ToString());
             Assert.Equal(60, speed.RawValue.Value);
-            Assert.Equal(2, mode.RawValue.Value);
+            Assert.Equal(2, hours.RawValue.Value);
+            // A batch write that fails on the link reports its values as failed, not as written.
+            Assert.Equal(new[] { "MAX_SPEED" }, DataTests.Data(new DataTests.SimulatedEcuComm()).Write(new Dictionary<string, object> { ["MAX_SPEED"] = Value("MAX_SPEED", 60) }, ReadWriteFlags.None));
         }
 
         [Theory]
-        [InlineData("Speed", "300", BlockingRuleType.MAX_INCLUSIVE)]
-        [InlineData("Speed", "-1", BlockingRuleType.MIN_INCLUSIVE)]
-        [InlineData("Name", "ABCDE", BlockingRuleType.MAX_STRING_LENGTH)]
+        [InlineData("MAX_SPEED", "300", BlockingRuleType.MAX_INCLUSIVE)]
+        [InlineData("MAX_SPEED", "-1", BlockingRuleType.MIN_INCLUSIVE)]
+        [InlineData("ECMSN", "ABCDEFGH", BlockingRuleType.MAX_STRING_LENGTH)]
         public void AnEditOutsideItsLimitsIsRefusedAndNotKeptForSaving(string id, string edit, BlockingRuleType refusal)
         {
             var comm = new DataTests.SimulatedEcuComm();
             comm.Values[id] = 1;
-            var data = new DataTests.EcuDataService(comm, new UOMService(new DataTests.Metadata(), UnitGroup.UnitGroupUK));
+            var data = DataTests.Data(comm);
             var parameter = (Parameter)data.Read(id, ReadWriteFlags.None);
 
             RuleEvaluationResult result = data.CanWrite(id, edit);
@@ -127,8 +129,8 @@ namespace BaseServices.Tests
         public void AComputedParameterGetsNoValueWithoutAValidExpressionOrAnAnsweredInput(string id, bool inputSilent)
         {
             var comm = new RefusingComm();
-            comm.Values["Speed"] = 40;
-            if (inputSilent) comm.Refused.Add("Speed");
+            comm.Values["MAX_SPEED"] = 40;
+            if (inputSilent) comm.Refused.Add("MAX_SPEED");
 
             Assert.Null(new DataTests.EcuDataService(comm).ReadComputed(id));
         }

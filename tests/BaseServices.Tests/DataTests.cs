@@ -10,6 +10,7 @@ using CommServices.Services;
 using CommServices.Services.Comms;
 using MetadataServices.Metadata;
 using MetadataServices.Models;
+using MetadataServices.Services;
 using Newtonsoft.Json;
 using System.Data.SQLite;
 using Xunit;
@@ -17,8 +18,8 @@ using Xunit;
 namespace BaseServices.Tests
 {
     /// <summary>
-    /// Reads and writes parameters of a simulated ECU through DataService, with the parameter
-    /// definitions a system's data service supplies.
+    /// The base data service's rules and display formats over a stand-in ECU: the parameters come from the shipped
+    /// metadata, those of formats and expressions that no shipped parameter has from the test's data service.
     /// </summary>
     public class DataTests
     {
@@ -26,7 +27,7 @@ namespace BaseServices.Tests
         {
             public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 
-            public SimulatedEcuComm() : base(System.IO.Path.GetTempPath(), new Metadata()) { }
+            public SimulatedEcuComm() : base(System.IO.Path.GetTempPath(), Shipped()) { }
 
             public override Task<ICommsResult> OpenConnection(Controller controller, bool startTesterPresent = true, CancellationToken cancellationToken = default)
             {
@@ -56,66 +57,37 @@ namespace BaseServices.Tests
             public override List<string> Write(Dictionary<string, ParameterValue> values) => throw new System.TimeoutException();
         }
 
-        internal sealed class Metadata : IMetadataService
-        {
-            public string ProductId => "ECU";
-            public ITranslationMetadataService TranslationMetadata { get; } = new TranslationMetadataService(System.IO.Path.GetTempPath());
-            public ITranslationMetadataService UnitTranslationMetadata => TranslationMetadata;
-            public ISystemMetadataService SystemMetadata { get; } = new SystemMetadataService(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + "_Metadata.db");
-        }
+        // The program's metadata service over the shipped metadata (MSCM's), in a folder of its own.
+        internal static IMetadataService Shipped() => new MetadataService(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "base-" + System.Guid.NewGuid().ToString("N"))).FullName, "MSCM", "MSCM");
 
+        // The program's data service over the comm service's metadata.
+        internal static DataService Data(ICommService comm) => new DataService(comm, comm.MetadataService, UnitGroup.UnitGroupUK, new UOMService(comm.MetadataService, UnitGroup.UnitGroupUK));
+
+        /// <summary>The parameters of display formats, expressions and read rules that no shipped parameter has; the others are the shipped ones.</summary>
         internal sealed class EcuDataService : DataService
         {
-            public EcuDataService(ICommService comm, UOMService units = null) : base(comm, new Metadata(), UnitGroup.UnitGroupUK, units) { }
+            public EcuDataService(ICommService comm) : base(comm, comm.MetadataService, UnitGroup.UnitGroupUK) { }
 
             protected override ParameterProperties ReadProperties(string paramId) =>
-                paramId == "Speed" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Min = 0, Max = 250 }
-                : paramId == "Mode" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.ENUM, Enumerations = new List<EnumInfo> { new EnumInfo { Key = 1, Mnemonic = "TxtOn" }, new EnumInfo { Key = 2, Mnemonic = "TxtOff" } } }
-                : paramId == "Scaled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3) * 0.5", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
+                paramId == "Scaled" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(MAX_SPEED + 3) * 0.5", ExpParameters = new Dictionary<string, string> { ["s"] = "MAX_SPEED" } } }
                 : paramId == "Level" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, DisplayFormat = "%D..." }
                 : paramId == "Version" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 16, DisplayFormat = "Binary Coded Decimal" }
                 : paramId == "Ver4" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 32, DisplayFormat = "Unsigned integer version number with Slashed" }
                 : paramId == "HexId" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.BYTEARRAY, BitLength = 32, DisplayFormat = "Decimal Hex ASCII" }
-                : paramId == "Moving" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "Speed || 0", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
+                : paramId == "Moving" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "MAX_SPEED || 0", ExpParameters = new Dictionary<string, string> { ["s"] = "MAX_SPEED" } } }
                 : paramId == "Guarded" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.UINT16, Rules = new List<string> { "AT_42" } }
-                : paramId == "Name" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.STRING, BitLength = 32 }
-                : paramId == "Broken" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(Speed + 3", ExpParameters = new Dictionary<string, string> { ["s"] = "Speed" } } }
-                : null;
+                : paramId == "Broken" ? new ParameterProperties { Id = paramId, DataType = ValueDataType.DOUBLE, ReadExp = new ExpInfo { Exp = "(MAX_SPEED + 3", ExpParameters = new Dictionary<string, string> { ["s"] = "MAX_SPEED" } } }
+                : base.ReadProperties(paramId);
 
             // Computed parameters are read as the system data services read them.
             public IParameter ReadComputed(string id) => InternalReadNonStandardParameter(GetProperties(id), ReadWriteFlags.None);
         }
 
         [Fact]
-        public void ReadsAndWritesThroughTheCommServiceAndKeepsTheCacheInStep()
-        {
-            var comm = new SimulatedEcuComm();
-            comm.Values["Speed"] = 42;
-            var data = new EcuDataService(comm);
-
-            IParameter speed = Assert.Single(data.Read(new List<string> { "Speed", "Unknown" }, ReadWriteFlags.None));
-            Assert.Equal(42, speed.RawValue.Value);
-
-            data.Write("Speed", new ParameterValue { Id = "Speed", Type = ValueDataType.UINT16, Value = 50 }, ReadWriteFlags.None);
-
-            Assert.Equal(50, comm.Values["Speed"]);
-            Assert.Equal(50, speed.RawValue.Value);
-
-            // A batch write (the FnP adjustments) that fails on the link reports its values as failed, not as written.
-            Assert.Equal(new[] { "Speed" }, data.Write(new Dictionary<string, object> { ["Speed"] = new ParameterValue { Id = "Speed", Type = ValueDataType.UINT16, Value = 60 } }, ReadWriteFlags.None));
-
-            // An enumeration offers its choices by name, as the FnP edit of an adjustment reads them.
-            comm.Values["Mode"] = 2;
-            IParameter mode = data.Read("Mode", ReadWriteFlags.None);
-            Assert.Equal(new[] { 1, 2 }, mode.PossibleEnumerations.Keys);
-            Assert.Equal(mode.PossibleEnumerations[2], mode.DisplayValue);
-        }
-
-        [Fact]
         public void ComputedParameterEvaluatesItsExpressionOverTheReadValues()
         {
             var comm = new SimulatedEcuComm();
-            comm.Values["Speed"] = 40;
+            comm.Values["MAX_SPEED"] = 40;
 
             IParameter scaled = new EcuDataService(comm).ReadComputed("Scaled");
 
@@ -129,10 +101,10 @@ namespace BaseServices.Tests
         public void AReadRuleOfTheMetadataBlocksTheRead()
         {
             var comm = new SimulatedEcuComm();
-            comm.Values["Speed"] = 42;
+            comm.Values["MAX_SPEED"] = 42;
             comm.Values["Guarded"] = 7;
             var data = new EcuDataService(comm);
-            string rule = JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", RuleAccessType = "Read", DependencyParameterId = "Speed", Operator = "Equal", OperandType = "FixedValue", Operand = "42" });
+            string rule = JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", RuleAccessType = "Read", DependencyParameterId = "MAX_SPEED", Operator = "Equal", OperandType = "FixedValue", Operand = "42" });
             // The metadata names a rule's type as the rule types are named ("SimpleRule").
             data.MetadataService.SystemMetadata.ExecuteQuery("INSERT INTO Rules (ID, Metadata) VALUES ('AT_42', @m)", new SQLiteParameter("@m", JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", Rule = rule })));
 

@@ -23,7 +23,7 @@ namespace BaseServices.Tests
         [Fact]
         public void UnitsFollowTheUnitGroupOfTheirFamily()
         {
-            var uom = new UOMService(new DataTests.Metadata(), UnitGroup.UnitGroupUSA);
+            var uom = new UOMService(DataTests.Shipped(), UnitGroup.UnitGroupUSA);
 
             Assert.Equal("degF", uom.GetCurrentUnit("degC", "TEMPERATURE"));
             Assert.Equal("mi", uom.GetCurrentUnit("km"));
