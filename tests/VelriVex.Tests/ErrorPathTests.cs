@@ -47,5 +47,36 @@ namespace VelriVex.Tests
             Assert.Null(await api.GetFlashService(system, false));
             api.DisconnectSystem(system);
         }
+
+        // ConnectionViewModel.Connect reads IsSuccess of the result once the progress dialog's Cancel ends a gateway
+        // connection: the cancelled request comes back aborted, as a direct one.
+        [Fact]
+        public async Task ACancelledGatewayConnectionReportsTheAbortedRequest()
+        {
+            var api = Api();
+            var updates = new System.Collections.Generic.List<BaseServices.Services.Connection.IConnectionStatusEventArgs>();
+            System.EventHandler<BaseServices.Services.Connection.IConnectionStatusEventArgs> dialog = (s, e) => updates.Add(e);
+            api.ConnectionStatusUpdate += dialog;
+            var system = api.GetAllSupportedSystems(CommType.CAN).Single(s => s.Id == "MSCM");
+
+            var result = await api.ConnectSystemAsync(system, true, new System.Threading.CancellationToken(true));
+            api.ConnectionStatusUpdate -= dialog;
+
+            Assert.False(result.IsSuccess);
+            Assert.Equal(BaseServices.Services.Connection.ConnectionProgressStatus.CancelRequested, updates.Last().Status);
+        }
+
+        // Demo mode with no sim file installed: no unit answers the scan.
+        [Fact]
+        public async Task AScanWithoutAnAnsweringUnitEndsSayingNoSystemWasFound()
+        {
+            var api = Api();
+            var statuses = new System.Collections.Generic.List<BaseServices.Services.Connection.VehicleSystemScanProgressStatus>();
+            api.VehicleSystemScanStatusChanged += (s, e) => statuses.Add(e.Status);
+
+            await api.ScanVehicleSystemAsync(CommType.Simulator, System.Threading.CancellationToken.None);
+
+            Assert.Equal(BaseServices.Services.Connection.VehicleSystemScanProgressStatus.NoSystemFound, statuses.Last());
+        }
     }
 }

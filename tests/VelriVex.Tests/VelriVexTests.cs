@@ -118,5 +118,58 @@ namespace VelriVex.Tests
             var system = await Connect("GTIS5");
             Assert.Equal("GTIS5FlashService", (await Api().GetFlashService(system, false)).GetType().Name);
         }
+
+        // The connection dialog hears on which channel the system is scanned.
+        [Fact]
+        public async Task ConnectsTheSystemDirectlyAndOpensItsService()
+        {
+            var api = Api();
+            var updates = new List<IConnectionStatusEventArgs>();
+            EventHandler<IConnectionStatusEventArgs> dialog = (s, e) => updates.Add(e);
+            api.ConnectionStatusUpdate += dialog;
+            var system = api.GetAllSupportedSystems(CommType.CAN).Single(s => s.Id == "MSCM");
+            var result = await api.ConnectSystemAsync(system, false);
+            api.ConnectionStatusUpdate -= dialog;
+            api.DisconnectSystem(system);
+
+            Assert.True(result.IsSuccess, result.ErrorCode.ToString());
+            Assert.NotNull(system.Controller.VCIChannel);
+            Assert.Same(system.Controller.VCIChannel, updates.First(u => u.Status == ConnectionProgressStatus.Scanning).ScanningOnVCIChannel);
+        }
+
+        // A second adapter is installed: the connect that works on the active one stays on its channel.
+        [Fact]
+        public async Task AConnectThatWorksOnTheActiveAdapterStaysOnItsDefaultChannel()
+        {
+            var api = Api();
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var registry = CommServices.Services.VCIs.VCIServiceRegistry.Instance;
+            object loader = ((System.Collections.IList)registry.GetType().GetField("_vciDriverLoaders", flags).GetValue(registry))[0];
+            var loaded = (Dictionary<VCIDriverType, List<CommServices.Services.VCIs.IVehicleCommunicationInterface>>)registry.GetType().GetField("_driverLoaders", flags).GetValue(registry);
+            loaded[VCIDriverType.UNKNOW] = (List<CommServices.Services.VCIs.IVehicleCommunicationInterface>)loader.GetType().GetMethod("Load").Invoke(loader, null);
+            var system = api.GetAllSupportedSystems(CommType.CAN).Single(s => s.Id == "MSCM");
+
+            var result = await api.ConnectSystemAsync(system, false);
+            loaded.Remove(VCIDriverType.UNKNOW);
+            api.DisconnectSystem(system);
+
+            Assert.True(result.IsSuccess, result.ErrorCode.ToString());
+            Assert.Same(registry.ActiveVCI.DefaultChannel, system.Controller.VCIChannel);
+        }
+
+        // The gateway flag with no primary system detected connects directly; the disconnect is reported.
+        [Fact]
+        public async Task GatewayConnectionWithoutADetectedPrimarySystemGoesDirectAndDisconnectIsReported()
+        {
+            var api = Api();
+            var statuses = new List<ECUConnectionStatus>();
+            api.ConnectionStatusChanged += (s, e) => statuses.Add(e.ConnectionStatus);
+            var system = api.GetAllSupportedSystems(CommType.CAN).Single(s => s.Id == "MSCM");
+
+            Assert.Equal(CommServices.Services.CommsErrorCode.NoError, (await api.ConnectSystemAsync(system, true)).ErrorCode);
+            api.DisconnectSystem(system);
+
+            Assert.Equal(ECUConnectionStatus.Disconnected, statuses.Last());
+        }
     }
 }
