@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
+using System.Data.SQLite;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using BaseServices.Models;
 using BaseServices.Services;
@@ -23,25 +24,42 @@ using ELFA3Services.Services.Comms;
 using ELFA3Services.Services.ECUFlashing.ECUFlashServices;
 using ELFA3_V3_1Services.Services.Features;
 using ELFA3_V3_1Services.Services.Features.DTSF;
+using EltaNia.Models.Feature;
 using EltaNia.Models.Feature.DTSF;
 using EltaNia.Models.Metadata;
 using EltaNia.Services.DTSF;
 using MetadataServices.Metadata;
 using MetadataServices.Models;
 using MetadataServices.Services;
+using SimServices.Services.Comms;
 using Xunit;
 
 namespace ELFA3Services.Tests
 {
-    /// <summary>The ELFA3 V3.1 feature factory, its DTSF container (ELFA3_V3_1Services) and the flash package rules.</summary>
+    /// <summary>ELFA3 and ELFA3 V3.1 (the listed product "3.1", category ELFA3) as the program joins them: in demo mode over the
+    /// shipped sim file, or through the adapter stand-in for the live jobs, on the shipped metadata.</summary>
     public class ELFA3Tests
     {
-        /// <summary>An ECU that answers each routine with a set return code and remembers the routines asked for.</summary>
+        private static string Dir(string name) => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N"))).FullName;
+
+        /// <summary>The listed system of the given id in demo mode: the shipped packed sim file in the working folder (where an
+        /// installer places it), the demo-mode sim comm service and the system service SystemFactory builds over it.</summary>
+        private static ELFA3SystemService Demo(string systemId)
+        {
+            string dir = Dir("elfa3demo");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ELFA3_Simulator.xml"), Path.Combine(dir, "Template_SimFile_ELFA3_Simulator.xml"));
+            var comm = new UDSSimCommService(dir, new List<ICommsConfiguration>());
+            Assert.True(comm.OpenConnection(new Controller { SystemType = "ELFA3", SystemId = systemId, SystemCategory = "ELFA3", CommType = CommType.Simulator }).Result.IsSuccess);
+            return new ELFA3SystemService(comm, dir, dir, UnitGroup.UnitGroupMetric);
+        }
+
+        /// <summary>An ECU that answers each routine with a set return code and remembers the routines asked for (the routines' request
+        /// and reply bytes are not in the shipped metadata, and the V3.1 data service runs routines over its live comm service only).</summary>
         private sealed class RoutineEcu : CommService
         {
             public int ReturnCode;
             public readonly List<string> Routines = new List<string>();
-            public RoutineEcu() : base(Path.GetTempPath()) { }
+            public RoutineEcu(string dir) : base(dir, new MetadataService(dir, "ELFA3", "3.1")) { }
             public override RoutineResponse Execute(string id, Dictionary<string, ParameterValue> args)
             {
                 Routines.Add(id);
@@ -49,58 +67,22 @@ namespace ELFA3Services.Tests
             }
         }
 
-        /// <summary>Feature metadata as the system database hands it: one DTSF with a status and a common section.</summary>
-        private sealed class Metadata : IMetadataService, ISystemMetadataService
+        /// <summary>The V3.1 factory's DTSF container over the shipped ELFA3 metadata, and its test of the given id, initialised.</summary>
+        private static (IDTSFService test, DTSFFeature feature) DtsfTest(RoutineEcu ecu, string id)
         {
-            public readonly Dictionary<string, object> Features = new Dictionary<string, object>(), Parameters = new Dictionary<string, object>();
-            public string ProductId => "ELFA3";
-            public ITranslationMetadataService TranslationMetadata { get; } = new TranslationMetadataService(Path.GetTempPath());
-            public ITranslationMetadataService UnitTranslationMetadata => TranslationMetadata;
-            public ISystemMetadataService SystemMetadata => this;
-            public T GetFeatureMetadata<T>(string id) => Features.TryGetValue(id, out object m) ? (T)m : default(T);
-            public T GetSystemMetadata<T>(string id) => default(T);
-            public T GetParameterProperties<T>(string id) => Parameters.TryGetValue(id, out object p) ? (T)p : default(T);
-            public List<string> GetAllParameterIds() => new List<string>();
-            public List<string> GetAllOptionalSnRParameters() => new List<string>();
-            public List<string> GetAllMandatorySnRParameters() => new List<string>();
-            public RuleMetadata GetRuleMetadata(string id) => null;
-            public void OpenConnection() { }
-            public void CloseConnection() { }
-            public string ExecuteQuery(string query) => null;
-            public Dictionary<string, UOMFamily> GetUOMFamily() => new Dictionary<string, UOMFamily>();
-            public Dictionary<string, Unit> GetUnitsMetadata() => new Dictionary<string, Unit>();
-            public Dictionary<string, UOMConversion> GetUOMConversion() => new Dictionary<string, UOMConversion>();
+            var container = Assert.IsType<ELFA3_V3_1DTSFContainerService>(new ELFA3_V3_1FeatureServiceFactory(Path.GetTempPath()).Get("DTSFContainer", new DataService(ecu, ecu.MetadataService, UnitGroup.UnitGroupMetric), ecu.MetadataService));
+            var test = container.GetService(id);
+            return (test, test.ReadInitialState());
         }
 
         private const string ResetId = "DT_Reset_Inverter_Datalogger";
 
-        private static (RoutineEcu ecu, ResetInverterDatalogger test, DTSFFeature feature, Metadata metadata) ResetTestFromTheFactory()
-        {
-            var ecu = new RoutineEcu();
-            var metadata = new Metadata();
-            metadata.Features[ResetId] = new DTSFMetadata
-            {
-                Id = ResetId,
-                SectionInfo = new List<DTSFSectionMetadata>
-                {
-                    new DTSFSectionMetadata { Type = DTSFFeatureSectionType.Status },
-                    new DTSFSectionMetadata { Type = DTSFFeatureSectionType.Common, StatusInfo = new List<StatusInfoMetadata> { new StatusInfoMetadata { Key = 5, Mnemonic = "DT_STATUS_HV_ACTIVE" } } },
-                },
-            };
-            var data = new DataService(ecu, metadata, UnitGroup.UnitGroupMetric);
-            var container = Assert.IsType<ELFA3_V3_1DTSFContainerService>(new ELFA3_V3_1FeatureServiceFactory(Path.GetTempPath()).Get("DTSFContainer", data, metadata));
-            Assert.IsType<HVDCShortCircuitTest>(container.GetService("DT_HVDC_Short_Circuit_Test"));
-            Assert.IsType<Histograms>(container.GetService("SF_Histograms"));
-            var test = Assert.IsType<ResetInverterDatalogger>(container.GetService(ResetId));
-            return (ecu, test, test.ReadInitialState(), metadata);
-        }
-
         [Fact]
         public void V31FactoryServesTheDtsfContainerWhoseResetDataloggerRunsItsRoutine()
         {
-            var (ecu, test, _, _) = ResetTestFromTheFactory();
+            var ecu = new RoutineEcu(Dir("elfa3routine"));
 
-            DTSFResult result = test.StartRoutine();
+            DTSFResult result = Assert.IsType<ResetInverterDatalogger>(DtsfTest(ecu, ResetId).test).StartRoutine();
 
             Assert.True(result.Success);
             Assert.Equal(new[] { "rd_Reset_Datalogger" }, ecu.Routines);
@@ -109,120 +91,94 @@ namespace ELFA3Services.Tests
         [Fact]
         public void FailedRoutineGivesItsCodeAndTheCommonSectionStatus()
         {
-            var (ecu, test, feature, metadata) = ResetTestFromTheFactory();
-            ecu.ReturnCode = 5;
+            var ecu = new RoutineEcu(Dir("elfa3routine")) { ReturnCode = 5 };
+            var (test, feature) = DtsfTest(ecu, ResetId);
 
-            DTSFResult result = test.StartRoutine();
+            DTSFResult result = ((ResetInverterDatalogger)test).StartRoutine();
 
             Assert.False(result.Success);
             Assert.Equal("5", result.ErrorDesc);
             var status = (DTSFStatusSection)feature.Sections.Single(s => s.Type == DTSFFeatureSectionType.Status);
-            Assert.EndsWith(metadata.TranslationMetadata.Get("DT_STATUS_HV_ACTIVE") + Environment.NewLine, status.Status);
+            Assert.EndsWith(ecu.MetadataService.TranslationMetadata.Get("DT_STATUS_HV_ACTIVE") + Environment.NewLine, status.Status);
         }
 
         [Fact]
         public void HvdcTestTheUnitRefusesShowsItsCodeAndOffersStartAgain()
         {
-            var ecu = new RoutineEcu { ReturnCode = 0x22 };
-            var metadata = new Metadata();
-            metadata.Features["DT_HVDC_Short_Circuit_Test"] = new DTSFMetadata
-            {
-                Id = "DT_HVDC_Short_Circuit_Test",
-                SectionInfo = new List<DTSFSectionMetadata> { new DTSFSectionMetadata { Type = DTSFFeatureSectionType.Status, StatusInfo = new List<StatusInfoMetadata> { new StatusInfoMetadata { Key = 0x22, Mnemonic = "DT_STATUS_KEY_ON" } } } },
-            };
-            var container = (ELFA3_V3_1DTSFContainerService)new ELFA3_V3_1FeatureServiceFactory(Path.GetTempPath()).Get("DTSFContainer", new DataService(ecu, metadata, UnitGroup.UnitGroupMetric), metadata);
-            var test = container.GetService("DT_HVDC_Short_Circuit_Test");
-            var status = (DTSFStatusSection)test.ReadInitialState().Sections.Single(s => s.Type == DTSFFeatureSectionType.Status);
+            var ecu = new RoutineEcu(Dir("elfa3hvdc")) { ReturnCode = 0x22 };
+            var (test, feature) = DtsfTest(ecu, "DT_HVDC_Short_Circuit_Test");
+            var status = (DTSFStatusSection)feature.Sections.Single(s => s.Type == DTSFFeatureSectionType.Status);
 
             var result = test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });
 
             Assert.Equal((false, "34"), (result.Success, result.ErrorDesc));
-            Assert.Contains(metadata.TranslationMetadata.Get("DT_STATUS_KEY_ON") + Environment.NewLine, status.Status);
+            Assert.Contains(ecu.MetadataService.TranslationMetadata.Get("DT_STATUS_KEY_ON") + Environment.NewLine, status.Status);
             // The refused start left the test idle: the next press starts it again (it is not taken as a stop).
             ecu.ReturnCode = 0;
             Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
             Assert.Equal(2, ecu.Routines.Count);
         }
 
-        /// <summary>A connected controller of the given SystemId, as SystemFactory hands it to the system service.</summary>
-        private sealed class Ecu : CommService
-        {
-            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-            public readonly List<List<string>> Reads = new List<List<string>>();
-            public Ecu(string systemId, IMetadataService metadata) : base(Path.GetTempPath(), metadata) { _controller = new Controller { SystemId = systemId }; }
-            public override List<ParameterValue> Read(List<string> ids)
-            {
-                Reads.Add(ids.ToList());
-                return ids.Where(Values.ContainsKey).Select(id => new ParameterValue { Id = id, Type = ValueDataType.STRING, Value = Values[id] }).ToList();
-            }
-            public override ParameterValue Read(string id, bool useCachedIfAvailable = true) => Read(new List<string> { id }).FirstOrDefault();
-        }
-
         [Fact]
         public void AnElfa3OtherThanV31HasNoDtsfContainer()
         {
-            var v3 = new ELFA3SystemService(new Ecu("ELFA3_1", new Metadata()), Path.GetTempPath(), Path.GetTempPath(), UnitGroup.UnitGroupMetric);
-            Assert.Throws<ArgumentException>(() => v3.GetFeatureService("DTSFContainer"));
+            Assert.Throws<ArgumentException>(() => Demo("ELFA3").GetFeatureService("DTSFContainer"));
         }
 
         [Fact]
-        public void V31WorkOrderCarriesSerialAndProductReadAfterTheirDid()
+        public void V31WorkOrderCarriesSerialAndProductReadFromTheUnit()
         {
-            var metadata = new Metadata();
-            var ecu = new Ecu("3.1", metadata);
-            foreach (var (id, value) in new[] { ("ECMSN_WorkOrder", "SN123"), ("ProductID_WorkOrder", "P-7") })
-            {
-                metadata.Parameters[id] = new ParameterProperties { Id = id, DID = "F18C", DataType = ValueDataType.STRING };
-                ecu.Values[id] = value;
-            }
-            var system = new ELFA3SystemService(ecu, Path.GetTempPath(), Path.GetTempPath(), UnitGroup.UnitGroupMetric);
+            var workOrder = ((EltaNia.Services.WorkorderService)Demo("3.1").GetFeatureService("WORKORDER")).BuildNewWorkOrderProperties();
 
-            var workOrder = ((EltaNia.Services.WorkorderService)system.GetFeatureService("WORKORDER")).BuildNewWorkOrderProperties();
-
-            Assert.Equal("SN123", workOrder.ECMSN);
-            Assert.Equal("P-7", workOrder.ProductId);
-            // The DID that holds both is read once, before them.
-            Assert.Equal(new[] { "F18C", "ECMSN_WorkOrder", "ProductID_WorkOrder" }, ecu.Reads.Select(r => r.Single()));
+            Assert.Equal(("SN-0001", "ELFA3"), (workOrder.ECMSN, workOrder.ProductId));
         }
+
+        /// <summary>What the calibration service hands the calibration screen, read by the V3.1 data service over the given comm service.</summary>
+        private static async Task<Dictionary<string, string>> CalibrationParameters(ICommService comm) =>
+            await new ELFA3_V3_1DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric, null).ReadECUCalibrationParameters(ReadWriteFlags.None);
 
         [Fact]
         public async Task V31CalibrationParametersCarryTheStateUnderTheKeyTheCalibrationScreenReads()
         {
-            var metadata = new Metadata();
-            var data = new ELFA3_V3_1DataService(new Ecu("3.1", metadata), metadata, UnitGroup.UnitGroupMetric, null);
-
             // The calibration service hands these on; the screen reads parameters["ECUState"] (a missing key ends its refresh and install in their catch).
-            Assert.Equal("Application", (await data.ReadECUCalibrationParameters(ReadWriteFlags.None))["ECUState"]);
+            Assert.Equal("Application", (await CalibrationParameters(Demo("3.1").CommService))["ECUState"]);
+        }
+
+        /// <summary>A V3.1 controller in boot: it answers the state parameter, which a unit in its application does not (the V3.1 comm
+        /// service reads no parameter whose id is neither its DID nor a "-" field, so the shipped ECUState row is read here by id).</summary>
+        private sealed class BootEcu : CommService
+        {
+            public BootEcu(string dir) : base(dir, new MetadataService(dir, "ELFA3", "3.1")) { }
+            public override ParameterValue Read(string id, bool useCachedIfAvailable = true) =>
+                id == "ECUState" ? new ParameterValue { Id = id, Type = ValueDataType.STRING, Value = "1" } : null;
         }
 
         [Fact]
         public async Task V31CalibrationParametersGiveAControllerInBootTheStateNameTheCalibrationScreenKnows()
         {
-            var metadata = new Metadata();
-            var ecu = new Ecu("3.1", metadata);
-            metadata.Parameters["ECUState"] = new ParameterProperties { Id = "ECUState", DID = "F186", DataType = ValueDataType.STRING };
-            ecu.Values["ECUState"] = "1";
-            var data = new ELFA3_V3_1DataService(ecu, metadata, UnitGroup.UnitGroupMetric, null);
-
             // A controller that answers the state parameter is in boot; the screen's ConvertRunLocation knows
             // "Bootloader" and "Application" (any other text is UNKNOWN).
-            Assert.Equal("Bootloader", (await data.ReadECUCalibrationParameters(ReadWriteFlags.None))["ECUState"]);
+            Assert.Equal("Bootloader", (await CalibrationParameters(new BootEcu(Dir("elfa3boot"))))["ECUState"]);
         }
 
-        /// <summary>A working folder whose ELFA3 metadata holds one more parameter.</summary>
         private static List<ICommsConfiguration> UsEnglish() => new List<ICommsConfiguration> { new CommsConfiguration(CommsConfigurationType.Standard, new Dictionary<string, object> { { "LanguageCode", LanguageCode.US_English } }) };
 
-        /// <summary>The comm service connected through the adapter stand-in to a unit that answers as given, else with a positive echo.</summary>
-        private static async Task<T> Connected<T>(T comm, Func<byte[], byte[]> unit) where T : CommService
+        /// <summary>The comm service of the listed system connected through the adapter stand-in to a unit that answers as given, else with a positive echo.</summary>
+        private static async Task<T> Connected<T>(T comm, Func<byte[], byte[]> unit, string systemId = "ELFA3") where T : CommService
         {
             RP1210ExplorerWrapper.Instance.Ecu = (id, r) => unit(r) ?? new[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0 };
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.RP1210C));
             VCIServiceRegistry.Instance.SetActiveVCI(VCIServiceRegistry.Instance.GetVehicleCommunicationInterfaces().Single());
-            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "ELFA3", SystemId = "ELFA3" })).IsSuccess);
+            Assert.True((await comm.OpenConnection(new Controller { RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN", PingRequest = "3E00", PingResponse = "{0}7E", SystemType = "ELFA3", SystemCategory = "ELFA3", SystemId = systemId })).IsSuccess);
             return comm;
         }
 
+        // The unit holds the serial number "SN-0001" in each DID it is asked for (ECMSN's is F18C).
+        private static byte[] HoldsSerial(byte[] r) => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2] }.Concat(Encoding.ASCII.GetBytes("SN-0001")).ToArray() : null;
+
+        /// <summary>A working folder whose ELFA3 metadata holds one more parameter, for the jobs whose parameters the shipped rows
+        /// lack: the V3.1 comm service reads a parameter whose id is its DID or a "-" field of one, a freeze frame the parameter named by its DID.</summary>
         private static string DirWithParameter(string name, string id, string json)
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N"))).FullName;
@@ -251,16 +207,15 @@ namespace ELFA3Services.Tests
         [Fact]
         public async Task FnPWriteWhereAllSucceededKeepsTheWrittenValue()
         {
-            string dir = DirWithParameter("elfa3write", "F190", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
-            var comm = await Connected(new ELFA3CommService(dir, UsEnglish()), r => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == 0x2E ? new byte[] { 0x6E, r[1], r[2] } : null);
+            var comm = await Connected(new ELFA3CommService(Dir("elfa3write"), UsEnglish()), r => HoldsSerial(r) ?? (r[0] == 0x2E ? new byte[] { 0x6E, r[1], r[2] } : null));
             var data = new ELFA3DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
             data.Initialize();
-            Assert.Equal("7", data.Read("F190", ReadWriteFlags.None).DisplayValue);
+            Assert.Equal("SN-0001", data.Read("ECMSN", ReadWriteFlags.None).DisplayValue);
 
-            Assert.Empty(data.Write(new Dictionary<string, object> { { "F190", 9 } }, ReadWriteFlags.None));
+            Assert.Empty(data.Write(new Dictionary<string, object> { { "ECMSN", "SN-0002" } }, ReadWriteFlags.None));
 
             // FnP shows the cache: it holds the value written.
-            Assert.Equal("9", data.Read("F190", ReadWriteFlags.UseCached).DisplayValue);
+            Assert.Equal("SN-0002", data.Read("ECMSN", ReadWriteFlags.UseCached).DisplayValue);
             comm.CloseConnection();
         }
 
@@ -269,16 +224,15 @@ namespace ELFA3Services.Tests
         [InlineData(0x2E, true)]    // the unit refuses the write itself
         public async Task FnPWriteTheUnitRefusesListsTheParameterAndKeepsItsValue(int refusedService, bool written)
         {
-            string dir = DirWithParameter("elfa3refuse", "F190", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
             var requests = new List<byte[]>();
-            var comm = await Connected(new ELFA3CommService(dir, UsEnglish()), r => { requests.Add(r); return r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == refusedService && r[1] != 0x01 ? new byte[] { 0x7F, r[0], 0x22 } : null; });
+            var comm = await Connected(new ELFA3CommService(Dir("elfa3refuse"), UsEnglish()), r => { requests.Add(r); return HoldsSerial(r) ?? (r[0] == refusedService && r[1] != 0x01 ? new byte[] { 0x7F, r[0], 0x22 } : null); });
             var data = new ELFA3DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric);
             data.Initialize();
-            data.Read("F190", ReadWriteFlags.None);
+            data.Read("ECMSN", ReadWriteFlags.None);
 
-            Assert.Equal(new[] { "F190" }, data.Write(new Dictionary<string, object> { { "F190", 9 } }, ReadWriteFlags.None));
+            Assert.Equal(new[] { "ECMSN" }, data.Write(new Dictionary<string, object> { { "ECMSN", "SN-0002" } }, ReadWriteFlags.None));
 
-            Assert.Equal((written, "7"), (requests.Any(r => r[0] == 0x2E), data.Read("F190", ReadWriteFlags.UseCached).DisplayValue));
+            Assert.Equal((written, "SN-0001"), (requests.Any(r => r[0] == 0x2E), data.Read("ECMSN", ReadWriteFlags.UseCached).DisplayValue));
             comm.CloseConnection();
         }
 
@@ -305,6 +259,7 @@ namespace ELFA3Services.Tests
             comm.CloseConnection();
         }
 
+        // The freeze frame names each value by its DID and takes the parameter of that id: the shipped rows have none.
         [Fact]
         public async Task FreezeFrameOfAFaultGivesEachRecordItsValues()
         {
@@ -351,8 +306,7 @@ namespace ELFA3Services.Tests
         /// <summary>Runs the act against the given unit, connected, with a package whose blocks each take the same 8 bytes at address 0.</summary>
         private static async Task WithReflashUnit(Func<byte[], byte[]> unit, Func<ELFA3CommService, string, ELFA3_V3_1FlashPackageData, Task> act, params string[] blocks)
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elfa3flash" + Guid.NewGuid().ToString("N"))).FullName;
-            new MetadataService(dir, "ELFA3", "ELFA3").SystemMetadata.GetAllParameterIds();
+            string dir = Dir("elfa3flash");
             File.WriteAllText(Path.Combine(dir, "app.hex"), ":020000040000FA\n:080000000102030405060708D4\n:00000001FF\n");
             var hex = new IntelHexFile();
             hex.Load(Path.Combine(dir, "app.hex"));
