@@ -22,26 +22,14 @@ namespace EvsaNia.Tests
     {
         private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-family-" + Guid.NewGuid().ToString("N"))).FullName;
         private IVehicleSystem _system;
-        private IVehicleSystem _listed;
-        private string _listedSystemId, _listedSimFile;
 
         public void Dispose()
         {
             GlobalData.DemoMode = false;
             if (_system != null) DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(_system);
-            // The listed systems live as long as the connection service: SystemId and sim file are put back for the next tests
-            // (a system left pointing at a sim file answers the connection screen's scan).
-            if (_listed != null) (_listed.Controller.SystemId, _listed.Controller.OverrideSimulatorFile) = (_listedSystemId, _listedSimFile);
         }
 
-        private async Task<IVehicleSystem> Connect(string id, string systemId = null)
-        {
-            List<IVehicleSystem> systems = StartInDemoMode(_dir);
-            _listed = systems.Single(s => s.Id == id);
-            (_listedSystemId, _listedSimFile) = (_listed.Controller.SystemId, _listed.Controller.OverrideSimulatorFile);
-            _listed.Controller.SystemId = systemId ?? _listedSystemId;
-            return _system = await ConnectInDemoMode(systems, id);
-        }
+        private async Task<IVehicleSystem> Connect(string id) => _system = await ConnectInDemoMode(StartInDemoMode(_dir), id);
 
         // FaultsDashBoardViewModel: ReadDTC, Execute_ClearFaults (not locked; the key-cycle prompts that follow are answered
         // on the console dialog), then ReadDTC again, which shows the cleared list.
@@ -57,14 +45,14 @@ namespace EvsaNia.Tests
             return fault;
         }
 
-        // ELFA3 and, by its SystemId "3.1", ELFA3 V3.1 (its own feature factory and data service): faults through
+        // ELFA3 and ELFA3 V3.1 (the listed product "3.1", with its own feature factory and data service): faults through
         // the variant's DTC service, and the FnP tab's read.
         [Theory]
-        [InlineData(null, "DTCService")]
+        [InlineData("ELFA3", "DTCService")]
         [InlineData("3.1", "ELFA3_V3_1DTCService")]
-        public async Task Elfa3ReadsFaultsThroughTheVariantsServiceReadsParametersAndClearsFaults(string systemId, string dtcService)
+        public async Task Elfa3ReadsFaultsThroughTheVariantsServiceReadsParametersAndClearsFaults(string id, string dtcService)
         {
-            IVehicleSystem system = await Connect("ELFA3", systemId);
+            IVehicleSystem system = await Connect(id);
             Assert.Equal(dtcService, system.SystemService.GetFeatureService("FAULTS").GetType().Name);
             Assert.Equal("3", (await ReadClearAndReRead(system)).Count);
             Assert.Equal("90", ((FnPElement)Assert.Single(((FnPService)system.SystemService.GetFeatureService("FNP")).BuildTree())).ECMValue);

@@ -26,23 +26,14 @@ namespace EvsaNia.Tests
     {
         private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-joined2-" + Guid.NewGuid().ToString("N"))).FullName;
         private IVehicleSystem _system;
-        private string _simFile;
 
         public void Dispose()
         {
             GlobalData.DemoMode = false;
-            if (_system == null) return;
-            DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(_system);
-            _system.Controller.OverrideSimulatorFile = _simFile;   // the listed systems outlive the test
+            if (_system != null) DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(_system);
         }
 
-        private async Task<IVehicleSystem> Connect(string id)
-        {
-            List<IVehicleSystem> systems = StartInDemoMode(_dir);
-            _system = systems.Single(s => s.Id == id);
-            _simFile = _system.Controller.OverrideSimulatorFile;
-            return await ConnectInDemoMode(systems, id);
-        }
+        private async Task<IVehicleSystem> Connect(string id) => _system = await ConnectInDemoMode(StartInDemoMode(_dir), id);
 
         // FNPDashBoardViewModel on a GEN4.5 system: its own FnP service, the grid's edit, Execute_SendToSCMCommand.
         [Fact]

@@ -63,7 +63,7 @@ namespace EvsaNia.Tests
                 orders.GetWorkOrders(system, true);
                 var arguments = new ImageInputArguments
                 {
-                    CanWrite = system.Controller.CommType == CommType.J2534, ImageVersion = "1.0.0", SystemTag = system.Controller.CommType.ToString(),
+                    CanWrite = system.Controller.CommType == (EvsaNia.Common.GlobalData.DemoMode ? CommType.Simulator : CommType.Actual), ImageVersion = "1.0.0", SystemTag = system.Controller.CommType.ToString(),
                     ToolInstance = BitConverter.ToString(ApplicationContext.ServiceLocator.GetInstance<AppConfiguration>().ToolInstance).Replace("-", "")
                 };
                 // Execute_CreateWorkOrderDialog, then CreateWorkOrder once the technician has filled the form.
