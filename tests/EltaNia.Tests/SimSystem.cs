@@ -64,7 +64,8 @@ namespace EltaNia.Tests
         }
     }
 
-    /// <summary>A system family's data service as the families write theirs: ready once made, no password enabled.</summary>
+    /// <summary>A system family's data service as the families write theirs: ready once made, no password enabled. ZENVAZA's own data
+    /// service (PelbeNor's ZENVAZADataService) is no Zenvivan data service, and the Zenvivan one makes no password lists (a family's fills them).</summary>
     public class SimDataService : ZenvivanUDSDataService
     {
         public SimDataService(ICommService comm, IMetadataService metadata, ZenvivanSystemMetadataService systemMetadata = null) : base(comm, metadata, UnitGroup.UnitGroupMetric, systemMetadata)
