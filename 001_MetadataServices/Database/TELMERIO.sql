@@ -33,3 +33,12 @@ INSERT INTO Parameters VALUES
 -- The code runs these with no arguments; their request bytes (routine ids) are not in the code.
 INSERT INTO Routines (ID, Name, Metadata) SELECT column1, column1, json_object('Id', column1, 'Name', column1) FROM (VALUES
   ('SetCANRepeater'), ('DisableCommunication'), ('TELMERIO_SET_DIGITAL_SIGNATURE_KEY_INDEX'));
+-- The unit's product id (the reflash restores its optional values only to the product its file names), its manual override
+-- (which the write-mode rule reads), its boot-mode interface switch (which the reflash's first step reads) and its supported and
+-- enabled password lists.
+INSERT INTO Parameters VALUES
+  ('PID', '{"Id":"PID","NameMnemonic":"PID","DataType":"STRING"}', 0, 0, NULL),
+  ('268435456', '{"Id":"268435456","NameMnemonic":"268435456","DataType":"UINT8"}', 0, 0, NULL),
+  ('BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH', '{"Id":"BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH","NameMnemonic":"BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH","DataType":"UINT8"}', 0, 0, NULL),
+  ('j8ZZEJSJy', '{"Id":"j8ZZEJSJy","NameMnemonic":"j8ZZEJSJy","DataType":"Collection"}', 0, 0, NULL),
+  ('PUIEJgveK', '{"Id":"PUIEJgveK","NameMnemonic":"PUIEJgveK","DataType":"Collection"}', 0, 0, NULL);

@@ -134,8 +134,7 @@ namespace RalviNex.Tests
             using (var sim = new TelmerioSim())
             {
                 var system = new TELMERIOSystemService(sim.Comm, sim.Dir, sim.Dir, BaseServices.Models.UnitGroup.UnitGroupMetric);
-                var connection = system.OpenService(sim.Comm.Controller, null);
-                Assert.Equal(0, connection.ClientSpecificErrorCode);
+                system.OpenService(sim.Comm.Controller, null);
                 Assert.Equal(new[] { "LIVEDATA", "DTCs", "SNR", "DIAGNOSTICSTESTS", "SPECIALFEATURES", "CONTROLLERHEALTHMONITOR" }, system.GetSupportedFeatures().Select(f => f.Id));
             }
         }

@@ -72,8 +72,8 @@ namespace RalviNex.Tests
         [InlineData(true, FlashServiceErrorCodes.CONNECTION_FAILED)]
         public void ReflashOfAUnitThatCannotBeReprogrammedEndsAtTheFinishWithItsCode(bool connected, FlashServiceErrorCodes code)
         {
-            // Neither in boot state nor with its boot-mode interface enabled: the preparing step refuses it (or finds no link) and the run goes to the finish step.
-            using (var sim = new TelmerioSim(TelmerioSim.Parameter("BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH", "UINT8"), "<P ID=\"BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH\" T=\"UINT8\" V=\"0\" />"))
+            // Neither in boot state nor with its boot-mode interface enabled (the demo unit answers neither): the preparing step refuses it (or finds no link) and the run goes to the finish step.
+            using (var sim = new TelmerioSim())
             {
                 var flash = new OTISECUFlashService(new ECUFlashServiceContext(new TelmerioVehicle(), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
                 Assert.True(flash.PrepareForFlashing(new OTISECUFlashConnectionConfig("") { CurrentRunLocation = RunLocation.Vehicle }).Result.Success);
@@ -87,11 +87,11 @@ namespace RalviNex.Tests
         public void FactoryRestoreListsAnOptionalParameterWhoseRestoreFailed()
         {
             // ENGINE_HOURS: the shipped metadata's optional save-and-restore parameter, in the FnP view; the sim's checked write fails.
-            using (var sim = new TelmerioSim(TelmerioSim.Feature("FUNCTION4", "{\"Id\":\"FUNCTION4\",\"Elements\":[{\"DID\":\"ENGINE_HOURS\"}]}"),
-                TelmerioSim.Parameter("PID", "STRING"), "<P ID=\"PID\" T=\"STRING\" V=\"S01\" />"))
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("FUNCTION4", "{\"Id\":\"FUNCTION4\",\"Elements\":[{\"DID\":\"ENGINE_HOURS\"}]}")))
             {
+                // A file for the unit's product (PID).
                 var reader = new TELMERIOFlashFileReader();
-                System.IO.File.WriteAllText(System.IO.Path.Combine(sim.Dir, "cal.hex"), "<ProductID>S01</ProductID>\n");
+                System.IO.File.WriteAllText(System.IO.Path.Combine(sim.Dir, "cal.hex"), "<ProductID>TELMERIO</ProductID>\n");
                 Assert.True(reader.LoadFile(System.IO.Path.Combine(sim.Dir, "cal.hex")));
                 // Saved then restored, as the factory reflash chains them; the sim stops the restore's session set-up (superuser), so its restore pass is run by itself.
                 var restore = new ECUFlashParametersRestoreState(sim.Data, new OTISECUFlashConnectionConfig(""), sim.Metadata, ProgressType.GENERAL);

@@ -16,7 +16,7 @@ namespace RalviNex.Tests
         public void TemplateOfAnImageIsTransferredBackToTheController()
         {
             using (var sim = new TelmerioSim(TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Feature\":true,\"Adjustable\":true}]}"),
-                TelmerioSim.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120,\"IncludeInTemplate\":true"), "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />"))
+                TelmerioSim.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120,\"IncludeInTemplate\":true")))
             {
                 var system = new TELMERIOSystemService(sim.Comm, sim.Dir, sim.Dir, UnitGroup.UnitGroupMetric);
                 system.OpenService(sim.Comm.Controller, null);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
-using System.Linq;
 using BaseServices.Models;
 using CommServices.Services;
 using CommServices.Services.Comms;
@@ -10,36 +9,36 @@ using EltaNia.Services;
 using MetadataServices.Metadata;
 using MetadataServices.Services;
 using RalviNex.Services;
-using RalviNex.Services.Comms;
+using SimServices.Services.Comms;
 
 namespace RalviNex.Tests
 {
-    /// <summary>A TELMERIO system through the simulator as SystemFactory joins it: the shipped sim file and metadata, the sim comm and data service.</summary>
+    /// <summary>
+    /// A TELMERIO system in demo mode as the comm factory and SystemFactory join it: the shipped packed sim file in the working folder
+    /// (where an installer places it), the demo-mode UDSSimCommService over it, the shipped metadata with the rows a test adds, and the data service.
+    /// </summary>
     public sealed class TelmerioSim : IDisposable
     {
         public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralvi" + Guid.NewGuid().ToString("N"))).FullName;
         public readonly IMetadataService Metadata;
-        public readonly TELMERIOSimCommService Comm;
+        public readonly UDSSimCommService Comm;
         public readonly TELMERIODataService Data;
 
-        /// <param name="setup">Metadata statements (<see cref="Sql"/>), and further parameters ("&lt;P ..." elements) of the simulated controller.</param>
-        public TelmerioSim(params object[] setup)
+        /// <param name="metadataSql">Metadata statements (<see cref="Sql"/>).</param>
+        public TelmerioSim(params Action<SQLiteConnection>[] metadataSql)
         {
-            string simParameters = string.Concat(setup.OfType<string>());
-            string simDir = Directory.CreateDirectory(Path.Combine(Dir, "sim")).FullName;
-            string simFile = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_TELMERIO_J2534.xml"));
-            File.WriteAllText(Path.Combine(simDir, "Template_SimFile_TELMERIO_J2534.xml"), simFile.Replace("</Parameters>", simParameters + "</Parameters>"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_TELMERIO_Simulator.xml"), Path.Combine(Dir, "Template_SimFile_TELMERIO_Simulator.xml"));
             Metadata = new MetadataService(Dir, "TELMERIO", "TELMERIO");
             Metadata.SystemMetadata.GetAllParameterIds();
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Dir, "TELMERIO" + MetadataConstants.SystemMetaDataFile)))
             {
                 connection.Open();
-                foreach (var sql in setup.OfType<Action<SQLiteConnection>>())
+                foreach (var sql in metadataSql)
                     sql(connection);
             }
-            Comm = new TELMERIOSimCommService(simDir, new List<ICommsConfiguration>());
+            Comm = new UDSSimCommService(Dir, new List<ICommsConfiguration>());
             Comm.SetMetadataService(Metadata);
-            if (!Comm.OpenConnection(new Controller { SystemType = "TELMERIO", SystemId = "TELMERIO", CommType = CommType.J2534 }).Result.IsSuccess)
+            if (!Comm.OpenConnection(new Controller { SystemType = "TELMERIO", SystemId = "TELMERIO", CommType = CommType.Simulator }).Result.IsSuccess)
                 throw new InvalidOperationException("sim system did not connect");
             Data = new TELMERIODataService(Comm, Metadata, UnitGroup.UnitGroupMetric, new AcceleraSystemMetadataService(Dir, Metadata));
             Data.Initialize();

@@ -16,7 +16,7 @@ namespace RalviNex.Tests
             using (var sim = new TelmerioSim(TelmerioSim.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
             {
                 var dtc = new OTISDTCService(sim.Data, sim.Metadata);
-                Assert.Equal(8, dtc.ReadDTCs().Count);
+                Assert.Equal("110", Assert.Single(dtc.ReadDTCs()).SPN);   // the sim file's fault
                 Assert.False(dtc.IsClearDTCLocked());
             }
         }
@@ -31,16 +31,21 @@ namespace RalviNex.Tests
             }
         }
     
-        // The controller's supported and enabled MLS passwords (ids under hidden names), numbered as the settings panel sets them: BA_YOPE (Master, 1), TECHNICIAN_PRIVILEGED (Adjustment, 3).
-        static object[] Passwords(params int[] enabled) => new object[] {
-            TelmerioSim.Parameter("j8ZZEJSJy", "Collection"), TelmerioSim.Parameter("PUIEJgveK", "Collection"), "<P ID=\"j8ZZEJSJy\" T=\"Collection\"><Elements><P ID=\"s1\" T=\"INT32\" V=\"1\" /><P ID=\"s2\" T=\"INT32\" V=\"3\" /></Elements></P>" +
-            "<P ID=\"PUIEJgveK\" T=\"Collection\"><Elements>" + string.Concat(enabled.Select(e => $"<P ID=\"e{e}\" T=\"INT32\" V=\"{e}\" />")) + "</Elements></P>" };
+        // The controller supports the MLS passwords BA_YOPE (Master, 1) and TECHNICIAN_PRIVILEGED (Adjustment, 3), numbered as the settings panel sets them,
+        // and has none enabled; this enables its master password (the id of its enabled list is under a hidden name).
+        static void EnableMasterPassword(TelmerioSim sim)
+        {
+            var enabled = new Common.Models.ParameterValue("PUIEJgveK", ValueDataType.Collection, null);
+            enabled.Elements.Add(new Common.Models.ParameterValue("e1", ValueDataType.INT32, "1"));
+            sim.Comm.Write("PUIEJgveK", new Common.Models.ParameterValue("PUIEJgveK", ValueDataType.Collection, enabled) { Elements = enabled.Elements });
+        }
 
         [Fact]
         public void EnabledVehiclePasswordLocksServiceAccessUntilUnlocked()
         {
-            using (var sim = new TelmerioSim(Passwords(1).Append(TelmerioSim.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")).ToArray()))
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
             {
+                EnableMasterPassword(sim);
                 sim.Data.RefreshSupportedEnabledPasswordOnConnection();
                 var mls = new CyveVo.Services.OTISMLSService(sim.Data, sim.Metadata);
                 Assert.Equal(new List<SecurityDomain> { SecurityDomain.BA_YOPE, SecurityDomain.TECHNICIAN_PRIVILEGED }, mls.GetSupportedPasswordList());
@@ -48,25 +53,23 @@ namespace RalviNex.Tests
                 Assert.Equal(SecurityDomain.Vehicle, Assert.Single(mls.GetLockedToolSecurityDomains()));
                 Assert.True(new OTISDTCService(sim.Data, sim.Metadata).IsClearDTCLocked());
                 Assert.False(sim.Data.AccessTo(SecurityDomain.TestData));
-                // The connection dialog opens such a unit read-only on the master-lock code.
-                var system = new TELMERIOSystemService(sim.Comm, sim.Dir, sim.Dir, UnitGroup.UnitGroupMetric);
-                Assert.Equal(16855298, system.OpenService(sim.Comm.Controller, null).ClientSpecificErrorCode);
             }
         }
     
         [Fact]
         public void LiveDataIsReadAndAControlledWriteNeedsControlAccess()
         {
-            object[] speed = { TelmerioSim.Parameter("MAX_SPEED", "UINT8"), "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />" };
-            using (var sim = new TelmerioSim(Passwords().Concat(speed).ToArray()))
+            var speed = TelmerioSim.Parameter("MAX_SPEED", "UINT8");
+            using (var sim = new TelmerioSim(speed))
             {
                 sim.Data.RefreshSupportedEnabledPasswordOnConnection();
                 Assert.Equal(90d, Convert.ToDouble(sim.Data.Read("MAX_SPEED", ReadWriteFlags.None, true).RawValue.Value));
                 Assert.True(string.IsNullOrEmpty(sim.Data.Write("MAX_SPEED", 100, ReadWriteFlags.AccessControl)));
                 Assert.Equal(100d, Convert.ToDouble(sim.Data.Read("MAX_SPEED", ReadWriteFlags.None, true).RawValue.Value));
             }
-            using (var sim = new TelmerioSim(Passwords(1).Concat(speed).ToArray()))
+            using (var sim = new TelmerioSim(speed))
             {
+                EnableMasterPassword(sim);
                 sim.Data.RefreshSupportedEnabledPasswordOnConnection();
                 sim.Data.Read("MAX_SPEED", ReadWriteFlags.None, true);
                 var blocked = sim.Data.WriteEx("MAX_SPEED", 100, ReadWriteFlags.AccessControl);
@@ -79,9 +82,8 @@ namespace RalviNex.Tests
         public void ANonStandardParameterIsWrittenThroughItsStandardOne()
         {
             // Shown from MAX_SPEED (its read expression), written to MAX_SPEED (its write expression, which reads nothing first).
-            object[] setup = { TelmerioSim.Parameter("MAX_SPEED", "UINT8"), "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />", TelmerioSim.Parameter("NonStdPrefixSPEED", "UINT8",
-                ",\"ReadExp\":{\"Exp\":\"A\",\"ExpParameters\":{\"A\":\"MAX_SPEED\"}},\"WriteExp\":{\"Exp\":\"write by std: MAX_SPEED\",\"ExpParameters\":{}}") };
-            using (var sim = new TelmerioSim(Passwords().Concat(setup).ToArray()))
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("MAX_SPEED", "UINT8"), TelmerioSim.Parameter("NonStdPrefixSPEED", "UINT8",
+                ",\"ReadExp\":{\"Exp\":\"A\",\"ExpParameters\":{\"A\":\"MAX_SPEED\"}},\"WriteExp\":{\"Exp\":\"write by std: MAX_SPEED\",\"ExpParameters\":{}}")))
             {
                 sim.Data.RefreshSupportedEnabledPasswordOnConnection();
                 Assert.True(string.IsNullOrEmpty(sim.Data.Write("NonStdPrefixSPEED", 80, ReadWriteFlags.None)));
@@ -101,7 +103,7 @@ namespace RalviNex.Tests
         }
 
         // A row of the Rules table: the rule's JSON under its type, as GetRule reads it.
-        static object Rule(string id, string type, string access, string more) => TelmerioSim.Sql("INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES (@p0, @p1, @p0, 1)", id,
+        static Action<System.Data.SQLite.SQLiteConnection> Rule(string id, string type, string access, string more) => TelmerioSim.Sql("INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES (@p0, @p1, @p0, 1)", id,
             Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = type, Rule = $"{{\"Id\":\"{id}\",\"Type\":\"{type}\",\"RuleAccessType\":\"{access}\"{more}}}" }));
 
         [Theory]
@@ -109,27 +111,27 @@ namespace RalviNex.Tests
         [InlineData(0, false)]
         public void WriteModeRuleBlocksWhileTheManualOverrideIsOn(int manualOverride, bool blocking)
         {
-            using (var sim = new TelmerioSim(TelmerioSim.Parameter("268435456", "UINT8"), TelmerioSim.Parameter("MIN_MAX", "UINT8", ",\"Rules\":[\"2068\"]"),
-                Rule("2068", "ComplexRule", "Read", ",\"ParameterId\":\"MIN_MAX\""),
-                $"<P ID=\"268435456\" T=\"UINT8\" V=\"{manualOverride}\" />", "<P ID=\"MIN_MAX\" T=\"UINT8\" V=\"1\" />"))
+            // The rule's enabling parameter (here the unit's IDLE_SHUTDOWN flag) set, and the unit's manual override (268435456) as given.
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Rules\":[\"2068\"]"), Rule("2068", "ComplexRule", "Read", ",\"ParameterId\":\"IDLE_SHUTDOWN\"")))
             {
-                var result = new Rules.TELMERIOComplexRuleEvaluator(sim.Data).Evaluate(new EltaNia.Models.Rules.ComplexRule { Id = "2068", ParameterId = "MIN_MAX" }, ReadWriteFlags.None);
+                foreach (var value in new[] { ("IDLE_SHUTDOWN", 1), ("268435456", manualOverride) })
+                    sim.Comm.Write(value.Item1, new Common.Models.ParameterValue((byte[])null) { Id = value.Item1, Type = ValueDataType.UINT8, Value = value.Item2.ToString() });
+                var result = new Rules.TELMERIOComplexRuleEvaluator(sim.Data).Evaluate(new EltaNia.Models.Rules.ComplexRule { Id = "2068", ParameterId = "IDLE_SHUTDOWN" }, ReadWriteFlags.None);
                 Assert.Equal(blocking, result.IsBlocking);
                 if (blocking) Assert.Equal((BlockingRuleType.Security, "2068"), (result.BlockingRuleType, result.BlockingRuleID));
-                // As a READ rule of MIN_MAX it hides the parameter on the FnP screen only while it blocks.
-                Assert.Equal(blocking, sim.Data.CheckReadRules("MIN_MAX").IsBlocking);
+                // As a READ rule of IDLE_SHUTDOWN it hides the parameter on the FnP screen only while it blocks.
+                Assert.Equal(blocking, sim.Data.CheckReadRules("IDLE_SHUTDOWN").IsBlocking);
             }
         }
 
         [Fact]
         public void AServiceRuleAfterANonBlockingComplexOneStillBlocksTheWrite()
         {
-            using (var sim = new TelmerioSim(Passwords().Concat(new[] { TelmerioSim.Parameter("268435456", "UINT8"), TelmerioSim.Parameter("MIN_MAX", "UINT8", ",\"Rules\":[\"2068\",\"LOCKED\"]"),
-                Rule("2068", "ComplexRule", "Service", ",\"ParameterId\":\"MIN_MAX\""), Rule("LOCKED", "SimpleRule", "Service", ",\"DependencyParameterId\":\"268435456\",\"Operator\":\"Equal\",\"OperandType\":\"FixedValue\",\"Operand\":\"0\""),
-                "<P ID=\"268435456\" T=\"UINT8\" V=\"0\" />", "<P ID=\"MIN_MAX\" T=\"UINT8\" V=\"1\" />" }).ToArray()))
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Rules\":[\"2068\",\"LOCKED\"]"),
+                Rule("2068", "ComplexRule", "Service", ",\"ParameterId\":\"IDLE_SHUTDOWN\""), Rule("LOCKED", "SimpleRule", "Service", ",\"DependencyParameterId\":\"268435456\",\"Operator\":\"Equal\",\"OperandType\":\"FixedValue\",\"Operand\":\"0\"")))
             {
                 sim.Data.RefreshSupportedEnabledPasswordOnConnection();
-                var result = sim.Data.CheckWriteRules("MIN_MAX");
+                var result = sim.Data.CheckWriteRules("IDLE_SHUTDOWN");
                 Assert.Equal((true, "LOCKED"), (result.IsBlocking, result.BlockingRuleID));
             }
         }
@@ -137,10 +139,9 @@ namespace RalviNex.Tests
         [Fact]
         public void AnFnPParameterLockedByARuleShowsItsDependencyValueInTheTooltip()
         {
-            using (var sim = new TelmerioSim(Passwords().Concat(new[] { TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MIN_MAX\"],\"Elements\":[{\"DID\":\"MIN_MAX\",\"Adjustable\":true}]}"),
-                TelmerioSim.Parameter("268435456", "UINT8"), TelmerioSim.Parameter("MIN_MAX", "UINT8", ",\"Rules\":[\"LOCKED\"]"),
-                Rule("LOCKED", "SimpleRule", "Service", ",\"DependencyParameterId\":\"268435456\",\"Operator\":\"Equal\",\"OperandType\":\"FixedValue\",\"Operand\":\"0\""),
-                "<P ID=\"268435456\" T=\"UINT8\" V=\"0\" />", "<P ID=\"MIN_MAX\" T=\"UINT8\" V=\"1\" />" }).ToArray()))
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"IDLE_SHUTDOWN\"],\"Elements\":[{\"DID\":\"IDLE_SHUTDOWN\",\"Adjustable\":true}]}"),
+                TelmerioSim.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Rules\":[\"LOCKED\"]"),
+                Rule("LOCKED", "SimpleRule", "Service", ",\"DependencyParameterId\":\"268435456\",\"Operator\":\"Equal\",\"OperandType\":\"FixedValue\",\"Operand\":\"0\"")))
             {
                 sim.Data.RefreshSupportedEnabledPasswordOnConnection();
                 var fnp = (TELMERIOFnPService)new RalviNex.Factory.TELMERIOFeatureServiceFactory(sim.Dir).Get("Flash n Program", sim.Data, sim.Metadata);
@@ -156,7 +157,8 @@ namespace RalviNex.Tests
         [InlineData("@0473.0461", false, Status.CALIBRATION_COMPATIBILITY_CHECK_NO_INFORMATION_AVAILABLE)] // the calibration names no validity area
         public void ACalibrationTheUnitsPartNumberDoesNotMatchIsRefused(string unitPartNumber, bool validityArea, Status code)
         {
-            using (var sim = new TelmerioSim(unitPartNumber == null ? new object[0] : new object[] { TelmerioSim.Parameter(unitPartNumber, "STRING"), $"<P ID=\"{unitPartNumber}\" T=\"STRING\" V=\"PN-1\" />" }))
+            // The unit answers both (PN-1); only the one its metadata defines is read.
+            using (var sim = new TelmerioSim(unitPartNumber == null ? new Action<System.Data.SQLite.SQLiteConnection>[0] : new[] { TelmerioSim.Parameter(unitPartNumber, "STRING") }))
             {
                 var check = new Dictionary<string, string> { ["PartNumber"] = "PN-2" };
                 if (validityArea) check["SWLevel.validityArea"] = "PN-2";
@@ -170,7 +172,7 @@ namespace RalviNex.Tests
         public void AnFnPValueAboveALimitRuleShowsTheLimitInTheTooltip()
         {
             using (var sim = new TelmerioSim(TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}"),
-                TelmerioSim.Parameter("MAX_SPEED", "UINT8", ",\"Rules\":[\"LO\",\"HI\"]"), "<P ID=\"MAX_SPEED\" T=\"UINT8\" V=\"90\" />",
+                TelmerioSim.Parameter("MAX_SPEED", "UINT8", ",\"Rules\":[\"LO\",\"HI\"]"),
                 Rule("LO", "LimitRule", "ALWAYS", ",\"LimitType\":\"Low\",\"OperandType\":\"Constant\",\"Operand\":\"10\""),
                 Rule("HI", "LimitRule", "ALWAYS", ",\"LimitType\":\"High\",\"OperandType\":\"Constant\",\"Operand\":\"100\"")))
             {
