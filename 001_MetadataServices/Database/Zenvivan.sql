@@ -18,11 +18,13 @@ INSERT INTO Categories (SymbolicName, Name, QualifierW, ConnectionType, Protocol
   SELECT upper(replace(Category, ' ', '_')), Category, '', 'CAN', Protocol FROM Family;
 
 -- A UDS controller's connection tester pings it with tester present (3E 00); the answer has 7E at byte 0.
+-- TELMERIO and GTIS5 LORNETIA are identified (on connecting and after a reflash) by their answer to a read of the ECU serial number (DID F18C).
 INSERT INTO Products SELECT Category, json_object('Id', Category, 'TitleMnemonic', upper(replace(Category, ' ', '_')) || '_TITLE',
   'SubTitleMnemonic', upper(replace(Category, ' ', '_')) || '_SUBTITLE', 'SystemType', SystemType, 'SystemCategories', json_array(Category), 'ProductCategory', Category,
   'ProductId', Category, 'ProductType', CASE Category WHEN 'Galrotec' THEN 'Fuel Cell Products' WHEN 'GEN45' THEN 'Electric Axles' ELSE 'ECU' END, 'SupportsSimulator', 'true', 'IsHidden', 'false',
   'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', 'CAN', 'RequestCANID', 2016, 'ResponseCANID', 2024,
-    'PingRequest', CASE Protocol WHEN 'UDS' THEN '3E00' END, 'PingResponse', CASE Protocol WHEN 'UDS' THEN '{0}7E' END),
+    'PingRequest', CASE Protocol WHEN 'UDS' THEN '3E00' END, 'PingResponse', CASE Protocol WHEN 'UDS' THEN '{0}7E' END,
+    'Identifications', CASE Category WHEN 'TELMERIO' THEN json_object('Condition', 'RESPONDPIDS', 'Identifiers', json_array(json_object('Id', 'F18C'))) END),
   'IsSystemRecoverySupported', 'false') FROM Family;
 
 INSERT INTO SupportedDiagSessionOTAParameters VALUES ('ENGINE_HOURS', 1), ('COOLANT_TEMP', 2), ('VEHICLE_DISTANCE', 3);
@@ -34,6 +36,7 @@ DROP TABLE Family;
 INSERT INTO Products SELECT column1, json_object('Id', column1, 'TitleMnemonic', column2 || '_TITLE', 'SubTitleMnemonic', column2 || '_SUBTITLE',
   'SystemType', column3, 'SystemCategories', json_array(column4), 'ProductCategory', column4, 'ProductId', column1, 'ProductType', 'ECU', 'SupportsSimulator', 'true', 'IsHidden', 'false',
   'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', 'CAN', 'RequestCANID', 2016, 'ResponseCANID', 2024,
-    'PingRequest', '3E00', 'PingResponse', '{0}7E'),
+    'PingRequest', '3E00', 'PingResponse', '{0}7E',
+    'Identifications', CASE column1 WHEN 'GTIS5_LORNETIA' THEN json_object('Condition', 'RESPONDPIDS', 'Identifiers', json_array(json_object('Id', 'F18C'))) END),
   'IsSystemRecoverySupported', 'false') FROM (VALUES ('3.1', 'ELFA3_V3_1', 'Tesla AM03', 'ELFA3'), ('MSCMFLASHING', 'MSCMFLASHING', 'MSCM', 'MSCMFLASHING'),
   ('GTIS5_LORNETIA', 'GTIS5_LORNETIA', 'GTIS 5.0', 'GTIS5'));

@@ -173,10 +173,13 @@ namespace GTIS5Services.Tests
                 : new byte[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0, 0, 0x32, 0x01, 0xF4 }, requests, sim.Dir);
             File.WriteAllText(Path.Combine(sim.Dir, "app.H3h"), ":020000040000FA\n:04100000DEADBEEFB4\n:00000001FF\n");
             File.WriteAllText(Path.Combine(sim.Dir, "pkg.6972"), Odx);
-            var vehicle = new Gtis5Vehicle();
-            // Identified as a reconnected unit is: by its product's identifiers (ECU.Identifications), which the shipped
-            // application metadata does not list; without them the finish step cannot identify the unit.
-            vehicle.Controller.Identifications = new MetadataServices.Models.Identification { Condition = "ANY", Identifiers = new List<MetadataServices.Models.Identifier>() };
+            // The product as the connection service lists it from the shipped application metadata, with the identification the finish step reads.
+            var vehicle = new ConnectionService(VCIDriverType.RP1210C, new ConnectionServiceResources
+            {
+                ApplicationMetadataService = new MetadataServices.Metadata.ApplicationMetadataService(sim.Dir), TranslationMetadataService = new MetadataServices.Metadata.TranslationMetadataService(sim.Dir)
+            }).GetAllSupportedSystems(CommType.CAN).Single(s => s.Id == "GTIS5_LORNETIA");
+            // The flash file reader is picked by a hidden system-type string (its key 17292), which the listed category is not; the test gives its placeholder.
+            vehicle.Controller.SystemType = new Gtis5Vehicle().Controller.SystemType;
             var flash = new Flash(new ECUFlashServiceContext(vehicle, comm, sim.Dir, null));
             flash.ProgressChanged += (s, e) => { if (e.StepStatus == FlashingStateStatus.Failed) failures.Add(e); };
             Assert.True(flash.PrepareForFlashing(new ECUFlashConnectionConfig { FilesInFlashPackage = new List<string> { Path.Combine(sim.Dir, "pkg.6972"), Path.Combine(sim.Dir, "app.H3h") } }).Result.Success);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
@@ -19,25 +20,11 @@ namespace RalviNex.Tests
 {
     public class FlashTests
     {
-        internal sealed class TelmerioVehicle : IVehicleSystem
+        // The TELMERIO product as the connection service lists it from the shipped application metadata.
+        internal static IVehicleSystem TelmerioVehicle(string dir, CommType commType) => new ConnectionService(VCIDriverType.RP1210C, new ConnectionServiceResources
         {
-            public string Id => "TELMERIO";
-            public string Title => Id;
-            public string Description => Id;
-            public string ProductType => Id;
-            public Controller Controller { get; } = new Controller { SystemType = "Telmerio DCP/SCP", SystemId = "TELMERIO", Identifications = new MetadataServices.Models.Identification { Condition = "ANY", Identifiers = new List<MetadataServices.Models.Identifier>() } };
-            public ISystemService SystemService => null;
-            public bool IsSystemPrimary => true;
-            public int ConnectionPriority => 0;
-            public bool IsActive() => true;
-            public List<IVehicleSystem> Children { get; } = new List<IVehicleSystem>();
-            public List<IVehicleSystem> Parents { get; } = new List<IVehicleSystem>();
-            public List<IVehicleSystem> SubSystems { get; } = new List<IVehicleSystem>();
-            public bool IsHidden => false;
-            public bool IsSystemRecoverySupported => false;
-            public string SystemRecoverableOn => "";
-            public object Clone() => this;
-        }
+            ApplicationMetadataService = new ApplicationMetadataService(dir), TranslationMetadataService = new TranslationMetadataService(dir)
+        }).GetAllSupportedSystems(commType).Single(s => s.Id == "TELMERIO");
 
         [Theory]
         [InlineData(RunLocation.OEM, 8)]
@@ -46,7 +33,7 @@ namespace RalviNex.Tests
         {
             using (var sim = new TelmerioSim())
             {
-                var flash = new OTISECUFlashService(new ECUFlashServiceContext(new TelmerioVehicle(), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
+                var flash = new OTISECUFlashService(new ECUFlashServiceContext(TelmerioVehicle(sim.Dir, CommType.Simulator), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
                 var preparation = flash.PrepareForFlashing(new OTISECUFlashConnectionConfig("") { CurrentRunLocation = location });
                 Assert.True(preparation.Result.Success);
                 Assert.Equal(steps, preparation.FlashingSteps.Count);
@@ -58,7 +45,7 @@ namespace RalviNex.Tests
         {
             using (var sim = new TelmerioSim())
             {
-                var flash = new OTISECUFlashService(new ECUFlashServiceContext(new TelmerioVehicle(), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
+                var flash = new OTISECUFlashService(new ECUFlashServiceContext(TelmerioVehicle(sim.Dir, CommType.Simulator), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
                 bool completed = false;
                 flash.OnReflashCompleted += (s, e) => completed = true;
                 var result = (ECUFlashStateActionData)flash.Reflash(System.IO.Path.Combine(sim.Dir, "missing.bin")).Result;
@@ -75,7 +62,7 @@ namespace RalviNex.Tests
             // Neither in boot state nor with its boot-mode interface enabled (the demo unit answers neither): the preparing step refuses it (or finds no link) and the run goes to the finish step.
             using (var sim = new TelmerioSim())
             {
-                var flash = new OTISECUFlashService(new ECUFlashServiceContext(new TelmerioVehicle(), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
+                var flash = new OTISECUFlashService(new ECUFlashServiceContext(TelmerioVehicle(sim.Dir, CommType.Simulator), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
                 Assert.True(flash.PrepareForFlashing(new OTISECUFlashConnectionConfig("") { CurrentRunLocation = RunLocation.Vehicle }).Result.Success);
                 System.IO.File.WriteAllText(System.IO.Path.Combine(sim.Dir, "cal.hex"), "<ProductID>S01</ProductID>\n");
                 if (!connected) sim.Comm.CloseConnection();

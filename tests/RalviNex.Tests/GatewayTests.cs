@@ -136,7 +136,7 @@ namespace RalviNex.Tests
             var comm = Connect(dir, (id, r) => r.Length > 1 && r[0] == refusedService && (r[0] != 0x10 || r[1] == 0x02) ? new byte[] { 0x7F, r[0], 0x22 } : r.Length > 2 && r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 0x00 } : r.Length > 1 && r[0] == 0x27 ? new byte[] { 0x67, r[1], 0, 0, 0, 0 } : null,
                 TelmerioSim.Parameter("@0473.0473", "UNSIGNED", ",\"DID\":\"0473\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0"),
                 TelmerioSim.Parameter("BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH", "UNSIGNED", ",\"DID\":\"2BA0\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0"));
-            var flash = new RalviNex.Services.ECUFlashing.ECUFlashServices.OTISECUFlashService(new BaseServices.Services.ECUFlashing.ECUFlashServices.ECUFlashServiceContext(new FlashTests.TelmerioVehicle(), comm, dir, null), BaseServices.Models.UnitGroup.UnitGroupMetric);
+            var flash = new RalviNex.Services.ECUFlashing.ECUFlashServices.OTISECUFlashService(new BaseServices.Services.ECUFlashing.ECUFlashServices.ECUFlashServiceContext(FlashTests.TelmerioVehicle(dir, CommType.CAN), comm, dir, null), BaseServices.Models.UnitGroup.UnitGroupMetric);
             Assert.True(flash.PrepareForFlashing(new RalviNex.Services.ECUFlashing.ECUFlashServices.OTISECUFlashConnectionConfig("") { CurrentRunLocation = RunLocation.Vehicle }).Result.Success);
             File.WriteAllText(Path.Combine(dir, "cal.hex"), "<ProductID>S01</ProductID>\n");
             Assert.Equal(code, ((BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates.ECUFlashStateActionData)flash.Reflash(Path.Combine(dir, "cal.hex")).Result).Status);
