@@ -24,7 +24,7 @@ INSERT INTO Products SELECT Category, json_object('Id', Category, 'TitleMnemonic
   'ProductId', Category, 'ProductType', CASE Category WHEN 'Galrotec' THEN 'Fuel Cell Products' WHEN 'GEN45' THEN 'Electric Axles' ELSE 'ECU' END, 'SupportsSimulator', 'true', 'IsHidden', 'false',
   'ECU', json_object('SourceAddress', '0', 'CANNetwork', 'CAN1', 'BaudRate', '250000', 'Protocol', 'CAN', 'RequestCANID', 2016, 'ResponseCANID', 2024,
     'PingRequest', CASE Protocol WHEN 'UDS' THEN '3E00' END, 'PingResponse', CASE Protocol WHEN 'UDS' THEN '{0}7E' END,
-    'Identifications', CASE Category WHEN 'TELMERIO' THEN json_object('Condition', 'RESPONDPIDS', 'Identifiers', json_array(json_object('Id', 'F18C'))) END),
+    'Identifications', CASE WHEN Category IN ('TELMERIO', 'GEN45') THEN json_object('Condition', 'RESPONDPIDS', 'Identifiers', json_array(json_object('Id', 'F18C'))) END),
   'IsSystemRecoverySupported', 'false') FROM Family;
 
 INSERT INTO SupportedDiagSessionOTAParameters VALUES ('ENGINE_HOURS', 1), ('COOLANT_TEMP', 2), ('VEHICLE_DISTANCE', 3);

@@ -42,7 +42,7 @@ namespace EvsaNia.Tests
             {
                 StartupServices.Initialize(_dir, _dir, ReleaseEnvironment.Production);
                 connection.SetActiveVCI(connection.GetInstalledVCIs().First());
-                Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (i, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : null;
+                Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (i, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 0 } : null;
                 systems = connection.GetAllSupportedSystems(CommType.Actual);
             }
             IVehicleSystem system = systems.Single(s => s.Id == id);

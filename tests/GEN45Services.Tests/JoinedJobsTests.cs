@@ -26,14 +26,13 @@ namespace GEN45Services.Tests
     public class JoinedJobsTests : IDisposable
     {
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gen45j" + Guid.NewGuid().ToString("N"))).FullName;
-        private readonly Controller controller = new Controller
+        // The product as the connection service lists it from the shipped application metadata, with the identification the finish step reads.
+        private readonly Controller controller;
+
+        public JoinedJobsTests() => controller = new ConnectionService(VCIDriverType.RP1210C, new ConnectionServiceResources
         {
-            RequestCANID = 0x7E0, ResponseCANID = 0x7E8, BaudRate = RP1210Channel.Baud_500K, SelectedProtocol = "CAN",
-            PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "GEN45", SystemId = "GEN45", SystemType = "GEN45",
-            // The product's identification (ECU.Identifications, which the shipped application metadata does not list): the
-            // controller is recognised once its part number DID answers; without one the finish step cannot identify it.
-            Identifications = new MetadataServices.Models.Identification { Condition = "RESPONDPIDS", Identifiers = new List<MetadataServices.Models.Identifier> { new MetadataServices.Models.Identifier { Id = "PART_NUMBER" } } },
-        };
+            ApplicationMetadataService = new MetadataServices.Metadata.ApplicationMetadataService(dir), TranslationMetadataService = new MetadataServices.Metadata.TranslationMetadataService(dir)
+        }).GetAllSupportedSystems(CommType.CAN).Single(s => s.Id == "GEN45").Controller;
 
         public void Dispose() => RP1210ExplorerWrapper.Instance.Ecu = null;
 

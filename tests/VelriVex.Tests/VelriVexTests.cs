@@ -36,8 +36,8 @@ namespace VelriVex.Tests
                 DiagnosticAPIs.Instance.Initialize(new AppConfiguration { WorkingDir = Dir, BaseDir = Dir, ToolID = new byte[4], ToolInstance = new byte[4], ToolVersion = new byte[4] }, ReleaseEnvironment.Production);
                 var api = DiagnosticAPIs.Instance.ConnectionService;
                 api.SetActiveVCI(api.GetInstalledVCIs().Single());
-                // Every controller answers tester present and session requests.
-                RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : null;
+                // Every controller answers tester present, session requests and identifier reads.
+                RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 0 } : null;
                 return api;
             }
         }
