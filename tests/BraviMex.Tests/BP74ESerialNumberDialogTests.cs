@@ -3,7 +3,7 @@ using Xunit;
 
 namespace BraviMex.Tests
 {
-    public class BP74EAuditTests
+    public class BP74ESerialNumberDialogTests
     {
         /// <summary>The serial-number dialog's rows: the value a row is given is validated (not the one it held before), and the empty starting value is valid, so untouched rows do not block ChangeSerialNumberCommand.</summary>
         [Fact]

@@ -16,7 +16,7 @@ namespace EvsaNia.Tests
 {
     // The FnP tab's read (FNPDashBoardViewModel.RefreshParameters) one step below its view model, on the demo MSCM.
     [Collection("App")]
-    public class FnPAuditTests : IDisposable
+    public class FnPTabTests : IDisposable
     {
         private IVehicleSystem _system;
 

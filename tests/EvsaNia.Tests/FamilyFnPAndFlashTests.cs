@@ -22,7 +22,7 @@ namespace EvsaNia.Tests
     // Jobs of the families through the program's join (SystemFactory / EcuFlashFactory as DiagnosticAPIs builds them),
     // on systems in demo mode, in the calls their screens make.
     [Collection("App")]
-    public class JoinedJobsTests2 : IDisposable
+    public class FamilyFnPAndFlashTests : IDisposable
     {
         private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-joined2-" + Guid.NewGuid().ToString("N"))).FullName;
         private IVehicleSystem _system;

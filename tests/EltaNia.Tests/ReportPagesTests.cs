@@ -9,7 +9,7 @@ using Xunit;
 
 namespace EltaNia.Tests
 {
-    public class ReportsAuditTests
+    public class ReportPagesTests
     {
         // A fault list longer than a page: each page is labelled with its number of the report's page count.
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SimServices.Tests
 {
-    public class SimAuditTests : IDisposable
+    public class SimulatorReadTests : IDisposable
     {
         private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "simaudit" + Guid.NewGuid().ToString("N"))).FullName;
 

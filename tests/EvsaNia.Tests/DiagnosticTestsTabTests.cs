@@ -13,7 +13,7 @@ namespace EvsaNia.Tests
 {
     // TestsViewModel.OnIsSelectedChanged one step below the view model, on MSCM in demo mode.
     [Collection("App")]
-    public class DiagnosticTestsAuditTests
+    public class DiagnosticTestsTabTests
     {
         [Fact]
         public async Task ATestsLogSectionReachesTheLogTemplate()

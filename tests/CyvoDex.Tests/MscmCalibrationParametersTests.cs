@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CyvoDex.Tests
 {
-    public class ConstantsAuditTests
+    public class MscmCalibrationParametersTests
     {
         [Fact]
         public async Task CalibrationParametersGiveTheRunLocationUnderTheKeyTheCalibrationScreenReads()

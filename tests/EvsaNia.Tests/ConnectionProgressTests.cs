@@ -13,7 +13,7 @@ using Xunit;
 namespace EvsaNia.Tests
 {
     [Collection("App")]
-    public class ConnectionAuditTests
+    public class ConnectionProgressTests
     {
         // ConnectionViewModel.Connect: the progress dialog it opens (ConnectionProgressViewModel) hears the connection
         // through ConnectionStatusUpdate, under the status names it switches on, and takes the run location (which the
