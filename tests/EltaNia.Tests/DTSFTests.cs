@@ -36,18 +36,18 @@ namespace EltaNia.Tests
         [Fact]
         public void InputsAreUnlockedWhenTheRoutineEndsOnItsOwn()
         {
-            const string timed = "{\"Id\":\"FAN_TEST\",\"OperationParameterId\":\"0201\",\"StatusParameterId\":\"IDLE_SHUTDOWN\",\"SectionInfo\":["
+            const string timed = "{\"Id\":\"FAN_TEST\",\"OperationParameterId\":\"0201\",\"StatusParameterId\":\"MAX_SPEED\",\"SectionInfo\":["
                 + "{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"SPEED\",\"Type\":\"TEXTBOX\"}]},"
                 + "{\"Type\":\"Footer\",\"Items\":[{\"Id\":\"DT_INPUT_BTNSTARTSTOP\",\"Action\":\"DT_INPUT_BTNSTART\"}]}]}";
-            using (var sim = new SimSystem(SimSystem.Feature("FAN_TEST", timed), SimSystem.Parameter("IDLE_SHUTDOWN", "UINT8")))
+            using (var sim = new SimSystem(SimSystem.Feature("FAN_TEST", timed)))
             {
-                sim.Comm.Write("IDLE_SHUTDOWN", new Common.Models.ParameterValue((byte[])null) { Id = "IDLE_SHUTDOWN", Type = Common.ValueDataType.UINT8, Value = "1" });
+                sim.Comm.Write("MAX_SPEED", new Common.Models.ParameterValue((byte[])null) { Id = "MAX_SPEED", Type = Common.ValueDataType.UINT8, Value = "1" });
                 var test = new DTSFService("FAN_TEST", sim.Data, sim.Metadata);
                 DTSFFeature feature = test.ReadInitialState();
                 var input = feature.Sections.OfType<DTSFInputSection>().Single().Inputs.Single();
                 Assert.True(test.PerformAction(feature.Sections.OfType<DTSFFooterSection>().Single().Items.Single()).Success);
                 Assert.False(input.Enabled);
-                sim.Comm.Write("IDLE_SHUTDOWN", new Common.Models.ParameterValue((byte[])null) { Id = "IDLE_SHUTDOWN", Type = Common.ValueDataType.UINT8, Value = "0" });
+                sim.Comm.Write("MAX_SPEED", new Common.Models.ParameterValue((byte[])null) { Id = "MAX_SPEED", Type = Common.ValueDataType.UINT8, Value = "0" });
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => !test.IsTestRunning, 5000));
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => input.Enabled, 1000));
             }

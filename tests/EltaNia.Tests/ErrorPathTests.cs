@@ -32,7 +32,7 @@ namespace EltaNia.Tests
         public void DataplateListsAnUnansweredParameterAsFailedAndLeavesOutOneWithoutMetadata()
         {
             using (var sim = new SimSystem(SimSystem.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"TRIM\",\"NO_METADATA\"]}"),
-                SimSystem.Parameter("ECMSN", "STRING"), SimSystem.Parameter("TRIM", "UINT8")))
+                SimSystem.Parameter("TRIM", "UINT8")))
             {
                 var plate = new DataplateService(sim.Data, sim.Metadata).ReadDataplate();
                 Assert.Equal(new[] { "ECMSN", "TRIM" }, plate.Select(p => p.ID));
@@ -44,7 +44,7 @@ namespace EltaNia.Tests
         [Fact]
         public void FaultOfACodeTheMetadataLacksIsListedAsUnknown()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P0200\",\"Code\":1,\"DescMnemonic\":\"INJECTOR\",\"SPN\":651,\"FMI\":5}],\"DTCStatus\":[]}")))
+            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
             {
                 var fault = new DTCService(sim.Data, sim.Metadata).ReadDTCs().Single();
                 Assert.Equal(("@LIT_M_UNKNOWN_DTC@", "@LIT_M_UNKNOWN_DTC@", "110", "0", "3"), (fault.Id, fault.Description, fault.SPN, fault.FMI, fault.Count));
@@ -55,14 +55,13 @@ namespace EltaNia.Tests
         [Fact]
         public void FnPEntryPastTheMaximumIsRefusedAndNotWritten()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}"),
-                SimSystem.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120")))
+            using (var sim = new SimSystem())
             {
                 var fnp = new FnPService(sim.Data, sim.Metadata);
                 var speed = (FnPElement)fnp.BuildTree().Single();
-                speed.ECMValue = "200";
+                speed.ECMValue = "300";
                 fnp.WriteAdjustments(false).Wait();
-                Assert.Contains("120", speed.ToolTip);
+                Assert.Contains("255", speed.ToolTip);
                 Assert.Equal("90", sim.Comm.Read("MAX_SPEED").Value.ToString());
             }
         }
@@ -93,6 +92,10 @@ namespace EltaNia.Tests
     {
         public void Dispose() => RP1210ExplorerWrapper.Instance.Ecu = null;
 
+        // The shipped MAX_SPEED with a DID: a unit behind the adapter is read and written through one, and the shipped row has none.
+        private static readonly Action<System.Data.SQLite.SQLiteConnection> SpeedWithItsDid = SimSystem.Parameter("MAX_SPEED", "UNSIGNED",
+            ",\"DID\":\"0101\",\"BitLength\":8,\"Min\":0,\"Max\":255,\"ScalarMultiplier\":1,\"IncludeInTemplate\":true");
+
         // The unit answers sessions, tester present and reads (0x5A); a write or a routine gets the reply given at the time.
         private static ZenvivanUDSCommsService Connect(SimSystem sim, Func<byte[]> writeOrRoutineReply)
         {
@@ -113,8 +116,7 @@ namespace EltaNia.Tests
         [Fact]
         public void FnPWriteTheUnitRefusesFailsWithTheParameterListedAndNoKeyCycle()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}"),
-                SimSystem.Parameter("MAX_SPEED", "UNSIGNED", ",\"DID\":\"0101\",\"BitLength\":8,\"Max\":120")))
+            using (var sim = new SimSystem(SpeedWithItsDid))
             {
                 var comm = Connect(sim, () => new byte[] { 0x7F, 0x2E, 0x22 });
                 var statuses = new List<ECUConnectionStatus>();
@@ -132,9 +134,9 @@ namespace EltaNia.Tests
         [Fact]
         public void TemplateValueTheUnitRefusesIsListedAfterTheTransfer()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}"),
-                SimSystem.Parameter("MAX_SPEED", "UNSIGNED", ",\"DID\":\"0101\",\"BitLength\":8,\"Max\":120,\"IncludeInTemplate\":true")))
+            using (var sim = new SimSystem(SpeedWithItsDid))
             {
+                sim.Comm.Write("MAX_SPEED", new Common.Models.ParameterValue((byte[])null) { Id = "MAX_SPEED", Type = ValueDataType.UINT8, Value = "70" });   // the unit holds 90
                 var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
                 var image = WorkorderTests.NewImage(sim, orders, out var order);
                 image.IFileName = image.IName;
@@ -145,7 +147,7 @@ namespace EltaNia.Tests
 
                 var unit = new WorkorderService(new SimDataService(Connect(sim, () => new byte[] { 0x7F, 0x2E, 0x22 }), sim.Metadata), sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
                 Assert.Equal(ErrorCodes.SUCCESS, unit.TransferTemplateToSCM(template, out var failed));
-                Assert.Equal(("MAX_SPEED", "90"), (failed.Single().Name, failed.Single().WriteValue));
+                Assert.Equal(("MAX_SPEED", "70"), (failed.Single().Name, failed.Single().WriteValue));
             }
         }
 

@@ -10,10 +10,10 @@ namespace EltaNia.Tests
             [Fact]
         public void FaultsAreReadWithFreezeFramesAndExtendedDataAndCleared()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P0117\",\"Code\":6699,\"DescMnemonic\":\"COOLANT_HIGH\",\"SPN\":110,\"FMI\":0}],\"DTCStatus\":[{\"Index\":9,\"Mnemonic\":\"ACTIVE\"}]}")))
+            using (var sim = new SimSystem())
             {
                 var fault = new DTCService(sim.Data, sim.Metadata).ReadDTCs().Single();
-                Assert.Equal(("P0117", "110", "0", "3"), (fault.Id, fault.SPN, fault.FMI, fault.Count));
+                Assert.Equal(("P1A2B", "110", "0", "3"), (fault.Id, fault.SPN, fault.FMI, fault.Count));
                 var frame = fault.DataRecords.Single();
                 Assert.Equal((1, "COOLANT_TEMP", "140"), (frame.RecordId, frame.DataItems.Single().ID, frame.DataItems.Single().DisplayValue));
                 Assert.True(sim.Data.ClearDTCs());
@@ -22,21 +22,19 @@ namespace EltaNia.Tests
             [Fact]
         public void FeaturesAndParametersAreEditedWrittenAndReRead()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"IDLE_SHUTDOWN\",\"MAX_SPEED\"],\"Elements\":[{\"DID\":\"IDLE_SHUTDOWN\",\"Feature\":true,\"Adjustable\":true,\"ChildElements\":[{\"DID\":\"MAX_SPEED\",\"Adjustable\":true}]}]}"),
-                SimSystem.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Max\":1"), SimSystem.Parameter("MAX_SPEED", "UINT8", ",\"Max\":120")))
+            using (var sim = new SimSystem())
             {
                 var fnp = new FnPService(sim.Data, sim.Metadata);
                 var statuses = new System.Collections.Generic.List<Common.ECUConnectionStatus>();
                 sim.Comm.CommServiceConnectionStatusChanged += (s, e) => statuses.Add(e);
-                var feature = fnp.BuildTree().Single();
-                var speed = (EltaNia.Models.Feature.FnPElement)feature.ChildElements.Single();
-                Assert.Equal(("IDLE_SHUTDOWN", "MAX_SPEED", "90", true), (feature.Parameter.ID, speed.Parameter.ID, speed.Parameter.DisplayValue, speed.IsVisible));
+                var speed = (EltaNia.Models.Feature.FnPElement)fnp.BuildTree().Single();
+                Assert.Equal(("MAX_SPEED", "90", true), (speed.Parameter.ID, speed.Parameter.DisplayValue, speed.IsVisible));
                 speed.ECMValue = "80";
                 var result = fnp.WriteAdjustments(false).Result;
                 Assert.Empty(result.FailedParameters);
                 Assert.Contains(Common.ECUConnectionStatus.Suspended, statuses);   // the key cycle after the write suspends the connection for the key-off
                 Assert.Equal("80", sim.Comm.Read("MAX_SPEED").Value.ToString());
-                Assert.Equal("80", fnp.BuildTree().Single().ChildElements.Single().Parameter.DisplayValue);
+                Assert.Equal("80", fnp.BuildTree().Single().Parameter.DisplayValue);
             }
         }
     }

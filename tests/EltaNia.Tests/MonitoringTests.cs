@@ -11,10 +11,10 @@ namespace EltaNia.Tests
         [Fact]
         public void LiveDataIsMonitoredUntilStopped()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("DML", "{\"Id\":\"DML\",\"Parameters\":[\"COOLANT_TEMP\",\"ENGINE_HOURS\"]}")))
+            using (var sim = new SimSystem())
             {
                 var dml = new DMLService(sim.Data, sim.Metadata);
-                Assert.Equal(new[] { "COOLANT_TEMP", "ENGINE_HOURS" }, dml.GetAvailableParameters().Select(p => p.ID));
+                Assert.Equal(new[] { "COOLANT_TEMP", "VEHICLE_DISTANCE", "ENGINE_HOURS" }, dml.GetAvailableParameters().Select(p => p.ID));
                 var read = new ManualResetEventSlim();
                 ((DMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => read.Set();
                 dml.StartMonitoring(50, new List<string> { "COOLANT_TEMP" });

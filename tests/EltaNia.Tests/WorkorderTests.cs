@@ -65,14 +65,14 @@ namespace EltaNia.Tests
         [Fact]
         public void ImageOfAClearedSystemListsNoFaultOfTheImageBefore()
         {
-            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[{\"Id\":\"P0117\",\"Code\":6699,\"DescMnemonic\":\"COOLANT_HIGH\",\"SPN\":110,\"FMI\":0}],\"DTCStatus\":[]}")))
+            using (var sim = new SimSystem())
             {
                 var data = new NoFramesData(sim);
                 var orders = new WorkorderService(data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
                 var image = NewImage(sim, orders, out var order);
                 var args = new ImageInputArguments();
                 Assert.True(orders.CreateNewWorkOrder(order, image, args, CancellationToken.None, out var failed));
-                Assert.Equal("P0117", failed.FFFailedDTC?.Values.Single().Id);
+                Assert.Equal("P1A2B", failed.FFFailedDTC?.Values.Single().Id);
 
                 data.Cleared = true;
                 var second = orders.BuildNewImageProperties(order);
