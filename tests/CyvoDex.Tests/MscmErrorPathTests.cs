@@ -59,7 +59,7 @@ namespace CyvoDex.Tests
             RP1210ExplorerWrapper.Instance.Ecu = null;
         }
 
-        /// <summary>Opens the MSCM system over a controller that answers DID 4910 and 4911 (value 7), writes, routines and sessions, and refuses what <paramref name="refuse"/> picks.</summary>
+        /// <summary>Opens the MSCM system over a controller that answers every DID read (value 7), writes, routines and sessions, and refuses what <paramref name="refuse"/> picks.</summary>
         private MSCMSystemService Open(Func<byte[], bool> refuse, params Action<System.Data.SQLite.SQLiteConnection>[] metadataSql)
         {
             new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
@@ -103,14 +103,14 @@ namespace CyvoDex.Tests
         [Fact]
         public void AReadTheUnitRefusesComesBackFailed()
         {
-            var data = Data(r => r[0] == 0x22, Did("4910"));
-            Assert.NotEqual(Status.Success, data.Read("4910", ReadWriteFlags.None).ReadStatus.Status);
+            var data = Data(r => r[0] == 0x22);
+            Assert.NotEqual(Status.Success, data.Read("S4910-01", ReadWriteFlags.None).ReadStatus.Status);
         }
 
         [Fact]
         public void AFaultReadTheUnitRefusesGivesNoFaultList()
         {
-            var faults = (MSCMDTCService)Open(r => r[0] == 0x19, MscmSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")).GetFeatureService("FAULTS");
+            var faults = (MSCMDTCService)Open(r => r[0] == 0x19).GetFeatureService("FAULTS");
             Assert.Null(faults.ReadDTCs());
         }
     }

@@ -80,8 +80,7 @@ namespace CyvoDex.Tests
         [Fact]
         public void DataplateKeepsOnlyTheParametersThatRead()
         {
-            using (var mscm = new MscmSystem(MscmSystem.Feature("DATAPLATE", "{\"Id\":\"DATAPLATE\",\"Parameters\":[\"ECMSN\",\"NOT_ON_ECU\"]}"),
-                MscmSystem.Parameter("ECMSN", "STRING"), MscmSystem.Parameter("NOT_ON_ECU", "STRING")))
+            using (var mscm = new MscmSystem())
             {
                 var plate = ((DataplateService)mscm.System.GetFeatureService("DATAPLATE")).ReadDataplate();
                 Assert.Equal(("ECMSN", "SN-0001"), (plate.Single().ID, plate.Single().DisplayValue));
@@ -102,7 +101,7 @@ namespace CyvoDex.Tests
         [Fact]
         public void SpeedCalibrationIsCompatibleOnlyWithTheCalibrationsOfTheControllersPartNumber()
         {
-            using (var mscm = new MscmSystem(MscmSystem.Parameter("ECUID", "STRING")))
+            using (var mscm = new MscmSystem())
             {
                 int Check(Dictionary<string, string> p) => mscm.Data.CheckCalibrationCompatibility(p).ErrorCode;
                 Assert.Equal((int)Status.Success, Check(new Dictionary<string, string> { { "SpeedDataPartNumber", "DRMSCMSoftWareVersion" } }));
@@ -114,7 +113,7 @@ namespace CyvoDex.Tests
         [Fact]
         public void HardwarePartNumberShorterThanItsFieldIsRefused()
         {
-            using (var mscm = new MscmSystem(MscmSystem.Parameter("HardwarePartNumber", "STRING", ",\"BitLength\":80")))
+            using (var mscm = new MscmSystem())
             {
                 mscm.Data.Read("HardwarePartNumber", ReadWriteFlags.None);
                 Assert.Equal(BlockingRuleType.InvalidInput, mscm.Data.CanWrite("HardwarePartNumber", "HW-1").BlockingRuleType);
@@ -145,32 +144,26 @@ namespace CyvoDex.Tests
         [Fact]
         public void FnpElementsTakeTheVinPatternAndTheirAdjustabilityFromMetadata()
         {
-            using (var mscm = new MscmSystem(
-                MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"VIN\",\"ECMSN\"],\"Elements\":[{\"DID\":\"VIN\"},{\"DID\":\"ECMSN\",\"Adjustable\":true}]}"),
-                MscmSystem.Parameter("VIN", "STRING"), MscmSystem.Parameter("ECMSN", "STRING")))
+            using (var mscm = new MscmSystem())
             {
                 // The tree shows a VIN that cannot be adjusted (its tooltip once read a rule result that is null there).
                 var tree = ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToDictionary(e => e.Parameter.ID);
                 Assert.Equal((@"\w+$", false, true, "1ABC"), (tree["VIN"].ValueValidationRegex, tree["VIN"].Adjustable, tree["VIN"].IsVisible, tree["VIN"].Parameter.DisplayValue));
-                // Demo mode (CommType Sim) offers no adjustment, whatever the metadata says.
-                Assert.Equal(("^.*$", false), (tree["ECMSN"].ValueValidationRegex, tree["ECMSN"].Adjustable));
+                // Demo mode (CommType Sim) offers no adjustment, whatever the metadata says (MAX_SPEED's says adjustable).
+                Assert.Equal((@"^-?[0-9]*\.?[0-9]*$", false), (tree["MAX_SPEED"].ValueValidationRegex, tree["MAX_SPEED"].Adjustable));
             }
-        }
-
-        /// <summary>The FnP tree of an MSCM with a VIN not adjustable and an MSCM-specific (NSS_) value worked out from its read expression.</summary>
-        private static Dictionary<string, EltaNia.Models.Feature.FnPElement> FnpTreeWithVinAndNssLimit()
-        {
-            using (var mscm = new MscmSystem(
-                MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"VIN\",\"NSS_LIMIT\"],\"Elements\":[{\"DID\":\"VIN\"},{\"DID\":\"NSS_LIMIT\",\"Adjustable\":true}]}"),
-                MscmSystem.Parameter("VIN", "STRING"), MscmSystem.Parameter("NSS_LIMIT", "DOUBLE", ",\"ReadExp\":{\"Exp\":\"42\",\"ExpParameters\":{}}")))
-                return ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToDictionary(e => e.Parameter.ID);
         }
 
         [Fact]
         public void FnpShowsAnMscmSpecificParameterWorkedOutFromItsReadExpression()
         {
-            var limit = FnpTreeWithVinAndNssLimit()["NSS_LIMIT"];
-            Assert.Equal("42", limit.Parameter.DisplayValue);
+            // No shipped product has an MSCM-specific (NSS_) value: this one and an FnP listing it are the test's own.
+            using (var mscm = new MscmSystem(MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"NSS_LIMIT\"],\"Elements\":[{\"DID\":\"NSS_LIMIT\",\"Adjustable\":true}]}"),
+                MscmSystem.Parameter("NSS_LIMIT", "DOUBLE", ",\"ReadExp\":{\"Exp\":\"42\",\"ExpParameters\":{}}")))
+            {
+                var limit = ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().Single();
+                Assert.Equal(("NSS_LIMIT", "42"), (limit.Parameter.ID, limit.Parameter.DisplayValue));
+            }
         }
     }
 
