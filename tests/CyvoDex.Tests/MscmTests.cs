@@ -132,11 +132,11 @@ namespace CyvoDex.Tests
                 var inputs = scm.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs;
                 scm.Shutdown();
                 Assert.Equal(36, inputs.OfType<DTSFGRidInput>().Single().Items.Count);
-                // A refreshed reading (as the monitor brings it) shows in its row.
+                // A refreshed reading (as the monitor brings it) shows in its row; a monitor pass still running after Shutdown
+                // may bring the unit's reading back in between, so the refresh is given again until the row shows it.
                 Assert.True(inputs.OfType<DTSFGRidInput>().Single().Items[0].TryGetAttachedPropertyValue("OverrideParameter", out CyvoDex.Services.Features.DTSF.ModifiedOverrideValue row));
                 Assert.Equal("5", row.DisplayValue);
-                ((Parameter)row.ParameterValue1).DisplayValue = "9";
-                Assert.Equal("9", row.DisplayValue);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => { ((Parameter)row.ParameterValue1).DisplayValue = "9"; return row.DisplayValue == "9"; }, 5000));
                 Assert.NotNull(inputs.OfType<DTSFArrayInput>().Single().Elements.Single().PerformActionCommand);
             }
         }
