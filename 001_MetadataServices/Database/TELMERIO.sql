@@ -42,3 +42,58 @@ INSERT INTO Parameters VALUES
   ('BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH', '{"Id":"BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH","NameMnemonic":"BOOTMODEETHPIPELINE_INTERFACE_ENABLE_2BAH","DataType":"UINT8"}', 0, 0, NULL),
   ('j8ZZEJSJy', '{"Id":"j8ZZEJSJy","NameMnemonic":"j8ZZEJSJy","DataType":"Collection"}', 0, 0, NULL),
   ('PUIEJgveK', '{"Id":"PUIEJgveK","NameMnemonic":"PUIEJgveK","DataType":"Collection"}', 0, 0, NULL);
+
+-- The other tests and special features of the lists above: each one's sections (its grid's columns by the mnemonics its service
+-- binds), the parameters its service reads and the routines it runs (a test's start runs "RID_" + its OperationParameterId,
+-- the data extraction's "SesStartMon" + it).
+INSERT INTO Features VALUES
+  ('DT_J1939DataLinkControlTest', '{"Id":"DT_J1939DataLinkControlTest","Mnemonic":"DT_J1939DataLinkControlTest","OperationParameterId":"J1939DataLinkControlTest","SectionInfo":[{"Type":"Inputs","Inputs":[
+    {"Id":"DEVICES","Type":"GRID","Columns":[{"Mnemonic":"Device_Name"},{"Mnemonic":"Device_State_with_colon","Type":"CHECKBOX"},{"Mnemonic":"Device_Blocked"}]}]},
+    {"Type":"Status"},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
+  ('DT_CoolantHeaterReset', '{"Id":"DT_CoolantHeaterReset","Mnemonic":"DT_CoolantHeaterReset","OperationParameterId":"CoolantHeaterReset","SectionInfo":[{"Type":"Inputs","Inputs":[
+    {"Id":"CoolantHeaterResetPulseDuration","Type":"DROPDOWN","ArgumentName":"CoolantHeaterResetPulseDuration","DefaultValue":"0","Options":[{"Index":0,"Text":"CoolantHeaterResetPulseDuration_0"}]}]},
+    {"Type":"Status"},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
+  ('DT_BatteryRefrigerantCompressorOverride', '{"Id":"DT_BatteryRefrigerantCompressorOverride","Mnemonic":"DT_BatteryRefrigerantCompressorOverride","OperationParameterId":"BatteryRefrigerantCompressorOverride","SectionInfo":[
+    {"Type":"Status","ParameterId":"BatteryRefrigerantCompressorOverrideStatus","StatusInfo":[{"Key":0,"Mnemonic":"DT_STATUS_INACTIVE"},{"Key":1,"Mnemonic":"DT_STATUS_ACTIVE"}]},
+    {"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
+  ('DT_ThermalManagementTest', '{"Id":"DT_ThermalManagementTest","Mnemonic":"DT_ThermalManagementTest","OperationParameterId":"ThermalManagementTest","SectionInfo":[{"Type":"Inputs","Inputs":[
+    {"Id":"ENGINE1_OVER_TEMP","Type":"TEXTBOX","ArgumentName":"ENGINE1_OVER_TEMP"},{"Id":"COOL_TEMP","Type":"TEXTBOX","ArgumentName":"COOL_TEMP"},
+    {"Id":"TRANS_MUST_COOL","Type":"TEXTBOX","ArgumentName":"TRANS_MUST_COOL"},{"Id":"TRANS_OVER_TEMP","Type":"TEXTBOX","ArgumentName":"TRANS_OVER_TEMP"}]},
+    {"Type":"Status"},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
+  ('DT_CoolingFansControlTest', '{"Id":"DT_CoolingFansControlTest","Mnemonic":"DT_CoolingFansControlTest","OperationParameterId":"CoolingFansControlTest","SectionInfo":[{"Type":"Inputs","Inputs":[
+    {"Id":"CoolingFanOneTestCommand","Type":"DROPDOWN","ArgumentName":"CoolingFanOneTestCommand","DefaultValue":"0","Options":[{"Index":0,"Text":"OFF"},{"Index":1,"Text":"ON"}]},
+    {"Id":"CoolingFanTwoTestCommand","Type":"DROPDOWN","ArgumentName":"CoolingFanTwoTestCommand","DefaultValue":"0","Options":[{"Index":0,"Text":"OFF"},{"Index":1,"Text":"ON"}]}]},
+    {"Type":"Status"},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
+  ('DT_SetupForDynamometer', '{"Id":"DT_SetupForDynamometer","Mnemonic":"DT_SetupForDynamometer","SectionInfo":[{"Type":"Inputs","Inputs":[{"Id":"DEVICES","Type":"GRID","Columns":[
+    {"Mnemonic":"TRANS_DT_SETUP_BLOCK_DEVICE_NAME"},{"Mnemonic":"TRANS_DT_SETUP_BLOCK_DEVICE_VALUE"},{"Mnemonic":"TRANS_DT_SETUP_BLOCK_DEVICE_ICON","Type":"CHECKBOX"}]}]},
+    {"Type":"Footer","Items":[{"Id":"DT_SETUP_OK","Type":"BUTTON","Action":"OK"}]}]}'),
+  ('SF_BatteryPacksEnergyThroughput', '{"Id":"SF_BatteryPacksEnergyThroughput","Mnemonic":"SF_BatteryPacksEnergyThroughput","SectionInfo":[{"Type":"Inputs","Inputs":[{"Id":"PACKS","Type":"GRID","Columns":[
+    {"Mnemonic":"Count"},{"Mnemonic":"Item"},{"Mnemonic":"Value"}]}]},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
+  ('SF_BatteryPackLogs', '{"Id":"SF_BatteryPackLogs","Mnemonic":"SF_BatteryPackLogs","SectionInfo":[{"Type":"Inputs","Inputs":[{"Id":"PT_BATT_DEV_LOGS","Type":"GRID","Columns":[
+    {"Mnemonic":"DTR_7d_FAULT_CODE"},{"Mnemonic":"DTR_7d_FAULT_VALUE_1"}]}]}]}'),
+  ('SF_SAEJ1939MuxFaultData', '{"Id":"SF_SAEJ1939MuxFaultData","Mnemonic":"SF_SAEJ1939MuxFaultData","SectionInfo":[{"Type":"Inputs","Inputs":[{"Id":"J1939MuxTimeoutFaultDataLog","Type":"GRID","Columns":[
+    {"Mnemonic":"KeyOnTimeGridHeader"},{"Mnemonic":"EcmRealtimeGridHeader"},{"Mnemonic":"MuxComponentOrDataParamGridHeader"},{"Mnemonic":"StatusGridHeader"}]}]}]}'),
+  ('SF_RealTimeClock', '{"Id":"SF_RealTimeClock","Mnemonic":"SF_RealTimeClock","SectionInfo":[{"Type":"Inputs","Inputs":[{"Id":"RTC","Type":"SCMDATETIME"}]}]}'),
+  ('SF_ChargeSessionHistory', '{"Id":"SF_ChargeSessionHistory","Mnemonic":"SF_ChargeSessionHistory","SectionInfo":[{"Type":"Inputs","Inputs":[{"Id":"SESSIONS","Type":"GRID","Columns":[
+    {"Mnemonic":"TIDE_FSE_CHG_SESSN_HISTRY_HEAD_ID"}]}]}]}'),
+  ('SF_SCMDataExtraction', '{"Id":"SF_SCMDataExtraction","Mnemonic":"SF_SCMDataExtraction","OperationParameterId":"SCMDataExtraction","SectionInfo":[{"Type":"Status"},
+    {"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
+  ('SF_BatteryPackIsolationReset', '{"Id":"SF_BatteryPackIsolationReset","Mnemonic":"SF_BatteryPackIsolationReset","OperationParameterId":"BatteryPackIsolationReset","SectionInfo":[{"Type":"Status"},
+    {"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}');
+-- The charge sessions' list names the parameter of each of its grid's columns.
+INSERT INTO Parameters VALUES
+  ('DatalinkControlSupportedDevices', '{"Id":"DatalinkControlSupportedDevices","NameMnemonic":"DatalinkControlSupportedDevices","DataType":"ARRAY_INT8"}', 0, 0, NULL),
+  ('DatalinkControlBlockedDevices', '{"Id":"DatalinkControlBlockedDevices","NameMnemonic":"DatalinkControlBlockedDevices","DataType":"ARRAY_INT32"}', 0, 0, NULL),
+  ('BatteryRefrigerantCompressorOverrideStatus', '{"Id":"BatteryRefrigerantCompressorOverrideStatus","NameMnemonic":"BatteryRefrigerantCompressorOverrideStatus","DataType":"UINT8"}', 0, 0, NULL),
+  ('DT_PARAM_SUPPORTED_DEVICES', '{"Id":"DT_PARAM_SUPPORTED_DEVICES","NameMnemonic":"DT_PARAM_SUPPORTED_DEVICES","DataType":"VT_NULLABLE_UINT_ARRAY"}', 0, 0, NULL),
+  ('DT_PARAM_BLOCKED_DEVICES', '{"Id":"DT_PARAM_BLOCKED_DEVICES","NameMnemonic":"DT_PARAM_BLOCKED_DEVICES","DataType":"VT_NULLABLE_INT_ARRAY"}', 0, 0, NULL),
+  ('Locomotive_Bundle.Locomotive_AC_P_S1_Battery_Index.Battery_Pack_Status_Enable', '{"Id":"Locomotive_Bundle.Locomotive_AC_P_S1_Battery_Index.Battery_Pack_Status_Enable","NameMnemonic":"Battery_Pack_Status_Enable","DataType":"Collection"}', 0, 0, NULL),
+  ('Locomotive_Bundle.Locomotive_Unit.Consist_SerialNumber', '{"Id":"Locomotive_Bundle.Locomotive_Unit.Consist_SerialNumber","NameMnemonic":"Consist_SerialNumber","DataType":"STRING"}', 0, 0, NULL),
+  ('PT_BATT_DEV_LOGS', '{"Id":"PT_BATT_DEV_LOGS","NameMnemonic":"PT_BATT_DEV_LOGS","DataType":"Collection"}', 0, 0, NULL),
+  ('J1939MuxTimeoutFaultDataLog', '{"Id":"J1939MuxTimeoutFaultDataLog","NameMnemonic":"J1939MuxTimeoutFaultDataLog","DataType":"Collection"}', 0, 0, NULL),
+  ('CFGRecentChargeSessionSize', '{"Id":"CFGRecentChargeSessionSize","NameMnemonic":"CFGRecentChargeSessionSize","DataType":"Collection"}', 0, 0, NULL),
+  ('CFGRecentChargeSessionHistory_EnergyDelivered', '{"Id":"CFGRecentChargeSessionHistory_EnergyDelivered","NameMnemonic":"CFGRecentChargeSessionHistory_EnergyDelivered","DataType":"Collection"}', 0, 0, NULL);
+-- Their request bytes are not in the code either.
+INSERT INTO Routines (ID, Name, Metadata) SELECT column1, column1, json_object('Id', column1, 'Name', column1, 'InputArgs', json('[]'), 'OutputArgs', json('[]')) FROM (VALUES
+  ('RID_J1939DataLinkControlTest'), ('DatalinkControlRoutine'), ('RID_CoolantHeaterReset'), ('RID_BatteryRefrigerantCompressorOverride'), ('RID_ThermalManagementTest'),
+  ('RID_CoolingFansControlTest'), ('DT_CMD_BLOCKDEVICE'), ('SesStartMonSCMDataExtraction'), ('RID_BatteryPackIsolationReset'));

@@ -1,10 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using BaseServices.Services.Connection;
+using Common.Models;
+using CommServices.Services.Comms;
+using EltaNia.Models.Feature.DTSF;
+using EltaNia.Models.Workorder;
 using EltaNia.Services;
+using EltaNia.Services.DTSF;
 using EvsaNia.Common;
 using VelriVex;
 using Xunit;
@@ -66,6 +72,49 @@ namespace EvsaNia.Tests
             IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "TELMERIO");
             var record = Assert.Single(((AuditTrailService)system.SystemService.GetFeatureService("AUDITTRAIL")).getAuditTrailItems());
             Assert.Equal(("USER1", "1000", "1"), (record.UserID, record.ECMKeyOnTimeRawValue, record.AuditTrailCodes.Single().Code));
+        }
+
+        // TestsViewModel and SpecialFeaturesViewModel on a TELMERIO: each test and feature the tab lists opens (ReadInitialState)
+        // with its inputs and footer buttons, each grid holding the rows its sim file answers.
+        [Theory]
+        [InlineData("DIAGNOSTICSTESTS", 7)]
+        [InlineData("SPECIALFEATURES", 8)]
+        public async Task EachTelmerioTestAndFeatureOpensWithItsItemsInDemoMode(string tab, int listed)
+        {
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "TELMERIO");
+            var container = (IDTSFContainerService)system.SystemService.GetFeatureService(tab);
+            Assert.Equal(listed, container.GetAvailableDTSFs().Count);
+            foreach (var listedFeature in container.GetAvailableDTSFs())
+            {
+                var sections = container.GetService(listedFeature.Id).ReadInitialState().Sections ?? new System.Collections.Generic.List<DTSFFeatureSection>();
+                var items = sections.OfType<DTSFInputSection>().SelectMany(s => s.Inputs).Concat(sections.OfType<DTSFFooterSection>().SelectMany(s => s.Items)).ToList();
+                Assert.True(items.Count > 0 && items.All(i => i != null && (!(i is DTSFGRidInput grid) || grid.Items.Count > 0)), listedFeature.Id);
+            }
+        }
+
+        // WorkOrderDashboardViewModel's CreateWorkOrder and image capture on a TELMERIO: every parameter its metadata lists is
+        // answered, so neither shows the failed-read dialog.
+        [Fact]
+        public async Task TelmerioImageCaptureReportsSuccessInDemoMode()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);   // the user's application data
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "TELMERIO");
+            var orders = (WorkorderService)system.SystemService.GetFeatureService("WORKORDER");
+            orders.IsSimImage = false;
+            orders.GetWorkOrders(system, true);
+            var arguments = new ImageInputArguments { CanWrite = true, ImageVersion = "1.0.0", SystemTag = system.Controller.CommType.ToString(), ToolInstance = "0A01" };
+            WorkOrder order = orders.BuildNewWorkOrderProperties();
+            foreach (var field in typeof(WorkOrder).GetProperties().Where(f => f.PropertyType == typeof(string) && f.GetValue(order) == null))
+                field.SetValue(order, "-");
+            WorkOrderImage image = orders.BuildNewImageProperties(order);
+            image.IName = image.IFileName = "Image_" + Guid.NewGuid().ToString("N");
+            Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out var created));
+            WorkOrderImage capture = orders.BuildNewImageProperties(order);
+            capture.IName = capture.IFileName = "Capture_" + Guid.NewGuid().ToString("N");
+            var captured = orders.CreateNewImage(order, capture, arguments, CancellationToken.None);
+            foreach (var result in new[] { created, captured })
+                Assert.Equal((null, null), (result?.FailedToReadParams, result?.FFFailedDTC));
+            Assert.Contains(capture.IName, orders.GetImages(order).Select(i => i.IName));
         }
     }
 }
