@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using BaseServices;
@@ -128,6 +129,20 @@ namespace EvsaNia.Tests
             IVehicleSystem system = await Connect("GTIS5_LORNETIA", true);
             Assert.Equal("GTIS5", system.Controller.SystemType);
             Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
+        }
+
+        // DataplateDashboardViewModel's FetchParameters on a CYLADOR and an MSCM over the adapter: the shipped serial number
+        // (ECMSN) is asked for by its DID, F18C, and shown as the unit answers it.
+        [Theory]
+        [InlineData("CYLADOR")]
+        [InlineData("MSCM")]
+        public async Task LiveDataplateReadsTheSerialNumberByItsDid(string id)
+        {
+            IVehicleSystem system = await Connect(id, false);
+            Func<uint, byte[], byte[]> ecu = Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu;
+            Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (i, r) => r[0] == 0x22 && r[1] == 0xF1 && r[2] == 0x8C ? new byte[] { 0x62, 0xF1, 0x8C }.Concat(Encoding.ASCII.GetBytes("SN-0042")).ToArray() : ecu(i, r);
+            var serial = Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate());
+            Assert.Equal(("ECMSN", "SN-0042"), (serial.ID, serial.DisplayValue));
         }
     }
 }

@@ -52,7 +52,7 @@ namespace SelreBex.Tests
             if (refused != null && BitConverter.ToString(r).Replace("-", "").StartsWith(refused)) return new byte[] { 0x7F, r[0], refusalCode };
             switch (r[0])
             {
-                case 0x22 when r[1] == 0xF1 && r[2] == 0x8C: return new byte[] { 0x62, 0xF1, 0x8C }.Concat(Encoding.ASCII.GetBytes("MP1234")).ToArray();
+                case 0x22 when r[1] == 0xF1 && r[2] == 0x8C: return new byte[] { 0x62, 0xF1, 0x8C }.Concat(Encoding.ASCII.GetBytes("MP12345")).ToArray();
                 case 0x22 when r[1] == 0xF1 && r[2] == 0xB0: return new byte[] { 0x62, 0xF1, 0xB0 }.Concat(Encoding.ASCII.GetBytes(build)).ToArray();
                 case 0x22 when r[1] == 0x01: return new byte[] { 0x62, 0x01, r[2], 7 };
                 case 0x22: return new byte[] { 0x7F, 0x22, 0x31 };
@@ -68,16 +68,14 @@ namespace SelreBex.Tests
         /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service.</summary>
         private CYLADORSystemService Open()
         {
-            // The shipped CYLADOR sim file (demo mode) answers the shared ids ECMSN and MAX_SPEED, which the family's comm service cannot
-            // address on a unit (it sends an id without "_" as the DID itself), so the unit's "<DID>_<name>" dataplate and FnP rows are given here.
+            // The shipped CYLADOR sim file (demo mode) answers the shared FnP id MAX_SPEED, which has no DID to address a unit by, so the
+            // unit's "<DID>_<name>" FnP rows are given here; the dataplate is the shipped one.
             new MetadataService(dir, "CYLADOR", "CYLADOR").SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CYLADOR_Metadata.db")))
             {
                 db.Open();
-                new SQLiteCommand("INSERT OR REPLACE INTO Parameters VALUES ('F18C_SN', '{\"Id\":\"F18C_SN\",\"DID\":\"F18C\",\"DataType\":\"STRING\",\"BitLength\":48}', 0, 0, NULL);" +
-                    Parameter("TRNM_P", "0101", "UNSIGNED", 8) + Parameter("IDLE_T", "0102", "UNSIGNED", 8) +
-                    "INSERT OR REPLACE INTO Features VALUES ('FNP', '{\"Id\":\"FNP\",\"Parameters\":[\"TRNM_P\",\"IDLE_T\"],\"Elements\":[{\"DID\":\"TRNM_P\",\"Adjustable\":true},{\"DID\":\"IDLE_T\",\"Adjustable\":true}]}');" +
-                    "INSERT OR REPLACE INTO Features VALUES ('DATAPLATE', '{\"Id\":\"DATAPLATE\",\"Parameters\":[\"F18C_SN\"]}')", db).ExecuteNonQuery();
+                new SQLiteCommand(Parameter("TRNM_P", "0101", "UNSIGNED", 8) + Parameter("IDLE_T", "0102", "UNSIGNED", 8) +
+                    "INSERT OR REPLACE INTO Features VALUES ('FNP', '{\"Id\":\"FNP\",\"Parameters\":[\"TRNM_P\",\"IDLE_T\"],\"Elements\":[{\"DID\":\"TRNM_P\",\"Adjustable\":true},{\"DID\":\"IDLE_T\",\"Adjustable\":true}]}')", db).ExecuteNonQuery();
             }
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
@@ -97,7 +95,7 @@ namespace SelreBex.Tests
             Assert.Contains(requests, r => r[0] == 0x10 && r[1] == 0x03);
             comm.Read("PCM_BUILD_VERSION", false);
             Assert.Equal(build, comm.Read("PCM_BUILD_VERSION", true)?.Value);   // a field named apart from its DID (F1B0), read again from the response kept
-            Assert.Equal("MP1234", ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate().Single().DisplayValue);
+            Assert.Equal("MP12345", ((DataplateService)system.GetFeatureService("DATAPLATE")).ReadDataplate().Single().DisplayValue);
             Assert.Equal("P1A2B", ((DTCService)system.GetFeatureService("FAULTS")).ReadDTCs().Single().Id);
             Assert.IsType<DMLService>(system.GetFeatureService("DML"));
             Assert.IsType<AuditTrailService>(system.GetFeatureService("AUDITTRAIL"));

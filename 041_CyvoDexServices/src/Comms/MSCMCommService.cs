@@ -133,9 +133,9 @@ namespace CyvoDex.Services.Comms
             }
             else
             {
-                // An id without the separator is taken to be the identifier itself, and the cache
-                // is never consulted.
-                request.AddRange(StringToByteArray(id));
+                // An id without the separator is read by its parameter's DID, or is taken to be the
+                // identifier itself; the cache is never consulted.
+                request.AddRange(StringToByteArray(GetProperties(id)?.DID ?? id));
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, "Exiting", _fileName, method.Name, null, new ReturnValue { Value = request.ToArray(), Type = "Byte[]" }), Applications.Core.LogLevel.Debug);
             return request.ToArray();
@@ -162,9 +162,9 @@ namespace CyvoDex.Services.Comms
                 }
                 // Everything below reads the cache entry just stored, so a payload passed in here
                 // is always cached before it is parsed, even when the parse then fails.
-                List<byte> rawBytes = idToRawBytes[parameterProperty.DID].ToList();
-                if (idToRawBytes[parameterProperty.DID] != null && idToRawBytes[parameterProperty.DID].Length > 0
-                    && idToRawBytes[parameterProperty.DID][0] == 0x62)
+                List<byte> rawBytes = payload.ToList();
+                if (payload != null && payload.Length > 0
+                    && payload[0] == 0x62)
                 {
                     // Parameter data starts after three bytes: the response service byte and the
                     // two identifier bytes that are echoed back.

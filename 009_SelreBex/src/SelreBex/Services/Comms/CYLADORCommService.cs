@@ -228,7 +228,7 @@ namespace SelreBex.Services.Comms
             }
             else
             {
-                readDIDRequestBytes.AddRange(StringToByteArray(id));
+                readDIDRequestBytes.AddRange(StringToByteArray(GetProperties(id)?.DID ?? id));
             }
 
             MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.DEBUG, ClassName, msourName, CurrentMethodName, null,
@@ -285,14 +285,11 @@ namespace SelreBex.Services.Comms
                     }
                 }
 
-                // The slice is always taken from the entry keyed by the DID, even for an id
-                // without "_" whose payload was stored under the id; both keys match only when the
-                // id equals its DID.
-                List<byte> Response = Byte_Dict[parameterProperties.DID].ToList<byte>();
+                List<byte> Response = payload.ToList<byte>();
 
-                if ((Byte_Dict[parameterProperties.DID] != null) &&
-                    (Byte_Dict[parameterProperties.DID].Length > 0) &&
-                    (Byte_Dict[parameterProperties.DID][0] == (int)ZenvivanUDSCommand.PositiveResponse + (int)ZenvivanUDSCommand.ReadDataById))
+                if ((payload != null) &&
+                    (payload.Length > 0) &&
+                    (payload[0] == (int)ZenvivanUDSCommand.PositiveResponse + (int)ZenvivanUDSCommand.ReadDataById))
                 {
                     // The value starts after the 0x62 SID and the two DID bytes.
                     int ResponseOffset = 3; //0x62 0xXX 0xXX
