@@ -13,3 +13,5 @@ INSERT INTO Parameters VALUES
   ('3782', '{"Id":"3782","NameMnemonic":"3782","DataType":"STRING"}', 0, 0, NULL),
   ('1574', '{"Id":"1574","NameMnemonic":"1574","DataType":"STRING"}', 0, 0, NULL),
   ('ActiveDiagnosticSessionStatus', '{"Id":"ActiveDiagnosticSessionStatus","NameMnemonic":"ActiveDiagnosticSessionStatus","DID":"F186","StartBit":0,"BitLength":32,"ScalarMultiplier":1,"DataType":"UNSIGNED","Max":4294967295}', 0, 0, NULL);
+-- GTIS5 LORNETIA is connected as product "GTIS5_LORNETIA" of this category: it lists the features of GTIS5.
+INSERT INTO Products SELECT 'GTIS5_LORNETIA', json_set(Metadata, '$.Id', 'GTIS5_LORNETIA') FROM Products WHERE ID = 'GTIS5';

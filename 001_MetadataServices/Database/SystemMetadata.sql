@@ -30,7 +30,10 @@ INSERT INTO Parameters VALUES
   ('ECMSN', '{"Id":"ECMSN","NameMnemonic":"ECMSN","DID":"F18C","DataType":"STRING","BitLength":56}', 0, 0, 'DATAPLATE'),
   ('MAX_SPEED', '{"Id":"MAX_SPEED","NameMnemonic":"MAX_SPEED","DataType":"UINT8","BitLength":8,"Min":0,"Max":255,"ScalarMultiplier":1,"IncludeInTemplate":true}', 0, 0, 'FNP');
 
-INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES ('COOLANT_TEMP_RANGE', '{"Id":"COOLANT_TEMP_RANGE","Type":"Range","Rule":"COOLANT_TEMP >= -40 && COOLANT_TEMP <= 150"}', 'COOLANT_TEMP_RANGE', 1);
+-- A rule's Metadata names its type and holds the rule itself as JSON text. The coolant's range is checked at its high limit; its low end
+-- (-40) is the least value the parameter reads (its offset).
+INSERT INTO Rules (ID, Metadata, Name, Enabled) VALUES ('COOLANT_TEMP_RANGE', json_object('Id', 'COOLANT_TEMP_RANGE', 'Type', 'LimitRule',
+  'Rule', '{"Id":"COOLANT_TEMP_RANGE","Type":"LimitRule","RuleAccessType":"ALWAYS","LimitType":"High","OperandType":"Constant","Operand":"150"}'), 'COOLANT_TEMP_RANGE', 1);
 
 INSERT INTO UnitFamilies VALUES (1, 'TEMPERATURE', 'degF', 'degC', 'degC', 'degC'), (2, 'DISTANCE', 'mi', 'mi', 'km', 'km'), (3, 'TIME', 'h', 'h', 'h', 'h');
 INSERT INTO Units VALUES (1, 'degC', 'UNIT_DEGC', 1, 0, 1), (2, 'degF', 'UNIT_DEGF', 1.8, 32, 1), (3, 'km', 'UNIT_KM', 1, 0, 2), (4, 'mi', 'UNIT_MI', 0.621371192, 0, 2), (5, 'h', 'UNIT_HOUR', 1, 0, 3);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using BaseServices.Services.Connection;
+using EltaNia.Models.Feature.DTSF;
 using EltaNia.Services;
 using EvsaNia.Common;
 using VelriVex;
@@ -57,6 +58,44 @@ namespace EvsaNia.Tests
         {
             IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), id);
             Assert.NotEmpty(((EltaNia.Services.DTSF.IDTSFContainerService)system.SystemService.GetFeatureService("SPECIALFEATURES")).GetAvailableDTSFs());
+        }
+
+        // SpecialFeaturesViewModel's load for the products listed under their own ids (ELFA3 V3.1, and GTIS5 LORNETIA whose tab the main
+        // window enables): the product's features, then each special feature its container lists opens with its sections.
+        [Theory]
+        [InlineData("3.1", "SF_Histograms")]
+        [InlineData("GTIS5_LORNETIA", "3584")]
+        public async Task ListedProductsListTheirFeaturesAndOpenEachSpecialFeature(string id, string feature)
+        {
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), id);
+            Assert.Contains("SPECIALFEATURES", system.SystemService.GetSupportedFeatures().Select(f => f.Id));
+            var container = (EltaNia.Services.DTSF.IDTSFContainerService)system.SystemService.GetFeatureService("SPECIALFEATURES");
+            var listed = container.GetAvailableDTSFs().Select(f => f.Id).ToList();
+            Assert.Contains(feature, listed);
+            Assert.All(listed, f => Assert.NotEmpty(container.GetService(f).ReadInitialState().Sections));
+        }
+
+        // The GEN45 adaptive shift learning reset as its tab opens: the eAxle chosen by default and the footer's run button ready to reset.
+        [Fact]
+        public async Task Gen45ShiftLearningResetReadsItsInitialState()
+        {
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "GEN45");
+            var feature = ((EltaNia.Services.DTSF.IDTSFContainerService)system.SystemService.GetFeatureService("SPECIALFEATURES"))
+                .GetService("SF_Transmission_Adaptive_Shift_Learning_Reset").ReadInitialState();
+            var run = Assert.Single(((DTSFFooterSection)feature.Sections.Single(s => s.Type == DTSFFeatureSectionType.Footer)).Items);
+            Assert.Equal("RunButton", run.Id);
+            Assert.True(run.PerformActionCommand.CanExecute(null));
+        }
+
+        // The coolant's shipped range rule, read through GEN45's data service as the program joins it: a coolant value above its
+        // high limit is refused by that rule.
+        [Fact]
+        public async Task ACoolantValueAboveTheShippedRangeIsFlaggedByItsRule()
+        {
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "GEN45");
+            var data = (ZenvivanUDSDataService)((DTCService)system.SystemService.GetFeatureService("FAULTS")).DataService;
+            var result = data.ValidateParameterLimitRules("COOLANT_TEMP", "151");
+            Assert.Equal((true, "COOLANT_TEMP_RANGE", "150"), (result.IsBlocking, result.BlockingRuleID, result.LimitingValue));
         }
 
         // AuditTrailViewModel's GetAuditTrailData on a TELMERIO: the records its sim file holds.

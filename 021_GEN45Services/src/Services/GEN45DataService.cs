@@ -10,14 +10,15 @@ namespace GEN45Services.Services
 {
     /// <summary>
     /// The data service of a GEN4.5 system: the UDS data service of the shared part, with the
-    /// routine definitions of the comm service and the work-order database of the system.
+    /// routine definitions of the comm service, the work-order database of the system and, where
+    /// given, the system metadata service its rules are read through.
     /// </summary>
     public class GEN45DataService : AcceleraUDSDataService
     {
         internal GEN45SystemMetadataService GEN45SystemMetadataService { get; }
 
-        internal GEN45DataService(ICommService service, IMetadataService metadataService, UnitGroup unitGroup, GEN45SystemMetadataService systemMetadataService)
-            : base(service, metadataService, unitGroup)
+        internal GEN45DataService(ICommService service, IMetadataService metadataService, UnitGroup unitGroup, GEN45SystemMetadataService systemMetadataService, ZenvivanSystemMetadataService rulesMetadataService = null)
+            : base(service, metadataService, unitGroup, rulesMetadataService)
         {
             GEN45SystemMetadataService = systemMetadataService;
         }

@@ -46,7 +46,7 @@ namespace GEN45Services.Services
             var gen45SystemMetadataService = new GEN45SystemMetadataService(baseDir, _commService.MetadataService);
             // The data service must be a GEN45DataService, because OpenService and the
             // connection-status handler cast it to that type to change sessions.
-            _dataService = new GEN45DataService(_commService, _commService.MetadataService, unitGroup, gen45SystemMetadataService);
+            _dataService = new GEN45DataService(_commService, _commService.MetadataService, unitGroup, gen45SystemMetadataService, new AcceleraSystemMetadataService(baseDir, _commService.MetadataService));
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, _className, methodName));
         }
 
