@@ -16,9 +16,9 @@ INSERT INTO Features VALUES
   ('DFT_HISTOGRAM', '{"Id":"DFT_HISTOGRAM","Mnemonic":"DFT_HISTOGRAM","SectionInfo":[{"Type":"Inputs","Inputs":[{"Id":"HIST","Type":"GRID","TextMnemonic":"HIST"}]}]}');
 INSERT INTO Parameters VALUES
   ('F186', '{"Id":"F186","NameMnemonic":"SESSION","DID":"F186","DataType":"UNSIGNED","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":0}', 0, 0, NULL),
-  ('CRStargetVolt', '{"Id":"CRStargetVolt","NameMnemonic":"CRStargetVolt","DataType":"STRING"}', 0, 0, NULL),
-  ('SOC', '{"Id":"SOC","NameMnemonic":"SOC","DataType":"STRING"}', 0, 0, NULL),
-  ('manipulatedSOC', '{"Id":"manipulatedSOC","NameMnemonic":"manipulatedSOC","DataType":"STRING"}', 0, 0, NULL),
+  ('CRStargetVolt', '{"Id":"CRStargetVolt","NameMnemonic":"CRStargetVolt","DID":"C702","DataType":"STRING"}', 0, 0, NULL),
+  ('SOC', '{"Id":"SOC","NameMnemonic":"SOC","DID":"C703","DataType":"STRING"}', 0, 0, NULL),
+  ('manipulatedSOC', '{"Id":"manipulatedSOC","NameMnemonic":"manipulatedSOC","DID":"C704","DataType":"STRING"}', 0, 0, NULL),
   ('0105$VIRTUAL_FAULT_PARAMETER', '{"Id":"0105$VIRTUAL_FAULT_PARAMETER","NameMnemonic":"0105$VIRTUAL_FAULT_PARAMETER","DID":"0105","DataType":"UNSIGNED","StartBit":0,"BitLength":8,"ScalarMultiplier":1,"Offset":0}', 0, 0, NULL);
 -- The histogram's 75 axes, one byte each of the usage record 0x0105.
 WITH RECURSIVE Axis(i) AS (SELECT 0 UNION ALL SELECT i + 1 FROM Axis WHERE i < 74)

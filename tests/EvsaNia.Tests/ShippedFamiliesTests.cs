@@ -1,9 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using BaseServices.Services.Connection;
+using BaseServices.Services.ECUFlashing.ECUFlashServices;
+using CommServices.Services.Comms;
+using Common.Models;
+using EltaNia.Models.Feature;
+using EltaNia.Models.Workorder;
 using EltaNia.Services;
 using EvsaNia.Common;
 using VelriVex;
@@ -28,7 +35,9 @@ namespace EvsaNia.Tests
         }
 
         // DataplateDashboardViewModel's FetchParameters (the serial number its sim file holds) and, where the family's
-        // feature factory serves faults (ZENVAZA's serves the dataplate and calibration only), FaultsDashBoardViewModel's ReadDTC.
+        // feature factory serves faults (ZENVAZA's serves the dataplate and calibration only), FaultsDashBoardViewModel's ReadDTC;
+        // where the faults screen offers the freeze-frame button, FaultSnapshotViewModel reads each fault's first record (it hides the
+        // button for a CCU2; the main window opens a GTIS5's faults tab only for GTIS5_LORNETIA, where it hides it too).
         [Theory]
         [InlineData("TELMERIO", true)]
         [InlineData("BMS", true)]
@@ -37,15 +46,18 @@ namespace EvsaNia.Tests
         [InlineData("ZENVAZA", false)]
         [InlineData("ELFA3", true)]
         [InlineData("GEN45", true)]
-        [InlineData("GTIS5", true)]
-        [InlineData("CCU2", true)]
-        public async Task EachDemoFamilyConnectsAndReadsItsDataplateAndFaults(string id, bool faults)
+        [InlineData("GTIS5", true, false)]
+        [InlineData("CCU2", true, false)]
+        public async Task EachDemoFamilyConnectsAndReadsItsDataplateAndFaults(string id, bool faults, bool freezeFrames = true)
         {
             IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), id);
             string serial = XDocument.Load(Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles"), "Template_SimFile_" + id + "_J2534.xml").Single())
                 .Descendants("P").First(p => (string)p.Attribute("ID") == "ECMSN").Attribute("V").Value;
             Assert.Equal(serial, Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
-            if (faults) Assert.NotEmpty(((DTCService)system.SystemService.GetFeatureService("FAULTS")).ReadDTCs());
+            if (!faults) return;
+            List<DTCElement> read = ((DTCService)system.SystemService.GetFeatureService("FAULTS")).ReadDTCs();
+            Assert.NotEmpty(read);
+            if (freezeFrames) Assert.All(read, f => Assert.NotEmpty(f.DataRecords[0].DataItems));
         }
 
         // A VCCU and a CAN Y2 get no dataplate or faults tab (the main window enables Special Features, and Calibration for a
@@ -66,6 +78,39 @@ namespace EvsaNia.Tests
             IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "TELMERIO");
             var record = Assert.Single(((AuditTrailService)system.SystemService.GetFeatureService("AUDITTRAIL")).getAuditTrailItems());
             Assert.Equal(("USER1", "1000", "1"), (record.UserID, record.ECMKeyOnTimeRawValue, record.AuditTrailCodes.Single().Code));
+        }
+
+        // ReflashViewModel on an MSCM in demo mode: the unit is let go, the listed MSCMFLASHING system's flash service is
+        // fetched (GetFlashService connects it from its sim file) and prepares for flashing.
+        [Fact]
+        public async Task MscmFlashServiceIsFoundAndPreparesInDemoMode()
+        {
+            List<IVehicleSystem> systems = StartInDemoMode(_dir);
+            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
+            connection.DisconnectSystem(await ConnectInDemoMode(systems, "MSCM"));
+            IVehicleSystem flashing = _system = systems.Where(s => s.Controller.SystemType == "MSCMFLASHING").FirstOrDefault();
+            IECUFlashService flash = await connection.GetFlashService(flashing, false);
+            Assert.NotNull(flash);
+            Assert.Equal(FlashServiceErrorCodes.FS_OK, flash.PrepareForFlashing(new ECUFlashConnectionConfig()).Result.ErrorCode);
+        }
+
+        // WorkOrderDashboardViewModel on a BMS in demo mode: Initialize's list and image arguments, CreateWorkOrder with the
+        // properties the create dialog starts from, then AddImageCommand's capture on the new work order.
+        [Fact]
+        public async Task BmsWorkOrderIsCreatedAndTakesAnImageInDemoMode()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);   // the user's application data
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "BMS");
+            var orders = (WorkorderService)system.SystemService.GetFeatureService("WORKORDER");
+            orders.GetWorkOrders(system, true);
+            var arguments = new ImageInputArguments { CanWrite = system.Controller.CommType == CommType.Simulator, ImageVersion = "1.0.0", SystemTag = system.Controller.CommType.ToString(), ToolInstance = "0A01" };
+            WorkOrder order = orders.BuildNewWorkOrderProperties();
+            WorkOrderImage image = orders.BuildNewImageProperties(order);
+            Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out _));
+            WorkOrderImage capture = orders.BuildNewImageProperties(order);
+            capture.IName = capture.IFileName = "Capture";   // as the user names it
+            orders.CreateNewImage(order, capture, arguments, CancellationToken.None);
+            Assert.Equal(new[] { "Capture", image.IName }, orders.GetImages(orders.GetWorkOrders(system, false).Single(o => o.WOID == order.WOID)).Select(i => i.IName).OrderBy(n => n));
         }
     }
 }
