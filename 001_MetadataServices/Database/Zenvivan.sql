@@ -18,7 +18,7 @@ INSERT INTO Categories (SymbolicName, Name, QualifierW, ConnectionType, Protocol
   SELECT upper(replace(Category, ' ', '_')), Category, '', 'CAN', Protocol FROM Family;
 
 -- A UDS controller's connection tester pings it with tester present (3E 00); the answer has 7E at byte 0.
--- TELMERIO and GTIS5 LORNETIA are identified (on connecting and after a reflash) by their answer to a read of the ECU serial number (DID F18C).
+-- TELMERIO, GEN45 and GTIS5 LORNETIA are identified (on connecting and after a reflash) by their answer to a read of the ECU serial number (DID F18C).
 INSERT INTO Products SELECT Category, json_object('Id', Category, 'TitleMnemonic', upper(replace(Category, ' ', '_')) || '_TITLE',
   'SubTitleMnemonic', upper(replace(Category, ' ', '_')) || '_SUBTITLE', 'SystemType', SystemType, 'SystemCategories', json_array(Category), 'ProductCategory', Category,
   'ProductId', Category, 'ProductType', CASE Category WHEN 'Galrotec' THEN 'Fuel Cell Products' WHEN 'GEN45' THEN 'Electric Axles' ELSE 'ECU' END, 'SupportsSimulator', 'true', 'IsHidden', 'false',

@@ -112,7 +112,8 @@ namespace BaseServices.Tests
             return service;
         }
 
-        // No shipped product lists identifiers: the connect's validator gets them on the controller, as from a product's metadata.
+        // The shipped products identify a unit only by its answer to a read (TELMERIO, GEN45 and GTIS5 LORNETIA, DID F18C): the
+        // other conditions and identifier types get their identifiers on the controller, as from a product's metadata.
         [Fact]
         public void AUnitIsIdentifiedAsItsIdentifiersConditionAndTypesSay()
         {

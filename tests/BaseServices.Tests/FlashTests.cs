@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BaseServices.Services;
-using BaseServices.Services.Connection;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine;
@@ -52,26 +51,6 @@ namespace BaseServices.Tests
                 await base.ExecuteAction(inputActionData);
                 return inputActionData;
             }
-        }
-
-        internal sealed class TestSystem : IVehicleSystem
-        {
-            public string Id { get; set; } = "ECU";
-            public string Title => Id;
-            public string Description => Id;
-            public string ProductType => Id;
-            public Controller Controller { get; } = new Controller();
-            public ISystemService SystemService => null;
-            public bool IsSystemPrimary => true;
-            public int ConnectionPriority => 0;
-            public bool IsActive() => false;
-            public List<IVehicleSystem> Children { get; } = new List<IVehicleSystem>();
-            public List<IVehicleSystem> Parents { get; } = new List<IVehicleSystem>();
-            public List<IVehicleSystem> SubSystems { get; } = new List<IVehicleSystem>();
-            public bool IsHidden => false;
-            public bool IsSystemRecoverySupported { get; set; }
-            public string SystemRecoverableOn { get; set; } = "";
-            public object Clone() => this;
         }
 
         [Fact]

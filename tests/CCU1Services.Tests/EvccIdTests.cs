@@ -154,7 +154,7 @@ namespace CCU1Services.Tests
             refuseSession = true;
             try { Send(input, "HC", "25022"); }
             finally { Applications.Core.ApplicationContext.ServiceLocator.Register<Applications.Core.IDialogService>(new Applications.Core.ConsoleDialogService()); }
-            Assert.Equal(0, dialogs.Open);   // the progress dialog stayed open over the screen when the session was refused
+            Assert.Equal(0, dialogs.Open);   // the refused session closes the progress dialog the send opened
         }
     }
 }

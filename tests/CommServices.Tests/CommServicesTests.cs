@@ -23,7 +23,8 @@ namespace CommServices.Tests
         public void ListsTheAdaptersAndMakesOneActive()
         {
             var vci = Bench.Adapter();
-            Assert.Same(vci, VCIServiceRegistry.Instance.ActiveVCI);
+            // Its default channel is typed as the active one, which the connection service's channel search looks for.
+            Assert.Equal(VCIChannelType.ACTIVE_DEFAULT_CHANNEL, Assert.Single(VCIServiceRegistry.Instance.MasterVCIs.Values).DefaultChannel.ChannelProperties.VciChannelType);
             Assert.DoesNotContain(vci.SimulationChannel, vci.Channels);
             Assert.False(VCIServiceRegistry.Instance.LoadVCIs(VCIDriverType.UNKNOW));
         }

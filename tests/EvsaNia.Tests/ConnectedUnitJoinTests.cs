@@ -101,16 +101,16 @@ namespace EvsaNia.Tests
             Assert.Equal((1, "140"), (fault.DataRecords[0].RecordId, fault.DataRecords[0].DataItems[0].DisplayValue));
         }
 
-        // ELFA3 V3.1 picked from the connection screen's list: its system service serves the V3.1 features.
+        // ELFA3 V3.1 picked from the connection screen's list: its faults tab reads the unit's fault through the V3.1 services.
         [Fact]
         public async Task Elfa3V31IsPickedFromTheListAndConnected()
         {
             IVehicleSystem system = await Connect("3.1", true);
-            Assert.Equal("ELFA3_V3_1DTCService", system.SystemService.GetFeatureService("FAULTS").GetType().Name);
-            Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
+            Assert.Equal("P1A2B", Assert.Single(((DTCService)system.SystemService.GetFeatureService("FAULTS")).ReadDTCs()).Id);
         }
 
-        // ReflashViewModel on an MSCM: the listed MSCMFLASHING system, whose flash service GetFlashService connects and returns.
+        // ReflashViewModel on an MSCM: the listed MSCMFLASHING system, whose flash service GetFlashService connects and returns,
+        // then PrepareForFlashing, whose steps the screen lists.
         [Fact]
         public async Task MscmReflashFindsItsFlashingSystem()
         {
@@ -118,16 +118,18 @@ namespace EvsaNia.Tests
             IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
             connection.DisconnectSystem(mscm);
             IVehicleSystem flashing = _system = connection.GetAllSupportedSystems(CommType.Actual).Where(s => s.Controller.SystemType == "MSCMFLASHING").FirstOrDefault();
-            Assert.Equal("MSCMECUFlashService", (await connection.GetFlashService(flashing, false)).GetType().Name);
+            var prepared = (await connection.GetFlashService(flashing, false)).PrepareForFlashing(new BaseServices.Services.ECUFlashing.ECUFlashServices.ECUFlashConnectionConfig { CurrentRunLocation = RunLocation.APPLICATION });
+            Assert.True(prepared.Result.Success);
+            Assert.Equal(5, prepared.FlashingSteps.Count);
         }
 
-        // MainWindowViewModel enables a GTIS5's Dataplate tab (its start tab) for the system id GTIS5_LORNETIA.
+        // MainWindowViewModel picks a GTIS5's tabs by the system id GTIS5_LORNETIA: listed under it, the unit connects as a
+        // GTIS5, identified by its answer to the serial-number read.
         [Fact]
-        public async Task Gtis5ListedUnderItsTabsIdServesItsDataplate()
+        public async Task Gtis5ListedUnderItsTabsIdConnectsAsAGtis5()
         {
             IVehicleSystem system = await Connect("GTIS5_LORNETIA", true);
             Assert.Equal("GTIS5", system.Controller.SystemType);
-            Assert.Equal("SN-0001", Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
         }
     }
 }

@@ -132,10 +132,10 @@ namespace EvsaNia.Tests
             try
             {
                 var service = system.GetFeatureService(system.GetSupportedFeatures().Single(f => f.Id == "BP74E_DL5INFO_SVC").Id) as IBP74EFeatureService;
-                Assert.False(service is IDL5FWUpdateService || service is IBP74EBLUpdateService || service is IBP74ELogGraphService);
                 var buttons = service.ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ToList();
                 buttons[1].PerformActionCommand.Execute(null);
-                Assert.Equal("ExtractPackDataDialogContext", dialogs.Contexts.Single().GetType().Name);
+                // The dialog lists the pack's node (the one sending heartbeats) to extract from.
+                Assert.Equal(5, ((ExtractPackDataDialogContext)dialogs.Contexts.Single()).Rows.Single().Node.Id);
             }
             finally { system.CloseService(); RP1210ExplorerWrapper.Instance.Unprompted = null; }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -62,11 +61,6 @@ namespace EvsaNia.Tests
             Assert.True(result.IsSuccess, "" + result.ErrorCode);
             return system;
         }
-
-        // Feature and parameter metadata that the shipped system metadata does not hold yet, in the system's own database.
-        internal static void Seed(IVehicleSystem system, string table, string id, string json) =>
-            system.SystemService.CommService.MetadataService.SystemMetadata.ExecuteQuery("INSERT OR REPLACE INTO " + table + " VALUES (@id, @json" + (table == "Features" ? ")" : ", 0, 0, NULL)"),
-                new SQLiteParameter("@id", id), new SQLiteParameter("@json", json));
 
         internal sealed class MachineFonts : IFontResolver
         {
@@ -160,13 +154,12 @@ namespace EvsaNia.Tests
         public async Task FeaturesAndParametersAreEditedWrittenReReadAndSaved()
         {
             IVehicleSystem system = await Connect(StartInDemoMode(_dir), "MSCM");
-            // Other tests seed their own FNP tree into the shared demo metadata: the shipped one is put back.
-            Seed(system, "Features", "FNP", "{\"Id\":\"FNP\",\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Feature\":false,\"DisplayValue\":true,\"Adjustable\":true}],\"Parameters\":[\"MAX_SPEED\"]}");
-            Seed(system, "Parameters", "MAX_SPEED", "{\"Id\":\"MAX_SPEED\",\"NameMnemonic\":\"MAX_SPEED\",\"DataType\":\"UINT8\",\"BitLength\":8,\"Min\":0,\"Max\":255,\"ScalarMultiplier\":1}");
             var fnp = (FnPService)system.SystemService.GetFeatureService("FNP");
 
-            // RefreshParameters, then the grid's edit, which the service validates and keeps as an adjustment.
-            var speed = (FnPElement)Assert.Single(fnp.BuildTree());
+            // RefreshParameters (MSCM's FnP lists the VIN and the maximum speed), then the grid's edit, which the service
+            // validates and keeps as an adjustment.
+            Assert.Equal(new[] { "MAX_SPEED", "VIN" }, fnp.BuildTree().Select(e => e.Parameter.ID));
+            var speed = (FnPElement)fnp.BuildTree().Single(e => e.Parameter.ID == "MAX_SPEED");
             Assert.Equal("90", speed.ECMValue);
             speed.ECMValue = "75";
             // Execute_SendToSCMCommand.
@@ -174,7 +167,7 @@ namespace EvsaNia.Tests
             Assert.Equal("75", system.SystemService.CommService.Read("MAX_SPEED").Value.ToString());
             // Execute_ReReadCommand: the service's re-read, then RefreshParameters.
             fnp.ReReadCommand();
-            Assert.Equal("75", ((FnPElement)fnp.BuildTree().Single()).ECMValue);
+            Assert.Equal("75", ((FnPElement)fnp.BuildTree().Single(e => e.Parameter.ID == "MAX_SPEED")).ECMValue);
         }
 
         [Fact]

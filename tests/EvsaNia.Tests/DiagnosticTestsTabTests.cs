@@ -15,22 +15,21 @@ namespace EvsaNia.Tests
     [Collection("App")]
     public class DiagnosticTestsTabTests
     {
+        // A tab per test the container lists, whose body holds the sections of the test's initial state: MSCM's SCM override
+        // and its inputs (the override grid and the send button).
         [Fact]
-        public async Task ATestsLogSectionReachesTheLogTemplate()
+        public async Task TheTabListsTheShippedTestWithTheSectionsOfItsInitialState()
         {
             IVehicleSystem system = await DashboardJobsTests.ConnectInDemoMode(DashboardJobsTests.StartInDemoMode(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-dt-" + Guid.NewGuid().ToString("N"))).FullName), "MSCM");
             try
             {
-                DashboardJobsTests.Seed(system, "Features", "DIAGNOSTICSTESTS", "{\"Id\":\"DIAGNOSTICSTESTS\",\"SupportedDTSFs\":[{\"Id\":\"LOG_TEST\",\"Mnemonic\":\"LOG_TEST\"}]}");
-                DashboardJobsTests.Seed(system, "Features", "LOG_TEST", "{\"Id\":\"LOG_TEST\",\"Mnemonic\":\"LOG_TEST\",\"SectionInfo\":[{\"Type\":\"Logs\",\"Logs\":[\"MAX_SPEED\"]}]}");
-                DashboardJobsTests.Seed(system, "Parameters", "MAX_SPEED", "{\"Id\":\"MAX_SPEED\",\"NameMnemonic\":\"MAX_SPEED\",\"DataType\":\"UINT8\",\"BitLength\":8,\"ScalarMultiplier\":1}");
-
                 var container = (IDTSFContainerService)system.SystemService.GetFeatureService("DIAGNOSTICSTESTS");
-                var test = container.GetService(container.GetAvailableDTSFs().Single().Id);
-                // The tab's body section; DisplaySectionContentTemplateSelector gives its log template to Duplicate.
-                var logs = (DTSFMonitorSection)test.ReadInitialState().Sections.Single();
-                Assert.Equal(DTSFFeatureSectionType.Duplicate, logs.Type);
-                Assert.Equal("90", logs.Monitors.Single().DisplayValue);
+                var test = container.GetService(Assert.Single(container.GetAvailableDTSFs()).Id);
+                Console.SetIn(new StringReader("\n"));   // the test shows one notice (OK)
+                DTSFFeature feature = test.ReadInitialState();
+                test.Shutdown();
+                var inputs = (DTSFInputSection)Assert.Single(feature.Sections);
+                Assert.Equal(new[] { DTSFInputType.GRID, DTSFInputType.ARRAY }, inputs.Inputs.Select(i => i.Type).ToArray());
             }
             finally
             {

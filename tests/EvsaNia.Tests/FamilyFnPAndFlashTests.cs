@@ -40,8 +40,6 @@ namespace EvsaNia.Tests
         public async Task Gen45FnPEditIsWrittenToTheController()
         {
             IVehicleSystem system = await Connect("GEN45");
-            Seed(system, "Features", "FNP", "{\"Id\":\"FNP\",\"Elements\":[{\"DID\":\"MAX_SPEED\",\"Feature\":false,\"DisplayValue\":true,\"Adjustable\":true}],\"Parameters\":[\"MAX_SPEED\"]}");
-            Seed(system, "Parameters", "MAX_SPEED", "{\"Id\":\"MAX_SPEED\",\"NameMnemonic\":\"MAX_SPEED\",\"DataType\":\"UINT8\",\"BitLength\":8,\"Min\":0,\"Max\":255,\"ScalarMultiplier\":1}");
             var fnp = (FnPService)system.SystemService.GetFeatureService("FNP");
             Assert.Equal("GEN45FnPService", fnp.GetType().Name);
             var speed = (FnPElement)Assert.Single(fnp.BuildTree());

@@ -41,11 +41,9 @@ namespace EvsaNia.Tests
             IVehicleSystem system = await WorkOrderAndLiveDataScreenTests.ConnectGen45();
             try
             {
-                // A whole-DID parameter: GEN4.5 serves a DID's fields (ids with '_') from its cached response.
-                DashboardJobsTests.Seed(system, "Parameters", "F190", "{\"Id\":\"F190\",\"NameMnemonic\":\"F190\",\"DID\":\"F190\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"DataType\":\"UNSIGNED\",\"Max\":255}");
-                DashboardJobsTests.Seed(system, "Features", "DML", "{\"Id\":\"DML\",\"Parameters\":[\"F190\"]}");
+                // The coolant temperature, a whole-DID parameter (GEN4.5 serves a DID's fields, ids with '_', from its cached response).
                 var dml = (IDMLService)system.SystemService.GetFeatureService(EltaNia.Models.Constants.Features.DML);
-                IParameter parameter = Assert.Single(dml.GetAvailableParameters());
+                IParameter parameter = dml.GetAvailableParameters().Single(p => p.ID == "COOLANT_TEMP");
                 var reads = new SemaphoreSlim(0);
                 ((IDMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => reads.Release();
                 dml.StartMonitoring(0, new List<string> { parameter.ID });

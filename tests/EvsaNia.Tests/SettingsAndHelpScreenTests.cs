@@ -31,7 +31,7 @@ namespace EvsaNia.Tests
             IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
             connection.SetActiveVCI(connection.GetInstalledVCIs().First());
             Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : null;
-            foreach (IVehicleSystem active in new[] { CommType.CAN, CommType.UDS, CommType.Simulator }.SelectMany(connection.GetAllSupportedSystems).Where(s => s.IsActive()).ToList())
+            foreach (IVehicleSystem active in new[] { CommType.CAN, CommType.Simulator }.SelectMany(connection.GetAllSupportedSystems).Where(s => s.IsActive()).ToList())
                 connection.DisconnectSystem(active);
             return connection;
         }
@@ -75,13 +75,8 @@ namespace EvsaNia.Tests
         public async Task PasswordsPanelLocksUnlocksDisablesAndSetsTheControllersDomains()
         {
             IConnectionService connection = Start();
-            // Over UDS the comm factory gives TELMERIO its simulated controller, which reads a packed sim file
-            // (AES, the format's zero key) from the working folder: packed here from the shipped one.
-            byte[] plain = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_TELMERIO_J2534.xml"));
-            using (var aes = System.Security.Cryptography.Aes.Create())
-                File.WriteAllBytes(Path.Combine(AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.WorkingDir, "Template_SimFile_TELMERIO_UDS.xml"),
-                    aes.CreateEncryptor(new byte[32], new byte[16]).TransformFinalBlock(plain, 0, plain.Length));
-            IVehicleSystem system = await Connect(connection, CommType.UDS, "TELMERIO");
+            // The connection screen in demo mode: TELMERIO's shipped sim file.
+            IVehicleSystem system = await DashboardJobsTests.ConnectInDemoMode(DashboardJobsTests.StartInDemoMode(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-settings-" + Guid.NewGuid().ToString("N"))).FullName), "TELMERIO");
 
             // SettingsDashboardViewModel enables the SCM passwords tab for this category; SidePanelViewModel takes the service.
             Assert.Equal("TELMERIO", system.Controller.SystemCategory);
@@ -100,6 +95,7 @@ namespace EvsaNia.Tests
             Assert.True(await mls.ResetPassword(Convert.ToInt16(SecurityDomain.Master)));
             Assert.False(await mls.SetUserPassword((int)SecurityDomain.Master, "1234"));
             Assert.Equal(Enumerable.Repeat(SecurityDomain.Master, 4), updated);
+            EvsaNia.Common.GlobalData.DemoMode = false;
             connection.DisconnectSystem(system);
         }
     }

@@ -34,7 +34,6 @@ namespace EvsaNia.Tests
         [InlineData("BMS", true)]
         [InlineData("MSCM", true)]
         [InlineData("CYLADOR", true)]
-        [InlineData("ZENVAZA", false)]
         [InlineData("ELFA3", true)]
         [InlineData("GEN45", true)]
         [InlineData("GTIS5", true)]

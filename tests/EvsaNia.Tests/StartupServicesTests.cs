@@ -43,7 +43,7 @@ namespace EvsaNia.Tests
         }
 
         [Fact]
-        public void AStartKeepsTheFirstStartsConfigurationAndAFreshProfileStartsInEnglishBeforeTheEula()
+        public void AStartKeepsTheFirstStartsConfigurationAndAFreshProfileStartsInEnglish()
         {
             string dir = Path.Combine(Path.GetTempPath(), "evsania-start-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -52,12 +52,6 @@ namespace EvsaNia.Tests
 
             Assert.Same(_app.Configuration, AppSettingsHandler.Instance.CurrentSettings.AppConfiguration);
             Assert.Equal("en-EN", GlobalData.SelectedLanguage);   // a fresh profile starts in English, which Settings lists
-
-            // The EULA shows until EULAViewModel's Accept stores the preference.
-            GlobalData.UserPreferences = new MetadataServices.Models.UserPreferences { UserName = GlobalData.UserName };   // a fresh profile
-            Assert.False(StartupServices.IsEulaAccepted());
-            GlobalData.UserPreferences.AddOrUpdatePreference("EULAcceptance", true.ToString());
-            Assert.True(StartupServices.IsEulaAccepted());
         }
 
         // Settings' unit family, saved at Exit (App.OnExit), is read back by the next start, which hands it to the

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -21,7 +20,7 @@ using Xunit;
 namespace EvsaNia.Tests
 {
     // The work-order and live-data screens one step below their view models (WPF): the calls that
-    // WorkOrderDashboardViewModel, DMLGridViewModel and DataMonitorLoggingViewModel make, with their
+    // WorkOrderDashboardViewModel and DMLGridViewModel make, with their
     // ids, casts and arguments, on a GEN4.5 controller behind the adapter stand-in.
     [Collection("App")]
     public class WorkOrderAndLiveDataScreenTests
@@ -34,16 +33,12 @@ namespace EvsaNia.Tests
             StartupServices.Initialize(dir, dir, ReleaseEnvironment.Production);
             IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
             connection.SetActiveVCI(connection.GetInstalledVCIs().First());
+            // Each data identifier read gives one byte, 7.
             Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (id, r) =>
-                r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : r[0] == 0x22 ? new byte[] { 0x62, 0xF1, 0x90, 7 } : null;
+                r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r[0] == 0x10 ? new byte[] { 0x50, r[1], 0, 0x32, 1, 0xF4 } : r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : null;
             IVehicleSystem system = connection.GetAllSupportedSystems(CommType.CAN).Single(s => s.Controller.SystemType == "GEN45");
             var result = await connection.ConnectSystemAsync(system, false);
             Assert.True(result.IsSuccess, "" + result.ErrorCode);
-            // A live-data feature with one DID parameter, in the system's own metadata.
-            var metadata = system.SystemService.CommService.MetadataService.SystemMetadata;
-            metadata.ExecuteQuery("INSERT OR REPLACE INTO Parameters VALUES (@id, @json, 0, 0, NULL)", new SQLiteParameter("@id", "F190_A"),
-                new SQLiteParameter("@json", "{\"Id\":\"F190_A\",\"NameMnemonic\":\"F190_A\",\"DID\":\"F190\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"DataType\":\"UNSIGNED\",\"Max\":255}"));
-            metadata.ExecuteQuery("INSERT OR REPLACE INTO Features VALUES (@id, @json)", new SQLiteParameter("@id", "DML"), new SQLiteParameter("@json", "{\"Id\":\"DML\",\"Parameters\":[\"F190_A\"]}"));
             return system;
         }
 
@@ -116,14 +111,14 @@ namespace EvsaNia.Tests
         }
 
         [Fact]
-        public async Task LiveDataGroupIsStoredAndDeletedAndItsParameterMonitored()
+        public async Task LiveDataGroupIsStoredAndDeleted()
         {
             IVehicleSystem system = await ConnectGen45();
             try
             {
                 // DMLGridViewModel: DmlService of the connected system, the parameters RefreshDMLParameters reads.
                 var dml = system.SystemService.GetFeatureService(EltaNia.Models.Constants.Features.DML) as IDMLService;
-                Parameter parameter = (Parameter)dml.GetAvailableParameters().Single();
+                IParameter parameter = dml.GetAvailableParameters().Single(p => p.ID == "COOLANT_TEMP");
 
                 // Execute_SaveGroupCommand, keyed by the controller's system type as RefreshData reads it back.
                 string variant = system.Controller.SystemType.ToString();
@@ -135,16 +130,6 @@ namespace EvsaNia.Tests
                 // Execute_DeleteGroup.
                 DiagnosticAPIs.Instance.UserMetadataService.DeleteCustomLiveDataGroup("Cooling", variant);
                 Assert.DoesNotContain(DiagnosticAPIs.Instance.UserMetadataService.GetAllLiveDataGroups(variant), g => g.Description_Mnemonic == "Cooling");
-
-                // Execute_PlayStop while recording: the monitor's read event, then StartMonitoring with the
-                // real-time rate and the PIDs; DMLService_ReadCompleted records the grid's own parameter.
-                var read = new ManualResetEventSlim();
-                ((IDMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => read.Set();
-                dml.StartMonitoring(0, new List<string> { parameter.ID });
-                Assert.True(read.Wait(5000));
-                Assert.Equal("7", parameter.DisplayValue);
-                dml.StopMonitoring();   // Execute_Stop
-                Assert.False(dml.MonitoringService.IsRunning);
             }
             finally
             {

@@ -98,7 +98,7 @@ namespace GTIS5Services.Tests
             }
         }
 
-        /// <summary>A unit running its application is unlocked and switched into its bootloader (the step refused every unit not already there).</summary>
+        /// <summary>A unit running its application is unlocked and switched into its bootloader (a unit already in its bootloader is refused the unlock).</summary>
         [Fact]
         public void SecureLogonTakesAUnitFromItsApplicationIntoTheBootloader()
         {

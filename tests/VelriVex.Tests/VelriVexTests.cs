@@ -59,7 +59,8 @@ namespace VelriVex.Tests
             Assert.False(await DiagnosticAPIs.Instance.Logon(forged));
         }
 
-        // The connected family serves its faults screen's feature (an id a family does not serve throws).
+        // The connected family serves its first screen's feature (an id a family does not serve throws), and the screen, which
+        // looks the service up again on each call, gets the one it opened.
         [Theory]
         [InlineData("CANY2", "FAULTS"), InlineData("CCU2", "FAULTS"), InlineData("Galrotec", "FAULTS")]
         [InlineData("GEN45", "GEN45DTC"), InlineData("GTIS5", "FAULTS"), InlineData("MSCM", "FAULTS")]
@@ -67,7 +68,9 @@ namespace VelriVex.Tests
         public async Task FamilyConnectsAndServesAFeature(string category, string featureId)
         {
             var system = await Connect(category);
-            system.SystemService.GetFeatureService(featureId);
+            var service = system.SystemService.GetFeatureService(featureId);
+            Assert.NotNull(service);
+            Assert.Same(service, system.SystemService.GetFeatureService(featureId));
         }
 
         // GEN45 enters its extended session as it opens, which the image's sim comm service answers. A fault saved in the
@@ -112,11 +115,18 @@ namespace VelriVex.Tests
             Assert.Contains("COOLANT_TEMP", dml.GetAvailableParameters().Select(p => p.ID));
         }
 
+        // The flash service of a system still connected is given over its open link: no second connect.
         [Fact]
         public async Task FlashServiceForConnectedSystem()
         {
             var system = await Connect("GTIS5");
-            Assert.Equal("GTIS5FlashService", (await Api().GetFlashService(system, false)).GetType().Name);
+            var heard = new List<IConnectionStatusEventArgs>();
+            EventHandler<IConnectionStatusEventArgs> dialog = (s, e) => heard.Add(e);
+            Api().ConnectionStatusUpdate += dialog;
+            var flash = await Api().GetFlashService(system, false);
+            Api().ConnectionStatusUpdate -= dialog;
+            Assert.NotNull(flash);
+            Assert.Empty(heard);
         }
 
         // The connection dialog hears on which channel the system is scanned.
