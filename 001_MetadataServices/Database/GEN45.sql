@@ -17,6 +17,9 @@ INSERT INTO Features VALUES
 INSERT INTO Parameters SELECT column1, json_object('Id', column1, 'NameMnemonic', column1, 'DID', column2, 'StartBit', column3, 'BitLength', 8, 'ScalarMultiplier', 1,
   'DataType', 'UNSIGNED', 'Max', 255), 0, 0, NULL FROM (VALUES ('F190_A', 'F190', 0), ('F190_B', 'F190', 8), ('PCMActiveSpeedState', 'F190', 0), ('PART_NUMBER', 'F187', 0),
   ('AftProbe1_AE_B1_PlausibilityROS', NULL, 0), ('AftProbe1_AE_B1_AsicWarningStatusROS', NULL, 0), ('DID', NULL, 0));
+-- The product id that a work order and its images carry.
+INSERT INTO Parameters VALUES
+  ('ProductId', '{"Id":"ProductId","NameMnemonic":"ProductId","DataType":"STRING"}', 0, 0, NULL);
 -- A routine's request: SID 0x31, start (1), stop (2) or results (3), the routine id, then its input arguments.
 INSERT INTO Routines (ID, Metadata) SELECT column1, json_object('Id', column1, 'InputArgs', json('[' || json_object('Id', 'SID', 'BytePosition', 0, 'BitLength', 8, 'CodedValue', 49, 'Type', 'CodedValue')
   || ',' || json_object('Id', 'START', 'BytePosition', 1, 'BitLength', 8, 'CodedValue', column2, 'Type', 'CodedValue')

@@ -78,11 +78,13 @@ namespace EvsaNia.Tests
             Assert.NotEqual(RunLocation.Standalone, runLocation);
         }
 
-        // FNPDashBoardViewModel on a demo ELFA3: the grid's edit, Execute_SendToSCMCommand, then Execute_ReReadCommand.
-        [Fact]
-        public async Task Elfa3FnPEditIsWrittenAndReadBackInDemoMode()
+        // FNPDashBoardViewModel on a demo ELFA3 and ELFA3 V3.1: the grid's edit, Execute_SendToSCMCommand, then Execute_ReReadCommand.
+        [Theory]
+        [InlineData("ELFA3")]
+        [InlineData("3.1")]
+        public async Task Elfa3FnPEditIsWrittenAndReadBackInDemoMode(string id)
         {
-            IVehicleSystem system = await Connect("ELFA3", true);
+            IVehicleSystem system = await Connect(id, true);
             var fnp = (FnPService)system.SystemService.GetFeatureService("FNP");
             var speed = (FnPElement)Assert.Single(fnp.BuildTree());
             speed.ECMValue = "75";

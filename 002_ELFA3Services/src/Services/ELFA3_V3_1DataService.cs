@@ -240,7 +240,7 @@ namespace ELFA3Services.Services
                 }
 
                 var ret = new List<string>();
-                ELFA3_V3_1CommService commService = CommService as ELFA3_V3_1CommService;
+                IUDSCommService commService = CommService as IUDSCommService;
                 if (commService != null)
                 {
                     ret = commService.Write(updates);

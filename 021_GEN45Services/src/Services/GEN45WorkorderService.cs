@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Threading;
+using BaseServices.Models;
 using EltaNia.Services;
 using MetadataServices.Metadata;
 
@@ -10,6 +13,13 @@ namespace GEN45Services.Services
         {
             DBService = (dataService as GEN45DataService).GEN45SystemMetadataService.GetWorkOrderDBService();
             InitializeRecords();
+        }
+
+        /// <summary>The unit's serial number and product id, which a new work order and its images carry.</summary>
+        protected override IParameterGroup GetParameterValues()
+        {
+            List<string> failedParameters = null;
+            return _dataService.Read(new List<string> { "ECMSN", "ProductId" }, ref failedParameters, ReadWriteFlags.UseParameterCache, true, default(CancellationToken));
         }
     }
 }

@@ -282,10 +282,11 @@ namespace SimServices.Services.Comms
             // The path is only expanded while it still equals the template; a path set by
             // OverrideSimulatorFile or a previous open is used unchanged. For example, SystemType
             // "abc" and CommType J2534 give "Template_SimFile_ABC_J2534.xml" under the working
-            // directory.
+            // directory; the simulator, whose value has several names, always gives its packed name,
+            // "Template_SimFile_ABC_Simulator.xml".
             if (this._simFilePath.Equals("Template_SimFile_{0}_{1}.xml", StringComparison.InvariantCultureIgnoreCase))
             {
-                this._simFilePath = Path.Combine(this._workingDir, string.Format(this._simFilePath, controller.SystemType.ToString().ToUpper(), controller.CommType));
+                this._simFilePath = Path.Combine(this._workingDir, string.Format(this._simFilePath, controller.SystemType.ToString().ToUpper(), controller.CommType == CommType.Simulator ? nameof(CommType.Simulator) : controller.CommType.ToString()));
             }
         }
 

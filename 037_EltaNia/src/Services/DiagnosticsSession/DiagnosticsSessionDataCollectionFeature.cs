@@ -295,7 +295,7 @@ namespace EltaNia.Services.DiagnosticsSession
                     UnitFamily = AppSettingsHandler.Instance.CurrentSettings.UnitGroup.ToString().Replace("Group", "") ?? string.Empty,
                     SSN = parametersResult.Parameters.FirstOrDefault(e => e.ID == Key.OTAParameter.SSNDid)?.DisplayValue ?? string.Empty,
                     Location = string.Empty,
-                    LanguageKey = AppSettingsHandler.Instance.CurrentSettings.LanguageCode.ToString() ?? string.Empty,
+                    LanguageKey = AppSettingsHandler.Instance.CurrentSettings.LanguageCode.Name() ?? string.Empty,
                     VIN = parametersResult.Parameters.FirstOrDefault(e => e.ID == Key.OTAParameter.VinDid)?.DisplayValue ?? string.Empty,
                     UDSParameters = new List<UdsParameterGroup>(),
                     OTAParameters = new List<UdsParameterGroup>(),
