@@ -292,7 +292,7 @@ namespace EltaNia.Services.DiagnosticsSession
                     ToolName = this._translationMetadataService.Get(Key.App.AppExeName, TargetMetadataType.TEXT),
                     ToolVersion = string.IsNullOrEmpty(toolVersion) ? string.Empty : toolVersion,
                     UserId = string.IsNullOrEmpty(AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.UserName) ? string.Empty : AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.UserName,
-                    UnitFamily = AppSettingsHandler.Instance.CurrentSettings.UnitGroup.ToString().Replace("Group", "") ?? string.Empty,
+                    UnitFamily = "Unit" + new[] { "UK", "USA", "Metric", "LA" }[(int)AppSettingsHandler.Instance.CurrentSettings.UnitGroup],
                     SSN = parametersResult.Parameters.FirstOrDefault(e => e.ID == Key.OTAParameter.SSNDid)?.DisplayValue ?? string.Empty,
                     Location = string.Empty,
                     LanguageKey = AppSettingsHandler.Instance.CurrentSettings.LanguageCode.Name() ?? string.Empty,
