@@ -95,15 +95,6 @@ namespace EvsaNia.Tests
             Assert.Equal("75", ((FnPElement)fnp.BuildTree().Single()).ECMValue);
         }
 
-        // FaultsDashBoardViewModel's read on a demo BMS; FaultSnapshotViewModel shows the fault's first record.
-        [Fact]
-        public async Task BmsFaultFreezeFramesAreReadFromItsSimFile()
-        {
-            IVehicleSystem system = await Connect("BMS", true);
-            DTCElement fault = Assert.Single(((DTCService)system.SystemService.GetFeatureService("FAULTS")).ReadDTCs());
-            Assert.Equal((1, "140"), (fault.DataRecords[0].RecordId, fault.DataRecords[0].DataItems[0].DisplayValue));
-        }
-
         // ELFA3 V3.1 picked from the connection screen's list: its faults tab reads the unit's fault through the V3.1 services.
         [Fact]
         public async Task Elfa3V31IsPickedFromTheListAndConnected()

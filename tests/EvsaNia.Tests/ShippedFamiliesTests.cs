@@ -36,26 +36,25 @@ namespace EvsaNia.Tests
             if (_system != null) DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(_system);
         }
 
-        // DataplateDashboardViewModel's FetchParameters (the serial number its sim file holds) and, where the family's
-        // feature factory serves faults (ZENVAZA's serves the dataplate and calibration only), FaultsDashBoardViewModel's ReadDTC;
+        // DataplateDashboardViewModel's FetchParameters (the serial number its sim file holds) and FaultsDashBoardViewModel's ReadDTC
+        // (ZENVAZA's factory serves the dataplate and calibration only: DashboardJobsTests reads its dataplate);
         // where the faults screen offers the freeze-frame button, FaultSnapshotViewModel reads each fault's first record (it hides the
         // button for a CCU2; the main window opens a GTIS5's faults tab only for GTIS5_LORNETIA, where it hides it too).
         [Theory]
-        [InlineData("TELMERIO", true)]
-        [InlineData("BMS", true)]
-        [InlineData("MSCM", true)]
-        [InlineData("CYLADOR", true)]
-        [InlineData("ELFA3", true)]
-        [InlineData("GEN45", true)]
-        [InlineData("GTIS5", true, false)]
-        [InlineData("CCU2", true, false)]
-        public async Task EachDemoFamilyConnectsAndReadsItsDataplateAndFaults(string id, bool faults, bool freezeFrames = true)
+        [InlineData("TELMERIO")]
+        [InlineData("BMS")]
+        [InlineData("MSCM")]
+        [InlineData("CYLADOR")]
+        [InlineData("ELFA3")]
+        [InlineData("GEN45")]
+        [InlineData("GTIS5", false)]
+        [InlineData("CCU2", false)]
+        public async Task EachDemoFamilyConnectsAndReadsItsDataplateAndFaults(string id, bool freezeFrames = true)
         {
             IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), id);
             string serial = XDocument.Load(Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles"), "Template_SimFile_" + id + "_J2534.xml").Single())
                 .Descendants("P").First(p => (string)p.Attribute("ID") == "ECMSN").Attribute("V").Value;
             Assert.Equal(serial, Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate()).DisplayValue);
-            if (!faults) return;
             List<DTCElement> read = ((DTCService)system.SystemService.GetFeatureService("FAULTS")).ReadDTCs();
             Assert.NotEmpty(read);
             if (freezeFrames) Assert.All(read, f => Assert.NotEmpty(f.DataRecords[0].DataItems));
