@@ -137,26 +137,29 @@ namespace EvsaNia.Tests
             }
         }
 
-        // WorkOrderDashboardViewModel's CreateWorkOrder and image capture on a TELMERIO: every parameter its metadata lists is
-        // answered, so neither shows the failed-read dialog.
-        [Fact]
-        public async Task TelmerioImageCaptureReportsSuccessInDemoMode()
+        // WorkOrderDashboardViewModel on each family whose main window offers the work-order tab in demo mode: Initialize's list and
+        // image arguments, CreateWorkOrder with the properties the create dialog starts from, then AddImageCommand's capture on the new
+        // work order. Every parameter its metadata lists is answered, so neither shows the failed-read dialog, and the work order lists both images.
+        [Theory]
+        [InlineData("TELMERIO")]
+        [InlineData("BMS")]
+        [InlineData("GEN45")]
+        public async Task WorkOrderImageCaptureReportsSuccessInDemoMode(string id)
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);   // the user's application data
-            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "TELMERIO");
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), id);
             var orders = (WorkorderService)system.SystemService.GetFeatureService("WORKORDER");
             orders.GetWorkOrders(system, true);
             var arguments = new ImageInputArguments { CanWrite = system.Controller.CommType == CommType.Simulator, ImageVersion = "1.0.0", SystemTag = system.Controller.CommType.ToString(), ToolInstance = "0A01" };
             WorkOrder order = orders.BuildNewWorkOrderProperties();
             WorkOrderImage image = orders.BuildNewImageProperties(order);
-            image.IName = image.IFileName = "Image_" + Guid.NewGuid().ToString("N");
             Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out var created));
             WorkOrderImage capture = orders.BuildNewImageProperties(order);
-            capture.IName = capture.IFileName = "Capture_" + Guid.NewGuid().ToString("N");
+            capture.IName = capture.IFileName = "Capture";   // as the user names it
             var captured = orders.CreateNewImage(order, capture, arguments, CancellationToken.None);
             foreach (var result in new[] { created, captured })
                 Assert.Equal((null, null), (result?.FailedToReadParams, result?.FFFailedDTC));
-            Assert.Contains(capture.IName, orders.GetImages(order).Select(i => i.IName));
+            Assert.Equal(new[] { "Capture", image.IName }.OrderBy(n => n), orders.GetImages(orders.GetWorkOrders(system, false).Single(o => o.WOID == order.WOID)).Select(i => i.IName).OrderBy(n => n));
         }
 
         // ReflashViewModel on an MSCM in demo mode: the unit is let go, the listed MSCMFLASHING system's flash service is
@@ -171,25 +174,6 @@ namespace EvsaNia.Tests
             IECUFlashService flash = await connection.GetFlashService(flashing, false);
             Assert.NotNull(flash);
             Assert.Equal(FlashServiceErrorCodes.FS_OK, flash.PrepareForFlashing(new ECUFlashConnectionConfig()).Result.ErrorCode);
-        }
-
-        // WorkOrderDashboardViewModel on a BMS in demo mode: Initialize's list and image arguments, CreateWorkOrder with the
-        // properties the create dialog starts from, then AddImageCommand's capture on the new work order.
-        [Fact]
-        public async Task BmsWorkOrderIsCreatedAndTakesAnImageInDemoMode()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);   // the user's application data
-            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "BMS");
-            var orders = (WorkorderService)system.SystemService.GetFeatureService("WORKORDER");
-            orders.GetWorkOrders(system, true);
-            var arguments = new ImageInputArguments { CanWrite = system.Controller.CommType == CommType.Simulator, ImageVersion = "1.0.0", SystemTag = system.Controller.CommType.ToString(), ToolInstance = "0A01" };
-            WorkOrder order = orders.BuildNewWorkOrderProperties();
-            WorkOrderImage image = orders.BuildNewImageProperties(order);
-            Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out _));
-            WorkOrderImage capture = orders.BuildNewImageProperties(order);
-            capture.IName = capture.IFileName = "Capture";   // as the user names it
-            orders.CreateNewImage(order, capture, arguments, CancellationToken.None);
-            Assert.Equal(new[] { "Capture", image.IName }, orders.GetImages(orders.GetWorkOrders(system, false).Single(o => o.WOID == order.WOID)).Select(i => i.IName).OrderBy(n => n));
         }
     }
 }
