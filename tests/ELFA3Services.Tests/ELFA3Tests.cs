@@ -54,7 +54,7 @@ namespace ELFA3Services.Tests
         }
 
         /// <summary>An ECU that answers each routine with a set return code and remembers the routines asked for (the routines' request
-        /// and reply bytes are not in the shipped metadata, and the V3.1 data service runs routines over its live comm service only).</summary>
+        /// and reply bytes are not in the shipped metadata, and the simulator answers every routine with success).</summary>
         private sealed class RoutineEcu : CommService
         {
             public int ReturnCode;

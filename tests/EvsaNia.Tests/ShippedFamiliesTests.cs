@@ -86,6 +86,16 @@ namespace EvsaNia.Tests
             Assert.All(listed, f => Assert.NotEmpty(container.GetService(f).ReadInitialState().Sections));
         }
 
+        // SpecialFeaturesViewModel's Start on an ELFA3 V3.1 in demo mode: the inverter datalogger's reset runs its routine.
+        [Fact]
+        public async Task Elfa3V31DataloggerResetRunsInDemoMode()
+        {
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "3.1");
+            var reset = ((EltaNia.Services.DTSF.IDTSFContainerService)system.SystemService.GetFeatureService("SPECIALFEATURES")).GetService("DT_Reset_Inverter_Datalogger");
+            reset.ReadInitialState();
+            Assert.True(reset.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
+        }
+
         // The GEN45 adaptive shift learning reset as its tab opens: the eAxle chosen by default and the footer's run button ready to reset.
         [Fact]
         public async Task Gen45ShiftLearningResetReadsItsInitialState()

@@ -48,9 +48,9 @@ namespace ELFA3Services.Services
 
             var parameterValues = new Dictionary<string, ParameterValue>();
 
-            // The cast assumes CommService is an ELFA3CommService; any other type gives null here
-            // and the call throws.
-            var properties = (CommService as ELFA3CommService).GetRoutineProperties(id);
+            // Only the live comm service holds routine definitions; over the simulator the routine
+            // runs with no arguments.
+            var properties = (CommService as ELFA3CommService)?.GetRoutineProperties(id);
 
             if (properties != null)
             {

@@ -90,9 +90,9 @@ namespace ELFA3Services.Services
 
             var parameters = new Dictionary<string, ParameterValue>();
 
-            // The as-cast yields null when CommService is a different type, and the next call
-            // would then throw.
-            var routineProps = (CommService as ELFA3_V3_1CommService).GetRoutineProperties(id);
+            // Only the live comm service holds routine definitions; over the simulator the routine
+            // runs with no arguments.
+            var routineProps = (CommService as ELFA3_V3_1CommService)?.GetRoutineProperties(id);
             if (routineProps != null)
             {
                 if (args != null)
