@@ -80,7 +80,7 @@ INSERT INTO Features VALUES
     {"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
   ('SF_BatteryPackIsolationReset', '{"Id":"SF_BatteryPackIsolationReset","Mnemonic":"SF_BatteryPackIsolationReset","OperationParameterId":"BatteryPackIsolationReset","SectionInfo":[{"Type":"Status"},
     {"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}');
--- The charge sessions' list names the parameter of each of its grid's columns.
+-- The parameters they read (the charge sessions' list names the parameter of each of its grid's columns).
 INSERT INTO Parameters VALUES
   ('DatalinkControlSupportedDevices', '{"Id":"DatalinkControlSupportedDevices","NameMnemonic":"DatalinkControlSupportedDevices","DataType":"ARRAY_INT8"}', 0, 0, NULL),
   ('DatalinkControlBlockedDevices', '{"Id":"DatalinkControlBlockedDevices","NameMnemonic":"DatalinkControlBlockedDevices","DataType":"ARRAY_INT32"}', 0, 0, NULL),
