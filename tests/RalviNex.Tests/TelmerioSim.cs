@@ -38,8 +38,9 @@ namespace RalviNex.Tests
             }
             Comm = new UDSSimCommService(Dir, new List<ICommsConfiguration>());
             Comm.SetMetadataService(Metadata);
-            if (!Comm.OpenConnection(new Controller { SystemType = "TELMERIO", SystemId = "TELMERIO", CommType = CommType.Simulator }).Result.IsSuccess)
-                throw new InvalidOperationException("sim system did not connect");
+            var opened = Comm.OpenConnection(new Controller { SystemType = "TELMERIO", SystemId = "TELMERIO", CommType = CommType.Simulator }).Result;
+            if (!opened.IsSuccess)
+                throw new InvalidOperationException("sim system did not connect: " + opened.ErrorCode);
             Data = new TELMERIODataService(Comm, Metadata, UnitGroup.UnitGroupMetric, new AcceleraSystemMetadataService(Dir, Metadata));
             Data.Initialize();
         }
