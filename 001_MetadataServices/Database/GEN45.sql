@@ -8,10 +8,10 @@ INSERT INTO Features VALUES
   ('DT_Installation_Angle_Calibration', '{"Id":"DT_Installation_Angle_Calibration","Mnemonic":"DT_Installation_Angle_Calibration","SectionInfo":[{"Type":"Status"},
     {"Type":"Inputs","Inputs":[{"Type":"ARRAY","Inputs":[{"Id":"ODS","Type":"BUTTON"}]}]}]}'),
   ('DT_eAxle_Shift_Actuator_Test', '{"Id":"DT_eAxle_Shift_Actuator_Test","Mnemonic":"DT_eAxle_Shift_Actuator_Test","OperationParameterId":"SHIFT","SectionInfo":[
-    {"Type":"Inputs","Inputs":[{"Id":"POS","Type":"DROPDOWN","DefaultValue":"0","Options":[{"Index":0,"Text":"P"}]}]},
+    {"Type":"Inputs","Inputs":[{"Id":"POS","Type":"DROPDOWN","DefaultValue":"0","Options":[{"Index":0,"Mnemonic":"P"}]}]},
     {"Type":"Outputs","Outputs":[{"Id":"RESULTS","Type":"GRID","Inputs":[{"Id":"BIT0"}],"Columns":[{"Mnemonic":"TEXT_LBL_BIT"}]}]}]}'),
   ('SF_Transmission_Adaptive_Shift_Learning_Reset', '{"Id":"SF_Transmission_Adaptive_Shift_Learning_Reset","Mnemonic":"SF_Transmission_Adaptive_Shift_Learning_Reset",
-    "SectionInfo":[{"Type":"Status"},{"Type":"Inputs","Inputs":[{"Id":"EAxleDropdown","Type":"DROPDOWN","DefaultValue":"0","Options":[{"Index":0,"Text":"EAxle1"}]}]},
+    "SectionInfo":[{"Type":"Status"},{"Type":"Inputs","Inputs":[{"Id":"EAxleDropdown","Type":"DROPDOWN","DefaultValue":"0","Options":[{"Index":0,"Mnemonic":"EAxle1"}]}]},
     {"Type":"Footer","Items":[{"Id":"RunButton","Type":"BUTTON"}]}]}');
 -- The fields of DID F190, the standstill state the calibration reads, the part number that identifies the unit (DID F187)
 -- the two values of each freeze-frame record, the DID argument of the calibration's write routine and the eAxle argument of the reset.

@@ -16,9 +16,10 @@ INSERT INTO Features VALUES
     {"Id":"SF_BatteryPackLogs","Mnemonic":"SF_BatteryPackLogs"},{"Id":"SF_SAEJ1939MuxFaultData","Mnemonic":"SF_SAEJ1939MuxFaultData"},{"Id":"SF_RealTimeClock","Mnemonic":"SF_RealTimeClock"},
     {"Id":"SF_ChargeSessionHistory","Mnemonic":"SF_ChargeSessionHistory"},{"Id":"SF_SCMDataExtraction","Mnemonic":"SF_SCMDataExtraction"},{"Id":"SF_BatteryPackIsolationReset","Mnemonic":"SF_BatteryPackIsolationReset"}]}'),
   ('CONTROLLERHEALTHMONITOR', '{"Id":"CONTROLLERHEALTHMONITOR","HealthParameters":[{"Id":"COOLANT","Did":"COOLANT_TEMP","StaticMessageTemplate":"Coolant {value}","Rules":[{"Limit":{"operator":">","value":100},"Message":"Coolant hot: {value}"}]}]}'),
-  ('DT_HeaterControlTest', '{"Id":"DT_HeaterControlTest","Mnemonic":"DT_HeaterControlTest","SectionInfo":[{"Type":"Inputs","Inputs":[
-    {"Id":"HeaterEnvGeneratorOneTestCommand","Type":"DROPDOWN","DefaultValue":"0","Options":[{"Index":0,"Text":"OFF"},{"Index":1,"Text":"ON"}]},
-    {"Id":"HeaterEnvGeneratorTwoTestCommand","Type":"DROPDOWN","DefaultValue":"0","Options":[{"Index":0,"Text":"OFF"},{"Index":1,"Text":"ON"}]}]},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON"}]}]}'),
+  ('DT_HeaterControlTest', '{"Id":"DT_HeaterControlTest","Mnemonic":"DT_HeaterControlTest","OperationParameterId":"HeaterControlTest","SectionInfo":[{"Type":"Inputs","Inputs":[
+    {"Id":"HeaterEnvGeneratorOneTestCommand","Type":"DROPDOWN","ArgumentName":"HeaterEnvGeneratorOneTestCommand","DefaultValue":"0","Options":[{"Index":0,"Mnemonic":"OFF"},{"Index":1,"Mnemonic":"ON"}]},
+    {"Id":"HeaterEnvGeneratorTwoTestCommand","Type":"DROPDOWN","ArgumentName":"HeaterEnvGeneratorTwoTestCommand","DefaultValue":"0","Options":[{"Index":0,"Mnemonic":"OFF"},{"Index":1,"Mnemonic":"ON"}]}]},
+    {"Type":"Status"},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
   ('SF_SAEJ1939PowertrainControl', '{"Id":"SF_SAEJ1939PowertrainControl","Mnemonic":"SF_SAEJ1939PowertrainControl","SectionInfo":[{"Type":"Inputs","Inputs":[{"Id":"LOG","Type":"GRID","Columns":[
     {"Mnemonic":"D1 - ECM - Power-Train Control_Mode [3.4.1 - 63]"},{"Mnemonic":"D1 - ECM - Power-Train Control_Trip Duration [3.4.1 - 69]"},{"Mnemonic":"D1 - ECM - Power-Train Control_Source Address [3.4.1 - 35]"}]}]}]}');
 INSERT INTO Parameters VALUES
@@ -51,7 +52,7 @@ INSERT INTO Features VALUES
     {"Id":"DEVICES","Type":"GRID","Columns":[{"Mnemonic":"Device_Name"},{"Mnemonic":"Device_State_with_colon","Type":"CHECKBOX"},{"Mnemonic":"Device_Blocked"}]}]},
     {"Type":"Status"},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
   ('DT_CoolantHeaterReset', '{"Id":"DT_CoolantHeaterReset","Mnemonic":"DT_CoolantHeaterReset","OperationParameterId":"CoolantHeaterReset","SectionInfo":[{"Type":"Inputs","Inputs":[
-    {"Id":"CoolantHeaterResetPulseDuration","Type":"DROPDOWN","ArgumentName":"CoolantHeaterResetPulseDuration","DefaultValue":"0","Options":[{"Index":0,"Text":"CoolantHeaterResetPulseDuration_0"}]}]},
+    {"Id":"CoolantHeaterResetPulseDuration","Type":"DROPDOWN","ArgumentName":"CoolantHeaterResetPulseDuration","DefaultValue":"0","Options":[{"Index":0,"Mnemonic":"CoolantHeaterResetPulseDuration_0"}]}]},
     {"Type":"Status"},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
   ('DT_BatteryRefrigerantCompressorOverride', '{"Id":"DT_BatteryRefrigerantCompressorOverride","Mnemonic":"DT_BatteryRefrigerantCompressorOverride","OperationParameterId":"BatteryRefrigerantCompressorOverride","SectionInfo":[
     {"Type":"Status","ParameterId":"BatteryRefrigerantCompressorOverrideStatus","StatusInfo":[{"Key":0,"Mnemonic":"DT_STATUS_INACTIVE"},{"Key":1,"Mnemonic":"DT_STATUS_ACTIVE"}]},
@@ -61,8 +62,8 @@ INSERT INTO Features VALUES
     {"Id":"TRANS_MUST_COOL","Type":"TEXTBOX","ArgumentName":"TRANS_MUST_COOL"},{"Id":"TRANS_OVER_TEMP","Type":"TEXTBOX","ArgumentName":"TRANS_OVER_TEMP"}]},
     {"Type":"Status"},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
   ('DT_CoolingFansControlTest', '{"Id":"DT_CoolingFansControlTest","Mnemonic":"DT_CoolingFansControlTest","OperationParameterId":"CoolingFansControlTest","SectionInfo":[{"Type":"Inputs","Inputs":[
-    {"Id":"CoolingFanOneTestCommand","Type":"DROPDOWN","ArgumentName":"CoolingFanOneTestCommand","DefaultValue":"0","Options":[{"Index":0,"Text":"OFF"},{"Index":1,"Text":"ON"}]},
-    {"Id":"CoolingFanTwoTestCommand","Type":"DROPDOWN","ArgumentName":"CoolingFanTwoTestCommand","DefaultValue":"0","Options":[{"Index":0,"Text":"OFF"},{"Index":1,"Text":"ON"}]}]},
+    {"Id":"CoolingFanOneTestCommand","Type":"DROPDOWN","ArgumentName":"CoolingFanOneTestCommand","DefaultValue":"0","Options":[{"Index":0,"Mnemonic":"OFF"},{"Index":1,"Mnemonic":"ON"}]},
+    {"Id":"CoolingFanTwoTestCommand","Type":"DROPDOWN","ArgumentName":"CoolingFanTwoTestCommand","DefaultValue":"0","Options":[{"Index":0,"Mnemonic":"OFF"},{"Index":1,"Mnemonic":"ON"}]}]},
     {"Type":"Status"},{"Type":"Footer","Items":[{"Id":"DT_INPUT_BTNSTARTSTOP","Type":"BUTTON","Action":"DT_INPUT_BTNSTART"}]}]}'),
   ('DT_SetupForDynamometer', '{"Id":"DT_SetupForDynamometer","Mnemonic":"DT_SetupForDynamometer","SectionInfo":[{"Type":"Inputs","Inputs":[{"Id":"DEVICES","Type":"GRID","Columns":[
     {"Mnemonic":"TRANS_DT_SETUP_BLOCK_DEVICE_NAME"},{"Mnemonic":"TRANS_DT_SETUP_BLOCK_DEVICE_VALUE"},{"Mnemonic":"TRANS_DT_SETUP_BLOCK_DEVICE_ICON","Type":"CHECKBOX"}]}]},

@@ -129,7 +129,7 @@ namespace EvsaNia.Tests
         }
 
         // TestsViewModel and SpecialFeaturesViewModel on a TELMERIO: each test and feature the tab lists opens (ReadInitialState)
-        // with its inputs and footer buttons, each grid holding the rows its sim file answers.
+        // with its inputs and footer buttons, each grid holding the rows its sim file answers and each dropdown option its text.
         [Theory]
         [InlineData("DIAGNOSTICSTESTS", 7)]
         [InlineData("SPECIALFEATURES", 8)]
@@ -142,8 +142,26 @@ namespace EvsaNia.Tests
             {
                 var sections = container.GetService(listedFeature.Id).ReadInitialState().Sections ?? new List<DTSFFeatureSection>();
                 var items = sections.OfType<DTSFInputSection>().SelectMany(s => s.Inputs).Concat(sections.OfType<DTSFFooterSection>().SelectMany(s => s.Items)).ToList();
-                Assert.True(items.Count > 0 && items.All(i => i != null && (!(i is DTSFGRidInput grid) || grid.Items.Count > 0)), listedFeature.Id);
+                Assert.True(items.Count > 0 && items.All(i => i != null && (!(i is DTSFGRidInput grid) || grid.Items.Count > 0)
+                    && (!(i is DTSFDropdownInput dropdown) || dropdown.Options.All(o => !string.IsNullOrEmpty(o.Text)))), listedFeature.Id);
             }
+        }
+
+        // The tests screen on a TELMERIO's heater test: with a generator switched ON, the footer button (its command, given the
+        // button, as the screen binds it) starts the test, and the status log shows it active.
+        [Fact]
+        public async Task TelmerioHeaterTestStartsAndShowsItsActiveStatusInDemoMode()
+        {
+            IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), "TELMERIO");
+            var feature = ((IDTSFContainerService)system.SystemService.GetFeatureService("DIAGNOSTICSTESTS")).GetService("DT_HeaterControlTest").ReadInitialState();
+            var generator = (DTSFDropdownInput)feature.Sections.OfType<DTSFInputSection>().Single().Inputs.First();
+            generator.SelectedOption = generator.Options.Single(o => o.Index == 1);
+            var start = feature.Sections.OfType<DTSFFooterSection>().Single().Items.Single();
+            Assert.True(start.PerformActionCommand.CanExecute(start));
+            start.PerformActionCommand.Execute(start);
+            var status = feature.Sections.OfType<DTSFStatusSection>().Single();
+            for (int i = 0; i < 50 && !status.StatusItems.Any(s => s.Status == "DT_STATUS_ACTIVE"); i++) Thread.Sleep(100);
+            Assert.Contains(status.StatusItems, s => s.Status == "DT_STATUS_ACTIVE");
         }
 
         // WorkOrderDashboardViewModel on each family whose main window offers the work-order tab in demo mode: Initialize's list and
