@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Applications.Core;
@@ -69,12 +70,20 @@ namespace EvsaNia.Tests
 
         private static bool Until(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(50); return done(); }
 
+        // Until BP74EDataService lists the node (the pack's heartbeat adds it to NodesCache, whose nodes the library-info dialogs offer).
+        internal static bool Listed(BP74ESystemService system, byte node)
+        {
+            object data = typeof(SystemService).GetField("_dataService", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(system);
+            return Until(() => ((IReadOnlyDictionary<byte, BP74ENode>)data.GetType().GetProperty("NodesCache").GetValue(data)).ContainsKey(node));
+        }
+
         // The library-info tab's serial-number button: the dialog context that ZenvivanDialogService turns into
         // ChangeSerialNumberDialogViewModel, whose OK runs the context's ChangeSerialNumberCommand for the edited rows.
         [Fact]
         public void SerialNumberButtonWritesTheProposedSerialNumberToTheNode()
         {
             Connect(5);
+            Assert.True(Listed(system, 5));
             var buttons = Tab("BP74E_DL5INFO_SVC").ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ToList();
             buttons[0].PerformActionCommand.Execute(null);
             var context = (BP74ESerialNumbersUpdateContext)dialogs.Contexts.Single();
@@ -128,6 +137,7 @@ namespace EvsaNia.Tests
         {
             objects[0x2103] = new byte[] { (byte)'8', (byte)'.', (byte)'1', 0 };
             Connect(5);
+            Assert.True(Listed(system, 5));
             Tab("BP74E_DL5INFO_SVC").ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ElementAt(2).PerformActionCommand.Execute(null);
             var context = (ApplyPackDataDialogContext)dialogs.Contexts.Single();
             context.SelectedRow = context.Rows.Single(r => r.Node.Id == 5);

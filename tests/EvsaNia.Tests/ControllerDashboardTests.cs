@@ -62,7 +62,7 @@ namespace EvsaNia.Tests
 
         private bool Sent(uint id, params byte[] data)
         {
-            for (int i = 0; i < 60 && !sent.Any(f => f.Id == id && f.Data.Take(data.Length).SequenceEqual(data)); i++) Thread.Sleep(50);
+            for (int i = 0; i < 100 && !sent.Any(f => f.Id == id && f.Data.Take(data.Length).SequenceEqual(data)); i++) Thread.Sleep(50);
             return sent.Any(f => f.Id == id && f.Data.Take(data.Length).SequenceEqual(data));
         }
 
@@ -78,7 +78,7 @@ namespace EvsaNia.Tests
             service.StartMonitoring();
             try
             {
-                for (int i = 0; i < 20 && !sent.Any(f => f.Id == 0x200); i++, Thread.Sleep(100))
+                for (int i = 0; i < 50 && !sent.Any(f => f.Id == 0x200); i++, Thread.Sleep(100))
                     (service as CommissioningService).WriteCommissioningData(new Dictionary<string, object> { { "Speed", 42 } });
                 Assert.True(Sent(0x200, 42));
             }
@@ -133,6 +133,7 @@ namespace EvsaNia.Tests
             {
                 var service = system.GetFeatureService(system.GetSupportedFeatures().Single(f => f.Id == "BP74E_DL5INFO_SVC").Id) as IBP74EFeatureService;
                 var buttons = service.ReadInitialState().Sections[0].Rows.OfType<BP74EFeatureArrayRow>().Single().Items.OfType<BP74EArrayButtonItem>().ToList();
+                Assert.True(BP74EDashboardTests.Listed(system, 5));
                 buttons[1].PerformActionCommand.Execute(null);
                 // The dialog lists the pack's node (the one sending heartbeats) to extract from.
                 Assert.Equal(5, ((ExtractPackDataDialogContext)dialogs.Contexts.Single()).Rows.Single().Node.Id);

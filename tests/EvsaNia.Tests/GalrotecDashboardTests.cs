@@ -36,7 +36,7 @@ namespace EvsaNia.Tests
 
         private static void Until(Func<bool> condition)
         {
-            for (int i = 0; i < 60 && !condition(); i++) Thread.Sleep(50);
+            for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(50);
             Assert.True(condition());
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -58,7 +59,8 @@ namespace EvsaNia.Tests
             dml.StartMonitoring(0, new List<string> { coolant.ID });
             Assert.True(await _read.WaitAsync(5000));
             _system.SystemService.CommService.Write(new Dictionary<string, ParameterValue> { { coolant.ID, new ParameterValue(coolant.ID, ValueDataType.UINT8, (byte)95) } });
-            await Task.Delay(300);
+            Func<string> last = () => { lock (rows) return rows.LastOrDefault(); };
+            for (int i = 0; i < 100 && last() != "95"; i++) await Task.Delay(50);
             dml.StopMonitoring();   // Execute_Stop, then WriteValuesToFile
             lock (rows) Assert.Equal(new[] { "90", "95" }, new[] { rows.First(), rows.Last() });
         }
@@ -68,11 +70,15 @@ namespace EvsaNia.Tests
         public async Task AppliedSampleRateSpacesTheControllerReads()
         {
             IDMLService dml = await Connect();
+            var clock = Stopwatch.StartNew();
+            var reads = new List<long>();
+            ((IDMLMonitorService)dml.MonitoringService).ReadParametersCompleted += (s, e) => { lock (reads) reads.Add(clock.ElapsedMilliseconds); };
             dml.StartMonitoring(2 * 1000, new List<string> { dml.GetAvailableParameters().Single(p => p.ID == "COOLANT_TEMP").ID });
-            Assert.True(await _read.WaitAsync(5000));
-            await Task.Delay(1200);
+            for (int i = 0; i < 100 && reads.Count < 2; i++) await Task.Delay(50);
             dml.StopMonitoring();
-            Assert.Equal(0, _read.CurrentCount);   // no second read within the 2 s
+            // Reads start 2 s apart; stamped as each completes, the second comes at least 1.5 s after the first (at the monitor's
+            // default of 1 s it would come within about 1 s).
+            lock (reads) Assert.True(reads.Count > 1 && reads[1] - reads[0] >= 1500, string.Join(", ", reads));
         }
     }
 }
