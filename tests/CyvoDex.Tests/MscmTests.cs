@@ -146,7 +146,7 @@ namespace CyvoDex.Tests
         {
             using (var mscm = new MscmSystem())
             {
-                // The tree shows a VIN that cannot be adjusted; with no rule result its tooltip is the base one.
+                // The tree shows the unit's VIN, visible and not adjustable, with the VIN's value pattern.
                 var tree = ((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree().Cast<EltaNia.Models.Feature.FnPElement>().ToDictionary(e => e.Parameter.ID);
                 Assert.Equal((@"\w+$", false, true, "1ABC"), (tree["VIN"].ValueValidationRegex, tree["VIN"].Adjustable, tree["VIN"].IsVisible, tree["VIN"].Parameter.DisplayValue));
                 // Demo mode (CommType Sim) offers no adjustment, whatever the metadata says (MAX_SPEED's says adjustable).
@@ -169,13 +169,14 @@ namespace CyvoDex.Tests
         [Fact]
         public void FnpOfAnMscmOnTheAutonomousPlatformHidesItsDemAddress()
         {
-            // No shipped MSCM lists its platform type or DEM address in its FnP: the FnP and the two parameters are the test's own.
-            using (var mscm = new MscmSystem(MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Elements\":[{\"DID\":\"ECMSN\",\"DisplayValue\":true},{\"DID\":\"DEMAddress\",\"DisplayValue\":true}],\"Parameters\":[\"ECMSN\",\"DEMAddress\"]}"),
-                MscmSystem.Parameter("ECMSN", "STRING", ",\"NameMnemonic\":\"PlatformType\",\"BitLength\":160"), MscmSystem.Parameter("DEMAddress", "UINT8", ",\"BitLength\":8")))
+            // No shipped MSCM lists its platform type or DEM address in its FnP: the FnP and the two parameters are the test's own
+            // (the platform type on the sim's PartNumber, which no shipped MSCM row names), in the system's own metadata file.
+            using (var mscm = new MscmSystem(MscmSystem.Feature("FNP", "{\"Id\":\"FNP\",\"Elements\":[{\"DID\":\"PartNumber\",\"DisplayValue\":true},{\"DID\":\"DEMAddress\",\"DisplayValue\":true}],\"Parameters\":[\"PartNumber\",\"DEMAddress\"]}"),
+                MscmSystem.Parameter("PartNumber", "STRING", ",\"NameMnemonic\":\"PlatformType\",\"BitLength\":160"), MscmSystem.Parameter("DEMAddress", "UINT8", ",\"BitLength\":8")))
             {
                 string autonomous = mscm.System.CommService.MetadataService.TranslationMetadata.Get("AutonomousPlatform", MetadataServices.Metadata.TargetMetadataType.UI);
-                mscm.System.CommService.Write(new Dictionary<string, Common.Models.ParameterValue> { { "ECMSN", new Common.Models.ParameterValue { Id = "ECMSN", Type = ValueDataType.STRING, Value = autonomous } } });
-                Assert.Equal("ECMSN", Assert.Single(((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree()).Parameter.ID);
+                mscm.System.CommService.Write(new Dictionary<string, Common.Models.ParameterValue> { { "PartNumber", new Common.Models.ParameterValue { Id = "PartNumber", Type = ValueDataType.STRING, Value = autonomous } } });
+                Assert.Equal("PartNumber", Assert.Single(((MSCMFnPService)mscm.System.GetFeatureService("FNP")).BuildTree()).Parameter.ID);
             }
         }
     }

@@ -18,8 +18,8 @@ using Xunit;
 
 namespace EvsaNia.Tests
 {
-    // The settings and help screens one step below their view models: the calls their handlers make,
-    // through the services as the program's start-up joins them, on controllers behind the adapter stand-in.
+    // The settings screen one step below its view models, through the services as the program's start-up joins them: the
+    // language and units its handlers set, on a controller behind the adapter stand-in, and the SCM passwords panel on demo TELMERIO.
     [Collection("App")]
     public class SettingsAndHelpScreenTests
     {
@@ -74,29 +74,33 @@ namespace EvsaNia.Tests
         [Fact]
         public async Task PasswordsPanelLocksUnlocksDisablesAndSetsTheControllersDomains()
         {
-            IConnectionService connection = Start();
             // The connection screen in demo mode: TELMERIO's shipped sim file.
             IVehicleSystem system = await DashboardJobsTests.ConnectInDemoMode(DashboardJobsTests.StartInDemoMode(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evsania-settings-" + Guid.NewGuid().ToString("N"))).FullName), "TELMERIO");
+            try
+            {
+                // SettingsDashboardViewModel enables the SCM passwords tab for this category; SidePanelViewModel takes the service.
+                Assert.Equal("TELMERIO", system.Controller.SystemCategory);
+                var mls = (IMLSService)system.SystemService.GetFeatureService("MLS");
+                var updated = new List<SecurityDomain>();
+                mls.MLSDomainStateUpdated += (s, e) => updated.Add(e.UpdatedPasswordType);
 
-            // SettingsDashboardViewModel enables the SCM passwords tab for this category; SidePanelViewModel takes the service.
-            Assert.Equal("TELMERIO", system.Controller.SystemCategory);
-            var mls = (IMLSService)system.SystemService.GetFeatureService("MLS");
-            var updated = new List<SecurityDomain>();
-            mls.MLSDomainStateUpdated += (s, e) => updated.Add(e.UpdatedPasswordType);
+                // MasterDomainViewModel's lock and unlock (domain 1 with the typed password); SidePanelViewModel.IsLocked.
+                mls.LockSecurityDomain(SecurityDomain.Master);
+                Assert.Contains(SecurityDomain.Master, mls.GetLockedToolSecurityDomains());
+                Assert.True(mls.ValidatePassword(1, "1234"));
+                Assert.DoesNotContain(SecurityDomain.Master, mls.GetLockedToolSecurityDomains());
 
-            // MasterDomainViewModel's lock and unlock (domain 1 with the typed password); SidePanelViewModel.IsLocked.
-            mls.LockSecurityDomain(SecurityDomain.Master);
-            Assert.Contains(SecurityDomain.Master, mls.GetLockedToolSecurityDomains());
-            Assert.True(mls.ValidatePassword(1, "1234"));
-            Assert.DoesNotContain(SecurityDomain.Master, mls.GetLockedToolSecurityDomains());
-
-            // Disable runs the controller's reset routine and holds once the controller no longer lists the domain as enabled;
-            // a set holds only once it does, which this simulated controller never reports: the panel lists it as failed.
-            Assert.True(await mls.ResetPassword(Convert.ToInt16(SecurityDomain.Master)));
-            Assert.False(await mls.SetUserPassword((int)SecurityDomain.Master, "1234"));
-            Assert.Equal(Enumerable.Repeat(SecurityDomain.Master, 4), updated);
-            EvsaNia.Common.GlobalData.DemoMode = false;
-            connection.DisconnectSystem(system);
+                // Disable runs the controller's reset routine and holds once the controller no longer lists the domain as enabled;
+                // a set holds only once it does, which this simulated controller never reports: the panel lists it as failed.
+                Assert.True(await mls.ResetPassword(Convert.ToInt16(SecurityDomain.Master)));
+                Assert.False(await mls.SetUserPassword((int)SecurityDomain.Master, "1234"));
+                Assert.Equal(Enumerable.Repeat(SecurityDomain.Master, 4), updated);
+            }
+            finally
+            {
+                EvsaNia.Common.GlobalData.DemoMode = false;
+                DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(system);
+            }
         }
     }
 }

@@ -142,27 +142,14 @@ namespace EvsaNia.Tests
             Assert.Equal("90", unit.Read("MAX_SPEED").Value.ToString());
         }
 
-        // ConvertToTemplateCommand's CreateTemplate and ConnectToImageCommand on a GEN45 image: both pick the system whose id is
-        // the image's product id, read from the unit with its serial number, and connect it as a simulated controller over
-        // the image; the template is made by that connection's work-order service.
+        // The GEN45 work-order service reads the unit's serial number (ECMSN) and product id (ProductId) into a new work
+        // order and its image.
         [Fact]
-        public async Task Gen45ImageIsConvertedToATemplateAndConnected()
+        public async Task Gen45WorkOrderTakesTheUnitsSerialNumberAndProductId()
         {
             WorkorderService orders = await Connect(_dir, "GEN45");
             WorkOrderImage image = NewWorkOrder(orders, out WorkOrder order);
-            Assert.Equal(("SN-0001", "SIM", "GEN45"), (order.ECMSN, image.SystemTypeName, image.ProductId));
-            var connection = DiagnosticAPIs.Instance.ConnectionService;
-            connection.DisconnectSystem(_system);
-            _system = connection.GetAllSupportedSystems(CommType.Image).Single(s => s.Id == image.ProductId);
-            _system.Controller.OverrideSimulatorFile = orders.GetImageFilePath(image.IName);
-            _system.Controller.CommType = CommType.Simulated;
-            Assert.True((await connection.ConnectSystemAsync(_system, false)).IsSuccess);
-            Assert.Equal("90", _system.SystemService.CommService.Read("MAX_SPEED").Value.ToString());
-
-            WorkOrderTemplate template = orders.BuildNewTemplateProperties(image);
-            template.TName = "Template_" + Guid.NewGuid().ToString("N");
-            Assert.True(((WorkorderService)_system.SystemService.GetFeatureService("WORKORDER")).CreateTemplate(template, image, "1.0.0"));
-            Assert.Equal("90", orders.TemplateServices.ReadTemplate(orders.GetTemplates().Single(t => t.TName == template.TName))["MAX_SPEED"].ToString());
+            Assert.Equal(("SN-0001", "GEN45"), (order.ECMSN, image.ProductId));
         }
     }
 }

@@ -98,7 +98,7 @@ namespace GTIS5Services.Tests
             }
         }
 
-        /// <summary>A unit running its application is unlocked and switched into its bootloader (a unit already in its bootloader is refused the unlock).</summary>
+        /// <summary>A unit running its application is unlocked and switched into its bootloader, whose security is then unlocked (27 61 the last request).</summary>
         [Fact]
         public void SecureLogonTakesAUnitFromItsApplicationIntoTheBootloader()
         {

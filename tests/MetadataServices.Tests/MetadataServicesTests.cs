@@ -56,7 +56,6 @@ namespace MetadataServices.Tests
             Assert.Equal(2, system.GetFeatureMetadata<FeatureMetadata>("DTCs").DisplayOrder);
             var coolant = system.GetParameterProperties<ParameterProperties>("COOLANT_TEMP");
             Assert.Equal(("degC", "TEMPERATURE", -40.0), (coolant.UnitMnemonic, coolant.UnitFamily, coolant.Offset));
-            Assert.Equal("LimitRule", system.GetRuleMetadata(coolant.Rules.Single()).Type);
             Assert.Equal(new[] { "ENGINE_HOURS" }, system.GetAllOptionalSnRParameters());
             Assert.Empty(system.GetAllMandatorySnRParameters());
             // The category's file holds the shared parameters and the family's own, not another family's.

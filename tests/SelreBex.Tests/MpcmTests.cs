@@ -68,8 +68,8 @@ namespace SelreBex.Tests
         /// <summary>As the program joins the family: CommFactory's comm service on the adapter, SystemFactory's system service.</summary>
         private CYLADORSystemService Open()
         {
-            // The shipped CYLADOR sim file (demo mode) answers the shared FnP id MAX_SPEED, which has no DID to address a unit by, so the
-            // unit's "<DID>_<name>" FnP rows are given here; the dataplate is the shipped one.
+            // The FnP jobs run on an FnP of two of the module's own parameters, which the adapter stand-in answers (value 7): TRNM_P
+            // (DID 0101), which a restricted build locks, and IDLE_T (DID 0102); the dataplate is the shipped one.
             new MetadataService(dir, "CYLADOR", "CYLADOR").SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "CYLADOR_Metadata.db")))
             {
