@@ -203,9 +203,9 @@ namespace CyvoDex.Services
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} Begin", mClassName, functionName));
             
             bool result;
-            // The direct MSCM comm service is tried first. Otherwise the service is expected to be
-            // the simulator, and the timeout is passed through unchanged to whichever service is
-            // used.
+            // The direct MSCM comm service is tried first, then the simulator; the timeout is passed
+            // through unchanged to whichever service is used. The flashing system's raw CAN service
+            // has no diagnostic session to change, so it gives false.
             var commService = CommService as MSCMCommService;
             if (commService != null)
             {
@@ -213,7 +213,7 @@ namespace CyvoDex.Services
             }
             else
             {
-                result = (CommService as SimCommService).GotoExtendedDiagnosticSession(timeoutMilliSeconds);
+                result = (CommService as SimCommService)?.GotoExtendedDiagnosticSession(timeoutMilliSeconds) == true;
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} End", mClassName, functionName, returnValue: new ReturnValue { Value = result, Type = typeof(bool).Name }));
             return result;

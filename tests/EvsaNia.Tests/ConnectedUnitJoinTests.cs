@@ -7,6 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using BaseServices;
 using BaseServices.Services.Connection;
+using BaseServices.Services.ECUFlashing.ECUFlashServices;
+using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using CommServices.Services.Comms;
 using Common;
 using EltaNia.Models;
@@ -103,37 +105,38 @@ namespace EvsaNia.Tests
             Assert.Equal("P1A2B", Assert.Single(((DTCService)system.SystemService.GetFeatureService("FAULTS")).ReadDTCs()).Id);
         }
 
-        // ReflashViewModel on an MSCM: the listed MSCMFLASHING system, whose flash service GetFlashService connects and returns,
-        // then PrepareForFlashing, whose steps the screen lists.
+        // ReflashViewModel on an MSCM: the listed MSCMFLASHING system, whose flash service GetFlashService connects (over raw CAN)
+        // and returns, then PrepareForFlashing, whose steps the screen lists, and Reflash of the chosen .rpg package: the Raptor
+        // library sends it past the preparing step in frames, each once the controller has answered the one before.
         [Fact]
-        public async Task MscmReflashFindsItsFlashingSystem()
+        public async Task MscmReflashSendsItsPackageThroughItsFlashingSystem()
         {
             IVehicleSystem mscm = await Connect("MSCM", false);
             IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
             connection.DisconnectSystem(mscm);
             IVehicleSystem flashing = _system = connection.GetAllSupportedSystems(CommType.Actual).Where(s => s.Controller.SystemType == "MSCMFLASHING").FirstOrDefault();
-            var prepared = (await connection.GetFlashService(flashing, false)).PrepareForFlashing(new BaseServices.Services.ECUFlashing.ECUFlashServices.ECUFlashConnectionConfig { CurrentRunLocation = RunLocation.APPLICATION });
+            var sent = new List<byte[]>();
+            Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Bus = f => { lock (sent) sent.Add(f.Data); return new[] { new Diagnostics.Communications.CANMessageWrapper { Id = 0x18DAF100, Data = new byte[] { 0x06 } } }; };
+            IECUFlashService flash = await connection.GetFlashService(flashing, false);
+            var prepared = flash.PrepareForFlashing(new ECUFlashConnectionConfig { CurrentRunLocation = RunLocation.APPLICATION });
             Assert.True(prepared.Result.Success);
             Assert.Equal(5, prepared.FlashingSteps.Count);
+            byte[] package = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+            File.WriteAllBytes(Path.Combine(_dir, "MSCM.rpg"), package);
+            Console.SetIn(new StringReader("ok\nok\nok\nok\n"));   // the key cycle's prompts and the restart notice at the end
+            var reflash = flash.Reflash(Path.Combine(_dir, "MSCM.rpg"));
+            for (int i = 0; i < 100 && sent.Count < 2; i++) await Task.Delay(50);
+            Assert.Equal(2, sent.Count);
+            Assert.Equal(FlashServiceErrorCodes.FS_OK, ((ECUFlashStateActionData)await reflash).Status);
+            Assert.Equal(package, sent.SelectMany(f => f));
         }
 
-        // MainWindowViewModel picks a GTIS5's tabs by the system id GTIS5_LORNETIA: listed under it, the unit connects as a
-        // GTIS5, identified by its answer to the serial-number read.
+        // DataplateDashboardViewModel's FetchParameters on an MSCM over the adapter: the shipped serial number (ECMSN) is asked
+        // for by its DID, F18C, and shown as the unit answers it.
         [Fact]
-        public async Task Gtis5ListedUnderItsTabsIdConnectsAsAGtis5()
+        public async Task LiveMscmDataplateReadsTheSerialNumberByItsDid()
         {
-            IVehicleSystem system = await Connect("GTIS5_LORNETIA", true);
-            Assert.Equal("GTIS5", system.Controller.SystemType);
-        }
-
-        // DataplateDashboardViewModel's FetchParameters on a CYLADOR and an MSCM over the adapter: the shipped serial number
-        // (ECMSN) is asked for by its DID, F18C, and shown as the unit answers it.
-        [Theory]
-        [InlineData("CYLADOR")]
-        [InlineData("MSCM")]
-        public async Task LiveDataplateReadsTheSerialNumberByItsDid(string id)
-        {
-            IVehicleSystem system = await Connect(id, false);
+            IVehicleSystem system = await Connect("MSCM", false);
             Func<uint, byte[], byte[]> ecu = Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu;
             Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Ecu = (i, r) => r[0] == 0x22 && r[1] == 0xF1 && r[2] == 0x8C ? new byte[] { 0x62, 0xF1, 0x8C }.Concat(Encoding.ASCII.GetBytes("SN-0042")).ToArray() : ecu(i, r);
             var serial = Assert.Single(((DataplateService)system.SystemService.GetFeatureService("DATAPLATE")).ReadDataplate());

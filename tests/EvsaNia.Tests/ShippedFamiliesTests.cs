@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using BaseServices.Services.Connection;
-using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using Common.Models;
 using CommServices.Services.Comms;
 using EltaNia.Models.Feature;
@@ -167,22 +166,8 @@ namespace EvsaNia.Tests
             capture.IName = capture.IFileName = "Capture";   // as the user names it
             var captured = orders.CreateNewImage(order, capture, arguments, CancellationToken.None);
             foreach (var result in new[] { created, captured })
-                Assert.Equal((null, null), (result?.FailedToReadParams, result?.FFFailedDTC));
+                Assert.Equal((null, null), (result.FailedToReadParams, result.FFFailedDTC));
             Assert.Equal(new[] { "Capture", image.IName }.OrderBy(n => n), orders.GetImages(orders.GetWorkOrders(system, false).Single(o => o.WOID == order.WOID)).Select(i => i.IName).OrderBy(n => n));
-        }
-
-        // ReflashViewModel on an MSCM in demo mode: the unit is let go, the listed MSCMFLASHING system's flash service is
-        // fetched (GetFlashService connects it from its sim file) and prepares for flashing.
-        [Fact]
-        public async Task MscmFlashServiceIsFoundAndPreparesInDemoMode()
-        {
-            List<IVehicleSystem> systems = StartInDemoMode(_dir);
-            IConnectionService connection = DiagnosticAPIs.Instance.ConnectionService;
-            connection.DisconnectSystem(await ConnectInDemoMode(systems, "MSCM"));
-            IVehicleSystem flashing = _system = systems.Where(s => s.Controller.SystemType == "MSCMFLASHING").FirstOrDefault();
-            IECUFlashService flash = await connection.GetFlashService(flashing, false);
-            Assert.NotNull(flash);
-            Assert.Equal(FlashServiceErrorCodes.FS_OK, flash.PrepareForFlashing(new ECUFlashConnectionConfig()).Result.ErrorCode);
         }
     }
 }

@@ -194,7 +194,6 @@ namespace VelriVex.Factory
                         return new BMSCommService(_workingDir, configs);
                     }
                 case "MSCM":
-                case "MSCMFLASHING":
                     {
                         return new MSCMCommService(_workingDir, configs);
                     }
@@ -203,6 +202,7 @@ namespace VelriVex.Factory
                         return new GTIS5CommService(_workingDir, configs);
                     }
                 case "CYLADOR Raw CAN":
+                case "MSCMFLASHING":
                     {
                         return new MSCMRawCANCommService(_workingDir, configs);
                     }
@@ -376,13 +376,13 @@ namespace VelriVex.Factory
                                 break;
                             }
                         case "CYLADOR Raw CAN":
+                        case "MSCMFLASHING":
                             {
                                 protocol = "PCAN-Raw";
                                 break;
                             }
                         case "CYLADOR":
                         case "MSCM":
-                        case "MSCMFLASHING":
                         case "ADU":
                             protocol = "J1939";
                             break;

@@ -160,8 +160,8 @@ namespace CyvoDex.Services.Comms
                 {
                     UpdateCachedValue(id, payload);
                 }
-                // Everything below reads the cache entry just stored, so a payload passed in here
-                // is always cached before it is parsed, even when the parse then fails.
+                // The payload just received is parsed below; it was cached above even when the
+                // parse then fails.
                 List<byte> rawBytes = payload.ToList();
                 if (payload != null && payload.Length > 0
                     && payload[0] == 0x62)

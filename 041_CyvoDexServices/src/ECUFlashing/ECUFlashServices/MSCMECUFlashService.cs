@@ -98,8 +98,9 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices
                 // for the rest of the preparation.
                 _ecuFlashConnectionConfig = ecuFlashConnectionConfig;
 
-                // The "as" cast gives null when the comm service is not an MSCMRawCANCommService.
-                // That null is passed on to the Raptor service unchanged.
+                // Over an adapter the flashing system's comm service is an MSCMRawCANCommService.
+                // Over the simulator the cast gives null: the Raptor service cannot start and the
+                // first step fails.
                 _raptorReflashService = new RaptorReflashService(_controller, _dataService, (this._commService as MSCMRawCANCommService), _workingDirPath);
 
                 if (BuildFlashingStates())
