@@ -32,6 +32,7 @@ namespace EvsaNia.Tests
         public void Dispose()
         {
             GlobalData.DemoMode = false;
+            Diagnostics.Communications.RP1210ExplorerWrapper.Instance.Bus = null;
             if (_system != null) DiagnosticAPIs.Instance.ConnectionService.DisconnectSystem(_system);
         }
 
