@@ -116,11 +116,16 @@ namespace BraviMex.Tests
             var folder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Torlalor Inc.\InsiteData\", "BP7Data"));
             var before = folder.Exists ? folder.GetFiles("BP7.*.log").Select(f => f.Name).ToList() : new List<string>();
             Assert.True(logGraph.StartStopLogging("1", "DL3"));
-            await Task.Delay(1500);
+            // Another test process (EvsaNia.Tests) may log into the same folder meanwhile: this log is the new one with this pack's value,
+            // read while the logging thread appends to it, so it is opened sharing the write.
+            FileInfo Logged() => folder.GetFiles("BP7.*.log").Where(f => !before.Contains(f.Name)).FirstOrDefault(f =>
+            {
+                using (var reader = new StreamReader(f.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadLine()?.StartsWith("Time") == true && reader.ReadLine()?.Contains("4660") == true;
+            });
+            FileInfo log = null;
+            for (int i = 0; i < 100 && (log = Logged()) == null; i++) await Task.Delay(50);
             Assert.False(logGraph.StartStopLogging("1", "DL3"));
-            // Another test process (EvsaNia.Tests) may log into the same folder meanwhile: this log is the new one with this pack's value.
-            var log = folder.GetFiles("BP7.*.log").Where(f => !before.Contains(f.Name)).FirstOrDefault(f =>
-                File.ReadAllLines(f.FullName) is var lines && lines.Length > 1 && lines[0].StartsWith("Time") && lines[1].Contains("4660"));
             Assert.NotNull(log);
             // The header has a column for the time and one for each parameter, as each row has.
             var written = File.ReadAllLines(log.FullName);

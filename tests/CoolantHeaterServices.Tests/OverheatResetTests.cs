@@ -31,6 +31,7 @@ namespace CoolantHeaterServices.Tests
         private byte heaterState = 4;
         private bool lockedForGood;
         private bool refuseClear;
+        private int workStates;
         private Timer broadcast;
         private CoolantHeaterSystemService system;
 
@@ -73,6 +74,8 @@ namespace CoolantHeaterServices.Tests
             Assert.True(j1939.OpenConnection(sub, false).Result.IsSuccess);
             system = new CoolantHeaterSystemService(comm, dir, dir, UnitGroup.UnitGroupMetric);
             Assert.True(system.OpenService(controller, new Dictionary<string, ICommService> { { "Key_J1939_CommService", j1939 } }).IsSuccess);
+            // Counted after the data service has taken each work-state message (its handler is attached first).
+            j1939.MessageReceived += (s, m) => Interlocked.Increment(ref workStates);
             var container = (IDTSFContainerService)system.GetFeatureService("SPECIALFEATURES");
             Assert.Contains(container.GetAvailableDTSFs(), f => f.Id == Reset);
             Assert.Throws<ArgumentException>(() => system.GetFeatureService("OTHER"));
@@ -100,7 +103,7 @@ namespace CoolantHeaterServices.Tests
             heaterState = 3;
             var reset = OpenReset();
             var button = Button(reset);
-            Thread.Sleep(500);
+            for (int i = 0; i < 50 && workStates == 0; i++) Thread.Sleep(100);
             Assert.True(button.PerformActionCommand.CanExecute(null));
             Assert.Contains("COOLANT_HEATER_RESET_SUCCESSFUL", ResetAndWait(reset, button));
             Assert.Contains(requests, r => r[0] == 0x14);

@@ -110,9 +110,8 @@ namespace FendeDex.Tests
             fcpm.WriteParameter(new Dictionary<string, object> { { "Setpoint1", 20 }, { "Setpoint2", 30 } });
 
             // The periodic frames go out on the comm service's timer.
-            Thread.Sleep(500);
-            fcpm.MonitoringService.Stop();
-            Assert.True(sent.Count(f => f.Id == Setpoint && f.Data[0] == 32 && f.Data[1] == 20 && f.Data[2] == 30) >= 2);
+            try { Until(() => sent.Count(f => f.Id == Setpoint && f.Data[0] == 32 && f.Data[1] == 20 && f.Data[2] == 30) >= 2); }
+            finally { fcpm.MonitoringService.Stop(); }
         }
 
         [Fact]

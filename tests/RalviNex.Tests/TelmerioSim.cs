@@ -11,6 +11,9 @@ using MetadataServices.Services;
 using RalviNex.Services;
 using SimServices.Services.Comms;
 
+// The test classes run one at a time, so no two TELMERIO sims connect at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RalviNex.Tests
 {
     /// <summary>

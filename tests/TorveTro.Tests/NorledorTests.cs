@@ -80,8 +80,8 @@ namespace TorveTro.Tests
             Assert.Null(LastSpeedFrame());
 
             fieldWrite = 1;
-            comm.Read(new List<string> { "FieldWriteEnable_Read" });
-            Until(() => Convert.ToDouble(comm.Read("FieldWriteEnable_Read").Value) == 1);
+            // Replies are handled on the thread pool: the switch is read again until its 1 is the one kept, not the first read's late 0.
+            Until(() => { comm.Read(new List<string> { "FieldWriteEnable_Read" }); return Convert.ToDouble(comm.Read("FieldWriteEnable_Read").Value) == 1; });
             commissioning.WriteCommissioningData(new Dictionary<string, object> { { "Speed", 150 } });
             Assert.Null(LastSpeedFrame());
             commissioning.WriteCommissioningData(new Dictionary<string, object> { { "Speed", 42 } });
@@ -137,8 +137,8 @@ namespace TorveTro.Tests
         public async Task CommissioningDropsTheValueThatIsNoNumberAndWritesTheOthers()
         {
             var commissioning = (CommissioningService)(await Connect()).GetFeatureService("COMMISSIONING");
-            commissioning.ReadInitialState();
             fieldWrite = 1;
+            commissioning.ReadInitialState();
             comm.Read(new List<string> { "FieldWriteEnable_Read", "Soh" });
             Until(() => Convert.ToDouble(comm.Read("FieldWriteEnable_Read").Value) == 1);
 

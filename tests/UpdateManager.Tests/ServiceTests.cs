@@ -58,7 +58,9 @@ namespace UpdateManager.Tests
                 Thread.Sleep(100);
             int pid = int.Parse(File.ReadAllText(lockFile).Trim());
             Assert.True(Directory.Exists(shadowCache), "the hosted domain shadow-copies UpdateManager.dll");
-            Thread.Sleep(1000); // OnStart goes on in the hosted domain after the copy
+            // OnStart goes on in the hosted domain after the copy; once it returns, mono-service catches TERM (bit 15 of SigCgt).
+            for (int i = 0; i < 50 && (Convert.ToUInt64(Array.Find(File.ReadAllLines("/proc/" + pid + "/status"), l => l.StartsWith("SigCgt:")).Substring(7).Trim(), 16) & 0x4000) == 0; i++)
+                Thread.Sleep(100);
 
             Process.Start("kill", "-TERM " + pid).WaitForExit();
             for (int i = 0; i < 100 && Directory.Exists("/proc/" + pid); i++)
