@@ -115,7 +115,7 @@ namespace CoolantHeaterServices.Tests
             heaterState = 3;
             lockedForGood = true;
             var reset = OpenReset();
-            Thread.Sleep(500);
+            for (int i = 0; i < 50 && workStates == 0; i++) Thread.Sleep(100);
             Assert.Contains("COOLANT_HEATER_RESET_FAILED", ResetAndWait(reset, Button(reset)));
         }
 
@@ -127,7 +127,7 @@ namespace CoolantHeaterServices.Tests
             refuseClear = refused;
             heaters = heaters.Take(heaterCount).ToArray();
             var reset = OpenReset();
-            Thread.Sleep(500);
+            for (int i = 0; i < 50 && workStates < heaterCount; i++) Thread.Sleep(100);
             Assert.Contains("COOLANT_HEATER_RESET_FAILED", ResetAndWait(reset, Button(reset)));
         }
 
