@@ -53,12 +53,12 @@ namespace MetadataServices.Models
                                                     UnitEntity.UFTableName + "." + UnitFamilyEntity.SymbolicName + " AS UnitFamilySymbolicName" +
                                                     " FROM " + UnitEntity.TableName + " INNER JOIN "+ 
                                                     UnitEntity.UFTableName + " ON " +
-                                                    UnitFamilyEntity.TableName + "." + UnitFamilyEntity.Id + " = " +
+                                                    UnitEntity.TableName + "." + UnitEntity.UnitFamilyId + " = " +
                                                     UnitEntity.UFTableName + "." + UnitFamilyEntity.Id;
 
         /// <summary>
-        /// UnitQuery joined on the family table's own id, pairing every unit with every family;
-        /// this one joins each unit to its own family.
+        /// UnitQuery with the join condition written from the family table's side; like UnitQuery,
+        /// it joins each unit to its own family.
         /// </summary>
         public static readonly string UnitWithFamilyQuery = UnitQuery.Substring(0, UnitQuery.LastIndexOf(" ON ")) + " ON " +
                                                     UnitFamilyEntity.TableName + "." + UnitFamilyEntity.Id + " = " +
@@ -489,7 +489,7 @@ namespace MetadataServices.Models
         /// IN takes a single bound parameter here, so it matches one key per call unless the caller
         /// expands the list itself.
         /// </summary>
-        public static readonly string GetUserPreferenceQuery = "SELECT Key, Value FROM " +
+        public static readonly string GetUserPreferenceQuery = "SELECT Key, Units AS Value FROM " +
                                                                UserPreferencesEntity.TableName +
                                                                " WHERE Key IN (@" + UserPreferencesEntity.Key + ")";
 
@@ -513,23 +513,22 @@ namespace MetadataServices.Models
         public static readonly string SaveVehicleAccessSession = "INSERT INTO " +
                                                                 UserVehicleAccessSessionsEntity.TableName +
                                                                 " VALUES (@" +
-                                                                UserVehicleAccessSessionsEntity.PrimaryKeyId + "," +
-                                                                UserVehicleAccessSessionsEntity.BaseOnUnitId + "," +
-                                                                UserVehicleAccessSessionsEntity.Site + "," +
-                                                                UserVehicleAccessSessionsEntity.DeviceId + "," +
-                                                                UserVehicleAccessSessionsEntity.DateAndTime + "," +
-                                                                UserVehicleAccessSessionsEntity.OperatorName + "," +
-                                                                UserVehicleAccessSessionsEntity.FleetId + "," +
-                                                                UserVehicleAccessSessionsEntity.VIN + "," +
-                                                                UserVehicleAccessSessionsEntity.Engine + "," +
-                                                                UserVehicleAccessSessionsEntity.Odometer + "," +
-                                                                UserVehicleAccessSessionsEntity.EngineHours + "," +
-                                                                UserVehicleAccessSessionsEntity.MachineId + "," +
-                                                                UserVehicleAccessSessionsEntity.MachineMake + "," +
-                                                                UserVehicleAccessSessionsEntity.MachineModel + "," +
-                                                                UserVehicleAccessSessionsEntity.MachineYear + "," +
-                                                                UserVehicleAccessSessionsEntity.OperatorId + "," +
-                                                                UserVehicleAccessSessionsEntity.Product + "," +
+                                                                UserVehicleAccessSessionsEntity.PrimaryKeyId + ",@" +
+                                                                UserVehicleAccessSessionsEntity.Site + ",@" +
+                                                                UserVehicleAccessSessionsEntity.DeviceId + ",@" +
+                                                                UserVehicleAccessSessionsEntity.DateAndTime + ",@" +
+                                                                UserVehicleAccessSessionsEntity.OperatorName + ",@" +
+                                                                UserVehicleAccessSessionsEntity.FleetId + ",@" +
+                                                                UserVehicleAccessSessionsEntity.VIN + ",@" +
+                                                                UserVehicleAccessSessionsEntity.Engine + ",@" +
+                                                                UserVehicleAccessSessionsEntity.Odometer + ",@" +
+                                                                UserVehicleAccessSessionsEntity.EngineHours + ",@" +
+                                                                UserVehicleAccessSessionsEntity.MachineId + ",@" +
+                                                                UserVehicleAccessSessionsEntity.MachineMake + ",@" +
+                                                                UserVehicleAccessSessionsEntity.MachineModel + ",@" +
+                                                                UserVehicleAccessSessionsEntity.MachineYear + ",@" +
+                                                                UserVehicleAccessSessionsEntity.OperatorId + ",@" +
+                                                                UserVehicleAccessSessionsEntity.Product + ",@" +
                                                                 UserVehicleAccessSessionsEntity.Duration + ")";
 
         /// <summary>
