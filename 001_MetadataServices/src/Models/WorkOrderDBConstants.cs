@@ -11,8 +11,8 @@ namespace MetadataServices.Models
 		public static readonly string AddColumnWordkordersQuery         = "ALTER TABLE workOrders ADD COLUMN done BOOLEAN DEFAULT 0 NOT NULL;";
 		/// <summary>
 		/// Despite the name, this alters workOrders and not an image table. InsertWOEntryQuery
-		/// writes this column, and CreateWorkOrdersTableQuery does not create it, so inserts need
-		/// this migration to have run.
+		/// writes this column. CreateWorkOrdersTableQuery creates it, so only older databases
+		/// need this migration to have run.
 		/// </summary>
 		public static readonly string AddColumnTemplateCreationSupportedToImagesQuery = "ALTER TABLE workOrders ADD COLUMN templateCreationSupported BOOLEAN DEFAULT 0 NOT NULL;";
 		public static readonly string SelectSpecificWOworkordersQuery   = "SELECT * FROM workOrders WHERE vin = @Vin AND orderNum = @OrderNum;";
@@ -84,7 +84,8 @@ namespace MetadataServices.Models
 																		  "vehicleType TEXT, " +
 																		  "lastModified DATETIME NOT NULL, " +
 																		  "hasPhotoOverlay BOOLEAN DEFAULT 0, " +
-																		  "done BOOLEAN NOT NULL DEFAULT 0" +
+																		  "done BOOLEAN NOT NULL DEFAULT 0, " +
+																		  "templateCreationSupported BOOLEAN DEFAULT 0 NOT NULL" +
 																		  ");";
 
 		/// <summary>
