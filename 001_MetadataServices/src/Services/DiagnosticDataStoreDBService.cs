@@ -796,6 +796,11 @@ namespace MetadataServices.Services
                 CreateDatabase(_dbFIlePath);
                 CreateTableIfNotExists();
             }
+            else
+            {
+                // Database file exists but may not contain this table yet
+                CreateTableIfNotExists();
+            }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, Conversions.MethodExit, ClassName, methodName), LogLevel.Debug);
         }
 
