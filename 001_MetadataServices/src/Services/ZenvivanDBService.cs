@@ -109,8 +109,8 @@ namespace MetadataServices.Services
             string methodName = MethodBase.GetCurrentMethod().Name;
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, EnterTranseampId, className, methodName, null, null, null), LogLevel.Debug);
             
-            // Any exception from the update is logged and swallowed, so the caller gets no signal
-            // that the parameters were not stored.
+            // Any exception from the update is logged, the connection is closed, and the exception
+            // is rethrown so the caller knows the parameters were not stored.
             try
             {
                 OpenConnection();
@@ -123,6 +123,7 @@ namespace MetadataServices.Services
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, ExceptionTranseampId, className, methodName, null, null, exception), LogLevel.Error);
                 CloseConnection();
+                throw;
             }
             
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, ReturnTranseampId, className, methodName, null, null), LogLevel.Debug);
