@@ -375,6 +375,8 @@ namespace ELFA3Services.Services.Comms
                 requestMessage.AddRange(StringToByteArray(prop.DID));
                 // The cached array is copied, so patching the request does not alter the cached
                 // read response.
+                if (dataStore[prop.DID] == null || dataStore[prop.DID].Length < 3 || dataStore[prop.DID][0] != 0x62)
+                    throw new InvalidOperationException($"No valid cached read response for {prop.DID}");
                 var tempPrepend = new byte[dataStore[prop.DID].Length];
                 dataStore[prop.DID].CopyTo(tempPrepend, 0);
                 // Swapping 0x62 for 0x2e turns the cached read reply into a write request. The DID
