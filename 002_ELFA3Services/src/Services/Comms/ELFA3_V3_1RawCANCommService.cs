@@ -117,7 +117,7 @@ namespace ELFA3Services.Services.Comms
                         MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Finished to send request messages", _className, funcName), LogLevel.DEBUG);
 
                         // Return true if the response was received, or false if the operation was cancelled by the caller
-                        return tcs.Task.IsCompleted;
+                        return tcs.Task.Status == TaskStatus.RanToCompletion;
                     }
                     catch (OperationCanceledException)
                     {
@@ -133,8 +133,11 @@ namespace ELFA3Services.Services.Comms
                         // Clear shared resource.
                         lock (_lock)
                         {
-                            this.responseCompletionSource = null;
-                            this.expectedResponsePayload = null;
+                            if (this.responseCompletionSource == tcs)
+                            {
+                                this.responseCompletionSource = null;
+                                this.expectedResponsePayload = null;
+                            }
                         }
                     }
                 }
