@@ -31,7 +31,7 @@ namespace ELFA3Services.Services.ECUCalibration
             BaseServices.Services.WebServiceWrapper webServiceWrapper = null,
             BaseServices.Services.ICalFileDecrypter calFileDecrypter = null,
             MetadataServices.Services.IAppSecurityMetadataService appSecurityMetadataService = null)
-            : base(workingDir, dataService, metadataService, null, null, null)
+            : base(workingDir, dataService, metadataService, webServiceWrapper, calFileDecrypter, appSecurityMetadataService)
         {
             this.className = this.GetType().Name;
         }
@@ -79,7 +79,7 @@ namespace ELFA3Services.Services.ECUCalibration
                     List<string> xmlFiles = GetXmlFiles(outputCalFiles);
                     List<string> cbdxFiles = GetCbdxFiles(outputCalFiles);
 
-                    var (isValid, configFile) = ReadAndValidateXmlFile(xmlFiles[0]);
+                    var (isValid, configFile) = xmlFiles.Count > 0 ? ReadAndValidateXmlFile(xmlFiles[0]) : (false, (ELFAFlashFileConfigurations)null);
 
                     // When validation fails, the unpacked list is returned as it is, with every
                     // extracted file and in extraction order.
