@@ -96,7 +96,7 @@ namespace ELFA3Services.Services.ECUCalibration
                     List<string> binFiles = GetBinFiles(outerCalibrationFilePaths);
 
                     // 4) Validate the first XML file
-                    var (isValid, config) = ReadAndValidateXmlFile(xmlFiles[0]);
+                    var (isValid, config) = xmlFiles.Count > 0 ? ReadAndValidateXmlFile(xmlFiles[0]) : (false, (ELFAFlashFileConfigurations)null);
 
                     // A valid configuration reorders the result so XML files come first, then BIN
                     // files, and files with any other extension are dropped. An invalid
