@@ -235,9 +235,9 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
 
             try
             {
-                // Tool details are set only when the service supports UDS. Other services go
-                // straight to the connection check.
-                if (m_commService is IUDSCommService udsCommService)
+                // Tool details are set only when the service supports UDS and a config is
+                // present. Otherwise the method goes straight to the connection check.
+                if (m_commService is IUDSCommService udsCommService && m_ecuFlashConnConfig != null)
                 {
                     udsCommService.SetToolDetails(m_ecuFlashConnConfig.ToolInstance, m_ecuFlashConnConfig.ToolID, m_ecuFlashConnConfig.ToolAppVersion);
                 }
