@@ -96,13 +96,13 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices
                         // failure, or an image with no contiguous blocks, returns false and leaves
                         // every property unset. The program range is inclusive: for example, start
                         // 0x8000 and length 0x400 request blocks from 0x8000 to 0x83FF. A length
-                        // of 0 makes the end wrap below start (or to ulong.MaxValue when start is
-                        // 0).
+                        // of 0 returns false.
                         if (intelHexFile.Memory != null && intelHexFile.Memory.ContiguousMemoryBlocks.Count > 0
                     && ulong.TryParse(configurationFile.EraseLength, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong eraseLength)
                     && ulong.TryParse(configurationFile.EraseStart, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong eraseStart)
                     && ulong.TryParse(configurationFile.ProgLength, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong flashLength)
                     && ulong.TryParse(configurationFile.ProgStart, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong flashStart)
+                    && flashLength > 0
                     && intelHexFile.Memory.TryGetMemoryBlocksFromRange(flashStart, flashStart + flashLength - 1, out IReadOnlyCollection<MemoryBlock> memoryBlocks))
             {
                 // The two flags are set only on the success path. A value that does not parse
