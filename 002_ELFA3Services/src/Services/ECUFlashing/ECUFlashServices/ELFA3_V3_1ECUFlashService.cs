@@ -212,8 +212,9 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices
                 // line 74.
                 IState flashInitializationState = new ECUFlashInitializationState(_dataService, _commService, _ecuFlashConnectionConfig, _vehicleSystem, _factoryProvider, ProgressType.StepProgress, _commService.MetadataService.TranslationMetadata.Get(Common.Models.Conversions.CreateStringFromBytes(new byte[] { 67, 111, 110, 102, 105, 103, 85, 112, 100, 97, 116, 101, 46, 72, 101, 97, 100, 101, 114, 46, 83, 116, 97, 114, 116, 105, 110, 103, 46, 67, 97, 112, 116, 105, 111 }), TargetMetadataType.Tooltip), new List<IState> { flashSecureLogonState, flashFinishState });
                 // This order is kept so that index 0 is the start state used by
-                // PrepareForFlashing. The states are appended without clearing, so a second
-                // successful build adds five more after the existing ones.
+                // PrepareForFlashing. States from an earlier build are cleared first, so the
+                // list holds only the five states built here.
+                _ecuFlashStates.Clear();
                 _ecuFlashStates.Add(flashInitializationState);
                 _ecuFlashStates.Add(flashSecureLogonState);
                 _ecuFlashStates.Add(flashInstallState);
