@@ -246,9 +246,8 @@ namespace ELFA3Services.Services
                     ret = commService.Write(updates);
 
                     // The returned list holds the ids that failed. The cache is updated only for
-                    // the ids not in that list, and only when at least one write failed; when
-                    // every write succeeds, the cache is left as it was.
-                    if (ret != null && ret.Count > 0)
+                    // the ids not in that list.
+                    if (ret != null)
                     {
                         IParameter param = null;
 
@@ -273,7 +272,7 @@ namespace ELFA3Services.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, $"Exception:", className, methodName, null, null, ex));
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exit", className, methodName, null, new ReturnValue() { Type = GetType(new List<string>()), Value = new List<string>() }, null));
-            return new List<string>();
+            return values?.Keys.ToList() ?? new List<string>();
         }
 
         public async Task GoToBootloaderStateAsync(int retryCount, Action<bool, int> statusMonitorCallback)
@@ -350,6 +349,7 @@ namespace ELFA3Services.Services
                             }
                             if (eraseResult == false)
                             {
+                                transferSegResult = false;
                                 statusMonitorCallback(
                                     new TransferSegmentsResultDataOM(
                                         TransferSegmentsSteps.Transferring, transferSegResult,
@@ -360,6 +360,7 @@ namespace ELFA3Services.Services
 
                             foreach (MemoryBlock memoryBlock in flashData.ApplicableBlocksForTransfer)
                             {
+                                transferSegResult = false;
                                 // A resize makes every block in this configuration request and
                                 // send EffectiveFlashSize bytes instead of its own size; shorter
                                 // block data is padded with zero bytes by Array.Resize below.
@@ -490,22 +491,24 @@ namespace ELFA3Services.Services
                                     else
                                     {
                                         //Only if the ELFA3 config file and controller platform overrides CRC calculation required should we do the CRC check.
-                                        if (flashData.IsCRCCheckRequired)
-                                            VerifyFlashCrc(
+                                        if (flashData.IsCRCCheckRequired && VerifyFlashCrc(
                                                 elfa3FlashPackageData,
                                                 sendData, 0, sendData.Length,
-                                                2000, 50);
+                                                2000, 50) == false)
+                                        {
+                                            transferSegResult = false;
+                                            statusMonitorCallback(
+                                                new TransferSegmentsResultDataOM(
+                                                    TransferSegmentsSteps.TransferExit, transferSegResult,
+                                                    elfa3FlashPackageData.EffectiveReflashSize, numberBytesTransffered));
+                                            return;
+                                        }
                                     }
 
                                     statusMonitorCallback(
                                         new TransferSegmentsResultDataOM(
                                             TransferSegmentsSteps.TransferExit, transferSegResult,
                                             elfa3FlashPackageData.EffectiveReflashSize, numberBytesTransffered));
-
-                                    // The result is reset after each block's exit report, so the
-                                    // value returned is true only when the last step reached was a
-                                    // successful chunk transfer.
-                                    transferSegResult = false;
 
                                 }
                             }
