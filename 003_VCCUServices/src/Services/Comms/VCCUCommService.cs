@@ -402,6 +402,10 @@ namespace VCCUServices.Services.Comms
             {
                 // The payload is cached before parsing, so negative or empty replies also replace
                 // the previous cache entry.
+                if (payload == null)
+                {
+                    return null;
+                }
                 StoreInCache(id, properties, payload);
                 //parse response
                 List<byte> finalBytes = _cachedPayloads[properties.DID].ToList();
@@ -759,6 +763,10 @@ namespace VCCUServices.Services.Comms
             ParameterProperties properties = GetProperties(id);
             if (properties != null)
             {
+                if (payload == null)
+                {
+                    return null;
+                }
                 StoreInCache(id, properties, payload);
                 //parse response
                 List<byte> finalBytes = _cachedPayloads[properties.DID].ToList();
