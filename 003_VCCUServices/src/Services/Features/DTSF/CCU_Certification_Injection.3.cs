@@ -44,10 +44,10 @@ namespace VCCUServices.Services.Features.DTSF
             try
             {
                 // Only the first tagged block is used, and the lazy match stops at the first
-                // closing tag. Without RegexOptions.Singleline, '.' does not cross line breaks, so
-                // Base64 split over several lines does not match. rawPemBytes then stays null and
-                // only the three header bytes are written.
-                var certInfo = Regex.Match(certificateEntries.ElementAt(processIndex).Value, @"<Continental>(?<certificate>.*?)</Continental>");
+                // closing tag. RegexOptions.Singleline lets '.' cross line breaks, so Base64 split
+                // over several lines still matches. When no block is found, the catch below fails
+                // the step.
+                var certInfo = Regex.Match(certificateEntries.ElementAt(processIndex).Value, @"<Continental>(?<certificate>.*?)</Continental>", RegexOptions.Singleline);
                 if (certInfo != null && certInfo.Success && certInfo.Groups["certificate"].Success)
                 {
                     // Throws FormatException for text that is not valid Base64. The catch below
@@ -72,6 +72,10 @@ namespace VCCUServices.Services.Features.DTSF
                             }
                         }
                     }
+                }
+                else
+                {
+                    throw new FormatException("Certificate block not found.");
                 }
             }
             catch (Exception e)
