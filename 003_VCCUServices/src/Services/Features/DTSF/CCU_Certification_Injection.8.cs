@@ -99,8 +99,8 @@ namespace VCCUServices.Services.Features.DTSF
             Common.MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", componentName, methodName,
                                 null, new ReturnValue() { Type = "Error", Value = "0x00" }, null), LogLevel.Verbose);
 
-            // injectionSucceeded is never set after its initial false, so this path returns false
-            // as well.
+            // Every step has succeeded, so injectionSucceeded is set and this path returns true.
+            injectionSucceeded = true;
             return injectionSucceeded;
         }
 
