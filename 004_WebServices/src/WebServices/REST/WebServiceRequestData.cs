@@ -26,7 +26,7 @@ namespace WebServices.REST
         public WebServiceRequestData()
         {
             ExpectedResponseDataType = ResponseDataType.String;
-            OverwriteOutputFilePath = WebManagedServicesResources.PredefinedMaxMessageSizeInBytes;
+            OverwriteOutputFilePath = null;
         }
     }
 }
