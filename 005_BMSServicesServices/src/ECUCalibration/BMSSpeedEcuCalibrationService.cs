@@ -67,7 +67,7 @@ namespace BMSServices.Services.ECUCalibration
                 DeleteFiles(localReflashList);
                 // Zero or one extracted file needs no size comparison and is returned as is, which
                 // includes returning an empty list.
-                if (result != null && result.Count <= 1)
+                if (result == null || result.Count <= 1)
                 {
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, MsgLogger.BUFFER_FORMAT, className, method.Name, null, new ReturnValue { Type = "List<string>", Value = result }, null), Applications.Core.LogLevel.DEBUG);
                     return result;
