@@ -177,6 +177,7 @@ namespace BMSServices.Services.ECUFlashing.ECUFlashServices
 
                 // The order of adding matters: PrepareForFlashing starts the state machine at
                 // index 0, so the initialisation state must be added first.
+                _ecuFlashStates.Clear();
                 _ecuFlashStates.Add(ecuFlashInitializeState);
                 _ecuFlashStates.Add(ecuFlashSecureLogonState);
                 _ecuFlashStates.Add(ecuFlashInstallState);
