@@ -21,6 +21,8 @@ namespace BMSServices.Services.Features.DTSF
 	{
 
         private string _className = nameof(ContactorOperation);
+        private CancellationTokenSource _driveCancellation;
+        private Task _driveTask;
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ContactorOperation(string featureId, IDataService dataService, IMetadataService metadataService) :base(featureId, dataService, metadataService)
 		{
@@ -49,6 +51,7 @@ namespace BMSServices.Services.Features.DTSF
 				if (IsTestRunning && CheckStopPrecondition())
 				{
 					UpdateTestStatus(OperatinStatusMnemonic_Ready);
+					_driveCancellation?.Cancel();
 					StopMonitoring();
 					IsTestRunning = false;
 					result = new DTSFResult() { Success = true };
@@ -57,9 +60,10 @@ namespace BMSServices.Services.Features.DTSF
 					return result;
 				}
 
-				if (!IsTestRunning && CheckStartPrecondition())
+				if (!IsTestRunning && (_driveTask == null || _driveTask.IsCompleted) && CheckStartPrecondition())
 				{
 					IsTestRunning = true;
+					_driveCancellation = new CancellationTokenSource();
 					UpdateTestStatus(OperatinStatus_IsInProgress);
 					StartMonitoring();
 
@@ -67,7 +71,7 @@ namespace BMSServices.Services.Features.DTSF
 					// finishes. The result returned here is therefore still the initial
 					// unsuccessful one. The later assignment inside the task does not reach the
 					// caller.
-					Task.Run(() =>
+					_driveTask = Task.Run(() =>
 					{
 						try
 						{
@@ -111,15 +115,15 @@ namespace BMSServices.Services.Features.DTSF
 			
 			
 			// Each contactor is first pulsed on for about five seconds and then handed back to the
-			// ECU. A non-null return ends the test. Both helpers always return a string, so any
-			// result, even a failure marker, leads to an early return.
-			if (DriveContactorOnThenOff("PackContactorOperationByteId", ContactorOperationFailed_ContactorOperationMainOn, ContactorOperationFailed_ContactorOperationMainOff) != null)
+			// ECU. A non-null return ends the test. Both helpers return null on success and the
+			// failure marker otherwise.
+			if (DriveContactorOnThenOff("PackContactorOperationByteId", ContactorOperationFailed_ContactorOperationMainOn, ContactorOperationFailed_ContactorOperationMainOff) != null || IsDriveCancelled())
 			{
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, "END", _className, methodName, null, new ReturnValue() { Type = nameof(result), Value = result }, null), Applications.Core.LogLevel.INFO);
                 return result;
             }
 
-			if (DriveContactorOnThenOff("PackContactorOperationById_0xC708", ContactorOperationFailed_ContactorPwmOn, ContactorOperationFailed_ContactorPwmOff) != null)
+			if (DriveContactorOnThenOff("PackContactorOperationById_0xC708", ContactorOperationFailed_ContactorPwmOn, ContactorOperationFailed_ContactorPwmOff) != null || IsDriveCancelled())
 			{
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, "END", _className, methodName, null, new ReturnValue() { Type = nameof(result), Value = result }, null), Applications.Core.LogLevel.INFO);
                 return result;
@@ -129,7 +133,7 @@ namespace BMSServices.Services.Features.DTSF
 			// sequence and returns an unsuccessful result.
 			var dialogService = ApplicationContext.ServiceLocator.GetInstance<IDialogService>(string.Empty);
 			var dialogContext = new DialogContext(_metadataService.TranslationMetadata.Get("FeatureTestMessage_Tests_EOL_PACK-DIAG073_ConfirmOperation") + Environment.NewLine + _metadataService.TranslationMetadata.Get("FeatureTestMessage_DeNergized"), MessageType.Error, ResultSelectionOptions.Yes_No, DialogResult.No);
-			if(dialogService.CreateDialog(dialogContext).ShowDialog() == DialogResult.Yes)
+			if(dialogService.CreateDialog(dialogContext).ShowDialog() == DialogResult.Yes && !IsDriveCancelled())
 			{
 				if (DriveContactor("PackContactorOperationByteId", "0x00", ContactorOperationFailed_ContactorOperationMainOn) != null) 
 				{ 
@@ -153,9 +157,9 @@ namespace BMSServices.Services.Features.DTSF
                     return result;
 				}
 
-				// Holds all three contactors closed for 10 × 500 ms = 5 s before control is
+				// Holds all three contactors closed for up to 10 × 500 ms = 5 s before control is
 				// released.
-				for (int i = 0; i < 10; i++)
+				for (int i = 0; i < 10 && !IsDriveCancelled(); i++)
 				{
 					Thread.Sleep(500);
 				}
@@ -176,6 +180,11 @@ namespace BMSServices.Services.Features.DTSF
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, "END", _className, methodName, null, new ReturnValue() { Type = nameof(result), Value = result }, null), Applications.Core.LogLevel.INFO);
             return result;
 		}
+		private bool IsDriveCancelled()
+		{
+			return _driveCancellation != null && _driveCancellation.IsCancellationRequested;
+		}
+
 		/// <summary>
 		/// Returns the last drive result. It reports a failure status when the result equals the
 		/// contactor id with "Oid" removed, which is the failure marker also used by
