@@ -204,11 +204,11 @@ namespace BMSServices.Services.Features.DTSF
                 // secs is incremented before the wait, so the first label shows 59 and the last
                 // shows 0. The loop body runs at most 60 times, one second each.
                 secs++;
-                // This waits roughly one second, in ten 100 ms sleeps. Thread.Sleep blocks the
-                // calling thread, and this loop runs before the first await of the pass.
+                // This waits roughly one second, in ten 100 ms delays. Task.Delay is awaited, so
+                // the calling thread is not blocked during the wait.
                 for (int waite = 0; waite < 10; waite++)
                 {
-                    System.Threading.Thread.Sleep(100);
+                    await Task.Delay(100);
                 }
                 PopulateLabel((60 - secs).ToString());
                 RoutineResponse response = await Task.Run((Func<RoutineResponse>)Get_Results);
@@ -226,9 +226,12 @@ namespace BMSServices.Services.Features.DTSF
             if (secs == 60 || inProgress)
             {
                 UpdateTestStatus(BMSStatusKeyMetadata.Key1); // not running
-                // Unlike PopulateLabel, this dereferences _laebelInputField without a null check.
-                // It therefore assumes the output section had at least one output.
-                _laebelInputField.Text = string.Empty;
+                // As in PopulateLabel, _laebelInputField is null when the output section had no
+                // output, so it is checked before use.
+                if (_laebelInputField != null)
+                {
+                    _laebelInputField.Text = string.Empty;
+                }
                 _isTestRunning = false;
 
                 DTSFResult result_success = new DTSFResult { Success = true };
@@ -237,13 +240,19 @@ namespace BMSServices.Services.Features.DTSF
             }
             else if (_isButtonClickCanceled)
             {
-                _laebelInputField.Text = string.Empty;
+                if (_laebelInputField != null)
+                {
+                    _laebelInputField.Text = string.Empty;
+                }
                 DTSFResult result_success = new DTSFResult { Success = true };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFO, strmsg_MethodExit, _className, methodName, null, new ReturnValue { Type = buildin_type_object, Value = result_success }));
                 return result_success;
             }
 
-            _laebelInputField.Text = string.Empty;
+            if (_laebelInputField != null)
+            {
+                _laebelInputField.Text = string.Empty;
+            }
             _isTestRunning = false;
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, strmsg_ErrorMsg, _className, methodName));
             return ReportError(error_code);
