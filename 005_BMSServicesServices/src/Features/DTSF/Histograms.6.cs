@@ -107,9 +107,9 @@ namespace BMSServices.Services.Features.DTSF
                     formattedValue = string.Format("{0}:{1}", (long)span.TotalHours, span.Minutes);
                     break;
                 case "Scaled1000":
-                    // The value is cast to ulong before it is multiplied, so the fraction is
-                    // dropped first: 2.7 gives 2000, not 2700.
-                    formattedValue = string.Format("{0}", (ulong)rawValue.Value * 1000ul);
+                    // The value is multiplied and rounded before it is cast to ulong, so the
+                    // fraction is scaled first: 2.7 gives 2700, and 1.001 gives 1001.
+                    formattedValue = string.Format("{0}", (ulong)Math.Round(rawValue.Value * 1000d));
                     break;
                 case "Hours":
                     // Integer division truncates toward zero: 7199 seconds gives 1.
