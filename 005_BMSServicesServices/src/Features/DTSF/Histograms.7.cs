@@ -43,7 +43,7 @@ namespace BMSServices.Services.Features.DTSF
             var dialog = DialogService.CreateDialog(file);
             var resultType = dialog.ShowDialog();
             // The result keeps Success = false unless changed later. The task's outcome is
-            // reported through the test status lines instead.
+            // also reported through the test status lines.
             DTSFResult result = new DTSFResult() { Success = false, };
             // Cancelling the file dialog skips loading and returns the unchanged result.
             if (DialogResult.OK == resultType)
@@ -267,8 +267,8 @@ namespace BMSServices.Services.Features.DTSF
                 // Shown only after the task has started, because the task is what sets the
                 // progress dialog's Result.
                 dialog.ShowDialog();
-                // The task's true or false value is not read here. Only the completion is awaited.
-                await executeCommandTask;
+                // The task's true or false value becomes the result's Success.
+                result.Success = await executeCommandTask;
             }
 
             await Task.Delay(10);
