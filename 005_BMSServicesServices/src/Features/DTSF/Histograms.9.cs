@@ -59,7 +59,7 @@ namespace BMSServices.Services.Features.DTSF
                 var saveProcess = Task.Run(() => SaveCSV(savepath));
                 dialog.ShowDialog();
                 // Awaiting here passes on any exception thrown by the export.
-                await saveProcess;
+                returnValue.Success = await saveProcess;
             }
             await Task.Delay(10);
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, CoreMsgCode.RETURN_VALUE, _codeBase, "ButtonSaveContactorData_Click", null, new ReturnValue { Type = "DTSFResult", Value = returnValue }));
