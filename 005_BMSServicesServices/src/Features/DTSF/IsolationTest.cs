@@ -64,7 +64,7 @@ namespace BMSServices.Services.Features.DTSF
 #pragma warning disable VSSpell001
 		/// <summary>
 		/// async void because it is a command handler; an exception here is not observed by any
-		/// caller, and _isDisabling would stay true.
+		/// caller, so it is logged here and _isDisabling is always reset.
 		/// </summary>
 		private async void DisableExecute(object e)
 #pragma warning restore VSSpell001
@@ -72,9 +72,18 @@ namespace BMSServices.Services.Features.DTSF
 			// Guards against re-entry through DisableCanExecute while the comms sequence runs.
 			_isDisabling = true;
 
-			await DoComms_Disable();
-
-			_isDisabling = false;
+			try
+			{
+				await DoComms_Disable();
+			}
+			catch (Exception ex)
+			{
+				MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, MessagePrefixes.MPG_METHOD_EXIT, _className, "DisableExecute", null, new ReturnValue() { Type = "Exception", Value = ex }), LogLevel.ERROR);
+			}
+			finally
+			{
+				_isDisabling = false;
+			}
 		}
 
 		private bool EnableCanExecute(object e)
@@ -92,9 +101,18 @@ namespace BMSServices.Services.Features.DTSF
 		{
 			_isEnabling = true;
 
-			await DoComms_Enable();
-
-			_isEnabling = false;
+			try
+			{
+				await DoComms_Enable();
+			}
+			catch (Exception ex)
+			{
+				MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, MessagePrefixes.MPG_METHOD_EXIT, _className, "EnableExecute", null, new ReturnValue() { Type = "Exception", Value = ex }), LogLevel.ERROR);
+			}
+			finally
+			{
+				_isEnabling = false;
+			}
 		}
 
 		private async Task<DTSFResult> DoComms_Enable()
