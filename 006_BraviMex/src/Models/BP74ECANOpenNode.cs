@@ -74,7 +74,8 @@ namespace BraviMex.Models
     /// InactivityTimeout
     /// </summary>
     private readonly Timer mInactivityWatchdog = new Timer(MinimumInactivityTimeout);
-    private int mInactivityTimeout = MinimumInactivityTimeout;
+    // Until a value is set, the watchdog runs with 5000 ms.
+    private int mInactivityTimeout = 5000;
     public int InactivityTimeout
     {
       get { return mInactivityTimeout; }
@@ -170,9 +171,9 @@ namespace BraviMex.Models
 
     protected bool StartInactivityTimer()
     {
-      // The interval is forced to 5000 ms on every start, which replaces any value set through
-      // InactivityTimeout.
-      mInactivityWatchdog.Interval = 5000D;
+      // The interval is reapplied from InactivityTimeout on every start, which also restarts a
+      // running countdown.
+      mInactivityWatchdog.Interval = mInactivityTimeout;
       this.mInactivityWatchdog.Start();
 
       return true;
