@@ -270,6 +270,8 @@ namespace BraviMex.Models
                                         // parameter reads and locked again once the loop finishes.
                                         this.dataService.UnlockNode(SelectedRow.Node.Id);
 
+                                        try
+                                        {
                                         foreach (PMUDataMigrationParameter migrationParameter in migrationParameters)
                                         {
                                             // Every read bypasses the cache so the archive holds
@@ -321,8 +323,11 @@ namespace BraviMex.Models
                                                         migrationParameter.Parameter.DisplayValue);
                                             }
                                         }
-
-                                        this.dataService.LockNode(SelectedRow.Node.Id);
+                                        }
+                                        finally
+                                        {
+                                            this.dataService.LockNode(SelectedRow.Node.Id);
+                                        }
 
                                         // Parameter rows and the archive are produced only when a
                                         // file name was chosen. With an empty name, the reads
