@@ -202,6 +202,7 @@ namespace BraviMex.Services
             if (result != null && result.IsSuccess)
             {
                 OnConnect();
+                _readPDOMessages = true;
                 _nodeDetectionResetEvent.Reset();
                 _nodeDetectionResetEvent.WaitOne(5000);
                 //Validate if all nodes mentioned as must present is detected at start of connection with network.
