@@ -108,6 +108,12 @@ namespace BraviMex.Services
                             // the new object is hooked up below.
                             if (existingNode != nodeService.Node)
                             {
+                                if (existingNode is BP74ECANOpenNode oldNode)
+                                {
+                                    oldNode.DetectionStateChanged -= OnUpdateActiveNodes;
+                                    if (ActiveNodes.Remove(oldNode))
+                                        OnActiveNodesChanged();
+                                }
                                 _nodes[nodeService.Id] = nodeService.Node;
                                 newNode = nodeService.Node as BP74ECANOpenNode;
                             }
