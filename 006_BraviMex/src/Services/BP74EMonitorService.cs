@@ -145,14 +145,19 @@ namespace BraviMex.Services
 
             if (_dataService is IBP74EDataService BP74EDataService)
             {
-                // The map is iterated without taking the InternalParameters lock, so adding a
-                // parameter during a pass can change the collection while it is being enumerated.
-                foreach (byte node in _monitorRequestsPerNode.Keys)
+                // The map is copied under the InternalParameters lock and the copy is iterated, so
+                // adding a parameter during a pass does not change the collection being enumerated.
+                List<KeyValuePair<byte, List<string>>> snapshot;
+                lock (InternalParameters)
                 {
-                    foreach (var parameterId in _monitorRequestsPerNode[node])
+                    snapshot = _monitorRequestsPerNode.Select(kv => new KeyValuePair<byte, List<string>>(kv.Key, kv.Value.ToList())).ToList();
+                }
+                foreach (var entry in snapshot)
+                {
+                    foreach (var parameterId in entry.Value)
                     {
                         // Raw mode is used since the monitor list shouldn't be enriched with additional metadata
-                        BP74EDataService.Read(parameterId, node, ReadWriteFlags.RawMode);
+                        BP74EDataService.Read(parameterId, entry.Key, ReadWriteFlags.RawMode);
                     }
                 }
             }
