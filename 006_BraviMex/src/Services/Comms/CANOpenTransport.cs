@@ -962,7 +962,7 @@ namespace BraviMex.Services.Comms
                     var serialNumber = Convert.ToUInt32(message.Data[4]
                                                         | message.Data[5] << 8
                                                         | message.Data[6] << 16
-                                                        | message.Data[7] << 24);
+                                                        | (uint)message.Data[7] << 24);
                     {
                         var sendMessage = new CANOpenMessage();
                         sendMessage.BuildSDOResponse(0x5E, 0x60,
