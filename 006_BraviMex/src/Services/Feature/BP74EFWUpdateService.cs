@@ -1011,16 +1011,24 @@ namespace BraviMex.Services.Feature
 					this.UpdateStatus(this._metadataService.TranslationMetadata.Get("TM1362", TargetMetadataType.None));
 					// Up to three attempts; the loop stops at the first request that reports
 					// success.
+					bool requestSent = false;
 					for (int i = 0; i < 3; i++)
 					{
 						if (this.SendCustomSdoRequest(CustomSDORequest.RebootInAppMode, nodeId))
 						{
+							requestSent = true;
 							break;
 						}
 					}
-					// The mode is checked right after the request, so if the node has not switched
-					// yet the diagnostic session is not re-entered. Once it is in application
-					// mode, the loop waits without a timeout for device state 5.
+					Stopwatch stopwatch = new Stopwatch();
+					stopwatch.Start();
+					while (requestSent && this.Target.ExecutionMode != NodeExecutionMode.Application && 30.0 > stopwatch.Elapsed.TotalSeconds)
+					{
+						Thread.Sleep(100);
+					}
+					// The node is given up to 30 s to reach application mode; otherwise the
+					// diagnostic session is not re-entered and false is returned. Once it is in
+					// application mode, the loop waits without a timeout for device state 5.
 					if (this.Target.ExecutionMode == NodeExecutionMode.Application)
 					{
 						while ((int)this.Target.DeviceState != 5)
@@ -1032,8 +1040,8 @@ namespace BraviMex.Services.Feature
 						{
 							ibp74EDataService.EnterDiagnosticSessionForAllNodes();
 						}
+						result = true;
 					}
-					result = true;
 				}
 			}
 			catch (Exception ex)
