@@ -43,13 +43,16 @@ namespace NexusServices.Services.Comms
             {
                 Dictionary<uint, ParameterValue> outputValues = new Dictionary<uint, ParameterValue>();
                 byte[] data = BuildSingleReadRequest(id, useCachedIfAvailable);
+                // A request without its identifier (the DID's reply is cached) cannot be answered,
+                // so the cached reply is parsed in place of each unit's rejection.
+                byte[] cached = data.Length == 1 ? payloadCache[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf("_"))] : null;
 
                 // One request goes to all units at once with a 3000 ms timeout; each reply is
                 // parsed on its own and stored under the unit key it came from.
                 var result = _controller.VCIChannel.ExecuteFunctionalRawRequest(_connectionID, data, 3000);
                 foreach (var response in result)
                 {
-                    ParameterValue value = ParseSingleReadResponse(response.Value, id);
+                    ParameterValue value = ParseSingleReadResponse(cached ?? response.Value, id);
                     outputValues[response.Key] = value;
                 }
 
