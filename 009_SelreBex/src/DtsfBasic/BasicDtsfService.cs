@@ -19,11 +19,11 @@ namespace DtsfBasic
     {
         public const string SERVICENAME = "WriteSetParameters";
         /// <summary>
-        /// Never cleared, so each grid build appends another 26 reads.
+        /// Cleared before each grid build, which then reads the 26 parameters again.
         /// </summary>
         private readonly List<IParameter> parameters;
         /// <summary>
-        /// Never cleared; rows from an earlier build stay in the list.
+        /// Cleared before each grid build, so only the rows of the latest build stay in the list.
         /// </summary>
         private readonly List<GridItem> gridItems;
         private string className;
@@ -56,6 +56,7 @@ namespace DtsfBasic
              methodName), LogLevel.Verbose);
             // Index 0 through 25 gives 26 reads, and each name is the prefix followed by the
             // index.
+            parameters.Clear();
             for (int index = 0; index < 26; index++)
             {
                 IParameter parameter = _dataService.Read(LocalizationHost.StringTable.GetString(6442) + index.ToString(), BaseServices.Models.ReadWriteFlags.None);
@@ -109,6 +110,7 @@ namespace DtsfBasic
                  className, methodName, arguments), LogLevel.Verbose);
             }
 
+            gridItems.Clear();
             for (int index = 0; index < parameters.Count; index++)
             {
                 GridItem item = new GridItem();
@@ -136,7 +138,7 @@ namespace DtsfBasic
                 }
             }
 
-            // The grid holds a reference to this list, so the rows from every build are all
+            // The grid holds a reference to this list, so the rows of the latest build are
             // visible in it.
             input.Items = gridItems;
             MsgLogger.Instance.WriteLine(
