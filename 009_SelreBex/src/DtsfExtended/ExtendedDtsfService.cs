@@ -19,13 +19,13 @@ namespace DtsfExtended
     {
         public const string SERVICENAME = "SetFDBAIParametersService";
         /// <summary>
-        /// Filled by BuildParameterValues and never cleared, so each grid build appends another 72
-        /// reads to those already held.
+        /// Filled by BuildParameterValues, which clears it first, so each grid build holds only its
+        /// own 72 reads.
         /// </summary>
         private readonly List<IParameter> parameters;
         /// <summary>
-        /// Also never cleared; rows from an earlier build stay in the list and are handed to the
-        /// grid again.
+        /// Cleared at the start of each row build, so only the rows of the latest build are handed
+        /// to the grid.
         /// </summary>
         private readonly List<GridItem> gridItems;
         private string className;
@@ -58,6 +58,7 @@ namespace DtsfExtended
         {
             // Names are a fixed prefix plus a decimal index, so index 0 through 71 gives 72 reads;
             // index 7 reads the prefix followed by "7".
+            parameters.Clear();
             for (int index = 0; index < 72; index++)
             {
                 // Each result is stored as returned, with no null check, so a failed read surfaces
@@ -152,11 +153,11 @@ namespace DtsfExtended
                  methodName, arguments), LogLevel.Verbose);
             }
 
+            gridItems.Clear();
             for (int index = 0; index < parameters.Count; index++)
             {
                 GridItem item = new GridItem();
-                // Id is the position in the list, so a stale list from an earlier build gives ids
-                // beyond 71.
+                // Id is the position in the list.
                 item.Id = index.ToString();
                 item.Name = parameters[index].DisplayName;
                 // The displayed value is the translated label, not the raw value.
