@@ -73,7 +73,7 @@ namespace DtsfGrid
 
                 return new DTSFResult()
                 {
-                    Success = false
+                    Success = true
                 };
             }
 
@@ -93,6 +93,7 @@ namespace DtsfGrid
                 LogLevel.Debug);
 
             // Load the current values of all our parameters...
+            _parameters.Clear();
             var o = _dataService.Read("Charge_Driver_Adapter_Setting", ReadWriteFlags.None, true);
             // The order of the reads decides the row ids. The charge setting is added first, so
             // its row gets Id "0", and the duty setting gets Id "1". The refresh loop below
@@ -193,6 +194,7 @@ namespace DtsfGrid
             }
 
             // Build the grid input items...
+            _gridItems.Clear();
             for (var i = 0; i < _parameters.Count; i++) {
                 var item = new GridItem();
                 // The Id is the row's position in _parameters, written as a string. Index 0 gives
