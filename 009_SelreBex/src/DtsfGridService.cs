@@ -16,7 +16,7 @@ internal partial class DtsfGridService : DTSFService
     private string _className;
     /// <summary>
     /// Filled by BuildParameterValues and turned into rows by BuildGridInputItems. Both methods
-    /// only append, and nothing here clears either list.
+    /// only append, and PopulateGridInput clears both lists before each fill.
     /// </summary>
     private readonly List<IParameter> _parameters;
     private readonly List<GridItem> _gridItems;
@@ -109,6 +109,8 @@ internal partial class DtsfGridService : DTSFService
         // first, because BuildGridInputItems walks _parameters to make the rows.
         if (base.PopulateGridInput(inputMetadata) is DTSFGRidInput dTSFGRidInput)
         {
+            _parameters.Clear();
+            _gridItems.Clear();
             BuildParameterValues();
             BuildGridInputItems(dTSFGRidInput);
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, null, _className, methodName, null, new ReturnValue { Value = dTSFGRidInput }, null), LogLevel.Trace);
@@ -140,7 +142,7 @@ internal partial class DtsfGridService : DTSFService
         for (int i = 0; i < _parameters.Count; i++)
         {
             GridItem gridItem = new GridItem();
-            // The row id is the loop index. On the first fill, row "7" shows parameter 5403_130_7.
+            // The row id is the loop index, so row "7" shows parameter 5403_130_7.
             gridItem.Id = i.ToString();
             gridItem.Name = _parameters[i].DisplayName;
             // The parameter's display value is shown as one of three translated status texts,
