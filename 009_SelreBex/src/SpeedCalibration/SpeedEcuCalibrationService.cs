@@ -66,7 +66,7 @@ namespace SpeedCalibration
                     methodName,
                     new List<Argument>
                     {
-                        new Argument { Name = nameof(accessToken), Value = accessToken, Type = nameof(String) },
+                        new Argument { Name = nameof(accessToken), Value = "***", Type = nameof(String) },
                         new Argument { Name = nameof(calibrationDetailsContext), Value = calibrationDetailsContext, Type = nameof(ICalibrationDetailsContext) }
                     }), LogLevel.TRACE);
             }
@@ -109,9 +109,10 @@ namespace SpeedCalibration
             {
                 Revision ecmRevision = null;
                 String calibratonPartNumber = null;
-                // Throws IndexOutOfRangeException when the code holds no dash, since Split then
+                // A code without a dash yields an empty supplier version, since Split then
                 // returns a single element.
-                string revsionSupPartVSerion = calibrationDetailsContext.CalibrationVersionCode.Split('-')[1];
+                string[] versionCodeParts = calibrationDetailsContext.CalibrationVersionCode.Split('-');
+                string revsionSupPartVSerion = versionCodeParts.Length > 1 ? versionCodeParts[1] : string.Empty;
                 // Accelra CalibrationsOverWeb
                 List<Revision> revList =
                     await
@@ -129,8 +130,8 @@ namespace SpeedCalibration
                 }
                 if (revList != null)
                 {
-                    // An empty supplier version leaves ecmRevision null, so the compare below
-                    // works against a null part number.
+                    // An empty supplier version leaves ecmRevision null, which ends the check
+                    // with an error result below.
                     if (string.IsNullOrEmpty(revsionSupPartVSerion) == false)
                     {
                         // Only the first revision is used, so the list order decides which
@@ -143,6 +144,12 @@ namespace SpeedCalibration
                         // "0045".
                         calibratonPartNumber = ecmRevision.supplierPartVersion.Split('_')[0];
                     }
+                }
+                if (ecmRevision == null)
+                {
+                    AcceleraCalibrationUpdateCheckResultDataOM result = new AcceleraCalibrationUpdateCheckResultDataOM(false, CalibrationSource.ECM, string.Empty, RevisonCalType.Invalid, new ECUCalibrationError(Convert.ToInt32(ECMErrorCodes.ECMCalibrationFileNotAvailable7), Convert.ToInt32(ECMErrorCodes.ECMCalibrationFileNotAvailable7)));
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, ShortName, className, methodName, null, new ReturnValue { Value = result, Type = nameof(CalibrationUpdateCheckResultDataOM) }), LogLevel.ERROR);
+                    return result;
                 }
                 // Ordinal comparison of strings, not numbers: "0100" ranks above "0045", but "100"
                 // ranks below "45", so both sides need the same zero-padded width. A null part
