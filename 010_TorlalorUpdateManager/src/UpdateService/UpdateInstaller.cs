@@ -465,12 +465,12 @@ namespace Torlalor.UpdateManager.UpdateService
                     if (everyone != null)
                     {
                         var everyoneAccount = everyone.Value;
-                        var updateAccess = new FileSecurity();
-                        updateAccess.AddAccessRule(
-                            new FileSystemAccessRule(everyoneAccount, FileSystemRights.FullControl, AccessControlType.Allow));
                         var fileInfoDetails = new FileInfo(installScriptUpdate.SetupLogFilename);
                         if (fileInfoDetails.Exists)
                         {
+                            var updateAccess = fileInfoDetails.GetAccessControl();
+                            updateAccess.AddAccessRule(
+                                new FileSystemAccessRule(everyoneAccount, FileSystemRights.Read, AccessControlType.Allow));
                             fileInfoDetails.SetAccessControl(updateAccess);
                         }
                     }
