@@ -208,9 +208,9 @@ namespace Torlalor.UpdateManager.UpdateService
                                 typeof(NTAccount)) as NTAccount;
                         properties["authorizedGroup"] = allUsersAccount.Value;
 
-                        // Create a custom sink provider with a higher deserialization level.
+                        // Create a custom sink provider with a restricted deserialization level.
                         BinaryServerFormatterSinkProvider sinkProvider = new BinaryServerFormatterSinkProvider();
-                        sinkProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+                        sinkProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
 
                         // Create the IPC server using the properties
                         // and channel sink provider that contains the
