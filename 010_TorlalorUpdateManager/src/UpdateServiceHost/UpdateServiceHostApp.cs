@@ -89,7 +89,10 @@ namespace Torlalor.UpdateManager.UpdateServiceHost
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnStop()
         {
-            this.Stop();
+            if (this.actualUpdateService != null)
+            {
+                this.Stop();
+            }
 
             return;
         }
@@ -209,6 +212,10 @@ namespace Torlalor.UpdateManager.UpdateServiceHost
             {
                 // When space is too low the service stops itself instead of loading the component.
                 // actualUpdateService stays null in that case.
+                string updateCachePath = this.actualAppDomain.SetupInformation.CachePath;
+                AppDomain.Unload(this.actualAppDomain);
+                this.CleanupAppDomain(updateCachePath);
+                this.actualAppDomain = null;
                 base.Stop();
             }
 
