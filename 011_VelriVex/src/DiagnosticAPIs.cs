@@ -244,10 +244,11 @@ namespace VelriVex
         /// <param name="code">The code.</param>
         public bool SetLanguageCode(LanguageCode code)
         {
-            // Reading ConnectionService builds the service if needed, so this check may create it.
+            // The connection service is only read here, never created, so no connection is active
+            // when it has not been built yet.
             // The language can change only while no connection is active, and false is returned
             // otherwise.
-            if (!(this.ConnectionService as ConnectionService).IsConnectionActive())
+            if (this._connectionService == null || !(this._connectionService as ConnectionService).IsConnectionActive())
             {
                 AppSettingsHandler.Instance.SetLanguage(code);
                 return true;
@@ -264,7 +265,7 @@ namespace VelriVex
         {
             // Units follow the same rule as the language: they are rejected while a connection is
             // active.
-            if (!(this.ConnectionService as ConnectionService).IsConnectionActive())
+            if (this._connectionService == null || !(this._connectionService as ConnectionService).IsConnectionActive())
             {
                 AppSettingsHandler.Instance.SetUnit(code);
                 return true;
