@@ -75,8 +75,8 @@ namespace EvsaNia
                 if (currentIsSelectedValue)
                 {
                     // The indicator is shown on every selection, so the close call below must
-                    // always be reached; an exception in between skips it and leaves the indicator
-                    // open.
+                    // always be reached; an exception in between is followed by the close call in
+                    // the catch block.
                     ShowDelayIndicator(Application.Current.Resources["SYSTEM_MSG"].ToString(), Application.Current.Resources["READAUDITDATA"].ToString());
                     if (AuditTrailDashboardViewModel != null)
                     {
@@ -101,6 +101,7 @@ namespace EvsaNia
             catch (Exception ex)
             {
                 MsgLogger.Instance.Log(ex, LogLevel.User_Functionality_Only);
+                CloseDelayIndicator();
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.File_Function_Only, "Exiting ", _className, functionName), LogLevel.File_Function_Only);
