@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using Microsoft.Xaml.Behaviors;
 
 namespace EvsaNia.Behaviors
@@ -81,7 +82,8 @@ namespace EvsaNia.Behaviors
         private void Window_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             // Check if the click is outside the TextBox
-            if (AssociatedObject.IsKeyboardFocusWithin && !(e.OriginalSource is TextBox))
+            if (AssociatedObject.IsKeyboardFocusWithin && !(e.OriginalSource is TextBox)
+                && !(e.OriginalSource is Visual source && AssociatedObject.IsAncestorOf(source)))
             {
                 // Move focus to the next focusable element
                 AssociatedObject.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
