@@ -6,8 +6,9 @@ using Microsoft.Xaml.Behaviors;
 namespace EvsaNia.Behaviors
 {
     /// <summary>
-    /// Rejects a keystroke when the resulting text is not an integer within MinValue..MaxValue
-    /// inclusive.
+    /// Rejects a keystroke when the resulting text is not an integer, is above MaxValue, or is a
+    /// negative value below MinValue. A non-negative value below MinValue is let through, as more
+    /// digits may still bring it into range.
     /// </summary>
     public class MinMaxRangeBehavior : Behavior<TextBox>
     {
@@ -39,7 +40,7 @@ namespace EvsaNia.Behaviors
 
             if (string.IsNullOrWhiteSpace(proposedText))
             {
-                // An empty result counts as 0, so it passes only when 0 is in range.
+                // An empty result counts as 0, so it passes only when 0 is not above MaxValue.
                 proposedText = "0";
             }
 
@@ -50,7 +51,7 @@ namespace EvsaNia.Behaviors
                 return;
             }
 
-            if (value < MinValue || value > MaxValue)
+            if (value > MaxValue || (value < MinValue && value < 0))
             {
                 e.Handled = true;
             }
