@@ -35,7 +35,7 @@ namespace EvsaNia.Behaviors
         {
             if (d is Microsoft.Web.WebView2.Wpf.WebView2 webBrowser)
             {
-                var htmlContent = (string)e.NewValue;
+                var htmlContent = (string)e.NewValue ?? string.Empty;
 
                 // NavigateToString needs a CoreWebView2, which is created here on first use.
                 await webBrowser.EnsureCoreWebView2Async();
