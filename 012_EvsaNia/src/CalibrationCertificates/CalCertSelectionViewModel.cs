@@ -230,6 +230,10 @@ namespace CalibrationCertificates
             {
                 changeConfirmButtonStateBasedOnSelection();
             }
+            else
+            {
+                changeConfirmButtonStateBasedOnSelection();
+            }
 
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "END", sClassName, sMethodName, null, null, null), LogLevel.Verbose);
