@@ -18,9 +18,8 @@ namespace EvsaNia.Converters
         {
             if ((Visibility)value == Visibility.Collapsed)
             {
-                // The value is a plain int, not a GridLength, and relies on the binding to convert
-                // it.
-                return 0;
+                // The value is a zero-width GridLength.
+                return new GridLength(0);
             }
             else
             {
