@@ -17,8 +17,8 @@ namespace FaultStatus
         private DataPanelViewModel faultFlagParameter;
         private DataPanelViewModel statusFlagParameters;
         /// <summary>
-        /// The setter raises change notification through SetPropertyValue, but PopulateRowSection
-        /// writes the field directly and so bypasses it.
+        /// The setter raises change notification through SetPropertyValue, and PopulateRowSection
+        /// assigns through it.
         /// </summary>
         public DataPanelViewModel FaultFalgParameter
 
@@ -68,15 +68,13 @@ namespace FaultStatus
                         {
                             // Each matching section replaces the panel held in the field; if a
                             // section ID appears twice, the later one wins.
-                            faultFlagParameter = new DataPanelViewModel() { HeaderText = tempSectionItem.DisplayName, Id = tempSectionItem.ID };
-                            faultFlagParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(tempSectionItem.Rows);
+                            FaultFalgParameter = new DataPanelViewModel() { HeaderText = tempSectionItem.DisplayName, Id = tempSectionItem.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(tempSectionItem.Rows) };
                             break;
                         }
 
                     case "CCVSStatusParameters":
                         {
-                            statusFlagParameters = new DataPanelViewModel() { HeaderText = tempSectionItem.DisplayName, Id = tempSectionItem.ID };
-                            statusFlagParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(tempSectionItem.Rows);
+                            StatusFalgParameters = new DataPanelViewModel() { HeaderText = tempSectionItem.DisplayName, Id = tempSectionItem.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(tempSectionItem.Rows) };
                             break;
                         }
                 }
