@@ -52,26 +52,26 @@ namespace FaultStatusPanels
                 {
 
                     case "FaultClearFed3":
-                        // This assigns the backing field, so SetPropertyValue is not called for
+                        // This assigns the property, so SetPropertyValue is called for
                         // this replacement.
-                        faultFlagParameter = new DataPanelViewModel()
+                        // Rows are converted after the header and ID in the initializer, so the
+                        // panel's header and ID are already set when Parameters is filled.
+                        FaultFalgParameter = new DataPanelViewModel()
                         {
                             HeaderText = section.DisplayName,
-                            Id = section.ID
+                            Id = section.ID,
+                            Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows)
                         };
-                        // Rows are converted after the panel is created, so the panel's header and
-                        // ID are already set when Parameters is filled.
-                        faultFlagParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
                         break;
 
 
 				   case "FaultClearActiveStatus":
-						statusFlagParameters = new DataPanelViewModel()
+						StatusFalgParameters = new DataPanelViewModel()
 						{
 							HeaderText = section.DisplayName,
-							Id = section.ID
+							Id = section.ID,
+							Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows)
 						};
-						statusFlagParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
 						break;
 
 
