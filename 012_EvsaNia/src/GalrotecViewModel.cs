@@ -97,13 +97,14 @@ namespace EvsaNia
                         _isInitialized = true;
                     }
                 }
-                // On an exception this is skipped, so the indicator may stay open.
+                // On an exception the catch below closes the indicator instead.
                 CloseDelayIndicator();
             }
             catch (Exception ex)
             {
                 // Errors are logged and swallowed so tab switching is not interrupted.
                 MsgLogger.Instance.Log(ex, LogLevel.Exception);
+                CloseDelayIndicator();
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Exiting ", _className, methodName, null, null, null), LogLevel.Trace);
         }
