@@ -187,6 +187,7 @@ namespace EvsaNia
             if (ApplicationContext.ServiceLocator.TryGetInstance<ReflashViewModel>(out ReflashViewModel reflashViewModel, string.Empty))
             {
                 this._reflashViewModel = reflashViewModel;
+                this.UpdateReflashEventHandlers();
             }
 
             // This is a class handler, so it runs for every ToolTip in the application, not only
