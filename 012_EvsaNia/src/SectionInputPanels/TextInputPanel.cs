@@ -45,8 +45,8 @@ namespace SectionInputPanels
                     {
                         // The number patterns accept up to two decimals with either ',' or '.' as
                         // the separator, for example "12,5" or "-3.25".
-                        _textValidationValue = rangeMin < 0 ? @"^(-?\d*[,.]?\d{1,2})|(\d*)$" :
-                           @"^(\d*[,.]?\d{1,2})|(\d*)$";
+                        _textValidationValue = rangeMin < 0 ? @"^((-?\d*[,.]?\d{0,2})|(\d*))$" :
+                           @"^((\d*[,.]?\d{0,2})|(\d*))$";
                     }
                 }
                 return _textValidationValue;
