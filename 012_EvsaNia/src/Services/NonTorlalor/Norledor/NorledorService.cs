@@ -50,7 +50,7 @@ namespace EvsaNia.Services.NonTorlalor.Norledor
         /// </summary>
         public IFeatureService GetFeatureService(string featureID)
         {
-            norledorFeatureService = _connectionViewModel.ConnectedItem.System.SystemService.GetFeatureService(featureID) as INorledorFeatureService;
+            norledorFeatureService = _connectionViewModel?.ConnectedItem?.System.SystemService.GetFeatureService(featureID) as INorledorFeatureService;
             return norledorFeatureService;
         }
         #endregion
