@@ -182,7 +182,10 @@ namespace EvsaNia
                                                         // Only services that returned an initial state are
                                                         // tracked, so only those are shut down on
                                                         // disconnect.
-                                                        _activeSFServices.Add(sfService);
+                                                        lock (_activeSFServices)
+                                                        {
+                                                            _activeSFServices.Add(sfService);
+                                                        }
                                                         foreach (var element in initial.Sections)
                                                         {
                                                             var displayElement = new DisplayElementViewModel<EltaNia.Models.Feature.DTSF.DTSFFeatureSection>
@@ -291,19 +294,22 @@ namespace EvsaNia
 
             if (ViewModels.ConnectionStatus.Connected != e.CurrentStatus)
             {
-                foreach (var service in _activeSFServices)
+                lock (_activeSFServices)
                 {
-                    // Each shutdown is isolated so one failing service does not stop the others
-                    // from being shut down or the list from being cleared.
-                    try
+                    foreach (var service in _activeSFServices)
                     {
-                        service?.Shutdown();
+                        // Each shutdown is isolated so one failing service does not stop the others
+                        // from being shut down or the list from being cleared.
+                        try
+                        {
+                            service?.Shutdown();
+                        }
+                        catch
+                        {
+                        }
                     }
-                    catch
-                    {
-                    }
+                    _activeSFServices.Clear();
                 }
-                _activeSFServices.Clear();
 
                 // UI-bound state is reset on the dispatcher; _isInitialized is reset there too, so
                 // a reload cannot start before the tabs are cleared.
