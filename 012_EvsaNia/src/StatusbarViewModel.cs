@@ -106,7 +106,7 @@ namespace EvsaNia
                 else
                 {
                     // Once the service is removed the field is null, and a later ConnectionChanged
-                    // from the old instance would throw when ConnectedItem is read.
+                    // from the old instance is treated as having no connected item.
                     _connectionViewModel = null;
                 }
             }
@@ -132,14 +132,14 @@ namespace EvsaNia
             {
                 // Setting ConnectedItem also forces WPF to re-query command CanExecute, so
                 // commands bound to the connection update.
-                ConnectedItem = _connectionViewModel.ConnectedItem;
+                ConnectedItem = _connectionViewModel != null ? _connectionViewModel.ConnectedItem : null;
                 if (ConnectedItem != null)
                 {
                     // Establish system terminology
                     string connectionStatus = string.Empty;
                     // This should be "Connected with: <System> <CommType>", not
                     // "Connected When <System> via <CommType>". The former makes more sense to an end-user.
-                    if (e.CurrentItem.System.Controller.CommType == CommType.FileSimulator)
+                    if (e.CurrentItem.System.Controller != null && e.CurrentItem.System.Controller.CommType == CommType.FileSimulator)
                     {
                         var simFile = System.IO.Path.GetFileName(e.CurrentItem.System.Controller.OverrideSimulatorFile);
                         connectionStatus = Application.Current.Resources["CONNECTED_TO_IMAGE"].ToString() + " " + simFile;
@@ -191,7 +191,8 @@ namespace EvsaNia
 
         void Instance_LanguageChangedEvent(object sender, System.EventArgs e)
         {
-            ConnectionStatus = System.Convert.ToString(Application.Current.Resources["EQUIPMENTDISCONNECTED"]);
+            if (ConnectedItem == null)
+                ConnectionStatus = System.Convert.ToString(Application.Current.Resources["EQUIPMENTDISCONNECTED"]);
         }
         #endregion
     }
