@@ -46,7 +46,7 @@ namespace SwitchPanels
         {
             // Numeric pattern without a minus sign, up to two decimals. Unlike TextInputPanel, it
             // never changes based on the row's limits.
-            _textValidationValue = @"^(\d*[,.]?\d{1,2})|(\d*)$";
+            _textValidationValue = @"^((\d*[,.]?\d{0,2})|(\d*))$";
 
             SwitchOnOffCommand = new Applications.Core.RelayCommand(SwitchOnOff, CanSwitchOnOff);
         }
