@@ -191,7 +191,7 @@ namespace EvsaNia
                                         if (dtsfFeature != null)
                                         {
                                             // Add to active DT instances
-                                            _activeDTServices.Add(dtsfService);
+                                            lock (_activeDTServices) { _activeDTServices.Add(dtsfService); }
 
                                             foreach (DTSFFeatureSection section in dtsfFeature.Sections)
                                             {
@@ -284,7 +284,14 @@ namespace EvsaNia
             if (e.CurrentStatus != ViewModels.ConnectionStatus.Connected)
             {
                 // Shut down the active DT services
-                foreach (var service in _activeDTServices)
+                List<IDTSFService> services;
+                lock (_activeDTServices)
+                {
+                    services = new List<IDTSFService>(_activeDTServices);
+                    // Clear active items
+                    _activeDTServices.Clear();
+                }
+                foreach (var service in services)
                 {
                     try
                     {
@@ -297,9 +304,6 @@ namespace EvsaNia
                     }
                     catch { }
                 }
-
-                // Clear active items
-                _activeDTServices.Clear();
 
                 TryInvokeActiveDispatcher(() =>
                 {
