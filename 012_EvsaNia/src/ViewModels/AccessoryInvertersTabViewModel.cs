@@ -57,18 +57,21 @@ namespace EvsaNia.ViewModels
                     case "AIRCOMPRESSORFAULTSHVLP":
                         // Each match builds a new panel and replaces the field's instance rather
                         // than updating the existing one.
-                        airCompressorFaultParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        airCompressorFaultParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        var airPanel = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
+                        airPanel.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        AirCompressorFaultParameter = airPanel;
                         break;
 
                     case "ACCOMPRESSORFAULTSHVLP":
-                        acCompressorFaultParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        acCompressorFaultParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        var acPanel = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
+                        acPanel.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        ACCompressorFaultParameter = acPanel;
                         break;
 
                     case "POWERSTEERINGFAULTSHVLP":
-                        powerSteeringFaultParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        powerSteeringFaultParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        var steeringPanel = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
+                        steeringPanel.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        PowerSteeringFaultParameters = steeringPanel;
                         break;
                 }
             }
