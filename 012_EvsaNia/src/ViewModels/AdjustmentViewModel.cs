@@ -156,8 +156,8 @@ namespace EvsaNia.ViewModels
         }
 
         /// <summary>
-        /// Async void because it is a command handler; any exception thrown after an await is not
-        /// caught here and reaches the dispatcher.
+        /// Async void because it is a command handler; an exception thrown after the reset await
+        /// is not caught here and reaches the dispatcher.
         /// </summary>
         private async void ExecuteDisablePasswordCommand(object parameter)
         {
@@ -172,9 +172,19 @@ namespace EvsaNia.ViewModels
 
             // True only when the service reports the Adjustment password was removed; both
             // branches below depend on this result.
-            bool resetResultAdj = await this.SidePanelViewModel.mlsFeatureService.ResetPassword((int)SecurityDomain.Adjustment);
-
-            TryInvokeActiveDispatcher(new Action(() => { CloseDelayIndicator(); }));
+            bool resetResultAdj = false;
+            try
+            {
+                resetResultAdj = await this.SidePanelViewModel.mlsFeatureService.ResetPassword((int)SecurityDomain.Adjustment);
+            }
+            catch (Exception unexpectedException)
+            {
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", this._className, functionName, null, null, unexpectedException), LogLevel.ERROR);
+            }
+            finally
+            {
+                TryInvokeActiveDispatcher(new Action(() => { CloseDelayIndicator(); }));
+            }
 
             if (resetResultAdj)
             {
