@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace EvsaNia.ViewModels
 {
@@ -261,7 +262,7 @@ namespace EvsaNia.ViewModels
                 contxt.ErrorCode = 167862274;
                 Applications.Core.ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("AuditTrail", errorMessage, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService dialogService2 = new ZenvivanDialogService();
-                dialogService2.CreateDialog(contxt).ShowDialog();
+                Application.Current.Dispatcher.Invoke(() => dialogService2.CreateDialog(contxt).ShowDialog());
                 MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Error, "Exception occurred ", _className, functionName, null, null, ex), LogLevel.Error);
             }
             catch (Exception ex)
@@ -274,7 +275,7 @@ namespace EvsaNia.ViewModels
                 contxt.ErrorCode = 167862273;
                 Applications.Core.ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("AuditTrail", errorMessage, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService dialogService2 = new ZenvivanDialogService();
-                dialogService2.CreateDialog(contxt).ShowDialog();
+                Application.Current.Dispatcher.Invoke(() => dialogService2.CreateDialog(contxt).ShowDialog());
                 MsgLogger.Instance.WriteLine(global::Common.Models.Conversions.BuildLogMsg(LogLevel.Error, "Exception occurred ", _className, functionName, null, null, ex), LogLevel.Error);
             }
         }
@@ -362,7 +363,7 @@ namespace EvsaNia.ViewModels
                 finally
                 {
                     //To Close the Waiting Dialog
-                    contxt.Result = DialogResult.Ok;
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() => contxt.Result = DialogResult.Ok), DispatcherPriority.ApplicationIdle);
                 }
                 return true;
             });
