@@ -56,18 +56,15 @@ namespace EvsaNia.ViewModels
                 {
                     case "SOFTWAREVERSION":
                         // Each match replaces the panel field with a newly built instance.
-                        softwareVersionParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        softwareVersionParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        SoftwareVersionParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
 
                     case "WARNINGS":
-                        warningParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        warningParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        WarningParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
 
                     case "ERRORS":
-                        errorParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        errorParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        ErrorParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                 }
             }
