@@ -152,7 +152,7 @@ namespace EvsaNia.ViewModels
           }
 
           // Save the columns for later use.
-          ReflashContext.BMCStatusRow.AttachProperty("Columns", bmcColumnCollection);
+          ReflashContext.BMCStatus.AttachProperty("Columns", bmcColumnCollection);
         }
 
 
