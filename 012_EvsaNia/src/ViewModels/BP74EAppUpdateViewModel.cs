@@ -22,6 +22,7 @@ namespace EvsaNia.ViewModels
     private BP74EAppUpdateReflashViewModel _bp74eReflashViewModel;
     private bool _isInitialized = false;
     private bool _isInitializing = false;
+    private BP74ECANOpenNode _target;
 
     public BP74EAppUpdateViewModel(IDL5FWUpdateService dL5FWUpdateService)
     {
@@ -60,6 +61,8 @@ namespace EvsaNia.ViewModels
         // while the device answers.
         Task.Run(() =>
         {
+          try
+          {
           if (_bp74eAppReflashService != null)
           {
             BP74EFeature initialState = _bp74eAppReflashService.ReadInitialState();
@@ -88,6 +91,7 @@ namespace EvsaNia.ViewModels
               {
                 // The mode handler is hooked only to a target present now; a target set later is
                 // only picked up by the target changed handler.
+                _target = _bp74eAppReflashService.Target;
                 _bp74eAppReflashService.Target.ExecutionModeChanged += OnTargetExecutionModeChanged;
 
                 UpdateActiveItem();
@@ -99,6 +103,11 @@ namespace EvsaNia.ViewModels
             // If the service is null, initialization stays incomplete and the next selection tries
             // again.
             _isInitialized = true;
+          }
+          }
+          catch (Exception ex)
+          {
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, "Exception " + ex.Message, _className, methodName));
           }
 
           _isInitializing = false;
@@ -155,6 +164,18 @@ namespace EvsaNia.ViewModels
       string methodName = "OnReflashServiceTargetChanged";
 
       MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Info, "Entered ", _className, methodName));
+
+      if (_target != null)
+      {
+        _target.ExecutionModeChanged -= OnTargetExecutionModeChanged;
+      }
+
+      _target = e;
+
+      if (_target != null)
+      {
+        _target.ExecutionModeChanged += OnTargetExecutionModeChanged;
+      }
 
       UpdateActiveItem();
 
