@@ -137,20 +137,31 @@ namespace EvsaNia.ViewModels
                 // The read runs off the UI thread so selecting the screen does not block on the
                 // device; Context is set from this worker thread.
                 Task.Run(() => {
-                    if (Service != null)
+                    try
                     {
-                        BP74EBLUpdateFeature state = Service.ReadInitialState() as BP74EBLUpdateFeature;
-                        if (state != null)
+                        if (Service != null)
                         {
-                            Context = state;
+                            BP74EBLUpdateFeature state = Service.ReadInitialState() as BP74EBLUpdateFeature;
+                            if (state != null)
+                            {
+                                Context = state;
+                            }
+                            // Marked initialized even when the result is not a BP74EBLUpdateFeature,
+                            // so a wrong state type is not read again.
+                            _isInitialized = true;
                         }
-                        // Marked initialized even when the result is not a BP74EBLUpdateFeature,
-                        // so a wrong state type is not read again.
-                        _isInitialized = true;
                     }
-                    // Cleared in every case so that a missing Service allows another attempt on
-                    // the next selection.
-                    _isInitializing = false;
+                    catch (Exception ex)
+                    {
+                        MsgLogger.Instance.WriteLine(_className + " " + functionName + ": " + ex.Message, LogLevel.DEBUG);
+                        return false;
+                    }
+                    finally
+                    {
+                        // Cleared in every case so that a missing Service or a failed read allows
+                        // another attempt on the next selection.
+                        _isInitializing = false;
+                    }
                    
                     return true;
                 });
