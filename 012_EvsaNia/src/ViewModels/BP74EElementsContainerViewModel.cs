@@ -29,6 +29,7 @@ namespace EvsaNia.ViewModels
         /// </summary>
         private bool _isInitialized = false;
         private bool _isInitializing = false;
+        private volatile bool _isSelected = false;
 
         public BP74EFeature InternalFeature { get; private set; }
 
@@ -106,6 +107,7 @@ namespace EvsaNia.ViewModels
             }
 
             base.OnIsSelectedChanged(currentIsSelectedValue);
+            _isSelected = currentIsSelectedValue;
 
             // On Feature selected or not
             if (FeatureService != null)
@@ -119,6 +121,8 @@ namespace EvsaNia.ViewModels
                         _isInitializing = true;
                         Task.Run(() =>
                         {
+                          try
+                          {
                             if (FeatureService != null)
                             {
                                 InternalFeature = FeatureService.ReadInitialState();
@@ -139,13 +143,21 @@ namespace EvsaNia.ViewModels
                                 }
                             }
 
-                            // StartFeature runs only once the state has been read; a null read
-                            // skips it and leaves a retry for the next selection.
-                            if (_isInitialized)
+                            // StartFeature runs only once the state has been read and the feature
+                            // is still selected; a null read skips it and leaves a retry for the next selection.
+                            if (_isInitialized && _isSelected)
                             {
                                 FeatureService.StartFeature();
                             }
-                            _isInitializing = false;
+                          }
+                          catch (Exception e)
+                          {
+                              MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessages.FUNCTION_EXCEPTION, _className, functionName, null, null, e), LogLevel.ERROR);
+                          }
+                          finally
+                          {
+                              _isInitializing = false;
+                          }
 
                             return true;
                         });
