@@ -840,10 +840,8 @@ namespace EvsaNia.ViewModels
                             else if (_localCalibrationAvailabilityResult != null)
                             {
                                 // Found nothing locally even though the lookup returned a result,
-                                // so the whole command runs again, recursively, on this worker
-                                // thread. It keeps recursing while the store keeps reporting not
-                                // found.
-                                ExecuteDownloadAndInstallBtnCommand(obj);
+                                // so this is logged and the display is refreshed below.
+                                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Downloaded calibration not found in local store", _className, FUNCTION_NAME));
                             }
                             // The labels are bound, so they are refreshed on the UI dispatcher.
                             TryInvokeActiveDispatcher(() =>
@@ -861,7 +859,14 @@ namespace EvsaNia.ViewModels
 
                 dialog.ShowDialog();
 
-                await download;
+                try
+                {
+                    await download;
+                }
+                catch (Exception ex)
+                {
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Exception occurred ", _className, FUNCTION_NAME, exception: ex));
+                }
             }
             else if (_isLocalCalRevisionAvailable)
             {
