@@ -24,6 +24,7 @@ namespace EvsaNia.ViewModels
         private DataPanelViewModel statusValueParameters = new DataPanelViewModel();
         private DataPanelViewModel statusIndicatorParameters = new DataPanelViewModel();
         private DataPanelViewModel controlInputParameters = new DataPanelViewModel();
+        private static CommissioningTabViewModel subscribedInstance;
 
 
 
@@ -34,6 +35,11 @@ namespace EvsaNia.ViewModels
         {
             // The handler is attached to a shared mediator instance, so every constructed instance
             // receives every DataChanged event until it is detached.
+            if (subscribedInstance != null)
+            {
+                Mediator.Instance.DataChanged -= subscribedInstance.Instance_DataChanged;
+            }
+            subscribedInstance = this;
             Mediator.Instance.DataChanged += Instance_DataChanged;
         }
         #endregion
