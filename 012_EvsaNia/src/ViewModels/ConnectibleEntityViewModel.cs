@@ -54,11 +54,12 @@ namespace EvsaNia.ViewModels
                         case RunLocation.Unknown:
                             break;
                         case RunLocation.BootLoader:
-                            this._system.Controller.SystemIdentifiers.TryGetValue("ControllerName", out object controllerName);
+                            object controllerName = null;
+                            this._system?.Controller?.SystemIdentifiers.TryGetValue("ControllerName", out controllerName);
                             string title = (controllerName as ParameterValue)?.Value?.ToString();
                             if (string.IsNullOrEmpty(title))
                             {
-                                title = _system.Title;
+                                title = _system?.Title;
                             }
                             DisplayTitle = $"{title} {(global::System.Windows.Application.Current.Resources["RUNLOCATIONBOOT"])}";
                             ShowExpander = false;
@@ -269,7 +270,8 @@ namespace EvsaNia.ViewModels
         #region Public Methods
         public object Clone()
         {
-            return new ConnectibleEntityViewModel(System, this.ConnectDisconnectCommand, this.IsAutoScanned, this.CurrentRunLocation)
+            IVehicleSystem clonedSystem = ((ICloneable)this.System).Clone() as IVehicleSystem;
+            return new ConnectibleEntityViewModel(clonedSystem, this.ConnectDisconnectCommand, this.IsAutoScanned, this.CurrentRunLocation)
                 {
                     ShowExpander = this.ShowExpander,
                     ShowItemsCount = this.ShowItemsCount,
@@ -277,8 +279,7 @@ namespace EvsaNia.ViewModels
                     DisplayTitle = this.DisplayTitle,
                     ConnectDisconnectButtonText = this.ConnectDisconnectButtonText,
                     IconUnicode = this.IconUnicode,
-                    ConnectionConfigurator = this.ConnectionConfigurator,
-                    System = ((ICloneable)this.System).Clone() as IVehicleSystem
+                    ConnectionConfigurator = this.ConnectionConfigurator
                 };
         }
         #endregion Public Methods
