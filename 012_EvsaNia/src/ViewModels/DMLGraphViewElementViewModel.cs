@@ -213,8 +213,8 @@ namespace EvsaNia.ViewModels
                     {
                         StrokeThickness = 2,
                     },
-                    MaxLimit = MaxLimitXAxis,
-                    MinLimit = 0,
+                    MaxLimit = MaxLimitXAxis > 0 ? MaxLimitXAxis : (double?)null,
+                    MinLimit = MaxLimitXAxis > 0 ? 0 : (double?)null,
                 }
             };
 
