@@ -52,8 +52,7 @@ namespace EvsaNia.ViewModels
                 if (column.Visibility == Visibility.Visible)
                 {
                     // Only text and template columns get a DataTable column; other visible column
-                    // types get none here but still take a cell in the row loop, which can shift
-                    // or overrun the column index.
+                    // types get none here and are skipped in the row loop as well.
                     if (column is DataGridTextColumn textColumn)
                     {
                         dataTable.Columns.Add(textColumn.Header?.ToString());
@@ -80,7 +79,7 @@ namespace EvsaNia.ViewModels
                     foreach (var column in grid.Columns)
                     {
                         // Step 1: Only add cell data for visible columns
-                        if (column.Visibility == Visibility.Visible)
+                        if (column.Visibility == Visibility.Visible && (column is DataGridTextColumn || column is DataGridTemplateColumn))
                         {
                             string cellValue = string.Empty;
                             if (column is DataGridBoundColumn boundColumn)
@@ -137,8 +136,8 @@ namespace EvsaNia.ViewModels
                             }
                             else
                             {
-                                // Bound and template columns are handled above; any other visible
-                                // column type is written as "N/A".
+                                // Bound and template columns are handled above; any other column
+                                // type reaching here would be written as "N/A".
                                 cellValue = "N/A";
                             }
                             dataRow[columnIndex] = cellValue;
@@ -240,7 +239,7 @@ namespace EvsaNia.ViewModels
                 if (frameworkElement != null)
                 {
                     // Loop through all TextBlocks or specific element types you're interested in
-                    foreach (var textBlock in FindVisualChildren<TextBlock>(frameworkElement))
+                    foreach (var textBlock in (frameworkElement is TextBlock rootTextBlock ? (IEnumerable<TextBlock>)new[] { rootTextBlock } : FindVisualChildren<TextBlock>(frameworkElement)))
                     {
                         var binding = BindingOperations.GetBinding(textBlock, TextBlock.TextProperty);
                         if (binding != null)
