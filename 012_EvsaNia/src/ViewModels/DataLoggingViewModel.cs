@@ -161,6 +161,12 @@ namespace EvsaNia.ViewModels
             // The command parameter is a bool. True starts logging and false stops it.
             if ((bool)startDataLogging)
             {
+                int loggingValue;
+                if (!int.TryParse(NumericDisplayValueText, out loggingValue))
+                {
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, "Exiting ", _className, methodName, null, null), LogLevel.Trace);
+                    return;
+                }
                 // The name carries a timestamp to the minute, so two starts within the same minute
                 // produce the same file name.
                 string datalogfileName = string.Format("SNLIBLog - Signal - {0:yy-MM-dd_HH-mm}.csv", DateTime.Now);
@@ -169,7 +175,7 @@ namespace EvsaNia.ViewModels
                 // equals datalogfileName.
                 DataLoggingPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorlalorServiceDiagnostics", "Data", datalogfileName);
 
-                (galrotecService.galrotecFeatureService as DataLoggingService).StartDataLogging(Convert.ToInt32(NumericDisplayValueText), datalogfileName);
+                (galrotecService.galrotecFeatureService as DataLoggingService).StartDataLogging(loggingValue, datalogfileName);
 
             }
             else
