@@ -41,10 +41,11 @@ namespace EvsaNia.ViewModels
                         {
                             // A new panel is built for each matching section, so rows from an
                             // earlier call are not kept.
-                            em2FaultParameter = new DataPanelViewModel();
-                            em2FaultParameter.HeaderText = section.DisplayName;
-                            em2FaultParameter.Id = section.ID;
-                            em2FaultParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                            var panel = new DataPanelViewModel();
+                            panel.HeaderText = section.DisplayName;
+                            panel.Id = section.ID;
+                            panel.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                            EM2FaultParameter = panel;
                             break;
                         }
                 }
