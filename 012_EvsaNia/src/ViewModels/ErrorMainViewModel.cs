@@ -23,6 +23,7 @@ namespace EvsaNia.ViewModels
     {
         private string _className = "ErrorMainViewModel";
         private DispatcherTimer dispatcherTimer = new DispatcherTimer();
+        private readonly object detectedFaultsLock = new object();
 
         #region Getters & Setters
         private ErrorViewModel fCCErrorViewModel;
@@ -322,15 +323,22 @@ namespace EvsaNia.ViewModels
                 {
                     // One entry per ParamID, so a flag that repeats "1" keeps its first time
                     // stamp.
-                    if (!DetectedFaultsAndAlarms.Any(f => f.ParamID == parameter.ID))
+                    bool isNewEntry = false;
+                    lock (detectedFaultsLock)
                     {
-                        DetectedFaultsAndAlarms.Add(new DetectedFaultAndAlarm() 
+                        if (!DetectedFaultsAndAlarms.Any(f => f.ParamID == parameter.ID))
                         {
-                            ParamID = parameter.ID,
-                            Name = parameter.DisplayName,
-                            TimeStamp = currentTime 
-                        });
-
+                            DetectedFaultsAndAlarms.Add(new DetectedFaultAndAlarm() 
+                            {
+                                ParamID = parameter.ID,
+                                Name = parameter.DisplayName,
+                                TimeStamp = currentTime 
+                            });
+                            isNewEntry = true;
+                        }
+                    }
+                    if (isNewEntry)
+                    {
                         string error = $"{currentTime} - {parameter.DisplayName}";
                         // Update the ObservableCollection by calling the "Invoke" method of the Dispatcher (needed because it's being updated
                         // by a background thread)
@@ -344,10 +352,13 @@ namespace EvsaNia.ViewModels
                 {
                     // Only the tracked entry is removed; its line stays in ErrorList until the
                     // clear command rebuilds the list.
-                    var deactivatedFault = DetectedFaultsAndAlarms.FirstOrDefault(f => f.ParamID == parameter.ID);
-                    if (deactivatedFault != null)
+                    lock (detectedFaultsLock)
                     {
-                        DetectedFaultsAndAlarms.Remove(deactivatedFault);
+                        var deactivatedFault = DetectedFaultsAndAlarms.FirstOrDefault(f => f.ParamID == parameter.ID);
+                        if (deactivatedFault != null)
+                        {
+                            DetectedFaultsAndAlarms.Remove(deactivatedFault);
+                        }
                     }
                 }
 
@@ -385,10 +396,13 @@ namespace EvsaNia.ViewModels
             if (ErrorList.Count > 0)
             {
                 ErrorList.Clear();
-                foreach (var fault in DetectedFaultsAndAlarms)
+                lock (detectedFaultsLock)
                 {
-                    string error = $"{fault.TimeStamp} - {fault.Name}";
-                    ErrorList.Add(error);
+                    foreach (var fault in DetectedFaultsAndAlarms)
+                    {
+                        string error = $"{fault.TimeStamp} - {fault.Name}";
+                        ErrorList.Add(error);
+                    }
                 }
             }
 
