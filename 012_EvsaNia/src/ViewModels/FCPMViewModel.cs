@@ -15,6 +15,7 @@ namespace EvsaNia.ViewModels
     public class FCPMViewModel : BaseGalrotecFeatureViewModel
     {
         private string _className = "FCPMViewModel";
+        private static FCPMViewModel _currentInstance;
         private DataPanelViewModel fCPMA1Parameters = new DataPanelViewModel();
         private DataPanelViewModel fCPMA2Parameters = new DataPanelViewModel();
         private DataPanelViewModel fCPMA3Parameters = new DataPanelViewModel();
@@ -64,6 +65,11 @@ namespace EvsaNia.ViewModels
         /// </summary>
         public FCPMViewModel()
         {
+            if (_currentInstance != null)
+            {
+                Mediator.Instance.modifiedParamValue -= _currentInstance.Instance_CustomUpDownNumericParamValue;
+            }
+            _currentInstance = this;
             Mediator.Instance.modifiedParamValue += Instance_CustomUpDownNumericParamValue;
         }
 
