@@ -73,10 +73,9 @@ namespace EvsaNia.ViewModels
         }
 
         /// <summary>
-        /// The pattern accepts digits, '/' and '-' in any order, so it does not by itself guarantee
-        /// text that Convert.ToInt16 can parse.
+        /// The pattern accepts whole numbers with an optional leading '-'.
         /// </summary>
-        private string textValidationValue = "^[0-9/-]+$";
+        private string textValidationValue = "^-?[0-9]+$";
         public string TextValidationValue
         {
             get => textValidationValue;
@@ -99,10 +98,11 @@ namespace EvsaNia.ViewModels
         /// <param name="obj"></param>
         private void Execute_NumericDecreaseButtonCommand(object obj)
         {
-            // Convert.ToInt16 throws on text that is not a number or falls outside -32768..32767.
-            // The validation pattern allows '-' and '/', so text such as "1-2" passes validation
-            // but fails here. Nothing holds the node number at a lower bound of 0 or 1.
-            NumericDisplayValueText = (Convert.ToInt16(NumericDisplayValueText) - 1).ToString();
+            // Text that is not a number or falls outside -32768..32767 is left as it is.
+            // Nothing holds the node number at a lower bound of 0 or 1.
+            if (!short.TryParse(NumericDisplayValueText, out short nodeValue))
+                return;
+            NumericDisplayValueText = (nodeValue - 1).ToString();
         }
         /// <summary>
         /// Check decrement button is enable or not
@@ -129,8 +129,10 @@ namespace EvsaNia.ViewModels
         private void Execute_NumericIncreaseButtonCommand(object obj)
         {
             // The value is parsed as a 16-bit number, so stepping up from 32767 goes outside the
-            // Int16 range, and the next press after that throws.
-            NumericDisplayValueText = (Convert.ToInt16(NumericDisplayValueText) + 1).ToString();
+            // Int16 range, and the next press after that does nothing.
+            if (!short.TryParse(NumericDisplayValueText, out short nodeValue))
+                return;
+            NumericDisplayValueText = (nodeValue + 1).ToString();
         }
         /// <summary>
         /// Getter and Setter for checkBoxPanelViewModel 
