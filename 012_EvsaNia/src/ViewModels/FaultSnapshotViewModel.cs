@@ -39,9 +39,9 @@ namespace EvsaNia.ViewModels
             FaultData = new ObservableCollection<SnapshotData>();
 
             // Rows are built from the first record's items only; the second record is read at the
-            // same index, so it must hold at least as many items. An element with no records fails
-            // here.
-            for (int i = 0; i < element.DataRecords[0].DataItems.Count; ++i) {
+            // same index, so it must hold at least as many items. An element with no records, or
+            // whose records could not be read, yields no rows.
+            for (int i = 0; element.DataRecords?.Count > 0 && i < element.DataRecords[0].DataItems.Count; ++i) {
                 SnapshotData data = new SnapshotData();
                 data.Description = element.DataRecords[0].DataItems[i].DisplayName;
                 // The first occurrence is shown only when the first record has id 1; any other id
