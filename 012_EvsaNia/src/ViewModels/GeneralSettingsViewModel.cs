@@ -82,7 +82,7 @@ namespace EvsaNia.ViewModels
             // With nothing connected the work-order toggle is enabled. It is restricted only once
             // a connected item exists.
             isWOCheckboxEnable = true;
-            if (_connectionViewModel.ConnectedItem != null)
+            if (_connectionViewModel?.ConnectedItem != null)
             {
                 isWOCheckboxEnable = CanWorkOrderTogglebuttonEnabled();
             }
@@ -745,8 +745,7 @@ namespace EvsaNia.ViewModels
             }
             set
             {
-                // SetPropertyValue receives a field that already holds the new value.
-                isWOCheckboxEnable = value;
+                // SetPropertyValue stores the new value and raises the change notification.
                 SetPropertyValue(ref isWOCheckboxEnable, value, true);
             }
         }
