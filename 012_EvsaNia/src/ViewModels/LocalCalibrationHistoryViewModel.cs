@@ -67,10 +67,17 @@ public class LocalCalibrationHistoryViewModel : CalibrationHistoryTabViewModel
         // table already built.
         if (currentIsSelectedValue && !_isInitialized)
         {
-            await LoadAsync();
-            // The flag is set only after the load finishes, so a second selection while the first
-            // load is still running starts another load.
-            _isInitialized = true;
+            try
+            {
+                await LoadAsync();
+                // The flag is set only after the load finishes, so a second selection while the first
+                // load is still running starts another load.
+                _isInitialized = true;
+            }
+            catch (Exception ex)
+            {
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Verbose, $"Exception: {ex.Message}", _className, methodName));
+            }
         }
 
         MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Verbose, $"Exiting ", _className, methodName));
