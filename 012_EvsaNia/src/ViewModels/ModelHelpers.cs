@@ -17,9 +17,8 @@ namespace EvsaNia.ViewModels
     public static class DataModelBuilder
     {
         /// <summary>
-        /// Appends to the caller's collection in DisplayOrder. A row type not listed keeps the view
-        /// model from the previous row, and if it is the first row the view model is null. Header
-        /// rows are skipped.
+        /// Appends to the caller's collection in DisplayOrder. A row type not listed gets a plain
+        /// base view model. Header rows are skipped.
         /// </summary>
         public static void GetDataModelPanelData(List<FendeDex.Models.GalrotecFeatureSectionRow> rows, ObservableCollection<DataModelPanel> dataModelPanels)
         {
@@ -43,11 +42,10 @@ namespace EvsaNia.ViewModels
                         break;
                     case "CustomUpDown":
                         dataModel = new CustomUpDownRowModelVM();
-                        // Count is read before the null check below, so a row with null
-                        // OptionalControls throws here before the check is reached.
-                        int controlsCount = ((FendeDex.Models.CustomUpDownRow)row).OptionalControls.Count();
+                        // A row with null OptionalControls counts as having no controls.
+                        int controlsCount = ((FendeDex.Models.CustomUpDownRow)row).OptionalControls?.Count() ?? 0;
                         (dataModel as CustomUpDownRowModelVM).NumericDisplayValueText = row.Parameter.DisplayValue;
-                        ((FendeDex.Models.CustomUpDownRow)row).OptionalControls = ((FendeDex.Models.CustomUpDownRow)row).OptionalControls.OrderBy(x => x.DisplayOrder).ToList();
+                        ((FendeDex.Models.CustomUpDownRow)row).OptionalControls = ((FendeDex.Models.CustomUpDownRow)row).OptionalControls?.OrderBy(x => x.DisplayOrder).ToList();
                         if(((FendeDex.Models.CustomUpDownRow)row).OptionalControls != null)
                         {
                             // The first unit is always collapsed. One control shows only the first
@@ -98,13 +96,12 @@ namespace EvsaNia.ViewModels
                         ((NameButtonLableRowModelVM)dataModel).Color = ((FendeDex.Models.GalrotecStdRow)row).Color;
                         break;
                     default:
+                        dataModel = new DataModelPanel();
                         break;
                 }
                 if (row.RowType != "Header")
                 {
-                    // A list entry is added for each non-header row. When one row type is unknown,
-                    // the same view model instance can be added twice and its DataRow changed to
-                    // the later row.
+                    // A list entry is added for each non-header row.
                     dataModel.DataRow = row;
                     dataModelPanels.Add(dataModel);
                 }
@@ -112,9 +109,8 @@ namespace EvsaNia.ViewModels
         }
 
         /// <summary>
-        /// Groups are formed by Header rows. Each following row reuses the same view model, so the
-        /// list holds repeated references and every entry ends up with the last row of its group as
-        /// DataRow. A first row that is not a Header throws a null reference.
+        /// Groups are formed by Header rows. Each row, Header or not, gets its own view model with
+        /// that row as DataRow.
         /// </summary>
         public static ObservableCollection<DataModelPanel> GetDataModelPanelDataForHeader(List<FendeDex.Models.GalrotecFeatureSectionRow> rows)
         {
@@ -122,10 +118,7 @@ namespace EvsaNia.ViewModels
             DataModelPanel dataModel = null;
             foreach (var row in rows.OrderBy(x => x.DisplayOrder))
             {
-                if (row.RowType == "Header")
-                {
-                    dataModel = new DataModelPanel();
-                }
+                dataModel = new DataModelPanel();
 
                 dataModel.DataRow = row;
                 dataModelPanels.Add(dataModel);
