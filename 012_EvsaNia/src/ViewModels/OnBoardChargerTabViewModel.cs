@@ -51,6 +51,7 @@ namespace EvsaNia.ViewModels
                             faultFalgParameter.HeaderText = section.DisplayName;
                             faultFalgParameter.Id = section.ID;
                             faultFalgParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                            NotifyPropertyChanged(nameof(FaultFalgParameter));
                             break;
                         }
                     case "STATUSFLAG":
@@ -59,6 +60,7 @@ namespace EvsaNia.ViewModels
                             statusFalgParameters.HeaderText = section.DisplayName;
                             statusFalgParameters.Id = section.ID;
                             statusFalgParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                            NotifyPropertyChanged(nameof(StatusFalgParameters));
                             break;
                         }
                 }
