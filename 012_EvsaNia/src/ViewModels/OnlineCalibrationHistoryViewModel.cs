@@ -135,6 +135,7 @@ public class OnlineCalibrationHistoryViewModel : CalibrationHistoryTabViewModel
                 // passed to the caller.
                 IsOnlineCalibrationHistoryAvailable = false;
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, $"LoadAsync: {exc}", _className, methodName, exception: exc));
+                await Task.Delay(100);
             }
             finally
             {
