@@ -190,6 +190,7 @@ namespace EvsaNia.ViewModels
             set
             {
                 SetPropertyValue(ref allMonitoringParameters, value);
+                currentPage = 1;
                 AllGraphElements.Clear();
                 SingleGraphElementsViewModels.Clear();
                 // The cast in foreach throws InvalidCastException if any item is not a
@@ -213,6 +214,7 @@ namespace EvsaNia.ViewModels
                 NotifyPropertyChanged(nameof(GraphElementList));
                 NotifyPropertyChanged(nameof(SingleGraphElement));
                 CalculateTotalPages();
+                NotifyPropertyChanged(nameof(CurrentPage));
             }
         }
 
