@@ -273,12 +273,12 @@ namespace EvsaNia.ViewModels
                 // and the casts use "as", so a missing feature or service yields null rather than
                 // an exception here.
                 Reader.IDTSFContainerService container = (this._connectionViewModel.ConnectedItem.System.SystemService.GetFeatureService("SPECIALFEATURES")) as Reader.IDTSFContainerService;
-                this._rtcService = container.GetService("SF_RealTimeClock") as TELMERIO.RealTimeClockService;
+                this._rtcService = container?.GetService("SF_RealTimeClock") as TELMERIO.RealTimeClockService;
             }
 
             // Enablement is read again on every load, even when the service is reused, so the
             // screen reflects the controller's current state.
-            this._isRTCSet = this._rtcService.IsRTCEnable();
+            this._isRTCSet = this._rtcService != null && this._rtcService.IsRTCEnable();
 
             // The true branch goes through the IsEnableRTCCheckBoxChecked setter, which shows the
             // RTC area and disables the checkbox.
