@@ -146,10 +146,9 @@ namespace EvsaNia.ViewModels
             // The format is "yyyy-MM-dd HH-mm-ss", for example "2024-03-05 14-07-09"; hyphens keep
             // colons out of the file name.
             string dateString = $"{year}-{month}-{day} {lastHour}-{lastMinute}-{lastSecond}";
-            // This requires a live connection, because ConnectedItem is dereferenced without a
-            // null check and throws when it is missing; the path is the report
+            // Without a live connection the system description is left empty; the path is the report
             // root\EcuDiagnosticData\date\system description.
-            string path = Common.GlobalData.ReportDiretoryPath + @"\EcuDiagnosticData\" + $"{year}-{month}-{day}" + $@"\{_connectionViewModel.ConnectedItem.System.Description}";
+            string path = Common.GlobalData.ReportDiretoryPath + @"\EcuDiagnosticData\" + $"{year}-{month}-{day}" + $@"\{_connectionViewModel?.ConnectedItem?.System?.Description}";
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
@@ -189,7 +188,7 @@ namespace EvsaNia.ViewModels
             }
 
             saveFileDialog.InitialDirectory = path;
-            string? saveFileDialogFileName = _connectionViewModel.ConnectedItem?.System?.Title + " " + Title;
+            string? saveFileDialogFileName = _connectionViewModel?.ConnectedItem?.System?.Title + " " + Title;
             // The suggested name always ends in ".pdf"; choosing the Excel filter makes the dialog
             // decide the real extension.
             string saveFileDialogFileNameWithTime = saveFileDialogFileName + " " + dateString + ".pdf";
