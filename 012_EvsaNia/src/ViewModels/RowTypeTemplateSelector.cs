@@ -57,6 +57,8 @@ namespace EvsaNia.ViewModels
                 // gets no template.
                 switch (strRowType)
                 {
+                    case "NameRow":
+                        return NameRowTemplate;
                     case "NameVersion":
                         return NameVersionRowTemplate;
                     case "NameValue":
