@@ -225,8 +225,8 @@ namespace EvsaNia.ViewModels
                         // Assumes Source was set by UpdateConnectibleItems to a
                         // ReadOnlyObservableCollection; any other source type fails this cast.
                         var data = ((ReadOnlyObservableCollection<ConnectibleEntityViewModel>)CollectionViewSource.Source).Any(x => x.System.ProductType == productType.Name &&
-                        (x.System.Title.ToUpper().Contains(FilterConnectibleItemsOn.ToUpper()) ||
-                        x.System.Description.ToUpper().Contains(FilterConnectibleItemsOn.ToUpper())));
+                        (x.System.Title?.ToUpper().Contains(FilterConnectibleItemsOn.ToUpper()) == true ||
+                        x.System.Description?.ToUpper().Contains(FilterConnectibleItemsOn.ToUpper()) == true));
 
                         productType.IsEnabled = data;
 
@@ -373,7 +373,7 @@ namespace EvsaNia.ViewModels
 
             // Example: three types selected gives "Accessory Products and 2 others"; one gives its
             // name alone.
-            SelectedProducts = sortedSelectedOptions.Count > 1 ? sortedSelectedOptions.First() + $" and {sortedSelectedOptions.Count - 1} others" : (string.IsNullOrEmpty(sortedSelectedOptions.First()) ? None : sortedSelectedOptions.First());
+            SelectedProducts = sortedSelectedOptions.Count > 1 ? sortedSelectedOptions.First() + $" and {sortedSelectedOptions.Count - 1} others" : (string.IsNullOrEmpty(sortedSelectedOptions.FirstOrDefault()) ? None : sortedSelectedOptions.First());
 
             ManualConnectibleItems.Refresh();
         }
