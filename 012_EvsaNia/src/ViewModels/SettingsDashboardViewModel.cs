@@ -308,8 +308,8 @@ namespace EvsaNia.ViewModels
                 CopyrightYear = attribute.Copyright;
             }
 
-            // The handler subscription below dereferences _connectionViewModel with no null check,
-            // so the connection service must be registered before this page is built.
+            // The connection handler below is subscribed only when the connection service is
+            // registered before this page is built.
             if (ApplicationContext.ServiceLocator.TryGetInstance(out IConnectionViewModel connectionViewModel))
             {
                 _connectionViewModel = connectionViewModel;
@@ -317,7 +317,10 @@ namespace EvsaNia.ViewModels
             // Static events keep this view model alive for as long as the application instance
             // exists.
             App.Instance.LanguageChangedEvent += Instance_LanguageChangedEvent;
-            _connectionViewModel.ConnectionChanged += ConnectionViewModel_ConnectedItemChanged;
+            if (_connectionViewModel != null)
+            {
+                _connectionViewModel.ConnectionChanged += ConnectionViewModel_ConnectedItemChanged;
+            }
 
             // Falls back to the resource key itself when the language dictionary lacks it, so the
             // label is never null.
