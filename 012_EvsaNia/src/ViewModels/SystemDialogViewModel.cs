@@ -32,7 +32,7 @@ namespace EvsaNia.ViewModels
         /// <param name="message">The message.</param>
         /// <param name="defaultResult">The default result.</param>
         public SystemDialogViewModel(string message = "", MessageType messageType = MessageType.None, DialogResult defaultResult =
-            DialogResult.None) : base(message,MessageType.None, ResultSelectionOptions.OKCancel, defaultResult)
+            DialogResult.None) : base(message,messageType, ResultSelectionOptions.OKCancel, defaultResult)
         {
             this.ViewModelType = this.GetType().FullName;
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Entered ", _className, this.ViewModelType),
