@@ -243,11 +243,15 @@ namespace EvsaNia.ViewModels
         /// </summary>
         private void PastingHandler(object sender, DataObjectPastingEventArgs e)
         {
-            // Pastes without text are cancelled. Pasted text is validated on its own, not merged
-            // with the existing text.
+            // Pastes without text are cancelled. Pasted text is validated as merged into the
+            // existing text, replacing any selection.
             if (e.DataObject.GetDataPresent(DataFormats.Text))
             {
-                string text = Convert.ToString(e.DataObject.GetData(DataFormats.Text));
+                string pastedText = Convert.ToString(e.DataObject.GetData(DataFormats.Text));
+                string remainingTextAfterRemoveSelection;
+                if (!TreatSelectedText(out remainingTextAfterRemoveSelection) || remainingTextAfterRemoveSelection == null)
+                    remainingTextAfterRemoveSelection = this.AssociatedObject.Text;
+                string text = remainingTextAfterRemoveSelection.Insert(this.AssociatedObject.SelectionStart, pastedText);
                 if (!ValidateText(text))
                     e.CancelCommand();
             }
