@@ -168,12 +168,16 @@ namespace EvsaNia.ViewModels.Torlalor.BatteryDashboard
 
 					var dashboard = await Task.Run(() => _batteryDashboardService.ReadBatteryDashboard(mappingIdToSubsystemId));
 
-					// If the FAULTS service is missing, faultData keeps the counts from the
-					// previous read.
+					// If the FAULTS service is missing, faultData is emptied so no counts are
+					// shown.
 					_dTCService = _connectionViewModel.ConnectedItem.System.SystemService.GetFeatureService("FAULTS") as DTCService;
 					if (_dTCService != null)
 					{
 						faultData = await Task.Run(() => _dTCService.ReadActiveFaultCountFunctional());
+					}
+					else
+					{
+						faultData = new Dictionary<uint, int?>();
 					}
 
 					void updateDashboardCards()
