@@ -227,10 +227,10 @@ namespace EvsaNia.ViewModels
                 if (_isExportDialogAllImagesChecked != value)
                 {
                     SetPropertyValue(ref _isExportDialogAllImagesChecked, value);
-                    // Null is passed, so Execute_ExportImageDialogSelectAllCommand sets every
-                    // image's IsSelected to false. It still copies all SCM-selected images into
-                    // the export list.
-                    ExportImageDialogSelectAllCommand.Execute(null);
+                    // The checked state is passed, so Execute_ExportImageDialogSelectAllCommand sets
+                    // every image's IsSelected to match it, and fills the export list only when
+                    // checking.
+                    ExportImageDialogSelectAllCommand.Execute(IsExportDialogAllImagesChecked);
                 }
             }
         }
@@ -1122,7 +1122,7 @@ namespace EvsaNia.ViewModels
                 {
                     Filter = "EIF file(*.adi)|*.adi",
                     Title = Application.Current.Resources["EXPORT_LOCATION"].ToString(),
-                    FileName = SelectedExportImages[0].IName,
+                    FileName = SelectedExportImages.FirstOrDefault()?.IName ?? string.Empty,
                     DefaultExt = ".adi",
                     AddExtension = false
                 };
@@ -1249,13 +1249,16 @@ namespace EvsaNia.ViewModels
             }
             // Anything other than a bool is treated as false for the IsSelected flags.
             var _importDialogSelectAllChecked = obj as bool?;
-            // The export list always ends up holding all SCM-selected images, whatever the flag
-            // value.
+            // The export list holds all SCM-selected images when the flag is true, and is empty
+            // otherwise.
             _selectedExportImages.Clear();
             foreach (var item in SelectedSCMImages)
             {
                 item.IsSelected = _importDialogSelectAllChecked ?? false;
-                _selectedExportImages.Add(item);
+                if (item.IsSelected)
+                {
+                    _selectedExportImages.Add(item);
+                }
             }
 
             // The selection indicator mirrors the dialog's select-all state.
