@@ -45,7 +45,7 @@ namespace EvsaNia.Views
             if (viewModel != null)
             {
                 // Most cases expect a namespace-qualified name, while some listed cases are plain
-                // names; both only reach the default template.
+                // names.
                 switch (viewModel.ViewModelType)
                 {
                     case "EvsaNia.ViewModels.InformationDialogViewModel":
@@ -64,14 +64,15 @@ namespace EvsaNia.Views
                         return CalenderViewTemplate;
                     case "EvsaNia.ViewModels.SystemDialogViewModel":
                         return SystemDialogTemplate;
-                    // These types and any unknown name all share the default template;
-                    // DecisionDialogTemplate, DataLinkAdapterDialogTemplate and
-                    // ConnectionProgressViewDataTemplate are never returned.
                     case "EvsaNia.ViewModels.DecisionDialogViewModel":
-                    case "ProgressDialogContextViewModel":
+                        return DecisionDialogTemplate;
                     case "ConnectionProgressViewModel":
-                    case "ZenvivanDialogContextViewModel":
+                        return ConnectionProgressViewDataTemplate;
                     case "DatalinkAdapterSelectionViewModel":
+                        return DataLinkAdapterDialogTemplate;
+                    // These types and any unknown name all share the default template.
+                    case "ProgressDialogContextViewModel":
+                    case "ZenvivanDialogContextViewModel":
                     default:
                         return DefaultDialogTemplate;
                 }
