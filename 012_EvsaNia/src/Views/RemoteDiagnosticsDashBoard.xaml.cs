@@ -6,6 +6,7 @@ namespace EvsaNia.Views
 {
     public partial class RemoteDiagnosticsDashBoard : UserControl
     {
+        private bool _popupScriptAdded;
 
         public RemoteDiagnosticsDashBoard()
         {
@@ -18,7 +19,9 @@ namespace EvsaNia.Views
         /// </summary>
         private void WebBroserControl_NavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
         {
-            WebBroserControl.CoreWebView2.ExecuteScriptAsync("window.alert = function() { }; window.prompt = function() { };");
+            if (_popupScriptAdded) return;
+            _popupScriptAdded = true;
+            WebBroserControl.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync("window.alert = function() { }; window.prompt = function() { };");
         }
         /// <summary>
         /// Removes the page's navigation bar once loading finishes, since the elements only exist
