@@ -10,11 +10,11 @@ namespace EvsaNia.Views
     public partial class SSASSBMainTabView : UserControl
     {
         /// <summary>
-        /// Registered under the name "SourceName" with a null default; the callback fires only when
+        /// Registered under the name "SourceGraphName" with a null default; the callback fires only when
         /// the value actually changes.
         /// </summary>
         public static readonly DependencyProperty SetSourceGraphName = DependencyProperty.Register(
-            "SourceName",
+            "SourceGraphName",
             typeof(string),
             typeof(SSASSBMainTabView),
             new PropertyMetadata(null, SetSourceGraph));
