@@ -165,11 +165,17 @@ namespace ELFA3_V3_1Services.Services.Comms
 
             ParameterProperties did = GetProperties(id);
 
-            if (did != null)
+            if (did != null && (payload == null || payload.Length == 0 || payload[0] != 0x62))
+            {
+                // A negative or missing response is not kept, so later reads and field writes do
+                // not start from it.
+                _cachedResponses.Remove(id.Contains("#") ? did.DID : id);
+            }
+            else if (did != null)
             {
                 // The cache key must match the one Read and BuildSingleReadRequest use, so "#"
-                // identifiers store under did.DID rather than the full id. A fresh response always
-                // replaces the old one.
+                // identifiers store under did.DID rather than the full id. A fresh positive
+                // response always replaces the old one.
                 if (id.Contains("#"))
                 {
                     if (!_cachedResponses.ContainsKey(did.DID))
