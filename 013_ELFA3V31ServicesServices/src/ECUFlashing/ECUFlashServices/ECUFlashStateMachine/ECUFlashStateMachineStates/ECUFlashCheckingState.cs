@@ -55,7 +55,7 @@ namespace ELFA3_V3_1Services.Services.ECUFlashing.ECUFlashServices.ECUFlashState
             }
 
             // Update the Percent Complete
-            TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Entered, 0, 100, null));
+            TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.kStarted, 0, 100, null));
 
             // The base action runs first on a worker task and is awaited, so its work finishes
             // before the dependency check starts.
@@ -64,13 +64,13 @@ namespace ELFA3_V3_1Services.Services.ECUFlashing.ECUFlashServices.ECUFlashState
             result = FlashServiceErrorCodes.None;
 
             // Update the Percent Complete
-            TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Executing, 0, 100, null));
+            TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.kExecuted, 0, 100, null));
 
             // ECU Activation Routine for complete dependency is required if the feature was enabled.
             if ((_dataService as ELFA3_V3_1DataService).CheckProgrammingDependencies(new byte[] { 0xFF, 0x01 }, -1) == true)
             {
                 // Update the Percent Complete
-                TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Executing, 40, 100, null));
+                TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.kExecuted, 40, 100, null));
 
                 // Reset the ECU
                 if ((_dataService as ELFA3_V3_1DataService).ECUReset(0x01, 500) == false)
@@ -81,7 +81,7 @@ namespace ELFA3_V3_1Services.Services.ECUFlashing.ECUFlashServices.ECUFlashState
                 else
                 {
                     // Update the Percent Complete
-                    TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Executing, 90, 100, null));
+                    TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.kExecuted, 90, 100, null));
                 }
             }
             else
@@ -94,7 +94,7 @@ namespace ELFA3_V3_1Services.Services.ECUFlashing.ECUFlashServices.ECUFlashState
             {
                 // Progress reaches 100 percent only when both the check and the reset succeed.
                 // Otherwise the error path reports the code instead.
-                TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Completed, 100, 100, null));
+                TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.kCompleted, 100, 100, null));
             }
             else
             {
