@@ -231,11 +231,9 @@ namespace ELFA3_V3_1Services.Services
                 {
                     result = ((CommServices.Services.Comms.CommService)comm).Write(IDsToValuesToWrite);
 
-                    // The returned list is read as the ids that failed to write. The cache is only
-                    // updated when that list is non-empty, and only for keys missing from it. If
-                    // every write succeeds and the list comes back empty, no cached parameter is
-                    // refreshed.
-                    if (result != null && result.Count > 0)
+                    // The returned list is read as the ids that failed to write. The cache is
+                    // updated for the keys missing from it.
+                    if (result != null)
                     {
                         foreach(string key in IDsToValuesToWrite.Keys)
                         {
@@ -384,12 +382,12 @@ namespace ELFA3_V3_1Services.Services
                             statusMonitorCallback(new TransferSegmentsResultDataOM(TransferSegmentsSteps.EraseMemory, retVal, (double)flashFileReader.TotalDataSize,
                                 percentage));
                         }
-                        // retVal is reset after each successful block, so a later block that fails
+                        // retVal is reset after each successful block except the last, so a later block that fails
                         // at erase or request-download reports false. The first failed block ends
                         // the whole loop, and the blocks after it are left untouched.
                         if (!retVal)
                             break;
-                        else
+                        else if (index < flashFileReader.BlockData.Count - 1)
                             retVal = false;
                     }
                 }
