@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Xml;
+using System.Xml.Schema;
 using System.Xml.Serialization;
 
 namespace SimServices.Models
@@ -41,8 +43,7 @@ namespace SimServices.Models
         [XmlAttribute("V")]
         public string Value { get; set; } // It's OK to not have a value set. In this case we will generate it
 
-        [XmlArray("Elements")]
-        [XmlArrayItem("P")]
+        [XmlElement("Elements")]
         public Elements Elements { get; set; }
     }
 
@@ -57,10 +58,55 @@ namespace SimServices.Models
     /// <summary>
     /// Besides the items, this list carries the T attribute of its Elements wrapper.
     /// </summary>
-    public class Elements : List<SimParameter>
+    public class Elements : List<SimParameter>, IXmlSerializable
     {
+        private static readonly XmlSerializer ItemSerializer =
+            new XmlSerializer(typeof(SimParameter), new XmlRootAttribute("P"));
+
         [XmlAttribute("T")]
         public string Type { get; set; }
+
+        public XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            Type = reader.GetAttribute("T");
+            bool isEmpty = reader.IsEmptyElement;
+            reader.ReadStartElement();
+            if (isEmpty)
+            {
+                return;
+            }
+            while (reader.MoveToContent() == XmlNodeType.Element)
+            {
+                if (reader.LocalName == "P")
+                {
+                    Add((SimParameter)ItemSerializer.Deserialize(reader));
+                }
+                else
+                {
+                    reader.Skip();
+                }
+            }
+            reader.ReadEndElement();
+        }
+
+        public void WriteXml(XmlWriter writer)
+        {
+            if (Type != null)
+            {
+                writer.WriteAttributeString("T", Type);
+            }
+            var namespaces = new XmlSerializerNamespaces();
+            namespaces.Add(string.Empty, string.Empty);
+            foreach (var item in this)
+            {
+                ItemSerializer.Serialize(writer, item, namespaces);
+            }
+        }
     }
 
     /// <summary>
