@@ -86,7 +86,7 @@ namespace CommServices.Helper
         {
             var crcSupported = (commandByte & (1 << 2)) != 0;
 
-            var v = ByteArrayHelper.ExtractBytes(new byte[] { commandByte }, bitPosition: 0, 2, Common.ByteOrder.BigEndian, Common.ByteOrder.BigEndian)[0];
+            var v = ByteArrayHelper.ExtractBytes(new byte[] { commandByte }, bitPosition: 0, 1, Common.ByteOrder.BigEndian, Common.ByteOrder.BigEndian)[0];
             switch (v)
             {
                 case 0:
@@ -174,11 +174,11 @@ namespace CommServices.Helper
                     result |= (byte)0x02;
                     break;
                 case SDOSubCommandSpecifier.EndBlock:
-                    // On EndBlock the CRC flag goes to bit 0, not bit 2 as it does on init.
+                    // On EndBlock bit 0 marks the end sub-command and is set whether or not CRC is supported.
                     if (commandByteData.CRCSupported)
                         result |= (byte)0x01;
                     else
-                        result &= 0xFE;
+                        result |= (byte)0x01;
 
                     var bytesCountBitLength = 7 - 5;
                     // A count of 0 writes 0, but a count of 7 also writes 0, so the two cannot be
