@@ -375,13 +375,17 @@ namespace CommServices.Services.Comms
                 return _controller.VCIChannel.Connect(_channelConfiguration, default).Result;
             }
             var result = await Task.Run<ICommsResult>(Callback);
-            // On failure nothing is updated here, so the status stays as the disconnect step left
-            // it.
+            // On failure the link is reported as down, so callers do not see a stale connection.
             if (result.IsSuccess)
             {
                 _controller.ConnectionStatus = ECUConnectionStatus.GoodConnection;
                 IsConnected = true;
                 _connectionID = result.ConnectionID;
+            }
+            else
+            {
+                IsConnected = false;
+                OnConnectionStatusChanged(ECUConnectionStatus.BadConnection);
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.TRACE, GetType().Name, _className, methodName, null, new ReturnValue { Type = typeof(ICommsResult).Name, Value = result }, null), LogLevel.TRACE);
             return result;
@@ -468,10 +472,10 @@ namespace CommServices.Services.Comms
             get
             {
                 var commsConfig = _commsConfigurations?.FirstOrDefault(o => o.ConfigurationType == CommsConfigurationType.ConnectionConfiguration);
-                // When the ConnectionConfiguration entry exists, its LANGUAGE_CODE value is read
-                // directly, not checked with ContainsKey. Without any connection configuration, US
-                // English is returned and setting a value has no effect.
-                if (commsConfig != null)
+                // When the ConnectionConfiguration entry holds a LANGUAGE_CODE value, that value is
+                // returned. Otherwise US English is returned; without any connection configuration,
+                // setting a value has no effect.
+                if (commsConfig?.ConfigurationValues?.ContainsKey(ConfigurationValueKeys.LANGUAGE_CODE) == true)
                 {
                     return (LanguageCode)commsConfig.ConfigurationValues[ConfigurationValueKeys.LANGUAGE_CODE];
                 }
