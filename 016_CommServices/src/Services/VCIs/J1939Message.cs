@@ -46,8 +46,8 @@ namespace CommServices.Services.VCIs
             {
                 Id = message.Id;
                 // PDUSpecific and PDUFormat were already decoded from Id by OnIdChanged, so this
-                // rebuilds PGN from the copied Id with data page always zero.
-                PGN = BitConverter.ToUInt32(new byte[] { PDUSpecific, PDUFormat, 0x00, 0x00 }, 0);
+                // rebuilds PGN from the copied Id, taking the data page from bit 24.
+                PGN = BitConverter.ToUInt32(new byte[] { PDUSpecific, PDUFormat, (byte)((Id >> 24) & 0x01), 0x00 }, 0);
                 Data = message.Data;
                 Protocol = CANProtocol.J1939;
             }
