@@ -86,12 +86,13 @@ namespace CommServices.Services.VCIs.RP1210c
             // uint.MaxValue is the failure value returned by the wrapper's Connect. It also marks
             // "no connection yet" for the cleanup in the catch blocks.
             uint connectionID = uint.MaxValue;
+            RP1210ChannelWrapper? channel = null;
 
             try
             {
                 MediatorType mediatorType = this.GetMediatorType(channelConfiguration);
 
-                var channel = this.getChannelWrapperCallback(this.uniqueIdentifier, mediatorType);
+                channel = this.getChannelWrapperCallback(this.uniqueIdentifier, mediatorType);
                 if (channel == null)
                 {
                     return new CommsResult(CommsErrorCode.FailedToLoadCANChannel);
@@ -108,6 +109,7 @@ namespace CommServices.Services.VCIs.RP1210c
 
                 if (connectionID == uint.MaxValue)
                 {
+                    channel.InternalChannel.MessageReceived -= this.onChannelMessageReceived;
                     finalResult = new CommsResult(CommsErrorCode.OpenConnectionFailed);
                 }
                 else
@@ -123,12 +125,20 @@ namespace CommServices.Services.VCIs.RP1210c
                 // Cleanup runs first, so the caller gets the result only after any stray
                 // connection has been handled.
                 await this.DisconnectOnException(connectionID);
+                if (channel != null && !this.ConnectionRegistry.TryGet(connectionID, out _))
+                {
+                    channel.InternalChannel.MessageReceived -= this.onChannelMessageReceived;
+                }
                 finalResult = new CommsResult(CommsErrorCode.ConnectionRequestAborted);
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, null, this.className, mName, null, null, ex), LogLevel.Error);
             }
             catch (Exception ex)
             {
                 await this.DisconnectOnException(connectionID);
+                if (channel != null && !this.ConnectionRegistry.TryGet(connectionID, out _))
+                {
+                    channel.InternalChannel.MessageReceived -= this.onChannelMessageReceived;
+                }
                 finalResult = new CommsResult(CommsErrorCode.OpenConnectionFailed);
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, null, this.className, mName, null, null, ex), LogLevel.Error);
             }
