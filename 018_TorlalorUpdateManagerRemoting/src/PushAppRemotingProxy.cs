@@ -20,8 +20,8 @@ namespace Torlalor.UpdateManager.Remoting
     internal sealed class PushAppRemotingProxy : DisposableObject, IPushApp
     {
         /// <summary>
-        /// Guards only the read of s_providers. Add and Remove on the list itself run outside this
-        /// lock, and so do the null checks in the constructor and Cleanup.
+        /// Guards s_providers. Add and Remove on the list itself run inside this lock, and so do
+        /// the null checks in the constructor and Cleanup.
         /// </summary>
         private static readonly object _lockProviders = new object();
         private static IpcChannel s_ipcChannel;
@@ -53,15 +53,18 @@ namespace Torlalor.UpdateManager.Remoting
         /// </summary>
         public PushAppRemotingProxy()
         {
-            if (s_providers == null)
-                s_providers = new List<PushAppRemotingProxy>();
-            try
+            lock (_lockProviders)
             {
-                Providers.Add(this);
-            }
-            catch
-            {
-                Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(LogMessagesLevel.Level1, Resources.UPDRemotingClientAddCollectionFailed));
+                if (s_providers == null)
+                    s_providers = new List<PushAppRemotingProxy>();
+                try
+                {
+                    Providers.Add(this);
+                }
+                catch
+                {
+                    Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(LogMessagesLevel.Level1, Resources.UPDRemotingClientAddCollectionFailed));
+                }
             }
         }
 
@@ -70,21 +73,25 @@ namespace Torlalor.UpdateManager.Remoting
         /// </summary>
         protected override void Cleanup()
         {
-            try
+            lock (_lockProviders)
             {
-                Providers.Remove(this);
-            }
-            finally
-            {
-                // Close the channel when all objects are closed.
-                if (s_providers != null && s_providers.Count == 0)
+                try
                 {
-                    // The channel is closed only when no proxies remain in the list.
-                    if (s_ipcChannel != null)
-                        CloseChannel();
-                    // Setting the list to null lets the next constructor start a new list and the
-                    // next Initialize open a new channel.
-                    s_providers = null;
+                    if (s_providers != null)
+                        s_providers.Remove(this);
+                }
+                finally
+                {
+                    // Close the channel when all objects are closed.
+                    if (s_providers != null && s_providers.Count == 0)
+                    {
+                        // The channel is closed only when no proxies remain in the list.
+                        if (s_ipcChannel != null)
+                            CloseChannel();
+                        // Setting the list to null lets the next constructor start a new list and the
+                        // next Initialize open a new channel.
+                        s_providers = null;
+                    }
                 }
             }
         }
