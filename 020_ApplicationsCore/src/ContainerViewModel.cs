@@ -88,6 +88,8 @@ namespace Applications.Core
 
         private readonly ObservableCollection<T> selectedItemsBuffer;
 
+        private readonly List<T> trackedItems = new List<T>();
+
         public ReadOnlyObservableCollection<T> ActiveItems { get; private set; }
 
         private Orientation contentOrientation;
@@ -135,12 +137,21 @@ namespace Applications.Core
         [SuppressMessage("ReSharper", "SwitchStatementMissingSomeCases")]
         private void OnItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs eventArgs)
         {
-            // Only Add and Remove are handled; Reset, Replace and Move leave subscriptions,
+            // Add, Remove and Reset are handled; Replace and Move leave subscriptions,
             // selection and pages as they are.
             switch (eventArgs.Action)
             {
                 case NotifyCollectionChangedAction.Add:
                     this.OnItemsAdded(eventArgs.NewItems);
+                    if (this.IsPaginated)
+                    {
+                        this.BuildPages(this.ItemsPerPage);
+                    }
+
+                    break;
+
+                case NotifyCollectionChangedAction.Reset:
+                    this.OnItemsRemoved(new List<T>(this.trackedItems));
                     if (this.IsPaginated)
                     {
                         this.BuildPages(this.ItemsPerPage);
@@ -171,6 +182,7 @@ namespace Applications.Core
 
                 var addedItem = (T) item;
                 addedItem.PreviewSelectionChanged += this.OnItemPreviewSelectionChanged;
+                this.trackedItems.Add(addedItem);
 
                 if (this.SelectionMode == CollectionItemsSelectionMode.Single)
                 {
@@ -245,9 +257,11 @@ namespace Applications.Core
                 }
 
                 var removedItem = (T) item;
-                // The IsSelectedChanged handler stays attached after removal, so a removed item
-                // can still change ActiveItems.
+                // Both handlers are detached on removal, so a removed item can no longer change
+                // ActiveItems.
                 removedItem.PreviewSelectionChanged -= this.OnItemPreviewSelectionChanged;
+                removedItem.IsSelectedChanged -= this.OnItemIsSelectedChanged;
+                this.trackedItems.Remove(removedItem);
                 this.selectedItemsBuffer.Remove(removedItem);
                 isSelectedItemsChanged = true;
                 if (ReferenceEquals(removedItem, this.ActiveItem))
