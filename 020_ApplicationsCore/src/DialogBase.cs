@@ -124,6 +124,8 @@ namespace Applications.Core
                     isViewCreated = true;
 
                     view.ShowDialog();
+
+                    isViewCreated = false;
                 });
 
                 #endregion
