@@ -283,7 +283,7 @@ namespace GEN45Services.Services.Features.DTSF
             MsgLogger.Instance.WriteLine(LogLevel.DBG, methodName, _className, methodName);
 
             // Get the current selected index of the E-axel option.
-            if (_eAxleDropdown != null && _eAxleDropdown.SelectedOption != null)
+            if (_eAxleDropdown != null && _eAxleDropdown.SelectedOption != null && !_doRoutine)
             {
                 // The option index, not its text, chooses the axle, so the dropdown options must
                 // stay in front, middle order.
@@ -292,9 +292,9 @@ namespace GEN45Services.Services.Features.DTSF
                 // Bring the status area into view.
                 BringStatusSectionIntoView();
 
-                // The routine runs off the calling thread, so the UI stays responsive while the
-                // controller works.
-                await Task.Run(() => ButtonResetRoutine_Clicked(_selectedEAxle));
+                // The routine's controller calls run off the calling thread, so the UI stays
+                // responsive while the controller works.
+                ButtonResetRoutine_Clicked(_selectedEAxle);
             }
 
             MsgLogger.Instance.WriteLine(LogLevel.DBG, methodName, _className, methodName);
