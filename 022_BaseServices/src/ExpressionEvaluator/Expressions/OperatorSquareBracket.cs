@@ -31,8 +31,8 @@ namespace BaseServices.ExpressionEvaluator.Expressions
             // result.
             float index = (this.rightOperand as Literal).Evaluate(context);
 
-            // Verify is Index is less than Size of Array
-            if (index < array.Count)
+            // Verify the rounded Index lies within the Array
+            if (index >= -0.5f && index < array.Count && Convert.ToInt32(index) < array.Count)
             {
                 // Convert.ToInt32 rounds to nearest with ties to even, so index 2.5 selects
                 // element 2.
