@@ -288,9 +288,9 @@ namespace BaseServices.Services.BackgroundServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void Reset()
         {
+            Task.Run(() => StopAll()).GetAwaiter().GetResult();
             lock (_SyncLock)
             {
-                StopAll();
                 _Clients.Clear();
             }
         }
