@@ -47,7 +47,7 @@ namespace BaseServices.Services {
                                     }, null), Applications.Core.LogLevel.LOG_LEVEL_INFO);
                     return parsedBytes;
                 }
-                catch (System.FormatException ex) {
+                catch (System.Exception ex) when (ex is System.FormatException || ex is System.OverflowException) {
                     // A part that is not hex is logged as a warning and the method falls through
                     // to return null; nothing is thrown to the caller.
                     Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.LOG_LEVEL_WARNING, "Zv7ot7YwZequTyTxSDdwzg==", _className, methodName, null, null, ex), Applications.Core.LogLevel.LOG_LEVEL_INFO);
