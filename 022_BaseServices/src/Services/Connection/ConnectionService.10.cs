@@ -97,7 +97,8 @@ namespace BaseServices.Services.Connection
                 if (cancellationToken.IsCancellationRequested)
                 {
                     // Cancellation between connect and identify is reported as a user cancel
-                    // without closing the link, unlike the catch path.
+                    // and closes the link, as the catch path does.
+                    connectionCognostic.CloseConnection();
                     connectionResult.CommsResult = new CommsResult(CommsErrorCode.ConnectionCancelledByUser);
                     return connectionResult;
                 }
