@@ -20,6 +20,11 @@ namespace BaseServices.Services.Connection
         private bool IsStopped;
 
         /// <summary>
+        /// The ping thread that is currently allowed to run
+        /// </summary>
+        private volatile Thread currentTesterThread;
+
+        /// <summary>
         /// The communication service to use to send tester 
         /// present messages
         /// </summary>
@@ -66,6 +71,7 @@ namespace BaseServices.Services.Connection
             IsStopped = false;
             // Background thread so a ping loop left running cannot keep the process alive.
             var testerThread = new System.Threading.Thread(TesterThread) { IsBackground = true };
+            currentTesterThread = testerThread;
             testerThread.Start();
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Tester Service (For improved connection stability) has been started.", LOG_CLASS, LOG_CONTEXT), LogLevel.Debug);
@@ -79,11 +85,12 @@ namespace BaseServices.Services.Connection
                     IsStopped = true;
                     break;
                 case ECUConnectionStatus.ConnectReady:
-                    // Each ConnectReady starts a new thread; an earlier thread that has not yet
-                    // seen the stop flag can run beside it.
+                    // Each ConnectReady starts a new thread; an earlier thread ends once it sees
+                    // it is no longer the current one.
                     IsStopped = false;
                     System.Threading.Thread testerThread = new Thread(TesterThread);
                     testerThread.IsBackground = true;
+                    currentTesterThread = testerThread;
                     testerThread.Start();
                     break;
                 case ECUConnectionStatus.StartFail:
@@ -98,7 +105,7 @@ namespace BaseServices.Services.Connection
         {
             // Counts consecutive failed pings; any success resets it to zero.
             uint noOfFailuresAllowed = 0;
-            while (!IsStopped)
+            while (!IsStopped && currentTesterThread == Thread.CurrentThread)
             {
                 try
                 {
@@ -134,7 +141,7 @@ namespace BaseServices.Services.Connection
                 }
 
             }
-            IsStopped = true;
+            if (currentTesterThread == Thread.CurrentThread) IsStopped = true;
         }
 
         /// <summary>
