@@ -77,10 +77,10 @@ namespace BaseServices.Services
                 // Only the first nested definition is used, and it serves as the template for
                 // every element.
                 RoutineArg struArgProperty = (RoutineArg)routineArgProperty.Properties.Args[0];
-                // One element is built for each entry in InputData, whatever the current counter
-                // is. Each nested build moves the shared counter forward, so this loop and the
+                // Elements are built until the shared counter reaches the end of InputData. Each
+                // nested build moves the shared counter forward, so this loop and the
                 // nested builders consume the same input list.
-                for (int count = 0; count < InputData.Count; count++)
+                for (int count = 0; count < InputData.Count && counter < InputData.Count; count++)
                 {
                     inArg.Elements.Add(BuildInputArgParameterValue(struArgProperty, ref counter, InputData));
                 }
