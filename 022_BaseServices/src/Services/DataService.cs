@@ -351,7 +351,7 @@ namespace BaseServices.Services
 
                 foreach (ParameterValue parameterValue in parameterValues)
                 {
-                    var parameter = BuildAndUpdateCachedParameter(GetProperties(parameterValue.Id), parameterValue, true);
+                    var parameter = BuildAndUpdateCachedParameter(GetProperties(parameterValue.Id), parameterValue, updateCache);
 
                     // A value that comes back but has a status other than Ok, or yields no
                     // parameter, counts as failed rather than returned.
