@@ -104,6 +104,9 @@ namespace BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders {
                 _eraseSize -= EraseStart;
                 endOfFile = true;
               }
+            } else {
+              loaded = false;
+              break;
             }
           }
         }
