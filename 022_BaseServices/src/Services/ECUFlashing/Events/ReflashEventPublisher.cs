@@ -25,9 +25,8 @@ namespace BaseServices.Services.ECUFlashing.Events
 
         public void PublishReflashEvent(ReflashEvent reflashEvent)
         {
-            // Iterates the live list, so an observer that unsubscribes from inside OnNext ends the
-            // loop with an InvalidOperationException.
-            foreach (IObserver<ReflashEvent> observer in observers)
+            // Walks a copy so observers may unsubscribe or subscribe others from inside OnNext.
+            foreach (IObserver<ReflashEvent> observer in observers.ToArray())
             {
                 observer.OnNext(reflashEvent);
             }
