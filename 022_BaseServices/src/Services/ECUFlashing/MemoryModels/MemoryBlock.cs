@@ -76,7 +76,7 @@ namespace BaseServices.Services.ECUFlashing.MemoryModels
             bool blFound = false;
 
             //  Is this block entirely contains the sub-block ?
-            if (startAddress == StartAddress && endAddress >= EndAddress)
+            if (startAddress <= StartAddress && endAddress >= EndAddress)
             {
                 subBlock = this;
                 blFound = true;
