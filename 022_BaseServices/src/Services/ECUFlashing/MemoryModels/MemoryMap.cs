@@ -164,7 +164,7 @@ namespace BaseServices.Services.ECUFlashing.MemoryModels
                     if (mcmMemoryMapData.TryGetValue(ulAddressIndex, out MemoryMapAlignedEntry entry) && null != entry)
                     {
                         //  Handle previously read bytes
-                        for (i = 0; i < Convert.ToInt32(ulOffset) && ulOffset < entry.AccessibleBytesCount; ++i)
+                        for (i = 0; i < Convert.ToInt32(ulOffset) && (ulong)i < entry.AccessibleBytesCount; ++i)
                         {
                             bytData[i] = entry.Data[i];
                         }
@@ -190,8 +190,9 @@ namespace BaseServices.Services.ECUFlashing.MemoryModels
                     ulOffset = 0;
                     this.IsInDirtyState = true;
                 }
+                blSuccess = true;
             }
-            // The return value stays false for non-empty data even when every entry was written.
+            // The return value is true for non-empty data once every entry was written.
             return blSuccess;
         }
 
@@ -237,8 +238,9 @@ namespace BaseServices.Services.ECUFlashing.MemoryModels
                     mcmMemoryMapData.Add(entry.Address, entry);
                 }
                 this.IsInDirtyState = true;
+                blAdded = true;
             }
-            // This method always returns false, even when the entry was stored or updated.
+            // This method returns true when the entry was stored or updated.
             return blAdded;
         }
 
@@ -283,6 +285,7 @@ namespace BaseServices.Services.ECUFlashing.MemoryModels
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void mthFinalizeWriting()
         {
+            dicDataBlocksMemory.Clear();
             // Entries are handled in ascending address order, so each one can only extend an
             // existing block at its end.
             foreach (MemoryMapAlignedEntry mmaEntry in mcmMemoryMapData.Values)
