@@ -80,6 +80,7 @@ namespace BaseServices.Services.ECUFlashing.Readers
             // of the earlier load.
             mSegments.Clear();
             mRecords.Clear();
+            Memory = null;
 
             FlashFileLoadResult loadResult;
 
@@ -253,7 +254,7 @@ namespace BaseServices.Services.ECUFlashing.Readers
                 {
                     Guid nullGuid = Guid.Empty;
                     // Memory is set only after the write session is finalized, and only on a
-                    // successful load. Otherwise it stays from any previous load.
+                    // successful load. Otherwise it stays null.
                     if (!nullGuid.Equals(writeSessionId))
                     {
                         mm.FinalizeWrite(writeSessionId);
