@@ -538,9 +538,10 @@ namespace BaseServices.Services
     /// </summary>
     public virtual void Shutdown()
     {
-      // Clearing the callback makes later passes fall back to the internal parameter read. It does
-      // not stop the monitoring loop.
+      // Clearing the callback makes later passes fall back to the internal parameter read. Stop
+      // ends the monitoring loop.
       _monitorCallback = null;
+      Stop();
     }
 
 
