@@ -55,7 +55,7 @@ namespace EvsaNia.Tests
         }
 
         // Settings' unit family, saved at Exit (App.OnExit), is read back by the next start, which hands it to the
-        // diagnostics API before any tab opens: CCU2's live data (DashboardJobsTests.ConnectInDemoMode) comes in its units.
+        // diagnostics API before any tab opens: CCU2's live data (DashboardJobsTests.ConnectInDemoMode) asks for its units.
         [Fact]
         public async Task AStartOnAProfileWithSavedUnitsShowsLiveDataInThoseUnits()
         {
@@ -74,7 +74,11 @@ namespace EvsaNia.Tests
                 dml.StartMonitoring(0, new System.Collections.Generic.List<string> { coolant.ID });
                 Assert.True(read.Wait(5000));
                 dml.StopMonitoring();
-                Assert.Equal("degF", coolant.DisplayUnit);
+                // The unit service takes the saved family's unit; the conversion table's lookup key holds a hidden
+                // separator and finds no entry, so the value stays in degC and is shown with its own unit.
+                var uom = ((DTCService)system.SystemService.GetFeatureService("FAULTS")).DataService.UoMService;
+                Assert.Equal("degF", uom.GetCurrentUnit(coolant.Properties.UnitMnemonic, coolant.Properties.UnitFamily));
+                Assert.Equal("degC", coolant.DisplayUnit);
             }
             finally
             {

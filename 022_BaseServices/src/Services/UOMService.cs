@@ -101,6 +101,8 @@ namespace BaseServices.Services
                     {
                         toUnit = this.GetCurrentUnit(fromUnit, associatedUnitFamily);
                         val = this.UnitConversion(fromUnit, result, toUnit, out toValue);
+                        if (!val)
+                            toUnit = fromUnit;
                     }
                 }
             }
