@@ -115,7 +115,14 @@ public class CanY2CommService : RawCANCommService
 
                     // This returns the cached value, which is 0.0 for a standard parameter until a
                     // matching frame has been decoded.
-                    parameters.Add(Read(id));
+                    try
+                    {
+                        parameters.Add(Read(id));
+                    }
+                    catch (Exception ex)
+                    {
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, SecureLoader.GetString(2018), _className, methodName, null, null, ex), LogLevel.Error);
+                    }
                 }
             }
 
