@@ -111,17 +111,20 @@ namespace GTIS5Services.Services.Comms
                     exception: null);
             }
 
-            // The status mask is logged but does not filter anything; every loaded DTC is
+            // Only DTCs whose status shares at least one bit with the status mask are
             // returned.
+            List<DTCValue> result = (DTCs ?? new List<DTCValue>())
+                .Where(d => (d.Status & statusMask) != 0)
+                .ToList();
             MsgLogger.Instance.WriteLine(
                     AppEventId.MethodExit,
                     className: _className,
                     methodName: methodName,
-                    returnValue: new ReturnValue() { Type = typeof(List<DTCValue>).FullName, Value = DTCs },
+                    returnValue: new ReturnValue() { Type = typeof(List<DTCValue>).FullName, Value = result },
                     message: string.Empty,
                     exception: null);
             // Returns an empty list, never null, if no metadata has been loaded.
-            return DTCs ?? new List<DTCValue>();
+            return result;
         }
     }
 }
