@@ -31,7 +31,7 @@ namespace GTIS5Services.Services.ECUCalibration
         /// <param name="calFileDecrypter">A calibration file decrypter</param>
         public GTIS5SpeedECUCalibrationService(string workingDir, IDataService dataService, IMetadataService metadataService,
             WebServiceWrapper webServiceWrapper = null, ICalFileDecrypter calFileDecrypter = null, IAppSecurityMetadataService appSecurityMetadataService = null) 
-            : base(workingDir, dataService, metadataService, null, null, null)
+            : base(workingDir, dataService, metadataService, webServiceWrapper, calFileDecrypter, appSecurityMetadataService)
         {
             _className = "GTIS5SpeedECUCalibrationService";
         }
