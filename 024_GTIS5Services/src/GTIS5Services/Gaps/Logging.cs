@@ -82,7 +82,7 @@ namespace Common
         /// Key of the parameter save state's description, which the restore state looks for
         /// among the states before it.
         /// </summary>
-        public const string ECU_FLASH_PARAMS_RESTORE_STATE_DESC = "ECUFlash.ECUFlashStateMachine.ParametersSave";
+        public const string ECU_FLASH_PARAMS_SAVE_STATE_DESC = "ECUFlash.ECUFlashStateMachine.ParametersSave";
     }
 }
 

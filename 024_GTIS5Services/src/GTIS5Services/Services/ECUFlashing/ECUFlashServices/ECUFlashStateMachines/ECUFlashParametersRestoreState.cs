@@ -269,7 +269,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
             try
             {
                 string strSaveStateDescription =
-                    mMetadataService.TranslationMetadata.Get(StringIds.ECU_FLASH_PARAMS_RESTORE_STATE_DESC);
+                    mMetadataService.TranslationMetadata.Get(StringIds.ECU_FLASH_PARAMS_SAVE_STATE_DESC);
 
                 Dictionary<string, object> parametersDictionaryToRestore = GetParametersToRestore(PreviousState
                     as ECUFlashBaseState, strSaveStateDescription);
@@ -365,7 +365,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
             }
 
             // The restore source is found by walking back through PreviousState links until a
-            // state's Description equals the translated restore description. A state is matched by
+            // state's Description equals the translated save description. A state is matched by
             // its text and not by its type, so a non-save state with the same description would
             // fail the cast below.
             if (previousState != null && previousState.Description.Equals(saveStateDescription))
