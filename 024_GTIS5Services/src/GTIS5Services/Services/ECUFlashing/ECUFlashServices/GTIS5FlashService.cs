@@ -173,6 +173,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices
                         // The machine is created only after the states list is filled. Index 0
                         // holds the initialization state, which is the entry point on every
                         // branch.
+                        _ecuFlashStates.Clear();
                         if (BuildFlashingStates())
                         {
                             _ecuFlashFiniteStateMachine = new ECUFlashFiniteStateMachine(_ecuFlashStates[0]);
