@@ -308,9 +308,9 @@ namespace Generic2
                 {
                     // Add throws if any of these keys already exist, so calling this method twice
                     // with the same dictionary fails. The caller's dictionary is also changed.
-                    compatibilityCheckParameters.Add(key: "TargetCalibartifactsGwjID", value: minSoftwareVersion);
-                    compatibilityCheckParameters.Add(key: "TargetVariant", value: minHardwareVersion);
-                    compatibilityCheckParameters.Add(key: "TargetMinSWVersion", value: firmwareVersion);
+                    compatibilityCheckParameters.Add(key: "TargetCalibartifactsGwjID", value: firmwareVersion);
+                    compatibilityCheckParameters.Add(key: "TargetVariant", value: variantId);
+                    compatibilityCheckParameters.Add(key: "TargetMinSWVersion", value: minSoftwareVersion);
 
                     compatibilityCheckResult = ecuCalDataService.CheckCalibrationCompatibility(compatibilityCheckParameters: compatibilityCheckParameters) as CalibrationCompatibilityCheckResultOM;
                 }
