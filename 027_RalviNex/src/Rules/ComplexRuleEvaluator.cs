@@ -612,7 +612,7 @@ namespace RalviNex.Rules
                     // 0 is false, so the rule does not block.
                     if (rule.ParameterId == "328")
                     {
-                        num = ReadParameterAsDouble("329", flags);
+                        num = ReadParameterAsDouble("329_1", flags);
                         num2 = ReadParameterAsDouble("329", flags);
                         num3 = ReadParameterAsDouble(rule, flags);
                     }
