@@ -195,10 +195,17 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
                     {
                         List<string> failedParameterIds = new List<string>();
                         // Mandatory batches are read with status checks, unlike the optional
-                        // batches. The failed IDs that come back are not added to the mandatory
+                        // batches. The failed IDs that come back are added to the mandatory
                         // failure dictionary.
                         IParameterGroup savedMandatorySnRParameters = _dataService.Read( paramGroup.ToList(), ref failedParameterIds, ReadWriteFlags.None, true, default(CancellationToken));
                         _savedMandatorySnRParameters.AddRange(savedMandatorySnRParameters);
+                        foreach (string failedParameterId in failedParameterIds)
+                        {
+                            if (!_failedMandatorySnRParametersIDs.ContainsKey(failedParameterId))
+                            {
+                                _failedMandatorySnRParametersIDs.Add(failedParameterId, string.Empty);
+                            }
+                        }
 
                         // Update flashing progress.
                         TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress, progressPercentage, 100));
