@@ -29,9 +29,8 @@ namespace RalviNex.Services.Features.DTSF
         /// </summary>
         private readonly string _className;
         /// <summary>
-        /// Rows shown in the grid. The list is created once per instance and is only ever appended
-        /// to, so calling BuildGridInputItems again on the same instance adds the log entries a
-        /// second time.
+        /// Rows shown in the grid. The list is created once per instance and is emptied each time
+        /// BuildGridInputItems runs, before the log entries are added.
         /// </summary>
         private readonly List<GridItem> _gridItems;
 
@@ -97,6 +96,8 @@ namespace RalviNex.Services.Features.DTSF
                 argCol.Add(arg);
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Entrance, "Entrance", _className, MethodName, argCol), LogLevel.Entrance);
             }
+
+            _gridItems.Clear();
 
             // Verified read of the battery device logs. A null result or a status other than OK
             // leaves the grid with no rows, but the columns are still bound below.
