@@ -76,6 +76,7 @@ namespace RalviNex.Services.Features.DTSF
 
             // Pack rows are read straight from hardware each time the grid is built, not from the
             // cache.
+            items.Clear();
             var parameter = _dataService.Read(Battery_Pack_Status_Enable, ReadWriteFlags.ReadInHardware);
             if (parameter != null && parameter.ReadStatus.Status == Status.Success)
             {               
@@ -142,8 +143,8 @@ namespace RalviNex.Services.Features.DTSF
                         {
                             gridItem.Unit = _metadataService.UnitTranslationMetadata.Get(unitMnemonic, TargetMetadataType.Display);
                         }
-                        // items is never cleared, so every call appends to it, and populating the
-                        // grid more than once repeats rows in both the grid and the CSV.
+                        // items is cleared each time the grid is built, so these rows replace any
+                        // from an earlier population in both the grid and the CSV.
                         items.Add(gridItem);
                         srNo++;
                     }
