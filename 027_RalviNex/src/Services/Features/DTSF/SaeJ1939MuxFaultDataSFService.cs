@@ -22,8 +22,8 @@ namespace RalviNex.Services.Features.DTSF
     {
         /// <summary>
         /// These lists hold the rows for the timeout-fault tab and the data-fault tab. They are
-        /// filled by LoadRowItem and EnsurePlaceholderRowForEmptyGrid, and nothing in this class
-        /// clears them.
+        /// filled by LoadRowItem and EnsurePlaceholderRowForEmptyGrid, and BuildGridInputItems
+        /// clears the tab's list before each successful reload.
         /// </summary>
         private readonly List<GridItem> J1939MuxTimeoutFaultDataLogItemList;
         private readonly List<GridItem> J1939MuxDataFaultDataLogItemList;
@@ -110,6 +110,7 @@ namespace RalviNex.Services.Features.DTSF
             // other read status, the input is returned as the base class built it.
             if (logParameter != null && logParameter.ReadStatus.Status == Status.SUCCESS)
             {
+                (input.Id == constants.J1939MuxTimeoutFaultDataLog ? J1939MuxTimeoutFaultDataLogItemList : J1939MuxDataFaultDataLogItemList).Clear();
                 ParameterValue parameterValue = logParameter.RawValue;
                 // An empty log skips row loading. The placeholder step below then supplies the
                 // no-records row.
