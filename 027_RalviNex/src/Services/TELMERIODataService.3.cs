@@ -135,12 +135,20 @@ namespace RalviNex.Services
                 // and the loop goes on to the rest.
                 foreach (string key in nonStdWriteRequests.Keys)
                 {
-                    TELMERIOParameterProperties properties = (TELMERIOParameterProperties)GetProperties(key);
+                    try
+                    {
+                        TELMERIOParameterProperties properties = (TELMERIOParameterProperties)GetProperties(key);
 
-                    string error = DJvP6RIuF.WriteNonStdParameter(properties, nonStdWriteRequests[key], flags);
-                    if (!string.IsNullOrWhiteSpace(error))
+                        string error = DJvP6RIuF.WriteNonStdParameter(properties, nonStdWriteRequests[key], flags);
+                        if (!string.IsNullOrWhiteSpace(error))
+                        {
+                            failedParameters.Add(key);
+                        }
+                    }
+                    catch (Exception ex)
                     {
                         failedParameters.Add(key);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, exception: ex), LogLevel.Error);
                     }
                 }
             }
