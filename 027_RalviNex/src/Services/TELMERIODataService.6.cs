@@ -58,13 +58,12 @@ namespace RalviNex.Services
                         // An empty constant operand skips this branch and falls into the
                         // expression branch, where Split yields a single operand and operands[1]
                         // throws; that exception is caught inside getLimitExpressionResult, so the
-                        // limit becomes -1.
+                        // rule is skipped.
                         if ((ruleLimit.OperandType == RuleOperandType.CONSTANT) && (ruleLimit.Operand != ""))
                         {
-                            // The TryParse result is ignored: an operand that does not parse
-                            // leaves upperlimit at 0, and that 0 then competes as a real upper
-                            // limit and can win as the smallest.
-                            double.TryParse(ruleLimit.Operand, out upperlimit);
+                            // An operand that does not parse is skipped, so it never competes
+                            // as a real upper limit.
+                            if (!double.TryParse(ruleLimit.Operand, out upperlimit)) continue;
                             limitRule.OperandType = RuleOperandType.CONSTANT;
                         }
                         else if (ruleLimit.OperandType == RuleOperandType.PARAMETER)
@@ -81,6 +80,7 @@ namespace RalviNex.Services
                         {
                             var str = ruleLimit.Operand;
                             upperlimit = getLimitExpressionResult(str);
+                            if (double.IsNaN(upperlimit)) continue;
                             limitRule.OperandType = RuleOperandType.EXPRESSION;
                         }
                         // The first upper limit seeds the minimum instead of a starting value such
@@ -93,8 +93,8 @@ namespace RalviNex.Services
                             firstUpperLimit = false;
                         }
                         // The comparison is strict, so between equal limits the earlier rule is
-                        // kept. A NaN from 0/0 in an expression never compares less, so a NaN seed
-                        // is never replaced.
+                        // kept. A NaN expression result is skipped above, so it never becomes
+                        // the seed.
                         if (upperlimit < maxLimitValue)
                         {
                             maxLimitValue = upperlimit;
@@ -157,9 +157,9 @@ namespace RalviNex.Services
                         double lowerlimit;
                         if ((ruleLimit.OperandType == RuleOperandType.CONSTANT) && (ruleLimit.Operand != ""))
                         {
-                            // A failed parse leaves lowerlimit at 0, and that 0 can win as the
-                            // biggest lower limit over any negative limit.
-                            double.TryParse(ruleLimit.Operand, out lowerlimit);
+                            // An operand that does not parse is skipped, so it never competes
+                            // as a real lower limit.
+                            if (!double.TryParse(ruleLimit.Operand, out lowerlimit)) continue;
                             limitRule.OperandType = RuleOperandType.CONSTANT;
                         }
                         else if (ruleLimit.OperandType == RuleOperandType.PARAMETER)
@@ -175,6 +175,7 @@ namespace RalviNex.Services
                         {
                             var str = ruleLimit.Operand;
                             lowerlimit = getLimitExpressionResult(str);
+                            if (double.IsNaN(lowerlimit)) continue;
                             limitRule.OperandType = RuleOperandType.EXPRESSION;
                         }
                         // The first lower limit seeds the maximum. Example: limits -5, 2, 0 give
@@ -221,9 +222,9 @@ namespace RalviNex.Services
                 };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, hOZ3hCb4Z, methodName, logList), Applications.Core.LogLevel.CONFIG);
             }
-            // -1 is returned both when the expression fails to evaluate and when it contains no
-            // known operator, and callers cannot tell it apart from a genuine -1 limit.
-            double resultantLimt = -1d;
+            // NaN is returned both when the expression fails to evaluate and when it contains no
+            // known operator, so callers can tell it apart from a genuine limit.
+            double resultantLimt = double.NaN;
             try
             {
                 char[] mathOperators = new char[] { '+', '-', '/', '*' };
