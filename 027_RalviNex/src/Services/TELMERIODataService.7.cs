@@ -139,6 +139,7 @@ namespace RalviNex.Services
 
                         if (!TransferData(blockSequenceCounter, data, timeoutMilliSeconds))
                         {
+                            retVal = false;
                             statusMonitorCallback(new TransferSegmentsResultDataOM(TransferSegmentsSteps.TransferData, retVal, flashFileReader.TotalDataSize, bytesTransferred));
                             flashWriteFailed = true;
                             break;
@@ -180,10 +181,13 @@ namespace RalviNex.Services
                     }
 
                     statusMonitorCallback(new TransferSegmentsResultDataOM(TransferSegmentsSteps.TransferExit, retVal, flashFileReader.TotalDataSize, bytesTransferred));
-                    // retVal is reset after every completed segment and set again only when a
-                    // chunk succeeds. When the loop ends normally, it therefore reads false after
-                    // the last segment's exit. A segment with no data never sets it to true.
-                    retVal = false;
+                    // retVal is reset after every completed segment except the last and set again
+                    // only when a chunk succeeds. When the loop ends normally, it therefore keeps
+                    // the last segment's result. A segment with no data never sets it to true.
+                    if (block < flashFileReader.BlockData.Count - 1)
+                    {
+                        retVal = false;
+                    }
                 }
             });
 

@@ -36,8 +36,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
 
             await Task.Factory.StartNew(() => base.ExecuteAction(inputActionData).Result);
 
-            // TransferBinFile's own result reads false after the last block (see its comments), so
-            // success is its last report: the last block's transfer exit, done.
+            // Success is TransferBinFile's last report: the last block's transfer exit, done.
             ITransferSegmentsResultDataOM last = null;
             if (FlashFileReader != null)
             {
