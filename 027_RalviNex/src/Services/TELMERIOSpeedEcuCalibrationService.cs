@@ -68,7 +68,7 @@ namespace RalviNex.Services
                     var flashScm = _dataService.Read(TELMERIOMetaConstants.FlashParamScmFileId, ReadWriteFlags.NoCache, true);
                     // A failed or empty read cannot prove a match, so it is treated like a
                     // mismatch and the install prompt is shown.
-                    if (flashScm != null && flashScm.ReadStatus.Status == Status.Ok && !string.IsNullOrEmpty(flashScm.DisplayName))
+                    if (flashScm != null && flashScm.ReadStatus.Status == Status.Ok && !string.IsNullOrEmpty(flashScm.DisplayValue))
                     {
                         var d = flashScm.DisplayValue;
                         var DTA = TELMERIOMetaConstants.DTAFormat;
