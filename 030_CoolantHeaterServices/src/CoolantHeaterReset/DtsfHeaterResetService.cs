@@ -64,7 +64,10 @@ namespace CoolantHeaterReset
 
             m_resetCommand = new RelayCommandBase<object>(Execute_ResetCommand, CanExecute_ResetCommand);
 
-            (_dataService as CoolantHeaterDataService).HeaterWorkStateChanged += GalvezaHeaterOverheatReset_HeaterUIUpdateOnMessageReceivedEventArgs;
+            if (_dataService is CoolantHeaterDataService coolantDataService)
+            {
+                coolantDataService.HeaterWorkStateChanged += GalvezaHeaterOverheatReset_HeaterUIUpdateOnMessageReceivedEventArgs;
+            }
         }
         #endregion
 
@@ -227,7 +230,7 @@ namespace CoolantHeaterReset
                     {
                         // This branch runs when ClearDTCs returns false, or when the data service
                         // is not a CoolantHeaterDataService.
-                        this.UpdateTestStatus(FeatureStrings.GALVEZA_RESET_TEST_PASSED);
+                        this.UpdateTestStatus(FeatureStrings.GALVEZA_RESET_TEST_FAILED);
                     }
                 }
                 catch (Exception ex)
