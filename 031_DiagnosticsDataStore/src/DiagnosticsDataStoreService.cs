@@ -133,7 +133,14 @@ namespace DiagnosticsDataStore
 
             // Entries are not removed here, so the dictionary still lists the stopped clients
             // afterwards.
-            await Task.WhenAll(_registeredClients.Values.Select(v => v.Task).ToArray());
+            try
+            {
+                await Task.WhenAll(_registeredClients.Values.Select(v => v.Task).ToArray());
+            }
+            catch (Exception ex)
+            {
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, $"{ex}", _serviceName, methodName));
+            }
 
             // The handler is detached before the store is disposed, so connectivity events
             // arriving during shutdown no longer touch this instance.
