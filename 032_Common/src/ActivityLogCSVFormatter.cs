@@ -12,9 +12,9 @@ namespace Common
 
         public void WriteLog(StringBuilder builder, string appVersion, string activityId, string activityDetails, string connectionType, string ecuInfo, string error, string user)
         {
-            // There are nine arguments but only eight placeholders, so the date, time and the next
-            // six values fill the columns and user is not written.
-            builder.AppendFormat("{0},{1},{2},{3},{4},{5},{6},{7}", appVersion, DateTime.UtcNow.ToString("dd/MM/yyyy"), DateTime.UtcNow.ToString("HH:mm:ss"), activityId, activityDetails, connectionType, ecuInfo, error, user);
+            // Date and time share the single TimeStamp column, so each of the eight values
+            // lines up with its header.
+            builder.AppendFormat("{0},{1},{2},{3},{4},{5},{6},{7}", appVersion, DateTime.UtcNow.ToString("dd/MM/yyyy HH:mm:ss"), activityId, activityDetails, connectionType, ecuInfo, error, user);
             builder.AppendLine();
         }
 
