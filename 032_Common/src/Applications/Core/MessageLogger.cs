@@ -159,7 +159,7 @@ namespace Applications.Core
         /// <param name="messageDetails">Message text</param>
         private void WriteLogMessage(string messageLogLevel, string messageDetails)
         {
-            lock (_writeLogLockObj)
+            lock (_text)
             {
                 try
                 {
@@ -220,10 +220,12 @@ namespace Applications.Core
                 fsTarget.SetLength(0); //delete everything already there.
                 var crStream = new CryptoStream(fsTarget, algorithm.CreateEncryptor(algorithm.Key, algorithm.IV), CryptoStreamMode.Write);
                 var swCipher = new StreamWriter(crStream);
-                swCipher.Write(_text.ToString());
-                // The buffer is cleared before the streams close, so text buffered between Write
-                // and Clear on other threads is lost.
-                _text.Clear();
+                lock (_text)
+                {
+                    swCipher.Write(_text.ToString());
+                    // The buffer is cleared before the streams close.
+                    _text.Clear();
+                }
                 algorithm.Dispose();
                 // Closing the writer flushes the final padded block; closing it before the file
                 // stream is required for complete ciphertext.
