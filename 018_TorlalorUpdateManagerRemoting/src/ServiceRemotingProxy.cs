@@ -25,25 +25,26 @@ namespace Torlalor.UpdateManager.Remoting
         private static List<ServiceRemotingProxy> s_providers;
 
         /// <summary>
-        /// Only the read of the list is locked. Add and Remove in derived classes run outside the
-        /// lock.
+        /// Add and Remove from derived classes run inside the lock; Add creates the list when there
+        /// is none, and Cleanup checks the count inside the same lock.
         /// </summary>
-        protected static List<ServiceRemotingProxy> Providers
+        protected static class Providers
         {
-            get
+            public static void Add(ServiceRemotingProxy provider)
             {
                 lock (_lockProviders)
-                    return s_providers;
+                {
+                    if (s_providers == null)
+                        s_providers = new List<ServiceRemotingProxy>();
+                    s_providers.Add(provider);
+                }
             }
-        }
 
-        /// <summary>
-        /// Creates the list that derived constructors then add to. The null check is not locked.
-        /// </summary>
-        public ServiceRemotingProxy()
-        {
-            if (s_providers == null)
-                s_providers = new List<ServiceRemotingProxy>();
+            public static void Remove(ServiceRemotingProxy provider)
+            {
+                lock (_lockProviders)
+                    s_providers?.Remove(provider);
+            }
         }
 
         /// <summary>
@@ -52,12 +53,15 @@ namespace Torlalor.UpdateManager.Remoting
         /// </summary>
         protected override void Cleanup()
         {
-            // Close the channel when all objects are closed.
-            if (s_providers != null && s_providers.Count == 0)
+            lock (_lockProviders)
             {
-                if (s_ipcChannel != null)
-                    CloseChannel();
-                s_providers = null;
+                // Close the channel when all objects are closed.
+                if (s_providers != null && s_providers.Count == 0)
+                {
+                    if (s_ipcChannel != null)
+                        CloseChannel();
+                    s_providers = null;
+                }
             }
         }
 
