@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using Applications.Core;
 using Common;
 using Common.Models;
@@ -56,5 +57,19 @@ public class LogTests
         Assert.True(new FileInfo(Path.Combine(dir, "_01_T.dev")).Length > details.Length);
         Assert.True(new FileInfo(Path.Combine(dir, "LogFile_T_01.dev")).Length > details.Length);
         Directory.Delete(dir, true);
+    }
+
+    // A CSV activity-log row has one value under each column of its header, the user last.
+    [Fact]
+    public void ActivityLogCsvRowLinesUpWithItsHeader()
+    {
+        var builder = new StringBuilder();
+        var formatter = new ActivityLogCSVFormatter();
+        formatter.Initialize(builder);
+        formatter.WriteLog(builder, "1.2.3", "Settings", "Units", "CAN", "ECU", "E1", "tech");
+        string[] lines = builder.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        string[] row = lines[1].Split(',');
+        Assert.Equal(lines[0].Split(',').Length, row.Length);
+        Assert.Equal(new[] { "1.2.3", "Settings", "Units", "CAN", "ECU", "E1", "tech" }, new[] { row[0], row[2], row[3], row[4], row[5], row[6], row[7] });
     }
 }
