@@ -142,4 +142,17 @@ public class DiagnosticsDataStoreServiceTests : IDisposable
         store.UnregisterClientById(client.ClientID, Token);
         Assert.Equal(2, client.Pushes.Count);
     }
+
+    // A database file that already exists without the store's table, as one created first by another service, still takes records.
+    [Fact]
+    public async Task ADatabaseFileWithoutTheTableStillTakesRecords()
+    {
+        File.WriteAllBytes(Path.Combine(folder, "shared.db"), new byte[0]);
+        using (var shared = new DiagnosticsDataStoreService(new DiagnosticsDataStoreContext { WorkingDirectoryPath = folder, DatabaseFileName = "shared.db" }))
+        {
+            var client = new Client();
+            Assert.True(await shared.AddDiagnosticsDataRecord(Record(client, 0), Token));
+            Assert.Single(shared.GetDiagnosticsDataRecords(client.ClientID, Token));
+        }
+    }
 }
