@@ -155,4 +155,16 @@ public class DiagnosticsDataStoreServiceTests : IDisposable
             Assert.Single(shared.GetDiagnosticsDataRecords(client.ClientID, Token));
         }
     }
+
+    // Closing the store while a registered client's loop waits for its next cycle ends the loop and closes the store.
+    [Fact]
+    public async Task ClosingWhileAClientWaitsForItsNextCycleClosesTheStore()
+    {
+        var client = new Client { SynchronizationPolicies = new SynchronizationPolicies { SyncCycleTimeMs = 60000 } };
+        var record = Record(client, TransmitTypes.OffBoard);
+        Assert.True(await store.AddDiagnosticsDataRecord(record, Token));
+        store.RegisterClient(client, Token);
+        WaitFor(() => store.GetDiagnosticsDataRecord(client.ClientID, record.ID, Token) == null);
+        store.Dispose();
+    }
 }
