@@ -84,6 +84,16 @@ namespace NexusServices.Tests
         }
 
         [Fact]
+        public void ReadAgainFromTheCacheGivesTheValueKept()
+        {
+            var comm = _system.CommService;
+            Assert.Equal(80L, Convert.ToInt64(comm.ReadBroadcast("F101_SOC", false)[1].Value));
+            // The read from the cache sends no identifier, which the packs refuse.
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => r[0] == 0x3E ? new byte[] { 0x7E, r[1] } : r.Length < 3 ? new byte[] { 0x7F, 0x22, 0x13 } : null;
+            Assert.NotNull(comm.ReadBroadcast("F101_SOC", true)[1]);
+        }
+
+        [Fact]
         public void FaultCountWithoutFaultMetadataFails()
         {
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "Nexus" + MetadataConstants.SystemMetaDataFile)))
