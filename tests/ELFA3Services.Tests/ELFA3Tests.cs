@@ -347,6 +347,27 @@ namespace ELFA3Services.Tests
             Assert.False(reports.Last().Status);
         }
 
+        [Fact]
+        public async Task ReflashBlockWhoseChecksumIsRefusedEndsTheTransferAsFailed()
+        {
+            int checks = 0;
+            var reports = new List<ITransferSegmentsResultDataOM>();
+            // The unit refuses the checksum of the first block only.
+            await WithReflashUnit(r => r[0] == 0x34 ? new byte[] { 0x74, 0x20, 0x00, 0x0A } : r[0] == 0x31 && ++checks == 1 ? new byte[] { 0x7F, 0x31, 0x22 } : null, (comm, dir, package) =>
+            {
+                package.ConfigXmlData = new ELFA3Services.Models.ELFAFlashFileConfigurations { ConfigurationTable = new ELFA3Services.Models.ConfigurationTable { CRC = new ELFA3Services.Models.CRC { Xor = "0" } } };
+                foreach (var block in package.ConfigurationsFlashData.Keys)
+                {
+                    block.CrcCheckRequired = "true";
+                    package.ConfigurationsFlashData[block].Load(block, (IntelHexFile)package.ApplicableBlocksWithFlashFiles[block]);
+                }
+                return new ELFA3_V3_1DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(package, 500, reports.Add);
+            }, "Application", "Restart");
+
+            // The install step takes its outcome from the last report.
+            Assert.False(reports.Last().Status);
+        }
+
         /// <summary>The flash service's own install step, as BuildFlashingStates makes it and Reflash hands it the package.</summary>
         private sealed class Flash : ELFA3_V3_1ECUFlashService
         {
