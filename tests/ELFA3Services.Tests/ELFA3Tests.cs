@@ -259,6 +259,22 @@ namespace ELFA3Services.Tests
             comm.CloseConnection();
         }
 
+        [Fact]
+        public async Task V31FnPWriteWhereAllSucceededKeepsTheWrittenValue()
+        {
+            string dir = DirWithParameter("elfa3v31write", "F190", "{\"Id\":\"F190\",\"DID\":\"F190\",\"DataType\":\"UNSIGNED\",\"StartBit\":0,\"BitLength\":8,\"ScalarMultiplier\":1,\"Offset\":0,\"Max\":255}");
+            var comm = await Connected(new ELFA3_V3_1CommService(dir, UsEnglish()), r => r[0] == 0x22 ? new byte[] { 0x62, r[1], r[2], 7 } : r[0] == 0x2E ? new byte[] { 0x6E, r[1], r[2] } : null);
+            var data = new ELFA3_V3_1DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric, null);
+            data.Initialize();
+            data.Read("F190", ReadWriteFlags.None);
+
+            Assert.Empty(data.Write(new Dictionary<string, object> { { "F190", 9 } }, ReadWriteFlags.None));
+
+            // FnP shows the cache: it holds the value written.
+            Assert.Equal("9", data.Read("F190", ReadWriteFlags.UseCached).DisplayValue);
+            comm.CloseConnection();
+        }
+
         // The freeze frame names each value by its DID and takes the parameter of that id: the shipped rows have none.
         [Fact]
         public async Task FreezeFrameOfAFaultGivesEachRecordItsValues()
