@@ -102,13 +102,14 @@ namespace ELFA3Services.Services.ECUFlashing.ECUFlashServices
 
             var loaded = false;
             // Every value must parse as hexadecimal, for example "8000" is 32768, or Load returns
-            // false and leaves all properties unchanged.
+            // false and leaves all properties unchanged. A program length of 0 returns false.
             if (intelHexFile.Memory != null
                 && 0 < intelHexFile.Memory.ContiguousMemoryBlocks.Count
                 && ulong.TryParse(configurationFile.EraseLength, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var eraseLength)
                 && ulong.TryParse(configurationFile.EraseStart, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var eraseStart)
                 && ulong.TryParse(configurationFile.ProgLength, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var programLength)
                 && ulong.TryParse(configurationFile.ProgStart, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var programStart)
+                && 0 < programLength
                 && intelHexFile.Memory.TryGetMemoryBlocksFromRange(programStart, programStart + programLength - 1, out var applicableBlocksForTransfer))
             {
                 // Unparsable flag text leaves the field at its previous value, false on first
