@@ -248,7 +248,7 @@ namespace ELFA3Services.Services
                     {
                         object value;
                         // Every key must have properties; a missing one throws, which the catch
-                        // below turns into an empty result.
+                        // below turns into every key failed.
                         var props = GetProperties(key);
 
                         // A blank unit family is normalised to an empty string before conversion.
@@ -314,11 +314,10 @@ namespace ELFA3Services.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, $"Exiting ", _className, methodName, exception: e), LogLevel.ERROR);
             }
 
-            // Only reached after an exception. It returns an empty list, which callers cannot tell
-            // apart from "all written".
+            // Only reached after an exception. Every key is reported back as failed.
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = new List<string>(), Type = "List<string>" }), LogLevel.ERROR);
 
-            return new List<string>();
+            return values?.Keys.ToList() ?? new List<string>();
         }
     }
 }
