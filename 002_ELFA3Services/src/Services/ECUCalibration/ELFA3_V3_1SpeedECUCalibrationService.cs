@@ -37,7 +37,7 @@ namespace ELFA3Services.Services.ECUCalibration
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ELFA3_V3_1SpeedECUCalibrationService(string workingDir, IDataService dataService, MetadataServices.Metadata.IMetadataService metadataService, WebServiceWrapper webServiceWrapper = null, ICalFileDecrypter calFileDecrypter = null, MetadataServices.Services.IAppSecurityMetadataService appSecurityMetadataService = null)
-            : base(workingDir, dataService, metadataService, null, null, null)
+            : base(workingDir, dataService, metadataService, webServiceWrapper, calFileDecrypter, appSecurityMetadataService)
         {
             // This identifier appears in every log message of the class.
             classIdentifierString = "ELFA3_V3_1SpeedECUCalibration";
