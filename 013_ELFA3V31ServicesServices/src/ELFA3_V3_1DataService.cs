@@ -213,8 +213,8 @@ namespace ELFA3_V3_1Services.Services
                 {
                     ParameterProperties parameterProperties = GetProperties(key);
                     // Each value is converted using the parameter's unit mnemonic before it is
-                    // sent. A key without properties throws here, and the catch then returns an
-                    // empty list.
+                    // sent. A key without properties throws here, and the catch then returns every
+                    // key as failed.
                     UoMService.Convert(values[key], parameterProperties.UnitMnemonic, ref value);
                     ParameterValue pV = new ParameterValue();
                     pV.Id = key;
@@ -255,7 +255,7 @@ namespace ELFA3_V3_1Services.Services
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Level2, "Exit", TAG, METHODTAG, null,
                 new ReturnValue() { Type = "List<string>", Value = new List<string>() }, null), LogLevel.Level2);
-            return new List<string>();
+            return values?.Keys.ToList() ?? new List<string>();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
