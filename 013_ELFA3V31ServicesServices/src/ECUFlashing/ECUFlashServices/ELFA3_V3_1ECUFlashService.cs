@@ -210,6 +210,7 @@ namespace ELFA3_V3_1Services.Services.ECUFlashing.ECUFlashServices
                                                                                                          new List<IState> { ecuFlashSecureLogonState, ecuFlashFinishState });
 
                 // Add the States to the machine for Flashing process
+                _ecuFlashStates.Clear();
                 _ecuFlashStates.Add(ecuFlashInitializationState);
                 // The order of this list is the step order reported by GetFlashingSteps. Element 0
                 // is the start state.
