@@ -43,7 +43,8 @@ namespace ELFA3_V3_1Services.Services.ECUFlashing.ECUFlashServices.ECUFlashState
             base.TriggerProgressChangedEvent((IFlashingProgressEventArgs)new FlashingProgressEventArgs(_description, FlashingStateStatus.Executing, 0.0, 100.0));
             try
             {
-                (_commService as IUDSCommService)?.SetToolDetails(_connectionConfig.ToolInstance, _connectionConfig.ToolID, _connectionConfig.ToolAppVersion);
+                if (_connectionConfig != null)
+                    (_commService as IUDSCommService)?.SetToolDetails(_connectionConfig.ToolInstance, _connectionConfig.ToolID, _connectionConfig.ToolAppVersion);
                 if (_commService.IsConnected)
                 {
                     // The data service is initialized only after the link reports a connection,
