@@ -27,7 +27,7 @@ namespace CanY2Services.Tests
     public class CanY2Tests : IDisposable
     {
         // Computed ids start with the comm service's hidden prefix; its placeholder is the key, "2138".
-        private const string Kmh = "2138_KMH", Hot = "2138_HOT", Version = "2138_VER", NoEvaluator = "2138_ODD", Container = "CanY2DTSF.CanY2DTSF_Container";
+        private const string Kmh = "2138_KMH", Hot = "2138_HOT", Version = "2138_VER", NoEvaluator = "2138_ODD", Broken = "2138_BAD", Container = "CanY2DTSF.CanY2DTSF_Container";
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cany2" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly Dictionary<uint, Queue<byte[]>> replies = new Dictionary<uint, Queue<byte[]>>();
         private CanY2CommService comm;
@@ -59,6 +59,7 @@ namespace CanY2Services.Tests
                 Parameter("MAJ", 0x200, 0), Parameter("MIN", 0x200, 8),
                 Parameter(Version, 0, 0, new { CustomEvaluator = "348", ExpParameters = new { a = "MAJ", b = "MIN" } }),
                 Parameter(NoEvaluator, 0, 0, new { CustomEvaluator = "999", ExpParameters = new { a = "MAJ" } }),
+                Parameter(Broken, 0, 0, new { Exp = "s*2", ExpParameters = new { s = "UNKNOWN" } }),
             };
             // The parameters whose ids the comm service computes behind its hidden prefix (and the values they are computed from)
             // are not shipped: they are added to the family's metadata, created from the shipped scripts.
@@ -123,6 +124,15 @@ namespace CanY2Services.Tests
             Until(() => Equals(comm.Read(Kmh).Value, 120.0));
             Until(() => Equals(comm.Read(Hot).Value, 7.0));
             Assert.Throws<Common.Exceptions.DiagnosticException>(() => comm.Read("UNKNOWN"));
+        }
+
+        [Fact]
+        public async Task AComputedParameterThatCannotBeReadLeavesTheOthersRequested()
+        {
+            await Connect();
+            Reply(0x100, new byte[] { 1, 200, 0, 0, 0, 0, 0, 0 });
+            comm.Read(new List<string> { Broken, "SPEED" });
+            Until(() => Equals(comm.Read("SPEED").Value, 60.0));
         }
 
         [Fact]
