@@ -444,6 +444,11 @@ namespace GEN45Services.Services.Comms
 
             if (parameter != null)
             {
+                // No reply is not cached, so a later read of the DID asks the unit again.
+                if (payload == null)
+                {
+                    return null;
+                }
                 // Field ids are cached under their DID so that all fields of one DID share a
                 // single raw response. Other known ids are cached under their DID too, where the
                 // lines below read the response.
