@@ -304,6 +304,11 @@ namespace BMSServices.Services.Comms
 
         protected override ParameterValue ParseSingleReadResponse(byte[] payload, string id)
         {
+            // No reply is not cached, so a later read of the record asks the unit again.
+            if (payload == null)
+            {
+                return null;
+            }
             var properties = base.GetProperties(id);
             // GetDataPayload stores the payload under the record key before parsing, so every
             // response, including negative ones, replaces the cached record. For an id with "$" it
