@@ -167,7 +167,7 @@ namespace BMSServices.Services.Features.DTSF
 				// Waiting for the test to finish.
 				for (int i = 0; i < 10; i++)
 				{
-					Thread.Sleep(100);
+					await Task.Delay(100);
 				}
 			}
 			while (lIsTestInProgress == false && lRoutineResponse.ReturnCode == 0 && lIsTestFinished == false);
@@ -258,7 +258,7 @@ namespace BMSServices.Services.Features.DTSF
 				// Waiting for the test to finish.
 				for (int i = 0; i < 10; i++)
 				{
-					Thread.Sleep(100);
+					await Task.Delay(100);
 				}
 			}
 			while (lIsTestInProgress == false && lRoutineResponse.ReturnCode == 0 && lIsTestFinished == false);
