@@ -495,11 +495,11 @@ namespace BMSServices.Services.Features.DTSF
                 bool RunningCheck = (response.OutputArg != null && response.OutputArg.Count > 0) ? response.OutputArg[0].Value.ToString() == ResultCodeMnemonic.sOpResultFail_Running : false;
                 bool PassedCheck = (response.OutputArg != null && response.OutputArg.Count > 0) ? response.OutputArg[0].Value.ToString() == ResultCodeMnemonic.sOpResultPass : false;
 
-                // Ten waits of 100 ms add up to about one second between polls. Thread.Sleep
-                // blocks the thread that runs the loop.
+                // Ten waits of 100 ms add up to about one second between polls. Task.Delay is
+                // awaited, so the thread that runs the loop is not blocked.
                 for (int i = 0; i < 10; i++)
                 {
-                    Thread.Sleep(100);
+                    await Task.Delay(100);
                 }
 
                 // With return code 0, polling continues until the module reports pass or fail, or
