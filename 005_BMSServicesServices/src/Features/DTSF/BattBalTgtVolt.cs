@@ -437,9 +437,9 @@ namespace BMSServices.Services.Features.DTSF
                 bRecordingDone = Result.OutputArg != null && Result.OutputArg.Count > 0 && Result.OutputArg[0].Value.ToString() == UtilityConstants.outRecordingComplete;
                 bVoltageError = Result.OutputArg != null && Result.OutputArg.Count > 0 && Result.OutputArg[0].Value.ToString() == UtilityConstants.outRecordingFail;
 
-                // Thread.Sleep blocks the thread that resumes after the await. If that is the UI
-                // thread, the screen freezes for each poll interval.
-                Thread.Sleep(1000);
+                // Task.Delay is awaited, so the thread that resumes after the await, the UI
+                // thread included, is not blocked during the poll interval.
+                await Task.Delay(1000);
             }
             while (ret == 0 && bRecordingOn == false && bRecordingDone == false && bVoltageError == false && TestComplete == false);
 
