@@ -275,6 +275,21 @@ namespace BMSServices.Tests
         }
 
         [Fact]
+        public void ContactorTestStoppedAndStartedAgainWhileItsDriveHoldsStartsNoSecondDrive()
+        {
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_CONTACTOROPERATION");
+            test.ReadInitialState();
+            test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });
+            Assert.True(SpinWait.SpinUntil(() => _requests.Any(r => r[0] == 0x2F), 5000));
+            test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTOP" });
+            test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });
+            // The contactor already driven is held, then handed back once; no second sequence drives it meanwhile.
+            Assert.False(SpinWait.SpinUntil(() => _requests.Count(r => r[0] == 0x2F) > 1, 1000));
+            Assert.True(SpinWait.SpinUntil(() => _requests.Count(r => r[0] == 0x2F) == 2, 5000));
+            Assert.Equal(new[] { new byte[] { 0x2F, 0xC7, 0x01, 0x03, 0x00 }, new byte[] { 0x2F, 0xC7, 0x01, 0x03, 0xFF } }, _requests.Where(r => r[0] == 0x2F));
+        }
+
+        [Fact]
         public void AWriteWhereAllSucceededKeepsTheWrittenValue()
         {
             var data = new BMSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric);
