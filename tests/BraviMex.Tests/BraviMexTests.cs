@@ -217,6 +217,20 @@ namespace BraviMex.Tests
         }
 
         [Fact]
+        public async Task ResumingTheCANopenConnectionAfterASuspendFindsThePackAgain()
+        {
+            var system = await Connect("CANopen", "BP74E_PACK");
+            var comm = (BP74EBaseCommService)system.CommService;
+            comm.SuspendConnection();
+            // As after a key cycle: the pack answers the tool's NMT start while the comm service waits for nodes again.
+            var resume = Task.Run(() => comm.ResumeConnection());
+            for (; !resume.IsCompleted; await Task.Delay(200))
+                if (comm.IsConnected) comm.SendRequest(new CANMessageEx(0, new byte[] { 0x01, 0x00 }));
+            Assert.True((await resume).IsSuccess);
+            system.CloseService();
+        }
+
+        [Fact]
         public void ProtocolArgumentPicksTheCommServiceAndJ1939RefusesSessions()
         {
             // The CANopen and J1939 jobs reach their comm services through the same argument.
