@@ -272,6 +272,26 @@ namespace CommServices.Tests
             Assert.Equal(ECUConnectionStatus.ResumeFail, Assert.Single(statuses));
         }
 
+        // A flash step reconnects the unit; a reconnect that fails (adapter gone) leaves the link reported down.
+        [Fact]
+        public async Task ARefreshThatCannotReconnectReportsTheLinkDown()
+        {
+            var uds = await Open(new Bench.UdsEcu());
+            var statuses = new List<ECUConnectionStatus>();
+            uds.CommServiceConnectionStatusChanged += (s, e) => statuses.Add(e);
+            Bench.Wire.Teardown();
+            try
+            {
+                Assert.False((await uds.RefreshConnection(true)).IsSuccess);
+            }
+            finally
+            {
+                Bench.Wire.Initialize(null);   // the adapter back for the next test
+            }
+            Assert.False(uds.IsConnected);
+            Assert.Equal(ECUConnectionStatus.BadConnection, Assert.Single(statuses));
+        }
+
         [Fact]
         public async Task OpensAndClosesThroughTheSimulatorChannel()
         {
