@@ -32,6 +32,19 @@ public class DialogTests
         protected override void OnPreviewShow(AnsweringView dialog, IDialogContext context) => View = dialog;
     }
 
+    // The user shuts the modal window with its own close button, so no answer is set.
+    class ClosedWindow : AnsweringView, IDialogView
+    {
+        public new bool? ShowDialog() => false;
+    }
+
+    class ClosedWindowDialog : DialogBase<ClosedWindow>
+    {
+        public int Shown;
+        public ClosedWindowDialog(IDialogContext context) : base(context) { }
+        protected override void OnPreviewShowDialog(ClosedWindow dialog, IDialogContext context) => Shown++;
+    }
+
     class ViewDialogService : DialogService
     {
         protected override IDialog OnCreateDialog(IDialogContext dialogContext) => new ViewDialog(dialogContext);
@@ -64,5 +77,16 @@ public class DialogTests
 
         Assert.Equal(DialogResult.OK, dialog.Result);
         Assert.Equal(new[] { "Show", "Activate", "Close" }, dialog.View.Calls);
+    }
+
+    [Fact]
+    public void ModalDialogClosedWithoutAnAnswer_OpensAgainWhenShownAgain()
+    {
+        var dialog = new ClosedWindowDialog(new DialogContext("Continue?", MessageType.Question, ResultSelectionOptions.YesNo));
+
+        dialog.ShowDialog();
+        dialog.ShowDialog();
+
+        Assert.Equal(2, dialog.Shown);
     }
 }
