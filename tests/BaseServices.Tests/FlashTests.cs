@@ -67,6 +67,18 @@ namespace BaseServices.Tests
             Assert.Equal(new byte[] { 0xAB, 0xCD }, reader.BlockData[1].Data);
         }
 
+        // A line that lost its record mark leaves a hole in the image, so the file must not count as loaded.
+        [Fact]
+        public void IntelHexFileWithACorruptedLineIsNotLoaded()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".hex");
+            File.WriteAllText(path, Hex.Replace(":02100400", "02100400"));
+            var reader = new FlashFileReaderProvider().GetIntelHexFileReader();
+
+            Assert.False(reader.LoadFile(path));
+            File.Delete(path);
+        }
+
         [Fact]
         public async Task AFailingStepPassesOverItsUsualSuccessorToTheFinalState()
         {
