@@ -600,7 +600,7 @@ namespace RalviNex.Rules
             {
                 IsBlocking = false
             };
-            if (IsReadable("328", flags) && IsReadable("329", flags) && IsReadable("329", flags))
+            if (IsReadable("328", flags) && IsReadable("329", flags) && IsReadable("329_1", flags))
             {
                 try
                 {
