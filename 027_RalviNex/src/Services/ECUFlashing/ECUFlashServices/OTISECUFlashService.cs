@@ -68,6 +68,7 @@ namespace RalviNex.Services.ECUFlashing.ECUFlashServices
             try
             {
                 _ecuFlashConnectionConfig = ecuFlashConnectionConfig;
+                _ecuFlashStates.Clear();
                 if (BuildFlashingStates())
                 {
                     // The machine starts at _ecuFlashStates[0]. BuildFlashingStates adds the
