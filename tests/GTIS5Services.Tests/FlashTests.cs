@@ -85,6 +85,22 @@ namespace GTIS5Services.Tests
         }
 
         [Fact]
+        public void AFlashPreparedAgainHoldsOnlyTheNewChain()
+        {
+            using (var sim = new SimGtis5())
+            {
+                File.WriteAllText(Path.Combine(sim.Dir, "app.H3h"), ":04100000DEADBEEFB4\n:00000001FF\n");
+                File.WriteAllText(Path.Combine(sim.Dir, "pkg.6972"), Odx);
+                var flash = new GTIS5FlashService(new ECUFlashServiceContext(new Gtis5Vehicle(), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
+                var config = new ECUFlashConnectionConfig { FilesInFlashPackage = new List<string> { Path.Combine(sim.Dir, "pkg.6972"), Path.Combine(sim.Dir, "app.H3h") } };
+                Assert.True(flash.PrepareForFlashing(config).Result.Success);
+                var preparation = flash.PrepareForFlashing(config);
+                Assert.True(preparation.Result.Success);
+                Assert.Equal(6, preparation.FlashingSteps.Count);
+            }
+        }
+
+        [Fact]
         public void ReflashWithoutAPreparedPackageIsRefused()
         {
             using (var sim = new SimGtis5())

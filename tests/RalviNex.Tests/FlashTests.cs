@@ -41,6 +41,19 @@ namespace RalviNex.Tests
         }
 
         [Fact]
+        public void AFlashPreparedAgainHoldsOnlyTheNewChain()
+        {
+            using (var sim = new TelmerioSim())
+            {
+                var flash = new OTISECUFlashService(new ECUFlashServiceContext(TelmerioVehicle(sim.Dir, CommType.Simulator), sim.Comm, sim.Dir, null), UnitGroup.UnitGroupMetric);
+                Assert.True(flash.PrepareForFlashing(new OTISECUFlashConnectionConfig("") { CurrentRunLocation = RunLocation.OEM }).Result.Success);
+                var preparation = flash.PrepareForFlashing(new OTISECUFlashConnectionConfig("") { CurrentRunLocation = RunLocation.Vehicle });
+                Assert.True(preparation.Result.Success);
+                Assert.Equal(6, preparation.FlashingSteps.Count);
+            }
+        }
+
+        [Fact]
         public void ReflashOfAFileThatDoesNotLoadIsRefused()
         {
             using (var sim = new TelmerioSim())
