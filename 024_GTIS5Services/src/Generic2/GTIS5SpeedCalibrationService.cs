@@ -65,13 +65,10 @@ namespace Generic2
             : base(workingDirectory,
                   dataService,
                   metadataService,
-                  null,
-                  null,
-                  null)
+                  webServiceWrapper,
+                  calFileDecrypter,
+                  authCredentialsService)
         {
-            // The three optional services passed to this constructor are not used here; the base
-            // always receives null for the web service wrapper, the decrypter and the
-            // authentication service.
             _className = nameof(GTIS5SpeedCalibrationService);
         }
         #endregion
