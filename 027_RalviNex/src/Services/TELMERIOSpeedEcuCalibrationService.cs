@@ -24,7 +24,7 @@ namespace RalviNex.Services
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TELMERIOSpeedEcuCalibrationService(string workingDir, IDataService dataService, IMetadataService metadataService, WebServiceWrapper webServiceWrapper = null, ICalFileDecrypter calFileDecrypter = null, IAppSecurityMetadataService appSecurityMetadataService = null)
-            : base(workingDir, dataService, metadataService)
+            : base(workingDir, dataService, metadataService, webServiceWrapper, calFileDecrypter, appSecurityMetadataService)
         { }
 
         /// <summary>
