@@ -229,6 +229,8 @@ namespace RalviNex.Services.Features.DTSF
 			DTSFGRidInput returnValue = base.PopulateGridInput(inputMetadata) as DTSFGRidInput;
 			if (returnValue != null)
 			{
+				_supportedDevices.Clear();
+				_items.Clear();
 				// Order matters here. Both lists must be filled before the rows are built, because
 				// each row's initial check comes from the blocked list.
 				PopulateSupportedDevicesList();
