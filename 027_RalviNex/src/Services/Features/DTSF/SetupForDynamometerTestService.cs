@@ -71,6 +71,8 @@ namespace RalviNex.Services.Features.DTSF
 
             if (retVal != null)
             {
+                m_SupportDevicesList.Clear();
+                m_gridItems.Clear();
                 // Supported devices must be loaded before the grid is built, because the rows come
                 // from that list.
                 PopulateSupportedDevicesList();
@@ -317,8 +319,8 @@ namespace RalviNex.Services.Features.DTSF
                 // loaded for that state.
                 row.PropertyChanged += GridItem_PropertyChanged;
 
-                // m_gridItems is never cleared here. If this runs again on the same instance, new
-                // rows are added after the earlier ones.
+                // m_gridItems is emptied before the grid is built, so a second build does not
+                // repeat the earlier rows.
                 m_gridItems.Add(row);
             }
             // Grid columns are matched by their translated header text, so each column binds to
