@@ -166,6 +166,7 @@ namespace RalviNex.Services.Features.DTSF
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void BuildRows()
         {
+            _items.Clear();
             // The ids run from 1 to 30, while row positions in _items run from 0 to 29. Row id "1"
             // therefore sits at index 0 and receives element 0 of each column parameter.
             for (int i = 1; i <= 30; i++)
