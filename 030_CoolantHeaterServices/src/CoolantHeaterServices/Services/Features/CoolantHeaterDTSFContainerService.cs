@@ -55,9 +55,8 @@ namespace CoolantHeaterServices.Services.Features
 
             if(id == CoolentHeaterConstants.SFs.Galveza_Heater_Overheat_Reset)
             {
-                // GalvezaHeaterOverheatReset casts the data service to CoolantHeaterDataService in
-                // its constructor, so this id must only be served where that is the data service
-                // type.
+                // GalvezaHeaterOverheatReset watches heater messages only when the data service is
+                // a CoolantHeaterDataService; with any other type its reset reports a failure.
                 service = new GalvezaHeaterOverheatReset(id, _dataService, _metadataService);
             }
 

@@ -41,7 +41,10 @@ namespace CoolantHeaterServices.Services.Features.DTSF
         {
             _className = "GalvezaHeaterOverheatReset";
             ResetCommand = new RelayCommandBase<object>(Execute_ResetCommand, CanExecute_ResetCommand);
-            (_dataService as CoolantHeaterDataService).HeaterWorkStateChanged += GalvezaHeaterOverheatReset_HeaterUIUpdateOnMessageReceivedEventArgs;
+            if (_dataService is CoolantHeaterDataService coolantHeaterDataService)
+            {
+                coolantHeaterDataService.HeaterWorkStateChanged += GalvezaHeaterOverheatReset_HeaterUIUpdateOnMessageReceivedEventArgs;
+            }
         }
 
         /// <summary>
