@@ -117,22 +117,18 @@ namespace EvsaNia.ViewModels
                 switch (section.ID)
                 {
                     case "ACTIVE FAULTS":
-                        // Set through the field, so no property change notification is raised for
-                        // the replaced panel.
-                        activeFaultParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        activeFaultParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                            
+                        // Set through the property, so a change notification is raised for the
+                        // replaced panel.
+                        ActiveFaultParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "STATUS VALUES":
-                        statusValueParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        statusValueParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                            
+                        StatusValueParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "STATUS INDICATORS":
-                        statusIndicatorParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        statusIndicatorParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                            
+                        StatusIndicatorParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "CONTROL INPUT":
-                        controlInputParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        controlInputParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                            
+                        ControlinputParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                 }
             }
