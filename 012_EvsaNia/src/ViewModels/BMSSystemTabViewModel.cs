@@ -70,18 +70,15 @@ namespace EvsaNia.ViewModels
                 switch (section.ID)
                 {
                     case "SOFTWAREVERSION":
-                        // Assigning the field directly bypasses SetPropertyValue, so no change
+                        // Assigning the property goes through SetPropertyValue, so a change
                         // notification is raised here for the new panel.
-                        softwareVersionParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        softwareVersionParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        SoftwareVersionParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "SOHPARAMETERS":
-                        sohParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        sohParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        SOHParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "ERRORS":
-                        errorParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        errorParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        ErrorParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                 }
             }
