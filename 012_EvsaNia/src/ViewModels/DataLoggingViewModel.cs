@@ -91,8 +91,10 @@ namespace EvsaNia.ViewModels
         private void Execute_NumericDecreaseButtonCommand(object obj)
         {
             // The text is parsed as Int16 and then adjusted by one. For example, "1" becomes "0",
-            // and no lower bound is applied.
-            NumericDisplayValueText = (Convert.ToInt16(NumericDisplayValueText) - 1).ToString();
+            // and no lower bound is applied. Text that is not an Int16 is left as it is.
+            if (!short.TryParse(NumericDisplayValueText, out short loggingValue))
+                return;
+            NumericDisplayValueText = (loggingValue - 1).ToString();
         }
 
         /// <summary>
@@ -121,7 +123,9 @@ namespace EvsaNia.ViewModels
         /// <param name="obj"></param>
         private void Execute_NumericIncreaseButtonCommand(object obj)
         {
-            NumericDisplayValueText = (Convert.ToInt16(NumericDisplayValueText) + 1).ToString();
+            if (!short.TryParse(NumericDisplayValueText, out short loggingValue))
+                return;
+            NumericDisplayValueText = (loggingValue + 1).ToString();
         }
         #endregion NumericUpDown methods
         /// <summary>
