@@ -77,22 +77,18 @@ namespace EvsaNia.ViewModels
                 switch (section.ID)
                 {                  
                     case "SHINRYDCDCCOMMAND":
-                        // Assigned through the field, so bindings get no change notification for
+                        // Assigned through the property, so bindings get a change notification for
                         // this replacement.
-                        dcdcCommandParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        dcdcCommandParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                      
+                        DCDCFaultParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "SHINRYDCDC2COMMAND":
-                        dcdcCommand2Parameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        dcdcCommand2Parameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        DCDCCommand2Parameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "SHINRYDCDCFEEDBACK":
-                        dcdcFeedbackParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        dcdcFeedbackParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        DCDCFeedbackParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "SHINRYDCDC2FEEDBACK":
-                        dcdcFeedback2Parameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        dcdcFeedback2Parameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        DCDCFeedback2Parameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                 }
             }
