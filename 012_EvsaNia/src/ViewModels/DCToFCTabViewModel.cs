@@ -152,52 +152,41 @@ namespace EvsaNia.ViewModels
                 switch (section.ID)
                 {
                     case "INLETSTATUS":
-                        // Written to the field rather than the property, so no change notification
+                        // Written to the property rather than the field, so a change notification
                         // is raised when the panel is replaced.
-                        intelStatusParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        intelStatusParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                      
+                        IntelStatusParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "REQUESTS":
-                        requestsParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        requestsParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                   
+                        RequestsParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "CHARGEFROMVEHICLE":
-                        chargeFromVehicleParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        chargeFromVehicleParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                         
+                        ChargeFromVehicleParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "CONTROLPILOTSTATUS":
-                        controlPilotStatusParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        controlPilotStatusParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                         
+                        ControlPilotStatusParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "V2GCORE":
-                        v2gCoreParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        v2gCoreParameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                       
+                        V2GCoreParameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "V2GEVMAXIMUMCURRENTLIMIT":
-                        v2gEVmaximumCurrentLimitParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        v2gEVmaximumCurrentLimitParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                      
+                        V2GEVmaximumCurrentLimitParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "V2GEVTARGETCURRENT":
-                        v2gEVTargetCurrentParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        v2gEVTargetCurrentParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                        
+                        V2GEVTargetCurrentParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "CHARGETOVEHICLE":
-                        chargeToVehicleParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        chargeToVehicleParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);                      
+                        ChargeToVehicleParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     // Matched separately from INLETSTATUS because switch cases compare whole
                     // strings, not prefixes.
                     case "INLETSTATUS2":
-                        intelStatus2Parameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        intelStatus2Parameter.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        IntelStatus2Parameter = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "V2GSTATEM":
-                        v2gSteamParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        v2gSteamParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        V2GSteamParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                     case "OUTPUTSTATUS":
-                        outputStatusParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID };
-                        outputStatusParameters.Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows);
+                        OutputStatusParameters = new DataPanelViewModel { HeaderText = section.DisplayName, Id = section.ID, Parameters = DataModelBuilder.GetDataModelPanelDataForNorledor(section.Rows) };
                         break;
                 }
             }
