@@ -15,6 +15,7 @@ namespace EvsaNia.ViewModels
     public class SystemDiagonosticsViewModel : BaseGalrotecFeatureViewModel
     {
         private string _className = "SystemDiagonosticsViewModel";
+        private static SystemDiagonosticsViewModel _currentInstance;
         private DataPanelViewModel fCCManualInputControlParameters = new DataPanelViewModel();
         public DataPanelViewModel FCCManualInputControlParameters
         {
@@ -36,8 +37,13 @@ namespace EvsaNia.ViewModels
             set { SetPropertyValue(ref uCA1Parameters, value); }
         }
         public SystemDiagonosticsViewModel() {
-        // The handler is attached to a shared singleton and is never detached in this class, so
-        // every instance created stays subscribed and keeps receiving changes.
+        // The handler is attached to a shared singleton; the previous instance's handler is
+        // detached first, so only the newest instance keeps receiving changes.
+        if (_currentInstance != null)
+        {
+            Mediator.Instance.modifiedParamValue -= _currentInstance.Instance_CustomUpDownNumericParamValue;
+        }
+        _currentInstance = this;
         Mediator.Instance.modifiedParamValue += Instance_CustomUpDownNumericParamValue;
     }
 
