@@ -19,6 +19,9 @@ namespace Common.GenericTypes
 
         private bool _cancelled = false;
 
+        private int _generation = 0;
+        private readonly AsyncLocal<int> _loopGeneration = new AsyncLocal<int>();
+
         protected BaseThread(object? state = null) 
         {
             _lock = new object();
@@ -41,8 +44,13 @@ namespace Common.GenericTypes
             // Start dereferences args without a check, so a null argument throws here.
             _interval = args.ThreadInterval;
 
-            _running = true;
-            Thread thread = new Thread(BackgroundOperation);
+            int generation;
+            lock (_lock)
+            {
+                _running = true;
+                generation = ++_generation;
+            }
+            Thread thread = new Thread(a => { _loopGeneration.Value = generation; BackgroundOperation(a); });
             thread.IsBackground = true;
             thread.Start(args);
         }
@@ -56,9 +64,21 @@ namespace Common.GenericTypes
         {
             // The loop re-checks the flags only between iterations, so Stop takes effect after the
             // current operation and sleep finish.
-            while (_running && !_cancelled)
+            while (_running && !_cancelled && _loopGeneration.Value == Volatile.Read(ref _generation))
             {
-                Object? result = await ThreadOperation(args as BaseThreadArguments);
+                Object? result;
+                try
+                {
+                    result = await ThreadOperation(args as BaseThreadArguments);
+                }
+                catch (Exception)
+                {
+                    lock (_lock)
+                    {
+                        if (_loopGeneration.Value == _generation) _running = false;
+                    }
+                    return;
+                }
                 // Handlers run under the lock, so Stop blocks until an in-progress notification
                 // returns.
                 lock (_lock)
