@@ -231,19 +231,19 @@ namespace Common.Models
                     result = string.Format("{0}", (long)timeSpan.TotalHours);
                     break;
                 case "hh:mm":
-                    result = string.Format("{0}{1}", (long)timeSpan.TotalHours, timeSpan.Minutes);
+                    result = string.Format("{0:D2}:{1:D2}", (long)timeSpan.TotalHours, timeSpan.Minutes);
                     break;
                 case "hh:mm:ss":
-                    result = string.Format("{0}{1}{2}", (long)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
+                    result = string.Format("{0:D2}:{1:D2}:{2:D2}", (long)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
                     break;
                 case "h:mm:ss":
-                    result = string.Format("{0}{1}{2}", (long)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
+                    result = string.Format("{0}:{1:D2}:{2:D2}", (long)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
                     break;
                 case "mm":
                     result = string.Format("{0}", (long)timeSpan.TotalMinutes);
                     break;
                 case "mm:ss":
-                    result = string.Format("{0}{1}", (long)timeSpan.TotalMinutes, timeSpan.Seconds);
+                    result = string.Format("{0:D2}:{1:D2}", (long)timeSpan.TotalMinutes, timeSpan.Seconds);
                     break;
                 case "ss":
                     result = string.Format("{0}", (long)timeSpan.TotalSeconds);
@@ -257,7 +257,7 @@ namespace Common.Models
                 case "Y/M/D H:m:s":
                     DateTime startTime = new DateTime(initYear, initMonth, initDay, initHour, initMinute, initSecond);
                     DateTime endTime = startTime.AddSeconds(o);
-                    result = string.Format("{0}/{1} {2}", endTime.Month, endTime.Day, endTime.ToString("hh:mm:ss"));
+                    result = string.Format("{0}/{1} {2}", endTime.Month, endTime.Day, endTime.ToString("HH:mm:ss"));
                     break;
                 case "Y-M-D H:m:s":
                     DateTime dateTime2 = new DateTime(initYear, initMonth, initDay, initHour, initMinute, initSecond);
