@@ -188,7 +188,13 @@ namespace Common
                 }
             }
             else
+            {
                 LogResetEvent.Reset();
+
+                // A message queued between the peek and the reset must not lose its signal.
+                if (IsWriterResetRequested == false && logMsgs.IsEmpty == false)
+                    LogResetEvent.Set();
+            }
         }
 
         //-- Check the message log level and log the exception stack trace if permitted.
