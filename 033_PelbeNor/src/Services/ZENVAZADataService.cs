@@ -275,6 +275,7 @@ namespace PelbeNor.Services
 
                                 if (TransferData(sequenceCounter, dataBlockTemp, timeoutMilliSeconds) == false)
                                 {
+                                    retVal = false;
                                     statusMonitorCallback(new TransferSegmentsResultDataOM(TransferSegmentsSteps.transferDataInProgress, retVal, flashFileReader.TotalDataSize, iTotalBytesTransferred));
                                     breakLoop = true;
                                     break;
@@ -323,10 +324,10 @@ namespace PelbeNor.Services
                             }
                             else
                             {
-                                statusMonitorCallback(new TransferSegmentsResultDataOM(TransferSegmentsSteps.transferExitRequestFailed, retVal, flashFileReader.TotalDataSize, iTotalBytesTransferred));
+                                statusMonitorCallback(new TransferSegmentsResultDataOM(TransferSegmentsSteps.transferDataInProgress, retVal, flashFileReader.TotalDataSize, iTotalBytesTransferred));
                             }
 
-                            retVal = false;
+                            retVal = iBlockHeader == flashFileReader.BlockData.Count - 1;
 
                         }
                     } // ending for loop for iBlockHeader

@@ -32,16 +32,15 @@ namespace PelbeNor.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Started, 0, FlashFileReader.TotalDataSize));
             await Task.Factory.StartNew(() => base.ExecuteAction(inputActionData).Result);
 
-            // The data service reports each chunk and segment end; only a last report of a closed segment
-            // (the exit step, status true) is a good transfer: a refused chunk keeps the status of the chunk before.
+            // The data service reports each chunk and segment end; the last report's step tells where a failed transfer stopped.
             ITransferSegmentsResultDataOM last = null;
-            await (_dataService as ZENVAZADataService).TransferSegments(FlashFileReader, 2500, e =>
+            bool transferred = await (_dataService as ZENVAZADataService).TransferSegments(FlashFileReader, 2500, e =>
             {
                 last = e;
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.InProgress, e.TransfferedSoFar, e.TotalDataSizeToTransfer));
             });
 
-            if (last != null && last.Status && last.Step == TransferSegmentsSteps.transferExitRequestFailed)
+            if (transferred)
             {
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Completed, FlashFileReader.TotalDataSize, FlashFileReader.TotalDataSize));
             }
