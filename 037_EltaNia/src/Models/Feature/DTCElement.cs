@@ -128,12 +128,9 @@ namespace EltaNia.Models.Feature
 
         public override int GetHashCode()
         {
-            // An element with an empty or null Id is hashed on SPN and FMI, weighted 3 and 5. An
-            // element with an Id is hashed on the Id alone.
-            if (string.IsNullOrEmpty(Id))
-                return SPN.GetHashCode() * 3 + FMI.GetHashCode() * 5;
-            else
-                return Id.GetHashCode();
+            // Elements are equal on a shared Id or on matching SPN and FMI, so no single field can
+            // be hashed consistently with Equals; every element therefore shares one hash code.
+            return 0;
 
         }
     }
