@@ -78,7 +78,8 @@ namespace EltaNia.Services
                 {
                     // Data holds the raw JSON body of the link response. If it does not parse, the
                     // exception goes to the catch below and the method returns this link result,
-                    // which still reports success.
+                    // marked as unsuccessful.
+                    res.Success = false;
                     BlobURLAndSASRes blobLink = JsonConvert.DeserializeObject<BlobURLAndSASRes>(res.Data);
 
                     //Upload files
