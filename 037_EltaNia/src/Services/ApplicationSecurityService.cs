@@ -75,8 +75,8 @@ namespace EltaNia.Services
                         if (await _internetConnectionChecker.IsConnectedToInternet(3000))
                         {
                             returnValue = await _tokenManager.FetchAll(authToken, RequestType.Online);
-                            // _isOnline is set to true even when FetchAll returns false.
-                            _isOnline = true;
+                            // _isOnline is set to true only when FetchAll succeeds.
+                            _isOnline = returnValue;
                         }
                         else
                         {
@@ -136,7 +136,7 @@ namespace EltaNia.Services
                 await WithInternetLock(async () =>
                 {
                     // When offline, the timer is not re-armed. A later reconnect fetch runs
-                    // through HandleInternetChangeAsync and does not arm the timer.
+                    // through HandleInternetChangeAsync and re-arms the timer.
                     if (await _internetConnectionChecker.IsConnectedToInternet(3000))
                     {
                         await _tokenManager.RefreshAll((state as AuthToken)!);
@@ -178,6 +178,7 @@ namespace EltaNia.Services
                         // field. If State is not an AuthToken, the cast yields null.
                         await _tokenManager.FetchAll(e.State as AuthToken, RequestType.Online);
                         _isOnline = true;
+                        SetTokenExpiryTimer((e.State as AuthToken)!);
                     });
                 }
             }
@@ -210,7 +211,9 @@ namespace EltaNia.Services
                 if (remaining > TimeSpan.Zero)
                     _tokenTimer?.Change(remaining, TimeSpan.FromMilliseconds(-1));
                 else
-                    _tokenTimer?.Change(Timeout.Infinite, Timeout.Infinite);
+                    // An expiry already past (a refresh that failed) is retried after a minute,
+                    // not at once, so a refresh that keeps failing does not run in a loop.
+                    _tokenTimer?.Change(TimeSpan.FromMinutes(1), TimeSpan.FromMilliseconds(-1));
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, BaseResponseCodes.ENDING, MY_TYPE, MY_NAME), LogLevel.Trace);
         }
