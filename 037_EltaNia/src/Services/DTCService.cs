@@ -222,8 +222,8 @@ namespace EltaNia.Services
 
         /// <summary>
         /// Fills LampColor and Count from the extended data record. A null record leaves the
-        /// element untouched. LampColor takes the record's colour only when its status text is
-        /// "DTC_LAMP_OFF", and otherwise the translated blank.
+        /// element untouched. LampColor takes the record's colour when its lamp status is on
+        /// (non-zero), and otherwise the translated blank.
         /// </summary>
         public virtual void UpdateDTCExtendedDataRecordByDTCNumber(DTCElement element, DTCValue dtc)
         {
@@ -242,7 +242,7 @@ namespace EltaNia.Services
             CommServices.Models.DTCExtendedDataRecord extendedData = (_dataService as UDSDataService).ReadDTCExtendedDataRecordByDTCNumber(dtc);
             if (extendedData != null)
             {
-                if (extendedData.LampStatus.ToString() == "DTC_LAMP_OFF")
+                if (extendedData.LampStatus != 0)
                 {
                     element.LampColor = extendedData.LampColor.ToString();
                 }
