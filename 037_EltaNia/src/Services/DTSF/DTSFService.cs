@@ -43,6 +43,11 @@ namespace EltaNia.Services.DTSF
         private bool _isTestRunning;
 
         /// <summary>
+        /// Raw status value seen on the previous poll, so a status line is logged only on change.
+        /// </summary>
+        private int? _lastStatusValue;
+
+        /// <summary>
         /// Footer button that toggles start and stop. It stays null until ReadInitialState has
         /// built every section, so anything that checks it does nothing before then.
         /// </summary>
@@ -643,6 +648,7 @@ namespace EltaNia.Services.DTSF
             // The guard stops a second start from being issued when monitoring is already running.
             if (!_monitorService.IsRunning)
             {
+                _lastStatusValue = null;
                 _monitorService.Start(1000);
             }
 
@@ -1011,7 +1017,8 @@ namespace EltaNia.Services.DTSF
 
         /// <summary>
         /// First updates the running state, then logs the mnemonic that the Status section maps to
-        /// the raw value. Unmapped values change the state but add no log line.
+        /// the raw value when it differs from the previous poll's. Unmapped values change the state
+        /// but add no log line.
         /// </summary>
         protected void OnTestStatusParameterChanged(IParameter parameter)
         {
@@ -1036,10 +1043,11 @@ namespace EltaNia.Services.DTSF
 
             var item = section.StatusInfo.Find(e => e.Key == parameter.RawValueAs<int>());
 
-            if (item != null)
+            if (item != null && _lastStatusValue != parameter.RawValueAs<int>())
             {
                 UpdateTestStatus(item.Mnemonic);
             }
+            _lastStatusValue = parameter.RawValueAs<int>();
 
             MsgLogger.Instance.WriteLine(LogLevel.TRACE, TAG, METHOD, "End {0}");
         }
@@ -1492,10 +1500,14 @@ namespace EltaNia.Services.DTSF
         public override void Startup()
         {
             base.Startup();
+            // Monitoring stopped at Shutdown is resumed while the routine is still running.
+            if (IsTestRunning && !_monitorService.IsRunning)
+                StartMonitoring();
         }
 
         public override void Shutdown()
         {
+            StopMonitoring();
             base.Shutdown();
         }
     }
