@@ -293,18 +293,21 @@ namespace EltaNia.Services.DiagnosticsSession
                     ToolVersion = string.IsNullOrEmpty(toolVersion) ? string.Empty : toolVersion,
                     UserId = string.IsNullOrEmpty(AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.UserName) ? string.Empty : AppSettingsHandler.Instance.CurrentSettings.AppConfiguration.UserName,
                     UnitFamily = "Unit" + new[] { "UK", "USA", "Metric", "LA" }[(int)AppSettingsHandler.Instance.CurrentSettings.UnitGroup],
-                    SSN = parametersResult.Parameters.FirstOrDefault(e => e.ID == Key.OTAParameter.SSNDid)?.DisplayValue ?? string.Empty,
+                    SSN = parametersResult?.Parameters?.FirstOrDefault(e => e.ID == Key.OTAParameter.SSNDid)?.DisplayValue ?? string.Empty,
                     Location = string.Empty,
                     LanguageKey = AppSettingsHandler.Instance.CurrentSettings.LanguageCode.Name() ?? string.Empty,
-                    VIN = parametersResult.Parameters.FirstOrDefault(e => e.ID == Key.OTAParameter.VinDid)?.DisplayValue ?? string.Empty,
+                    VIN = parametersResult?.Parameters?.FirstOrDefault(e => e.ID == Key.OTAParameter.VinDid)?.DisplayValue ?? string.Empty,
                     UDSParameters = new List<UdsParameterGroup>(),
                     OTAParameters = new List<UdsParameterGroup>(),
                     Faults = new List<FaultGroup>()
                 };
 
-                // The controller's UDS group is always added, whatever the read status. The OTA
-                // and fault groups are added only when their results are not null.
-                vehicleData.UDSParameters.Add(CreateParamGroup(parametersResult, sourceAddress));
+                // The controller's UDS group is added whatever the read status, when its result
+                // is not null. The OTA and fault groups are added only when their results are not null.
+                if (parametersResult != null)
+                {
+                    vehicleData.UDSParameters.Add(CreateParamGroup(parametersResult, sourceAddress));
+                }
 
                 if (diagSessionOTAParametersResult != null)
                 {
@@ -360,13 +363,13 @@ namespace EltaNia.Services.DiagnosticsSession
                 SMN = e.SMN,
                 ReadStatus = e.Status.ToString(),
                 SourceAddress = sourceAddress,
-                ParameterList = e.Parameters.Select(e => new UdsParameter()
+                ParameterList = e.Parameters?.Select(e => new UdsParameter()
                 {
                     DidName = e.DisplayName.StartsWith("0000") ? string.Empty : e.DisplayName,
                     DidId = e.ID,
                     DidValue = string.IsNullOrEmpty(e.DisplayValue) ? string.Empty : e.DisplayValue,
                     DidUnit = string.IsNullOrEmpty(e.DisplayUnit) ? string.Empty : e.DisplayUnit
-                }).ToList()
+                }).ToList() ?? new List<UdsParameter>()
             };
 
         }
