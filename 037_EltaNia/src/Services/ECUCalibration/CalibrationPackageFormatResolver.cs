@@ -113,8 +113,8 @@ namespace EltaNia.Services.ECUCalibration
         /// </summary>
         private static Dictionary<string, string> filenameDictionaryFormatRegex = new Dictionary<string, string>
         {
-            { ENC_EEL_EXT_PRDID, "^[A-Z0-9]{2}[A-Z][A-Z0-9]{8}EEL\\d{4}.?\\d{0,.}\\.(?:zip|CAL)$" },
-            { ZIP_PKWARE_EXT_REV, "^[A-Z0-9]{12}.?\\d{3}.?\\d{1,.}\\.(?:zip|CAL)$" },
+            { ENC_EEL_EXT_PRDID, "^[A-Z0-9]{2}[A-Z][A-Z0-9]{8}EEL\\d{4}.?\\d{0,}\\.(?:zip|CAL)$" },
+            { ZIP_PKWARE_EXT_REV, "^[A-Z0-9]{12}.?\\d{3}.?\\d{1,}\\.(?:zip|CAL)$" },
         };
 
         /// <summary>
