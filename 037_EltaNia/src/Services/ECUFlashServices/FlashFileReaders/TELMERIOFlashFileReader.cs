@@ -78,7 +78,7 @@ namespace EltaNia.Services.ECUFlashServices.FlashFileReaders
 								{
 									try
 									{
-										_indexTableAddress = (ulong)Convert.ToInt32(splits[i + 1], 16);
+										_indexTableAddress = (ulong)Convert.ToUInt32(splits[i + 1], 16);
 									}
 									catch
 									{
