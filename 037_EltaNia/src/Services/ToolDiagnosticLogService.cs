@@ -55,7 +55,7 @@ namespace EltaNia.Services
 				ProcessStartInfo startInfo = new ProcessStartInfo
 				{
 					FileName               = batFilePath,
-					Arguments              = "\"" + outputPath?.Replace("\"", string.Empty) + "\"" + " \"" + Path.GetFileNameWithoutExtension(fileName) + "\"",
+					Arguments              = "\"" + outputPath?.Replace("\"", string.Empty) + "\"" + " \"" + Path.GetFileNameWithoutExtension(fileName?.Replace("\"", string.Empty)) + "\"",
 					UseShellExecute        = false,
 					CreateNoWindow         = true
 				};
