@@ -349,7 +349,7 @@ namespace EltaNia.Services
             List<string> directories = new List<string>();
             if (ZenvivanRegistrableService.Instance.InternalVerifyRequestor(authToken))
             {
-                ((SpeedCalibrationFileDecrypter)this.CalFileDecrypter).GetCalPackageDetails(calibrationFilePath, null);
+                directories = ((SpeedCalibrationFileDecrypter)this.CalFileDecrypter).GetCalPackageDetails(calibrationFilePath, null);
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Exited", this.className, methodName, null, new ReturnValue
             {
