@@ -165,17 +165,16 @@ namespace Applications.Core
                 string text = GetResultOptions(dialogContext);
                 // Kept lowercased once so each attempt compares against the same text as the typed
                 // answer.
-                string text2 = text.ToLower();
+                string text2 = "/" + text.ToLower().Replace("[", "").Replace("]", "") + "/";
                 bool isValid = false;
                 do
                 {
                     Console.WriteLine(String.Format(DialogConstants.ConsoleDialogFormat, dialogContext.Message, text));
                     string text3 = Console.ReadLine();
-                    // This is a substring test, so an empty line or part of an option's text
-                    // passes and is then stored as None. When the option text is empty, any input
-                    // is accepted. ReadLine returns null at end of input, and ToLower on that
-                    // throws.
-                    isValid = (String.IsNullOrEmpty(text) || text2.Contains(text3.ToLower()));
+                    // An empty line takes the default answer; other text must be one whole option
+                    // of the list. When the option text is empty, any input is accepted. ReadLine
+                    // returns null at end of input, and ToLower on that throws.
+                    isValid = (String.IsNullOrEmpty(text) || (text3 == String.Empty) || text2.Contains("/" + text3.ToLower() + "/"));
                     if (isValid)
                     {
                         SetResult(dialogContext, text3);
