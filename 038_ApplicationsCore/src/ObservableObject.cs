@@ -250,7 +250,8 @@ namespace Applications.Core
                 this.OnResetProperty(kvp.Key, kvp.Value);
             }
 
-            // IsDirty is not raised here even though the reset changes it.
+            // IsDirty is raised here because the reset may change it.
+            this.NotifyPropertyChanged(nameof(this.IsDirty));
             this.NotifyPropertyChanged(nameof(this.HasError));
         }
 
