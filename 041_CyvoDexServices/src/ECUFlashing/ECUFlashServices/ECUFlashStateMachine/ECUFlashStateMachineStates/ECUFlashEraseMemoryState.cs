@@ -30,6 +30,7 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
         /// Manual reset, so once set it stays signalled until the loop exits and Reset is called.
         /// </summary>
         private readonly ManualResetEvent _stateChangedEvent = new ManualResetEvent(false);
+        private readonly object _stateLock = new object();
         private string _componentName = nameof(ECUFlashEraseMemoryState);
         #endregion
 
@@ -64,12 +65,19 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
             var result = ((ECUFlashStateActionData)inputActionData).Status;
             if (result == FlashServiceErrorCodes.NONE)
             {
+                // Subscribed before the state is seeded, so an event raised meanwhile is not lost;
+                // the input only seeds the state if no event has already ended erasing.
+                _stateChangedEvent.Reset();
+                _raptorReflashService.ProgressChanged += new EventHandler<ReflashEventArgs>(RaptorReflashService_ProgressChanged);
                 // Seeds the state from the previous step, so if erasing is already over the wait
                 // loop below is skipped.
-                _currentState = ((SolmezaSCMFlashStateActionData)inputActionData).CurrentState;
-                // Subscribed only after the state is seeded, so a later event always overwrites
-                // the value read from the input.
-                _raptorReflashService.ProgressChanged += new EventHandler<ReflashEventArgs>(RaptorReflashService_ProgressChanged);
+                lock (_stateLock)
+                {
+                    if (!_stateChangedEvent.WaitOne(0))
+                    {
+                        _currentState = ((SolmezaSCMFlashStateActionData)inputActionData).CurrentState;
+                    }
+                }
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.SUCCESSFUL, 0, 100.0, null));
                 
                 // Polls every 100 ms as well as waiting on the event, so a state change that is
@@ -117,11 +125,14 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Info, "Method Called", _componentName, methodName, new List<Argument>{new Argument{Name = "sender", Type = "(object)",Value = sender},new Argument{Name = "e", Type = "(ReflashEventArgs)",Value = (object)e}}), Applications.Core.LogLevel.Info);
             }
-            _currentState = e.State;
-            if (_currentState != ReflashState.EraseMemory)
+            lock (_stateLock)
             {
-                // Wakes the waiting loop only when erasing has ended.
-                _stateChangedEvent.Set();
+                _currentState = e.State;
+                if (_currentState != ReflashState.EraseMemory)
+                {
+                    // Wakes the waiting loop only when erasing has ended.
+                    _stateChangedEvent.Set();
+                }
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Info, "Method Called", _componentName, methodName, null), Applications.Core.LogLevel.Info);
         }
