@@ -35,6 +35,7 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
         private readonly IRaptorReflashService _raptorReflashService;
         private ReflashState _raptorReflashStatus;
         private readonly ManualResetEvent _raptorReflashCompleteSignal = new ManualResetEvent(false);
+        private readonly object _raptorReflashStatusLock = new object();
 
         public ECUFlashInstallState(IRaptorReflashService raptorReflashService, IDataService dataService,
             ProgressType progressType, string description = "", List<IState> possibleNextStates = null) : base(
@@ -77,10 +78,18 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
                 // On success the input must be SolmezaSCMFlashStateActionData; its CurrentState
                 // decides whether any waiting is needed. If the state is already past Resetting
                 // and VerifyingECU, the loop is skipped.
-                _raptorReflashStatus = (inputActionData as SolmezaSCMFlashStateActionData).CurrentState;
-                // Subscribed only after the start state is read, so an event that arrives in
-                // between overwrites it with the newer state.
+                ReflashState startState = (inputActionData as SolmezaSCMFlashStateActionData).CurrentState;
+                // Subscribed before the start state is applied; if a terminal event has already
+                // arrived, its newer state is kept.
+                _raptorReflashCompleteSignal.Reset();
                 _raptorReflashService.ProgressChanged += RaptorReflashService_ProgressChanged;
+                lock (_raptorReflashStatusLock)
+                {
+                    if (!_raptorReflashCompleteSignal.WaitOne(0))
+                    {
+                        _raptorReflashStatus = startState;
+                    }
+                }
 
                 // Resetting and VerifyingECU are the in-progress states; there is no overall
                 // timeout.
@@ -140,16 +149,19 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
                     Conversions.BuildLogMsg(LogLevel.L6, ENTERING, CLASS_NAME, METHOD_NAME, args, null, null),
                     LogLevel.L6);
             }
-            _raptorReflashStatus = e.State;
-            // Progress here is forwarded as the erase-process status with the service's own
-            // percent, for example 40 gives 40 of 100.
-            TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description,
-                FlashingStateStatus.ERASE_PROCESS, (double) e.ProgressPercent, 100d, null));
-            // Any state other than Resetting or VerifyingECU is terminal and releases the waiter.
-            if ((_raptorReflashStatus != ReflashState.Resetting) &&
-                (_raptorReflashStatus != ReflashState.VerifyingECU))
+            lock (_raptorReflashStatusLock)
             {
-                _raptorReflashCompleteSignal.Set();
+                _raptorReflashStatus = e.State;
+                // Progress here is forwarded as the erase-process status with the service's own
+                // percent, for example 40 gives 40 of 100.
+                TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description,
+                    FlashingStateStatus.ERASE_PROCESS, (double) e.ProgressPercent, 100d, null));
+                // Any state other than Resetting or VerifyingECU is terminal and releases the waiter.
+                if ((_raptorReflashStatus != ReflashState.Resetting) &&
+                    (_raptorReflashStatus != ReflashState.VerifyingECU))
+                {
+                    _raptorReflashCompleteSignal.Set();
+                }
             }
             MsgLogger.Instance.WriteLine(
                 Conversions.BuildLogMsg(LogLevel.L6, EXITING, CLASS_NAME, METHOD_NAME, null, null, null),
