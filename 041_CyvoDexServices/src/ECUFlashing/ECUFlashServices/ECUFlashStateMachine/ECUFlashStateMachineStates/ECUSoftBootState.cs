@@ -106,11 +106,16 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
             {
                 // Relies on the input being a SolmezaSCMFlashStateActionData; with any other type
                 // the as-cast yields null and this line throws.
-                _reflashState = (inputActionData as SolmezaSCMFlashStateActionData).CurrentState;
-                // The handler is subscribed only after the starting state is read from the input,
-                // so an update arriving from the service overwrites that state rather than being
-                // overwritten by it.
+                // The handler is subscribed before the starting state is read from the input, and
+                // the input state is taken only if no update has already ended the boot stage.
                 _raptorReflashService.ProgressChanged += RaptorReflashService_ProgressChanged;
+                lock (_manualResetEvent)
+                {
+                    if (!_manualResetEvent.WaitOne(0))
+                    {
+                        _reflashState = (inputActionData as SolmezaSCMFlashStateActionData).CurrentState;
+                    }
+                }
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description,
                         FlashingStateStatus.Progress, 0, 100));
 
@@ -122,13 +127,12 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
                 {
                     _manualResetEvent.WaitOne(100);
                 }
-                // Reset so that a later run of this state, which reuses the same event, does not
-                // find it already signalled.
-                _manualResetEvent.Reset();
-
                 // Unsubscribed before the result is checked, so later updates from the service
                 // cannot change _reflashState after the loop has exited.
                 _raptorReflashService.ProgressChanged -= RaptorReflashService_ProgressChanged;
+                // Reset so that a later run of this state, which reuses the same event, does not
+                // find it already signalled.
+                _manualResetEvent.Reset();
                 // Only Failed is mapped to an error here; any other state that ends the wait is
                 // treated as success.
                 if (ReflashState.Failed == _reflashState)
@@ -180,13 +184,16 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
             }
             // Runs on whichever thread the service raises ProgressChanged on, and is read by the
             // polling loop in ExecuteAction.
-            _reflashState = e.State;
-            // Boot and Started are the only states that keep the step waiting, matching the loop
-            // condition in ExecuteAction.
-            if (_reflashState != ReflashState.Boot && _reflashState != ReflashState.Started)
+            lock (_manualResetEvent)
             {
-                // Unblock the thread waiting on the reset event
-                _manualResetEvent.Set();
+                _reflashState = e.State;
+                // Boot and Started are the only states that keep the step waiting, matching the loop
+                // condition in ExecuteAction.
+                if (_reflashState != ReflashState.Boot && _reflashState != ReflashState.Started)
+                {
+                    // Unblock the thread waiting on the reset event
+                    _manualResetEvent.Set();
+                }
             }
             MsgLogger.Instance.WriteLine(
                 Conversions.BuildLogMsg(LogLevel.INFORMATION, Localization.LEAVING, TAG, methodName));
