@@ -79,8 +79,8 @@ namespace CyvoDex.Services.Features.DTSF
                 // value exactly is used, and no match leaves SelectedOption null.
                 this.Items.SelectedOption = this.BindedParameter.DisplayValue == this._metadataService.TranslationMetadata.Get("TranslationKey", TargetMetadataType.Default) ? this.Items.Options[0] : this.Items.Options.Find(e => e.Text == this.BindedParameter.DisplayValue);
                 // Same rule as the line above for the numeric value; if no option text matches,
-                // Find returns null and reading Index throws.
-                this.DesiredValue = this.BindedParameter.DisplayValue == this._metadataService.TranslationMetadata.Get("TranslationKey", TargetMetadataType.Default) ? this.Items.Options[0].Index : this.Items.Options.Find(e => e.Text == this.BindedParameter.DisplayValue).Index;
+                // the module's value is kept.
+                this.DesiredValue = this.BindedParameter.DisplayValue == this._metadataService.TranslationMetadata.Get("TranslationKey", TargetMetadataType.Default) ? this.Items.Options[0].Index : (this.Items.Options.Find(e => e.Text == this.BindedParameter.DisplayValue)?.Index ?? Convert.ToDouble(this.BindedParameter.RawValue?.Value));
                 // The dropdown is shown but disabled, matching the read-only default set above.
                 this.Items.IsEnabled = false;
                 return;
