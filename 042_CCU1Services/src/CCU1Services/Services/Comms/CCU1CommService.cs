@@ -25,7 +25,7 @@ namespace CCU1Services.Services.Comms
         private readonly string _className;
         /// <summary>
         /// Keyed by DID text; holds the response bytes that Read serves from and that writes use as
-        /// a template. Nothing in this class adds entries.
+        /// a template. Read adds an entry after each successful fresh read of a combined id.
         /// </summary>
         private readonly Dictionary<string, byte[]> _diagnosticRequestMsgsByDID;
         private string _publicKey;
@@ -248,6 +248,10 @@ namespace CCU1Services.Services.Comms
                 }
 
                 var pv = this.ParseSingleReadResponse(response, id);
+                if (pv != null && request.Length > 1 && id.Contains("_"))
+                {
+                    _diagnosticRequestMsgsByDID[GetProperties(id)?.DID ?? id.Substring(0, id.IndexOf("_"))] = response;
+                }
 
                 MsgLogger.Instance.WriteLine(_className, methodName, returnValue: new ReturnValue() { Type = nameof(ParameterValue), Value = pv });
                 return pv;
