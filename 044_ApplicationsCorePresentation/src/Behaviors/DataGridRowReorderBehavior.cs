@@ -125,10 +125,11 @@ namespace Applications.Core.Presentation.Behaviors
             if (row == null || row.Item == null)
                 return;
 
-            // Pressing on a row that is already part of a multi-row selection is marked handled so
-            // the grid keeps the selection, letting all of those rows be dragged together. The
-            // collapse to a single row is put off until mouse up.
-            if (AssociatedObject.SelectedItems.Contains(row.Item) && AssociatedObject.SelectedItems.Count > 1)
+            // Pressing, without Ctrl or Shift, on a row that is already part of a multi-row selection
+            // is marked handled so the grid keeps the selection, letting all of those rows be dragged
+            // together. The collapse to a single row is put off until mouse up.
+            if (AssociatedObject.SelectedItems.Contains(row.Item) && AssociatedObject.SelectedItems.Count > 1
+                && (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) == ModifierKeys.None)
             {
                 this.m_wasSelectionClear = true;
                 e.Handled = true;
