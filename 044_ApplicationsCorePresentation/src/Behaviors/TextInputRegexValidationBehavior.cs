@@ -9,8 +9,9 @@ using Environment = System.Environment;
 namespace Applications.Core.Presentation.Behaviors;
 
 /// <summary>
-/// Blocks typed, pasted or space input unless the field's text with the new input appended matches
-/// ValidationRegex; when the pattern is null or empty, every such input is rejected.
+/// Blocks typed or space input unless the field's text with the new input appended matches
+/// ValidationRegex, and pasted input unless the text the paste would leave matches it; when the
+/// pattern is null or empty, every such input is rejected.
 /// </summary>
 public class TextInputRegexValidationBehavior : Behavior<TextBox>
 {
@@ -77,7 +78,7 @@ public class TextInputRegexValidationBehavior : Behavior<TextBox>
             // "aXd".
             var newText = txt.Substring(0, caret) + text + txt.Substring(caret);
 
-            if (!MeetsCondition(newText))
+            if (string.IsNullOrEmpty(ValidationRegex) || !Regex.IsMatch(newText, ValidationRegex))
                 e.CancelCommand();
         }
     }
