@@ -24,6 +24,7 @@ namespace PelbeNor.Tests
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pdditransfer" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly List<byte[]> requests = new List<byte[]>();
         private ZENVAZACommService comm;
+        private bool refuseSecondChunk = true;
 
         public void Dispose() { comm?.CloseConnection(); RP1210ExplorerWrapper.Instance.Ecu = null; }
 
@@ -32,7 +33,7 @@ namespace PelbeNor.Tests
         {
             requests.Add(r);
             if (r[0] == 0x34) return new byte[] { 0x74, 0x20, 0x00, 0x06 };
-            if (r[0] == 0x36 && r[1] == 2) return new byte[] { 0x7F, 0x36, 0x72 };
+            if (r[0] == 0x36 && r[1] == 2 && refuseSecondChunk) return new byte[] { 0x7F, 0x36, 0x72 };
             if (r[0] == 0x22) return new byte[] { 0x62, r[1], r[2], 0x64, 0x00 };
             return new byte[] { (byte)(r[0] + 0x40), r.Length > 1 ? r[1] : (byte)0, 0, 0 };
         }
@@ -40,6 +41,21 @@ namespace PelbeNor.Tests
         /// <summary>A transfer that the inverter refuses after the segment's first chunk fails the flash at its install step.</summary>
         [Fact]
         public void RefusedLaterChunkFailsTheFlashAsATransferError()
+        {
+            var result = Flash();
+            Assert.Contains(requests, r => r[0] == 0x36 && r[1] == 2);
+            Assert.Equal(FlashServiceErrorCodes.TRANSFER_DATA_FAILED, result.Status);
+        }
+
+        [Fact]
+        public void FlashWhoseChunksAreAllTakenPassesTheInstallStep()
+        {
+            refuseSecondChunk = false;
+            Assert.NotEqual(FlashServiceErrorCodes.TRANSFER_DATA_FAILED, Flash().Status);
+            Assert.Contains(requests, r => r[0] == 0x37);
+        }
+
+        private ECUFlashStateActionData Flash()
         {
             RP1210ExplorerWrapper.Instance.Ecu = Answer;
             VCIServiceRegistry.Instance.Initialize(AppDomain.CurrentDomain.BaseDirectory);
@@ -52,9 +68,7 @@ namespace PelbeNor.Tests
             File.WriteAllLines(hex, new[] { "SEGMENTS=1", "4E12020100000000000080000000000000000014", ":0480000001020304FF", ":0480100005060708FF", ":00000001FF" });
             var flash = new PDDIECUFlashService(new ECUFlashServiceContext(new PddiVehicle(controller), comm, dir, null), UnitGroup.UnitGroupMetric);
             Assert.True(flash.PrepareForFlashing(new ECUFlashConnectionConfig()).Result.Success);
-            var result = (ECUFlashStateActionData)flash.Reflash(hex).Result;
-            Assert.Contains(requests, r => r[0] == 0x36 && r[1] == 2);
-            Assert.Equal(FlashServiceErrorCodes.TRANSFER_DATA_FAILED, result.Status);
+            return (ECUFlashStateActionData)flash.Reflash(hex).Result;
         }
 
         private sealed class PddiVehicle : BaseServices.Services.Connection.IVehicleSystem

@@ -105,7 +105,7 @@ namespace PelbeNor.Tests
             var reader = new ZenvivanFlashFileReaderProvider().GetZENVAZAFlashFileReader();
             Assert.True(reader.LoadFile(hex, true));
             ITransferSegmentsResultDataOM last = null;
-            new ZENVAZADataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(reader, 500, e => last = e).Wait();
+            Assert.True(new ZENVAZADataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(reader, 500, e => last = e).Result);
             Assert.True(last.Status);
             Assert.Equal(new[] { "3400440000800000000014", "360101020304", "360205060708", "37" }, requests.Where(r => r[0] >= 0x34 && r[0] <= 0x37).Select(r => BitConverter.ToString(r).Replace("-", "")));
         }
