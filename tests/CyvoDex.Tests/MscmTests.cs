@@ -264,15 +264,22 @@ namespace CyvoDex.Tests
             Assert.DoesNotContain("SendToSCMSuccessful", shown.ToString());
         }
 
+        [Fact]
+        public void AnEnumOverrideWhoseModuleValueHasNoNameIsSentAtTheModuleValue()
+        {
+            // The module's 7 is none of the row's enumerations (6, 9): the row is shown, and status On sends 7.
+            Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 7, 1 }, SendScmOverride(9, (status, row) => status.SelectedOption = status.Options[1], low: 6));
+        }
+
         /// <summary>The SCM override screen on the live module: one enum row (module value 7), edited, then sent; gives the write sent.</summary>
-        private byte[] SendScmOverride(int max, Action<DTSFDropdownInput, CyvoDex.Services.Features.DTSF.ModifiedOverrideValue> edit, bool refused = false)
+        private byte[] SendScmOverride(int max, Action<DTSFDropdownInput, CyvoDex.Services.Features.DTSF.ModifiedOverrideValue> edit, bool refused = false, int low = 7)
         {
             const string id = "SelreBex.Services.Features.DTSF.SolmezaSCMOverride";
             new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "MSCM_Metadata.db")))
             {
                 db.Open();
-                MscmSystem.Parameter("S4910-01.1.1", "ENUM", ",\"DID\":\"4910\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":" + max + ",\"Enumerations\":[{\"Key\":7,\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
+                MscmSystem.Parameter("S4910-01.1.1", "ENUM", ",\"DID\":\"4910\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":" + max + ",\"Enumerations\":[{\"Key\":" + low + ",\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
             }
             Open();
             var writes = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
