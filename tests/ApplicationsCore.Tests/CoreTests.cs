@@ -61,4 +61,24 @@ public class CoreTests
         string prompt = "Proceed? ([yes]/no)";
         Assert.Equal(2, output.ToString().Split(new[] { prompt }, StringSplitOptions.None).Length - 1);
     }
+
+    [Fact]
+    public void ConsoleDialogPromptsAgainWhenOnlyPartOfAnAnswerIsTyped()
+    {
+        var context = new DialogContext("Proceed?", MessageType.None, ResultSelectionOptions.YesNo);
+        TextWriter oldOut = Console.Out;
+        TextReader oldIn = Console.In;
+        Console.SetOut(new StringWriter());
+        Console.SetIn(new StringReader("n\nno\n"));
+        try
+        {
+            // "n" is not an answer: the prompt repeats instead of taking the default (Yes).
+            Assert.Equal(DialogResult.No, new ConsoleDialog(context).ShowDialog());
+        }
+        finally
+        {
+            Console.SetOut(oldOut);
+            Console.SetIn(oldIn);
+        }
+    }
 }
