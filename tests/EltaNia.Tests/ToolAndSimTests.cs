@@ -43,5 +43,18 @@ namespace EltaNia.Tests
                 Assert.False(await logs.CollectLogsAsync(script, sim.Dir, "fail.zip"));
             }
         }
+
+        [Fact]
+        public void FlashBlockOrderIsReadFromAnIndexTableInTheUpperAddressHalf()
+        {
+            // Index table at 0x80000000 names the block at 0x80001000 first, then the table's own block.
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "<TargetAdd>80000000</TargetAdd>", ":02000004800000",
+                ":20000000000000008000000800000000000000008000100080000000000000000000000000", ":041000001122334400", ":00000001FF" });
+            var reader = new EltaNia.Services.ECUFlashServices.FlashFileReaders.TELMERIOFlashFileReader();
+            Assert.True(reader.LoadFile(file));
+            File.Delete(file);
+            Assert.Equal(new[] { 1, 0, 0, 0 }, reader.GetFlashBlockOrder());
+        }
     }
 }
