@@ -26,4 +26,11 @@ public class ConversionsTests
     {
         Assert.Equal((parsed, value), (Conversions.TryParseToBoolean(text, out bool flag), flag));
     }
+
+    // A running time shown in hours, minutes and seconds reads as a clock time: 3905 s is 01:05:05.
+    [Fact]
+    public void TimeShownInHoursMinutesSecondsHasSeparatorsAndPadding()
+    {
+        Assert.Equal("01:05:05", Conversions.GetTimeDisplayValue("3905", "s", "hh:mm:ss"));
+    }
 }
