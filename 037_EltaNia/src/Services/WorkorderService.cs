@@ -401,7 +401,7 @@ namespace EltaNia.Services
                                 if (dtcMetadata != null)
                                 {
                                     var dtcElem = new EltaNia.Models.Feature.DTCElement();
-                                    dtcElem.LampColor = extendedDataRecords.LampStatus.ToString() == "True" ? extendedDataRecords.LampColor.ToString() : _metadataService.TranslationMetadata.Get("str_Off", TargetMetadataType.Internal);
+                                    dtcElem.LampColor = extendedDataRecords.LampStatus != 0 ? extendedDataRecords.LampColor.ToString() : _metadataService.TranslationMetadata.Get("str_Off", TargetMetadataType.Internal);
                                     var dtcProperties = dtcMetadata.DTC.Find(x => (x.Code == dtc.Code && x.LampColor == dtcElem.LampColor));
 
                                     if (dtcProperties == null)
