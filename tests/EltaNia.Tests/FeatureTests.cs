@@ -19,6 +19,17 @@ namespace EltaNia.Tests
                 Assert.True(sim.Data.ClearDTCs());
             }
         }
+        // The sim's fault reports its amber lamp as lit: the fault shows the lamp's colour.
+        [Fact]
+        public void LitLampGivesTheFaultItsColour()
+        {
+            using (var sim = new SimSystem())
+            {
+                var fault = new EltaNia.Models.Feature.DTCElement();
+                new DTCService(sim.Data, sim.Metadata).UpdateDTCExtendedDataRecordByDTCNumber(fault, sim.Comm.ReadDTCs(0xFF).Single());
+                Assert.Equal("Amber", fault.LampColor);
+            }
+        }
             [Fact]
         public void FeaturesAndParametersAreEditedWrittenAndReRead()
         {
