@@ -96,5 +96,16 @@ namespace EltaNia.Tests
                 Assert.Equal(("/ota/parameters", "Bearer tok"), (server.Requests[0].Url.AbsolutePath, server.Requests[0].Headers["Authorization"]));
             }
         }
+
+        // The platform answers the upload-link request without a link: nothing is uploaded and the push reports failure.
+        [Fact]
+        public async Task SessionPushWithoutAnUploadLinkFails()
+        {
+            using (var server = new LocalServer(200, "null"))
+            {
+                var adp = new ADPWebServiceWrapper(new ADPWebServiceConfiguration { Base_URL = server.Url.TrimEnd('/'), SASEndPoint = "/sas" }, null);
+                Assert.False((await adp.PushDiagSessionDataAsync("tok", new MetadataServices.Models.DiagnosticsDataRecord())).Success);
+            }
+        }
     }
 }
