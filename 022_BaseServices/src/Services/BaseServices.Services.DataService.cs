@@ -142,7 +142,7 @@ namespace BaseServices.Services {
             }
             // The base date comes from six fields of the class, so every value is an offset from
             // the same point in time.
-            baseTime = new System.DateTime(iyKN9lCKa, mpHEYMKet, tBN6elhD0, TYKuL0BC7, qfWw3JA4D, HLK8lUkf6);
+            baseTime = new System.DateTime(baseYear, baseMonth, baseDay, baseHour, baseMinute, baseSecond);
             // Fractional seconds are kept. For example, "90" gives the base date plus 1 minute 30
             // seconds, and a negative value gives a date before the base.
             dateTime = baseTime.AddSeconds(System.Convert.ToDouble(displayValue));

@@ -20,7 +20,7 @@ namespace BaseServices.Services
     {
 
         /// <summary>Parts of the base date that seconds-since-epoch values count from.</summary>
-        private static int iyKN9lCKa, mpHEYMKet, tBN6elhD0, TYKuL0BC7, qfWw3JA4D, HLK8lUkf6;
+        private static int baseYear, baseMonth, baseDay, baseHour, baseMinute, baseSecond;
 
         #region Methods
 
@@ -31,12 +31,12 @@ namespace BaseServices.Services
         [MethodImpl(MethodImplOptions.NoInlining)]
         static DataService()
         {
-            iyKN9lCKa = 1985;
-            mpHEYMKet = 1;
-            tBN6elhD0 = 1;
-            TYKuL0BC7 = 0;
-            qfWw3JA4D = 0;
-            HLK8lUkf6 = 0;
+            baseYear = 1985;
+            baseMonth = 1;
+            baseDay = 1;
+            baseHour = 0;
+            baseMinute = 0;
+            baseSecond = 0;
         }
 
         /// <summary>
