@@ -76,7 +76,7 @@ namespace BaseServices.Services
             {
                 // Only the first nested definition is used, and it serves as the template for
                 // every element.
-                RoutineArg struArgProperty = (RoutineArg)routineArgProperty.Properties.Args[0];
+                RoutineArg struArgProperty = routineArgProperty.Properties.Args[0];
                 // Elements are built until the shared counter reaches the end of InputData. Each
                 // nested build moves the shared counter forward, so this loop and the
                 // nested builders consume the same input list.

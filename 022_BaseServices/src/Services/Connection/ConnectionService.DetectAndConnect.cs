@@ -63,10 +63,8 @@ namespace BaseServices.Services.Connection
                 // check of the token after the await.
                 var connectionResult = await Task.Factory.StartNew(() =>
                     {
-                        var connectResult =
-                            ConnectSystemController(sysToConnect.Controller, cancellationToken: cancellationToken)
+                        return ConnectSystemController(sysToConnect.Controller, cancellationToken: cancellationToken)
                                 .Result;
-                        return connectResult;
                     },
                     cancellationToken);
 
@@ -143,9 +141,7 @@ namespace BaseServices.Services.Connection
             {
                 var connectionResult = await Task.Factory.StartNew(() =>
                     {
-                        var connectResult =
-                            ConnectSystemController(system.Controller, cancellationToken: cancellationToken).Result;
-                        return connectResult;
+                        return ConnectSystemController(system.Controller, cancellationToken: cancellationToken).Result;
                     },
                     cancellationToken);
 
@@ -208,8 +204,7 @@ namespace BaseServices.Services.Connection
                 }
 
 
-                var connectionResult = await Task.Factory.StartNew(() => { var connectResult = ConnectSystemController(system.Controller, cancellationToken: cancellationToken).Result;
-                        return connectResult;
+                var connectionResult = await Task.Factory.StartNew(() => { return ConnectSystemController(system.Controller, cancellationToken: cancellationToken).Result;
                     },
                     cancellationToken);
 

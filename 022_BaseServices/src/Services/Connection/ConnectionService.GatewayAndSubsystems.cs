@@ -145,8 +145,7 @@ namespace BaseServices.Services.Connection
 
         public async Task<ControllerConnectionResult> ConnectSystemControllerOnGivenChannel(Controller controller, IVCIChannel vciDeviceChannel, bool startTesterPresent, bool identifySystem, bool overrideIfUnableToIdentify, CancellationToken cancellationToken)
         {
-            ControllerConnectionResult controllerConnectionResult = await Task.Factory.StartNew(() => this.ScanAsync(controller, vciDeviceChannel, startTesterPresent, identifySystem, cancellationToken, overrideIfUnableToIdentify).Result, cancellationToken);
-            return controllerConnectionResult;
+            return await Task.Factory.StartNew(() => this.ScanAsync(controller, vciDeviceChannel, startTesterPresent, identifySystem, cancellationToken, overrideIfUnableToIdentify).Result, cancellationToken);
         }
     }
 }
