@@ -259,8 +259,6 @@ namespace BaseServices.Services.Connection
                                                             );
 
                 /***********
-                 * Case 69.#		TD_Secondary_1
-                 * 
                  * Here controller connect result is success that means all individual system scan succesfully and we get identifier for each individual system.
                  * To communicate with individual system we need to disconnect from controller so that backdoor can be called.
                  * ***************/
@@ -424,8 +422,7 @@ namespace BaseServices.Services.Connection
             IVCIChannel channelToBeConnected = GetExistingChannels(controller);
             ControllerConnectionResult result = null;
             /***********
-             * Case 69.#		TD_Secondary_1
-             * 		ADD here * identifySystem = false for performing only connection no service call 9A
+             * With identifySystem false only the connection is made, with no $1A 9A service call.
              * ***************/
             if (channelToBeConnected != null && identifySystem == false)
             {
@@ -461,7 +458,6 @@ namespace BaseServices.Services.Connection
                 result = await ConnectSystemControllerOnGivenChannel(controller, defaultChannel, startTesterPresent, identifySystem, overrideIfUnableToIdentify, cancellationToken);
 
                 // If connection failure is due to Not in Diamgostic Session or no response, then continue with rest of the channels.
-                //Changed condition to fix defect #638645
                 if (result != null
                    && (CommsErrorCode.FAILURE_DIAGNOSTICSESSION == result?.CommsResult?.ErrorCode
                       || CommsErrorCode.FAILURE_NO_RESPONSE == result?.CommsResult?.ErrorCode
