@@ -149,7 +149,7 @@ public partial class ConnectionService : IConnectionService, IConnectionEvents
 	/// </summary>
 	public async Task<ControllerConnectionResult> TryConnectionOnSecondaryChannels(List<IVCIChannel> secondaryChannels, Controller controller, bool startTesterPresent, bool identifySystem, bool overrideIfUnableToIdentify, CancellationToken cancellationToken)
 	{
-		string text = "TryConnectionOnSecondaryChannels";
+		string methodName = "TryConnectionOnSecondaryChannels";
 		ControllerConnectionResult conninfo = null;
 		try
 		{
@@ -168,7 +168,7 @@ public partial class ConnectionService : IConnectionService, IConnectionEvents
 						Value = controller
 					}
 				};
-				MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "startTesterPresent: " + startTesterPresent.ToString() + "\nidentifySystem: " + identifySystem.ToString(), _logGroup, text, customAttributes), LogLevel.Debug);
+				MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "startTesterPresent: " + startTesterPresent.ToString() + "\nidentifySystem: " + identifySystem.ToString(), _logGroup, methodName, customAttributes), LogLevel.Debug);
 			}
 			foreach (IVCIChannel secondaryChannel in secondaryChannels.Where(IsUsableChannel))
 			{
@@ -176,7 +176,7 @@ public partial class ConnectionService : IConnectionService, IConnectionEvents
 				// connection uses it.
 				_vciInfo?.SetScanningInfo(secondaryChannel);
 				ControllerConnectionResult result = await Task.Factory.StartNew(() => ConnectSystemControllerOnGivenChannel(controller, secondaryChannel, startTesterPresent, identifySystem, overrideIfUnableToIdentify, cancellationToken).Result, cancellationToken);
-				MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Channel attempt finished\nstartTesterPresent: " + startTesterPresent.ToString() + "\nidentifySystem: " + identifySystem.ToString(), _logGroup, text), LogLevel.Debug);
+				MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Channel attempt finished\nstartTesterPresent: " + startTesterPresent.ToString() + "\nidentifySystem: " + identifySystem.ToString(), _logGroup, methodName), LogLevel.Debug);
 				// Cancellation is checked after the attempt finishes, so an in-flight attempt runs
 				// to completion and even a successful result is discarded as AbortedByUser.
 				if (cancellationToken.IsCancellationRequested)
@@ -188,7 +188,7 @@ public partial class ConnectionService : IConnectionService, IConnectionEvents
 				}
 				if (result?.CommsResult?.IsSuccess == true)
 				{
-					MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Able to connect\nstartTesterPresent: " + startTesterPresent.ToString() + "\nidentifySystem: " + identifySystem.ToString(), _logGroup, text, null, new ReturnValue
+					MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Able to connect\nstartTesterPresent: " + startTesterPresent.ToString() + "\nidentifySystem: " + identifySystem.ToString(), _logGroup, methodName, null, new ReturnValue
 					{
 						Value = result,
 						Type = "ControllerConnectionResult"
@@ -206,9 +206,9 @@ public partial class ConnectionService : IConnectionService, IConnectionEvents
 			{
 				CommsResult = new CommsResult(CommsErrorCode.AbortedByUser)
 			};
-			MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Operation was cancelled", _logGroup, text, null, null, ex), LogLevel.Error);
+			MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Operation was cancelled", _logGroup, methodName, null, null, ex), LogLevel.Error);
 		}
-		MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "End", _logGroup, text, null, new ReturnValue
+		MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "End", _logGroup, methodName, null, new ReturnValue
 		{
 			Value = conninfo,
 			Type = "ControllerConnectionResult"
