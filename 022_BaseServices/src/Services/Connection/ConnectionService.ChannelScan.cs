@@ -7,7 +7,6 @@ using CommServices.Services.Comms;
 using CommServices.Services.VCIs;
 using MetadataServices.Models;
 using MetadataServices.Metadata;
-using IConnectionCognostic = CommServices.Services.Comms.ICommService;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,7 +48,7 @@ namespace BaseServices.Services.Connection
 
             // Returned on every path, including both catch blocks; only CommsResult is always set.
             ControllerConnectionResult connectionResult = new ControllerConnectionResult();
-            IConnectionCognostic connectionCognostic = null;
+            ICommService commService = null;
 
             try
             {
@@ -60,14 +59,14 @@ namespace BaseServices.Services.Connection
                     _connectionProgressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.Scanning);
                 }
 
-                // Obtain connection cognostic, and configure communication
-                connectionCognostic = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, false);
+                // Obtain the comm service, and configure communication
+                commService = _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode, false);
                 // The channel is attached to the controller before Connect runs, even when the
-                // cognostic could not be obtained.
+                // comm service could not be obtained.
                 controller.VCIChannel = vciChannel;
-                if (connectionCognostic == null)
+                if (commService == null)
                 {
-                    // Execution continues after this log, so a null cognostic makes the Connect
+                    // Execution continues after this log, so a null comm service makes the Connect
                     // call below throw, which the general catch turns into
                     // ConnectionFailedCauseOfInvalidComMode.
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Unable to get connection cognostic.", _classname, logContext), LogLevel.Error);
@@ -78,7 +77,7 @@ namespace BaseServices.Services.Connection
                 ICommsResult connectionResult_CommsResult = await Task.Factory.StartNew(() =>
                 {
                     // Later steps keep using the controller passed in.
-                    return connectionCognostic.OpenConnection(controller, startTesterPresent, cancellationToken).Result;
+                    return commService.OpenConnection(controller, startTesterPresent, cancellationToken).Result;
 
                 }, cancellationToken);
 
@@ -98,7 +97,7 @@ namespace BaseServices.Services.Connection
                 {
                     // Cancellation between connect and identify is reported as a user cancel
                     // and closes the link, as the catch path does.
-                    connectionCognostic.CloseConnection();
+                    commService.CloseConnection();
                     connectionResult.CommsResult = new CommsResult(CommsErrorCode.ConnectionCancelledByUser);
                     return connectionResult;
                 }
@@ -111,8 +110,8 @@ namespace BaseServices.Services.Connection
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Attempting system termination...", _classname, logContext), LogLevel.Debug);
                 // System identifications are processed first so the run location check sees the
                 // updated controller state.
-                ProcessStateSystemIdentifications(controller, connectionCognostic);
-                RunLocation runLocation = GetControllerRunLocation(controller, connectionCognostic);
+                ProcessStateSystemIdentifications(controller, commService);
+                RunLocation runLocation = GetControllerRunLocation(controller, commService);
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, $"System run location: {runLocation}", _classname, logContext), LogLevel.Debug);
 
                 switch (runLocation)
@@ -128,7 +127,7 @@ namespace BaseServices.Services.Connection
                             // returning.
                             connectionResult.CommsResult = new CommsResult(false, CommsErrorCode.SystemInBootloader);
 
-                            connectionCognostic.CloseConnection();
+                            commService.CloseConnection();
                             return connectionResult;
                         }
                     case RunLocation.ApplicationLoader:
@@ -154,7 +153,7 @@ namespace BaseServices.Services.Connection
                                 if (controller.Identifications != null && controller.CommType != CommType.GATEWAY && controller.CommType != CommType.MULTIECUS)
                                 {
                                     List<string> identificationFailureReasons;
-                                    var systemIdentifierMatchResult = VehicleSystemIdentifierValidator.Instance.IdentifySystem(controller, connectionCognostic, out identificationFailureReasons, overrideIfUnableToIdentify);
+                                    var systemIdentifierMatchResult = VehicleSystemIdentifierValidator.Instance.IdentifySystem(controller, commService, out identificationFailureReasons, overrideIfUnableToIdentify);
 
                                     // Any result other than Mismatched or an accepted override
                                     // keeps the Connect result unchanged.
@@ -165,7 +164,7 @@ namespace BaseServices.Services.Connection
                                             _connectionProgressHandler.TriggerOnConnectionStatusUpdateEvent(ConnectionProgressStatus.IdentificationFailed);
                                         }
 
-                                        connectionCognostic.CloseConnection();
+                                        commService.CloseConnection();
                                         connectionResult.CommsResult = new CommsResult(CommsErrorCode.SystemIdentificationFailed);
                                         // The failure reasons are handed back so the caller can
                                         // show why the system did not match.
@@ -189,11 +188,11 @@ namespace BaseServices.Services.Connection
             }
             catch (OperationCanceledException cancelEx)
             {
-                // Closes only a link that is actually open; the cognostic may still be null if the
+                // Closes only a link that is actually open; the comm service may still be null if the
                 // factory step threw.
-                if (connectionCognostic?.IsConnected == true)
+                if (commService?.IsConnected == true)
                 {
-                    connectionCognostic.CloseConnection();
+                    commService.CloseConnection();
                 }
 
                 connectionResult.CommsResult = new CommsResult(CommsErrorCode.ConnectionCancelledByUser);
@@ -202,9 +201,9 @@ namespace BaseServices.Services.Connection
             }
             catch (Exception ex)
             {
-                if (connectionCognostic?.IsConnected == true)
+                if (commService?.IsConnected == true)
                 {
-                    connectionCognostic.CloseConnection();
+                    commService.CloseConnection();
                 }
 
                 // Every unexpected exception maps to this one error code, whatever its cause.
