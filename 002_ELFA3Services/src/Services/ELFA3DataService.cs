@@ -103,7 +103,7 @@ namespace ELFA3Services.Services
                 // 0xFF is passed as the record selector on every call, so all records for this
                 // fault are requested together.
                 var ffData = UDSCommSvc.ReadFreezeFrameData(dTCValue, 0xFF);
-                var retV = new List<DTCFreezeFrameRecord>();
+                var freezeFrameRecords = new List<DTCFreezeFrameRecord>();
 
                 // Null from the comm layer is passed through as null, which callers can tell apart
                 // from an empty list (no records). This early return writes no exit log.
@@ -130,13 +130,13 @@ namespace ELFA3Services.Services
                             record.DataItems.Add(parameter);
                         }
 
-                        retV.Add(record);
+                        freezeFrameRecords.Add(record);
                     }
                 }
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = retV, Type = "List<DTCFreezeFrameRecord>" }), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, $"Exiting ", _className, methodName, returnValue: new ReturnValue() { Value = freezeFrameRecords, Type = "List<DTCFreezeFrameRecord>" }), LogLevel.DEBUG);
 
-                return retV;
+                return freezeFrameRecords;
             }
 
             // A comm service of any other type yields an empty list, never null.

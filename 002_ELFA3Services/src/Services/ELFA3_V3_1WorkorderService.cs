@@ -132,11 +132,11 @@ namespace ELFA3Services.Services
             if (SelectedSystem != null)
             {
                 // Determine the ECM part number of the selected system
-                object o = null;
-                (SelectedSystem?.Controller)?.SystemIdentifiers.TryGetValue("PartNumber", out o);
+                object partNumber = null;
+                (SelectedSystem?.Controller)?.SystemIdentifiers.TryGetValue("PartNumber", out partNumber);
                 // A missing key, or a value that is not a ParameterValue, leaves ecmName null, and
                 // the fallback text is used.
-                var ecmNameValue = o as ParameterValue;
+                var ecmNameValue = partNumber as ParameterValue;
                 string ecmName = ecmNameValue?.Value?.ToString();
                 RenovateWrkOrder.ECMName = !String.IsNullOrEmpty(ecmName) ? ecmName : _metadataService.TranslationMetadata.Get(BaseMetadata.WorkOrderNotSelectedKey);
                 RenovateWrkOrder.SystemTypeName = GetWorkorderSystemTypeName();

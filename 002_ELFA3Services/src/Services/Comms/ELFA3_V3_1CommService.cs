@@ -404,10 +404,10 @@ namespace ELFA3Services.Services.Comms
             // A plain id writes only the encoded value after 0x2e and the identifier bytes, with
             // no cached data merged in.
             ConvertParameterValueToBytes(value, prop, ref requestMessage, true);
-            byte[] result2 = requestMessage.ToArray();
+            byte[] requestBytes = requestMessage.ToArray();
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.INFORMATION, $"Exiting {methodName} method.", source,
-                methodName, null, new ReturnValue() { Type = typeof(byte[]).ToString(), Value = result2 }, null), LogLevel.INFORMATION);
+                methodName, null, new ReturnValue() { Type = typeof(byte[]).ToString(), Value = requestBytes }, null), LogLevel.INFORMATION);
 
             return requestMessage.ToArray();
         }
