@@ -94,21 +94,21 @@ namespace DtsfGrid
 
             // Load the current values of all our parameters...
             _parameters.Clear();
-            var o = _dataService.Read("Charge_Driver_Adapter_Setting", ReadWriteFlags.None, true);
+            var chargeSetting = _dataService.Read("Charge_Driver_Adapter_Setting", ReadWriteFlags.None, true);
             // The order of the reads decides the row ids. The charge setting is added first, so
             // its row gets Id "0", and the duty setting gets Id "1". The refresh loop below
             // depends on this mapping.
-            _parameters.Add(o);
+            _parameters.Add(chargeSetting);
 
-            var s = _dataService.Read("Duty_Driver_Adapter_Setting", ReadWriteFlags.None, true);
-            _parameters.Add(s);
+            var dutySetting = _dataService.Read("Duty_Driver_Adapter_Setting", ReadWriteFlags.None, true);
+            _parameters.Add(dutySetting);
 
             // Update the grid contents
             foreach (var item in _gridItems)
                 if (item.Id == "0")
-                    item.Value = GetEnumerationValue(o.DisplayValue);
+                    item.Value = GetEnumerationValue(chargeSetting.DisplayValue);
                 else if (item.Id == "1")
-                    item.Value = GetEnumerationValue(s.DisplayValue);
+                    item.Value = GetEnumerationValue(dutySetting.DisplayValue);
 
             Common.MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.Debug, "Demo.Log.Source", _className, e, null, null, null),
                 LogLevel.Debug);
