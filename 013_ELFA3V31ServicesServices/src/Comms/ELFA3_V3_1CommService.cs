@@ -254,11 +254,11 @@ namespace ELFA3_V3_1Services.Services.Comms
                 base.ConvertParameterValueToBytes(value, did, ref paramter, true);
                 // Field bit positions count from the start of the data. The 24 skips the three
                 // header bytes. For example, StartBit 8 lands at bit 32, which is byte 4.
-                byte[] array = ByteArrayHelper.WriteBytes(sourceArray, did.StartBit + 24, did.BitLength, paramter.ToArray());
+                byte[] writeRequest = ByteArrayHelper.WriteBytes(sourceArray, did.StartBit + 24, did.BitLength, paramter.ToArray());
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, String.Empty, _className, methodName, null, new ReturnValue() { Type = "byte[]", Value = array }, null), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, String.Empty, _className, methodName, null, new ReturnValue() { Type = "byte[]", Value = writeRequest }, null), Applications.Core.LogLevel.DEBUG);
 
-                return array;
+                return writeRequest;
             }
 
             payload.AddRange(StringToByteArray(id));
@@ -285,7 +285,7 @@ namespace ELFA3_V3_1Services.Services.Comms
 
             try
             {
-                List<string> list = new List<string>();
+                List<string> writtenKeys = new List<string>();
                 // A failed write is left out of the returned list, and the loop continues.
                 foreach (string key in values.Keys)
                 {
@@ -296,7 +296,7 @@ namespace ELFA3_V3_1Services.Services.Comms
 
                     if (pv != null)
                     {
-                        list.Add(key);
+                        writtenKeys.Add(key);
                     }
 
                     // A forced re-read refreshes the cache after each write, so later field writes
@@ -304,9 +304,9 @@ namespace ELFA3_V3_1Services.Services.Comms
                     Read(key, useCachedIfAvailable: false);
                 }
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, String.Empty, _className, methodName, null, new ReturnValue() { Type = "List<string>", Value = list }, null), Applications.Core.LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.DEBUG, String.Empty, _className, methodName, null, new ReturnValue() { Type = "List<string>", Value = writtenKeys }, null), Applications.Core.LogLevel.DEBUG);
 
-                return list;
+                return writtenKeys;
             }
             catch (Exception ex)
             {

@@ -38,7 +38,7 @@ namespace ELFA3_V3_1Services.Services.ECUFlashing.ECUFlashServices.ECUFlashState
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.AUTOFLOW, StringResources.StringTable.jaF3pdf1Vb(70), _className, methodName, (List<Argument>)null, (ReturnValue)null, (Exception)null), LogLevel.AUTOFLOW);
             }
             // Starts false, so an exception thrown in the try block makes the method return false.
-            bool flag = false;
+            bool connectionOpened = false;
           
             base.TriggerProgressChangedEvent((IFlashingProgressEventArgs)new FlashingProgressEventArgs(_description, FlashingStateStatus.Executing, 0.0, 100.0));
             try
@@ -50,11 +50,11 @@ namespace ELFA3_V3_1Services.Services.ECUFlashing.ECUFlashServices.ECUFlashState
                     // The data service is initialized only after the link reports a connection,
                     // never for an unconnected unit.
                     _dataService.Initialize();
-                    flag = true;
+                    connectionOpened = true;
                 }
                 else
                 {
-                    flag = false;
+                    connectionOpened = false;
                 }
             }
             catch
@@ -68,9 +68,9 @@ namespace ELFA3_V3_1Services.Services.ECUFlashing.ECUFlashServices.ECUFlashState
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.AUTOFLOW, StringResources.StringTable.jaF3pdf1Vb(90), _className, methodName, (List<Argument>)null, new ReturnValue
             {
                 Type = StringResources.StringTable.jaF3pdf1Vb(258),
-                Value = (object)flag
+                Value = (object)connectionOpened
             }, (Exception)null), LogLevel.AUTOFLOW);
-            return flag;
+            return connectionOpened;
         }
 
         public override async Task<IActionData> ExecuteAction(IActionData inputActionData = null)
