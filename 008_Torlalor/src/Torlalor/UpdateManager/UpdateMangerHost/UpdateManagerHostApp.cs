@@ -74,12 +74,12 @@ internal static class UpdateManagerHostApp
 						}
 						else
 						{
-							bool createdNew2;
+							bool createdNewPushMutex;
 							// A second, per-session mutex without the custom ACL; it is opened
 							// only after the first mutex was newly created.
-							using (new Mutex(initiallyOwned: true, PushMutexName, out createdNew2))
+							using (new Mutex(initiallyOwned: true, PushMutexName, out createdNewPushMutex))
 							{
-								if (!createdNew2)
+								if (!createdNewPushMutex)
 								{
 									logger.TryLog(null, StringLookup.nFi63yeK2c(668));
 									SpawnLocalUMWithArguments(StringLookup.nFi63yeK2c(612));
