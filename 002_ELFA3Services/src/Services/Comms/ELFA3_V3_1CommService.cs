@@ -481,8 +481,7 @@ namespace ELFA3Services.Services.Comms
         {
             // Only the low 16 bits of the send result are kept and shown as a 16-character binary
             // string. For example, 5 becomes "0000000000000101".
-            var binaryRequest = Convert.ToString(_controller.VCIChannel.Send(_connectionID, message) & 0xFFFF, 2).PadLeft(16, '0');
-            return binaryRequest;
+            return Convert.ToString(_controller.VCIChannel.Send(_connectionID, message) & 0xFFFF, 2).PadLeft(16, '0');
         }
     }
 }
