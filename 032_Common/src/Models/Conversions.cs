@@ -180,9 +180,9 @@ namespace Common.Models
                 {
                     try
                     {
-                        string[] array = Convert.ToString(o).Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-                        double num2 = Convert.ToDouble("0." + array[1]) * 60 * 60;
-                        result = Convert.ToDouble(array[0]) * 60 * 60 + num2;
+                        string[] hourParts = Convert.ToString(o).Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                        double fractionSeconds = Convert.ToDouble("0." + hourParts[1]) * 60 * 60;
+                        result = Convert.ToDouble(hourParts[0]) * 60 * 60 + fractionSeconds;
                     }
                     catch (Exception)
                     {
