@@ -102,14 +102,14 @@ namespace EltaNia.Services
 					for (int columnIndex = 0; columnIndex < dataTable.Columns.Count; columnIndex++)
 					{
 						// A DBNull cell gives an empty string; a null value also becomes empty.
-						string         text   = dataTable.Rows[rowIndex][columnIndex]?.ToString() ?? string.Empty;
+						string         cellText   = dataTable.Rows[rowIndex][columnIndex]?.ToString() ?? string.Empty;
 						// A cell counts as bold only if it starts with the opening tag; both tags
 						// are then removed wherever they appear.
-						bool           flag   = text.StartsWith("[NCM_TAG]");
-						text                  = text.Replace("[NCM_TAG]", "").Replace("[/NCM_TAG]", "");
+						bool           isBold   = cellText.StartsWith("[NCM_TAG]");
+						cellText                  = cellText.Replace("[NCM_TAG]", "").Replace("[/NCM_TAG]", "");
 						IXLCell        ixlcell = ixlworksheet.Cell(row + rowIndex, columnIndex + 1);
-						ixlcell.Value         = text;
-						ixlcell.Style.Font.Bold = flag;
+						ixlcell.Value         = cellText;
+						ixlcell.Style.Font.Bold = isBold;
 						ixlcell.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
 						ixlcell.Style.Alignment.WrapText   = true;
 						ixlcell.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
@@ -132,7 +132,7 @@ namespace EltaNia.Services
 			string sheetName;
 			{
 				sheetName = (string.IsNullOrWhiteSpace(title) ? "Sheet" : title.Trim());
-				foreach (char value in new char[]
+				foreach (char forbiddenChar in new char[]
 	            {
 		            ':',
 		            '\\',
@@ -143,7 +143,7 @@ namespace EltaNia.Services
 		            ']'
 	            })
 				{
-					sheetName = sheetName.Replace(value.ToString(), string.Empty);
+					sheetName = sheetName.Replace(forbiddenChar.ToString(), string.Empty);
 				}
 				sheetName = sheetName.Trim(new char[]
 				{
@@ -158,15 +158,15 @@ namespace EltaNia.Services
 				{
 					sheetName = "Sheet";
 				}
-				string text = sheetName;
+				string baseName = sheetName;
 				// Names are compared case-insensitively. On a clash, the base is cut short so the
 				// suffix fits in 31 characters, e.g. a 31-character base with "_1" keeps 29
 				// characters.
-				for (int num = 1; workbook.Worksheets.Any((IXLWorksheet e) => e.Name.Equals(sheetName, StringComparison.OrdinalIgnoreCase)); num++)
+				for (int suffixNumber = 1; workbook.Worksheets.Any((IXLWorksheet e) => e.Name.Equals(sheetName, StringComparison.OrdinalIgnoreCase)); suffixNumber++)
 				{
-					string text2 = string.Format("_{0}", num);
-					int length = 31 - text2.Length;
-					sheetName = text.Substring(0, Math.Min(text.Length, length)) + text2;
+					string suffix = string.Format("_{0}", suffixNumber);
+					int length = 31 - suffix.Length;
+					sheetName = baseName.Substring(0, Math.Min(baseName.Length, length)) + suffix;
 				}
 			}
 			return sheetName;
