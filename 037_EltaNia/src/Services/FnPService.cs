@@ -1279,14 +1279,14 @@ namespace EltaNia.Services
                 case ValueDataType.UINT32:
                 case ValueDataType.UINT64:
                 case ValueDataType.FLOAT64:
-                    double value1 = 0;
+                    double numericValue = 0;
                     // Spaces and underscores at either end are stripped before parsing. An empty
                     // or unparsable entry becomes 0, so for example "_12 " becomes 12.0 and "abc"
                     // becomes 0.0.
                     proposedValue = proposedValue.Trim(new char[] { ' ', '_' });
                     if (!string.IsNullOrEmpty(proposedValue))
-                        double.TryParse(proposedValue, out value1);
-                    valueToSet = value1;
+                        double.TryParse(proposedValue, out numericValue);
+                    valueToSet = numericValue;
                     break;
                 case ValueDataType.ENUM:
                     if (element.Parameter.PossibleEnumerations != null)
