@@ -162,22 +162,22 @@ namespace Applications.Core
             // With no message nothing is shown or read, and Result stays None.
             if ((dialogContext != null) && !String.IsNullOrEmpty(dialogContext.Message))
             {
-                string text = GetResultOptions(dialogContext);
+                string resultOptions = GetResultOptions(dialogContext);
                 // Kept lowercased once so each attempt compares against the same text as the typed
                 // answer.
-                string text2 = "/" + text.ToLower().Replace("[", "").Replace("]", "") + "/";
+                string optionsToMatch = "/" + resultOptions.ToLower().Replace("[", "").Replace("]", "") + "/";
                 bool isValid = false;
                 do
                 {
-                    Console.WriteLine(String.Format(DialogConstants.ConsoleDialogFormat, dialogContext.Message, text));
-                    string text3 = Console.ReadLine();
+                    Console.WriteLine(String.Format(DialogConstants.ConsoleDialogFormat, dialogContext.Message, resultOptions));
+                    string answer = Console.ReadLine();
                     // An empty line takes the default answer; other text must be one whole option
                     // of the list. When the option text is empty, any input is accepted. ReadLine
                     // returns null at end of input, and ToLower on that throws.
-                    isValid = (String.IsNullOrEmpty(text) || (text3 == String.Empty) || text2.Contains("/" + text3.ToLower() + "/"));
+                    isValid = (String.IsNullOrEmpty(resultOptions) || (answer == String.Empty) || optionsToMatch.Contains("/" + answer.ToLower() + "/"));
                     if (isValid)
                     {
-                        SetResult(dialogContext, text3);
+                        SetResult(dialogContext, answer);
                     }
                 }
                 while (!isValid);
@@ -190,40 +190,40 @@ namespace Applications.Core
         /// </summary>
         private string GetResultOptions(IDialogContext dialogContext)
         {
-            string text = String.Empty;
+            string resultOptions = String.Empty;
             switch (dialogContext.ResultOptions)
             {
                 case ResultSelectionOptions.OK:
                 case ResultSelectionOptions.Custom:
-                    text = DialogConstants.ResultSelectionOptionsOK;
+                    resultOptions = DialogConstants.ResultSelectionOptionsOK;
                     break;
 
                 case ResultSelectionOptions.OKCancel:
-                    text = DialogConstants.ResultSelectionOptionsOKCancel;
+                    resultOptions = DialogConstants.ResultSelectionOptionsOKCancel;
                     break;
 
                 case ResultSelectionOptions.AbortRetryIgnore:
-                    text = DialogConstants.ResultSelectionOptionsAbortRetryIgnore;
+                    resultOptions = DialogConstants.ResultSelectionOptionsAbortRetryIgnore;
                     break;
 
                 case ResultSelectionOptions.YesNoCancel:
-                    text = DialogConstants.ResultSelectionOptionsYesNoCancel;
+                    resultOptions = DialogConstants.ResultSelectionOptionsYesNoCancel;
                     break;
 
                 case ResultSelectionOptions.YesNo:
-                    text = DialogConstants.ResultSelectionOptionsYesNo;
+                    resultOptions = DialogConstants.ResultSelectionOptionsYesNo;
                     break;
 
                 case ResultSelectionOptions.RetryCancel:
-                    text = DialogConstants.ResultSelectionOptionsRetryCancel;
+                    resultOptions = DialogConstants.ResultSelectionOptionsRetryCancel;
                     break;
 
                 case ResultSelectionOptions.CancelTryContinue:
-                    text = DialogConstants.ResultSelectionOptionsCancelTryContinue;
+                    resultOptions = DialogConstants.ResultSelectionOptionsCancelTryContinue;
                     break;
 
                 default:
-                    text = String.Empty;
+                    resultOptions = String.Empty;
                     break;
             }
             // Marks the default answer by replacing its option text inside the list. A default
@@ -231,34 +231,34 @@ namespace Applications.Core
             switch (dialogContext.DefaultResult)
             {
                 case DialogResult.OK:
-                    text = text.Replace(DialogConstants.ResultOptionOK, DialogConstants.ResultOptionOKText);
+                    resultOptions = resultOptions.Replace(DialogConstants.ResultOptionOK, DialogConstants.ResultOptionOKText);
                     break;
                 case DialogResult.Cancel:
-                    text = text.Replace(DialogConstants.ResultOptionCancel, DialogConstants.ResultOptionCancelText);
+                    resultOptions = resultOptions.Replace(DialogConstants.ResultOptionCancel, DialogConstants.ResultOptionCancelText);
                     break;
                 case DialogResult.Abort:
-                    text = text.Replace(DialogConstants.ResultOptionAbort, DialogConstants.ResultOptionAbortText);
+                    resultOptions = resultOptions.Replace(DialogConstants.ResultOptionAbort, DialogConstants.ResultOptionAbortText);
                     break;
                 case DialogResult.Retry:
-                    text = text.Replace(DialogConstants.ResultOptionRetry, DialogConstants.ResultOptionRetryText);
+                    resultOptions = resultOptions.Replace(DialogConstants.ResultOptionRetry, DialogConstants.ResultOptionRetryText);
                     break;
                 case DialogResult.Ignore:
-                    text = text.Replace(DialogConstants.ResultOptionIgnore, DialogConstants.ResultOptionIgnoreText);
+                    resultOptions = resultOptions.Replace(DialogConstants.ResultOptionIgnore, DialogConstants.ResultOptionIgnoreText);
                     break;
                 case DialogResult.Yes:
-                    text = text.Replace(DialogConstants.ResultOptionYes, DialogConstants.ResultOptionYesText);
+                    resultOptions = resultOptions.Replace(DialogConstants.ResultOptionYes, DialogConstants.ResultOptionYesText);
                     break;
                 case DialogResult.No:
-                    text = text.Replace(DialogConstants.ResultOptionNo, DialogConstants.ResultOptionNoText);
+                    resultOptions = resultOptions.Replace(DialogConstants.ResultOptionNo, DialogConstants.ResultOptionNoText);
                     break;
                 case DialogResult.TryAgain:
-                    text = text.Replace(DialogConstants.ResultOptionTryAgain, DialogConstants.ResultOptionTryAgainText);
+                    resultOptions = resultOptions.Replace(DialogConstants.ResultOptionTryAgain, DialogConstants.ResultOptionTryAgainText);
                     break;
                 case DialogResult.Continue:
-                    text = text.Replace(DialogConstants.ResultOptionContinue, DialogConstants.ResultOptionContinueText);
+                    resultOptions = resultOptions.Replace(DialogConstants.ResultOptionContinue, DialogConstants.ResultOptionContinueText);
                     break;
             }
-            return (text);
+            return (resultOptions);
         }
 
         #endregion
