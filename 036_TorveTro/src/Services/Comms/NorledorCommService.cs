@@ -136,7 +136,7 @@ namespace TorveTro.Services.Comms
                     if (properties != null)
                     {
                         // Sending read PGN from our CAN source address
-                        ReadParameter(properties.PGN, properties.SRC, (int)0xF1);
+                        ReadParameter(properties.PGN, properties.SRC, 0xF1);
                     }
 
                 }
@@ -505,7 +505,7 @@ namespace TorveTro.Services.Comms
                     // The heartbeat frame is built from the fields of CAN ID 1CFF0E2F. Its five
                     // enable fields are forced to the session flag, whatever value is held in the
                     // cache for them.
-                    if (identifier == ((int)0x1CFF69EF))
+                    if (identifier == 0x1CFF69EF)
                     { 
                     // The field list is looked up once and reused, because GetPropertiesfromCanID
                     // reads the properties of every parameter in the metadata.
@@ -533,7 +533,7 @@ namespace TorveTro.Services.Comms
                     // emits its bytes in machine byte order. On little-endian hosts the last eight
                     // characters of the string therefore become byte 0 of the frame.
                     byte[] payload = BitConverter.GetBytes(Convert.ToInt64(payloadInString, 2));
-                    ReadWriteParameter(identifier, (int)0x1, payload);
+                    ReadWriteParameter(identifier, 0x1, payload);
                 }
             }
         }
@@ -570,7 +570,7 @@ namespace TorveTro.Services.Comms
                 // The same string-to-bytes conversion as in WriteCANMessage, so both senders of
                 // the heartbeat frame lay out bits identically.
                 byte[] payload = BitConverter.GetBytes(Convert.ToInt64(payloadInString, 2));
-                Write((int)0x1CFF69EF, 0x1, payload);
+                Write(0x1CFF69EF, 0x1, payload);
             }
         }
                
