@@ -57,8 +57,7 @@ namespace TorveTro.Services.Comms
             if (MsgLogger.Instance.CanLogMsg(LogLevel.FINE))
             {
                 var args = new List<Argument> { new Argument{ Name = "ParameterIds", Value = ids, Type = "string" } };
-                var logMsg = msgPrefix;
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, logMsg, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, msgPrefix, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
             }
             #endregion
             List<ParameterValue> paramValues = new List<ParameterValue>();
@@ -163,9 +162,8 @@ namespace TorveTro.Services.Comms
             if (MsgLogger.Instance.CanLogMsg(LogLevel.FINE))
             {
                 var args = new List<Argument> { new Argument { Name = "parameterId", Value = id, Type = "string" } };
-                var logMsg = msgPrefix;
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, logMsg, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, msgPrefix, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
             }
 
             #endregion Logging
@@ -203,9 +201,8 @@ namespace TorveTro.Services.Comms
             if (MsgLogger.Instance.CanLogMsg(LogLevel.FINE))
             {
                 var args = new List<Argument> { new Argument { Name = "parameterId", Value = id, Type = "string" } };
-                var logMsg = msgPrefix;
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, logMsg, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, msgPrefix, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
             }
             #endregion Logging
 
@@ -236,9 +233,8 @@ namespace TorveTro.Services.Comms
             if (MsgLogger.Instance.CanLogMsg(LogLevel.FINE))
             {
                 var args = new List<Argument> { new Argument { Name = "parameterId", Value = id, Type = "string" } };
-                var logMsg = msgPrefix;
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, logMsg, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, msgPrefix, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
             }
             #endregion Logging
 
@@ -389,9 +385,8 @@ namespace TorveTro.Services.Comms
                 args.Add(new Argument { Name = "parameterValue", Value = parameterValue, Type = "ParameterValue" });
                 args.Add(new Argument { Name = "properties", Value = properties, Type = "ParameterProperties" });
                 args.Add(new Argument { Name = "payload", Value = payload, Type = "byte" });
-                var logMsg = msgPrefix;
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, logMsg, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, msgPrefix, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
             }
             #endregion Logging
 
@@ -581,8 +576,7 @@ namespace TorveTro.Services.Comms
             if (MsgLogger.Instance.CanLogMsg(LogLevel.FINE))
             {
                 var args = new List<Argument> { new Argument { Name = "CanID", Value = CanID, Type = "string" } };
-                var logMsg = msgPrefix;
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, logMsg, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, msgPrefix, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
             }
             #endregion Logging
             
@@ -612,8 +606,7 @@ namespace TorveTro.Services.Comms
                 var args = new List<Argument> { new Argument { Name = "Controller", Value = _controller, Type = "Controller" },
                                                 new Argument { Name = "startTesterPresent", Value = startTesterPresent, Type = "bool" },
                                                 new Argument { Name = "CancellationToken", Value = cancellationToken, Type = "CancellationToken" }};
-                var logMsg = msgPrefix;
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, logMsg, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, msgPrefix, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
             }
             #endregion Logging
             // Cleared before connecting, so a heartbeat thread started by this connection does not
@@ -681,8 +674,7 @@ namespace TorveTro.Services.Comms
             if (MsgLogger.Instance.CanLogMsg(LogLevel.FINE))
             {
                 var args = new List<Argument> { new Argument { Name = "values", Value = values, Type = "Dictionary<string, ParameterValue>" } };
-                var logMsg = msgPrefix;
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, logMsg, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.FINE, msgPrefix, _className, CLASS_NAME, args, null, null), LogLevel.FINE);
             }
             #endregion Logging
 
