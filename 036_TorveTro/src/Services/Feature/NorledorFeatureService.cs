@@ -171,8 +171,8 @@ namespace TorveTro.Services.Feature
                 sectionRow.DisplayOrder = rowMetadata.DisplayOrder;
                 // The parameter group holds only the ids that this row names; it is matched back
                 // onto the row in AddSectionRows.
-                var result1 = ReadFeatureSectionData(rowMetadata);
-                result.Rows.Add(AddSectionRows(sectionRow, result1, rowMetadata));
+                var rowParameters = ReadFeatureSectionData(rowMetadata);
+                result.Rows.Add(AddSectionRows(sectionRow, rowParameters, rowMetadata));
             }
 
             MsgLogger.Instance.WriteLine( // Debugging Low
