@@ -125,11 +125,11 @@ namespace Torlalor.UpdateManager.UpdateProcess
             // flow.
             try
             {
-                JSONWriter j = new JSONWriter();
+                JSONWriter historyWriter = new JSONWriter();
                 // The second byte is 1 when the download succeeded and 0 when it failed; the
                 // timestamp is the date and time joined by a space, such as "yyyy-MM-dd
                 // 14:05:09.1234567".
-                j.WriteInfo(updateName, productName, productVersion, System.Convert.ToByte(!downloadFailStatus), installationStatus, installationType, installationDate + " " + installationTime, downloadLocation);
+                historyWriter.WriteInfo(updateName, productName, productVersion, System.Convert.ToByte(!downloadFailStatus), installationStatus, installationType, installationDate + " " + installationTime, downloadLocation);
 
             }
             catch (Exception)
