@@ -92,8 +92,7 @@ namespace Torlalor.UpdateProcess.HelperDialogs
         public void UpdateMessage(string availableUpdatesApplication, string _RemainingTime)
         {
             int maxopenAttempts = 3;
-            var messageBoxtext = string.Format(System.Globalization.CultureInfo.InvariantCulture, Strings.AutomaticallyInstallUpdatesMessage, availableUpdatesApplication, _RemainingTime.ToString());
-            lblMessage.Text = messageBoxtext;
+            lblMessage.Text = string.Format(System.Globalization.CultureInfo.InvariantCulture, Strings.AutomaticallyInstallUpdatesMessage, availableUpdatesApplication, _RemainingTime.ToString());
             // The value from the scheduler replaces the local 3, which only stands if that call
             // throws before assignment is reached.
             maxopenAttempts = RemotingProvider.GetProvider<IUpdateScheduler>().AppRunningDelayedAttempts;
