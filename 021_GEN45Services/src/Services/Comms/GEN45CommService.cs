@@ -72,19 +72,19 @@ namespace GEN45Services.Services.Comms
                 // the end is skipped, and an empty or non-response payload gives an empty list.
                 for (int i = 3; i + 4 <= payload.Length; i += 4)
                 {
-                    uint sPN1 = payload[i];
-                    sPN1 = sPN1 << 8;
-                    sPN1 = sPN1 + payload[i + 1];
+                    uint rawSpn = payload[i];
+                    rawSpn = rawSpn << 8;
+                    rawSpn = rawSpn + payload[i + 1];
                     byte fMI = payload[i + 2];
                     byte[] status = ExtractBytes(payload, i + 3, 1);
                     uint sPN = 0;
-                    sPN += sPN1 << 16 & 0xff0000;
-                    sPN += sPN1 & 0xff00;
-                    // The SPN is rebuilt from the two payload bytes: the low byte of sPN1 moves to
+                    sPN += rawSpn << 16 & 0xff0000;
+                    sPN += rawSpn & 0xff00;
+                    // The SPN is rebuilt from the two payload bytes: the low byte of rawSpn moves to
                     // bits 16-23, the high byte stays at bits 8-15, and the top three bits of the
-                    // low byte land in bits 5-7. Example: bytes 0x12 0x34 give sPN1 0x1234, so sPN
+                    // low byte land in bits 5-7. Example: bytes 0x12 0x34 give rawSpn 0x1234, so sPN
                     // = 0x340000 + 0x1200 + 0x00 = 0x341200.
-                    sPN += sPN1 >> 11 & 0xE0;
+                    sPN += rawSpn >> 11 & 0xE0;
 
                     {
                         uint combinedCounter = sPN | fMI;
@@ -92,14 +92,14 @@ namespace GEN45Services.Services.Comms
                         // 1101101 are appended to it, then the low byte is added back. Example:
                         // combinedCounter 0x341205 becomes 0x3412 followed by those seven bits,
                         // plus 0x05.
-                        uint combinedData1 = Convert.ToUInt32(Convert.ToString((long)combinedCounter >> 8, 2) + "1101101", 2) + (combinedCounter & 0xFF);
+                        uint dtcCode = Convert.ToUInt32(Convert.ToString((long)combinedCounter >> 8, 2) + "1101101", 2) + (combinedCounter & 0xFF);
 
                         byte[] data = new byte[4];
                         for (int j = 0; j < 4; j++)
                         {
-                            // Splits combinedData1 into four bytes, most significant byte first,
+                            // Splits dtcCode into four bytes, most significant byte first,
                             // so that data[0] holds bits 24-31.
-                            data[j] = (byte)((combinedData1 >> 24 - (j * 8)) & 0xFF);
+                            data[j] = (byte)((dtcCode >> 24 - (j * 8)) & 0xFF);
                         }
 
                         DTCValue value = new DTCValue();
@@ -526,17 +526,17 @@ namespace GEN45Services.Services.Comms
                 // exception is thrown.
                 retVal.AddRange(StringToByteArray(properties.DID));
 
-                byte[] retVal1 = new byte[readResponseBytes[properties.DID].Length];
-                readResponseBytes[properties.DID].CopyTo(retVal1, 0);
+                byte[] writeRequest = new byte[readResponseBytes[properties.DID].Length];
+                readResponseBytes[properties.DID].CopyTo(writeRequest, 0);
                 // Turns the cached positive read response into a write request by replacing its
                 // first byte. The DID and the other fields stay as they were read, so only the
                 // target bits change.
-                retVal1[0] = (byte)(UDS_SID.WriteDataByLocalIdentifier);
+                writeRequest[0] = (byte)(UDS_SID.WriteDataByLocalIdentifier);
                 List<byte> TemporaryList = new List<byte>();
                 ConvertParameterValueToBytes(value, properties, ref TemporaryList, true);
                 // The field's StartBit is offset by 24 bits to pass over the three header bytes,
                 // the service ID and the two DID bytes.
-                return ByteArrayHelper.WriteBytes(retVal1, properties.StartBit + 24, properties.BitLength, TemporaryList.ToArray(), ByteOrder.Intel, ByteOrder.Intel);
+                return ByteArrayHelper.WriteBytes(writeRequest, properties.StartBit + 24, properties.BitLength, TemporaryList.ToArray(), ByteOrder.Intel, ByteOrder.Intel);
             }
             else
             {

@@ -67,31 +67,31 @@ namespace GEN45Services.Services.Features.DTSF
                 MsgLogger.Instance.WriteLine( Conversions.BuildLogMsg( LogLevel.Info, "Enter method", tag, m_sMethodName, new List<Argument> { new Argument { Name = "obj", Value = obj, Type = obj?.GetType().Name } }), LogLevel.Info);
             }
 
-            bool b = false;
+            bool canExecute = false;
 
             if (input != null)
             {
                 if (IsTestRunning)
                 {
-                    b = false;
+                    canExecute = false;
                 }
                 else if (runRoutine)
                 {
-                    b = true;
+                    canExecute = true;
                 }
                 else if (testComplete)
                 {
-                    b = true;
+                    canExecute = true;
                 }
                 else
                 {
-                    b = false;
+                    canExecute = false;
                 }
             }
 
-            MsgLogger.Instance.WriteLine( Conversions.BuildLogMsg( LogLevel.Info, "Exit method", tag, m_sMethodName, null, new ReturnValue { Type = "bool", Value = b }), LogLevel.Info);
+            MsgLogger.Instance.WriteLine( Conversions.BuildLogMsg( LogLevel.Info, "Exit method", tag, m_sMethodName, null, new ReturnValue { Type = "bool", Value = canExecute }), LogLevel.Info);
 
-            return b;
+            return canExecute;
         }
 
         private void Execute_ResetCommand(Object obj)

@@ -405,13 +405,13 @@ namespace GEN45Services.Services.Features.DTSF
                     await (_dataService as GEN45DataService).DisplaySaveChangesMessage(true, _metadataService.TranslationMetadata.Get("BTN_SC_ONLY_SCREEN"), _metadataService.TranslationMetadata.Get("DATA_SAVE_MSG_1"), 15000);
 
                     // Now run the read routine so we can update the UI.
-                    RoutineResponse routineResponse2 = await Task.Run(() => _dataService.Execute(ButtonReadRoutine_RunID));
-                    if (routineResponse2.ReturnCode == 0)
+                    RoutineResponse readResponse = await Task.Run(() => _dataService.Execute(ButtonReadRoutine_RunID));
+                    if (readResponse.ReturnCode == 0)
                     {
                         RoutineProperties properties = (_dataService as GEN45DataService).GetRoutineProperties(ButtonReadRoutine_RunID);
 
                         // Update the results that we just read.
-                        ProcessOutputs(routineResponse2, properties, "ActuatorCalPacket");
+                        ProcessOutputs(readResponse, properties, "ActuatorCalPacket");
 
                         // Save the current data because we use the same data session for everything.
                         await (_dataService as GEN45DataService).DisplaySaveChangesMessage(true, _metadataService.TranslationMetadata.Get("BTN_SC_ONLY_SCREEN"), _metadataService.TranslationMetadata.Get("DATA_READ_MSG"), 15000);
@@ -425,7 +425,7 @@ namespace GEN45Services.Services.Features.DTSF
                     UpdateTestStatus($"{nameof(TransmissionAdaptiveShiftLearningResetSFService)}:  Execution failed");
 
                     // The read routine's return code drives the dialog text in this branch.
-                    string statusMnemonic = HandleError(routineResponse2.ReturnCode);
+                    string statusMnemonic = HandleError(readResponse.ReturnCode);
 
                     // Show a dialog to the user letting them know the command failed.
                     IDialogContext dialogData = new DialogContext(_metadataService.TranslationMetadata.Get(statusMnemonic), MessageType.Information, ResultSelectionOptions.Ok, DialogResult.Ok)
@@ -509,13 +509,13 @@ namespace GEN45Services.Services.Features.DTSF
                     await (_dataService as GEN45DataService).DisplaySaveChangesMessage(true, _metadataService.TranslationMetadata.Get("BTN_SC_ONLY_SCREEN"), _metadataService.TranslationMetadata.Get("DATA_SAVE_MSG_1"), 15000);
 
                     // Now run the read routine so we can update the UI.
-                    RoutineResponse routineResponse2 = await Task.Run(() => _dataService.Execute(RearOutputRoutine_RunID, routine));
-                    if (routineResponse2.ReturnCode == 0)
+                    RoutineResponse readResponse = await Task.Run(() => _dataService.Execute(RearOutputRoutine_RunID, routine));
+                    if (readResponse.ReturnCode == 0)
                     {
                         RoutineProperties properties = (_dataService as GEN45DataService).GetRoutineProperties(RearOutputRoutine_RunID);
 
                         // Update the results that we just read.
-                        ProcessOutputs(routineResponse2, properties, "ButtonReadPacket");
+                        ProcessOutputs(readResponse, properties, "ButtonReadPacket");
 
                         // Save the current data because we use the same data session for everything.
                         await (_dataService as GEN45DataService).DisplaySaveChangesMessage(true, _metadataService.TranslationMetadata.Get("BTN_SC_ONLY_SCREEN"), _metadataService.TranslationMetadata.Get("DATA_READ_MSG"), 15000);
@@ -528,7 +528,7 @@ namespace GEN45Services.Services.Features.DTSF
                     _doRoutine = false;
                     UpdateTestStatus($"{nameof(TransmissionAdaptiveShiftLearningResetSFService)}:  Execution failed");
 
-                    string statusMnemonic = HandleError(routineResponse2.ReturnCode);
+                    string statusMnemonic = HandleError(readResponse.ReturnCode);
 
                     // Show a dialog to the user letting them know the command failed.
                     IDialogContext dialogData = new DialogContext(_metadataService.TranslationMetadata.Get(statusMnemonic), MessageType.Information, ResultSelectionOptions.Ok, DialogResult.Ok)
