@@ -36,9 +36,9 @@ namespace DtsfContainers
             // costs nothing otherwise.
             if (MsgLogger.Instance.CanLogMsg(Applications.Core.LogLevel.TRACE))
             {
-                var argsDict = new System.Collections.Generic.List<Argument>();
-                argsDict.Add(new Argument() { Name = TLdSULBflgLbarABRa.StringResources.A4aBAHggCe(3534), Value = id, Type = TLdSULBflgLbarABRa.StringResources.A4aBAHggCe(3542) });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, TLdSULBflgLbarABRa.StringResources.A4aBAHggCe(180), className, methodName, argsDict), Applications.Core.LogLevel.TRACE);
+                var arguments = new System.Collections.Generic.List<Argument>();
+                arguments.Add(new Argument() { Name = TLdSULBflgLbarABRa.StringResources.A4aBAHggCe(3534), Value = id, Type = TLdSULBflgLbarABRa.StringResources.A4aBAHggCe(3542) });
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.TRACE, TLdSULBflgLbarABRa.StringResources.A4aBAHggCe(180), className, methodName, arguments), Applications.Core.LogLevel.TRACE);
             }
 
             // Ids are compared with ordinal, case-sensitive equality, so a differently cased id

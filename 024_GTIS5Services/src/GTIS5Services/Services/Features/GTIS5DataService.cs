@@ -134,15 +134,15 @@ namespace GTIS5Services.Services.Features
             // a non-zero ErrorCode.
             if (compatibilityCheckParameters != null
                 && identParameters != null
-                && compatibilityCheckParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.GTIS5SoftwareVersionNumber.IdValue, out var ecuId)
+                && compatibilityCheckParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.GTIS5SoftwareVersionNumber.IdValue, out var gtis5SoftwareVersion)
                 && compatibilityCheckParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.ECUApplicationSoftwareVersionNumber.IdValue, out var ecuVersion)
-                && compatibilityCheckParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.ECUType.IdValue, out var expectedEcuId2)
+                && compatibilityCheckParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.ECUType.IdValue, out var expectedEcuType)
                 && compatibilityCheckParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.ECUApplicationSoftwareVersionNumberLowerLimit.IdValue, out var ecuVerLowLimit)
                 && compatibilityCheckParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.ECUApplicationSoftwareVersionNumberUpperLimit.IdValue, out var ecuVerHighLimit)
                 && Version.TryParse(ecuVerLowLimit, out Version verLow)
                 && Version.TryParse(ecuVerHighLimit, out Version verHigh)
-                && identParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.BootStateECUType.IdValue, out var actEcuId1)
-                && identParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.SoftwareVersionNumber.IdValue, out var actEcuId2)
+                && identParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.BootStateECUType.IdValue, out var actBootStateEcuType)
+                && identParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.SoftwareVersionNumber.IdValue, out var actSoftwareVersion)
                 && identParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.BootLoaderSoftwareVersionNumber.IdValue, out var actBootLoaderVer)
                 && identParameters.TryGetValue(GTIS5Core.Models.ServiceSofwareModel.GTIS5.DIDs.DowngradeProtectionVersionNumber.IdValue, out var actRollBackVer))
             {
@@ -150,8 +150,8 @@ namespace GTIS5Services.Services.Features
                 Version expectedMinBootLoaderVersion = ConvertParamValueToVer(actRollBackVer);
 
                 if (bootLoaderVersion >= new Version(5, 12)
-                    && this.SupportedControllerIds.Contains(actEcuId1.DisplayValue)
-                    && actEcuId1.DisplayValue.Equals(expectedEcuId2)
+                    && this.SupportedControllerIds.Contains(actBootStateEcuType.DisplayValue)
+                    && actBootStateEcuType.DisplayValue.Equals(expectedEcuType)
                     && verLow <= expectedMinBootLoaderVersion
                     && verHigh >= expectedMinBootLoaderVersion)
                 {

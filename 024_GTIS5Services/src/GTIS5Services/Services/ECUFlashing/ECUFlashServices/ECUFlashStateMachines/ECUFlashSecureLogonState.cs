@@ -47,22 +47,22 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.STARTED, PercentageMin, PercentageMax));
             // Each stage runs as a separate task and is awaited in order, so the base step
             // finishes before the session check and the bootloader switch begin.
-            Task<IActionData> task1 = Task.Factory.StartNew(() => base.ExecuteAction(inputActionData).Result);
-            await task1.ConfigureAwait(false);
+            Task<IActionData> baseActionTask = Task.Factory.StartNew(() => base.ExecuteAction(inputActionData).Result);
+            await baseActionTask.ConfigureAwait(false);
 
 
             // Any stage failure replaces this value with its own error code, and later stages run
             // only while it stays ERROR_NONE.
             FlashServiceErrorCodes result = FlashServiceErrorCodes.ERROR_INVALID_STATUS;
-            Task<FlashServiceErrorCodes> task2 = Task.Factory.StartNew(() => CheckSecuredProgrammingSession().Result);
-            result = await task2.ConfigureAwait(false);
+            Task<FlashServiceErrorCodes> sessionCheckTask = Task.Factory.StartNew(() => CheckSecuredProgrammingSession().Result);
+            result = await sessionCheckTask.ConfigureAwait(false);
 
             if (result == FlashServiceErrorCodes.ERROR_NONE)
             {
                 // Up to 50 attempts are passed to the data service. The progress callback moves
                 // the bar on each attempt.
-                Task<bool> task3 = Task.Factory.StartNew(() => GoToBootloader(50).Result);
-                if (await task3.ConfigureAwait(false) == true)
+                Task<bool> bootloaderTask = Task.Factory.StartNew(() => GoToBootloader(50).Result);
+                if (await bootloaderTask.ConfigureAwait(false) == true)
                 {
                     TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.IN_PROGRESS, PercentageMin + 80, PercentageMax));
                     // Bootloader security is enabled again after the switch, at the same level and
@@ -140,7 +140,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
 
             FlashServiceErrorCodes errorCode = FlashServiceErrorCodes.ERROR_NONE;
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.IN_PROGRESS, PercentageMin + 10, PercentageMax));
-            Task<FlashServiceErrorCodes> task1 = Task.Run(() =>
+            Task<FlashServiceErrorCodes> securityAccessTask = Task.Run(() =>
             {
                 FlashServiceErrorCodes result = FlashServiceErrorCodes.ERROR_INVALID_STATUS;
                 // Security access is attempted while the controller still runs its application,
@@ -168,7 +168,7 @@ namespace GTIS5Services.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachi
                 }
                 return result;
             });
-            errorCode = await task1.ConfigureAwait(false);
+            errorCode = await securityAccessTask.ConfigureAwait(false);
             Conversions.WriteLine(LogLevel.DEBUG, myName: myName, methodName: methodName, returnvalue: new ReturnValue() { Value = errorCode });
             // This repeats the 40 percent step on both success and failure, so the bar reaches
             // that point before the bootloader retries start adding to it.
