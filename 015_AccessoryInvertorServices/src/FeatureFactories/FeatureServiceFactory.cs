@@ -21,14 +21,14 @@ namespace FeatureFactories
     internal class FeatureServiceFactory
         : BaseFeatureFactory
     {
-      private string _featureFactory;
+      private string _className;
       private readonly Dictionary<string, IFeatureService> _featureServices;
 
       [MethodImpl(MethodImplOptions.NoInlining)]
     public FeatureServiceFactory(string workingDir)
       : base(workingDir)
     {
-      this._featureFactory = "Accessory";
+      this._className = "Accessory";
       this._featureServices = new Dictionary<string, IFeatureService>();
     }
 
@@ -59,7 +59,7 @@ namespace FeatureFactories
             Value = (object) metadataService,
             Type = "IMetadataService"
           });
-          MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Get", this._featureFactory, msg, parameters, (ReturnValue) null, (Exception) null), LogLevel.Debug);
+          MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Get", this._className, msg, parameters, (ReturnValue) null, (Exception) null), LogLevel.Debug);
         }
         IFeatureService featureService;
         // A cached service is returned as is, even if a different dataService or metadataService
@@ -101,13 +101,13 @@ namespace FeatureFactories
               featureService = (IFeatureService) new DTSFContainerService(featureId, dataService, metadataService);
               break;
             default:
-              MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Get", this._featureFactory, msg, (List<Argument>) null, (ReturnValue) null, (Exception) null), LogLevel.Error);
+              MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Get", this._className, msg, (List<Argument>) null, (ReturnValue) null, (Exception) null), LogLevel.Error);
               // An unknown id is logged at error level and then thrown as an ArgumentException;
               // nothing is cached.
               throw new ArgumentException("No Feature Service with featureId " + featureId);
           }
         }
-        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Get", this._featureFactory, msg, (List<Argument>) null, new ReturnValue()
+        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, "Get", this._className, msg, (List<Argument>) null, new ReturnValue()
         {
           Value = (object) featureService,
           Type = "IFeatureService"
