@@ -39,10 +39,10 @@ namespace RalviNex.Services
                         new Argument { Name = "timeoutMilliSeconds", Value = timeoutMilliSeconds, Type = "short"}
                         
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
             bool dgSigCheckSet = (CommService as TELMERIOCommService).CheckDigitalSignatureKeyIndex(timeoutMilliSeconds);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = dgSigCheckSet }), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName, null, new ReturnValue { Type = "boolean", Value = dgSigCheckSet }), Applications.Core.LogLevel.INFO);
             return dgSigCheckSet;
         }
 
@@ -57,10 +57,10 @@ namespace RalviNex.Services
                         new Argument { Name = "timeoutMilliSeconds", Value = timeoutMilliSeconds, Type = "short"}
 
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
             bool dgSigCheckSet = (CommService as TELMERIOCommService).SetDigitalSignatureKeyIndex(timeoutMilliSeconds);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = dgSigCheckSet }), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName, null, new ReturnValue { Type = "boolean", Value = dgSigCheckSet }), Applications.Core.LogLevel.INFO);
             return dgSigCheckSet;
         }
             
@@ -79,10 +79,10 @@ namespace RalviNex.Services
                         new Argument { Name = "timeoutMilliSeconds", Value = timeoutMilliSeconds, Type = "short"}
 
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
             bool bSetSuperUserMode = (CommService as TELMERIOCommService).SetSuperuser(timeoutMilliSeconds);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = bSetSuperUserMode }), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName, null, new ReturnValue { Type = "boolean", Value = bSetSuperUserMode }), Applications.Core.LogLevel.INFO);
             return bSetSuperUserMode;
         }
 
@@ -102,7 +102,7 @@ namespace RalviNex.Services
                     {
                         new Argument { Name = "retryCount", Value = retryCount, Type = "int"}
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
             bool goTobootState = false;
             // The boot checks run only if the FBL session switch succeeds. If it fails, the method
@@ -136,7 +136,7 @@ namespace RalviNex.Services
                     goTobootState = true;
                 }
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = goTobootState }), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName, null, new ReturnValue { Type = "boolean", Value = goTobootState }), Applications.Core.LogLevel.INFO);
             return goTobootState;
         }
 
@@ -155,7 +155,7 @@ namespace RalviNex.Services
                     {
                         new Argument { Name = "retryCount", Value = retryCount, Type = "int"}
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
 
             // SetSession and the boot checks block, so Task.Run keeps them off the caller's
@@ -193,14 +193,14 @@ namespace RalviNex.Services
                 statusMonitorCallback(false, index);
                 await Task.Delay(200);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName), Applications.Core.LogLevel.INFO);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool IsControllerInBootState()
         {
             String methodName = MethodBase.GetCurrentMethod().Name;
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName), Applications.Core.LogLevel.INFO);
             bool ret = false;
             // The boot flag is read with cached: true, so a repeated call may return the stored
             // value instead of querying the unit again.
@@ -216,14 +216,14 @@ namespace RalviNex.Services
             {
                 // A parameter that came back with a non-success status, or with a value of 1000 or
                 // more, is logged here and reported as not in boot state.
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, string.Format(@"booted is not read (Status: {0}) successfully!!", booted.ReadStatus.Status), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = ret }), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, string.Format(@"booted is not read (Status: {0}) successfully!!", booted.ReadStatus.Status), LogClassName, methodName, null, new ReturnValue { Type = "boolean", Value = ret }), Applications.Core.LogLevel.INFO);
             }
             else
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, @"booted is null", hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = ret }), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, @"booted is null", LogClassName, methodName, null, new ReturnValue { Type = "boolean", Value = ret }), Applications.Core.LogLevel.INFO);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = ret }), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName, null, new ReturnValue { Type = "boolean", Value = ret }), Applications.Core.LogLevel.INFO);
             return ret;
         }
 
@@ -237,7 +237,7 @@ namespace RalviNex.Services
                     {
                         new Argument { Name = "timeoutMilliSeconds", Value = timeoutMilliSeconds, Type = "short"}
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
             var ret = false;
             // The save is a single write of this one configuration parameter. Callers are expected
@@ -250,7 +250,7 @@ namespace RalviNex.Services
             // Write runs on a pool thread. A null result counts as a failed save.
             var result = await Task.Factory.StartNew(() => (Write(parameters, null, ReadWriteFlags.NONE)));
             ret = result != null && result.Value;
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = ret }), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName, null, new ReturnValue { Type = "boolean", Value = ret }), Applications.Core.LogLevel.INFO);
             return ret;
         }
 
@@ -266,7 +266,7 @@ namespace RalviNex.Services
                     new Argument { Name = "statusMonitorCallback", Value = statusMonitorCallback, Type = "Action<ITransferSegmentsResultDataOM>" }
                 };
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
 
             var parameters = new Dictionary<Parameter, byte[]>();
@@ -279,7 +279,7 @@ namespace RalviNex.Services
                 // identifier is read. If they fail, the callback gets an empty result object.
                 if (!await Task.Run(() => GotoBootLoaderAndClearMemory(200, 2, 0x00, 0x0414)))
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, @"GotoBootLoaderAndClearMemory failed", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, @"GotoBootLoaderAndClearMemory failed", LogClassName, methodName), Applications.Core.LogLevel.ERROR);
                     statusMonitorCallback(transferSegmentsResultDataOM);
                     return false;
                 }
@@ -287,7 +287,7 @@ namespace RalviNex.Services
                 var lid = flashFileReader.GetBootLoaderIdentifier();
                 if (lid == null)
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, @"BL is not found", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, @"BL is not found", LogClassName, methodName), Applications.Core.LogLevel.ERROR);
                     statusMonitorCallback(transferSegmentsResultDataOM);
                     return false;
                 }
@@ -302,7 +302,7 @@ namespace RalviNex.Services
 
                 if (lid.ErrorCode != 0)
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, @"BL is found but the laid is null", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, @"BL is found but the laid is null", LogClassName, methodName), Applications.Core.LogLevel.ERROR);
                     statusMonitorCallback(transferSegmentsResultDataOM);
                     return false;
                 }
@@ -349,7 +349,7 @@ namespace RalviNex.Services
         public async Task<Dictionary<String, String>> ReadECUCalibrationParameters(BaseServices.Models.ReadWriteFlags flags)
         {
             String methodName = MethodBase.GetCurrentMethod().Name;
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName), Applications.Core.LogLevel.INFO);
 
             Dictionary<String, String> result = new Dictionary<string, string>();
             // The state entry is read on the caller's thread and added before the calibration
@@ -359,7 +359,7 @@ namespace RalviNex.Services
             // in place, and the await ensures it is complete before it is returned.
             await Task.Factory.StartNew(() => GetECUCalibrationParameters(ref result, flags));
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "Dictionary<String, String>", Value = result }), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName, null, new ReturnValue { Type = "Dictionary<String, String>", Value = result }), Applications.Core.LogLevel.INFO);
 
             return result;
         }
@@ -374,7 +374,7 @@ namespace RalviNex.Services
                     {
                         new Argument { Name = "result", Value = result, Type = "Dictionary<String, String>" }
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
             try
             {
@@ -390,7 +390,7 @@ namespace RalviNex.Services
                 // If the boot check throws, the state falls back to "Diag", so the key is always
                 // present after this method.
                 result.Add("SSM_VAL_Stateorder", "Diag");
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Failed to get the SSM_VAL_Stateorder", hOZ3hCb4Z, methodName, null, null, e), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Failed to get the SSM_VAL_Stateorder", LogClassName, methodName, null, null, e), Applications.Core.LogLevel.ERROR);
             }
         }
 
@@ -410,7 +410,7 @@ namespace RalviNex.Services
                         new Argument { Name = "result", Value = result, Type = "Dictionary<String, String>" },
                         new Argument { Name = "flags", Value = flags, Type = "ReadWriteFlags" }
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
             List<String> parameters = new List<String>() 
             { 
@@ -429,7 +429,7 @@ namespace RalviNex.Services
             // If the group is null, the result holds only the state entry.
             if (parameterGroup == null)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "parameterGroup is null", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "parameterGroup is null", LogClassName, methodName), Applications.Core.LogLevel.ERROR);
                 return;
             }
             foreach (BaseServices.Models.IParameter parameter in parameterGroup)
@@ -450,7 +450,7 @@ namespace RalviNex.Services
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName), Applications.Core.LogLevel.INFO);
         }
                         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -463,7 +463,7 @@ namespace RalviNex.Services
                     {
                         new Argument { Name = "compatibilityCheckParameters", Value = compatibilityCheckParameters, Type = "Dictionary<string, string>" }
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
             var validityparam = @"SWLevel.validityArea";
             ICalibrationCompatibilityCheckResultOM calibrationCompatibiltyCheckOutput = null;
@@ -490,7 +490,7 @@ namespace RalviNex.Services
                         }
                         else
                         {
-                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Missmatch in Part Number", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
+                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Missmatch in Part Number", LogClassName, methodName), Applications.Core.LogLevel.ERROR);
                             // On a mismatch, the unit's own value is reported under the validity
                             // key so the caller can show what was found.
                             calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH, CalibrationCompatibilityCheckFailedParameters = new Dictionary<string, string>() { { validityparam, mainSWFamilyParam.DisplayValue } } };
@@ -507,28 +507,28 @@ namespace RalviNex.Services
                         }
                         else
                         {
-                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Missmatch in Part Number", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
+                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Missmatch in Part Number", LogClassName, methodName), Applications.Core.LogLevel.ERROR);
                             calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_FAILED_NOT_FLASH, CalibrationCompatibilityCheckFailedParameters = new Dictionary<string, string>() { { validityparam, calPNParam.DisplayValue } } };
                         }
                     }
                     else
                     {
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Calibration Compatibility Check Missing part number parameter", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Calibration Compatibility Check Missing part number parameter", LogClassName, methodName), Applications.Core.LogLevel.ERROR);
                         calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_NOT_IMPLEMENTED };
                     }
                 }
                 else
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Calibration Compatibility Check not available", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Calibration Compatibility Check not available", LogClassName, methodName), Applications.Core.LogLevel.ERROR);
                     calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_NO_INFORMATION_AVAILABLE }; 
                 }
             }
             else
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Calibration Compatibility Check parameters are null", hOZ3hCb4Z, methodName), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, "Calibration Compatibility Check parameters are null", LogClassName, methodName), Applications.Core.LogLevel.ERROR);
                 calibrationCompatibiltyCheckOutput = new CalibrationCompatibilityCheckResultOM() { ErrorCode = (int)Common.Status.CALIBRATION_COMPATIBILITY_CHECK_NO_INFORMATION_AVAILABLE };
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO,CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "ICalibrationCompatibilityCheckResultOM", Value = calibrationCompatibiltyCheckOutput }), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO,CustomExceptionHandler.ExitMsg(), LogClassName, methodName, null, new ReturnValue { Type = "ICalibrationCompatibilityCheckResultOM", Value = calibrationCompatibiltyCheckOutput }), Applications.Core.LogLevel.INFO);
             return calibrationCompatibiltyCheckOutput ;
         }
 
@@ -547,10 +547,10 @@ namespace RalviNex.Services
                         new Argument { Name = "timeoutMilliSeconds", Value = timeoutMilliSeconds, Type = "short"}
 
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), hOZ3hCb4Z, methodName, CArguments), Applications.Core.LogLevel.INFO);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.EnterMsg(), LogClassName, methodName, CArguments), Applications.Core.LogLevel.INFO);
             }
             bool bGoStatus = (CommService as TELMERIOCommService).GotoExtendedDiagnosticSession(timeoutMilliSeconds);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), hOZ3hCb4Z, methodName, null, new ReturnValue { Type = "boolean", Value = bGoStatus }), Applications.Core.LogLevel.INFO);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.INFO, CustomExceptionHandler.ExitMsg(), LogClassName, methodName, null, new ReturnValue { Type = "boolean", Value = bGoStatus }), Applications.Core.LogLevel.INFO);
             return bGoStatus;
         }
     }

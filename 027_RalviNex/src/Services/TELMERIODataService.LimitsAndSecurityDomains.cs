@@ -34,7 +34,7 @@ namespace RalviNex.Services
                     new Argument {Name = "upperLimitBlockingParameter", Value = upperLimitBlockingParameter, Type = typeof(IParameter).ToString()},
                     new Argument {Name = "maxLimitValue", Value = maxLimitValue, Type = typeof(double).ToString()}
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, hOZ3hCb4Z, methodName, logList), Applications.Core.LogLevel.CONFIG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, LogClassName, methodName, logList), Applications.Core.LogLevel.CONFIG);
             }
             // Stays null when there are no upper-limit rules; maxLimitValue is then left as the
             // caller passed it.
@@ -107,9 +107,9 @@ namespace RalviNex.Services
             {
                 // A failure while reading an operand is only logged; the best rule found before
                 // the failure is still returned, with maxLimitValue matching it.
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, CATCH, hOZ3hCb4Z, methodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, CATCH, LogClassName, methodName, null, null, ex), Applications.Core.LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, hOZ3hCb4Z, methodName, null, new ReturnValue { Type = typeof(LimitRule).ToString(), Value = maxLimitRule }), Applications.Core.LogLevel.CONFIG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, LogClassName, methodName, null, new ReturnValue { Type = typeof(LimitRule).ToString(), Value = maxLimitRule }), Applications.Core.LogLevel.CONFIG);
             return maxLimitRule;
         }
 
@@ -133,7 +133,7 @@ namespace RalviNex.Services
                     new Argument {Name = "blockingParameter", Value = blockingParameter, Type = typeof(IParameter).ToString()},
                     new Argument {Name = "MinLimitValue", Value = MinLimitValue, Type = typeof(double).ToString()}
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, hOZ3hCb4Z, methodName, logList), Applications.Core.LogLevel.CONFIG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, LogClassName, methodName, logList), Applications.Core.LogLevel.CONFIG);
             }
             LimitRule minLimitRule = null;
             // Unlike getUpperrLimit, this clears the caller's blocking parameter first, so it is
@@ -199,9 +199,9 @@ namespace RalviNex.Services
             {
                 // A partial result survives an exception: the rule chosen so far is returned
                 // together with MinLimitValue.
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, CATCH, hOZ3hCb4Z, methodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, CATCH, LogClassName, methodName, null, null, ex), Applications.Core.LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, hOZ3hCb4Z, methodName, null, new ReturnValue { Type = typeof(LimitRule).ToString(), Value = minLimitRule }), Applications.Core.LogLevel.CONFIG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, LogClassName, methodName, null, new ReturnValue { Type = typeof(LimitRule).ToString(), Value = minLimitRule }), Applications.Core.LogLevel.CONFIG);
             return minLimitRule;
         }
 
@@ -220,7 +220,7 @@ namespace RalviNex.Services
                 {
                     new Argument {Name = "operandExpression", Value = operandExpression, Type = typeof(string).ToString()}
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, hOZ3hCb4Z, methodName, logList), Applications.Core.LogLevel.CONFIG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, LogClassName, methodName, logList), Applications.Core.LogLevel.CONFIG);
             }
             // NaN is returned both when the expression fails to evaluate and when it contains no
             // known operator, so callers can tell it apart from a genuine limit.
@@ -261,9 +261,9 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, CATCH, hOZ3hCb4Z, methodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, CATCH, LogClassName, methodName, null, null, ex), Applications.Core.LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, hOZ3hCb4Z, methodName, null, new ReturnValue { Type = typeof(double).ToString(), Value = resultantLimt }), Applications.Core.LogLevel.CONFIG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, LogClassName, methodName, null, new ReturnValue { Type = typeof(double).ToString(), Value = resultantLimt }), Applications.Core.LogLevel.CONFIG);
             return resultantLimt;
         }
         #endregion
@@ -286,7 +286,7 @@ namespace RalviNex.Services
                 {
                     new Argument {Name = "paramId", Value = paramId, Type = typeof(string).ToString()}
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, hOZ3hCb4Z, methodName, logList), Applications.Core.LogLevel.CONFIG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, LogClassName, methodName, logList), Applications.Core.LogLevel.CONFIG);
             }
             List<LimitRule> limitRules = new List<LimitRule>();
             try
@@ -319,9 +319,9 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, CATCH, hOZ3hCb4Z, methodName, null, null, ex), Applications.Core.LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.ERROR, CATCH, LogClassName, methodName, null, null, ex), Applications.Core.LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, hOZ3hCb4Z, methodName, null, new ReturnValue { Type = typeof(List<LimitRule>).ToString(), Value = limitRules }), Applications.Core.LogLevel.CONFIG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, LogClassName, methodName, null, new ReturnValue { Type = typeof(List<LimitRule>).ToString(), Value = limitRules }), Applications.Core.LogLevel.CONFIG);
             // This never returns null; on a missing parameter or any failure the list is empty or
             // partial, so the min/max callers then find no rule.
             return limitRules;
@@ -344,7 +344,7 @@ namespace RalviNex.Services
                 {
                     new Argument {Name = "passwordType", Value = passwordType, Type = typeof(SecurityDomain).ToString()},
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, hOZ3hCb4Z, methodName, logList), Applications.Core.LogLevel.CONFIG);
+                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, LogClassName, methodName, logList), Applications.Core.LogLevel.CONFIG);
             }
 
             bool bIsEnabled = false;
@@ -355,7 +355,7 @@ namespace RalviNex.Services
                 bIsEnabled = true;
             }
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, hOZ3hCb4Z, methodName, null, new ReturnValue { Type = typeof(bool).ToString(), Value = bIsEnabled }), Applications.Core.LogLevel.CONFIG);
+            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, LogClassName, methodName, null, new ReturnValue { Type = typeof(bool).ToString(), Value = bIsEnabled }), Applications.Core.LogLevel.CONFIG);
 
             return bIsEnabled;
         }
@@ -375,7 +375,7 @@ namespace RalviNex.Services
                 {
                     new Argument {Name = "passwordType", Value = passwordType, Type = typeof(SecurityDomain).ToString()},
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, hOZ3hCb4Z, methodName, logList), Applications.Core.LogLevel.CONFIG);
+                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, LogClassName, methodName, logList), Applications.Core.LogLevel.CONFIG);
             }
             bool bIsEnabled = false;
 
@@ -386,7 +386,7 @@ namespace RalviNex.Services
             {
                 bIsEnabled = true;
             }
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, hOZ3hCb4Z, methodName, null, new ReturnValue { Type = typeof(bool).ToString(), Value = bIsEnabled }), Applications.Core.LogLevel.CONFIG);
+            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, LogClassName, methodName, null, new ReturnValue { Type = typeof(bool).ToString(), Value = bIsEnabled }), Applications.Core.LogLevel.CONFIG);
             return bIsEnabled;
         }
 
@@ -406,7 +406,7 @@ namespace RalviNex.Services
                 {
                     new Argument {Name = "passwordType", Value = passwordType, Type = typeof(SecurityDomain).ToString()},
                 };
-                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, hOZ3hCb4Z, methodName, logList), Applications.Core.LogLevel.CONFIG);
+                MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, ENTRY, LogClassName, methodName, logList), Applications.Core.LogLevel.CONFIG);
             }
 
             bool bIsDisabled = false;
@@ -415,7 +415,7 @@ namespace RalviNex.Services
                 bIsDisabled = true;
             }
 
-            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, hOZ3hCb4Z, methodName, null, new ReturnValue { Type = typeof(bool).ToString(), Value = bIsDisabled }), Applications.Core.LogLevel.CONFIG);
+            MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(Applications.Core.LogLevel.CONFIG, EXIT, LogClassName, methodName, null, new ReturnValue { Type = typeof(bool).ToString(), Value = bIsDisabled }), Applications.Core.LogLevel.CONFIG);
 
             return bIsDisabled;
         }

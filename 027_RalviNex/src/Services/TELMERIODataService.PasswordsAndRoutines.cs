@@ -41,13 +41,13 @@ namespace RalviNex.Services
                                   {
                                       new Argument(){Name = "timeoutMilliSeconds", Value = timeoutMilliSeconds, Type = typeof(System.Int16).ToString()},
                                   };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, methodName, entryArguments), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, LogClassName, methodName, entryArguments), LogLevel.DEBUG);
             }
             // Throws NullReferenceException when the comm service is not an TELMERIOCommService,
             // because the as-cast yields null.
             bool result = (CommService as RalviNex.Services.Comms.TELMERIOCommService).IsDigitalSignatureSupported(timeoutMilliSeconds);
             // The exit log is written without the CanLogMsg check used for the entry log.
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = result, Type = typeof(System.Boolean).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, LogClassName, methodName, returnValue: new ReturnValue() { Value = result, Type = typeof(System.Boolean).ToString() }), LogLevel.DEBUG);
             return result;
         }
 
@@ -66,13 +66,13 @@ namespace RalviNex.Services
                                   {
                                       new Argument(){Name = "ftis", Value =ftis , Type = typeof(FTIS).ToString()}
                                   };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, methodName, entryArguments), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, LogClassName, methodName, entryArguments), LogLevel.DEBUG);
             }
 
             // Features whose ID is not in the supported list are rejected before any device read.
             if (!_supportedTISIDs.Contains(ftis.ID))
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.WARN_EXCEPTION_IN_FUNCTION, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = false, Type = typeof(bool).ToString() }), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.WARN_EXCEPTION_IN_FUNCTION, LogClassName, methodName, returnValue: new ReturnValue() { Value = false, Type = typeof(bool).ToString() }), LogLevel.ERROR);
                 return false;
             }
 
@@ -124,7 +124,7 @@ namespace RalviNex.Services
             {
                 tisSupport = true;
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = tisSupport, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, LogClassName, methodName, returnValue: new ReturnValue() { Value = tisSupport, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
             return tisSupport;
         }
 
@@ -138,7 +138,7 @@ namespace RalviNex.Services
         {
             string methodName = nameof(ReadSupportedPassword);
             if (MsgLogger.Instance.CanLogMsg(LogLevel.DEBUG))
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, methodName), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, LogClassName, methodName), LogLevel.DEBUG);
 
             // The list is replaced before reading, so a failed or empty read leaves it empty
             // rather than keeping stale entries.
@@ -169,7 +169,7 @@ namespace RalviNex.Services
                     _supportedPasswordTypesList.Add(domain);
                 }
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, LogClassName, methodName), LogLevel.DEBUG);
         }
 
 
@@ -182,7 +182,7 @@ namespace RalviNex.Services
         {
             string methodName=nameof(ReadEnabledPassword);
             if (MsgLogger.Instance.CanLogMsg(LogLevel.DEBUG))
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, methodName), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, LogClassName, methodName), LogLevel.DEBUG);
 
             // Rebuilt on every call; the returned list is the same object as the field, so callers
             // that modify it also change the cached enabled list.
@@ -226,16 +226,16 @@ namespace RalviNex.Services
                         }
                         catch (Exception ex)
                         {
-                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex), LogLevel.ERROR); 
+                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, LogClassName, methodName, exception: ex), LogLevel.ERROR); 
                         }
                     }
                 }
             }
             catch (Exception ex1)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex1), LogLevel.ERROR); 
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, LogClassName, methodName, exception: ex1), LogLevel.ERROR); 
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = _enabledPasswordTypesList, Type = typeof(List<SecurityDomain>).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, LogClassName, methodName, returnValue: new ReturnValue() { Value = _enabledPasswordTypesList, Type = typeof(List<SecurityDomain>).ToString() }), LogLevel.DEBUG);
             return _enabledPasswordTypesList;
         }
 
@@ -248,7 +248,7 @@ namespace RalviNex.Services
                                   {
                                       new Argument(){Name = "timeoutMilliSeconds", Value = timeoutMilliSeconds, Type = typeof(short).ToString()},
                                   };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, System.Reflection.MethodInfo.GetCurrentMethod().Name, entryArguments), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, LogClassName, System.Reflection.MethodInfo.GetCurrentMethod().Name, entryArguments), LogLevel.DEBUG);
             }
             // Waits a fixed 5 seconds before asking the device to save, which blocks the calling
             // thread; the timeout argument is only logged and does not shorten this wait or the
@@ -257,7 +257,7 @@ namespace RalviNex.Services
             // Passing no SaveChangesNeeded flag keeps Execute from calling SaveChange again, so
             // there is no recursion.
             bool result = Execute("RTN_034D_40").ReturnCode == 0;
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, System.Reflection.MethodInfo.GetCurrentMethod().Name, returnValue: new ReturnValue() { Type = typeof(bool).ToString(), Value = result }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, LogClassName, System.Reflection.MethodInfo.GetCurrentMethod().Name, returnValue: new ReturnValue() { Type = typeof(bool).ToString(), Value = result }), LogLevel.DEBUG);
             return result;
         }
 
@@ -273,7 +273,7 @@ namespace RalviNex.Services
                                       new Argument(){Name = "args", Value = args, Type = typeof(Dictionary<string,object>).ToString()},
                                       new Argument(){Name = "saveChangesNeeded", Value = SaveChangesNeeded, Type = typeof(bool).ToString()}
                                   };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, methodName, entryArguments), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, LogClassName, methodName, entryArguments), LogLevel.DEBUG);
             }
             Dictionary<string, ParameterValue> routineArgumentsObject = new Dictionary<string, ParameterValue>();
             RoutineProperties routineProperties = (CommService as IOTISCommService)?.GetRoutineProperties(id);   // a demo comm service has no routine table
@@ -327,7 +327,7 @@ namespace RalviNex.Services
                 // the caller cannot tell a failed save from a failed routine.
                 routineResponse = new RoutineResponse() { IsSuccesful = false ,ReturnCode= -1 };
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = typeof(RoutineResponse).ToString(), Value = routineResponse }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, LogClassName, methodName, returnValue: new ReturnValue() { Type = typeof(RoutineResponse).ToString(), Value = routineResponse }), LogLevel.DEBUG);
             return routineResponse;
         }
 
@@ -348,7 +348,7 @@ namespace RalviNex.Services
                                       new Argument(){Name = "domain", Value = domain, Type = typeof(int).ToString()},
                                       new Argument(){Name = "passWord", Value = "***", Type = typeof(string).ToString()}
                                   };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, methodName, entryArguments), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, LogClassName, methodName, entryArguments), LogLevel.DEBUG);
             }
 
             bool valid = false;
@@ -369,12 +369,12 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, LogClassName, methodName, exception: ex), LogLevel.ERROR);
                 valid = false;
             }
 
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = valid, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, LogClassName, methodName, returnValue: new ReturnValue() { Value = valid, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
             return valid;
         }
 
@@ -394,7 +394,7 @@ namespace RalviNex.Services
                                   {
                                       new Argument(){Name = "PasswordTypeEnum", Value = PasswordTypeEnum, Type = typeof(int).ToString()}
                                   };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, methodName, entryArguments), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, LogClassName, methodName, entryArguments), LogLevel.DEBUG);
             }
 
             bool result = false;
@@ -414,9 +414,9 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex),LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, LogClassName, methodName, exception: ex),LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = result, Type=typeof(bool).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, LogClassName, methodName, returnValue: new ReturnValue() { Value = result, Type=typeof(bool).ToString() }), LogLevel.DEBUG);
             return result;
         }
 
@@ -437,7 +437,7 @@ namespace RalviNex.Services
                                       new Argument(){Name = "PasswordType", Value = PasswordType, Type = typeof(int).ToString()},
                                       new Argument(){Name = "passWord", Value = "***", Type = typeof(string).ToString()}
                                   };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, hOZ3hCb4Z, methodName, entryArguments), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_ENTRY_IDENTIFIER, LogClassName, methodName, entryArguments), LogLevel.DEBUG);
             }
             bool result = false;
             try
@@ -462,15 +462,15 @@ namespace RalviNex.Services
                     }
                     catch (Exception ex)
                     {
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex), LogLevel.ERROR);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, LogClassName, methodName, exception: ex), LogLevel.ERROR);
                     }
                 }
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, hOZ3hCb4Z, methodName, exception: ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, LogMessageIDs.ERROR_UNKNOWN_EXCEPTION, LogClassName, methodName, exception: ex), LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Value = result, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, LogMessageIDs.METHOD_EXIT_IDENTIFIER, LogClassName, methodName, returnValue: new ReturnValue() { Value = result, Type = typeof(bool).ToString() }), LogLevel.DEBUG);
             return result;
         }
         #endregion Public_Method-Services

@@ -33,7 +33,7 @@ namespace RalviNex.Services
                     new Argument() { Name = nameof(flags), Value = flags, Type = nameof(ReadWriteFlags) },
                     new Argument() { Name = nameof(failedParameters), Value = failedParameters, Type = nameof(List<string>) }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, hOZ3hCb4Z, methodName, arguments), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, LogClassName, methodName, arguments), LogLevel.Verbose);
             }
 
             //If the diag mode is standard we check the properties of the parameter. Otherwise we return true.
@@ -45,7 +45,7 @@ namespace RalviNex.Services
                     // The caller's list collects every id that was refused, so it must not be null
                     // when a blocking check fires.
                     failedParameters.Add(id);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ReadRuleTISBlocking", hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ReadRuleTISBlocking", LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
                     return false;
                 }
                 //Check all the rules that apply to read the parameter. 
@@ -56,16 +56,16 @@ namespace RalviNex.Services
                 if (flags.HasFlag(ReadWriteFlags.Service) && IsServiceReadRulesBlocking(id, ref blockingRule))
                 {
                     failedParameters.Add(id);
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ServiceReadRuleblocking", hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ServiceReadRuleblocking", LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
                     return false;
                 }
             }
             else if (flags == ReadWriteFlags.None || flags.HasFlag(ReadWriteFlags.HMI))
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = true }), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = true }), LogLevel.Verbose);
                 return true;
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = true }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = true }), LogLevel.Verbose);
             return true;
         }
 
@@ -81,7 +81,7 @@ namespace RalviNex.Services
                     new Argument() { Name = nameof(parameterID), Value = parameterID, Type = nameof(String)},
                     new Argument() { Name = nameof(flags), Value = flags, Type = nameof(ReadWriteFlags) }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, hOZ3hCb4Z, methodName, arguments), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, LogClassName, methodName, arguments), LogLevel.Verbose);
             }
 
             IParameter p = null;
@@ -106,10 +106,10 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, exception: ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, LogClassName, methodName, exception: ex), LogLevel.Error);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = nameof(IParameter), Value = p }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, LogClassName, methodName, returnValue: new ReturnValue() { Type = nameof(IParameter), Value = p }), LogLevel.Verbose);
             return p;
         }
 
@@ -125,7 +125,7 @@ namespace RalviNex.Services
                     new Argument() { Name = nameof(nonStdWriteRequests), Value = nonStdWriteRequests, Type = nameof(Dictionary<string,object>)},
                     new Argument() { Name = nameof(flags), Value = flags, Type = nameof(ReadWriteFlags) }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, hOZ3hCb4Z, methodName, arguments), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, LogClassName, methodName, arguments), LogLevel.Verbose);
             }
 
             List<string> failedParameters = new List<string>();
@@ -139,7 +139,7 @@ namespace RalviNex.Services
                     {
                         TELMERIOParameterProperties properties = (TELMERIOParameterProperties)GetProperties(key);
 
-                        string error = DJvP6RIuF.WriteNonStdParameter(properties, nonStdWriteRequests[key], flags);
+                        string error = NonStdHelper.WriteNonStdParameter(properties, nonStdWriteRequests[key], flags);
                         if (!string.IsNullOrWhiteSpace(error))
                         {
                             failedParameters.Add(key);
@@ -148,16 +148,16 @@ namespace RalviNex.Services
                     catch (Exception ex)
                     {
                         failedParameters.Add(key);
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, exception: ex), LogLevel.Error);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, LogClassName, methodName, exception: ex), LogLevel.Error);
                     }
                 }
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, exception: ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, LogClassName, methodName, exception: ex), LogLevel.Error);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = nameof(List<string>), Value = failedParameters }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, LogClassName, methodName, returnValue: new ReturnValue() { Type = nameof(List<string>), Value = failedParameters }), LogLevel.Verbose);
             return failedParameters;
         }
 
@@ -173,15 +173,15 @@ namespace RalviNex.Services
                     new Argument() { Name = nameof(id), Value = id, Type = nameof(String)},
                     new Argument() { Name = nameof(flags), Value = flags, Type = nameof(ReadWriteFlags) }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, hOZ3hCb4Z, methodName, arguments), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, LogClassName, methodName, arguments), LogLevel.Verbose);
             }
 
             TELMERIOParameterProperties properties = (TELMERIOParameterProperties)GetProperties(id);
             // A null or whitespace error means success, following the convention
             // WriteNonStdParameters uses.
-            string error = DJvP6RIuF.WriteNonStdParameter(properties, value, flags);
+            string error = NonStdHelper.WriteNonStdParameter(properties, value, flags);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = nameof(String), Value = error }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, LogClassName, methodName, returnValue: new ReturnValue() { Type = nameof(String), Value = error }), LogLevel.Verbose);
             return error;
         }
         #endregion
@@ -198,7 +198,7 @@ namespace RalviNex.Services
                 {
                     new Argument() { Name = nameof(id), Value = id, Type = nameof(String)}
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, hOZ3hCb4Z, methodName, arguments), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, LogClassName, methodName, arguments), LogLevel.Verbose);
             }
 
             TELMERIOParameterProperties properties = (TELMERIOParameterProperties)GetProperties(id);
@@ -206,13 +206,13 @@ namespace RalviNex.Services
             // not blocked.
             if (properties == null || properties.UsesTIS == null)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "TISRuleBlocking", hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "TISRuleBlocking", LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
                 return false;
             }
             // An empty TIS list is treated the same as no list, so it does not block.
             if (properties.UsesTIS.Count == 0)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "NoTISRuleBlocking", hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "NoTISRuleBlocking", LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
                 return false;
             }
 
@@ -229,18 +229,18 @@ namespace RalviNex.Services
                 {
                     if (IsTISSupported(tis))
                     {
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ReadRuleTISBlocking", hOZ3hCb4Z, methodName), LogLevel.Verbose);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ReadRuleTISBlocking", LogClassName, methodName), LogLevel.Verbose);
                         tisReadRuleBlocking = false;
                     }
                 }
                 else if (IsTISSupportedAndEnabled(tis))
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ReadRuleTISSupportedAndEnabled", hOZ3hCb4Z, methodName), LogLevel.Verbose);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ReadRuleTISSupportedAndEnabled", LogClassName, methodName), LogLevel.Verbose);
                     tisReadRuleBlocking = false;
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = tisReadRuleBlocking }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = tisReadRuleBlocking }), LogLevel.Verbose);
             return tisReadRuleBlocking;
         }
 
@@ -255,21 +255,21 @@ namespace RalviNex.Services
                 {
                     new Argument() { Name = nameof(id), Value = id, Type = nameof(String)}
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, hOZ3hCb4Z, methodName, arguments), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, LogClassName, methodName, arguments), LogLevel.Verbose);
             }
 
             TELMERIOParameterProperties properties = (TELMERIOParameterProperties)GetProperties(id);
             // With no control TIS defined, writes are not blocked.
             if (properties?.ControlTIS == null)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ControlTISBlockingFailed", hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ControlTISBlockingFailed", LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
                 return false;
             }
             // When an enable parameter is named but the TIS is not supported, the write is
             // blocked. No enable parameter skips this test.
             if (!String.IsNullOrEmpty(properties.ControlTIS.EnableParameter) && !IsTISSupported(properties.ControlTIS))
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ControlTISBlockingFailed", hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "ControlTISBlockingFailed", LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = false }), LogLevel.Verbose);
                 return true;
             }
 
@@ -300,7 +300,7 @@ namespace RalviNex.Services
                 {
                     new Argument() { Name = nameof(id), Value = id, Type = nameof(String)}
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, hOZ3hCb4Z, methodName, arguments), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, LogClassName, methodName, arguments), LogLevel.Verbose);
             }
 
             // Any exception while checking leaves this false, so a failed check lets the read
@@ -312,7 +312,7 @@ namespace RalviNex.Services
                 // A parameter without properties or rules is never blocked by service rules.
                 if (properties == null || properties.Rules == null)
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = serviceReadRulesBlocking }), LogLevel.Verbose);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = serviceReadRulesBlocking }), LogLevel.Verbose);
                     return serviceReadRulesBlocking;
                 }
 
@@ -358,10 +358,10 @@ namespace RalviNex.Services
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, hOZ3hCb4Z, methodName, exception: ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, MessageType.Exception, LogClassName, methodName, exception: ex), LogLevel.Error);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = serviceReadRulesBlocking }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, LogClassName, methodName, returnValue: new ReturnValue() { Type = "Boolean", Value = serviceReadRulesBlocking }), LogLevel.Verbose);
             return serviceReadRulesBlocking;
         }
         #endregion
@@ -375,7 +375,7 @@ namespace RalviNex.Services
 
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Verbose))
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, hOZ3hCb4Z, methodName), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Start, LogClassName, methodName), LogLevel.Verbose);
             }
 
             // The MetaData flags mean this read skips the TIS and service rule checks.
@@ -403,7 +403,7 @@ namespace RalviNex.Services
                 retVal = false;
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, hOZ3hCb4Z, methodName, returnValue: new ReturnValue() { Type = nameof(Boolean), Value = retVal }), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, MessageType.Complete, LogClassName, methodName, returnValue: new ReturnValue() { Type = nameof(Boolean), Value = retVal }), LogLevel.Verbose);
             return retVal;
         }
         #endregion

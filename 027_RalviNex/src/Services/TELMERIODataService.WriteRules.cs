@@ -41,7 +41,7 @@ namespace RalviNex.Services
                         new Argument          { Name = "value", Value = value, Type = nameof(Object) },
                         new Argument          { Name = "flags", Value = flags, Type = nameof(ReadWriteFlags) },
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, hOZ3hCb4Z, FuncName, InputParams), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, LogClassName, FuncName, InputParams), LogLevel.DEBUG);
             }
 
             IParameterOperationResult writeResult = null;
@@ -94,20 +94,20 @@ namespace RalviNex.Services
                     // Non-standard parameters are recognised only by the label prefix; every other
                     // id goes to the base write. Only unblocked writes reach this point.
                     writeResult = did.StartsWith(NonStdParameterHelper.NON_STD_PARAM_LABEL) 
-                    ? DJvP6RIuF.WriteNonStdParameterEx(did, value, flags) 
+                    ? NonStdHelper.WriteNonStdParameterEx(did, value, flags) 
                     : base.WriteEx(did, value, flags);
                 }
                 
                 // If writeResult is null here, the dereference throws and the catch logs it as an
                 // error.
                 MsgLogger.Instance.WriteLine(
-                    Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, 
+                    Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, 
                     returnValue: new ReturnValue(){Type = nameof(String), Value = writeResult.Id}),
                     LogLevel.DEBUG);
             }
             catch (Exception e)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.XML_DETAIL_LONG, hOZ3hCb4Z, FuncName, exception: e), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.XML_DETAIL_LONG, LogClassName, FuncName, exception: e), LogLevel.ERROR);
             }
             // This is null whenever an exception was caught, including one thrown by the base or
             // non-standard write.
@@ -133,7 +133,7 @@ namespace RalviNex.Services
                         new Argument          { Name = "value", Value = value, Type = nameof(Object) },
                         new Argument          { Name = "flags", Value = flags, Type = nameof(ReadWriteFlags) },
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, hOZ3hCb4Z, FuncName, InputParams), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, LogClassName, FuncName, InputParams), LogLevel.DEBUG);
             }
 
             string Result = null;
@@ -163,7 +163,7 @@ namespace RalviNex.Services
                 Result = base.Write(id, value, flags);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, 
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, 
                 returnValue: new ReturnValue(){Type = nameof(String), Value = Result}), 
                 LogLevel.DEBUG);
             return Result;
@@ -185,7 +185,7 @@ namespace RalviNex.Services
                         new Argument          { Name = "id", Value = (object)id, Type = nameof(String) },
                         new Argument          { Name = "value", Value = (object)value, Type = nameof(Object) },
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, hOZ3hCb4Z, FuncName, InputParams), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, LogClassName, FuncName, InputParams), LogLevel.DEBUG);
             }
 
             var outputValue = value;
@@ -250,7 +250,7 @@ namespace RalviNex.Services
                         RuleEvaluationResult ruleEvaluationResult = EvaluateComplexRule(rule, useCached: ReadWriteFlags.Runtime);
                         if (ruleEvaluationResult.IsBlocking)
                         {
-                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, returnValue: new ReturnValue(){Type = nameof(ZenvivanRuleEvaluationResult), Value = ruleEvaluationResult}), LogLevel.DEBUG);
+                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, returnValue: new ReturnValue(){Type = nameof(ZenvivanRuleEvaluationResult), Value = ruleEvaluationResult}), LogLevel.DEBUG);
                             // The first blocking complex rule is returned at once, and
                             // base.CanWrite is not consulted.
                             return ruleEvaluationResult;
@@ -265,7 +265,7 @@ namespace RalviNex.Services
                 evaluationResult = base.CanWrite(id, value);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, returnValue: new ReturnValue(){Type = nameof(ZenvivanRuleEvaluationResult), Value = evaluationResult}), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, returnValue: new ReturnValue(){Type = nameof(ZenvivanRuleEvaluationResult), Value = evaluationResult}), LogLevel.DEBUG);
             return evaluationResult;  // Return default service rule evaluation result
         }
 
@@ -284,12 +284,12 @@ namespace RalviNex.Services
                     {
                         new Argument          { Name = "paramId", Value = paramId, Type = nameof(String) },
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, hOZ3hCb4Z, FuncName, InputParams), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, LogClassName, FuncName, InputParams), LogLevel.DEBUG);
             }
             // Properties are typed as TELMERIOParameterProperties, which the casts elsewhere in this
             // class rely on.
             var properties = MetadataService.SystemMetadata.GetParameterProperties<TELMERIOParameterProperties>(paramId);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, 
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, 
                 returnValue: new ReturnValue(){Type = nameof(ParameterProperties), Value = properties}), LogLevel.DEBUG);
             return properties;
         }
@@ -308,7 +308,7 @@ namespace RalviNex.Services
                     {
                         new Argument          { Name = "paramID", Value = paramID, Type = nameof(String) }
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, hOZ3hCb4Z, FuncName, InputParams), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, LogClassName, FuncName, InputParams), LogLevel.DEBUG);
             }
 
             RuleEvaluationResult ruleEvaluationResult = null;
@@ -346,9 +346,9 @@ namespace RalviNex.Services
             }
             catch (Exception e)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.XML_DETAIL_LONG, hOZ3hCb4Z, FuncName, exception: e), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.XML_DETAIL_LONG, LogClassName, FuncName, exception: e), LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, returnValue: new ReturnValue(){Type = nameof(ZenvivanRuleEvaluationResult), Value = ruleEvaluationResult}), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, returnValue: new ReturnValue(){Type = nameof(ZenvivanRuleEvaluationResult), Value = ruleEvaluationResult}), LogLevel.DEBUG);
             // This is null if an exception was thrown before a result was assigned.
             return ruleEvaluationResult;
         }
@@ -369,7 +369,7 @@ namespace RalviNex.Services
                     {
                         new Argument          { Name = "pid", Value = (object)pid, Type = nameof(String) },
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, hOZ3hCb4Z, FuncName, InputParams), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, LogClassName, FuncName, InputParams), LogLevel.DEBUG);
             }
 
             bool blocking = false;
@@ -418,7 +418,7 @@ namespace RalviNex.Services
                     }
                 }
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, returnValue: new ReturnValue(){Type = nameof(Boolean), Value = blocking}), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, returnValue: new ReturnValue(){Type = nameof(Boolean), Value = blocking}), LogLevel.DEBUG);
             return blocking;
         }
 
@@ -438,7 +438,7 @@ namespace RalviNex.Services
                            new Argument          { Name = "rule", Value = rule, Type = nameof(SimpleRule) },
                            new Argument          { Name = "flags", Value = flags, Type = nameof(ReadWriteFlags) },
                        };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, hOZ3hCb4Z, FuncName, InputParams), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, LogClassName, FuncName, InputParams), LogLevel.DEBUG);
             }
 
             bool blocked = false;
@@ -447,7 +447,7 @@ namespace RalviNex.Services
                 // Handle the rules depending on TIS write rules
                 if (IsTISReadRulesBlocking(rule.DependencyParameterId))
                 {
-                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.XML_DETAIL_LONG, hOZ3hCb4Z, FuncName, returnValue: new ReturnValue(){Type = nameof(Boolean), Value = blocked}), LogLevel.ERROR);
+                    MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.XML_DETAIL_LONG, LogClassName, FuncName, returnValue: new ReturnValue(){Type = nameof(Boolean), Value = blocked}), LogLevel.ERROR);
                     return blocked;
                 }
                 blocked = base.EvaluateSimpleRule(rule, flags, ref BlockingValue);
@@ -455,9 +455,9 @@ namespace RalviNex.Services
             catch (Exception e)
             {
                 // An exception inside evaluation leaves blocked false, so the rule does not block.
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.XML_DETAIL_LONG, hOZ3hCb4Z, FuncName, exception: e), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.XML_DETAIL_LONG, LogClassName, FuncName, exception: e), LogLevel.ERROR);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, returnValue: new ReturnValue(){Type = nameof(Boolean), Value = blocked}), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, returnValue: new ReturnValue(){Type = nameof(Boolean), Value = blocked}), LogLevel.DEBUG);
             return blocked;
         }
 
@@ -480,7 +480,7 @@ namespace RalviNex.Services
                         new Argument          { Name = "ids", Value = ids, Type = nameof(List<string>) },
                         new Argument          { Name = "flags", Value = flags, Type = nameof(ReadWriteFlags) },
                     };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, hOZ3hCb4Z, FuncName, InputParams), LogLevel.DEBUG);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, LogClassName, FuncName, InputParams), LogLevel.DEBUG);
             }
 
             var result = new List<string>();
@@ -504,7 +504,7 @@ namespace RalviNex.Services
                     }
                 }
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, hOZ3hCb4Z, FuncName, returnValue: new ReturnValue(){Type = nameof(List<string>), Value = result}), LogLevel.DEBUG);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, returnValue: new ReturnValue(){Type = nameof(List<string>), Value = result}), LogLevel.DEBUG);
             return result;
         }
     }

@@ -24,10 +24,10 @@ namespace RalviNex.Services
 {
     public partial class TELMERIODataService : AcceleraUDSDataService, IOTISDataService, IUDSReflashDataService, IEcuCalibrationDataService
     {
-        private const string hOZ3hCb4Z = nameof(TELMERIODataService);
+        private const string LogClassName = nameof(TELMERIODataService);
         private const string _Component = nameof(TELMERIODataService);
         private const string ENTRY = "Entry", EXIT = "Exit", CATCH = "Exception";
-        private NonStdParameterHelper DJvP6RIuF => NonStdParameterHelper;
+        private NonStdParameterHelper NonStdHelper => NonStdParameterHelper;
         // MLS parameter and routine ids kept under hidden names: placeholders made from the names.
         private const string j8ZZEJSJy = nameof(j8ZZEJSJy), PUIEJgveK = nameof(PUIEJgveK), qVrQtVbSU = nameof(qVrQtVbSU), P5gXXX81v = nameof(P5gXXX81v), yCY01bWmP = nameof(yCY01bWmP);
         // UDS RequestDownload formats of the block transfer: no compression or encryption, 4-byte address and size.
