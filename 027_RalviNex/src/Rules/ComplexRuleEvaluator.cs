@@ -164,24 +164,24 @@ namespace RalviNex.Rules
             // Both parameters must be readable. Otherwise the rule does not block.
             if (IsReadable("385", flags) && IsReadable("396", flags))
             {
-                double num;
-                double num2;
+                double value385;
+                double value396;
                 // The rule may be attached to either parameter. The rule's side is read through
                 // the rule overload so that a user-edited value applies. For example, if the rule
                 // is on 385 with an edited value of 0 and 396 reads 0, the rule blocks.
                 if (rule.ParameterId == "385")
                 {
-                    num = ReadParameterAsDouble(rule, flags);
-                    num2 = ReadParameterAsDouble("396", flags);
+                    value385 = ReadParameterAsDouble(rule, flags);
+                    value396 = ReadParameterAsDouble("396", flags);
                 }
                 else
                 {
-                    num = ReadParameterAsDouble("385", flags);
-                    num2 = ReadParameterAsDouble(rule, flags);
+                    value385 = ReadParameterAsDouble("385", flags);
+                    value396 = ReadParameterAsDouble(rule, flags);
                 }
                 // The rule blocks only when both values are exactly 0.0. A value such as 0.5 on
                 // either side does not block.
-                if (num == 0.0 && num2 == 0.0)
+                if (value385 == 0.0 && value396 == 0.0)
                 {
                     ruleEvaluationResult = new RuleEvaluationResult
                     {
@@ -234,11 +234,11 @@ namespace RalviNex.Rules
             // check.
             if (IsReadable("372", flags))
             {
-                double num = ReadParameterAsDouble(rule, flags);
-                double num2 = ReadParameterAsDouble("372", flags);
+                double ruleValue = ReadParameterAsDouble(rule, flags);
+                double value372 = ReadParameterAsDouble("372", flags);
                 // The rule blocks when its own value is 0 and 372 equals 1. Any other pair, such
                 // as 0 and 2, passes.
-                if (num == 0.0 && num2 == 1.0)
+                if (ruleValue == 0.0 && value372 == 1.0)
                 {
                     ruleEvaluationResult = new RuleEvaluationResult
                     {
@@ -347,7 +347,7 @@ namespace RalviNex.Rules
                 }, null), LogLevel.Successful);
                 return result;
             }
-            Common.Models.RuleEvaluationResult result2 = new Common.Models.RuleEvaluationResult
+            Common.Models.RuleEvaluationResult blockingResult = new Common.Models.RuleEvaluationResult
             {
                 IsBlocking = true,
                 BlockingRuleType = BlockingRuleType.Runtime,
@@ -356,9 +356,9 @@ namespace RalviNex.Rules
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Successful, "Outputs", _className, methodName, null, new ReturnValue
             {
                 Type = "RuleEvaluationResult",
-                Value = result2
+                Value = blockingResult
             }, null), LogLevel.Successful);
-            return result2;
+            return blockingResult;
         }
 
         /// <summary>
@@ -395,10 +395,10 @@ namespace RalviNex.Rules
             // The rule is judged only when 291 is readable. Otherwise it does not block.
             if (IsReadable("291", flags))
             {
-                double num = ReadParameterAsDouble(rule, flags);
-                double num2 = ReadParameterAsDouble("291", flags);
+                double ruleValue = ReadParameterAsDouble(rule, flags);
+                double value291 = ReadParameterAsDouble("291", flags);
                 // The rule blocks when 291 equals 1 and the rule's own value is 0.
-                if (num2 == 1.0 && num == 0.0)
+                if (value291 == 1.0 && ruleValue == 0.0)
                 {
                     ruleEvaluationResult = new RuleEvaluationResult
                     {
@@ -446,17 +446,17 @@ namespace RalviNex.Rules
             // A parameter counts as readable only when the read returns an object whose status is
             // Success. A null result or any other status gives false.
             IParameter parameter = _telmerioDataService.Read(did, flags);
-            bool flag = false;
+            bool readable = false;
             if (parameter != null && parameter.ReadStatus.Status == Common.Status.Success)
             {
-                flag = true;
+                readable = true;
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Successful, "Outputs", _className, methodName, null, new ReturnValue
             {
                 Type = "bool",
-                Value = flag
+                Value = readable
             }, null), LogLevel.Successful);
-            return flag;
+            return readable;
         }
 
         /// <summary>
@@ -493,11 +493,11 @@ namespace RalviNex.Rules
             // The rule does not block unless 290 reads successfully.
             if (IsReadable("290", flags))
             {
-                double num = ReadParameterAsDouble(rule, flags);
-                double num2 = ReadParameterAsDouble("290", flags);
+                double ruleValue = ReadParameterAsDouble(rule, flags);
+                double value290 = ReadParameterAsDouble("290", flags);
                 // Any nonzero value in 290 blocks when the rule's value is exactly 1. For example,
                 // 290 = -3 blocks, but 290 = 0 does not.
-                if (num == 1.0 && num2 != 0.0)
+                if (ruleValue == 1.0 && value290 != 0.0)
                 {
                     ruleEvaluationResult = new RuleEvaluationResult
                     {
@@ -549,9 +549,9 @@ namespace RalviNex.Rules
             // The rule is judged only when 380 is readable.
             if (IsReadable("380", flags))
             {
-                double num = ReadParameterAsDouble("380", flags);
+                double value380 = ReadParameterAsDouble("380", flags);
                 // The rule blocks when its own value is 1 and 380 is any value other than 0.
-                if (ReadParameterAsDouble(rule, flags) == 1.0 && num != 0.0)
+                if (ReadParameterAsDouble(rule, flags) == 1.0 && value380 != 0.0)
                 {
                     ruleEvaluationResult = new RuleEvaluationResult
                     {
@@ -604,28 +604,28 @@ namespace RalviNex.Rules
             {
                 try
                 {
-                    double num = 0.0;
-                    double num2 = 0.0;
-                    double num3 = 0.0;
+                    double value329_1 = 0.0;
+                    double value329 = 0.0;
+                    double value328 = 0.0;
                     // Which read uses the rule overload depends on the parameter the rule is
                     // attached to. For any other ParameterId all three values stay at 0.0, and 0 <
                     // 0 is false, so the rule does not block.
                     if (rule.ParameterId == "328")
                     {
-                        num = ReadParameterAsDouble("329_1", flags);
-                        num2 = ReadParameterAsDouble("329", flags);
-                        num3 = ReadParameterAsDouble(rule, flags);
+                        value329_1 = ReadParameterAsDouble("329_1", flags);
+                        value329 = ReadParameterAsDouble("329", flags);
+                        value328 = ReadParameterAsDouble(rule, flags);
                     }
                     else if (rule.ParameterId == "329_1")
                     {
-                        num3 = ReadParameterAsDouble("328", flags);
-                        num2 = ReadParameterAsDouble("329", flags);
-                        num = ReadParameterAsDouble(rule, flags);
+                        value328 = ReadParameterAsDouble("328", flags);
+                        value329 = ReadParameterAsDouble("329", flags);
+                        value329_1 = ReadParameterAsDouble(rule, flags);
                     }
-                    // The rule blocks when the value held in num3 is strictly smaller than the
-                    // sum. For example, 4 + 5 = 9 with num3 = 8 blocks, while num3 = 9 passes.
-                    double num4 = num + num2;
-                    if (num3 < num4)
+                    // The rule blocks when the value of 328 is strictly smaller than the sum of
+                    // 329_1 and 329. For example, 4 + 5 = 9 with 328 = 8 blocks, while 328 = 9 passes.
+                    double sum = value329_1 + value329;
+                    if (value328 < sum)
                     {
                         ruleEvaluationResult = new RuleEvaluationResult
                         {
@@ -700,16 +700,16 @@ namespace RalviNex.Rules
                 }
                 // The first element is read as an int, and its unsaved value is preferred over its
                 // raw value.
-                int num = (!(parameter.RawValue.Elements[0].Value as IParameter).HasUnsavedValue) ? (parameter.RawValue.Elements[0].Value as IParameter).RawValueAs<int>() : (parameter.RawValue.Elements[0].Value as IParameter).UnsavedValueAs<int>();
-                Common.Models.RuleEvaluationResult ruleEvaluationResult2 = new Common.Models.RuleEvaluationResult
+                int firstElementValue = (!(parameter.RawValue.Elements[0].Value as IParameter).HasUnsavedValue) ? (parameter.RawValue.Elements[0].Value as IParameter).RawValueAs<int>() : (parameter.RawValue.Elements[0].Value as IParameter).UnsavedValueAs<int>();
+                Common.Models.RuleEvaluationResult firstElementResult = new Common.Models.RuleEvaluationResult
                 {
                     IsBlocking = false
                 };
                 // The rule blocks only when that first element is exactly 0. Any other integer
                 // passes.
-                if (num == 0)
+                if (firstElementValue == 0)
                 {
-                    ruleEvaluationResult2 = new Common.Models.RuleEvaluationResult
+                    firstElementResult = new Common.Models.RuleEvaluationResult
                     {
                         IsBlocking = true,
                         BlockingRuleType = BlockingRuleType.Runtime,
@@ -718,7 +718,7 @@ namespace RalviNex.Rules
                 }
                 else
                 {
-                    ruleEvaluationResult2 = new Common.Models.RuleEvaluationResult
+                    firstElementResult = new Common.Models.RuleEvaluationResult
                     {
                         IsBlocking = false
                     };
@@ -726,9 +726,9 @@ namespace RalviNex.Rules
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Successful, "Outputs", _className, methodName, null, new ReturnValue
                 {
                     Type = "RuleEvaluationResult",
-                    Value = ruleEvaluationResult2
+                    Value = firstElementResult
                 }, null), LogLevel.Successful);
-                return ruleEvaluationResult2;
+                return firstElementResult;
             }
             ruleEvaluationResult = new RuleEvaluationResult
             {
