@@ -103,7 +103,7 @@ namespace CanY2Services.Services.Feature
             // the same data service as the grid rows.
             IMonitorService monitorService = new MonitorService("CanY2SpecialFeatureMonitor", this._dataService);
 
-            var item1 = new GridItem
+            var param1Row = new GridItem
             {
                 Id = "PE_parameterCustomGrid_GP_param1_I",
                 Name = this._metadataService.TranslationMetadata.Get("PE_parameterCustomGrid_GP_param1_NA"),
@@ -111,42 +111,42 @@ namespace CanY2Services.Services.Feature
             // Each attached parameter comes from the data service and the same id is added to the
             // monitor, so the bound value refreshes while the monitor runs; keep each Read and
             // AddParameter pair on the same id.
-            item1.AttachProperty<IParameter>("VarValueObject", this._dataService.Read("PE_parameterCustomGrid_GP_param1_VAR"));
+            param1Row.AttachProperty<IParameter>("VarValueObject", this._dataService.Read("PE_parameterCustomGrid_GP_param1_VAR"));
             monitorService.AddParameter("PE_parameterCustomGrid_GP_param1_VAR");
 
-            item1.AttachProperty<IParameter>("FixedRangeObject", this._dataService.Read("PE_parameterCustomGrid_GP_param1_I_fixed_range"));
+            param1Row.AttachProperty<IParameter>("FixedRangeObject", this._dataService.Read("PE_parameterCustomGrid_GP_param1_I_fixed_range"));
             monitorService.AddParameter("PE_parameterCustomGrid_GP_param1_I_fixed_range");
             // The unit text is looked up by the VAR id of the row's parameter.
-            item1.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param1_VAR"));
-            this._boundParameters.Add(item1);
+            param1Row.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param1_VAR"));
+            this._boundParameters.Add(param1Row);
 
             // The second and third rows use GridItemAddOnProperties but attach the same three
             // property names as the first, since the column bindings below look them up by name.
-            var item2 = new GridItemAddOnProperties
+            var param2Row = new GridItemAddOnProperties
             {
                 Id = "PE_parameterCustomGrid_GP_param2_I",
                 Name = this._metadataService.TranslationMetadata.Get("PE_parameterCustomGrid_GP_param2_NA"),
             };
-            item2.AttachProperty<IParameter>("VarValueObject", this._dataService.Read("PE_parameterCustomGrid_GP_param2_VAR"));
+            param2Row.AttachProperty<IParameter>("VarValueObject", this._dataService.Read("PE_parameterCustomGrid_GP_param2_VAR"));
             monitorService.AddParameter("PE_parameterCustomGrid_GP_param2_VAR");
 
-            item2.AttachProperty<IParameter>("FixedRangeObject", this._dataService.Read("PE_parameterCustomGrid_GP_param2_I_fixed_range"));
+            param2Row.AttachProperty<IParameter>("FixedRangeObject", this._dataService.Read("PE_parameterCustomGrid_GP_param2_I_fixed_range"));
             monitorService.AddParameter("PE_parameterCustomGrid_GP_param2_I_fixed_range");
-            item2.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param2_VAR"));
-            this._boundParameters.Add(item2);
+            param2Row.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param2_VAR"));
+            this._boundParameters.Add(param2Row);
 
-            var item3 = new GridItemAddOnProperties
+            var param3Row = new GridItemAddOnProperties
             {
                 Id = "PE_parameterCustomGrid_GP_param3_I",
                 Name = this._metadataService.TranslationMetadata.Get("PE_parameterCustomGrid_GP_param3_NA"),
             };
-            item3.AttachProperty<IParameter>("VarValueObject", this._dataService.Read("PE_parameterCustomGrid_GP_param3_VAR"));
+            param3Row.AttachProperty<IParameter>("VarValueObject", this._dataService.Read("PE_parameterCustomGrid_GP_param3_VAR"));
             monitorService.AddParameter("PE_parameterCustomGrid_GP_param3_VAR");
 
-            item3.AttachProperty<IParameter>("FixedRangeObject", this._dataService.Read("PE_parameterCustomGrid_GP_param3_I_fixed_range"));
+            param3Row.AttachProperty<IParameter>("FixedRangeObject", this._dataService.Read("PE_parameterCustomGrid_GP_param3_I_fixed_range"));
             monitorService.AddParameter("PE_parameterCustomGrid_GP_param3_I_fixed_range");
-            item3.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param3_VAR"));
-            this._boundParameters.Add(item3);
+            param3Row.AttachProperty<string>("UnitStrObject", this._metadataService.UnitTranslationMetadata.Get("PE_parameterCustomGrid_GP_param3_VAR"));
+            this._boundParameters.Add(param3Row);
 
             // Started only when not already running, with 1000 passed as the start argument.
             if (!monitorService.IsRunning)
