@@ -91,13 +91,13 @@ namespace CoolantHeaterServices.Services.Features.DTSF
                             (_dataService as CoolantHeaterDataService).StoptMonitoring();
 
                             var dialogService = ApplicationContext.ServiceLocator.GetInstance<IDialogService>();
-                            var context1 = new DialogContext($"{_metadataService.TranslationMetadata.Get("OPERATION_CANNOT_CONTINUE_MULTIPLE_EHEATERS_ARE_DETECTED")}",
+                            var context = new DialogContext($"{_metadataService.TranslationMetadata.Get("OPERATION_CANNOT_CONTINUE_MULTIPLE_EHEATERS_ARE_DETECTED")}",
                                 MessageType.Warning, ResultSelectionOptions.OK, DialogResult.OK);
 
-                            context1.Title = _metadataService.TranslationMetadata.Get("OPERATION_FAILED");
+                            context.Title = _metadataService.TranslationMetadata.Get("OPERATION_FAILED");
 
-                            var dialog1 = dialogService.CreateDialog(context1);
-                            dialog1.Show();
+                            var dialog = dialogService.CreateDialog(context);
+                            dialog.Show();
 
                             UpdateTestStatus("OPERATION_CANNOT_CONTINUE_MULTIPLE_EHEATERS_ARE_DETECTED");
                         }
