@@ -160,7 +160,7 @@ namespace RalviNex.Services
                         dataOffset += (int)maxNumberOfBlockLength;
                         // bytesTransferred counts across all segments, so progress is reported
                         // against the file's TotalDataSize, not against the size of this segment.
-                        bytesTransferred += (int)chunkSizeToDownload;
+                        bytesTransferred += chunkSizeToDownload;
                         retVal = true;
 
                         statusMonitorCallback(new TransferSegmentsResultDataOM(TransferSegmentsSteps.TransferData, retVal, flashFileReader.TotalDataSize, bytesTransferred));

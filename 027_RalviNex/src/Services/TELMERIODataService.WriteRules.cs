@@ -183,7 +183,7 @@ namespace RalviNex.Services
                 var InputParams = new List<Argument>
                     {
                         new Argument          { Name = "id", Value = (object)id, Type = nameof(String) },
-                        new Argument          { Name = "value", Value = (object)value, Type = nameof(Object) },
+                        new Argument          { Name = "value", Value = value, Type = nameof(Object) },
                     };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_SHORT, LogClassName, FuncName, InputParams), LogLevel.DEBUG);
             }
@@ -197,7 +197,7 @@ namespace RalviNex.Services
             {
                 // Null is passed as an empty family, so the conversion always receives a string.
                 string unitFamily = properties.UnitFamily != null ? properties.UnitFamily : string.Empty;
-                UoMService.ConvertToBase((object)value, properties.UnitMnemonic, unitFamily, out outputValue);
+                UoMService.ConvertToBase(value, properties.UnitMnemonic, unitFamily, out outputValue);
             }
             
             // Limits are checked against the converted value, but base.CanWrite below receives the
