@@ -648,7 +648,7 @@ namespace Torlalor.UpdateManager.UpdateModel
         }
 
         /// 
-        /// This will check the equality of two updates, obj1 == obj2
+        /// This will check the equality of two updates, this == obj
         /// 
         public override bool Equals(Object obj)
         {
