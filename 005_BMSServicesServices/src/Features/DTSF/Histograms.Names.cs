@@ -17,26 +17,26 @@ namespace BMSServices.Services.Features.DTSF
     /// </summary>
     internal partial class Histograms : DTSFService
     {
-        private string PGGgtak4e6 => strClassName_BMSService;
+        private string LoggedClassName => strClassName_BMSService;
         private string ClassName => strClassName_BMSService;
         private string Name => strClassName_BMSService;
         private string _codeBase => strClassName_BMSService;
-        private IDialogService FqJgnjkZZl => dialogService;
+        private IDialogService DialogHandler => dialogService;
         private IDialogService DialogService => dialogService;
         private IDialogService _dialogFactory => dialogService;
         private Histograms _applicationService => this;
-        private BP97Histogram HSFgx4aUqR => _histogram;
-        private List<(string Type, int[] Data)> BJ7gjMgpCD { get => _axisData; set => _axisData = value; }
-        private List<(string Type, double[] Data)> NplgHFkYtk { get => _histogramData; set => _histogramData = value; }
-        private Dictionary<string, string> qtQgZPIIKv { get => readMetaDictionary; set => readMetaDictionary = value; }
-        private List<byte> bcZguqYF85 => ReadContactorData;
-        private ObservableCollection<GridItem> s1OgExdA2G => _gridItems;
+        private BP97Histogram Histogram => _histogram;
+        private List<(string Type, int[] Data)> AxisData { get => _axisData; set => _axisData = value; }
+        private List<(string Type, double[] Data)> HistogramData { get => _histogramData; set => _histogramData = value; }
+        private Dictionary<string, string> ReadMetaDictionary { get => readMetaDictionary; set => readMetaDictionary = value; }
+        private List<byte> ContactorBytes => ReadContactorData;
+        private ObservableCollection<GridItem> GridRows => _gridItems;
         private ObservableCollection<GridItem> GridItems => _gridItems;
         private ObservableCollection<DTSFGridColumnInfo> HeaderItems => _gridColumnInfos;
-        private List<BaseServices.Models.IParameter> MDPga1j6OB => readContactor;
-        private List<BaseServices.Models.IParameter> TplgVlVl20 => readHistogram;
+        private List<BaseServices.Models.IParameter> ContactorParameters => readContactor;
+        private List<BaseServices.Models.IParameter> UsageParameters => readHistogram;
         private List<string> NPS_PH5H_titles => _xAxisItems;
-        private List<string> ncHg1jVT5Z() => GetAxisHeaders();
+        private List<string> AxisTitles() => GetAxisHeaders();
 
         /// <summary>Axis names (with their units) of the usage histogram, in the order of its byte ranges.</summary>
         private List<string> _axisHeaders = new List<string>();
