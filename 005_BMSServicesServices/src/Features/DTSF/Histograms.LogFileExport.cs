@@ -118,8 +118,8 @@ namespace BMSServices.Services.Features.DTSF
                         // The progress dialog is released before the modal error appears, so the
                         // two dialogs are not left up at once.
                         progressDialog.Result = DialogResult.OK;
-                        var notWithAggregateRange = this._metadataService.TranslationMetadata.Get("FileCreation", TargetMetadataType.Application);
-                        var diag = new DialogContext(notWithAggregateRange, MessageType.ErrorWithOk, ResultSelectionOptions.Ok, DialogResult.OK);
+                        var fileCreationMessage = this._metadataService.TranslationMetadata.Get("FileCreation", TargetMetadataType.Application);
+                        var diag = new DialogContext(fileCreationMessage, MessageType.ErrorWithOk, ResultSelectionOptions.Ok, DialogResult.OK);
                         var newNotificationDialog = this.DialogService.CreateDialog(diag);
 
                         // changed as show dialog as we need modal as the error need to be acknowledged 

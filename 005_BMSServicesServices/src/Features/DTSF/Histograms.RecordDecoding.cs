@@ -25,14 +25,14 @@ namespace BMSServices.Services.Features.DTSF
               // Words are big-endian: the first byte is the high half, so bytes 0x12, 0x34 give
               // 0x1234 (4660). Every value stays within 0..65535 even though the element type is
               // uint.
-              uint num = (uint)data[iDataStartPos + index * 2];
+              uint word = (uint)data[iDataStartPos + index * 2];
               // The shift must come before the low byte is added; adding first would move the low
               // byte into the high half as well.
-              num <<= 8;
+              word <<= 8;
               // Indexing past the end of data throws ArgumentOutOfRangeException, so data must
               // hold at least uiSize bytes when the span is non-empty.
-              num += (uint)data[iDataStartPos + 1 + index * 2];
-              uintList.Add(num);
+              word += (uint)data[iDataStartPos + 1 + index * 2];
+              uintList.Add(word);
           }
           return uintList.ToArray();
       }
@@ -47,21 +47,21 @@ namespace BMSServices.Services.Features.DTSF
           List<int> intList = new List<int>();
           for (int index = 0; index < data.Length; ++index)
           {
-              int num;
+              int signedValue;
               // Bit 15 clear means the word is non-negative and is kept as is, so 0x7FFF stays
               // 32767.
               if ((data[index] & 32768U) != 32768U)
               {
-                  num = (int)data[index];
+                  signedValue = (int)data[index];
               }
               else
               {
                   // With bit 15 set the value is -(65536 - word): 0xFFFF gives -1 and 0x8000 gives
                   // -32768. Every intermediate fits exactly in a float, so the float step adds no
                   // rounding.
-                  num = (int)((float)(65536U - data[index]) * -1f);
+                  signedValue = (int)((float)(65536U - data[index]) * -1f);
               }
-              intList.Add(num);
+              intList.Add(signedValue);
           }
           return intList.ToArray();
       }

@@ -39,7 +39,7 @@ namespace BMSServices.Services.Features.DTSF
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, LoggedClassName, methodName, arguments), LogLevel.Detail);
             }
             uint value;
-            double result1;
+            double scaledValue;
             var deviceParameters = new List<double>();
             for (int j = parameters.InitialCount; j < parameters.InitialCount + parameters.RowCount; j++)
             {
@@ -59,8 +59,8 @@ namespace BMSServices.Services.Features.DTSF
                     // This branch truncates the scaled value to uint before formatting, so
                     // fractional and negative results are lost. The comma-separated branch below
                     // keeps the full double.
-                    result1 = (uint)(value * parameters.Multiplier + parameters.Constant);
-                    var resultString = FormatValue(result1, parameters.DisplayFormat);
+                    scaledValue = (uint)(value * parameters.Multiplier + parameters.Constant);
+                    var resultString = FormatValue(scaledValue, parameters.DisplayFormat);
                     // Dictionary.Add throws if two rows share a DisplayName, and also if this is
                     // called again on a result that already holds them.
                     result.Add(UsageParameters[j].DisplayName, resultString + _metadataService.TranslationMetadata.Get(parameters.Units));
@@ -79,9 +79,9 @@ namespace BMSServices.Services.Features.DTSF
                             value = (value << 8) + displayData[byteCount];
                             byteCount++;
                         }
-                        result1 = value * parameters.Multiplier + parameters.Constant;
-                        deviceParameters.Add(result1);
-                        var resultString = FormatValue(result1, parameters.DisplayFormat);
+                        scaledValue = value * parameters.Multiplier + parameters.Constant;
+                        deviceParameters.Add(scaledValue);
+                        var resultString = FormatValue(scaledValue, parameters.DisplayFormat);
                         valueWithUnits.Append(resultString + _metadataService.TranslationMetadata.Get(parameters.Units) + ", ");
                     }
                     // Strips the final ", ". If the loop above ran zero times the builder is empty

@@ -506,9 +506,9 @@ namespace BMSServices.Services.Features.DTSF
                             bool isGrayedOut = false;
                             // Row greying depends on the parameter Id as text. The ids listed
                             // below are shown greyed out but are still added to the grid.
-                            var ddd = System.Linq.Enumerable.ToArray(parameters);
+                            var parameterArray = System.Linq.Enumerable.ToArray(parameters);
 
-                            switch (ddd[index].ID.ToString())
+                            switch (parameterArray[index].ID.ToString())
                             {
                                 case "0xEE":
                                 case "0xEF":
