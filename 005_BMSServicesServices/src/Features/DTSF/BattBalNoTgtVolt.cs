@@ -512,7 +512,7 @@ namespace BMSServices.Services.Features.DTSF
                 {
                     TestRunningFlag = false;
                     UpdateTestStatus(ResultCodeMnemonic.sOpResultFail_General);
-                    DTSFResult result3 = new DTSFResult()
+                    DTSFResult result = new DTSFResult()
                     {
                         Success = true
                     };
@@ -520,14 +520,14 @@ namespace BMSServices.Services.Features.DTSF
                          functionName, null, new ReturnValue()
                          {
                              Type = "DTSFResult",
-                             Value = result3
+                             Value = result
                          }));
-                    return result3;
+                    return result;
                 }
                 else if (!FailedCheck && RunningCheck && (!TestLogic_CB_Successful))
                 {
                     UpdateTestStatus(ResultCodeMnemonic.sOpResultFail_Running);
-                    DTSFResult result4 = new DTSFResult()
+                    DTSFResult result = new DTSFResult()
                     {
                         Success = true
                     };
@@ -535,9 +535,9 @@ namespace BMSServices.Services.Features.DTSF
                         functionName, null, new ReturnValue()
                         {
                             Type = "DTSFResult",
-                            Value = result4
+                            Value = result
                         }));
-                    return result4;
+                    return result;
                 }
                 else if (!FailedCheck && PassedCheck)
                 {
@@ -557,7 +557,7 @@ namespace BMSServices.Services.Features.DTSF
                 }
                 else if (TestLogic_CB_Successful)
                 {
-                    DTSFResult result1 = new DTSFResult()
+                    DTSFResult result = new DTSFResult()
                     {
                         Success = true
                     };
@@ -565,9 +565,9 @@ namespace BMSServices.Services.Features.DTSF
                   functionName, null, new ReturnValue()
                   {
                       Type = "DTSFResult",
-                      Value = result1
+                      Value = result
                   }));
-                    return result1;
+                    return result;
 
                 }
 
