@@ -576,8 +576,7 @@ namespace BMSServices.Services.Features.DTSF
                 TestRunningFlag = false;
 
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Common.Resource.xRoutineRun, featureName, functionName), LogLevel.ERROR);
-                DTSFResult result2 = ReportError(returnCode);
-                return result2;
+                return ReportError(returnCode);
 
 
             }
