@@ -112,7 +112,7 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
                 // Unsubscribe so later reset and verify events reach only the install step's
                 // handler.
                 _raptorReflashService.ProgressChanged -= RaptorReflashService_ProgressChanged;
-                FlashServiceErrorCodes result1 = FlashServiceErrorCodes.SUCCESS;
+                FlashServiceErrorCodes reflashResult = FlashServiceErrorCodes.SUCCESS;
                 // Only Failed is an error here; any other terminal state counts as success and is
                 // passed on as CurrentState.
                 if ((ReflashState.Failed == _raptorReflashStatus))
@@ -121,27 +121,27 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECU
                     // apart from a general flash failure.
                     if (_raptorReflashService.IsFlashPackageCorrupt)
                     {
-                        result1 = FlashServiceErrorCodes.ERR_READ_BLOCK_FAILED;
+                        reflashResult = FlashServiceErrorCodes.ERR_READ_BLOCK_FAILED;
                     }
                     else
                     {
-                        result1 = FlashServiceErrorCodes.FLASH_OPERATION_FAILED;
+                        reflashResult = FlashServiceErrorCodes.FLASH_OPERATION_FAILED;
                     }
                 }
-                if (result1 == FlashServiceErrorCodes.SUCCESS)
+                if (reflashResult == FlashServiceErrorCodes.SUCCESS)
                 {
                     // The final reflash state goes into the output so the install step can
                     // continue waiting from it.
                     _outputActionData = new SolmezaSCMFlashStateActionData
                     {
-                        CurrentState = _raptorReflashStatus, Status = result1
+                        CurrentState = _raptorReflashStatus, Status = reflashResult
                     };
                     TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description,
                         FlashingStateStatus.COMPLETED, 100d, 100d, null));
                 }
                 else
                 {
-                    OnErrorTransitToCompleteState(result1);
+                    OnErrorTransitToCompleteState(reflashResult);
                 }
             }
             else
