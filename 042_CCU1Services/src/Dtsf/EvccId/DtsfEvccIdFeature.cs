@@ -42,7 +42,7 @@ namespace Dtsf.EvccId
         {
             _parameters = new List<EVCCIDParameter>();
 
-            string text = MethodBase.GetCurrentMethod().Name;
+            string methodName = MethodBase.GetCurrentMethod().Name;
             // The argument list is built only when verbose logging is enabled, so the reflection
             // lookups are skipped otherwise.
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Verbose))
@@ -54,25 +54,25 @@ namespace Dtsf.EvccId
                     Value = featureName,
                     Type = MethodBase.GetCurrentMethod().GetParameters().ElementAt(0).ParameterType.Name
                 });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, text, list), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, methodName, list), LogLevel.Verbose);
             }
 
             _className = MethodBase.GetCurrentMethod().DeclaringType.Name;
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, text), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, methodName), LogLevel.Verbose);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override DTSFFeature ReadInitialState()
         {
-            string text = MethodBase.GetCurrentMethod().Name;
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, text), LogLevel.Verbose);
+            string methodName = MethodBase.GetCurrentMethod().Name;
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, methodName), LogLevel.Verbose);
             // Any exception from the base read is logged and swallowed, and the method then
             // returns null instead of a feature.
             try
             {
                 DTSFFeature dTSFFeature = base.ReadInitialState();
 
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, text, null, new ReturnValue
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, methodName, null, new ReturnValue
                 {
                     Type = ((MethodInfo)MethodBase.GetCurrentMethod()).ReturnType.Name,
                     Value = dTSFFeature
@@ -81,16 +81,16 @@ namespace Dtsf.EvccId
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Exception Occurred", _className, text, null, null, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Exception Occurred", _className, methodName, null, null, ex), LogLevel.Error);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, text), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, methodName), LogLevel.Verbose);
             return null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override DTSFInput PopulateInput(DTSFInputMetadata inputMetadata, DTSFSectionMetadata sectionMetadata)
         {
-            string text = MethodBase.GetCurrentMethod().Name;
+            string methodName = MethodBase.GetCurrentMethod().Name;
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Verbose))
             {
                 List<Argument> list = new List<Argument>();
@@ -106,7 +106,7 @@ namespace Dtsf.EvccId
                     Value = sectionMetadata,
                     Type = MethodBase.GetCurrentMethod().GetParameters().ElementAt(1).ParameterType.Name
                 });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, text, list), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, methodName, list), LogLevel.Verbose);
             }
             DTSFInput dTSFInput = base.PopulateInput(inputMetadata, sectionMetadata);
             // The identification number is read from the controller on every call, and the same
@@ -136,7 +136,7 @@ namespace Dtsf.EvccId
                 }
                 dTSFInput = _evccIdInput;
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, text, null, new ReturnValue
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, methodName, null, new ReturnValue
             {
                 Type = ((MethodInfo)MethodBase.GetCurrentMethod()).ReturnType.Name,
                 Value = dTSFInput
@@ -165,7 +165,7 @@ namespace Dtsf.EvccId
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Execute_SendToControllerCommand(object obj)
         {
-            string text = MethodBase.GetCurrentMethod().Name;
+            string methodName = MethodBase.GetCurrentMethod().Name;
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Verbose))
             {
                 List<Argument> list = new List<Argument>();
@@ -175,7 +175,7 @@ namespace Dtsf.EvccId
                     Value = obj,
                     Type = MethodBase.GetCurrentMethod().GetParameters().ElementAt(0).ParameterType.Name
                 });
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, text, list), LogLevel.Verbose);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, methodName, list), LogLevel.Verbose);
             }
             try
             {
@@ -244,15 +244,15 @@ namespace Dtsf.EvccId
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Exception Occurred", _className, text, null, null, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Exception Occurred", _className, methodName, null, null, ex), LogLevel.Error);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string UpdateModifiedSCMParameterValues()
         {
-            string text = MethodBase.GetCurrentMethod().Name;
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, text), LogLevel.Verbose);
+            string methodName = MethodBase.GetCurrentMethod().Name;
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Entry", _className, methodName), LogLevel.Verbose);
             try
             {
                 // These lookups expect both named fields to exist. A missing field throws when
@@ -286,7 +286,7 @@ namespace Dtsf.EvccId
                         result = displayValue.Substring(0, 2) + versionText;
                     }
                 }
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, text, null, new ReturnValue
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, methodName, null, new ReturnValue
                 {
                     Type = ((MethodInfo)MethodBase.GetCurrentMethod()).ReturnType.Name,
                     Value = result
@@ -297,9 +297,9 @@ namespace Dtsf.EvccId
             {
                 // After an exception is logged, the method returns null rather than a partial
                 // value.
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Exception Occurred", _className, text, null, null, ex), LogLevel.Error);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Exception Occurred", _className, methodName, null, null, ex), LogLevel.Error);
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, text), LogLevel.Verbose);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Verbose, "Exit", _className, methodName), LogLevel.Verbose);
             return null;
         }
     }
