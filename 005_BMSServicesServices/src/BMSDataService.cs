@@ -222,8 +222,7 @@ namespace BMSServices.Services
         public bool CheckProgrammingDependencies(short timeoutMilliSeconds = 500)
         {
             // The option bytes are fixed here. Only the timeout comes from the caller.
-            var successFlag = base.CheckProgrammingDependencies(new byte[] { 0xFF, 0x01 }, timeoutMilliSeconds);
-            return successFlag;
+            return base.CheckProgrammingDependencies(new byte[] { 0xFF, 0x01 }, timeoutMilliSeconds);
         }
 
         /// <summary>
@@ -232,8 +231,7 @@ namespace BMSServices.Services
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ECUReset(short timeoutMilliSeconds = 100)
         {
-            var successFlag = base.ECUReset(resetMode: 0x01, timeoutMilliSeconds: timeoutMilliSeconds);
-            return successFlag;
+            return base.ECUReset(resetMode: 0x01, timeoutMilliSeconds: timeoutMilliSeconds);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -606,8 +604,7 @@ namespace BMSServices.Services
             var commService = CommService as BMSCommService;
             if (commService != null)
             {
-                var count = commService.ReadDTCCount(dTCValue);
-                return count;
+                return commService.ReadDTCCount(dTCValue);
             }
             // Without a BMS comm service, the count is reported as zero rather than failing.
             return 0;
@@ -781,8 +778,7 @@ namespace BMSServices.Services
             {
                 if (GotoExtendedDiagnosticSession())
                 {
-                    var val = (this.CommService as BMSCommService).WriteBytes(id, bytesToWrite);
-                    return val;
+                    return (this.CommService as BMSCommService).WriteBytes(id, bytesToWrite);
                 }
                 else
                 {
@@ -791,8 +787,7 @@ namespace BMSServices.Services
             }
             else
             {
-                var val = (this.CommService as BMSCommService).WriteBytes(id, bytesToWrite);
-                return val;
+                return (this.CommService as BMSCommService).WriteBytes(id, bytesToWrite);
             }
             // When the extended session cannot be entered, the id itself is returned instead of a
             // device response.

@@ -471,8 +471,7 @@ namespace BMSServices.Services.Features.DTSF
             TestRunningFlag = false;
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Common.Resource.xRoutineRun, featureName, functionName), LogLevel.ERROR);
-            DTSFResult result = ReportError(returnCode);
-            return result;
+            return ReportError(returnCode);
         }
 
         private async Task<DTSFResult> ExecuteResultsRoutine()
@@ -675,8 +674,7 @@ namespace BMSServices.Services.Features.DTSF
             }
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Common.Resource.xRoutineRun, featureName, functionName), LogLevel.ERROR);
-            DTSFResult dtsfResult = ReportError(returnCode);
-            return dtsfResult;
+            return ReportError(returnCode);
         }
         /// <summary>
         /// A stop is allowed only when no balancing routine is in progress. While TestRunningFlag

@@ -402,8 +402,7 @@ namespace BMSServices.Services.Features.DTSF
         /// </summary>
         private RoutineResponse Get_Results()
         {
-            var response = _dataService.Execute("READ_HV_OUTPUT_ISO_ENABLE_CONTROL_SETTING_AND_LEAKAGE_CURRENT");
-            return response;
+            return _dataService.Execute("READ_HV_OUTPUT_ISO_ENABLE_CONTROL_SETTING_AND_LEAKAGE_CURRENT");
         }
 
         /// <summary>
