@@ -282,8 +282,7 @@ namespace CyvoDex.Services.ECUFlashing.ECUFlashServices
                 // reached.
                 actionData = await Task<IActionData>.Factory.StartNew(() =>
                 {
-                    IActionData flashingResult = _ecuFlashFiniteStateMachine.Run().Result;
-                    return flashingResult;
+                    return _ecuFlashFiniteStateMachine.Run().Result;
                 });
             }
             else
