@@ -367,7 +367,7 @@ namespace BMSServices.Services.Features.DTSF
         /// This method is used to save the data set.
         /// </summary>
         /// <returns>Returns success true if we could save the data set.  False otherwise.</returns>
-#if HISTOGRAMS_REPEAT // a repeat of Histograms.9.cs's ButtonSaveContactorData_Click (the DXC_<date>.csv export), left out of the build
+#if HISTOGRAMS_REPEAT // a repeat of Histograms.ContactorCsvExport.cs's ButtonSaveContactorData_Click (the DXC_<date>.csv export), left out of the build
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async Task<DTSFResult> ButtonSaveContactorData_Click()
         {
