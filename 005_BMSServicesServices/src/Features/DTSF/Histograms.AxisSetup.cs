@@ -132,7 +132,7 @@ namespace BMSServices.Services.Features.DTSF
 
                 // Entry logging is built only when debug is enabled, to avoid allocating the
                 // argument list otherwise.
-                logger.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LoggingLib.LogEventId.FnctEntry, LoggedClassName, MethodName, DebugArguments, null, null), LogLevel.Debug);
+                logger.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LoggingLib.LogEventId.FnctEntry, strClassName_BMSService, MethodName, DebugArguments, null, null), LogLevel.Debug);
             }
 
             string numericalDimension = "";
@@ -141,12 +141,12 @@ namespace BMSServices.Services.Features.DTSF
             // point-count item.
             if (pidId == 261)
             {
-                // The index is the item's position in the enumeration order of ReadMetaDictionary.Keys. If
+                // The index is the item's position in the enumeration order of readMetaDictionary.Keys. If
                 // the description is not found, the loop runs to the end and the index equals the
                 // key count. That count falls into the "Unknown" branch unless it happens to match
                 // an entry in the tables below.
                 var itemIndex = 0u;
-                foreach (var item in ReadMetaDictionary.Keys)
+                foreach (var item in readMetaDictionary.Keys)
                 {
                     if (item == itemDescription)
                         break;
@@ -203,7 +203,7 @@ namespace BMSServices.Services.Features.DTSF
 
             // The exit message is written without the CanLogMsg check, so the message is built on
             // every call regardless of level.
-            logger.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LoggingLib.LogEventId.FnctExit, LoggedClassName, MethodName, null, new ReturnValue { Type = "string", Value = numericalDimension }, null), LogLevel.Debug);
+            logger.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LoggingLib.LogEventId.FnctExit, strClassName_BMSService, MethodName, null, new ReturnValue { Type = "string", Value = numericalDimension }, null), LogLevel.Debug);
             return numericalDimension;
         }
 
@@ -219,7 +219,7 @@ namespace BMSServices.Services.Features.DTSF
                     , new Argument { Name = "pidId", Value = pidId, Type = "integer" }
                 };
 
-                logger.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LoggingLib.LogEventId.FnctEntry, LoggedClassName, MethodName, DebugArguments, null, null), LogLevel.Debug);
+                logger.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LoggingLib.LogEventId.FnctEntry, strClassName_BMSService, MethodName, DebugArguments, null, null), LogLevel.Debug);
             }
 
             // For any pid other than 261 this stays empty and is returned as an empty list, not
@@ -275,7 +275,7 @@ namespace BMSServices.Services.Features.DTSF
 
             // The logged type says List<string>, but the value is the list of header and count
             // pairs.
-            logger.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LoggingLib.LogEventId.FnctExit, LoggedClassName, MethodName, null, new ReturnValue { Type = "List<string>", Value = convertedXAxisData }, null), LogLevel.Debug);
+            logger.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LoggingLib.LogEventId.FnctExit, strClassName_BMSService, MethodName, null, new ReturnValue { Type = "List<string>", Value = convertedXAxisData }, null), LogLevel.Debug);
 
             return convertedXAxisData;
         }

@@ -21,12 +21,12 @@ namespace BMSServices.Services.Features.DTSF
                 {
                     new Argument { Name = nameof(mainTitle), Value = mainTitle, Type = typeof(string).FullName }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Entering", LoggedClassName, methodName,
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Entering", strClassName_BMSService, methodName,
                     arguments, null, null), LogLevel.Detailed);
             }
 
             string axisValues = string.Empty;
-            foreach (var graph in HistogramData)
+            foreach (var graph in _histogramData)
             {
                 // Only the first graph whose title matches is used. If none matches, the result
                 // stays empty and the trimming step is never reached.
@@ -44,7 +44,7 @@ namespace BMSServices.Services.Features.DTSF
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Exiting", LoggedClassName, methodName,
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Exiting", strClassName_BMSService, methodName,
                 null, new ReturnValue { Type = typeof(string).FullName, Value = axisValues }, null), LogLevel.Detailed);
             return axisValues;
         }
@@ -59,23 +59,23 @@ namespace BMSServices.Services.Features.DTSF
                 {
                     new Argument { Name = nameof(axisTitle), Value = axisTitle, Type = typeof(string).FullName }
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Entering", LoggedClassName, methodName,
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Entering", strClassName_BMSService, methodName,
                     arguments, null, null), LogLevel.Detailed);
             }
 
             float delta = 0f;
             // The titles list and AxisDeltas are matched by position, so entry i of one must
             // belong to entry i of the other. A title that is not found gives a delta of 0.
-            for (int index = 0; index < AxisTitles().Count; index++)
+            for (int index = 0; index < GetAxisHeaders().Count; index++)
             {
-                if (AxisTitles()[index] == axisTitle)
+                if (GetAxisHeaders()[index] == axisTitle)
                 {
                     delta = AxisDeltas[index];
                     break;
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Exiting", LoggedClassName, methodName,
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Exiting", strClassName_BMSService, methodName,
                 null, new ReturnValue { Type = typeof(float).FullName, Value = delta }, null), LogLevel.Detailed);
             return delta;
         }
@@ -152,7 +152,7 @@ namespace BMSServices.Services.Features.DTSF
 
             // Unlike the other methods, this one writes only an exit entry, and it writes it
             // without checking CanLogMsg first.
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Exiting", LoggedClassName, methodName,
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detailed, "Exiting", strClassName_BMSService, methodName,
                 null, new ReturnValue { Type = typeof(string).FullName, Value = formattedValue }, null), LogLevel.Detailed);
             return formattedValue;
         }
@@ -168,7 +168,7 @@ namespace BMSServices.Services.Features.DTSF
                 IsProgressIndeterminate = true
             };
 
-            var dialog = DialogHandler.CreateDialog(dialogContext);
+            var dialog = dialogService.CreateDialog(dialogContext);
 
             // The read runs on a pool thread because ShowDialog blocks the calling thread until
             // the dialog closes. The work is given dialogContext so that it can report progress
@@ -197,7 +197,7 @@ namespace BMSServices.Services.Features.DTSF
                 IsProgressIndeterminate = true
             };
 
-            var dialog = DialogHandler.CreateDialog(dialogContext);
+            var dialog = dialogService.CreateDialog(dialogContext);
 
             // The write runs off the calling thread for the same reason as the read: ShowDialog
             // blocks until the dialog closes.

@@ -17,26 +17,15 @@ namespace BMSServices.Services.Features.DTSF
     /// </summary>
     internal partial class Histograms : DTSFService
     {
-        private string LoggedClassName => strClassName_BMSService;
         private string ClassName => strClassName_BMSService;
         private string Name => strClassName_BMSService;
         private string _codeBase => strClassName_BMSService;
-        private IDialogService DialogHandler => dialogService;
         private IDialogService DialogService => dialogService;
         private IDialogService _dialogFactory => dialogService;
         private Histograms _applicationService => this;
-        private BP97Histogram Histogram => _histogram;
-        private List<(string Type, int[] Data)> AxisData { get => _axisData; set => _axisData = value; }
-        private List<(string Type, double[] Data)> HistogramData { get => _histogramData; set => _histogramData = value; }
-        private Dictionary<string, string> ReadMetaDictionary { get => readMetaDictionary; set => readMetaDictionary = value; }
-        private List<byte> ContactorBytes => ReadContactorData;
-        private ObservableCollection<GridItem> GridRows => _gridItems;
         private ObservableCollection<GridItem> GridItems => _gridItems;
         private ObservableCollection<DTSFGridColumnInfo> HeaderItems => _gridColumnInfos;
-        private List<BaseServices.Models.IParameter> ContactorParameters => readContactor;
-        private List<BaseServices.Models.IParameter> UsageParameters => readHistogram;
         private List<string> NPS_PH5H_titles => _xAxisItems;
-        private List<string> AxisTitles() => GetAxisHeaders();
 
         /// <summary>Axis names (with their units) of the usage histogram, in the order of its byte ranges.</summary>
         private List<string> _axisHeaders = new List<string>();

@@ -94,7 +94,7 @@ namespace BMSServices.Services.Features.DTSF
                   Value = (object)pidId,
                   Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(0x4B8)
               });
-              MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(0x62), this.LoggedClassName, methodName, (List<Argument>)null, (ReturnValue)null, (Exception)null), LogLevel.DEBUG);
+              MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(0x62), this.strClassName_BMSService, methodName, (List<Argument>)null, (ReturnValue)null, (Exception)null), LogLevel.DEBUG);
           }
           // The dictionary is created before the try block so a partly filled result can still be
           // logged and returned when decoding fails.
@@ -763,12 +763,12 @@ namespace BMSServices.Services.Features.DTSF
           {
               // Failures are logged at WARNING and not rethrown, so callers cannot tell a failed
               // decode from a short record except through the log or a smaller dictionary.
-              MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARNING, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(238), this.LoggedClassName, methodName, (List<Argument>)null, (ReturnValue)null, ex), LogLevel.WARNING);
+              MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARNING, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(238), this.strClassName_BMSService, methodName, (List<Argument>)null, (ReturnValue)null, ex), LogLevel.WARNING);
           }
           // The exit message is logged at DEBUG after both success and failure and carries the
           // returned dictionary. Unlike the entry message it is not guarded by CanLogMsg, so it is
           // built on every call.
-          MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(158), this.LoggedClassName, methodName, (List<Argument>)null, new ReturnValue()
+          MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(158), this.strClassName_BMSService, methodName, (List<Argument>)null, new ReturnValue()
           {
               Type = j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(0x241C),
               Value = (object)hist_Data

@@ -36,7 +36,7 @@ namespace BMSServices.Services.Features.DTSF
                 };
 
                 //Msg Log - Entering Method
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, LoggedClassName, methodName, arguments), LogLevel.Detail);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, strClassName_BMSService, methodName, arguments), LogLevel.Detail);
             }
             uint value;
             double scaledValue;
@@ -63,7 +63,7 @@ namespace BMSServices.Services.Features.DTSF
                     var resultString = FormatValue(scaledValue, parameters.DisplayFormat);
                     // Dictionary.Add throws if two rows share a DisplayName, and also if this is
                     // called again on a result that already holds them.
-                    result.Add(UsageParameters[j].DisplayName, resultString + _metadataService.TranslationMetadata.Get(parameters.Units));
+                    result.Add(readHistogram[j].DisplayName, resultString + _metadataService.TranslationMetadata.Get(parameters.Units));
                 }
                 else
                 {
@@ -87,17 +87,17 @@ namespace BMSServices.Services.Features.DTSF
                     // Strips the final ", ". If the loop above ran zero times the builder is empty
                     // and Remove throws.
                     valueWithUnits = valueWithUnits.Remove(valueWithUnits.Length - 2, 2);
-                    result.Add(UsageParameters[j].DisplayName, valueWithUnits.ToString());
+                    result.Add(readHistogram[j].DisplayName, valueWithUnits.ToString());
                 }
             }
 
             // In comma-separated mode, values from all rows are collected into one array and
             // stored under the first row's display name only.
             if (parameters.CommaSeperated)
-                HistogramData.Add((UsageParameters[parameters.InitialCount].DisplayName, deviceParameters.ToArray()));
+                _histogramData.Add((readHistogram[parameters.InitialCount].DisplayName, deviceParameters.ToArray()));
 
             //Msg Log - Exiting Method
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, LoggedClassName, methodName), LogLevel.Detail); 
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, strClassName_BMSService, methodName), LogLevel.Detail); 
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -118,7 +118,7 @@ namespace BMSServices.Services.Features.DTSF
                 };
 
                 //Msg Log - Entering Method
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, LoggedClassName, methodName, arguments), LogLevel.Detail);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, strClassName_BMSService, methodName, arguments), LogLevel.Detail);
             }
 
             uint value;
@@ -132,11 +132,11 @@ namespace BMSServices.Services.Features.DTSF
                 }
                 // Contactor rows are raw big-endian counts with no scaling or units. The byte
                 // order follows the same rule as in AddUsageRows.
-                result.Add(ContactorParameters[j].DisplayName, value.ToString());
+                result.Add(readContactor[j].DisplayName, value.ToString());
             }
 
             //Msg Log - Exiting Method
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, LoggedClassName, methodName), LogLevel.Detail);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, strClassName_BMSService, methodName), LogLevel.Detail);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -152,13 +152,13 @@ namespace BMSServices.Services.Features.DTSF
                 };
 
                 //Msg Log - Entering Method
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, LoggedClassName, methodName, arguments), LogLevel.Detail);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, strClassName_BMSService, methodName, arguments), LogLevel.Detail);
             }
 
             // Paths are cleared even when nothing is selected, so an empty selection leaves no
             // stale graphs listed.
-            Histogram.GraphImagePaths.Clear();
-            if (0 < Histogram.SelectedRows.Count)
+            _histogram.GraphImagePaths.Clear();
+            if (0 < _histogram.SelectedRows.Count)
             {
                 string destinationFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "EltaNia", "Temp", "Graphs");
                 if (!Directory.Exists(destinationFolder))
@@ -183,7 +183,7 @@ namespace BMSServices.Services.Features.DTSF
                     }
                     catch(Exception ex)
                     {
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Failed to remove files", LoggedClassName, methodName, null, null, ex), LogLevel.Error);
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, "Failed to remove files", strClassName_BMSService, methodName, null, null, ex), LogLevel.Error);
                     }
                 }
 
@@ -192,9 +192,9 @@ namespace BMSServices.Services.Features.DTSF
                 // produced graphs.
                 bool validRowExists = true;
 
-                for (int i = 0; i < Histogram.SelectedRows.Count; i++)
+                for (int i = 0; i < _histogram.SelectedRows.Count; i++)
                 {
-                    if (Histogram.SelectedRows[i] is GridItem gridItem)
+                    if (_histogram.SelectedRows[i] is GridItem gridItem)
                     {
                         // Chart heading rows get a 3D graph with X, Y and Z data. Plain heading
                         // rows below get a 2D graph with the units on the Y axis.
@@ -225,7 +225,7 @@ namespace BMSServices.Services.Features.DTSF
                             // The path is recorded on the expectation that the plotter writes
                             // <title>.BMP. It is added whether or not the file was produced.
                             string destinationFilePath = destinationFolder + "\\" + mainTitle + ".BMP";
-                            Histogram.GraphImagePaths.Add(destinationFilePath);
+                            _histogram.GraphImagePaths.Add(destinationFilePath);
                         }
                         else if (gridItem.Name == "HeadingRowView")
                         {
@@ -243,7 +243,7 @@ namespace BMSServices.Services.Features.DTSF
                             while (!process.WaitForExit(500))
                             { }
                             string destinationFilePath = destinationFolder + "\\" + mainTitle + ".BMP";
-                            Histogram.GraphImagePaths.Add(destinationFilePath);
+                            _histogram.GraphImagePaths.Add(destinationFilePath);
                         }
                         else if (gridItem.Name == "SubHeadingRowView")
                         {
@@ -264,10 +264,10 @@ namespace BMSServices.Services.Features.DTSF
                     dialogContext = new DialogContext(_metadataService.TranslationMetadata.Get(BaseServices.Enums.ResourceKeys.AtleastOnegraphTobeSelected)
                     , MessageType.Exclamation, ResultSelectionOptions.OK, DialogResult.OK);
 
-                    DialogHandler.CreateDialog(dialogContext).ShowDialog();
+                    dialogService.CreateDialog(dialogContext).ShowDialog();
                 }
                 //Msg Log - Exiting Method
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, LoggedClassName, methodName), LogLevel.Detail);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, strClassName_BMSService, methodName), LogLevel.Detail);
             }
         }
 
@@ -321,7 +321,7 @@ namespace BMSServices.Services.Features.DTSF
                 };
 
                 //Msg Log - Entering Method
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, LoggedClassName, methodName, arguments), LogLevel.Detail);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, strClassName_BMSService, methodName, arguments), LogLevel.Detail);
             }
             string retVal = "";
             // The unit is looked up by matching the index of the title in NPS_PH5H_titles, so that
@@ -336,7 +336,7 @@ namespace BMSServices.Services.Features.DTSF
             }
 
             //Msg Log - Exiting Method
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, LoggedClassName, methodName, null, new ReturnValue { Type = "string", Value = retVal }), LogLevel.Detail);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, strClassName_BMSService, methodName, null, new ReturnValue { Type = "string", Value = retVal }), LogLevel.Detail);
             return retVal;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -352,17 +352,17 @@ namespace BMSServices.Services.Features.DTSF
                 };
 
                 //Msg Log - Entering Method
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, LoggedClassName, methodName, arguments), LogLevel.Detail);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, strClassName_BMSService, methodName, arguments), LogLevel.Detail);
             }
             // The 3D match table is tried first and the 2D table is used only when nothing was
-            // found. The axis title is the first AxisData entry whose name starts with the
-            // matched prefix, so the order of AxisData decides between overlapping prefixes.
+            // found. The axis title is the first _axisData entry whose name starts with the
+            // matched prefix, so the order of _axisData decides between overlapping prefixes.
             string axisTitle = "";
             foreach (var entry in MatchedAxes3D)
             {
                 if (mainTitle == entry.Item1)
                 {
-                    foreach (var axes in AxisData)
+                    foreach (var axes in _axisData)
                     {
                         if (axes.Item1.StartsWith(entry.Item2))
                         {
@@ -379,7 +379,7 @@ namespace BMSServices.Services.Features.DTSF
                 {
                     if (mainTitle == entry.Item1)
                     {
-                        foreach (var axes in AxisData)
+                        foreach (var axes in _axisData)
                         {
                             if (axes.Item1.StartsWith(entry.Item2))
                             {
@@ -393,7 +393,7 @@ namespace BMSServices.Services.Features.DTSF
             }
 
             //Msg Log - Exiting Method
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, LoggedClassName, methodName, null, new ReturnValue { Type = "string", Value = axisTitle }), LogLevel.Detail);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, strClassName_BMSService, methodName, null, new ReturnValue { Type = "string", Value = axisTitle }), LogLevel.Detail);
             return axisTitle;
         }
 
@@ -406,12 +406,12 @@ namespace BMSServices.Services.Features.DTSF
             {
                 List<Argument> arguments = new List<Argument>
                 {
-                    new Argument{Name = "displayData", Value = ContactorBytes, Type = "List<byte>"},
+                    new Argument{Name = "displayData", Value = ReadContactorData, Type = "List<byte>"},
                     new Argument{Name = nameof(mainTitle), Value = mainTitle, Type = "string"}
                 };
 
                 //Msg Log - Entering Method
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, LoggedClassName, methodName, arguments), LogLevel.Detail);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, strClassName_BMSService, methodName, arguments), LogLevel.Detail);
             }
             string axisTitle = "";
             // Only 3D graphs have a Y axis here. For 2D titles "" is returned, which makes
@@ -420,7 +420,7 @@ namespace BMSServices.Services.Features.DTSF
             {
                 if (mainTitle == entry.Item1)
                 {
-                    foreach (var axes in AxisData)
+                    foreach (var axes in _axisData)
                     { 
                         if (axes.Item1.StartsWith(entry.Item3))
                         {
@@ -433,7 +433,7 @@ namespace BMSServices.Services.Features.DTSF
             }
 
             //Msg Log - Exiting Method
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, LoggedClassName, methodName, null, new ReturnValue { Type = "string", Value = axisTitle }), LogLevel.Detail);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, strClassName_BMSService, methodName, null, new ReturnValue { Type = "string", Value = axisTitle }), LogLevel.Detail);
             return axisTitle;
         }
 
@@ -450,12 +450,12 @@ namespace BMSServices.Services.Features.DTSF
                 };
 
                 //Msg Log - Entering Method
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, LoggedClassName, methodName, arguments), LogLevel.Detail);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.EnteringMethodText, strClassName_BMSService, methodName, arguments), LogLevel.Detail);
             }
 
-            // If no entry in AxisData matches axisTitle, only "[" is returned.
+            // If no entry in _axisData matches axisTitle, only "[" is returned.
             string xaxes = "[";
-            foreach (var axes in AxisData)
+            foreach (var axes in _axisData)
             {
                 if (axes.Item1 == axisTitle)
                 {
@@ -471,7 +471,7 @@ namespace BMSServices.Services.Features.DTSF
             }
 
             //Msg Log - Exiting Method
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, LoggedClassName, methodName, null, new ReturnValue { Type = "string", Value = xaxes }), LogLevel.Detail);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Detail, Helpers.ExitingMethodText, strClassName_BMSService, methodName, null, new ReturnValue { Type = "string", Value = xaxes }), LogLevel.Detail);
             return xaxes;
         }
     }

@@ -31,7 +31,7 @@ namespace BMSServices.Services.Features.DTSF
             {
                 var inParams = new List<Argument> { new Argument { Name = nameof(dialogContext), Value = dialogContext, Type = nameof(DialogContext), }, };
                 MsgLogger.Instance.WriteLine(
-                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.LoggedClassName, methodName, inParams, null, null),
+                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.strClassName_BMSService, methodName, inParams, null, null),
                         LogLevel.Trace);
             }
 
@@ -74,8 +74,8 @@ namespace BMSServices.Services.Features.DTSF
                 }
 
                 var dc = new DialogContext(_metadataService.TranslationMetadata.Get("ExceptionOccurred", TargetMetadataType.cpp), MessageType.Exclamation, ResultSelectionOptions.Close, DialogResult.Cancel);
-                this.DialogHandler.CreateDialog(dc).ShowDialog();
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.LoggedClassName, methodName, null, null, ex), LogLevel.Error);
+                this.dialogService.CreateDialog(dc).ShowDialog();
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.strClassName_BMSService, methodName, null, null, ex), LogLevel.Error);
             }
             finally
             {
@@ -85,7 +85,7 @@ namespace BMSServices.Services.Features.DTSF
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.LoggedClassName, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.strClassName_BMSService, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
             return dtsfResult;
         }
 
@@ -100,7 +100,7 @@ namespace BMSServices.Services.Features.DTSF
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Trace))
             {
                 MsgLogger.Instance.WriteLine(
-                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.LoggedClassName, methodName, null, null, null), LogLevel.Trace);
+                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.strClassName_BMSService, methodName, null, null, null), LogLevel.Trace);
             }
 
             DTSFResult dtsfResult = new DTSFResult { Success = false };
@@ -115,11 +115,11 @@ namespace BMSServices.Services.Features.DTSF
             catch (Exception ex)
             {
                 var dc = new DialogContext(this._metadataService.TranslationMetadata.Get("ExceptionOccurred", TargetMetadataType.cpp), MessageType.Exclamation, ResultSelectionOptions.Close, DialogResult.Cancel);
-                this.DialogHandler.CreateDialog(dc).ShowDialog();
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.LoggedClassName, methodName, null, null, ex), LogLevel.Error);
+                this.dialogService.CreateDialog(dc).ShowDialog();
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.strClassName_BMSService, methodName, null, null, ex), LogLevel.Error);
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.LoggedClassName, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.strClassName_BMSService, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
             return dtsfResult;
         }
 
@@ -136,7 +136,7 @@ namespace BMSServices.Services.Features.DTSF
             {
                 var inParams = new List<Argument> { new Argument { Name = nameof(collectedDataAsString), Value = collectedDataAsString, Type = VariableType.STRING.Value, }, };
                 MsgLogger.Instance.WriteLine(
-                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.LoggedClassName, methodName, inParams, null, null),
+                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.strClassName_BMSService, methodName, inParams, null, null),
                         LogLevel.Trace);
             }
 
@@ -177,7 +177,7 @@ namespace BMSServices.Services.Features.DTSF
                 retVal = string.Empty;
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.LoggedClassName, methodName, null, new ReturnValue { Type = VariableType.STRING.Value, Value = retVal }, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.strClassName_BMSService, methodName, null, new ReturnValue { Type = VariableType.STRING.Value, Value = retVal }, null), LogLevel.Trace);
             return retVal;
         }
 
@@ -194,7 +194,7 @@ namespace BMSServices.Services.Features.DTSF
             {
                 var inParams = new List<Argument> { new Argument { Name = nameof(collectedDataAsString), Value = collectedDataAsString, Type = VariableType.STRING.Value, }, };
                 MsgLogger.Instance.WriteLine(
-                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.LoggedClassName, methodName, inParams, null, null),
+                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.strClassName_BMSService, methodName, inParams, null, null),
                         LogLevel.Trace);
             }
 
@@ -219,7 +219,7 @@ namespace BMSServices.Services.Features.DTSF
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.LoggedClassName, methodName, null, new ReturnValue { Type = nameof(Double), Value = retVal.ToArray() }, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.strClassName_BMSService, methodName, null, new ReturnValue { Type = nameof(Double), Value = retVal.ToArray() }, null), LogLevel.Trace);
             return retVal.ToArray();
         }
 
@@ -235,7 +235,7 @@ namespace BMSServices.Services.Features.DTSF
             {
                 var inParams = new List<Argument> { new Argument { Name = nameof(collectedData), Value = collectedData, Type = VariableType.STRING.Value, }, };
                 MsgLogger.Instance.WriteLine(
-                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.LoggedClassName, methodName, inParams, null, null),
+                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.strClassName_BMSService, methodName, inParams, null, null),
                         LogLevel.Trace);
             }
 
@@ -263,7 +263,7 @@ namespace BMSServices.Services.Features.DTSF
                         }
                         catch (Exception ex)
                         {
-                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.LoggedClassName, methodName, null, null, ex), LogLevel.Error);
+                            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.strClassName_BMSService, methodName, null, null, ex), LogLevel.Error);
                         }
                     }
                 }
@@ -271,9 +271,9 @@ namespace BMSServices.Services.Features.DTSF
 
             // The axis data is rebuilt from the whole list, including any bytes that were already
             // in it before this load.
-            this.AxisData = ConvertReadAxisData(this.ReadUsageData, 261);
+            this._axisData = ConvertReadAxisData(this.ReadUsageData, 261);
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.LoggedClassName, methodName, null, null, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.strClassName_BMSService, methodName, null, null, null), LogLevel.Trace);
         }
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace BMSServices.Services.Features.DTSF
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Trace))
             {
                 MsgLogger.Instance.WriteLine(
-                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.LoggedClassName, methodName, null, null, null), LogLevel.Trace);
+                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.strClassName_BMSService, methodName, null, null, null), LogLevel.Trace);
             }
 
             DTSFResult dtsfResult = new DTSFResult { Success = false };
@@ -298,7 +298,7 @@ namespace BMSServices.Services.Features.DTSF
                 dtsfResult.Success = true;
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.LoggedClassName, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.strClassName_BMSService, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
             return dtsfResult;
         }
 
@@ -315,7 +315,7 @@ namespace BMSServices.Services.Features.DTSF
             {
                 var inParams = new List<Argument> { new Argument { Name = nameof(dialogContext), Value = dialogContext, Type = nameof(DialogContext), }, };
                 MsgLogger.Instance.WriteLine(
-                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.LoggedClassName, methodName, inParams, null, null),
+                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.strClassName_BMSService, methodName, inParams, null, null),
                         LogLevel.Trace);
             }
 
@@ -330,13 +330,13 @@ namespace BMSServices.Services.Features.DTSF
 
                 // Starting from a new list discards any earlier entries before the grid is rebuilt
                 // from the fresh data.
-                this.HistogramData = new List<(string Specifier, double[] values)>();
+                this._histogramData = new List<(string Specifier, double[] values)>();
 
-                this.AxisData = ConvertReadAxisData(this.ContactorBytes, 779);
+                this._axisData = ConvertReadAxisData(this.ReadContactorData, 779);
 
-                this.ReadMetaDictionary = ConvertReadData(this.ContactorBytes, 779);
+                this.readMetaDictionary = ConvertReadData(this.ReadContactorData, 779);
 
-                this.UpdateHistogramDataGrid(this.GridRows, this.ContactorParameters, 779);
+                this.UpdateHistogramDataGrid(this._gridItems, this.readContactor, 779);
 
                 dtsfResult.Success = true;
             }
@@ -348,8 +348,8 @@ namespace BMSServices.Services.Features.DTSF
                 }
 
                 var dc = new DialogContext(_metadataService.TranslationMetadata.Get("ExceptionOccurred", TargetMetadataType.cpp), MessageType.Exclamation, ResultSelectionOptions.Close, DialogResult.Cancel);
-                this.DialogHandler.CreateDialog(dc).ShowDialog();
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.LoggedClassName, methodName, null, null, ex), LogLevel.Error);
+                this.dialogService.CreateDialog(dc).ShowDialog();
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.strClassName_BMSService, methodName, null, null, ex), LogLevel.Error);
             }
             finally
             {
@@ -359,7 +359,7 @@ namespace BMSServices.Services.Features.DTSF
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.LoggedClassName, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.strClassName_BMSService, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
             return dtsfResult;
         }
 
@@ -375,7 +375,7 @@ namespace BMSServices.Services.Features.DTSF
             if (MsgLogger.Instance.CanLogMsg(LogLevel.Trace))
             {
                 MsgLogger.Instance.WriteLine(
-                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.LoggedClassName, methodName, null, null, null), LogLevel.Trace);
+                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.strClassName_BMSService, methodName, null, null, null), LogLevel.Trace);
             }
 
             DTSFResult dtsfResult = new DTSFResult { Success = false };
@@ -387,7 +387,7 @@ namespace BMSServices.Services.Features.DTSF
                 dtsfResult.Success = true;
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.LoggedClassName, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.strClassName_BMSService, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
             return dtsfResult;
         }
 
@@ -405,7 +405,7 @@ namespace BMSServices.Services.Features.DTSF
             {
                 var inParams = new List<Argument> { new Argument { Name = nameof(dialogContext), Value = dialogContext, Type = nameof(DialogContext), }, };
                 MsgLogger.Instance.WriteLine(
-                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.LoggedClassName, methodName, inParams, null, null),
+                        Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodEnter, this.strClassName_BMSService, methodName, inParams, null, null),
                         LogLevel.Trace);
             }
 
@@ -438,8 +438,8 @@ namespace BMSServices.Services.Features.DTSF
                 }
 
                 var dc = new DialogContext(_metadataService.TranslationMetadata.Get("ExceptionOccurred", TargetMetadataType.cpp), MessageType.Exclamation, ResultSelectionOptions.Close, DialogResult.Cancel);
-                this.DialogHandler.CreateDialog(dc).ShowDialog();
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.LoggedClassName, methodName, null, null, ex), LogLevel.Error);
+                this.dialogService.CreateDialog(dc).ShowDialog();
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Error, LogType.MethodError, this.strClassName_BMSService, methodName, null, null, ex), LogLevel.Error);
             }
             finally
             {
@@ -449,7 +449,7 @@ namespace BMSServices.Services.Features.DTSF
                 }
             }
 
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.LoggedClassName, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Trace, LogType.MethodExit, this.strClassName_BMSService, methodName, null, new ReturnValue { Type = nameof(DTSFResult), Value = dtsfResult }, null), LogLevel.Trace);
             return dtsfResult;
         }
     }
