@@ -51,28 +51,28 @@ namespace BraviMex.Services.Feature
 			{
 				// Lock-free subscribe: the combined delegate is retried until no other thread has
 				// changed the field in between.
-				EventHandler<BP74ECANOpenNode> eventHandler = this._targetChanged;
-				EventHandler<BP74ECANOpenNode> eventHandler2;
+				EventHandler<BP74ECANOpenNode> current = this._targetChanged;
+				EventHandler<BP74ECANOpenNode> expected;
 				do
 				{
-					eventHandler2 = eventHandler;
-					EventHandler<BP74ECANOpenNode> value2 = (EventHandler<BP74ECANOpenNode>)Delegate.Combine(eventHandler2, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler<BP74ECANOpenNode>>(ref this._targetChanged, value2, eventHandler2);
+					expected = current;
+					EventHandler<BP74ECANOpenNode> combined = (EventHandler<BP74ECANOpenNode>)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<EventHandler<BP74ECANOpenNode>>(ref this._targetChanged, combined, expected);
 				}
-				while (eventHandler != eventHandler2);
+				while (current != expected);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			remove
 			{
-				EventHandler<BP74ECANOpenNode> eventHandler = this._targetChanged;
-				EventHandler<BP74ECANOpenNode> eventHandler2;
+				EventHandler<BP74ECANOpenNode> current = this._targetChanged;
+				EventHandler<BP74ECANOpenNode> expected;
 				do
 				{
-					eventHandler2 = eventHandler;
-					EventHandler<BP74ECANOpenNode> value2 = (EventHandler<BP74ECANOpenNode>)Delegate.Remove(eventHandler2, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler<BP74ECANOpenNode>>(ref this._targetChanged, value2, eventHandler2);
+					expected = current;
+					EventHandler<BP74ECANOpenNode> remaining = (EventHandler<BP74ECANOpenNode>)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<EventHandler<BP74ECANOpenNode>>(ref this._targetChanged, remaining, expected);
 				}
-				while (eventHandler != eventHandler2);
+				while (current != expected);
 			}
 		}
 
@@ -116,8 +116,8 @@ namespace BraviMex.Services.Feature
 			{
 				// A reference comparison, so assigning the same node instance raises neither
 				// PropertyChanged nor TargetChanged.
-				BP74ECANOpenNode bp74ECANOpenNode = this._target;
-				if ((object)bp74ECANOpenNode != (object)value)
+				BP74ECANOpenNode previous = this._target;
+				if ((object)previous != (object)value)
 				{
 					base.SetPropertyValue<BP74ECANOpenNode>(ref this._target, value, true, "Target", false);
 					this._targetChanged(this, value);
@@ -372,10 +372,10 @@ namespace BraviMex.Services.Feature
 			// BMC status codes 0..7 select the BOOT and PMU1..7 cells; codes 21..23 select
 			// Storage, XMC1404 and XMC4400. Codes 8..20 and above 23 are dropped. Code 21 also
 			// drives the overall progress bar.
-			long num = pmuIndex;
-			if (num <= 7L)
+			long bmcCellIndex = pmuIndex;
+			if (bmcCellIndex <= 7L)
 			{
-				switch ((uint)num)
+				switch ((uint)bmcCellIndex)
 				{
 				case 0U:
 					reflashFeature.BMCStatus.BOOT.Update((double)pmuFwPercentage, resource);
@@ -406,10 +406,10 @@ namespace BraviMex.Services.Feature
 			// The subtraction maps 21..23 onto 0..2; values below 21 go negative, pass the <= 2
 			// test, and turn into huge numbers when cast to uint, so they fall to the default
 			// case.
-			long num2 = pmuIndex - 21L;
-			if (num2 <= 2L)
+			long chipCellIndex = pmuIndex - 21L;
+			if (chipCellIndex <= 2L)
 			{
-				switch ((uint)num2)
+				switch ((uint)chipCellIndex)
 				{
 				case 0U:
 					reflashFeature.BMCStatus.Storage.Update((double)pmuFwPercentage, resource);
@@ -437,9 +437,9 @@ namespace BraviMex.Services.Feature
 			}
 			// Rows are matched by Id against the status string, so an unmapped status (empty
 			// string) matches no row and the update is skipped.
-			BP74EGridRow bp74EGridRow = reflashFeature?.PMUStatus?.Rows?.Where((BP74EGridRow row) => row.Id.Equals(mainFwStatus)).ToList<BP74EGridRow>().FirstOrDefault<BP74EGridRow>();
+			BP74EGridRow statusRow = reflashFeature?.PMUStatus?.Rows?.Where((BP74EGridRow row) => row.Id.Equals(mainFwStatus)).ToList<BP74EGridRow>().FirstOrDefault<BP74EGridRow>();
 			ProgressMessage progressMessage;
-			if (bp74EGridRow != null && bp74EGridRow.TryGetAttachedPropertyValue<ProgressMessage>(mainIndex, out progressMessage))
+			if (statusRow != null && statusRow.TryGetAttachedPropertyValue<ProgressMessage>(mainIndex, out progressMessage))
 			{
 				progressMessage.Update((double)mainFwPercentage, toResource);
 				// The overall progress bar follows only the "Ready" and "BOOT" rows. "BOOT" is
@@ -610,55 +610,55 @@ namespace BraviMex.Services.Feature
 			{
 				DisplayOrder = 110
 			});
-			BP74EGridRow bp74EGridRow = new BP74EGridRow();
-			bp74EGridRow.AttachProperty<ProgressMessage>("Storage", feature.BMCStatus.Storage);
-			bp74EGridRow.AttachProperty<ProgressMessage>("BOOT", feature.BMCStatus.BOOT);
-			bp74EGridRow.AttachProperty<ProgressMessage>("PMU1", feature.BMCStatus.PMU1);
-			bp74EGridRow.AttachProperty<ProgressMessage>("PMU2", feature.BMCStatus.PMU2);
-			bp74EGridRow.AttachProperty<ProgressMessage>("PMU3", feature.BMCStatus.PMU3);
-			bp74EGridRow.AttachProperty<ProgressMessage>("PMU4", feature.BMCStatus.PMU4);
-			bp74EGridRow.AttachProperty<ProgressMessage>("PMU5", feature.BMCStatus.PMU5);
-			bp74EGridRow.AttachProperty<ProgressMessage>("PMU6", feature.BMCStatus.PMU6);
-			bp74EGridRow.AttachProperty<ProgressMessage>("PMU7", feature.BMCStatus.PMU7);
-			bp74EGridRow.AttachProperty<ProgressMessage>("XMC1404", feature.BMCStatus.XMC1404);
-			bp74EGridRow.AttachProperty<ProgressMessage>("XMC4400", feature.BMCStatus.XMC4400);
-			feature.BMCStatusRow.Rows.Add(bp74EGridRow);
+			BP74EGridRow bmcStatusRow = new BP74EGridRow();
+			bmcStatusRow.AttachProperty<ProgressMessage>("Storage", feature.BMCStatus.Storage);
+			bmcStatusRow.AttachProperty<ProgressMessage>("BOOT", feature.BMCStatus.BOOT);
+			bmcStatusRow.AttachProperty<ProgressMessage>("PMU1", feature.BMCStatus.PMU1);
+			bmcStatusRow.AttachProperty<ProgressMessage>("PMU2", feature.BMCStatus.PMU2);
+			bmcStatusRow.AttachProperty<ProgressMessage>("PMU3", feature.BMCStatus.PMU3);
+			bmcStatusRow.AttachProperty<ProgressMessage>("PMU4", feature.BMCStatus.PMU4);
+			bmcStatusRow.AttachProperty<ProgressMessage>("PMU5", feature.BMCStatus.PMU5);
+			bmcStatusRow.AttachProperty<ProgressMessage>("PMU6", feature.BMCStatus.PMU6);
+			bmcStatusRow.AttachProperty<ProgressMessage>("PMU7", feature.BMCStatus.PMU7);
+			bmcStatusRow.AttachProperty<ProgressMessage>("XMC1404", feature.BMCStatus.XMC1404);
+			bmcStatusRow.AttachProperty<ProgressMessage>("XMC4400", feature.BMCStatus.XMC4400);
+			feature.BMCStatusRow.Rows.Add(bmcStatusRow);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void InitializePmuStatus(BP74EFWUpdateFeature feature)
 		{
 			feature.PMUStatus = new BP74EFeatureGridRow(true, true, 0);
-			int num = 0;
-			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU1", num++, 1, "TM1318"));
-			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU2", num++, 2, "TM1319"));
-			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU3", num++, 3, "TM1320"));
-			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU4", num++, 4, "TM1321"));
-			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU5", num++, 5, "TM1322"));
-			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU6", num++, 6, "TM1323"));
-			// The last call uses num without incrementing, so the display orders run 0..6.
-			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU7", num, 7, "TM1324"));
-			num = 0;
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("Ready", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("NOT_USED", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("XMC4400", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("XMC1404", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("NO_FAULT", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_NOT_IN_BOOT", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEMSITE_NOT_EXIST", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEM_INIT_FAIL", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEM_READ_FAIL", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEM_WRITE_FAIL", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEM_ERASE_FAIL", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_FILE_INVALID", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_FILE_HASH_INVALID", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MAIN_BIN_HASH_INVALID", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_NO_LICENSE", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_LICENSE_DEVICE_MISMATCH", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_FAULT_LOGGING", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_ALREADY_RUNNING", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_CRITICAL_LOADS_DISABLED", num++));
-			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_TOTAL_FILE_INVALID", num));
+			int displayOrder = 0;
+			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU1", displayOrder++, 1, "TM1318"));
+			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU2", displayOrder++, 2, "TM1319"));
+			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU3", displayOrder++, 3, "TM1320"));
+			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU4", displayOrder++, 4, "TM1321"));
+			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU5", displayOrder++, 5, "TM1322"));
+			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU6", displayOrder++, 6, "TM1323"));
+			// The last call uses displayOrder without incrementing, so the display orders run 0..6.
+			feature.PMUStatus.Columns.Add(this.CreatePmuColumn("PMU7", displayOrder, 7, "TM1324"));
+			displayOrder = 0;
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("Ready", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("NOT_USED", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("XMC4400", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("XMC1404", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("NO_FAULT", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_NOT_IN_BOOT", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEMSITE_NOT_EXIST", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEM_INIT_FAIL", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEM_READ_FAIL", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEM_WRITE_FAIL", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MEM_ERASE_FAIL", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_FILE_INVALID", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_FILE_HASH_INVALID", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_MAIN_BIN_HASH_INVALID", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_NO_LICENSE", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_LICENSE_DEVICE_MISMATCH", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_FAULT_LOGGING", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_ALREADY_RUNNING", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_CRITICAL_LOADS_DISABLED", displayOrder++));
+			feature.PMUStatus.Rows.Add(this.CreateStatusRow("ERR_TOTAL_FILE_INVALID", displayOrder));
 			// Every status row gets a PMU1..PMU7 cell, so UpdatePmuStatus finds a cell for any
 			// row/unit pair; the key format must match GetPmuKey.
 			for (int i = 0; i < feature.PMUStatus.Rows.Count; i++)
@@ -842,10 +842,10 @@ namespace BraviMex.Services.Feature
 				return;
 			}
 			BP74ECANOpenNode target = null;
-			int num = 0;
+			int pmuCount = 0;
 			this.BMCSelectionMode = NodeSelectionMode.NotAvailable;
 			this.PMUSelectionMode = NodeSelectionMode.NotAvailable;
-			BP74ECANOpenNode bp74ECANOpenNode = null;
+			BP74ECANOpenNode lastPmuNode = null;
 			reflashFeature.FWConfiguration.CanConfigureBMC = false;
 			reflashFeature.FWConfiguration.CanConfigurePMU1 = false;
 			reflashFeature.FWConfiguration.CanConfigurePMU2 = false;
@@ -863,38 +863,38 @@ namespace BraviMex.Services.Feature
 				case 1:
 				case 126:
 					reflashFeature.FWConfiguration.CanConfigurePMU1 = true;
-					bp74ECANOpenNode = (node as BP74ECANOpenNode);
-					num++;
+					lastPmuNode = (node as BP74ECANOpenNode);
+					pmuCount++;
 					break;
 				case 2:
 					reflashFeature.FWConfiguration.CanConfigurePMU2 = true;
-					bp74ECANOpenNode = (node as BP74ECANOpenNode);
-					num++;
+					lastPmuNode = (node as BP74ECANOpenNode);
+					pmuCount++;
 					break;
 				case 3:
 					reflashFeature.FWConfiguration.CanConfigurePMU3 = true;
-					bp74ECANOpenNode = (node as BP74ECANOpenNode);
-					num++;
+					lastPmuNode = (node as BP74ECANOpenNode);
+					pmuCount++;
 					break;
 				case 4:
 					reflashFeature.FWConfiguration.CanConfigurePMU4 = true;
-					bp74ECANOpenNode = (node as BP74ECANOpenNode);
-					num++;
+					lastPmuNode = (node as BP74ECANOpenNode);
+					pmuCount++;
 					break;
 				case 5:
 					reflashFeature.FWConfiguration.CanConfigurePMU5 = true;
-					bp74ECANOpenNode = (node as BP74ECANOpenNode);
-					num++;
+					lastPmuNode = (node as BP74ECANOpenNode);
+					pmuCount++;
 					break;
 				case 6:
 					reflashFeature.FWConfiguration.CanConfigurePMU6 = true;
-					bp74ECANOpenNode = (node as BP74ECANOpenNode);
-					num++;
+					lastPmuNode = (node as BP74ECANOpenNode);
+					pmuCount++;
 					break;
 				case 7:
 					reflashFeature.FWConfiguration.CanConfigurePMU7 = true;
-					bp74ECANOpenNode = (node as BP74ECANOpenNode);
-					num++;
+					lastPmuNode = (node as BP74ECANOpenNode);
+					pmuCount++;
 					break;
 				case 100:
 					target = (node as BP74ECANOpenNode);
@@ -907,10 +907,10 @@ namespace BraviMex.Services.Feature
 			// enumerated last wins.
 			if (NodeSelectionMode.Single != this.BMCSelectionMode && target == null)
 			{
-				this.PMUSelectionMode = ((0 < num) ? NodeSelectionMode.Single : NodeSelectionMode.NotAvailable);
+				this.PMUSelectionMode = ((0 < pmuCount) ? NodeSelectionMode.Single : NodeSelectionMode.NotAvailable);
 				if (this.PMUSelectionMode == NodeSelectionMode.Single)
 				{
-					target = bp74ECANOpenNode;
+					target = lastPmuNode;
 					reflashFeature.FWConfiguration.IsPmuSelectionExclusive = true;
 				}
 			}
