@@ -806,23 +806,23 @@ namespace CommServices.Services.Comms
 
            if(response !=null && response.Length > 6)
             {
-                var data1 = ExtractBytes(response, 10, 1, false, true);
+                var supportedLamps = ExtractBytes(response, 10, 1, false, true);
 
                 // Bits 0 to 3 of the supported-lamps byte are tested from lowest to highest, so
                 // the lowest set bit decides the colour. If no bit is set, MIL is returned.
-                if((data1[0] & 0x01)!=0)
+                if((supportedLamps[0] & 0x01)!=0)
                 {
                     return CommServices.Models.LampColor.MIL;
                 }
-                else if ((data1[0] & 0x02) != 0)
+                else if ((supportedLamps[0] & 0x02) != 0)
                 {
                     return CommServices.Models.LampColor.Red;
                 }
-                else if ((data1[0] & 0x04) != 0)
+                else if ((supportedLamps[0] & 0x04) != 0)
                 {
                     return CommServices.Models.LampColor.Amber;
                 }
-                else if((data1[0] & 0x08) != 0)
+                else if((supportedLamps[0] & 0x08) != 0)
                 {
                     return CommServices.Models.LampColor.Reserved;
                 }
@@ -849,16 +849,16 @@ namespace CommServices.Services.Comms
                 return 0;
             }
 
-            var data1 = ExtractBytes(response, 10, 1, false, true); ////Get the supported Lamps
-            var data2 = ExtractBytes(response, 12, 1, false, true); ////Get the status of the lamps
+            var supportedLamps = ExtractBytes(response, 10, 1, false, true); ////Get the supported Lamps
+            var lampStatus = ExtractBytes(response, 12, 1, false, true); ////Get the status of the lamps
 
-            // The first lamp marked as supported in data1 decides the result. The method returns 1
-            // only if that same bit is set in the status byte data2.
+            // The first lamp marked as supported in supportedLamps decides the result. The method returns 1
+            // only if that same bit is set in the status byte lampStatus.
             for (int bitposition = 0; bitposition < 4; bitposition++)
             {
-                if ((data1[0] & (0x01 << bitposition)) != 0)
+                if ((supportedLamps[0] & (0x01 << bitposition)) != 0)
                 {
-                    return (data2[0] & (0x01 << bitposition)) != 0 ? 1 : 0;
+                    return (lampStatus[0] & (0x01 << bitposition)) != 0 ? 1 : 0;
                 }
             }
 
@@ -1082,8 +1082,8 @@ namespace CommServices.Services.Comms
                                 // Element metadata is looked up again by the parent Id and matched
                                 // by index, so the metadata element list must be in the same order
                                 // as parameterValue.Elements and at least as long.
-                                var properties1 = GetProperties(parameterValue.Id).Elements[index];
-                                ConvertParameterValueToBytes(element, properties1, ref valueToWriteBytes, isLittleEndian);
+                                var elementProperties = GetProperties(parameterValue.Id).Elements[index];
+                                ConvertParameterValueToBytes(element, elementProperties, ref valueToWriteBytes, isLittleEndian);
                             }
                         }
 
@@ -1808,11 +1808,11 @@ namespace CommServices.Services.Comms
         /// <summary>
         /// Checks if the diagnostic session is enabled.
         /// </summary>
-        /// <param name="o">The response data.</param>
+        /// <param name="response">The response data.</param>
         /// <returns>true if success, false otherwise</returns>
-        private bool GetSetSessionResponse(byte[] o)
+        private bool GetSetSessionResponse(byte[] response)
         {
-            if (o != null && o.Length > 0 && o[0] == Response.Positive + Request.DiagnosticSessionControl)
+            if (response != null && response.Length > 0 && response[0] == Response.Positive + Request.DiagnosticSessionControl)
             {
                 return true;
             }
@@ -1897,12 +1897,12 @@ namespace CommServices.Services.Comms
         /// <summary>
         /// Builds the set session request.
         /// </summary>
-        /// <param name="o">The diagnostic session.</param>
+        /// <param name="sessionType">The diagnostic session.</param>
         /// <returns>byte array</returns>
-        private byte[] GetSetSessionRequest(SessionType o)
+        private byte[] GetSetSessionRequest(SessionType sessionType)
         {
             var request = new List<byte>() { Request.DiagnosticSessionControl };
-            switch (o)
+            switch (sessionType)
             {
                 case SessionType.Extended:
                     // Session sub-functions are 0x01 default, 0x02 programming and 0x03 extended.

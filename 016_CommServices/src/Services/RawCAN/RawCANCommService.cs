@@ -324,14 +324,14 @@ namespace CommServices.Services.RawCAN
             return result;
         }
 
-        private void OnMessageReceived(CANMessageEx o)
+        private void OnMessageReceived(CANMessageEx message)
         {
             // Handlers run on the thread pool, so messages can be delivered out of order or at the
             // same time. An exception stays inside the discarded task and does not reach the read
             // loop.
             Task.Factory.StartNew(() =>
             {
-                var messageReceivedDelegate = new MessageReceivedEventArgs { Message = o };
+                var messageReceivedDelegate = new MessageReceivedEventArgs { Message = message };
                 OnMessageReceived(this, messageReceivedDelegate);
                 MessageReceived(this, messageReceivedDelegate);
                 return true;

@@ -180,12 +180,12 @@ namespace CommServices.Services.VCIs.RP1210c
             return true;
         }
 
-        private void onChannelMessageReceived(object o, MessageReceivedEventArgs s)
+        private void onChannelMessageReceived(object sender, MessageReceivedEventArgs e)
         {
             // Each message is converted separately for each event, so the two sets of subscribers
             // never share a CANMessageEx instance.
-            this.MessageReceived(this, new Tuple<IVCIChannel, CANMessageEx>(this, this.ConvertCANMessage(s.Message)));
-            this.MessageReceivedEx(this, new CANMessageReceivedEventArgs(s.ConnectionId, this, this.ConvertCANMessage(s.Message)));
+            this.MessageReceived(this, new Tuple<IVCIChannel, CANMessageEx>(this, this.ConvertCANMessage(e.Message)));
+            this.MessageReceivedEx(this, new CANMessageReceivedEventArgs(e.ConnectionId, this, this.ConvertCANMessage(e.Message)));
         }
 
 
@@ -597,9 +597,9 @@ namespace CommServices.Services.VCIs.RP1210c
             return this.rP1210ChannelConfiguration;
         }
 
-        private CANMessageEx ConvertCANMessage(CANMessageWrapper o)
+        private CANMessageEx ConvertCANMessage(CANMessageWrapper message)
         {
-            return new CANMessageEx(o.Id, o.Data, o.IsExtended);
+            return new CANMessageEx(message.Id, message.Data, message.IsExtended);
         }
 
         /// <summary>

@@ -17,10 +17,10 @@ namespace CommServices.Services.VCIs.RP1210c
         private readonly string _CLASS_NAME;
         private VCIDetails _vciDetails = null;
 
-        private readonly Vendor _RP1210cVehicleCommunicationInterface_cs_vou_vendor;
-        private readonly RP1210AdapterInfo _RP1210cVehicleCommunicationInterface_cs_rp1210AdapterInfo;
-        private readonly Dictionary<uint, IVCIChannel> _RP1210cVehicleCommunicationInterface_cs_channels;
-        private readonly SimulatorVCIChannel _RP1210cVehicleCommunicationInterface_cs_simulationChannel;
+        private readonly Vendor _vendor;
+        private readonly RP1210AdapterInfo _rp1210AdapterInfo;
+        private readonly Dictionary<uint, IVCIChannel> _channels;
+        private readonly SimulatorVCIChannel _simulationChannel;
 
         /// <summary>
         /// Constructor.
@@ -41,16 +41,16 @@ namespace CommServices.Services.VCIs.RP1210c
                 arguments.Add(new Argument() { Name = "rP1210AdapterInfo", Value = rP1210AdapterInfo?.Name, Type = "RP1210AdapterInfo" });
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Invoked", _CLASS_NAME, _METHOD_NAME, arguments), LogLevel.DEBUG);
             }
-            _RP1210cVehicleCommunicationInterface_cs_vou_vendor = vciVendor;
-            _RP1210cVehicleCommunicationInterface_cs_rp1210AdapterInfo = rP1210AdapterInfo;
-            _RP1210cVehicleCommunicationInterface_cs_channels = new Dictionary<uint, IVCIChannel>();
+            _vendor = vciVendor;
+            _rp1210AdapterInfo = rP1210AdapterInfo;
+            _channels = new Dictionary<uint, IVCIChannel>();
             // LoadVCI reads the vendor, adapter info and channel dictionary, so it must run after
             // they are assigned.
             LoadVCI();
             // The simulation channel takes uint.MaxValue as its ID and is never added to the
             // channel dictionary, so GetChannel and Channels never return it; it is reached only
             // through SimulationChannel.
-            _RP1210cVehicleCommunicationInterface_cs_simulationChannel = new SimulatorVCIChannel(uint.MaxValue);
+            _simulationChannel = new SimulatorVCIChannel(uint.MaxValue);
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Exited OK", _CLASS_NAME, _METHOD_NAME), LogLevel.DEBUG);
         }
@@ -68,8 +68,8 @@ namespace CommServices.Services.VCIs.RP1210c
             List<uint> channelIds = new List<uint>();
 
             RP1210AdapterWrapper adapter = RP1210ExplorerWrapper.Instance.GetAdapter(
-                _RP1210cVehicleCommunicationInterface_cs_vou_vendor,
-                _RP1210cVehicleCommunicationInterface_cs_rp1210AdapterInfo,
+                _vendor,
+                _rp1210AdapterInfo,
                 RP1210AdapterMediatorWrapper.J2534);
             if (adapter != null)
             {
@@ -80,12 +80,12 @@ namespace CommServices.Services.VCIs.RP1210c
                     channelIds.Add(channelId);
                     // Dictionary.Add throws on a duplicate key, so an adapter reporting the same
                     // channel ID twice makes the constructor fail.
-                    _RP1210cVehicleCommunicationInterface_cs_channels.Add(channelId, new RP1210VCIChannel(channelId,
+                    _channels.Add(channelId, new RP1210VCIChannel(channelId,
                         GetRP1210ChannelWrapper));
                     // Is the new channel the default channel?
                     if (channelId == adapter.DefaultChannel.Id)
                     {
-                        DefaultChannel = _RP1210cVehicleCommunicationInterface_cs_channels[channelId];
+                        DefaultChannel = _channels[channelId];
                     }
                 }
             }
@@ -96,11 +96,11 @@ namespace CommServices.Services.VCIs.RP1210c
 
             // Save details.
             _vciDetails = new VCIDetails(
-                _RP1210cVehicleCommunicationInterface_cs_rp1210AdapterInfo.Name,
-                _RP1210cVehicleCommunicationInterface_cs_rp1210AdapterInfo.Description,
+                _rp1210AdapterInfo.Name,
+                _rp1210AdapterInfo.Description,
                 channelIds,
-                _RP1210cVehicleCommunicationInterface_cs_rp1210AdapterInfo.Id,
-                _RP1210cVehicleCommunicationInterface_cs_vou_vendor.Name);
+                _rp1210AdapterInfo.Id,
+                _vendor.Name);
         }
 
         /// <summary>
@@ -134,8 +134,8 @@ namespace CommServices.Services.VCIs.RP1210c
             // The adapter is looked up again on every call, not cached, so the result reflects
             // what the explorer reports at call time.
             RP1210AdapterWrapper adapter = RP1210ExplorerWrapper.Instance.GetAdapter(
-                _RP1210cVehicleCommunicationInterface_cs_vou_vendor,
-                _RP1210cVehicleCommunicationInterface_cs_rp1210AdapterInfo,
+                _vendor,
+                _rp1210AdapterInfo,
                 mediatorType == MediatorType.Default
                     ? RP1210AdapterMediatorWrapper.Native
                     : RP1210AdapterMediatorWrapper.J2534);
@@ -177,7 +177,7 @@ namespace CommServices.Services.VCIs.RP1210c
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Invoked", _CLASS_NAME, _METHOD_NAME, arguments), LogLevel.DEBUG);
 
             // An unknown ID leaves channel at its default, so callers get null, not an exception.
-            _RP1210cVehicleCommunicationInterface_cs_channels.TryGetValue(channelID, out IVCIChannel channel);
+            _channels.TryGetValue(channelID, out IVCIChannel channel);
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Exited OK", _CLASS_NAME, _METHOD_NAME), LogLevel.DEBUG);
             return channel;
         }
@@ -185,11 +185,11 @@ namespace CommServices.Services.VCIs.RP1210c
         /// <summary>
         /// Gets the available channels.
         /// </summary>
-        public IEnumerable<IVCIChannel> Channels => _RP1210cVehicleCommunicationInterface_cs_channels.Values;
+        public IEnumerable<IVCIChannel> Channels => _channels.Values;
 
         /// <summary>
         /// Gets the simulation channel.
         /// </summary>
-        public IVCIChannel SimulationChannel => _RP1210cVehicleCommunicationInterface_cs_simulationChannel;
+        public IVCIChannel SimulationChannel => _simulationChannel;
     }
 }
