@@ -1080,8 +1080,7 @@ namespace CommServices.Services.Comms
 
             counter += valueByteLength;
 
-            var retVal = new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
-            return retVal;
+            return new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
         }
 
         /// <summary>
@@ -1112,8 +1111,7 @@ namespace CommServices.Services.Comms
 
             counter += valueByteLength;
 
-            var retVal = new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
-            return retVal;
+            return new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
         }
 
         /// <summary>
@@ -1174,8 +1172,7 @@ namespace CommServices.Services.Comms
             adjustedValue = (adjustedValue * properties.ScalarMultiplier) + properties.Offset;
             counter += valueByteLength;
 
-            var retVal = new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
-            return retVal;
+            return new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
         }
 
         /// <summary>
@@ -1199,8 +1196,7 @@ namespace CommServices.Services.Comms
                     valueByteLength);
                 counter += valueByteLength;
 
-                var retVal = new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
-                return retVal;
+                return new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
             }
             return null;
         }
@@ -1222,8 +1218,7 @@ namespace CommServices.Services.Comms
 
             counter += valueByteLength;
 
-            var retVal = new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
-            return retVal;
+            return new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = adjustedValue };
         }
 
         /// <summary>
@@ -1304,8 +1299,7 @@ namespace CommServices.Services.Comms
 
             counter += dataByteLength;
 
-            var retVal = new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = data };
-            return retVal;
+            return new ParameterValue { Id = properties.Id, Type = properties.DataType, Value = data };
         }
 
         #endregion
@@ -1330,8 +1324,7 @@ namespace CommServices.Services.Comms
         {
             // This blocks on Connect. It is meant to run under Task.Run and needs _controller and
             // _channelConfiguration to be set.
-            var connectionResult = _controller.VCIChannel.Connect(_channelConfiguration, default).Result;
-            return connectionResult;
+            return _controller.VCIChannel.Connect(_channelConfiguration, default).Result;
         }
         #endregion
 

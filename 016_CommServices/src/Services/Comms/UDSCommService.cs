@@ -884,8 +884,7 @@ namespace CommServices.Services.Comms
                     // The data starts at offset 3, after the service id and the 2-byte DID echo.
                     var position = 3;
 
-                    var paramValue = BuildParameterValue(parameter, ref position, payloadLWM);
-                    return paramValue;
+                    return BuildParameterValue(parameter, ref position, payloadLWM);
                 }
             }
 

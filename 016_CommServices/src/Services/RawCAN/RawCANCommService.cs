@@ -181,8 +181,7 @@ namespace CommServices.Services.RawCAN
         {
             // A J1939 request carries the PGN in three bytes, low byte first. For example, 0xFEEE
             // becomes EE FE 00.
-            byte[] payload = new byte[] { (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16) };
-            return payload;
+            return new byte[] { (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16) };
         }
 
         /// <summary>

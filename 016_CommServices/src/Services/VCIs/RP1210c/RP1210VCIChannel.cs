@@ -215,8 +215,7 @@ namespace CommServices.Services.VCIs.RP1210c
         {
             if (this.ConnectionRegistry.TryGet(connectionID, out RP1210ChannelWrapper channelWrapper))
             {
-                bool result = channelWrapper.IsConnected(connectionID);
-                return result;
+                return channelWrapper.IsConnected(connectionID);
             }
             return false;
         }
