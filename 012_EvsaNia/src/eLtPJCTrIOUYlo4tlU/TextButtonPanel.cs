@@ -8,7 +8,7 @@ using Common.Models;
 using Common;
 using static Strings.StringLookup;
 
-namespace eLtPJCTrIOUYlo4tlU;
+namespace SectionInputPanels;
 
 /// <summary>
 /// Panel pairing a text entry with a send button for a section row.
