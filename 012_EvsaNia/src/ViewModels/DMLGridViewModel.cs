@@ -1348,16 +1348,16 @@ namespace EvsaNia.ViewModels
             // DTDs are prohibited and no resolver is set, so an imported file cannot pull in
             // external entities or documents while it is being read.
             XmlReaderSettings readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-            string text1;
+            string groupXml;
             using (XmlReader reader = XmlReader.Create(fileName, readerSettings))
             {
                 // Only the first child element of the file's root element is kept and parsed
                 // again below (the export's indentation before it is skipped). Its attributes and
                 // children are read from that fragment alone.
-                text1 = XElement.Load(reader).Elements().First().ToString();
+                groupXml = XElement.Load(reader).Elements().First().ToString();
             }
             XmlDocument xmlDocument = new XmlDocument();
-            xmlDocument.LoadXml(text1);
+            xmlDocument.LoadXml(groupXml);
             XmlNodeList xnl = xmlDocument.ChildNodes;
             for (int i = 0; i < xnl[0].Attributes.Count; i++)
             {
