@@ -31,7 +31,7 @@ namespace EvsaNia
         /// <summary>
         /// Gets or sets the TitlebarTopAppContent
         /// </summary>
-        public ViewModel TitlebarTopAppContent { get; set; } = (ViewModel)new ViewModel();
+        public ViewModel TitlebarTopAppContent { get; set; } = new ViewModel();
 
         /// <summary>
         /// Gets the ApplicationContent
@@ -175,7 +175,7 @@ namespace EvsaNia
             // ImportExternalFile, the close handler and the work order mode reset all resolve it
             // by an empty key.
             ApplicationContext.ServiceLocator.Register<WorkOrderDashboardViewModel>(new WorkOrderDashboardViewModel());
-            ApplicationContext.ServiceLocator.Register<StatusbarViewModel>((StatusbarViewModel)statusbar);
+            ApplicationContext.ServiceLocator.Register<StatusbarViewModel>(statusbar);
             this.Status = (ViewModel)statusbar;
             ((StatusbarViewModel)this.Status).ConnectionStatus = Convert.ToString(Application.Current.Resources["EQUIPMENTDISCONNECTED"]);
             // The close is routed through MainWindow_Closing so the user must confirm, and
@@ -790,7 +790,7 @@ namespace EvsaNia
                                                 // case below takes over as the preferred tab.
                                                 if (RunLocation.Standalone == runLocation)
                                                 {
-                                                    preferredTab = tabMenuItem as TabMenuItemViewModel;
+                                                    preferredTab = tabMenuItem;
                                                 }
                                             }
                                             break;
@@ -801,7 +801,7 @@ namespace EvsaNia
                                             if (RunLocation.USHostedCloud == runLocation)
                                             {
                                                 tabMenuItem.IsEnabled = currentConnectedItem.IsConnected;
-                                                preferredTab = tabMenuItem as TabMenuItemViewModel;
+                                                preferredTab = tabMenuItem;
                                             }
                                             break;
                                         case "MonitoringViewModel":
@@ -1085,7 +1085,7 @@ namespace EvsaNia
                                             break;
                                         case "SpecialFeaturesViewModel":
                                             tabMenuItem.IsEnabled = currentConnectedItem.IsConnected;
-                                            preferredTab = tabMenuItem as TabMenuItemViewModel;
+                                            preferredTab = tabMenuItem;
                                             break;
                                         default:
                                             tabMenuItem.IsEnabled = false;
@@ -1117,7 +1117,7 @@ namespace EvsaNia
                                             break;
                                         case "SpecialFeaturesViewModel":
                                             tabMenuItem.IsEnabled = currentConnectedItem.IsConnected;
-                                            preferredTab = tabMenuItem as TabMenuItemViewModel;
+                                            preferredTab = tabMenuItem;
                                             break;
                                         default:
                                             tabMenuItem.IsEnabled = false;
@@ -1184,7 +1184,7 @@ namespace EvsaNia
                                                 // LORNETIA, Dataplate below sets the preferred tab.
                                                 if (currentConnectedItem.System.Id.StartsWith("GTIS5_ELFA3_V3_2"))
                                                 {
-                                                    preferredTab = tabMenuItem as TabMenuItemViewModel;
+                                                    preferredTab = tabMenuItem;
                                                 }
                                             }
                                             else
@@ -1196,7 +1196,7 @@ namespace EvsaNia
                                             if (currentConnectedItem.System.Id.Equals("GTIS5_LORNETIA"))
                                             {
                                                 tabMenuItem.IsEnabled = currentConnectedItem.IsConnected;
-                                                preferredTab = tabMenuItem as TabMenuItemViewModel;
+                                                preferredTab = tabMenuItem;
                                             }
                                             else
                                             {
@@ -1274,7 +1274,7 @@ namespace EvsaNia
                                     {
                                         case "SpecialFeaturesViewModel":
                                             tabMenuItem.IsEnabled = currentConnectedItem.IsConnected;
-                                            preferredTab = tabMenuItem as TabMenuItemViewModel;
+                                            preferredTab = tabMenuItem;
                                             break;
                                         default:
                                             tabMenuItem.IsEnabled = false;
@@ -1306,7 +1306,7 @@ namespace EvsaNia
                                             break;
                                         case "BatteryDashboardFeatureViewModel":
                                             tabMenuItem.IsEnabled = currentConnectedItem.IsConnected;
-                                            preferredTab = tabMenuItem as TabMenuItemViewModel;
+                                            preferredTab = tabMenuItem;
                                             break;
                                         default:
                                             // Any other NEXUS tab, for example tabs not named
@@ -1494,7 +1494,7 @@ namespace EvsaNia
             // goes while the import is still running.
             var tabWorkOrders = this.ApplicationContent.Items.OfType<TabMenuItemViewModel>()
                 .FirstOrDefault(item =>
-                (item.Content as CollectionItemViewModel).ViewModelType == "WorkOrdersViewModel");
+                item.Content.ViewModelType == "WorkOrdersViewModel");
             if (tabWorkOrders != null)
             {
                 this.ApplicationContent.ActiveItem = tabWorkOrders;

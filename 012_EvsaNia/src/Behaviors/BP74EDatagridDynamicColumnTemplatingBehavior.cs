@@ -69,8 +69,8 @@ namespace EvsaNia.Behaviors
                             // can be edited comes only from IsEditable.
                             dataGridColumn = new DataGridTemplateBindableColumn()
                             {
-                                CellTemplate = (DataTemplate)item.DataTemplate,
-                                CellEditingTemplate = (DataTemplate)item.DataTemplate,
+                                CellTemplate = item.DataTemplate,
+                                CellEditingTemplate = item.DataTemplate,
                                 Binding = new Binding(item.ColumnBindingPropertyName),
                                 IsReadOnly = !item.IsEditable
                             };

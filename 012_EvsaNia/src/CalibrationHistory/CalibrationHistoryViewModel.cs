@@ -387,7 +387,7 @@ namespace CalibrationHistory
           this.NotifyPropertyChanged("GridViewCalHistoryRemote");
         }
         this.TryInvokeActiveDispatcher(new Action(this.CloseIndicator));
-        remote = (DataTable) null;
+        remote = null;
       }
       catch (Exception ex)
       {

@@ -43,7 +43,7 @@ namespace EvsaNia.ViewModels
                     new Argument { Name = "displayName", Value = displayName, Type = "string" },
                     new Argument { Name = "displayOrder", Value = displayOrder, Type = "int" } 
                 };
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Entered ", _className, (string)ViewModelType, arguments, null, null), LogLevel.MINIMAL);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Entered ", _className, ViewModelType, arguments, null, null), LogLevel.MINIMAL);
             }
             Network = network;
             DisplayName = displayName;
@@ -60,7 +60,7 @@ namespace EvsaNia.ViewModels
                 _dialogService = new ZenvivanDialogService();
             }
            
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Exiting ", _className, (string)ViewModelType, null, null, null), LogLevel.MINIMAL);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Exiting ", _className, ViewModelType, null, null, null), LogLevel.MINIMAL);
         }
 
         private string _className;

@@ -46,7 +46,7 @@ namespace EvsaNia.ViewModels
             string engineStr = "DL3";
             string endOfTractorStr = "DL5";
             string esPanelStr = "DL6";
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Entered ", _className, (string)ViewModelType, null, null, null), LogLevel.MINIMAL);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Entered ", _className, ViewModelType, null, null, null), LogLevel.MINIMAL);
             try
             {
                 engineStr = Application.Current.Resources["DL3NETWORKNAME"] as string;
@@ -57,7 +57,7 @@ namespace EvsaNia.ViewModels
             }
             catch (System.Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, (string)ViewModelType, null, null, ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, ViewModelType, null, null, ex), LogLevel.ERROR);
             }
             // Create engine network view model
             Items.Add(new BP74ENetworkViewModel(BP74ENetwork.DL3, engineStr, displayOrder: 0));
@@ -73,7 +73,7 @@ namespace EvsaNia.ViewModels
 
             // Build connection configurator
             ConnectionConfigurator = new BP74EControllerConnectionConfigurator("BP74E", this);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Exiting ", _className, (string)ViewModelType, null, null, null), LogLevel.MINIMAL);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Exiting ", _className, ViewModelType, null, null, null), LogLevel.MINIMAL);
         }
 
         /// <summary>

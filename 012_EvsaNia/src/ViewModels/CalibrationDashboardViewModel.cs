@@ -967,7 +967,7 @@ namespace EvsaNia.ViewModels
                 // here never holds. Its text is in any case overwritten just below.
                 if (_calibrationUpdateStatus.RevisonCalType == RevisonCalType.ReplacementCalibration)
                 {
-                    LabelNewSCMCodeAvailable = String.Format((String)Application.Current.Resources["NEW_REPLACEMENT_AVAILABLE_TO_INSTALL"], (String)_labelCurrentSCMCode, _calibrationUpdateStatus.AvailableRevisionCode);
+                    LabelNewSCMCodeAvailable = String.Format((String)Application.Current.Resources["NEW_REPLACEMENT_AVAILABLE_TO_INSTALL"], _labelCurrentSCMCode, _calibrationUpdateStatus.AvailableRevisionCode);
                 }
 
                 // A local copy changes both the button text and the message, from

@@ -466,7 +466,7 @@ namespace EvsaNia.ViewModels
 
                                     // The client-specific code replaces any ErrorCode stored by
                                     // the boot or bad-state branches above.
-                                    base.ErrorCode = (int)e.SystemConnectionResult.ClientSpecificErrorCode;
+                                    base.ErrorCode = e.SystemConnectionResult.ClientSpecificErrorCode;
                                     currentMessageType = MessageType.Error;
                                     // Allow the user to view any stored fault codes, if they desire.
                                     _canProceedWithConnection = true;

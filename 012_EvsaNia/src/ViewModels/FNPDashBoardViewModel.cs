@@ -95,7 +95,7 @@ namespace EvsaNia.ViewModels
         public bool IsBlurred
         {
             get { return isBlurred; }
-            set { SetPropertyValue(ref isBlurred, (bool)value, true, "IsBlurred", false); }
+            set { SetPropertyValue(ref isBlurred, value, true, "IsBlurred", false); }
         }
 
         //Added for using across the application

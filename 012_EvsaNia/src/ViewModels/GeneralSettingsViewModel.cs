@@ -266,7 +266,7 @@ namespace EvsaNia.ViewModels
                     }
 
                     //Setting language selection
-                    SelectedLanguage = LanguageObservableCollection.Where(x => x.Id == (string)EvsaNia.Common.GlobalData.SelectedLanguage).ToList().FirstOrDefault();
+                    SelectedLanguage = LanguageObservableCollection.Where(x => x.Id == EvsaNia.Common.GlobalData.SelectedLanguage).ToList().FirstOrDefault();
 
                     //Setting unit family selection
                     EvsaNia.Common.GlobalData.UserPreferences.Preferences.TryGetValue("UnitsSystem", out Preference selectedUnitPreference);

@@ -74,7 +74,7 @@ namespace EvsaNia.ViewModels
             try
             {
                 ViewModelType = "WorkorderProgressDialogContext";
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Entered ", _className, (string)ViewModelType, null, null, null), LogLevel.MINIMAL);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Entered ", _className, ViewModelType, null, null, null), LogLevel.MINIMAL);
                 OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["CANCEL"].ToString());
                 OverrideButtonVisibility(DialogResult.OK, false);
                 _workorderDashboardViewModel = workorderDashboardVM;
@@ -93,10 +93,10 @@ namespace EvsaNia.ViewModels
             }
             catch (Exception ex)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, (string)ViewModelType, null, null, ex), LogLevel.ERROR);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, ViewModelType, null, null, ex), LogLevel.ERROR);
                 Result = DialogResult.OK;
             }
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Exiting ", _className, (string)ViewModelType, null, null, null), LogLevel.MINIMAL);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Exiting ", _className, ViewModelType, null, null, null), LogLevel.MINIMAL);
         }
 
         protected override bool OnCanExecute_CancelCommand(object commandParameter)

@@ -37,7 +37,7 @@ namespace EvsaNia.ViewModels
             : base(string.Empty, MessageType.Default, ResultSelectionOptions.Cancel, DialogResult.Cancel)
         {
             ViewModelType = "WorkorderTemplateCreationDialogContext";
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Entered ", _className, (string)ViewModelType, null, null, null), LogLevel.MINIMAL);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Entered ", _className, ViewModelType, null, null, null), LogLevel.MINIMAL);
             OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["CONFIRM"].ToString());
             OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["CANCEL"].ToString());
             _workorderDashboardViewModel = workorderDashboardVM;
@@ -51,7 +51,7 @@ namespace EvsaNia.ViewModels
 
             SetDialogTitle("NEW_SCM_TEMPLATE");
             WindowSize = new Size(672, 480);
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Exiting ", _className, (string)ViewModelType, null, null, null), LogLevel.MINIMAL);
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.MINIMAL, "Exiting ", _className, ViewModelType, null, null, null), LogLevel.MINIMAL);
 
         }
 
