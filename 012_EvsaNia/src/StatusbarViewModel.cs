@@ -66,8 +66,7 @@ namespace EvsaNia
             // AppVersion is based on Major.Minor.Build
             Version appVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             AppVersion = string.Format("v{0}.{1}.{2}", appVersion.Major, appVersion.Minor, appVersion.Build);
-            var healthStatus = new ControllerHeathMonitorViewModel();
-            HealthStatus = healthStatus;
+            HealthStatus = new ControllerHeathMonitorViewModel();
             // Subscribes for the life of the app object with no matching unsubscribe, so this view
             // model stays reachable as long as the app instance does.
             App.Instance.LanguageChangedEvent += Instance_LanguageChangedEvent;

@@ -227,8 +227,7 @@ namespace CalibrationHistory
         this.LocalHistoryVisibility = Visibility.Collapsed;
         // A non-null argument opens the dialog on the online tab only: the local tab is collapsed,
         // and the method's result is whatever the online fetch reports.
-        bool loaded = await this.PopulateResult(CalibrationHistoryViewModel.HistorySource.Online);
-        result = loaded;
+        result = await this.PopulateResult(CalibrationHistoryViewModel.HistorySource.Online);
         // The backing field is set directly here; SelectedIndex is announced once after both
         // branches.
         this.selectedIndex = 1;
@@ -273,8 +272,7 @@ namespace CalibrationHistory
           this.SelectedIndex = 0;
           break;
         case CalibrationHistoryViewModel.HistorySource.Online:
-          bool onlineResult = await this.PopulateOnlineResultAsync();
-          result = onlineResult;
+          result = await this.PopulateOnlineResultAsync();
           this.SelectedIndex = 1;
           break;
       }

@@ -324,8 +324,7 @@ namespace EvsaNia.ViewModels
                 // progress 30 of maximum 60 gives 50, and 33.9 of 100 gives 33. MaxValue comes
                 // from the last Initialized event, or 100 before one arrives, and is expected to
                 // be non-zero.
-                int displayPercent = (int)((e.ProgressValue * 100.0) / this.MaxValue);
-                this.DisplayProgress = displayPercent;
+                this.DisplayProgress = (int)((e.ProgressValue * 100.0) / this.MaxValue);
 
                 // Special group of messages for showing the channel or vehicle interface ID.
                 string detailsMessage = string.Empty;

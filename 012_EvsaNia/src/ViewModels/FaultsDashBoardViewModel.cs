@@ -1058,8 +1058,7 @@ namespace EvsaNia.ViewModels
                 var snapshotview = new SnapshotView();
                 //pass owner to window
                 snapshotview.Owner = Application.Current.MainWindow;
-                var faultSnapshotViewModel = new FaultSnapshotViewModel(selectedDTCCOde);
-                snapshotview.DataContext = faultSnapshotViewModel;
+                snapshotview.DataContext = new FaultSnapshotViewModel(selectedDTCCOde);
                 // The snapshot window is modal and owned by the main window, so this call returns
                 // only when it is closed.
                 snapshotview.ShowDialog();
