@@ -72,7 +72,7 @@ namespace EvsaNia.ViewModels
                             alertMessageViewModel.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                             // Error code for a rejected password, distinct from the
                             // unexpected-failure codes used in the catch block.
-                            alertMessageViewModel.ErrorCode = 218182915;
+                            alertMessageViewModel.ErrorCode = (int)MLSErrorCodes.Incorrect_Password_to_Unlock;
                             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Settings", message, string.Format("{0}", alertMessageViewModel.ErrorCode));
 
                             ZenvivanDialogService alertService = new ZenvivanDialogService();
@@ -119,7 +119,7 @@ namespace EvsaNia.ViewModels
 
                     alertMessageViewModel.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                     //Valid error code of less than max uint32 limit should be only used in ErrorCode.
-                    alertMessageViewModel.ErrorCode = 218182913;
+                    alertMessageViewModel.ErrorCode = (int)MLSErrorCodes.Error_Locking_Password;
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Settings", message, string.Format("{0}", alertMessageViewModel.ErrorCode));
 
                     //Opens up popup informing user the operation has failed
@@ -139,7 +139,7 @@ namespace EvsaNia.ViewModels
 
                     alertMessageViewModel.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                     //Valid error code of less than max uint32 limit should be only used in ErrorCode.
-                    alertMessageViewModel.ErrorCode = 218182914;
+                    alertMessageViewModel.ErrorCode = (int)MLSErrorCodes.Error_Unlocking_Password;
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Settings", message, string.Format("{0}", alertMessageViewModel.ErrorCode));
 
                     //Opens up popup informing user the operation has failed
@@ -212,7 +212,7 @@ namespace EvsaNia.ViewModels
 
                 alertMessageViewModel.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                 //Valid error code of less than max uint32 limit should be only used in ErrorCode.
-                alertMessageViewModel.ErrorCode = 218182657;
+                alertMessageViewModel.ErrorCode = (int)MLSErrorCodes.Error_Disabling_Password;
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Settings", message, string.Format("{0}", alertMessageViewModel.ErrorCode));
 
                 //Opens up popup informing user the operation has failed

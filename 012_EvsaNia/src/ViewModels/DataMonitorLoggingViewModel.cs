@@ -678,7 +678,7 @@ namespace EvsaNia.ViewModels
                     var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                     contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                     contxt.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
-                    contxt.ErrorCode = 50405891;
+                    contxt.ErrorCode = (int)DMLErrorCodes.FileBlocked;
                     // Add file-blocked log to Activity log
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                     _dialogService.CreateDialog(contxt).ShowDialog();
@@ -692,7 +692,7 @@ namespace EvsaNia.ViewModels
                     var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                     contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                     contxt.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
-                    contxt.ErrorCode = 50405889;
+                    contxt.ErrorCode = (int)DMLErrorCodes.InvalidFile;
                     //Add error +ve log to Activity log
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                     _dialogService.CreateDialog(contxt).ShowDialog();
@@ -731,7 +731,7 @@ namespace EvsaNia.ViewModels
                         var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                         contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                         contxt.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
-                        contxt.ErrorCode = 50405889;
+                        contxt.ErrorCode = (int)DMLErrorCodes.InvalidFile;
                         //Add error +ve log to Activity log
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                         _dialogService.CreateDialog(contxt).ShowDialog();
@@ -800,7 +800,7 @@ namespace EvsaNia.ViewModels
                                     var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                                     contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                                     contxt.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
-                                    contxt.ErrorCode = 50405889;
+                                    contxt.ErrorCode = (int)DMLErrorCodes.InvalidFile;
                                     //Add error +ve log to Activity log
                                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                                     _dialogService.CreateDialog(contxt).ShowDialog();
@@ -819,7 +819,7 @@ namespace EvsaNia.ViewModels
                             var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                             contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                             contxt.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
-                            contxt.ErrorCode = 50405889;
+                            contxt.ErrorCode = (int)DMLErrorCodes.InvalidFile;
                             //Add error +ve log to Activity log
                             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                             _dialogService.CreateDialog(contxt).ShowDialog();
@@ -867,7 +867,7 @@ namespace EvsaNia.ViewModels
                     var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                     contxt.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
                     contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    contxt.ErrorCode = 50405890;
+                    contxt.ErrorCode = (int)DMLErrorCodes.FileFromDifferentController;
                     //Add error +ve log to Activity log
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                     _dialogService = new ZenvivanDialogService();
@@ -1185,7 +1185,7 @@ namespace EvsaNia.ViewModels
                         var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                         contxt.DialogTitle = Application.Current.Resources["MONITORING_FAILED"].ToString();
                         contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        contxt.ErrorCode = 50405377;
+                        contxt.ErrorCode = (int)DMLErrorCodes.MonitoringFailed;
                         //Add error_code log to Activity log
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                         _dialogService = new ZenvivanDialogService();
@@ -1428,7 +1428,7 @@ namespace EvsaNia.ViewModels
                 var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                 contxt.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                contxt.ErrorCode = 50332161;
+                contxt.ErrorCode = (int)DMLErrorCodes.NoSpace;
                 //Add error_code log to Activity log
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
@@ -1443,7 +1443,7 @@ namespace EvsaNia.ViewModels
                 var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                 contxt.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                contxt.ErrorCode = 50332673;
+                contxt.ErrorCode = (int)DMLErrorCodes.IOException;
                 //Add error_code log to Activity log
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
@@ -1458,7 +1458,7 @@ namespace EvsaNia.ViewModels
                 var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                 contxt.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                contxt.ErrorCode = 50332162;
+                contxt.ErrorCode = (int)DMLErrorCodes.NoPermission;
                 //Add error_code log to Activity log
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
@@ -2028,7 +2028,7 @@ namespace EvsaNia.ViewModels
                 var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                 contxt.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                contxt.ErrorCode = 50332161;
+                contxt.ErrorCode = (int)DMLErrorCodes.NoSpace;
                 //Add error_code log to Activity log
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
@@ -2042,7 +2042,7 @@ namespace EvsaNia.ViewModels
                 var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                 contxt.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                contxt.ErrorCode = 50332673;
+                contxt.ErrorCode = (int)DMLErrorCodes.IOException;
                 //Add error_code log to Activity log
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
@@ -2057,7 +2057,7 @@ namespace EvsaNia.ViewModels
                 var contxt = new ZenvivanDialogContextViewModel(headerMsg, MessageType.Warn, ResultSelectionOptions.OK, DialogResult.OK);
                 contxt.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 contxt.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                contxt.ErrorCode = 50332162;
+                contxt.ErrorCode = (int)DMLErrorCodes.NoPermission;
                 //Add error_code log to Activity log
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("DataMonitor", headerMsg, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();

@@ -365,7 +365,7 @@ namespace EvsaNia.ViewModels
                         ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(errorMessage, MessageType.Error, ResultSelectionOptions.OKCancel, DialogResult.NoButtonClicked);
                         dialogDataContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                         dialogDataContext.OverrideButtonDisplayText(DialogResult.NoButtonClicked, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        dialogDataContext.ErrorCode = 218182657;
+                        dialogDataContext.ErrorCode = (int)MLSErrorCodes.Error_Disabling_Password;
 
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Settings", errorMessage, string.Format("{0}", dialogDataContext.ErrorCode));
                         ZenvivanDialogService dialogServiceFailMaster = new ZenvivanDialogService();
@@ -485,7 +485,7 @@ namespace EvsaNia.ViewModels
                             ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(passwordValidationError, MessageType.Error, ResultSelectionOptions.OKCancel, DialogResult.NoButtonClicked);
                             dialogDataContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                             dialogDataContext.OverrideButtonDisplayText(DialogResult.NoButtonClicked, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                            dialogDataContext.ErrorCode = 218182915;
+                            dialogDataContext.ErrorCode = (int)MLSErrorCodes.Incorrect_Password_to_Unlock;
                             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Settings", passwordValidationError, string.Format("{0}", dialogDataContext.ErrorCode));
                             ZenvivanDialogService dialogService = new ZenvivanDialogService();
                             dialogService.CreateDialog(dialogDataContext).ShowDialog();
@@ -554,7 +554,7 @@ namespace EvsaNia.ViewModels
                     ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(lockmsg, MessageType.Error, ResultSelectionOptions.OKCancel, DialogResult.NoButtonClicked);
                     dialogDataContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                     dialogDataContext.OverrideButtonDisplayText(DialogResult.NoButtonClicked, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    dialogDataContext.ErrorCode = 218182914;
+                    dialogDataContext.ErrorCode = (int)MLSErrorCodes.Error_Unlocking_Password;
 
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Settings", lockmsg, string.Format("{0}", dialogDataContext.ErrorCode));
                     ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -569,7 +569,7 @@ namespace EvsaNia.ViewModels
                     ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(unLockedMsg, MessageType.Error, ResultSelectionOptions.OKCancel, DialogResult.NoButtonClicked);
                     dialogDataContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                     dialogDataContext.OverrideButtonDisplayText(DialogResult.NoButtonClicked, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    dialogDataContext.ErrorCode = 218182913;
+                    dialogDataContext.ErrorCode = (int)MLSErrorCodes.Error_Locking_Password;
 
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Settings", unLockedMsg, string.Format("{0}", dialogDataContext.ErrorCode));
                     ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -646,7 +646,7 @@ namespace EvsaNia.ViewModels
                             ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(newconfirmMsg, MessageType.Error, ResultSelectionOptions.OKCancel, DialogResult.NoButtonClicked);
                             dialogDataContext.DialogTitle = Application.Current.Resources["PWD_MISMATCH_ERR"].ToString();
                             dialogDataContext.OverrideButtonDisplayText(DialogResult.NoButtonClicked, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                            dialogDataContext.ErrorCode = 218182404;
+                            dialogDataContext.ErrorCode = (int)MLSErrorCodes.Password_Mismatch;
                             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Settings", newconfirmMsg, string.Format("{0}", dialogDataContext.ErrorCode));
                             ZenvivanDialogService dialogService = new ZenvivanDialogService();
                             dialogService.CreateDialog(dialogDataContext).ShowDialog();
@@ -664,7 +664,7 @@ namespace EvsaNia.ViewModels
                         ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(unLockedMsg, MessageType.Error, ResultSelectionOptions.OKCancel, DialogResult.NoButtonClicked);
                         dialogDataContext.DialogTitle = Application.Current.Resources["INVALIDPASS"].ToString();
                         dialogDataContext.OverrideButtonDisplayText(DialogResult.NoButtonClicked, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        dialogDataContext.ErrorCode = 218182403;
+                        dialogDataContext.ErrorCode = (int)MLSErrorCodes.Invalid_Password_Pattern;
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Settings", unLockedMsg, string.Format("{0}", dialogDataContext.ErrorCode));
                         ZenvivanDialogService dialogService = new ZenvivanDialogService();
                         dialogService.CreateDialog(dialogDataContext).ShowDialog();
@@ -681,7 +681,7 @@ namespace EvsaNia.ViewModels
                     ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(newconfirmMsg, MessageType.Error, ResultSelectionOptions.OKCancel, DialogResult.NoButtonClicked);
                     dialogDataContext.DialogTitle = Application.Current.Resources["PWD_MISMATCH_ERR"].ToString();
                     dialogDataContext.OverrideButtonDisplayText(DialogResult.NoButtonClicked, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    dialogDataContext.ErrorCode = 218182404;
+                    dialogDataContext.ErrorCode = (int)MLSErrorCodes.Password_Mismatch;
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Settings", newconfirmMsg, string.Format("{0}", dialogDataContext.ErrorCode));
                     ZenvivanDialogService dialogService = new ZenvivanDialogService();
                     dialogService.CreateDialog(dialogDataContext).ShowDialog();
@@ -697,7 +697,7 @@ namespace EvsaNia.ViewModels
                     ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(newconfirmMsg, MessageType.Error, ResultSelectionOptions.OKCancel, DialogResult.NoButtonClicked);
                     dialogDataContext.DialogTitle = Application.Current.Resources["PWD_MISMATCH_ERR"].ToString();
                     dialogDataContext.OverrideButtonDisplayText(DialogResult.NoButtonClicked, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    dialogDataContext.ErrorCode = 218182404;
+                    dialogDataContext.ErrorCode = (int)MLSErrorCodes.Password_Mismatch;
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Settings", newconfirmMsg, string.Format("{0}", dialogDataContext.ErrorCode));
                     ZenvivanDialogService dialogService = new ZenvivanDialogService();
                     dialogService.CreateDialog(dialogDataContext).ShowDialog();
@@ -719,7 +719,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(apStr, MessageType.Error, ResultSelectionOptions.OKCancel, DialogResult.NoButtonClicked);
                 dialogDataContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 dialogDataContext.OverrideButtonDisplayText(DialogResult.NoButtonClicked, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                dialogDataContext.ErrorCode = 218182401;
+                dialogDataContext.ErrorCode = (int)MLSErrorCodes.Error_Applying_Password;
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Settings", apStr, string.Format("{0}", dialogDataContext.ErrorCode));
                 ZenvivanDialogService dialogService = new ZenvivanDialogService();
                 dialogService.CreateDialog(dialogDataContext).ShowDialog();

@@ -1255,7 +1255,7 @@ namespace EvsaNia.ViewModels
                     MessageType.Information);
 
 
-                calnrFailedpopup.ErrorCode = 33624586;
+                calnrFailedpopup.ErrorCode = (int)ZenvivanCalibrationErrorCodes.ERROR_IN_SNR;
                 calnrFailedpopup.DialogTitle = Application.Current.Resources["OPERATION_FAILED"]
                 .ToString();
 

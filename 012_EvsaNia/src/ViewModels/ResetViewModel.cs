@@ -189,7 +189,7 @@ namespace EvsaNia.ViewModels
 					ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(msg, MessageType.DANGER, ResultSelectionOptions.Single_Close);
 					dialogDataContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
 					dialogDataContext.OverrideButtonDisplayText(DialogResult.CLOSE, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-					dialogDataContext.ErrorCode = 218182913;
+					dialogDataContext.ErrorCode = (int)MLSErrorCodes.Error_Locking_Password;
 					ApplicationContext.ServiceLocator.GetInstance<Applications.Core.IActivityLogger>().Log<string>("Workorder", msg,
 													string.Format("{0}", dialogDataContext.ErrorCode));
 					ZenvivanDialogService viewService = new ZenvivanDialogService();
@@ -203,7 +203,7 @@ namespace EvsaNia.ViewModels
 					ZenvivanDialogContextViewModel dialogDataContext = new ZenvivanDialogContextViewModel(msg, MessageType.DANGER, ResultSelectionOptions.Single_Close);
 					dialogDataContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
 					dialogDataContext.OverrideButtonDisplayText(DialogResult.CLOSE, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-					dialogDataContext.ErrorCode = 218182914;
+					dialogDataContext.ErrorCode = (int)MLSErrorCodes.Error_Unlocking_Password;
 					ApplicationContext.ServiceLocator.GetInstance<Applications.Core.IActivityLogger>().Log<string>("Workorder", msg,
 													string.Format("{0}", dialogDataContext.ErrorCode));
 					ZenvivanDialogService viewService = new ZenvivanDialogService();

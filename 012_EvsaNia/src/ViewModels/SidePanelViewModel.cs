@@ -1265,7 +1265,7 @@ namespace EvsaNia.ViewModels
                                 ZenvivanDialogContextViewModel dialogContext = new ZenvivanDialogContextViewModel(ErrorMessage, MessageType.Error, ResultSelectionOptions.OverrideClose, DialogResult.Cancel);
                                 dialogContext.DialogTitle = Application.Current.Resources["PWD_MISMATCH_ERR"].ToString();
                                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                                dialogContext.ErrorCode = 218182404;
+                                dialogContext.ErrorCode = (int)MLSErrorCodes.Password_Mismatch;
                                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Settings", ErrorMessage, $"{dialogContext.ErrorCode}");
                                 ZenvivanDialogService dialogSevice = new ZenvivanDialogService();
                                 dialogSevice.CreateDialog(dialogContext).ShowDialog();
@@ -1279,7 +1279,7 @@ namespace EvsaNia.ViewModels
                             ZenvivanDialogContextViewModel dialogContext = new ZenvivanDialogContextViewModel(ErrorMessage, MessageType.Error, ResultSelectionOptions.OverrideClose, DialogResult.Cancel);
                             dialogContext.DialogTitle = Application.Current.Resources["INVALIDPASS"].ToString();
                             dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                            dialogContext.ErrorCode = 218182403;
+                            dialogContext.ErrorCode = (int)MLSErrorCodes.Invalid_Password_Pattern;
                             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Settings", ErrorMessage, $"{dialogContext.ErrorCode}");
                             ZenvivanDialogService dialogSevice = new ZenvivanDialogService();
                             dialogSevice.CreateDialog(dialogContext).ShowDialog();
@@ -1293,7 +1293,7 @@ namespace EvsaNia.ViewModels
                         ZenvivanDialogContextViewModel dialogContext = new ZenvivanDialogContextViewModel(ErrorMessage, MessageType.Error, ResultSelectionOptions.OverrideClose, DialogResult.Cancel);
                         dialogContext.DialogTitle = Application.Current.Resources["PWD_MISMATCH_ERR"].ToString();
                         dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        dialogContext.ErrorCode = 218182404;
+                        dialogContext.ErrorCode = (int)MLSErrorCodes.Password_Mismatch;
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Settings", ErrorMessage, $"{dialogContext.ErrorCode}");
                         ZenvivanDialogService dialogSevice = new ZenvivanDialogService();
                         dialogSevice.CreateDialog(dialogContext).ShowDialog();
@@ -1508,7 +1508,7 @@ namespace EvsaNia.ViewModels
                         ZenvivanDialogContextViewModel dialogContext = new ZenvivanDialogContextViewModel(errMsg, MessageType.Error, ResultSelectionOptions.OverrideClose, DialogResult.Cancel);
                         dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                         dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        dialogContext.ErrorCode = 218182402;
+                        dialogContext.ErrorCode = (int)MLSErrorCodes.Error_Saving_One_Or_More_Passwords;
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Settings", errMsg, $"{dialogContext.ErrorCode}");
                         ZenvivanDialogService dialogSevice = new ZenvivanDialogService();
                         dialogSevice.CreateDialog(dialogContext).ShowDialog();
@@ -1693,7 +1693,7 @@ namespace EvsaNia.ViewModels
                         ZenvivanDialogContextViewModel dialogContext = new ZenvivanDialogContextViewModel(errMsg, MessageType.Error, ResultSelectionOptions.OverrideClose, DialogResult.Cancel);
                         dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                         dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        dialogContext.ErrorCode = 218182402;
+                        dialogContext.ErrorCode = (int)MLSErrorCodes.Error_Saving_One_Or_More_Passwords;
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Settings", errMsg, $"{dialogContext.ErrorCode}");
                         ZenvivanDialogService dialogSevice = new ZenvivanDialogService();
                         dialogSevice.CreateDialog(dialogContext).ShowDialog();

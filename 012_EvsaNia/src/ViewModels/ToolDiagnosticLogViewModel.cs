@@ -226,7 +226,7 @@ namespace EvsaNia.ViewModels
             ZenvivanDialogContextViewModel dialogContext = new ZenvivanDialogContextViewModel(warningMessageDisplay!, MessageType.Error, ResultSelectionOptions.OkOption, DialogResult.Ok);
             // 0x0B000201 identifies disk-full failures in the activity log; generic failures use
             // 0x0B000202.
-            dialogContext.ErrorCode = 0x0B000201;
+            dialogContext.ErrorCode = (int)ToolDiagnosticLogErrorCodes.DISK_FULL;
             dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"]!.ToString();
             // The error code is logged as a decimal string through string interpolation, so it
             // appears as 184549889, not in hex.
@@ -244,7 +244,7 @@ namespace EvsaNia.ViewModels
             warningMessageDisplay = Application.Current.Resources["UNKNOWN_ERROR_COLLECTLOGS_DESCRITPION"].ToString();
             ZenvivanDialogContextViewModel dialogContext = new ZenvivanDialogContextViewModel(warningMessageDisplay!, MessageType.Error, ResultSelectionOptions.OkOption, DialogResult.Ok);
             dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"]!.ToString();
-            dialogContext.ErrorCode = 0x0B000202;
+            dialogContext.ErrorCode = (int)ToolDiagnosticLogErrorCodes.GENERIC_EXCEPTION;
             // Logs 184549890, the decimal form of 0x0B000202.
             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>("").Log("Tool Diagnostic Log", warningMessageDisplay!, $"{dialogContext.ErrorCode}");
             var dialog = new ZenvivanDialogService().CreateDialog(dialogContext);

@@ -1491,7 +1491,7 @@ namespace EvsaNia.ViewModels
                         var msg = string.Format(Application.Current.Resources["SEND_TO_SCM_UNKNOWN_ERROR"].ToString(), _selectedTemplate.TName);
                         var opFailedDialog = new ZenvivanDialogContextViewModel(msg, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                         opFailedDialog.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        opFailedDialog.ErrorCode = 151098113;
+                        opFailedDialog.ErrorCode = (int)WorkorderErrorCodes.SEND_TO_SCM_UNKNOWN_ERROR;
                         opFailedDialog.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", msg, $"{opFailedDialog.ErrorCode}");
                         dialogService.CreateDialog(opFailedDialog).ShowDialog();
@@ -1511,7 +1511,7 @@ namespace EvsaNia.ViewModels
                             if (PostWriteResults != null && PostWriteResults.Count > 0)
                             {
                                 var transferFailedDialogContext = new TemplateTransferFailedDialogContext(Application.Current.Resources["SEND_TO_SCM_PARAMETER_WRITE_FAILED_HEADER"].ToString(), Application.Current.Resources["SEND_TO_SCM_PARAMETER_WRITE_FAILED_FOOTER"].ToString(), PostWriteResults, MessageType.Error);
-                                transferFailedDialogContext.ErrorCode = 151098114;
+                                transferFailedDialogContext.ErrorCode = (int)WorkorderErrorCodes.SEND_TO_SCM_PARAMETER_WRITE_FAILED;
                                 transferFailedDialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                                 dialogService.CreateDialog(transferFailedDialogContext).ShowDialog();
                             }
@@ -1533,7 +1533,7 @@ namespace EvsaNia.ViewModels
                         var msg = Application.Current.Resources["TEMPLATE_TRANSFER_FAILED_AS_VEHICLE_SPEED_DETECTED"].ToString();
                         var opFailedDialog = new ZenvivanDialogContextViewModel(msg, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                         opFailedDialog.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        opFailedDialog.ErrorCode = 151098115;
+                        opFailedDialog.ErrorCode = (int)WorkorderErrorCodes.VEHICLE_SPEED_IS_GREATER_THAN_ZERO;
                         opFailedDialog.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", msg, $"{opFailedDialog.ErrorCode}");
                         dialogService.CreateDialog(opFailedDialog).ShowDialog();
@@ -1555,7 +1555,7 @@ namespace EvsaNia.ViewModels
                     var msg = Application.Current.Resources["MLS_LOCKED_ERROR"].ToString();
                     var opFailedDialog = new ZenvivanDialogContextViewModel(msg, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                     opFailedDialog.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    opFailedDialog.ErrorCode = 151073026;
+                    opFailedDialog.ErrorCode = (int)WorkorderErrorCodes.MLS_LOCKED;
                     opFailedDialog.DialogTitle = Application.Current.Resources["READ_ONLY_MODE"].ToString();
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", msg, $"{opFailedDialog.ErrorCode}");
                     dialogService.CreateDialog(opFailedDialog).ShowDialog();
@@ -1611,7 +1611,7 @@ namespace EvsaNia.ViewModels
                             {
                                 var failureMessage = string.Format(Application.Current.Resources["FILE_ALREADY_EXIST"].ToString(), item.TName);
                                 var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.YesNo, DialogResult.No);
-                                dialogContext.ErrorCode = (int)(151097858);
+                                dialogContext.ErrorCode = (int)WorkorderErrorCodes.EXPORT_TEMPLATE_ALREADY_EXIST;
                                 dialogContext.DialogTitle = Application.Current.Resources["EXPORT_FAILED"].ToString();
                                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                                 // An existing file is overwritten only when the prompt returns OK.
@@ -1741,7 +1741,7 @@ namespace EvsaNia.ViewModels
                             {
                                 var failureMessage = string.Format(Application.Current.Resources["OVERRIDE_TEMPLATE"].ToString(), templateResult.Item1);
                                 var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.YesNo, DialogResult.No);
-                                dialogContext.ErrorCode = (int)(151097603);
+                                dialogContext.ErrorCode = (int)WorkorderErrorCodes.OVERRIDE_TEMPLATE;
                                 dialogContext.DialogTitle = Application.Current.Resources["IMPORT_FAILED_TITLE"].ToString();
                                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                                 if (new ZenvivanDialogService().CreateDialog(dialogContext).ShowDialog() != DialogResult.OK)
@@ -2053,7 +2053,7 @@ namespace EvsaNia.ViewModels
                         {
                             CreateImageFailedParamDialogContext createImageFailedParamDialogContext = new CreateImageFailedParamDialogContext(impFailedParams, WorkOrderImage?.IName)
                             {
-                                ErrorCode = 151093254
+                                ErrorCode = (int)WorkorderErrorCodes.CREATE_IMAGE_READ_FAILED
                             };
                             var zenvivanDialogService5 = new ZenvivanDialogService();
                             createImageFailedParamDialogContext.DialogTitle = Application.Current.Resources["SYSTEM_MSG"].ToString();
@@ -2096,7 +2096,7 @@ namespace EvsaNia.ViewModels
                         var failureMessage = Application.Current.Resources["UNKNOWN_ERROR_IN_CREATING_IMAGE"].ToString();
                         var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                         dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        dialogContext.ErrorCode = 151093249;
+                        dialogContext.ErrorCode = (int)WorkorderErrorCodes.UNKNOWN_ERROR_IN_CREATING_IMAGE;
                         dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                         new ZenvivanDialogService().CreateDialog(dialogContext).ShowDialog();
@@ -2237,7 +2237,7 @@ namespace EvsaNia.ViewModels
                         {
                             CreateImageFailedParamDialogContext createImageFailedParamDialogContext = new CreateImageFailedParamDialogContext(impFailedParams, WorkOrderImage?.IName)
                             {
-                                ErrorCode = 151093254
+                                ErrorCode = (int)WorkorderErrorCodes.CREATE_IMAGE_READ_FAILED
                             };
                             var zenvivanDialogService5 = new ZenvivanDialogService();
                             createImageFailedParamDialogContext.DialogTitle = Application.Current.Resources["SYSTEM_MSG"].ToString();
@@ -2264,7 +2264,7 @@ namespace EvsaNia.ViewModels
                     var failureMessage = Application.Current.Resources["UNKNOWN_ERROR_IN_CREATING_WORKORDER"].ToString();
                     var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                     dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    dialogContext.ErrorCode = 151077121;
+                    dialogContext.ErrorCode = (int)WorkorderErrorCodes.UNKNOWN_ERROR_IN_CREATING_WORKORDER;
                     dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                     _dialogService.CreateDialog(dialogContext).ShowDialog();
@@ -2331,7 +2331,7 @@ namespace EvsaNia.ViewModels
                 var failureMessage = Application.Current.Resources["UNKNOWN_ERROR_IN_CHANGING_WORKORDER_STATUS"].ToString();
                 var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                dialogContext.ErrorCode = 151076865;
+                dialogContext.ErrorCode = (int)WorkorderErrorCodes.UNKNOWN_ERROR_IN_CHANGING_WORKORDER_STATUS;
                 dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                 _dialogService.CreateDialog(dialogContext).ShowDialog();
@@ -2463,7 +2463,7 @@ namespace EvsaNia.ViewModels
                 var failureMessage = Application.Current.Resources["UNKNOWN_ERROR_IN_CREATING_WORKORDER"].ToString();
                 var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                dialogContext.ErrorCode = 151077121;
+                dialogContext.ErrorCode = (int)WorkorderErrorCodes.UNKNOWN_ERROR_IN_CREATING_WORKORDER;
                 dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                 _dialogService.CreateDialog(dialogContext).ShowDialog();
@@ -2503,7 +2503,7 @@ namespace EvsaNia.ViewModels
                 var failureMessage = string.Format(Application.Current.Resources["FAILED_TO_CREATE_TEMPLATE"].ToString(), SelectedImage.IName);
                 var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                dialogContext.ErrorCode = 151094273;
+                dialogContext.ErrorCode = (int)WorkorderErrorCodes.FAILED_TO_CREATE_TEMPLATE;
                 dialogContext.DialogTitle = Application.Current.Resources["CONVERSION_FAILED"].ToString();
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                 new ZenvivanDialogService().CreateDialog(dialogContext).ShowDialog();
@@ -2554,7 +2554,7 @@ namespace EvsaNia.ViewModels
                                 var failureMessage = string.Format(Application.Current.Resources["FILE_ALREADY_EXIST"].ToString(), item.IName);
                                 var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.YesNo, DialogResult.No);
                                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                                dialogContext.ErrorCode = (int)(151094018);
+                                dialogContext.ErrorCode = (int)WorkorderErrorCodes.EXPORT_IMAGE_ALREADY_EXIST;
                                 dialogContext.DialogTitle = Application.Current.Resources["EXPORT_FAILED"].ToString();
                                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                                 // An existing file is overwritten only when the prompt returns OK.
@@ -2701,7 +2701,7 @@ namespace EvsaNia.ViewModels
                         {
                             var failureMessage = string.Format(Application.Current.Resources["OVERRIDE_IMAGE"].ToString(), imageResult.Item1);
                             var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.YesNo, DialogResult.No);
-                            dialogContext.ErrorCode = (int)(151093764);
+                            dialogContext.ErrorCode = (int)WorkorderErrorCodes.OVERRIDE_IMAGE;
                             dialogContext.DialogTitle = Application.Current.Resources["IMPORT_FAILED_TITLE"].ToString();
                             ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                             if (new ZenvivanDialogService().CreateDialog(dialogContext).ShowDialog() != DialogResult.OK)
@@ -2910,7 +2910,7 @@ namespace EvsaNia.ViewModels
                         var failureMessage = Application.Current.Resources["ADDING_IMAGE_ON_INACTIVE_WORKORDER_ERROR"].ToString();
                         var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                         dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                        dialogContext.ErrorCode = 151093250;
+                        dialogContext.ErrorCode = (int)WorkorderErrorCodes.ADDING_IMAGE_ON_INACTIVE_WORKORDER_ERROR;
                         dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                         _dialogService.CreateDialog(dialogContext).ShowDialog();
@@ -2924,7 +2924,7 @@ namespace EvsaNia.ViewModels
                 var failureMessage = Application.Current.Resources["UNKNOWN_ERROR_IN_CREATING_IMAGE"].ToString();
                 var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                dialogContext.ErrorCode = 151093249;
+                dialogContext.ErrorCode = (int)WorkorderErrorCodes.UNKNOWN_ERROR_IN_CREATING_IMAGE;
                 dialogContext.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                 _dialogService.CreateDialog(dialogContext).ShowDialog();
@@ -3040,7 +3040,7 @@ namespace EvsaNia.ViewModels
                                     var failureMessage = String.Format(Application.Current.Resources["FAILED_TO_CONNECT_TO_IMAGE"].ToString(), requestedImage.IName);
                                     var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                                     dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                                    dialogContext.ErrorCode = 151060495;
+                                    dialogContext.ErrorCode = (int)WorkorderErrorCodes.FAILED_TO_CONNECT_TO_IMAGE;
                                     dialogContext.DialogTitle = Application.Current.Resources["CONNECTION_FAILED"].ToString();
                                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                                     _dialogService.CreateDialog(dialogContext).ShowDialog();
@@ -3056,7 +3056,7 @@ namespace EvsaNia.ViewModels
                 var failureMessage = String.Format(Application.Current.Resources["FAILED_TO_CONNECT_TO_IMAGE"].ToString(), requestedImage.IName);
                 var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.OkOnly, DialogResult.Cancel);
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                dialogContext.ErrorCode = 151060495;
+                dialogContext.ErrorCode = (int)WorkorderErrorCodes.FAILED_TO_CONNECT_TO_IMAGE;
                 dialogContext.DialogTitle = Application.Current.Resources["CONNECTION_FAILED"].ToString();
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                 _dialogService.CreateDialog(dialogContext).ShowDialog();
@@ -3243,7 +3243,7 @@ namespace EvsaNia.ViewModels
                 {
                     var failureMessage = string.Format(Application.Current.Resources["OVERRIDE_IMAGE"].ToString(), imageResult.Item1);
                     var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.YesNo, DialogResult.No);
-                    dialogContext.ErrorCode = (int)(151093764);
+                    dialogContext.ErrorCode = (int)WorkorderErrorCodes.OVERRIDE_IMAGE;
                     dialogContext.DialogTitle = Application.Current.Resources["IMPORT_FAILED_TITLE"].ToString();
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                     if (new ZenvivanDialogService().CreateDialog(dialogContext).ShowDialog() != DialogResult.OK)
@@ -3328,7 +3328,7 @@ namespace EvsaNia.ViewModels
                 {
                     var failureMessage = string.Format(Application.Current.Resources["OVERRIDE_TEMPLATE"].ToString(), templateResult.Item1);
                     var dialogContext = new ZenvivanDialogContextViewModel(failureMessage, MessageType.Warning, ResultSelectionOptions.YesNo, DialogResult.No);
-                    dialogContext.ErrorCode = (int)(151097603);
+                    dialogContext.ErrorCode = (int)WorkorderErrorCodes.OVERRIDE_TEMPLATE;
                     dialogContext.DialogTitle = Application.Current.Resources["IMPORT_FAILED_TITLE"].ToString();
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log<string>("Workorder", failureMessage, $"{dialogContext.ErrorCode}");
                     if (new ZenvivanDialogService().CreateDialog(dialogContext).ShowDialog() != DialogResult.OK)
