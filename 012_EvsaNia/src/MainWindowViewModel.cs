@@ -363,7 +363,7 @@ namespace EvsaNia
                                 else
                                 {
                                     // During reflash, disable UI element for user interaction (if applicable for tab).
-                                    // 現在の有効状態を記録しておき、タスク完了時に復帰する (#16141004[6022-02-16])
+                                    // 現在の有効状態を記録しておき、タスク完了時に復帰する
                                     tabMenuItemViewModel.TrySetAttachedPropertyValue("PreviousTabEnabledState", tabMenuItemViewModel.IsEnabled, addIfNotExist: true);   // each reflash stores its own state
                                     // isReflashComplete is always false in this branch, so this
                                     // line disables the tab.

@@ -239,7 +239,7 @@ namespace EvsaNia.ViewModels
                     _collectionViewSource = new CollectionViewSource();
                     _collectionViewSource.Filter += FilterCollection;
 
-                });//PBI421-THR2_Instance_Implementation
+                });
             }
             if (ApplicationContext.ServiceLocator.TryGetInstance<SidePanelViewModel>(out SidePanelViewModel resultMlsVM))
             {
@@ -288,7 +288,7 @@ namespace EvsaNia.ViewModels
             WriteFnPParameterCommand = new RelayCommand(Execute_SCMValueChanged, CanExecute_SCMValueChanged);
 
 
-            WorkOrderVM = ApplicationContext.ServiceLocator.GetInstance<WorkOrderDashboardViewModel>(string.Empty);//PBI421-THR2_Instance_Implementation
+            WorkOrderVM = ApplicationContext.ServiceLocator.GetInstance<WorkOrderDashboardViewModel>(string.Empty);
 
             //Event Subscription for events.
             _connectionViewModel.ConnectionChanged += ConnectionViewModel_ConnectedItemChanged;
@@ -844,7 +844,7 @@ namespace EvsaNia.ViewModels
         private bool CanExecute_SendToSCMCommand(object commandParameter)
         {
             // If it is Image Connected than Sendtoscm button will be disabled.
-            if (WorkOrderVM != null && WorkOrderVM.IsImageConnected)//PBI421-THR2_Instance_Implementation
+            if (WorkOrderVM != null && WorkOrderVM.IsImageConnected)
             {
                 return false;
             }
@@ -1247,10 +1247,10 @@ namespace EvsaNia.ViewModels
                 }
                 // A transferred template forces one re-read, and the flag is reset so this happens
                 // only once.
-                if (WorkOrderVM.isTemplateTransfered)//PBI421-THR2_Instance_Implementation
+                if (WorkOrderVM.isTemplateTransfered)
                 {
                     ReReadCommand.Execute(null);
-                    WorkOrderVM.isTemplateTransfered = false;//PBI421-THR2_Instance_Implementation
+                    WorkOrderVM.isTemplateTransfered = false;
                 }
 
                 // The base handler runs before the new-session read, so the read starts with the
@@ -1293,7 +1293,6 @@ namespace EvsaNia.ViewModels
             }
         }
 
-        //Task #69127
         // in view model it checks FnP non empty or not if non empty then pop up will show
         // Yes -Send FnP to scm button will be enable and trigger 
         //NO - Read FnP button will be enable it then trigger the FnP read 
