@@ -1514,9 +1514,9 @@ namespace EvsaNia.ViewModels
                     timeDelay = 1000; // Default value ,incase of having no values set the timeInterval as 1 second
                 }
             }
-            catch(Exception e1)
+            catch(Exception exception)
             {
-                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: e1), LogLevel.Warning);
+                MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Warning, "Exception occurred ", _className, _functionName, exception: exception), LogLevel.Warning);
                 timeDelay = 1000;
             }
 

@@ -249,9 +249,9 @@ namespace EvsaNia.ViewModels
                 _mlsViewModel.RefreshRequestedOnDomainPasswordUpdate += RefreshFnpOnMlsDomainUpdate;
             }
             //Registered.
-            if (ApplicationContext.ServiceLocator.TryGetInstance<IDialogService>(out IDialogService result1))
+            if (ApplicationContext.ServiceLocator.TryGetInstance<IDialogService>(out IDialogService registeredDialogService))
             {
-                _dialogService = result1;
+                _dialogService = registeredDialogService;
             }
             else
             {
