@@ -4,6 +4,7 @@ using CommServices.Services.VCIs;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
+using EvsaNia.Common;
 
 namespace EvsaNia.ViewModels
 {
@@ -48,7 +49,7 @@ namespace EvsaNia.ViewModels
                         Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                     // This fixed code goes both into the dialog and into the activity log entry,
                     // so the two can be matched.
-                    dialogContext.ErrorCode = 218211073;
+                    dialogContext.ErrorCode = (int)SettingsErrorCodes.Error_Updating_Adapter_Settings;
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty)
                         .Log<string>("Connection", message, string.Format("{0}", dialogContext.ErrorCode));
                     // ShowDialog blocks the setter until the user closes the error box.

@@ -15,6 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Input;
 using System.Windows.Threading;
+using EvsaNia.Common;
 
 namespace EvsaNia.ViewModels
 {
@@ -259,7 +260,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogContextViewModel contxt = new ZenvivanDialogContextViewModel(errorMessage, MessageType.OKCancel, ResultSelectionOptions.Ok, DialogResult.Ok);
                 contxt.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
                 contxt.OverrideButtonDisplayText(DialogResult.Ok, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                contxt.ErrorCode = 167862274;
+                contxt.ErrorCode = (int)CommonEventErrorCodes.ParsingErrorAuditTrail;
                 Applications.Core.ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("AuditTrail", errorMessage, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService dialogService2 = new ZenvivanDialogService();
                 Application.Current.Dispatcher.Invoke(() => dialogService2.CreateDialog(contxt).ShowDialog());
@@ -272,7 +273,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogContextViewModel contxt = new ZenvivanDialogContextViewModel(errorMessage, MessageType.OKCancel, ResultSelectionOptions.Ok, DialogResult.Ok);
                 contxt.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
                 contxt.OverrideButtonDisplayText(DialogResult.Ok, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                contxt.ErrorCode = 167862273;
+                contxt.ErrorCode = (int)CommonEventErrorCodes.UnknownErrorReadingAuditTrail;
                 Applications.Core.ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("AuditTrail", errorMessage, string.Format("{0}", contxt.ErrorCode));
                 ZenvivanDialogService dialogService2 = new ZenvivanDialogService();
                 Application.Current.Dispatcher.Invoke(() => dialogService2.CreateDialog(contxt).ShowDialog());

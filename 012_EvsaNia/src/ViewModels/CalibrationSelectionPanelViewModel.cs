@@ -26,6 +26,7 @@ using EltaNia.Services.ECUCalibration.Models;
 using BaseServices.Services.ECUCalibration;
 using CommServices.Services.Comms;
 using System.Windows.Threading;
+using EvsaNia.Common;
 
 namespace EvsaNia.ViewModels
 {
@@ -1203,7 +1204,7 @@ namespace EvsaNia.ViewModels
                 var message = Application.Current.Resources["CALIBRATIONS_NOT_FOUND"].ToString();
                 var context = new ZenvivanDialogContextViewModel(message, MessageType.Error, ResultSelectionOptions.OK, DialogResult.OK);
                 context.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                context.ErrorCode = 33554689;
+                context.ErrorCode = (int)ZenvivanCalibrationErrorCodes.CALIBRATIONS_NOT_FOUND;
                 context.DialogTitle = Application.Current.Resources["CALIBRATIONS_NOT_FOUND_TITLE"].ToString();
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Calibration", message, $"{context.ErrorCode}");
                 _dialogService.CreateDialog(context).ShowDialog();
@@ -1278,7 +1279,7 @@ namespace EvsaNia.ViewModels
                 var message = Application.Current.Resources["CALIBRATIONS_NOT_FOUND"].ToString();
                 var context = new ZenvivanDialogContextViewModel(message, MessageType.Error, ResultSelectionOptions.OK, DialogResult.OK);
                 context.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                context.ErrorCode = 33554689;
+                context.ErrorCode = (int)ZenvivanCalibrationErrorCodes.CALIBRATIONS_NOT_FOUND;
                 context.DialogTitle = Application.Current.Resources["CALIBRATIONS_NOT_FOUND_TITLE"].ToString();
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Calibration", message, $"{context.ErrorCode}");
                 _dialogService.CreateDialog(context).ShowDialog();
@@ -1782,7 +1783,7 @@ namespace EvsaNia.ViewModels
                         var dialogService = new ZenvivanDialogService();
                         context.DialogTitle = Application.Current.Resources["Reflash_PROHIBITED"].ToString();
                         context.Message = message;
-                        context.ErrorCode = 33624587;
+                        context.ErrorCode = (int)ZenvivanCalibrationErrorCodes.CALFILE_PROHIBITED;
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Calibration", string.Format("Install Calibration:{0}:{1}",context.ErrorCode, message));
                         dialogService.CreateDialog(context).ShowDialog();
                     }
@@ -2048,7 +2049,7 @@ namespace EvsaNia.ViewModels
                         var dialogService = new ZenvivanDialogService();
                         context.DialogTitle = Application.Current.Resources["Reflash_PROHIBITED"].ToString();
                         context.Message = message;
-                        context.ErrorCode = 33624587;
+                        context.ErrorCode = (int)ZenvivanCalibrationErrorCodes.CALFILE_PROHIBITED;
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Calibration", string.Format("Install Calibration:{0}:{1}", context.ErrorCode, message));
                         dialogService.CreateDialog(context).ShowDialog();
                     }
@@ -2398,7 +2399,7 @@ namespace EvsaNia.ViewModels
 
                         case "ELFA3":
                             msg = Application.Current.Resources["CALIBRATION_PACKAGE_EXTRACTION_ERROR"].ToString();
-                            code = 33624328;
+                            code = (int)ZenvivanCalibrationErrorCodes.CALIBRATION_PACKAGE_EXTRACTION_ERROR;
                             title = Application.Current.Resources["INCOMPATIBLE_CALIBRATION_TITLE"].ToString();
 
                             break;

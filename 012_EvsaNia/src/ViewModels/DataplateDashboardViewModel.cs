@@ -14,6 +14,7 @@ using CommServices.Services.Comms;
 using System.Web;
 using SkiaSharp;
 using EltaNia;
+using EvsaNia.Common;
 
 namespace EvsaNia.ViewModels
 {
@@ -361,22 +362,22 @@ namespace EvsaNia.ViewModels
                                                 switch (calibrationUpdateCheckResultDataOM.Error.ErrorCode)
                                                 {
                                                     case 0x2001102:
-                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_NO_INTERNET"] as string, 67113218, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
+                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_NO_INTERNET"] as string, (int)CommonEventErrorCodes.DataPlateNoInternetError, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
                                                         break;
                                                     case 0x2011002:
-                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_AUTH_ERROR"] as string, 67178498, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
+                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_AUTH_ERROR"] as string, (int)CommonEventErrorCodes.DataplateCALAuthError, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
                                                         break;
                                                     case 0x2011003:
-                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_INVALID_RESPONSE"] as string, 67178499, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
+                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_INVALID_RESPONSE"] as string, (int)CommonEventErrorCodes.DataplateCALInvalidResponse, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
                                                         break;
                                                     case 0x2011004:
-                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_CODE_NOT_FOUND"] as string, 67178500, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
+                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_CODE_NOT_FOUND"] as string, (int)CommonEventErrorCodes.DataplateCALCodeNotFound, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
                                                         break;
                                                     case 27:
                                                         CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["ECU_VERSION_IS_HIGHER_THAN_SERVER_ERROR"] as string, calibrationUpdateCheckResultDataOM.Error.ErrorCode, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
                                                         break;
                                                     default:
-                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_UNKNOWN_ERROR"] as string, 67178497, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
+                                                        CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_UNKNOWN_ERROR"] as string, (int)CommonEventErrorCodes.DataplateCALUnknownError, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
                                                         break;
                                                 }
                                                 // Reached only after the switch above, so the
@@ -400,7 +401,7 @@ namespace EvsaNia.ViewModels
                                             // A null result from the check is shown as the same
                                             // unknown-error notification as an unrecognised error
                                             // code.
-                                            CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_UNKNOWN_ERROR"] as string, 67178497, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
+                                            CalibrationUpdateNotification = new DataplateErrorNotificationViewModel(Application.Current.Resources["UNABLE_TO_CHECK_CAL_UNKNOWN_ERROR"] as string, (int)CommonEventErrorCodes.DataplateCALUnknownError, Application.Current.Resources["UNABLE_TO_CHECK_CAL"] as string, NotificationAlertType.Information, _closeCalibrationNotificationCommand, 30000);
                                         }
                                     });
                                 }
@@ -437,7 +438,7 @@ namespace EvsaNia.ViewModels
                 var dialogContext = new ZenvivanDialogContextViewModel(errorMessage, MessageType.Error, ResultSelectionOptions.OverrideResponse, DialogResult.Cancel);
                 dialogContext.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                dialogContext.ErrorCode = 67194881;
+                dialogContext.ErrorCode = (int)CommonEventErrorCodes.UnknownErrorDataplate;
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Dataplate", errorMessage, $"{dialogContext.ErrorCode}");
 
                 var diaIDialog = new ZenvivanDialogService().CreateDialog(dialogContext);
@@ -610,7 +611,7 @@ namespace EvsaNia.ViewModels
                 var dialogContext = new ZenvivanDialogContextViewModel(errorMessage, MessageType.Error, ResultSelectionOptions.OverrideResponse, DialogResult.Cancel);
                 dialogContext.DialogTitle = Application.Current.Resources["SYSTEMMESSAGE"].ToString();
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                dialogContext.ErrorCode = 67194881;
+                dialogContext.ErrorCode = (int)CommonEventErrorCodes.UnknownErrorDataplate;
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Dataplate", errorMessage, $"{dialogContext.ErrorCode}");
 
                 var diaIDialog = new ZenvivanDialogService().CreateDialog(dialogContext);
@@ -731,7 +732,7 @@ namespace EvsaNia.ViewModels
                 else
                 {
                     ZenvivanDialogContextViewModel dialogContextViewModel = new ZenvivanDialogContextViewModel(Application.Current.Resources["SERIAL_NUMBER_READ_FAILED"].ToString(), MessageType.Error, ResultSelectionOptions.OverrideResponse, DialogResult.Cancel);
-                    dialogContextViewModel.ErrorCode = 67195137;
+                    dialogContextViewModel.ErrorCode = (int)CommonEventErrorCodes.PACK_SERIAL_NUMBER_READ_FAILED;
                     dialogContextViewModel.DialogTitle = Application.Current.Resources["VERIFY_CONNECTION"].ToString();
                     _dialogService.CreateDialog(dialogContextViewModel).ShowDialog();
                 }

@@ -20,6 +20,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Common;
 using EltaNia.Models.Feature.FNP;
+using EvsaNia.Common;
 
 namespace EvsaNia.ViewModels
 {
@@ -551,7 +552,7 @@ namespace EvsaNia.ViewModels
                         options: ResultSelectionOptions.Cancel,
                         defaultResult: DialogResult.Cancel);
                     errorDialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    errorDialogContext.ErrorCode = 201421057;
+                    errorDialogContext.ErrorCode = (int)ParametersErrorCodes.UNKNOWN_ERROR_IN_LOADING_READ_PARAMETERS;
                     errorDialogContext.DialogTitle = Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("FnP", message, $"{errorDialogContext.ErrorCode}");
                     ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -684,7 +685,7 @@ namespace EvsaNia.ViewModels
                         title = Application.Current.Resources["PARAMETER_WRITE_FAILED_TITLE"].ToString();
                         txtMsg.Append(Application.Current.Resources["UNKNOWN_ERROR_IN_PARAMETER_WRITE"].ToString());
                         messageType = MessageType.Error;
-                        errorCode = 201421313;
+                        errorCode = (int)ParametersErrorCodes.UNKNOWN_ERROR_IN_PARAMETER_WRITE;
                     }
                     else if (adjustmentResult.Status == WriteAdjustmentStatus.PartialSuccess)
                     {
@@ -711,7 +712,7 @@ namespace EvsaNia.ViewModels
                                 FailedToWriteParameters as ObservableDictionary<string, object>,
                                 Application.Current.Resources["FAILED_TO_WRITE_PARAMETERS_DIALOG_INSTRUCTION"].ToString(),
                                 MessageType.Error);
-                            parameterDialogContext.ErrorCode = 201421314;
+                            parameterDialogContext.ErrorCode = (int)ParametersErrorCodes.PARAMETER_WRITE_PARTIALLY_FAILED;
                             parameterDialogContext.DialogTitle = Application.Current.Resources["PARAMETER_WRITE_FAILED_TITLE"].ToString();
                             IDialog parameterDialog = dialogService.CreateDialog(parameterDialogContext);
                             parameterDialog.ShowDialog();
@@ -722,14 +723,14 @@ namespace EvsaNia.ViewModels
                         title = Application.Current.Resources["PARAMETER_WRITE_FAILED_TITLE"].ToString();
                         txtMsg.Append(Application.Current.Resources["SCM_WRITE_FAILED_SERVICE_NOT_SUPPORTED"].ToString());
                         messageType = MessageType.Error;
-                        errorCode = 201421316;
+                        errorCode = (int)ParametersErrorCodes.WRITE_OPERATION_NOT_SUPPORTED;
                     }
                     else if (adjustmentResult.Status == WriteAdjustmentStatus.VehicleSpeed)
                     {
                         title = Application.Current.Resources["PARAMETER_WRITE_FAILED_TITLE"].ToString();
                         txtMsg.Append(Application.Current.Resources["FEATURES_PARAMETERS_CANNOT_BE_ADJUSTED_WHILE_SPEED_GREATER_THAN_ZERO"].ToString());
                         messageType = MessageType.Error;
-                        errorCode = 201421318;
+                        errorCode = (int)ParametersErrorCodes.VEHICLE_SPEED_IS_GREATER_THAN_ZERO;
                     }
                     else
                     {
@@ -768,7 +769,7 @@ namespace EvsaNia.ViewModels
                     {
                         title = Application.Current.Resources["KEY_CYCLE_FAILED_TITLE"].ToString();
                         string message = Application.Current.Resources["UNKNOWN_ERROR_IN_KEY_CYCLE_OPERATION"].ToString();
-                        errorCode = 201421315;
+                        errorCode = (int)ParametersErrorCodes.UNKNOWN_ERROR_IN_KEY_CYCLE_OPERATION;
                         messageType = MessageType.Error;
 
                         ZenvivanDialogContextViewModel errorDialogContext
@@ -829,7 +830,7 @@ namespace EvsaNia.ViewModels
                     new ParametersPostWriteDialogContext(Application.Current.Resources["PARAMETERS_VALUE_NOT_MATCH_DIALOG_INSTRUCTION"].ToString(),
                     postWriteResult, MessageType.Warning);
 
-                parameterDialogContext.ErrorCode = 201421314;
+                parameterDialogContext.ErrorCode = (int)ParametersErrorCodes.PARAMETER_WRITE_PARTIALLY_FAILED;
                 parameterDialogContext.DialogTitle = Application.Current.Resources["PARAMETERS_VALUE_NOT_MATCH_DIALOG_TITLE"].ToString();
                 IDialog parameterDialog = dialogService.CreateDialog(parameterDialogContext);
                 parameterDialog.ShowDialog();
@@ -1083,7 +1084,7 @@ namespace EvsaNia.ViewModels
                                         options: ResultSelectionOptions.Cancel,
                                         defaultResult: DialogResult.Cancel);
                                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                                dialogContext.ErrorCode = 201421058;
+                                dialogContext.ErrorCode = (int)ParametersErrorCodes.NULL_OR_EMPTY_PARAMETERS_RECEIVED_FROM_CONTROLLER;
                                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("FnP", message, $"{dialogContext.ErrorCode}");
                                 dialogContext.DialogTitle = Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();
                                 ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -1139,7 +1140,7 @@ namespace EvsaNia.ViewModels
                     options: ResultSelectionOptions.Cancel,
                     defaultResult: DialogResult.Cancel);
                 dialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                dialogContext.ErrorCode = 201420801;
+                dialogContext.ErrorCode = (int)ParametersErrorCodes.UNKNOWN_ERROR_IN_READING_PARAMETERS;
                 dialogContext.DialogTitle = Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("FnP", message, $"{dialogContext.ErrorCode}");
                 ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -1360,7 +1361,7 @@ namespace EvsaNia.ViewModels
                                             options: ResultSelectionOptions.Cancel,
                                             defaultResult: DialogResult.Cancel);
                                     errorDialogContext.OverrideButtonDisplayText(DialogResult.Cancel, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                                    errorDialogContext.ErrorCode = 201421058;
+                                    errorDialogContext.ErrorCode = (int)ParametersErrorCodes.NULL_OR_EMPTY_PARAMETERS_RECEIVED_FROM_CONTROLLER;
                                     errorDialogContext.DialogTitle = Application.Current.Resources["PARAMETER_READ_FAILED_TITLE"].ToString();
                                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("FnP", message, $"{errorDialogContext.ErrorCode}");
                                     ZenvivanDialogService dialogService = new ZenvivanDialogService();

@@ -190,7 +190,7 @@ namespace EvsaNia.ViewModels
 
                 // Fixed code for this failure. It is shown in the dialog and written to the
                 // activity log, so each failure path here uses its own number.
-                context.ErrorCode = 218210817;
+                context.ErrorCode = (int)EvsaNia.Common.SettingsErrorCodes.Error_Setting_Simulator_Mode;
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Settings", warnMessage, $"{context.ErrorCode}");
 
                 ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -491,7 +491,7 @@ namespace EvsaNia.ViewModels
                 context.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 context.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
 
-                context.ErrorCode = 218211074;
+                context.ErrorCode = (int)EvsaNia.Common.SettingsErrorCodes.Error_Updating_Default_Adapter_Settings;
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Settings", warnMessage, $"{context.ErrorCode}");
 
                 ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -623,7 +623,7 @@ namespace EvsaNia.ViewModels
                 context.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 context.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
 
-                context.ErrorCode = 184659969;
+                context.ErrorCode = (int)EvsaNia.Common.CommonEventErrorCodes.UnknownErrorContactUs;
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Settings", warnMessage, $"{context.ErrorCode}");
 
                 ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -723,7 +723,7 @@ namespace EvsaNia.ViewModels
 
                         context.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
 
-                        context.ErrorCode = 218210818;
+                        context.ErrorCode = (int)EvsaNia.Common.SettingsErrorCodes.Error_Seting_WorkOrder_Mode;
                         ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Settings", warnMessage, $"{context.ErrorCode}");
 
                         ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -773,7 +773,7 @@ namespace EvsaNia.ViewModels
 
                     context.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
 
-                    context.ErrorCode = 218210820;
+                    context.ErrorCode = (int)EvsaNia.Common.SettingsErrorCodes.Error_Changing_Language;
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Settings", warnMessage, $"{context.ErrorCode}");
 
                     ZenvivanDialogService dialogService = new ZenvivanDialogService();
@@ -808,7 +808,7 @@ namespace EvsaNia.ViewModels
                     context.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                     context.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
 
-                    context.ErrorCode = 218210819;
+                    context.ErrorCode = (int)EvsaNia.Common.SettingsErrorCodes.Error_Changing_Unit;
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Settings", warnMessage, $"{context.ErrorCode}");
 
                     ZenvivanDialogService dialogService = new ZenvivanDialogService();

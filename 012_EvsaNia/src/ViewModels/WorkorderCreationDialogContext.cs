@@ -6,6 +6,7 @@ using Common.Models;
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using EvsaNia.Common;
 
 namespace EvsaNia.ViewModels
 {
@@ -187,7 +188,7 @@ namespace EvsaNia.ViewModels
                                  options: ResultSelectionOptions.OK,
                                  defaultResult: DialogResult.OK)
                     {
-                        ErrorCode = 151077122,
+                        ErrorCode = (int)WorkorderErrorCodes.WORKORDER_REQUIRED_DETAILS_MISSING_ERROR,
                         DialogTitle = Application.Current.Resources["MISSING_DETAILS"].ToString()
                     };
                     missingDetailsDialogContext.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
@@ -230,7 +231,7 @@ namespace EvsaNia.ViewModels
                                                         options: ResultSelectionOptions.OK,
                                                         defaultResult: DialogResult.OK)
                 {
-                    ErrorCode = 151077121,
+                    ErrorCode = (int)WorkorderErrorCodes.UNKNOWN_ERROR_IN_CREATING_WORKORDER,
                     DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString()
                 };
                 src.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());

@@ -6,6 +6,7 @@ using Applications.Core;
 using EltaNia.Services;
 using Common;
 using Common.Models;
+using EvsaNia.Common;
 
 namespace EvsaNia.ViewModels
 {
@@ -185,7 +186,7 @@ namespace EvsaNia.ViewModels
                     ZenvivanDialogContextViewModel imgErrorDialog = new ZenvivanDialogContextViewModel(message, MessageType.Alert, ResultSelectionOptions.Ok, DialogResult.OK);
                     //Override the display text for OK button;
                     imgErrorDialog.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    imgErrorDialog.ErrorCode = 0x9018004;
+                    imgErrorDialog.ErrorCode = (int)WorkorderErrorCodes.IMAGE_NAME_ALREADY_EXIST;
                     imgErrorDialog.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                     // Each failure is recorded in the activity log with its error code as well as
                     // shown to the user.
@@ -213,7 +214,7 @@ namespace EvsaNia.ViewModels
                     ZenvivanDialogContextViewModel imgErrorDialog = new ZenvivanDialogContextViewModel(message, MessageType.Alert, ResultSelectionOptions.Ok, DialogResult.OK);
                     //Override the display text for OK button;
                     imgErrorDialog.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    imgErrorDialog.ErrorCode = 0x9018003;
+                    imgErrorDialog.ErrorCode = (int)WorkorderErrorCodes.IMAGE_REQUIRED_DETAILS_MISSING_ERROR;
                     imgErrorDialog.DialogTitle = Application.Current.Resources["MISSING_DETAILS"].ToString();
                     ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Workorder", message, $"{imgErrorDialog.ErrorCode}");
                     ZenvivanDialogService WorkOrderDialogService = new ZenvivanDialogService();
@@ -245,7 +246,7 @@ namespace EvsaNia.ViewModels
                 ZenvivanDialogContextViewModel imgErrorDialog = new ZenvivanDialogContextViewModel(message, MessageType.Alert, ResultSelectionOptions.Ok, DialogResult.OK);
                 //Override the display text for OK button;
                 imgErrorDialog.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                imgErrorDialog.ErrorCode = 0x9018001;
+                imgErrorDialog.ErrorCode = (int)WorkorderErrorCodes.UNKNOWN_ERROR_IN_CREATING_IMAGE;
                 imgErrorDialog.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Workorder", message, $"{imgErrorDialog.ErrorCode}");
                 ZenvivanDialogService WorkOrderDialogService = new ZenvivanDialogService();

@@ -4,6 +4,7 @@ using System.Windows;
 using Common;
 using Common.Models;
 using System.Linq;
+using EvsaNia.Common;
 
 namespace EvsaNia.ViewModels
 {
@@ -83,7 +84,7 @@ namespace EvsaNia.ViewModels
                     msgVm.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
                     // Each rejection reason has its own error code, and that code is also written
                     // to the activity log.
-                    msgVm.ErrorCode = 151094274;
+                    msgVm.ErrorCode = (int)WorkorderErrorCodes.TEMPLATE_ALREADY_EXIST;
                     msgVm.DialogTitle = Application.Current.Resources["OPERATION_FAILED"].ToString();
 
                     //Log the error
@@ -107,7 +108,7 @@ namespace EvsaNia.ViewModels
                     string errorMsg = Application.Current.Resources["TEMPLATE_REQUIRED_DETAILS_MISSING_ERROR"].ToString();
                     var msgVm = new ZenvivanDialogContextViewModel(errorMsg, MessageType.Warning, ResultSelectionOptions.Ok, DialogResult.OK);
                     msgVm.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    msgVm.ErrorCode = 151094275;
+                    msgVm.ErrorCode = (int)WorkorderErrorCodes.TEMPLATE_REQUIRED_DETAILS_MISSING_ERROR;
                     msgVm.DialogTitle = Application.Current.Resources["MISSING_DETAILS"].ToString();
 
                     //Log the error
