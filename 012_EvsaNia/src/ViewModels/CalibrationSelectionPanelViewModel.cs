@@ -2346,12 +2346,12 @@ namespace EvsaNia.ViewModels
                             }
                             if (!canProceed)
                             {
-                                var context1 = new ZenvivanDialogContextViewModel(msg.ToString(), MessageType.Error, ResultSelectionOptions.OK, DialogResult.OK);
-                                context1.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                                context1.ErrorCode = errorCode;
-                                context1.DialogTitle = Application.Current.Resources["CALIBRATION_FAILED"].ToString();
-                                ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Calibration", msg, $"{context1.ErrorCode}");
-                                _dialogService.CreateDialog(context1).ShowDialog();
+                                var errorContext = new ZenvivanDialogContextViewModel(msg.ToString(), MessageType.Error, ResultSelectionOptions.OK, DialogResult.OK);
+                                errorContext.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
+                                errorContext.ErrorCode = errorCode;
+                                errorContext.DialogTitle = Application.Current.Resources["CALIBRATION_FAILED"].ToString();
+                                ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Calibration", msg, $"{errorContext.ErrorCode}");
+                                _dialogService.CreateDialog(errorContext).ShowDialog();
                                 DeleteReflashFiles(hexFilePath, outputArchiveFilePath);
                                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug,
                               "Exiting ", _className, functionName), LogLevel.Debug);
@@ -2370,11 +2370,11 @@ namespace EvsaNia.ViewModels
                     {
 
                         msg = Application.Current.Resources["HCHECK_NOCOMMS"].ToString();
-                        InformationDialogViewModel context1 = new InformationDialogViewModel();
+                        InformationDialogViewModel errorContext = new InformationDialogViewModel();
                         ZenvivanDialogService _dialogService = new ZenvivanDialogService();
-                        context1.DialogTitle = Application.Current.Resources["CAL_TRANSFER_ERROR"].ToString();
-                        context1.Message = msg;
-                        _dialogService.CreateDialog(context1).ShowDialog();
+                        errorContext.DialogTitle = Application.Current.Resources["CAL_TRANSFER_ERROR"].ToString();
+                        errorContext.Message = msg;
+                        _dialogService.CreateDialog(errorContext).ShowDialog();
 
                     }
                     DeleteReflashFiles(hexFilePath, outputArchiveFilePath);
@@ -2409,14 +2409,14 @@ namespace EvsaNia.ViewModels
                             break;
 
                     }
-                    var context1 = new ZenvivanDialogContextViewModel(msg,
+                    var errorContext = new ZenvivanDialogContextViewModel(msg,
                         MessageType.Error, ResultSelectionOptions.OK,
                         DialogResult.OK);
-                    context1.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
-                    context1.ErrorCode = code;
-                    context1.DialogTitle = title;
-                    ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Calibration", msg, $"{context1.ErrorCode}");
-                    _dialogService.CreateDialog(context1).ShowDialog();
+                    errorContext.OverrideButtonDisplayText(DialogResult.OK, Application.Current.Resources["UI.DialogOptions.OverrideCancelToClose"].ToString());
+                    errorContext.ErrorCode = code;
+                    errorContext.DialogTitle = title;
+                    ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>(string.Empty).Log("Calibration", msg, $"{errorContext.ErrorCode}");
+                    _dialogService.CreateDialog(errorContext).ShowDialog();
                 }
 
 
@@ -2535,7 +2535,7 @@ namespace EvsaNia.ViewModels
                                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                                 contxt.DialogTitle = Application.Current.Resources["PURGE_DLG_TITLE"].ToString();
                                 contxt.Message = releaseDialogMessage;
-                                var dialog3 = _dialogService.CreateDialog(contxt).ShowDialog();
+                                _dialogService.CreateDialog(contxt).ShowDialog();
                                 await PurgeCalibrationRelease((calSelectionDataOM as EltaNia.Services.CalibrationRelease).CalibrationGroups);
                                 await LoadLocalFiles();
                             }
@@ -2573,7 +2573,7 @@ namespace EvsaNia.ViewModels
                                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                                 contxt.DialogTitle = Application.Current.Resources["PURGE_DLG_TITLE"].ToString();
                                 contxt.Message = groupDialogMessage;
-                                var dialog3 = _dialogService.CreateDialog(contxt).ShowDialog();
+                                _dialogService.CreateDialog(contxt).ShowDialog();
                                 await PurgeCalibrationGroup(calSelectionDataOM as EltaNia.Services.CalibrationGroup);
                                 await LoadLocalFiles();
                             }
@@ -2591,7 +2591,7 @@ namespace EvsaNia.ViewModels
                                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                                 contxt.DialogTitle = Application.Current.Resources["PURGE_DLG_TITLE"].ToString();
                                 contxt.Message = productDialogMessage;
-                                var dialog3 = _dialogService.CreateDialog(contxt).ShowDialog();
+                                _dialogService.CreateDialog(contxt).ShowDialog();
                             }
                             if (remainingDays >= 0)
                             {
@@ -2613,7 +2613,7 @@ namespace EvsaNia.ViewModels
                                 ZenvivanDialogService _dialogService = new ZenvivanDialogService();
                                 contxt.DialogTitle = Application.Current.Resources["PURGE_DLG_TITLE"].ToString();
                                 contxt.Message = detailsDialogMessage;
-                                var dialog3 = _dialogService.CreateDialog(contxt).ShowDialog();
+                                _dialogService.CreateDialog(contxt).ShowDialog();
                                 await PurgeCalibration(calSelectionDataOM as EltaNia.Services.CalibrationDetails);
                                 await LoadLocalFiles();
                             }
