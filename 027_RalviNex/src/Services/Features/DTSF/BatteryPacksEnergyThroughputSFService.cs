@@ -174,13 +174,13 @@ namespace RalviNex.Services.Features.DTSF
                     // reported as a user abort, not as an error.
                     if (string.IsNullOrEmpty(videoFilepath))
                     {
-                        var result10 = new DTSFResult()
+                        var cancelledResult = new DTSFResult()
                         {
                             Success = false,
                             ErrorDesc = _metadataService.TranslationMetadata.Get("Test Aborted by User", TargetMetadataType.Display)
                         };
-                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN, LogTextConstants.Exit, FunctionName, methodName, null, new ReturnValue { Type = "DTSFResult", Value = result10 }));
-                        return result10;
+                        MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN, LogTextConstants.Exit, FunctionName, methodName, null, new ReturnValue { Type = "DTSFResult", Value = cancelledResult }));
+                        return cancelledResult;
                     }
                     var csvContent = BuildCsvContent(engineSrNo);
                     // The file is written with UTF-8 and an existing file at the same path is
@@ -198,13 +198,13 @@ namespace RalviNex.Services.Features.DTSF
             {
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN, "Exception", FunctionName, methodName, null, null, ex));
             }
-            var result1 = new DTSFResult
+            var abortResult = new DTSFResult
             {
                 Success = false,
                 ErrorDesc = _metadataService.TranslationMetadata.Get("Test Aborted by User", TargetMetadataType.Display)
             };
-            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN, LogTextConstants.Exit, FunctionName, methodName, null, new ReturnValue { Type = "DTSFResult", Value = result1 }));
-            return result1;
+            MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.WARN, LogTextConstants.Exit, FunctionName, methodName, null, new ReturnValue { Type = "DTSFResult", Value = abortResult }));
+            return abortResult;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

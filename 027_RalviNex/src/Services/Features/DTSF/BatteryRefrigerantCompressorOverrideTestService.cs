@@ -41,7 +41,7 @@ public class BatteryRefrigerantCompressorOverrideTestService : OTISDTSFService
     protected override DTSFResult StartStopTest(string serviceName, Dictionary<string, object> args = null)
     {
         string text = StringDecryptor.Decrypt(12574);
-        int num;
+        int returnCode;
         DTSFResult result;
         if (MsgLogger.Instance.CanLogMsg(LogLevel.DEBUG))
         {
@@ -62,14 +62,14 @@ public class BatteryRefrigerantCompressorOverrideTestService : OTISDTSFService
             };
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, StringDecryptor.Decrypt(152), this._className, text, list, null, null), LogLevel.DEBUG);
         }
-        num = _dataService.Execute(serviceName, args, false).ReturnCode;
+        returnCode = _dataService.Execute(serviceName, args, false).ReturnCode;
         result = new DTSFResult
         {
             Success = true
         };
         // Only a zero return code counts as success, and the test status is updated only on
         // failure.
-        if (num != 0)
+        if (returnCode != 0)
         {
             // This stays the label when no CommandData section has a parameter id, or when no
             // status entry matches the key.
@@ -81,9 +81,9 @@ public class BatteryRefrigerantCompressorOverrideTestService : OTISDTSFService
                 IParameter parameter;
                 // If the status parameter cannot be read, the service's own return code becomes
                 // the lookup key, so a code of 5 is matched against a status entry keyed 5.
-                int result2 = ((parameter = _dataService.Read(sectionInfo.ParameterId, ReadWriteFlags.AliasNamesOff, true)) != null) ? parameter.RawValueAs<int>() : num;
+                int statusKey = ((parameter = _dataService.Read(sectionInfo.ParameterId, ReadWriteFlags.AliasNamesOff, true)) != null) ? parameter.RawValueAs<int>() : returnCode;
                 StatusInfoMetadata statusInfoMetadata;
-                if ((statusInfoMetadata = sectionInfo.StatusInfo.Find((StatusInfoMetadata s) => s.Key == result2)) != null)
+                if ((statusInfoMetadata = sectionInfo.StatusInfo.Find((StatusInfoMetadata s) => s.Key == statusKey)) != null)
                 {
                     StatusMnemonic = statusInfoMetadata.Mnemonic;
                 }
@@ -94,7 +94,7 @@ public class BatteryRefrigerantCompressorOverrideTestService : OTISDTSFService
             result = new DTSFResult
             {
                 Success = false,
-                ErrorDesc = num.ToString()
+                ErrorDesc = returnCode.ToString()
             };
         }
         // The exit log has no CanLogMsg check, so it is passed to the logger on every call, unlike
