@@ -137,6 +137,19 @@ namespace RalviNex.Tests
         }
 
         [Fact]
+        public void AServiceRuleWhoseEvaluationFailsBlocksTheWrite()
+        {
+            // The dependency names a TIS, which this unit's metadata (no supported TIS list) cannot check.
+            using (var sim = new TelmerioSim(TelmerioSim.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Rules\":[\"LOCKED\"]"), TelmerioSim.Parameter("268435456", "UINT8", ",\"UsesTIS\":[{\"ID\":1}]"),
+                Rule("LOCKED", "SimpleRule", "Service", ",\"DependencyParameterId\":\"268435456\",\"Operator\":\"Equal\",\"OperandType\":\"FixedValue\",\"Operand\":\"0\"")))
+            {
+                sim.Data.RefreshSupportedEnabledPasswordOnConnection();
+                var result = sim.Data.CheckWriteRules("IDLE_SHUTDOWN");
+                Assert.Equal((true, "LOCKED"), (result.IsBlocking, result.BlockingRuleID));
+            }
+        }
+
+        [Fact]
         public void AnFnPParameterLockedByARuleShowsItsDependencyValueInTheTooltip()
         {
             using (var sim = new TelmerioSim(TelmerioSim.Feature("FNP", "{\"Id\":\"FNP\",\"Parameters\":[\"IDLE_SHUTDOWN\"],\"Elements\":[{\"DID\":\"IDLE_SHUTDOWN\",\"Adjustable\":true}]}"),

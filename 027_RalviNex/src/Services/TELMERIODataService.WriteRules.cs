@@ -454,7 +454,8 @@ namespace RalviNex.Services
             }
             catch (Exception e)
             {
-                // An exception inside evaluation leaves blocked false, so the rule does not block.
+                // A rule that cannot be evaluated blocks, as a failed dependency read does.
+                blocked = true;
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, Constants.XML_DETAIL_LONG, LogClassName, FuncName, exception: e), LogLevel.ERROR);
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, Constants.XML_DETAIL_MEDIUM, LogClassName, FuncName, returnValue: new ReturnValue(){Type = nameof(Boolean), Value = blocked}), LogLevel.DEBUG);
