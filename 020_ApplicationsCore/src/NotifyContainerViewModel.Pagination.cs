@@ -66,10 +66,10 @@ namespace Applications.Core
                     throw new ArgumentException("Number of items in a page must be at least 1.");
                 }
 
-                // Pages are rebuilt with the new size before the field is stored, because
-                // BuildPages reads its argument rather than the field.
-                this.BuildPages(value);
+                // The new size is stored before the pages are rebuilt, because selecting the first
+                // page fills it with the stored size.
                 this.SetPropertyValue(ref this.itemsPerPage, value);
+                this.BuildPages(value);
             }
         }
 
