@@ -40,6 +40,7 @@ namespace GEN45Services.Tests
             PingRequest = "3E00", PingResponse = "{0}7E", SystemCategory = "GEN45", SystemId = "GEN45", SystemType = "GEN45",
         };
         private byte[] did = { 0x62, 0xF1, 0x90, 7, 9 };
+        private byte lampStatus;
         private GEN45CommService comm;
 
         public GEN45Tests()
@@ -57,7 +58,7 @@ namespace GEN45Services.Tests
                     case 0x22: return did;
                     case 0x2E: return did[0] == 0x7F ? did : new byte[] { 0x6E, r[1], r[2] };
                     case 0x19 when r[1] == 0x04: return new byte[] { 0x59, 0x04, 0x12, 0x34, 0x05, 0x09, 0x02, 0x01, 0x00, 0x02, 0x07, 0x00, 0x02, 0x08 };
-                    case 0x19: return r[1] == 0x06 ? new byte[] { 0x59, 0x06, 0x12, 0x34, 0x05, 0x09, 0x03, 0, 0, 0, 0x04, 0, 0 } : new byte[] { 0x59, 0x02, 0xFF, 0x12, 0x34, 0x05, 0x09, 0xAA };
+                    case 0x19: return r[1] == 0x06 ? new byte[] { 0x59, 0x06, 0x12, 0x34, 0x05, 0x09, 0x03, 0, 0, 0, 0x04, 0, lampStatus } : new byte[] { 0x59, 0x02, 0xFF, 0x12, 0x34, 0x05, 0x09, 0xAA };
                     default: return new byte[] { 0x7F, r[0], 0x11 };
                 }
             };
@@ -132,6 +133,15 @@ namespace GEN45Services.Tests
             ((GEN45DTCService)Open().GetFeatureService("GEN45DTC")).UpdateDTCExtendedDataRecordByDTCNumber(element, dtc);
             Assert.Equal("3", element.Count);
             Assert.Equal(new byte[] { 0x19, 0x06, 0x12, 0x34, 0x05, 0xFF }, requests.Last(r => r[0] == 0x19));
+        }
+
+        [Fact]
+        public void AFaultWhoseWarningLampIsLitShowsTheLampsColour()
+        {
+            lampStatus = 0x04;   // the amber lamp, the one the unit supports, is lit
+            var element = new DTCElement();
+            ((GEN45DTCService)Open().GetFeatureService("GEN45DTC")).UpdateDTCExtendedDataRecordByDTCNumber(element, comm.ReadDTCs(0xFF).Single());
+            Assert.Equal("Amber", element.LampColor);
         }
 
         [Fact]

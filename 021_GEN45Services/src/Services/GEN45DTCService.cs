@@ -56,9 +56,9 @@ namespace GEN45Services.Services
             // had.
             if (dtcExtDataRec != null)
             {
-                // Only an "Inactive" lamp status shows the record's own lamp colour; any other
-                // status shows the translated active-status text instead.
-                element.LampColor = dtcExtDataRec.LampStatus.ToString() == "Inactive" ? dtcExtDataRec.LampColor.ToString() : _metadataService.TranslationMetadata.Get("DTC_STATUS_ACTIVE", TargetMetadataType.String);
+                // A lit lamp (status not 0) shows the record's own lamp colour; an unlit one shows
+                // the translated status text instead.
+                element.LampColor = dtcExtDataRec.LampStatus != 0 ? dtcExtDataRec.LampColor.ToString() : _metadataService.TranslationMetadata.Get("DTC_STATUS_ACTIVE", TargetMetadataType.String);
                 element.Count = dtcExtDataRec.DTCCount.ToString();
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.Debug, LogMsgType.MethodExit, _className, methodName));
