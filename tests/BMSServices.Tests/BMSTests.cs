@@ -239,6 +239,22 @@ namespace BMSServices.Tests
         }
 
         [Fact]
+        public void CellBalancingRefuses6Point5536VoltsWhichSixteenBitsCannotCarry()
+        {
+            // 6.5536 V is 65536 steps of 0.1 mV: its two bytes would both be 0, a 0 V target.
+            var container = (BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS");
+            var withTarget = ((DTSFArrayInput)container.GetService("DFT_BALANCEWITHVTGT").ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
+            withTarget[0].Text = "6.5536";
+            withTarget[3].PerformActionCommand.Execute(null);
+            var feature = container.GetService("DFT_BALANCE").ReadInitialState();
+            var elements = ((DTSFArrayInput)feature.Sections.OfType<DTSFInputSection>().Single().Inputs.Single()).Elements;
+            (elements[0].Text, elements[1].Text) = ("7", "6.5536");
+            elements[2].PerformActionCommand.Execute(null);
+            Assert.Contains("DT_STATUS_BAD_INPUT_DATA", feature.Sections.OfType<DTSFStatusSection>().Single().Status);
+            Assert.DoesNotContain(_requests, r => r[0] == 0x31);
+        }
+
+        [Fact]
         public void ContactorTestTheBmsRefusesStopsAtTheFirstDriveAndShowsWhichFailed()
         {
             _refuse = r => r[0] == 0x2F ? new byte[] { 0x7F, 0x2F, 0x31 } : null;

@@ -319,9 +319,10 @@ namespace BMSServices.Services.Features.DTSF
                 if (float.TryParse(enteredText, out float checkedEnteredValue) &&
                     byte.TryParse(indexText, out numBrickIndex))
                 {
-                    // The voltage must be between 0 and 6.5536 inclusive and the index between 0
-                    // and 99. The byte type already rules out negative indexes.
-                    if (checkedEnteredValue >= 0 && checkedEnteredValue <= 6.5536 && numBrickIndex >= 0 && numBrickIndex <= 99)
+                    // The voltage must be from 0 up to, not including, 6.5536 (16 bits of 0.1 mV
+                    // steps) and the index between 0 and 99. The byte type already rules out
+                    // negative indexes.
+                    if (checkedEnteredValue >= 0 && checkedEnteredValue < 6.5536f && numBrickIndex >= 0 && numBrickIndex <= 99)
                     {
                         verboseCheck = true;
                     }

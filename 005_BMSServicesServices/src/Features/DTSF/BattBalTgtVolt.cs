@@ -21,8 +21,8 @@ namespace BMSServices.Services.Features.DTSF
     {
         /// <summary>
         /// Pattern attached to the target-voltage field. It requires four or five digits after the
-        /// decimal point. The parse in ButtonStartRoutine_Click applies a separate range of 0 to
-        /// 6.5536, so an entry this pattern accepts can still be rejected there.
+        /// decimal point. The parse in ButtonStartRoutine_Click applies a separate range of 0 up to,
+        /// not including, 6.5536, so an entry this pattern accepts can still be rejected there.
         /// </summary>
         private readonly string strTargetVoltValidationRegex = @"^65\.5360+|^6{1}(5\.[0-4]{1}\d{4,5}$)|^6{1}[0-4]{1}([.]{1})\d{4,5}$|^[0-5]{1}[0-9]{1}([.]{1})\d{4,5}$|^[1-9]{1}([.]{1})\d{4,5}$|^([1-9]{1})?[0-9]{1}[.]{1}\d{4,5}$";
         public IRelayCommand<object> StartSequenceCommand { get; private set; }
@@ -302,11 +302,11 @@ namespace BMSServices.Services.Features.DTSF
 
 
                 string rteTarget = ExtractTextFromInput();
-                // The upper bound is 6.5536 V because the controller takes the target as a 16-bit
+                // The target stays below 6.5536 V because the controller takes it as a 16-bit
                 // count of 0.0001 V steps. TryParse uses the current culture, so a decimal
                 // separator other than '.' makes the text fail here even if it passed the field's
                 // pattern.
-                targetVoltageClamped = float.TryParse(rteTarget, out targetVoltage) && targetVoltage >= 0f && targetVoltage <= 6.5536;
+                targetVoltageClamped = float.TryParse(rteTarget, out targetVoltage) && targetVoltage >= 0f && targetVoltage < 6.5536f;
 
 
                 if (!targetVoltageClamped)
