@@ -266,6 +266,7 @@ namespace BMSServices.Services
                 double totalTransferredData = 0;
                 for (int dataBlockCount = 0; dataBlockCount < flashFileReader.BlockData.Count; dataBlockCount++)
                 {
+                    success = false;
                     // Each block's memory range is erased before its download is requested. A
                     // failed erase reports the EraseMemory step and stops the whole transfer
                     // without touching later blocks.
@@ -390,8 +391,6 @@ namespace BMSServices.Services
                         transfferedSoFar: totalTransferredData
                         )
                     );
-
-                    success = false;
                 }
             });
 

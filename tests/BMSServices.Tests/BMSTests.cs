@@ -10,6 +10,8 @@ using BaseServices.Services;
 using BaseServices.Services.Connection;
 using DiagnosticFrameworkStateMachine;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
+using BaseServices.Services.ECUFlashing.DataServices;
+using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using BMSServices.Services;
 using BMSServices.Services.Comms;
@@ -364,6 +366,17 @@ namespace BMSServices.Tests
             Assert.Equal(new[] { (1, 16), (2, 4) }, transfers.Select(r => ((int)r[1], r.Length - 2)));
             Assert.Equal(0x13, transfers[1].Last());
             Assert.Equal(new byte[] { 0x10, 0x01 }, _requests.Last());
+        }
+
+        [Fact]
+        public void TransferOfAHexFileWhoseBlocksAllGoThroughReturnsSuccess()
+        {
+            File.WriteAllText(Path.Combine(_dir, "app.hex"), Hex);
+            var reader = new FlashFileReaderProvider().GetIntelHexFileReader();
+            Assert.True(reader.LoadFile(Path.Combine(_dir, "app.hex")));
+            var reports = new List<ITransferSegmentsResultDataOM>();
+            Assert.True(new BMSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(reader, 500, reports.Add).Result);
+            Assert.Equal((TransferSegmentsSteps.RequestTransferExit, true), (reports.Last().Step, reports.Last().Status));
         }
 
         [Fact]

@@ -26,9 +26,8 @@ namespace BMSServices.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine
             TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Started, 0, 100));
             await base.ExecuteAction(inputActionData).ConfigureAwait(false);
 
-            // TransferSegments reports each step through the callback (its own return value is
-            // reset after every block): the transfer went through when every block reached its
-            // transfer exit and no step failed.
+            // TransferSegments reports each step through the callback: the transfer went through
+            // when every block reached its transfer exit and no step failed.
             var failedStep = (TransferSegmentsSteps?)null;
             bool transferred = false;
             if (FlashFileReader != null)
