@@ -334,6 +334,7 @@ namespace BMSServices.Services
                         }
                         if (!TransferData(sequenceCounter: j, data: transferBuffer, timeoutMilliSeconds: timeoutMilliSeconds))
                         {
+                            success = false;
                             statusMonitorCallback(new TransferSegmentsResultDataOM(
                                 step: TransferSegmentsSteps.TransferData,
                                 status: success,

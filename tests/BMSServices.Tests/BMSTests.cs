@@ -380,6 +380,18 @@ namespace BMSServices.Tests
         }
 
         [Fact]
+        public void TransferRefusedAtItsSecondSegmentIsReportedAndReturnedAsAFailure()
+        {
+            File.WriteAllText(Path.Combine(_dir, "app.hex"), Hex);
+            var reader = new FlashFileReaderProvider().GetIntelHexFileReader();
+            Assert.True(reader.LoadFile(Path.Combine(_dir, "app.hex")));
+            _refuse = r => r[0] == 0x36 && r[1] == 2 ? new byte[] { 0x7F, 0x36, 0x72 } : null;
+            var reports = new List<ITransferSegmentsResultDataOM>();
+            Assert.False(new BMSDataService(_comm, _comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(reader, 500, reports.Add).Result);
+            Assert.Equal((TransferSegmentsSteps.TransferData, false), (reports.Last().Step, reports.Last().Status));
+        }
+
+        [Fact]
         public void RefusedDownloadEndsTheFlashWithoutWriting()
         {
             _refuse = r => r[0] == 0x34 ? new byte[] { 0x7F, 0x34, 0x70 } : null;
