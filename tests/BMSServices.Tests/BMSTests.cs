@@ -123,6 +123,46 @@ namespace BMSServices.Tests
             Assert.Equal((76, "HISTOGRAMCOLUMNNAME,HISTOGRAMCOLUMNVALUE,HISTOGRAMCOLUMNUNIT", "0105$Axis5,5,"), (lines.Length, lines[0], lines[6]));
         }
 
+        [Fact]
+        public void ContactorExportReleasesItsWaitDialogOnceTheFileIsWritten()
+        {
+            var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_HISTOGRAM");
+            test.ReadInitialState();
+            var dialogs = new Dialogs(Path.Combine(_dir, "DXC.csv"));
+            test.GetType().GetField("dialogService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(test, dialogs);
+            // The save dialog is confirmed; the wait dialog shown during the export has no button, so only the export can close it.
+            var result = ((System.Threading.Tasks.Task<EltaNia.Services.DTSF.DTSFResult>)test.GetType().GetMethod("ButtonSaveContactorData_Click").Invoke(test, null)).Result;
+            Assert.Equal((true, true, true), (result.Success, File.Exists(Path.Combine(_dir, "DXC.csv")), dialogs.WaitReleased));
+        }
+
+        private sealed class Dialogs : Applications.Core.IDialogService
+        {
+            private readonly string _file;
+            public bool WaitReleased;
+            public Dialogs(string file) { _file = file; }
+            public Applications.Core.IDialog CreateDialog(Applications.Core.IDialogContext context) => new Dialog(this, context);
+
+            private sealed class Dialog : Applications.Core.IDialog
+            {
+                private readonly Dialogs _dialogs;
+                private readonly Applications.Core.IDialogContext _context;
+                public Dialog(Dialogs dialogs, Applications.Core.IDialogContext context) { (_dialogs, _context) = (dialogs, context); context.ResultSet += (s, e) => dialogs.WaitReleased = true; }
+                public event EventHandler<Applications.Core.DialogResultEventArgs> ResultSet { add { } remove { } }
+                public Applications.Core.DialogResult Result => Applications.Core.DialogResult.OK;
+                public void Show() { }
+                public Applications.Core.DialogResult ShowDialog()
+                {
+                    if (_context is Applications.Core.FileDialogContext file)
+                        file.FileName = _dialogs._file;
+                    else
+                        SpinWait.SpinUntil(() => _dialogs.WaitReleased, 5000);
+                    return Result;
+                }
+                public void Close() { }
+                public Type PresenterType => null;
+            }
+        }
+
         private void Insert(string sql, params string[] idsAndJson)
         {
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_dir, "BMS" + MetadataConstants.SystemMetaDataFile)))

@@ -55,8 +55,9 @@ namespace BMSServices.Services.Features.DTSF
 
                 dialog = _dialogFactory.CreateDialog(diagCtx);
                 // Started before the waiting dialog is shown, so the export runs while the
-                // indicator is up.
+                // indicator is up; its end, failed or not, releases the indicator.
                 var saveProcess = Task.Run(() => SaveCSV(savepath));
+                _ = saveProcess.ContinueWith(t => diagCtx.Result = DialogResult.OK);
                 dialog.ShowDialog();
                 // Awaiting here passes on any exception thrown by the export.
                 returnValue.Success = await saveProcess;
