@@ -55,6 +55,20 @@ namespace SimServices.Tests
             Assert.Null(sim.Read("ECMSN"));
         }
 
+        // A J2534 controller reads its plain template from the working directory: the directory and the template stay for the next open.
+        [Fact]
+        public void J2534TemplateOpensAgainAndLeavesTheWorkingDirectory()
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimFiles", "Template_SimFile_ZENVAZA_J2534.xml"), Path.Combine(_dir, "Template_SimFile_ZENVAZA_J2534.xml"));
+            var sim = new UDSSimCommService(_dir, new List<ICommsConfiguration>());
+            var controller = Zenvaza();
+            controller.CommType = CommType.J2534;
+            Assert.True(sim.OpenConnection(controller).Result.IsSuccess);
+            sim.CloseConnection();
+            Assert.True(sim.OpenConnection(controller).Result.IsSuccess);
+            Assert.True(File.Exists(Path.Combine(_dir, "Template_SimFile_ZENVAZA_Simulator.xml")));
+        }
+
         [Fact]
         public void SystemWithoutSimFileDoesNotConnect()
         {

@@ -151,10 +151,10 @@ namespace SimServices.Services.Comms
 
                 if (controller.CommType == CommType.J2534 || controller.CommType == CommType.Simulated)
                 {
-                    // On the J2534 path this removes the whole directory holding the sim file, not
-                    // just the file, so any other content in that folder is lost after a
-                    // successful load.
-                    Directory.Delete(Path.GetDirectoryName(this._simFilePath), true);
+                    // A saved image is unpacked into a folder of its own, which is removed once it
+                    // is read; a template read from the working directory stays, with the directory.
+                    if (Path.GetFullPath(this._simFilePath) != Path.GetFullPath(Path.Combine(this._workingDir, Path.GetFileName(this._simFilePath))))
+                        Directory.Delete(Path.GetDirectoryName(this._simFilePath), true);
                 }
                 else
                 {
@@ -162,7 +162,7 @@ namespace SimServices.Services.Comms
                 }
 
                 // Cancellation is checked only after the file has already been read and deleted,
-                // so a cancelled open still consumes the sim file or extracted temp file.
+                // so a cancelled open still consumes a saved image's folder or the extracted temp file.
                 if (cancellationToken.IsCancellationRequested)
                     cancellationToken.ThrowIfCancellationRequested();
 
