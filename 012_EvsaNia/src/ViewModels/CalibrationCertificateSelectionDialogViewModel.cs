@@ -151,13 +151,9 @@ namespace EvsaNia.ViewModels
 
             if (GridViewCertificationsList != null)
             {
-                // Runs only while at least one row is ticked. When the last tick is cleared, the
-                // Confirm state is left as it was, so it is not recalculated for an empty
-                // selection.
-                if (GridViewCertificationsList.Cast<DataRowView>().Any(r => (bool)r["IsSelected"]))
-                {
-                    ChangeConfirmButtonStateBasedOnSelection();
-                }
+                // Recalculated on every tick change, also when the last tick is cleared, as the
+                // select-all command does for an empty selection.
+                ChangeConfirmButtonStateBasedOnSelection();
             }
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUGGING, "Exiting ", _className, currentMethod));
         }
