@@ -564,8 +564,8 @@ namespace EvsaNia.ViewModels
         /// <summary>
         /// On a language change every localized list and key is rebuilt. The sample unit resets to
         /// real time, because stored unit names are localized strings that would no longer match
-        /// the new list. ParameterGroupMap is not re-keyed, so the old all-parameters key stays in
-        /// the map.
+        /// the new list. The all-parameters entry of ParameterGroupMap moves to the new language's
+        /// key before it is selected.
         /// </summary>
         private void Instance_LanguageChangedEvent(object sender, EventArgs e)
         {
@@ -576,6 +576,13 @@ namespace EvsaNia.ViewModels
                                                                 { new Argument { Name="e",Value=e,Type="EventArgs"} } };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.VERBOSE, "Entered ",_className, functionName, arguments));
             }
+            string previousAllParametersKey = ParameterGroupMap.FirstOrDefault(g => g.Value == AllParameters).Key;
+            if (previousAllParametersKey != null)
+            {
+                ParameterGroupMap.Remove(previousAllParametersKey);
+            }
+            ParameterGroupMap[System.Convert.ToString(System.Windows.Application.Current.Resources["ALLPARAMETER"])] = AllParameters;
+            NotifyPropertyChanged("ParameterGroupNames");
             SelectedGroup = System.Convert.ToString(System.Windows.Application.Current.Resources["ALLPARAMETER"]);
 
             SampleRates.Clear();
