@@ -523,14 +523,20 @@ namespace EvsaNia.ViewModels
             var contxt = new ProgressDialogContextViewModel(dText, MessageType.Progress, ResultSelectionOptions.None, DialogResult.Cancel);
             contxt.IsIndeterminate = true;
             var diag = _dialogService.CreateDialog(contxt);
-            // The task closes the progress dialog itself by setting the result; the one-second
-            // delay keeps the dialog visible for at least that long even when the read returns at
-            // once.
+            // The task closes the progress dialog itself by setting the result, also when the read
+            // throws; the one-second delay keeps the dialog visible for at least that long even
+            // when the read returns at once.
             Task<bool> task = Task.Run(async () =>
             {
-                this.FetchParameters();
-                await Task.Delay(1000);
-                contxt.Result = DialogResult.Cancel;
+                try
+                {
+                    this.FetchParameters();
+                    await Task.Delay(1000);
+                }
+                finally
+                {
+                    contxt.Result = DialogResult.Cancel;
+                }
 
                 return true;
             });
