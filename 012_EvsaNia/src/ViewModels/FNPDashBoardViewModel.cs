@@ -533,7 +533,10 @@ namespace EvsaNia.ViewModels
                         }
                     if (shouldProceed)
                     {
-                        _fnpService.ReReadCommand();
+                        // The first read of a session comes before RefreshParameters has looked up
+                        // the connected system's service.
+                        _fnpService = _connectionViewModel.ConnectedItem?.System.SystemService.GetFeatureService("FNP") as FnPService;
+                        _fnpService?.ReReadCommand();
                         // Clears and rebuilds the tree through RefreshParameters, which shows its
                         // own error dialogs.
                         await RefreshParameters();
