@@ -215,7 +215,7 @@ namespace EvsaNia.ViewModels
                 var _params = new List<Argument> { { new Argument() { Name = "obj", Value = obj, Type = "object" } } };
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Entered ", _className, _method, _params), LogLevel.DEBUG);
             }
-            MaxLimitYAxis = 50;
+            MaxLimitYAxis = (int)AxisMode.STANDARD;
             NotifyPropertyChanged("MaxLimitYAxis");
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.DEBUG, "Exiting ", _className, _method), LogLevel.DEBUG);
         }
