@@ -21,6 +21,7 @@ namespace WorkOrderDialogs
         {
             _wkModel = wkModel;
             _workorderService = workorderService;
+            totalSum = _workorderService.PrepareForWOCreation();
         }
 
         public ICommand OkCommand
@@ -163,9 +164,8 @@ namespace WorkOrderDialogs
 
                 this.TryInvokeActiveDispatcher(() =>
                 {
-                    // The percentage is e.Progress against totalSum, rounded to a whole number.
-                    // For example, 45 of 60 gives 75. totalSum starts at 0, so a zero total gives
-                    // infinity or NaN before the int cast.
+                    // The percentage is e.Progress against totalSum, the total the service
+                    // gives for the image, rounded to a whole number. For example, 45 of 60 gives 75.
                     Progress = (int)Math.Round((((double)e.Progress) / totalSum) * 100);
                 });
 
