@@ -347,6 +347,30 @@ namespace CommServices.Tests
             Assert.Equal(new byte[] { 0xEE, 0xFE, 0x00 }, sent.Single().Data);
         }
 
+        private sealed class FieldWriter : RawCANCommService
+        {
+            public FieldWriter() : base(Bench.Dir, Bench.Connection())
+            {
+                _canMsgFilter["256"] = new List<string> { "SPEED" };
+                _parameterCache["SPEED"] = new ParameterValue { Id = "SPEED" };
+            }
+            protected override ParameterProperties ReadProperties(string id) => new ParameterProperties { Id = id, CANId = 0x100, StartBit = 8, BitLength = 8, ScalarMultiplier = 1 };
+        }
+
+        // A raw-CAN unit's parameter write (through DataService.Write) packs its frame's cached fields into the 8 data bytes.
+        [Fact]
+        public async Task AWrittenFieldGoesOutInItsFrame()
+        {
+            var sent = new List<CANMessageWrapper>();
+            Bench.Wire.Bus = frame => { lock (sent) sent.Add(frame); return new CANMessageWrapper[0]; };
+            Bench.Adapter();
+            var can = new FieldWriter();
+            Assert.True((await can.OpenConnection(Bench.Controller())).IsSuccess);
+            can.Write(new Dictionary<string, ParameterValue> { { "SPEED", new ParameterValue { Id = "SPEED", Value = 0x12 } } });
+            can.CloseConnection();
+            lock (sent) Assert.Equal(new byte[] { 0, 0x12, 0, 0, 0, 0, 0, 0 }, sent.Single().Data);
+        }
+
         [Fact]
         public async Task RawCanFramesGoOutAndComeBack()
         {

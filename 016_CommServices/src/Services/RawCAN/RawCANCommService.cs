@@ -559,9 +559,10 @@ namespace CommServices.Services.RawCAN
                 List<string> parameterCopy = new List<string>(parameterNames);
                 if (parameterCopy.Count > 0)
                 {
-                    // This builds a 64-character bit string in which every field is written at
-                    // positions worked out from the parameter properties.
-                    var payload = "0x".PadRight(64, '0');
+                    // This builds a 64-character bit string (digits only, as base 2 parsing
+                    // takes them) in which every field is written at positions worked out from the
+                    // parameter properties.
+                    var payload = "".PadRight(64, '0');
                     foreach (var parameter in parameterCopy)
                     {
                         var parameterValue = _parameterCache[parameter];
