@@ -326,6 +326,26 @@ namespace CommServices.Tests
             j1939.CloseConnection();
         }
 
+        private sealed class J1939PgnReader : J1939CommService
+        {
+            public J1939PgnReader() : base(Bench.Dir, Bench.Connection()) { }
+            public void RequestPgn(int pgn, int node, int tool) => ReadParameter(pgn, node, tool);
+        }
+
+        // The J1939 service asks a PGN the same way: PF 0xEA at priority 6, to the node from the tool.
+        [Fact]
+        public async Task J1939PgnRequestGoesFromTheToolToTheNode()
+        {
+            var sent = new List<CANMessageWrapper>();
+            Bench.Wire.Bus = frame => { lock (sent) sent.Add(frame); return new CANMessageWrapper[0]; };
+            Bench.Adapter();
+            var j1939 = new J1939PgnReader();
+            Assert.True((await j1939.OpenConnection(Bench.Controller(RP1210Channel.Protocol_J1939))).IsSuccess);
+            j1939.RequestPgn(0xFEEB, 0x17, 0xF9);
+            j1939.CloseConnection();
+            lock (sent) Assert.Equal(0x18EA17F9u, sent.Single().Id);
+        }
+
         private sealed class PgnReader : RawCANCommService
         {
             public PgnReader() : base(Bench.Dir, Bench.Connection()) { }

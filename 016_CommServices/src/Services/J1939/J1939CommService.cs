@@ -122,18 +122,9 @@ namespace CommServices.Services.J1939
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.J1939Core, CLogMsgTag.Enter, _className, methodName, args, null), LogLevel.J1939Core);
             }
 
-            // Only the first four bytes of this array are read, in machine byte order, so the last
-            // two entries never reach the result. On a little-endian machine the result is
-            // sourceAddress | 0xEA << 8 | 0x00 << 16 | 6 << 24. For example, sourceAddress 0x00
-            // gives 0x0600EA00.
-            int returnValue = BitConverter.ToInt32(new byte[] {
-                /*Reserverd*/     (byte)sourceAddress,
-                /*PDU Format*/    0xEA,
-                /*PDU Specific*/  0x00,
-                /*Priority*/      6,
-                /*Source Address*/(byte)toolAddress,
-                /*Padding*/       (byte)sourceAddress
-            }, 0);
+            // A J1939 request (PF 0xEA) at priority 6, to the node (PS) from the tool (SA). For
+            // example, sourceAddress 0x17 and toolAddress 0xF9 give 0x18EA17F9.
+            int returnValue = (6 << 26) | (0xEA << 16) | ((byte)sourceAddress << 8) | (byte)toolAddress;
 
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.J1939Core, CLogMsgTag.Leave, _className, methodName, null,
                 new ReturnValue { Value = returnValue, Type = "System.Int32" }), LogLevel.J1939Core);
