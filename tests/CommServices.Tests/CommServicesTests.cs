@@ -344,6 +344,7 @@ namespace CommServices.Tests
             j1939.RequestPgn(0xFEEB, 0x17, 0xF9);
             j1939.CloseConnection();
             lock (sent) Assert.Equal(0x18EA17F9u, sent.Single().Id);
+            Assert.Equal(new byte[] { 0xEB, 0xFE, 0x00 }, sent.Single().Data);
         }
 
         private sealed class PgnReader : RawCANCommService

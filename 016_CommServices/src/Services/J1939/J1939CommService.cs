@@ -134,9 +134,9 @@ namespace CommServices.Services.J1939
 
         protected byte[] GetPayload(int pgn)
         {
-            // This yields four bytes in machine byte order. On a little-endian machine, pgn 0xFECA
-            // becomes CA FE 00 00.
-            return BitConverter.GetBytes(pgn);
+            // A J1939 request carries the PGN in three bytes, low byte first. For example, 0xFECA
+            // becomes CA FE 00.
+            return new byte[] { (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16) };
         }
 
         /// <summary>
