@@ -418,6 +418,14 @@ namespace CommServices.Tests
             Assert.Equal(0x91, ByteArrayHelper.WriteBytes(new byte[] { 0x2E, 0x01, 0x02, 0x81 }, 4 + 24, 1, new byte[] { 0x01 })[3]);
             Assert.Equal(0x85, ByteArrayHelper.WriteBytes(new byte[] { 0x2E, 0x01, 0x02, 0x81 }, 1 + 24, 2, new byte[] { 0x02 })[3]);
         }
+
+        // A field off the byte boundary that runs into the next byte comes out whole: 0xAB1234 >> 4 gives 0x123 for 12 bits, 0x23 for 8.
+        [Fact]
+        public void AFieldAcrossTwoBytesIsReadWhole()
+        {
+            Assert.Equal(new byte[] { 0x23, 0x01 }, ByteArrayHelper.ExtractBytes(new byte[] { 0x34, 0x12, 0xAB }, 4, 12, ByteOrder.LittleEndian, ByteOrder.LittleEndian));
+            Assert.Equal(new byte[] { 0x23 }, ByteArrayHelper.ExtractBytes(new byte[] { 0x34, 0x12, 0xAB }, 4, 8, ByteOrder.LittleEndian, ByteOrder.LittleEndian));
+        }
     }
 
     public class ParameterValueHelperTests

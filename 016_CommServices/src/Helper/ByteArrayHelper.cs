@@ -149,38 +149,26 @@ namespace CommServices.Helper
                     //              Byte N+1| 1 | 1 | 1 | 0 | 0 | 0 | 0 | 0 | - | - | - | - |
                     //                          |===============|
                     //              S=7, Bit=7, ArrayPosition = 0. _StartBit,stops at 8
-                    // Max bits calculation
-                    int maxCanUsed = 8 - bitShift;
-                    // limit with the count of bytes we try to extract
-                    if (maxCanUsed > bitLength)
-                        maxCanUsed = bitLength;
+                    // The high bits left in this source byte fill the low end of the result
+                    // byte, and the low bits of the next source byte (when there is one) its high end.
+                    int val = value[sourceIndex] >> bitShift;                           // get the value
+                    if (sourceIndex + 1 < value.Length)
+                        val |= value[sourceIndex + 1] << (8 - bitShift);
 
-                    // last one, remove first bits
+                    // last one, remove the bits past the field
                     if (i == arrayChunkLen - 1)
                     {
-                        // When bitLength % 8 is 0 the mask becomes 0 and this byte comes out as
-                        // zero.
-                        int availableBits = bitLength % 8;                              // number of available bits to copy
-                        byte mask = (byte)((1 << availableBits) - 1);                   // mask for available bits
+                        // bitLength holds the 1 to 8 bits still to copy here.
+                        byte mask = (byte)((1 << bitLength) - 1);                       // mask for available bits
                         // Worked example: a single byte 0b11101010 with bitPosition 5 and length 3
                         // shifts right by 5 to 0b111.
-                        byte val = (byte)(value[sourceIndex] >> bitShift);              // get the value
                         result[destinationIndex] = (byte)(val & mask);                  // apply mask
                     }
                     else
-                    {
-                        // Takes only the high bits left in the current source byte. The bits the
-                        // next source byte would supply are not merged into this result byte.
-                        byte mask = (byte)((1 << maxCanUsed) - 1);
-                        byte val = (byte)(value[sourceIndex] >> bitShift);
-                        result[destinationIndex] = (byte)(val & mask);
-                    }
+                        result[destinationIndex] = (byte)val;
 
-                    // update bit length
-                    bitLength -= maxCanUsed;
-                    // After the first byte the rest of the field lines up with byte boundaries, so
-                    // later bytes follow the aligned path.
-                    bitShift = 0;
+                    // update bit length; every result byte takes the same shift
+                    bitLength -= 8;
                 }
             }
 
