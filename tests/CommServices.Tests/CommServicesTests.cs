@@ -419,6 +419,14 @@ namespace CommServices.Tests
             Assert.Equal(0x85, ByteArrayHelper.WriteBytes(new byte[] { 0x2E, 0x01, 0x02, 0x81 }, 1 + 24, 2, new byte[] { 0x02 })[3]);
         }
 
+        // A value off the byte boundary that runs into the next byte lands whole, and the bits around it stay.
+        [Fact]
+        public void AValueAcrossTwoBytesLandsWhole()
+        {
+            Assert.Equal(new byte[] { 0x2E, 0x01, 0x02, 0xBF, 0xFA }, ByteArrayHelper.WriteBytes(new byte[] { 0x2E, 0x01, 0x02, 0x0F, 0xFF }, 4 + 24, 8, new byte[] { 0xAB }));
+            Assert.Equal(new byte[] { 0x2E, 0x01, 0x02, 0x3F, 0x12, 0xFF }, ByteArrayHelper.WriteBytes(new byte[] { 0x2E, 0x01, 0x02, 0x0F, 0x00, 0xFF }, 4 + 24, 12, new byte[] { 0x23, 0x01 }));
+        }
+
         // A field off the byte boundary that runs into the next byte comes out whole: 0xAB1234 >> 4 gives 0x123 for 12 bits, 0x23 for 8.
         [Fact]
         public void AFieldAcrossTwoBytesIsReadWhole()

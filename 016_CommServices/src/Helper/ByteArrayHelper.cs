@@ -225,35 +225,24 @@ namespace CommServices.Helper
                 }
                 else
                 {
-                    int maxCanUsed = 8 - bitShift;
-                    // limit with the count of bytes we try to extract
-                    if (maxCanUsed > bitLength)
-                        maxCanUsed = bitLength;
+                    // The last source byte holds the 1 to 8 bits still to write, the others 8.
+                    int mask = (1 << (i == arrayChunkLen - 1 ? bitLength : 8)) - 1;
+                    // The mask and the value are moved to the field position: the low bits of the
+                    // source byte land above bitShift in this destination byte, its high bits at
+                    // the bottom of the next one, and the bits outside the field are kept.
+                    int val = (source[destinationIndex] & mask) << bitShift;
+                    mask <<= bitShift;
 
-                    // last one, remove first bits
-                    if (i == arrayChunkLen - 1)
+                    destination[sourceIndex] = (byte)(destination[sourceIndex] & ~mask);
+                    destination[sourceIndex] |= (byte)val;
+                    if ((mask >> 8) != 0)
                     {
-                        int availableBits = bitLength % 8;
-                        byte mask = (byte)((1 << availableBits) - 1);
-                        byte val = (byte)(source[destinationIndex] & mask);
-
-                        // The mask is moved to the field position so bits below bitShift in the
-                        // destination byte are kept.
-                        destination[sourceIndex] = (byte)(destination[sourceIndex] & ~(mask << bitShift));
-                        destination[sourceIndex] |= (byte)(val << bitShift);
-                    }
-                    else
-                    {
-                        byte mask = (byte)((1 << maxCanUsed) - 1);
-                        byte val = (byte)(source[destinationIndex] & mask);
-
-                        destination[sourceIndex] = (byte)(destination[sourceIndex] & ~(mask << bitShift));
-                        destination[sourceIndex] |= (byte)(val << bitShift);
+                        destination[sourceIndex + 1] = (byte)(destination[sourceIndex + 1] & ~(mask >> 8));
+                        destination[sourceIndex + 1] |= (byte)(val >> 8);
                     }
 
-                    // update bit length
-                    bitLength -= maxCanUsed;
-                    bitShift = 0;
+                    // update bit length; every source byte takes the same shift
+                    bitLength -= 8;
                 }
             }
 
