@@ -53,9 +53,10 @@ namespace BaseServices.Tests
         {
             public List<CommunicationGateway> Gateways;
             public SystemStateIdentification Identification;
+            public List<string> Parents;
             public List<SupportedProductProperties> GetSupportedProducts() => new List<SupportedProductProperties>
             {
-                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SystemCategories = new List<string> { "BMS" }, SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU { CommunicationGateways = Gateways, SystemStateIdentifications = Identification } }
+                new SupportedProductProperties { Id = "BMS", TitleMnemonic = "BMS", SubTitleMnemonic = "", ProductType = "BMS", SystemType = "BMS", ProductCategory = "BMS", SystemCategories = new List<string> { "BMS" }, ParentSystemIds = Parents, SupportsSimulator = "", IsHidden = "", IsSystemRecoverySupported = "", ECU = new ECU { CommunicationGateways = Gateways, SystemStateIdentifications = Identification } }
             };
             public List<string> GetSupportedProductCategories() => new List<string>();
             public List<string> GetDiagSessionOTAParameters() => new List<string>();
@@ -163,6 +164,18 @@ namespace BaseServices.Tests
             Assert.Equal("BMS", gateway.GatewaySystemName);
             Assert.Equal(CommsErrorCode.NoError, result.ErrorCode);
             Assert.Equal("ECM-7", system.Controller.ControllerName);
+        }
+
+        // No shipped product names a parent system, so the product here names one: it is not a core system.
+        [Fact]
+        public async Task TheScanConnectsASystemThatIsNotACoreSystem()
+        {
+            var service = NewService(new Factories(), new Products { Parents = new List<string> { "PACK" } });
+            IVehicleSystem system = Assert.Single(service.GetAllSupportedSystems(CommType.CAN));
+
+            await service.ScanVehicleSystemAsync(CommType.CAN);
+
+            Assert.NotNull(system.SystemService);
         }
     }
 }

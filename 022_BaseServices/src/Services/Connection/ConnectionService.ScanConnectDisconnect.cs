@@ -351,11 +351,19 @@ namespace BaseServices.Services.Connection
 
                 MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10398) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10444), _classname, methodName);
 
-                // Connect all other than the core systems
-                System.Threading.Tasks.Task<bool> primarySystemLogic() => ScanPrimarySystems(commType, cancellationToken);
+                // Connect all other than the core systems, in ConnectionPriority order, as the primary scan connects a core system
+                foreach (var vehicleSystem in _supportedVehicleSystems.TryGetValue(commType, out var systems) ? systems.Where(sys => !sys.IsSystemPrimary && sys.Controller.ConnectionStatus == ECUConnectionStatus.Disconnected).OrderBy(item => item.ConnectionPriority).ToList() : new List<IVehicleSystem>())
+                {
+                    var connectedService = (await ConnectSystemController(vehicleSystem.Controller, cancellationToken: cancellationToken))?.CommsResult?.IsSuccess == true
+                        ? _diagnosticFrameworkServices.FactoryProvider.CommFactory.Get(vehicleSystem.Controller, AppSettingsHandler.Instance.CurrentSettings.LanguageCode) : null;
+                    if (connectedService != null)
+                    {
+                        _connectionTesterService.StopTester(connectedService);
+                        (vehicleSystem as VehicleSystem).SystemService = _diagnosticFrameworkServices.FactoryProvider.SystemFactory.Get(vehicleSystem.Controller.SystemType, connectedService, AppSettingsHandler.Instance.CurrentSettings.UnitGroup);
+                        TriggerConnectionStatusChangedEvent(ECUConnectionStatus.Connected, connectedService, vehicleSystem);
+                    }
+                }
 
-                await primarySystemLogic();
-                
                 MsgLogger.Instance.CanLogAndWriteLine(() => j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(10368) + methodName + j5wkyNJoEQPLa8Rspw.HRi1oSK7k1NQfXUmwB.jaF3pdf1Vb(32), _classname, methodName);
             }
             return executeTask();
