@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Data;
 using System.Linq;
 using EltaNia.Models.Feature;
 using EvsaNia.Behaviors;
@@ -19,6 +21,22 @@ namespace EvsaNia.Tests
             faults.Sort(new StringComparing(nameof(DTCElement.SPN), ListSortDirection.Descending));
 
             Assert.Equal(new[] { "10", "3", null }, faults.Cast<DTCElement>().Select(f => f.SPN));
+        }
+
+        // A data row whose cell holds a database null sorts last too, not among the texts.
+        [Fact]
+        public void RowsWithADatabaseNullStayLast()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Name");
+            table.Rows.Add("b");
+            table.Rows.Add(DBNull.Value);
+            table.Rows.Add("a");
+            var rows = new ArrayList(table.DefaultView.Cast<DataRowView>().ToList());
+
+            rows.Sort(new StringComparing("Name", ListSortDirection.Ascending));
+
+            Assert.Equal(new object[] { "a", "b", DBNull.Value }, rows.Cast<DataRowView>().Select(r => r["Name"]));
         }
     }
 }

@@ -61,7 +61,7 @@ namespace EvsaNia.Behaviors
         private object GetValue(object obj, string prop)
         {
             if (obj == null) return null;
-            if (obj is DataRowView row) return row[prop];
+            if (obj is DataRowView row) return row[prop] is DBNull ? null : row[prop];
             // Unknown property names give null, and those rows then sort together with real nulls.
             return obj.GetType().GetProperty(prop)?.GetValue(obj);
         }
