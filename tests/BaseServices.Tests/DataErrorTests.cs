@@ -123,6 +123,12 @@ namespace BaseServices.Tests
             Assert.False(parameter.HasUnsavedValue);
         }
 
+        [Fact]
+        public void AnEditOfAnIdWithoutMetadataIsNotRefused()
+        {
+            Assert.False(DataTests.Data(new DataTests.SimulatedEcuComm()).CanWrite("NO_SUCH_PARAMETER", "5").IsBlocking);
+        }
+
         [Theory]
         [InlineData("Broken", false)]
         [InlineData("Scaled", true)]

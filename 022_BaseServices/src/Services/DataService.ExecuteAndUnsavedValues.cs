@@ -139,10 +139,9 @@ namespace BaseServices.Services
 
             var prop = GetProperties(id);
 
-            // prop is dereferenced here before the null check below, so a missing property set
-            // throws at this point rather than reaching the non-blocking result.
-            var unitFamily = prop.UnitFamily ?? string.Empty;
-            this.UoMService.ConvertToBase(value, prop.UnitMnemonic, unitFamily, out var baseValue);
+            // A missing property set converts nothing and falls through to the non-blocking result.
+            var unitFamily = prop?.UnitFamily ?? string.Empty;
+            this.UoMService.ConvertToBase(value, prop?.UnitMnemonic, unitFamily, out var baseValue);
 
             // Only when all checks pass does the in-memory parameter get an unsaved value; a
             // blocking result returns early and leaves it untouched.
