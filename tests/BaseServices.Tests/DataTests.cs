@@ -97,14 +97,16 @@ namespace BaseServices.Tests
             Assert.Equal(1.0, new EcuDataService(comm).ReadComputed("Moving").RawValue.Value);
         }
 
-        [Fact]
-        public void AReadRuleOfTheMetadataBlocksTheRead()
+        [Theory]
+        [InlineData("Equal", "42")]
+        [InlineData("GreaterThan", "41")]
+        public void AReadRuleOfTheMetadataBlocksTheRead(string ruleOperator, string operand)
         {
             var comm = new SimulatedEcuComm();
             comm.Values["MAX_SPEED"] = 42;
             comm.Values["Guarded"] = 7;
             var data = new EcuDataService(comm);
-            string rule = JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", RuleAccessType = "Read", DependencyParameterId = "MAX_SPEED", Operator = "Equal", OperandType = "FixedValue", Operand = "42" });
+            string rule = JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", RuleAccessType = "Read", DependencyParameterId = "MAX_SPEED", Operator = ruleOperator, OperandType = "FixedValue", Operand = operand });
             // The metadata names a rule's type as the rule types are named ("SimpleRule").
             data.MetadataService.SystemMetadata.ExecuteQuery("INSERT INTO Rules (ID, Metadata) VALUES ('AT_42', @m)", new SQLiteParameter("@m", JsonConvert.SerializeObject(new { Id = "AT_42", Type = "SimpleRule", Rule = rule })));
 

@@ -9,7 +9,7 @@ namespace EltaNia.Tests
     public class RuleTests
     {
         // The read rules that a parameter's metadata names are looked up by their ids and decide its read: a rule
-        // on the coolant (90 on the sim) with the limit 100 denies it, the same rule with the limit 50 lets it through.
+        // on the coolant (90 on the sim) with the limit 50 denies it, the same rule with the limit 100 lets it through.
         [Fact]
         public void ReadRuleLookedUpByItsIdDecidesTheRead()
         {
@@ -19,8 +19,8 @@ namespace EltaNia.Tests
                 SimSystem.Sql("INSERT INTO Rules (ID, Metadata) VALUES ('HOT', @p0), ('WARM', @p1)", rule("HOT", "100"), rule("WARM", "50"))))
             {
                 var data = new SimDataService(sim.Comm, sim.Metadata, new ZenvivanSystemMetadataService(sim.Dir, sim.Metadata));
-                Assert.Equal(Status.Success, data.Read("IDLE_SHUTDOWN", ReadWriteFlags.ForceReadFromController).ReadStatus.Status);
-                Assert.Equal(Status.Accessdenied, data.Read("MAX_SPEED", ReadWriteFlags.ForceReadFromController).ReadStatus.Status);
+                Assert.Equal(Status.Accessdenied, data.Read("IDLE_SHUTDOWN", ReadWriteFlags.ForceReadFromController).ReadStatus.Status);
+                Assert.Equal(Status.Success, data.Read("MAX_SPEED", ReadWriteFlags.ForceReadFromController).ReadStatus.Status);
             }
         }
     }

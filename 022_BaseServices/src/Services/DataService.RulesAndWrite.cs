@@ -63,16 +63,16 @@ namespace BaseServices.Services
                     returnValue = toCompare == compareWith;
                     break;
                 case RuleOperator.GreaterThan:
-                    returnValue = toCompare < compareWith;
-                    break;
-                case RuleOperator.GreaterThanOrEqual:
-                    returnValue = toCompare <= compareWith;
-                    break;
-                case RuleOperator.LowerThan:
                     returnValue = toCompare > compareWith;
                     break;
-                case RuleOperator.LowerThanOrEqual:
+                case RuleOperator.GreaterThanOrEqual:
                     returnValue = toCompare >= compareWith;
+                    break;
+                case RuleOperator.LowerThan:
+                    returnValue = toCompare < compareWith;
+                    break;
+                case RuleOperator.LowerThanOrEqual:
+                    returnValue = toCompare <= compareWith;
                     break;
                 // Any operator not listed above is logged at error level and raised as
                 // NotImplementedException.
