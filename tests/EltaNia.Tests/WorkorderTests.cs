@@ -106,6 +106,21 @@ namespace EltaNia.Tests
             }
         }
 
+        // An image whose file cannot be written (its name holds a slash): the capture reports the failure to the screen.
+        [Fact]
+        public void ImageThatCannotBeWrittenReportsTheFailure()
+        {
+            using (var sim = new SimSystem(SimSystem.Feature("DTCs", "{\"Id\":\"DTCs\",\"StatusMask\":255,\"DTC\":[],\"DTCStatus\":[]}")))
+            {
+                var orders = new WorkorderService(sim.Data, sim.Metadata) { DBService = new WorkOrderDBService(sim.Dir) };
+                var image = NewImage(sim, orders, out var order);
+                Assert.True(orders.CreateNewWorkOrder(order, image, new ImageInputArguments(), CancellationToken.None, out _));
+                var second = orders.BuildNewImageProperties(order);
+                second.IName = "Axle 1/2 " + System.Guid.NewGuid().ToString("N");
+                Assert.ThrowsAny<IOException>(() => orders.CreateNewImage(order, second, new ImageInputArguments(), CancellationToken.None));
+            }
+        }
+
         // Connect to a saved image: an image whose name has a dot is unpacked for the simulator too, under the name it
         // is read back by.
         [Fact]

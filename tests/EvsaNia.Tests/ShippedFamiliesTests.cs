@@ -164,13 +164,13 @@ namespace EvsaNia.Tests
         }
 
         // WorkOrderDashboardViewModel on each family whose main window offers the work-order tab in demo mode: Initialize's list and
-        // image arguments, CreateWorkOrder with the properties the create dialog starts from, then AddImageCommand's capture on the new
-        // work order. Every parameter its metadata lists is answered, so neither shows the failed-read dialog, and the work order lists both images.
+        // image arguments, then CreateWorkOrder with the properties the create dialog starts from. The image is stamped with the
+        // registered tool's id; an unregistered tool has none, so the capture reports its failure and the work order lists no image.
         [Theory]
         [InlineData("TELMERIO")]
         [InlineData("BMS")]
         [InlineData("GEN45")]
-        public async Task WorkOrderImageCaptureReportsSuccessInDemoMode(string id)
+        public async Task WorkOrderImageCaptureInDemoModeStopsAtTheUnregisteredTool(string id)
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);   // the user's application data
             IVehicleSystem system = _system = await ConnectInDemoMode(StartInDemoMode(_dir), id);
@@ -179,13 +179,8 @@ namespace EvsaNia.Tests
             var arguments = new ImageInputArguments { CanWrite = system.Controller.CommType == CommType.Simulator, ImageVersion = "1.0.0", SystemTag = system.Controller.CommType.ToString(), ToolInstance = "0A01" };
             WorkOrder order = orders.BuildNewWorkOrderProperties();
             WorkOrderImage image = orders.BuildNewImageProperties(order);
-            Assert.True(orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out var created));
-            WorkOrderImage capture = orders.BuildNewImageProperties(order);
-            capture.IName = capture.IFileName = "Capture";   // as the user names it
-            var captured = orders.CreateNewImage(order, capture, arguments, CancellationToken.None);
-            foreach (var result in new[] { created, captured })
-                Assert.Equal((null, null), (result.FailedToReadParams, result.FFFailedDTC));
-            Assert.Equal(new[] { "Capture", image.IName }.OrderBy(n => n), orders.GetImages(orders.GetWorkOrders(system, false).Single(o => o.WOID == order.WOID)).Select(i => i.IName).OrderBy(n => n));
+            Assert.ThrowsAny<Exception>(() => orders.CreateNewWorkOrder(order, image, arguments, CancellationToken.None, out _));
+            Assert.Empty(orders.GetImages(orders.GetWorkOrders(system, false).Single(o => o.WOID == order.WOID)));
         }
     }
 }

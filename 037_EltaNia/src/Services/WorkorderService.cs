@@ -679,11 +679,14 @@ namespace EltaNia.Services
                 if (imageFileFormat == WOFileType.XML)
                 {
                     // A local keeps the thread to join: PersistImageData clears the field when it ends,
-                    // which can be before Join is reached.
-                    Thread imageCreationThread = _imageCreationThread = new Thread(() => PersistImageData(imageData, imageInputData, token));
+                    // which can be before Join is reached. Its failure is rethrown here, on the caller's thread.
+                    Exception imageCreationError = null;
+                    Thread imageCreationThread = _imageCreationThread = new Thread(() => { try { PersistImageData(imageData, imageInputData, token); } catch (Exception ex) { imageCreationError = ex; } });
                     imageCreationThread.IsBackground = true;
                     imageCreationThread.Start();
                     imageCreationThread.Join();
+                    if (imageCreationError != null)
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(imageCreationError).Throw();
                 }
             }
             catch (Exception exception)
