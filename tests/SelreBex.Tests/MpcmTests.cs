@@ -7,12 +7,14 @@ using System.Text;
 using BaseServices.Models;
 using BaseServices.Services;
 using BaseServices.Services.Connection;
+using BaseServices.Services.DialogService;
 using BaseServices.Services.ECUFlashing.DataServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices.FlashFileReaders;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using CommServices.Services;
 using CommServices.Services.Comms;
+using CommServices.Services.Gateways;
 using CommServices.Services.VCIs;
 using Common;
 using Diagnostics.Communications;
@@ -24,6 +26,7 @@ using MetadataServices.Services;
 using SelreBex.Services;
 using SelreBex.Services.Comms;
 using SelreBex.Services.ECUFlashing.ECUFlashServices;
+using SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using Xunit;
 
 namespace SelreBex.Tests
@@ -208,6 +211,21 @@ namespace SelreBex.Tests
             Open();
             comm.CloseConnection();
             Assert.Equal((FlashServiceErrorCodes.ECU_FLASH_CONNECTION_ERROR, "0"), Reflash());
+        }
+
+        private class OtherActionData : DiagnosticFrameworkStateMachine.IActionData { }
+
+        /// <summary>A good finish whose input data is of another type (taken as NoError) passes on NoError.</summary>
+        [Fact]
+        public void AGoodFinishOnInputOfAnotherTypePassesOnNoError()
+        {
+            Open();
+            KeyCycleService.Instance.Initialize(new CommsGatewayRegistry());   // as the connection service does at start
+            var finish = new ECUFlashFinishState(comm, new CYLADORDataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric), ProgressType.SingleTime, "finish");
+            TextReader oldIn = Console.In;
+            Console.SetIn(new StringReader("ok\nok\nok\n"));   // the technician confirms the key cycle
+            try { Assert.Equal(FlashServiceErrorCodes.NoError, ((ECUFlashStateActionData)finish.ExecuteAction(new OtherActionData()).Result).Status); }
+            finally { Console.SetIn(oldIn); }
         }
 
         /// <summary>Runs the reflash of a small hex file; returns Reflash's status and the numbers of the steps reported failed.</summary>

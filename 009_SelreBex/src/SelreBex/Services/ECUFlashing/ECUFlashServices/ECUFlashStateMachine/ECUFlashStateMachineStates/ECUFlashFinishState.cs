@@ -84,13 +84,13 @@ namespace SelreBex.Services.ECUFlashing.ECUFlashServices.ECUFlashStateMachine.EC
             {
                 TriggerProgressChangedEvent(new FlashingProgressEventArgs(_description, FlashingStateStatus.Completed));
 
-                // On success, the input status is passed on unchanged. With no input, null is
-                // returned and an error is logged.
+                // On success, the input status is passed on unchanged; input of another type
+                // passes on NoError. With no input, null is returned and an error is logged.
                 if (!ReferenceEquals(inputActionData, null))
                 {
                     outputState = new ECUFlashStateActionData()
                     {
-                        Status = (inputActionData as ECUFlashStateActionData).Status
+                        Status = (inputActionData as ECUFlashStateActionData)?.Status ?? FlashServiceErrorCodes.NoError
                     };
                 }
                 else
