@@ -265,21 +265,36 @@ namespace CyvoDex.Tests
         }
 
         [Fact]
+        public void OverridesThatCannotBeSentAreReportedFailed()
+        {
+            // Two rows on one DID, both turned On: no write can be built for them.
+            var shown = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(shown);
+            try { Assert.Null(SendScmOverride(9, (status, row) => status.SelectedOption = status.Options[1], secondRowOnTheDid: true)); }
+            finally { Console.SetOut(console); }
+            Assert.Contains("RSC_MessageBox3072", shown.ToString());
+            Assert.DoesNotContain("SendToSCMSuccessful", shown.ToString());
+        }
+
+        [Fact]
         public void AnEnumOverrideWhoseModuleValueHasNoNameIsSentAtTheModuleValue()
         {
             // The module's 7 is none of the row's enumerations (6, 9): the row is shown, and status On sends 7.
             Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 7, 1 }, SendScmOverride(9, (status, row) => status.SelectedOption = status.Options[1], low: 6));
         }
 
-        /// <summary>The SCM override screen on the live module: one enum row (module value 7), edited, then sent; gives the write sent.</summary>
-        private byte[] SendScmOverride(int max, Action<DTSFDropdownInput, CyvoDex.Services.Features.DTSF.ModifiedOverrideValue> edit, bool refused = false, int low = 7)
+        /// <summary>The SCM override screen on the live module: one enum row (module value 7), edited, then sent; gives the write sent, or null when none.</summary>
+        /// <param name="secondRowOnTheDid">A second row on the same DID, its status turned On.</param>
+        private byte[] SendScmOverride(int max, Action<DTSFDropdownInput, CyvoDex.Services.Features.DTSF.ModifiedOverrideValue> edit, bool refused = false, int low = 7, bool secondRowOnTheDid = false)
         {
             const string id = "SelreBex.Services.Features.DTSF.SolmezaSCMOverride";
             new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(dir, "MSCM_Metadata.db")))
             {
                 db.Open();
-                MscmSystem.Parameter("S4910-01.1.1", "ENUM", ",\"DID\":\"4910\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":" + max + ",\"Enumerations\":[{\"Key\":" + low + ",\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
+                foreach (var rowId in secondRowOnTheDid ? new[] { "S4910-01.1.1", "S4910-02.1.1" } : new[] { "S4910-01.1.1" })
+                    MscmSystem.Parameter(rowId, "ENUM", ",\"DID\":\"4910\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":" + max + ",\"Enumerations\":[{\"Key\":" + low + ",\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
             }
             Open();
             var writes = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
@@ -294,10 +309,16 @@ namespace CyvoDex.Tests
             item.TryGetAttachedPropertyValue("OverrideStatus", out DTSFDropdownInput status);
             item.TryGetAttachedPropertyValue("OverrideParameter", out CyvoDex.Services.Features.DTSF.ModifiedOverrideValue row);
             edit(status, row);
+            if (secondRowOnTheDid)
+            {
+                inputs.OfType<DTSFGRidInput>().Single().Items.Single(e => e.TryGetAttachedPropertyValue("OverrideParameter", out CyvoDex.Services.Features.DTSF.ModifiedOverrideValue v) && v.ParameterValue1.ID == "S4910-02.1.1")
+                    .TryGetAttachedPropertyValue("OverrideStatus", out DTSFDropdownInput secondStatus);
+                secondStatus.SelectedOption = secondStatus.Options[1];
+            }
             inputs.OfType<DTSFArrayInput>().Single().Elements.Single().PerformActionCommand.Execute(null);
             Assert.True(System.Threading.SpinWait.SpinUntil(() => row.Text == null, 10000));
             scm.Shutdown();
-            return writes.Single();
+            return writes.SingleOrDefault();
         }
 
         private void Open()

@@ -687,8 +687,8 @@ namespace SelreBex.Services.Features.DTSF
                     // unconverted entries would be sent.
                     UpdateModifiedSCMParameterValues();
                     // The key is OverrideDID when it is set, and the plain DID otherwise.
-                    // ToDictionary throws on duplicate keys. The catch below then logs the throw,
-                    // and failedParameters stays empty.
+                    // ToDictionary throws on duplicate keys. The catch below then logs the throw
+                    // and lists every pending change as failed.
                     var statusValueToWrite = _modifiedParametersCollection.ToDictionary(k => k.Value.BindedParameter.Properties.OverrideDID ?? k.Value.BindedParameter.Properties.DID,
                                w => w.Value.FinalValueToWrite);
 
@@ -697,6 +697,7 @@ namespace SelreBex.Services.Features.DTSF
                 catch (Exception ex)
                 {
                     MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred", _sourceFile, operationName, null, null, ex), LogLevel.ERROR);
+                    failedParameters = _modifiedParametersCollection.Keys.ToList();
                 }
                 finally
                 {
@@ -713,8 +714,8 @@ namespace SelreBex.Services.Features.DTSF
             dialog.ShowDialog();
             await writingTask;
 
-            // A failure dialog is shown only when the service reports failed parameters. An
-            // exception inside the task leaves the list empty, so the success message is shown.
+            // A failure dialog is shown when the service reports failed parameters or the write
+            // threw inside the task.
             if (failedParameters?.Count > 0)
             {
                 progressDialog = new DialogContext(_metadataService.TranslationMetadata.Get("RSC_MessageBox3072"), MessageType.NonSpecific, ResultSelectionOptions.OK, DialogResult.OK);
