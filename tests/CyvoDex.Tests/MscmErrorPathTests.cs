@@ -101,6 +101,14 @@ namespace CyvoDex.Tests
         }
 
         [Fact]
+        public void OverrideWritesTheUnitDoesNotAnswerAreListedFailed()
+        {
+            var data = Data(r => false);
+            RP1210ExplorerWrapper.Instance.Ecu = (id, r) => new byte[0];
+            Assert.Equal(new[] { "4910", "4911" }, data.WriteStatusValueParameter(new Dictionary<string, byte[]> { { "4910", new byte[] { 7, 1 } }, { "4911", new byte[] { 7, 1 } } }));
+        }
+
+        [Fact]
         public void AReadTheUnitRefusesComesBackFailed()
         {
             var data = Data(r => r[0] == 0x22);

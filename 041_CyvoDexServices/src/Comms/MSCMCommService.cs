@@ -335,9 +335,8 @@ namespace CyvoDex.Services.Comms
                     request.AddRange(kvp.Value);
                     byte[] rawResponse = _controller.VCIChannel.ExecuteRawRequest(_connectionID, request.ToArray(), 2000);
                     // 0x6E is the positive reply to WriteDataByIdentifier (0x2E). A null or empty
-                    // reply throws here. The exception is caught, the remaining entries are not
-                    // sent, and the unsent entries are not listed as failed.
-                    if (rawResponse[0] != 0x6E)
+                    // reply (no answer) lists the entry as failed.
+                    if (rawResponse == null || rawResponse.Length == 0 || rawResponse[0] != 0x6E)
                     {
                         failedDids.Add(kvp.Key);
                     }
