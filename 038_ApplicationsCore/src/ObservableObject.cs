@@ -517,9 +517,24 @@ namespace Applications.Core
             this.cachedPropertyValues = new FallbackReadOnlyDictionary<string, object>(this.stateCachedValues);
 
             //
-            //  Attach to the service locator
+            //  Attach to the service locator through a weak reference, so the static locator
+            //  does not keep this instance alive; the handler detaches once it is collected
             //
-            ApplicationContext.ServiceLocator.ServiceChanged += this.OnServiceLocatorServiceChanged;
+            var serviceLocator = ApplicationContext.ServiceLocator;
+            var weakThis = new WeakReference<ObservableObject>(this);
+            EventHandler<ServiceChangedEventArgs> handler = null;
+            handler = (sender, eventArgs) =>
+            {
+                if (weakThis.TryGetTarget(out ObservableObject target))
+                {
+                    target.OnServiceLocatorServiceChanged(sender, eventArgs);
+                }
+                else
+                {
+                    serviceLocator.ServiceChanged -= handler;
+                }
+            };
+            serviceLocator.ServiceChanged += handler;
         }
 
         #endregion

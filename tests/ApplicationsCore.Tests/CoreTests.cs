@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Applications.Core;
 using Xunit;
 
@@ -26,6 +27,30 @@ public class CoreTests
         Assert.Equal(new[] { ServiceChangeType.Added, ServiceChangeType.Updated }, new[] { changes[0].ChangeType, changes[1].ChangeType });
         Assert.Same(first, changes[1].OldService);
         Assert.Same(second, changes[1].NewService);
+    }
+
+    private class Listener : ObservableObject
+    {
+        public int Changes;
+        protected override void OnServiceLocatorServiceChanged(object sender, ServiceChangedEventArgs eventArgs) => this.Changes++;
+    }
+
+    // A data object that nobody holds any more is collected (the locator's change event held every one for good),
+    // and one still held hears each service change.
+    [Fact]
+    public void DataObjectsAreNotHeldByTheServiceLocatorButStillHearItsChanges()
+    {
+        WeakReference dropped = null;
+        var creator = new Thread(() => dropped = new WeakReference(new ObservableObject()));
+        creator.Start();
+        creator.Join();
+        var listener = new Listener();
+        ApplicationContext.ServiceLocator.Register("listener", new Probe());
+        Assert.Equal(1, listener.Changes);
+
+        for (var until = DateTime.Now.AddSeconds(5); dropped.IsAlive && DateTime.Now < until; GC.WaitForPendingFinalizers())
+            GC.Collect();
+        Assert.False(dropped.IsAlive);
     }
 
     [Fact]
