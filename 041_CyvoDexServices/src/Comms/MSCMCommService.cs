@@ -229,14 +229,14 @@ namespace CyvoDex.Services.Comms
                 {
                     byte[] request = BuildSingleWriteRequest(id, values[id]);
                     byte[] rawResponse = _controller.VCIChannel.ExecuteRawRequest(_connectionID, request, 2000);
-                    // An id counts as written only when the parsed reply is not null.
+                    // An id counts as failed when the parsed reply is not null.
                     if (ParseSingleWriteResponse(rawResponse, id) != null)
                     {
                         ids.Add(id);
                     }
                 }
                 // This runs after every write has been attempted, including writes that failed,
-                // and before the list of accepted ids is returned.
+                // and before the list of failed ids is returned.
                 Execute("WriteDataValue");
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, "Was able to issue write request", _fileName, method.Name, null, new ReturnValue { Value = ids.ToArray(), Type = "String[]" }), Applications.Core.LogLevel.Debug);
                 return ids;
@@ -246,7 +246,7 @@ namespace CyvoDex.Services.Comms
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Error, "Exception", _fileName, method.Name, null, null, ex), Applications.Core.LogLevel.Error);
             }
             // This line is reached only through an exception. In that case every requested key is
-            // returned, whether or not it was written.
+            // returned as failed, whether or not it was written.
             MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(Applications.Core.LogLevel.Debug, "Exiting", _fileName, method.Name, null, new ReturnValue { Value = values.Keys.ToList(), Type = "String[]" }), Applications.Core.LogLevel.Debug);
             return values.Keys.ToList();
         }

@@ -585,8 +585,8 @@ namespace GEN45Services.Services.Comms
             }
 
             MsgLogger.Instance.WriteLineIfChanged(LogLevel.Exit, CLASS_NAME, METHOD_NAME);
-            // After an exception every requested key is returned, the same as if all of them had
-            // been written.
+            // After an exception every requested key is returned as failed, the same as if none of
+            // them had been written.
             return values.Keys.ToList();
         }
         

@@ -376,16 +376,16 @@ namespace SelreBex.Services.Comms
 
 
         /// <summary>
-        /// Writes the specified parameter values to the target device and returns the identifiers of the successfully
-        /// written parameters.
+        /// Writes the specified parameter values to the target device and returns the identifiers of the parameters
+        /// that were not written.
         /// </summary>
         /// <remarks>If an error occurs when writing to a device, the method continues attempting to
-        /// write the remaining parameters and returns the identifiers of those that succeeded. Negative responses from the device (such as unsupported
-        /// parameters or write errors) are handled internally and do not include the corresponding parameter identifiers in the result. If no parameters are written, an
+        /// write the remaining parameters and returns the identifiers of those that failed. Negative responses from the device (such as unsupported
+        /// parameters or write errors) are handled internally and include the corresponding parameter identifiers in the result. If no parameters are written, an
         /// exception may be thrown. The ECU is not guaranteed to react to write requests until after a call to ECU Reset</remarks>
         /// <param name="values">A dictionary containing parameter identifiers as keys and their corresponding values to be written. Each key
         /// represents a writable parameter, and the value specifies the new value to assign.</param>
-        /// <returns>A list of parameter identifiers (keys from the input dictionary) for which the values were successfully
+        /// <returns>A list of parameter identifiers (keys from the input dictionary) for which the values were not
         /// written.</returns>
         /// <exception cref="DiagnosticException">Thrown if there was an exception writing to device.  (Does not include unsupported or invalid parameters.)</exception>
         public override List<string> Write(Dictionary<string, ParameterValue> values)
@@ -435,8 +435,8 @@ namespace SelreBex.Services.Comms
             {
                 MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.ERROR, ClassName, msourName, CurrentMethodName, null, null, ex), LogLevel.ERROR);
 
-                // Only WriteError is rethrown. Any other failure falls through to return every
-                // requested key, including ids that were never written.
+                // Only WriteError is rethrown. Any other failure falls through to report every
+                // requested key as failed, including ids that were written.
                 if (ex.ErrorCode == (int)DiagnosticErrorCodes.WriteError)
                 {
                     throw ex;
@@ -448,8 +448,7 @@ namespace SelreBex.Services.Comms
             }
             MsgLogger.Instance.WriteLine(Common.Models.Conversions.BuildLogMsg(LogLevel.DEBUG, ClassName, msourName, CurrentMethodName, null,
                     new Common.Models.ReturnValue() { Value = values.Keys.ToList(), Type = TypeInformation.Get(values.Keys.ToList()) }), LogLevel.DEBUG);
-            // This list is returned after a swallowed exception, so it is not a list of confirmed
-            // writes.
+            // After a swallowed exception every requested key is reported as failed.
             return values.Keys.ToList();
         }
 
