@@ -83,6 +83,21 @@ namespace MetadataServices.Tests
             Assert.Null(metadata.SystemMetadata.ExecuteQuery("SELECT * FROM NoSuchTable"));
         }
 
+        [Fact]
+        public void AllParameterQueryReadsTheParameterWithItsUnitAndFamily()
+        {
+            var db = new DBService(_dir, "parameters.db");
+            db.OpenConnection();
+            db.ExecuteNonQuery("CREATE TABLE Parameters (ID, SymbolicName, Pgn, Spn, StartBit, BitLength, DataType, Resolution, LowerRangeValue, UpperRangeValue, DisplayOrder, VendorId, AlternateId, " +
+                "Associatedons, Associatedsns, GatewayTransmittable, GatewayReceivedable, Logged, LoggedGroupIndex, LoggedExtended, LoggedExtendedGroupIndex, Singlechoice, UnitId);" +
+                "CREATE TABLE Units (Id, unit, unitMnemonic, Scale, Offset, UnitFamilyId); CREATE TABLE UnitFamilies (Id, unit_family);" +
+                "INSERT INTO Parameters (ID, UnitId) VALUES ('ENGINE_HOURS', 2), ('COOLANT_TEMP', 1); INSERT INTO Units VALUES (1, 'celsius', 'degC', 1, -40, 1); INSERT INTO UnitFamilies VALUES (1, 'TEMPERATURE');");
+            string row = db.ExecuteQuery(DBConstants.AllParameterQuery, new SQLiteParameter("@" + ParameterEntity.Id, "COOLANT_TEMP"));
+            db.CloseConnection();
+            Assert.Contains("\"ID\":\"COOLANT_TEMP\"", row);
+            Assert.Contains("\"UnitFamilySymbolicName\":\"TEMPERATURE\"", row);
+        }
+
         // The extension that names the data format is a hidden string; this wrapper hands the
         // decrypted-XML format on in its place, through the constructor's own wrapper argument.
         private sealed class XmlDataFiles : ConversionsWrapper

@@ -143,9 +143,9 @@ namespace MetadataServices.Models
 
         /// <summary>
         /// Built by extending ParameterQuery, so it must stay declared after ParameterQuery. See
-        /// the note on initialisation order above.
+        /// the note on initialisation order above. The parameter's id is bound to @ID.
         /// </summary>
-        public static readonly string AllParameterQuery = ParameterQuery + " WHERE " + ParameterEntity.TableName + "." + ParameterEntity.Id + " ,";
+        public static readonly string AllParameterQuery = ParameterQuery + " WHERE " + ParameterEntity.TableName + "." + ParameterEntity.Id + " = @" + ParameterEntity.Id;
  
         /// <summary>
         /// The text ends in "= ", so the caller appends the product id to complete the WHERE
