@@ -326,7 +326,8 @@ namespace BMSServices.Tests
         {
             var test = ((BMSDTSFContainerService)new BMSSystemService(_comm, _dir, _dir, UnitGroup.UnitGroupMetric).GetFeatureService("DIAGNOSTICSTESTS")).GetService("DFT_CONTACTOROPERATION");
             test.ReadInitialState();
-            test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" });
+            // The start is reported as made while the drive goes on in the background.
+            Assert.True(test.PerformAction(new DTSFInput { Action = "DT_INPUT_BTNSTART" }).Success);
             Assert.True(SpinWait.SpinUntil(() => !((EltaNia.Services.DTSF.DTSFService)test).IsTestRunning, 30000));
             // Drive "0x00" for about 5 s, then "0xFF" hands it back, each sent as its number.
             Assert.Equal(new[] { new byte[] { 0x2F, 0xC7, 0x01, 0x03, 0x00 }, new byte[] { 0x2F, 0xC7, 0x01, 0x03, 0xFF } }, _requests.Where(r => r[0] == 0x2F));

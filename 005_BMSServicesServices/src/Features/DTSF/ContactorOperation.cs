@@ -68,14 +68,14 @@ namespace BMSServices.Services.Features.DTSF
 					StartMonitoring();
 
 					// The drive sequence runs on a pool thread, and this method returns before it
-					// finishes. The result returned here is therefore still the initial
-					// unsuccessful one. The later assignment inside the task does not reach the
-					// caller.
+					// finishes, so the result returned here reports the start. The drive's own
+					// outcome is shown through the status lines.
+					result = new DTSFResult() { Success = true };
 					_driveTask = Task.Run(() =>
 					{
 						try
 						{
-							result = DriveContactorsProcess();
+							DriveContactorsProcess();
 						}
 						catch (Exception ex)
 						{
