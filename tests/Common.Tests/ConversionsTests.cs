@@ -27,10 +27,12 @@ public class ConversionsTests
         Assert.Equal((parsed, value), (Conversions.TryParseToBoolean(text, out bool flag), flag));
     }
 
-    // A running time shown in hours, minutes and seconds reads as a clock time: 3905 s is 01:05:05.
+    // A running time shown in hours, minutes and seconds reads as a clock time: 3905 s is 01:05:05; shown in
+    // seconds, 3600 s stays 3600.
     [Fact]
     public void TimeShownInHoursMinutesSecondsHasSeparatorsAndPadding()
     {
         Assert.Equal("01:05:05", Conversions.GetTimeDisplayValue("3905", "s", "hh:mm:ss"));
+        Assert.Equal("3600", Conversions.GetTimeDisplayValue("3600", "s", "s"));
     }
 }

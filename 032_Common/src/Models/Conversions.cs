@@ -252,7 +252,7 @@ namespace Common.Models
                     result = string.Format("{0}", (ulong)timeSpan.TotalMilliseconds);
                     break;
                 case "s":
-                    result = string.Format("{0}", (long)timeSpan.TotalHours);
+                    result = string.Format("{0}", (long)timeSpan.TotalSeconds);
                     break;
                 case "Y/M/D H:m:s":
                     DateTime startTime = new DateTime(initYear, initMonth, initDay, initHour, initMinute, initSecond);
