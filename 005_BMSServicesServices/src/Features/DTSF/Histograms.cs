@@ -461,13 +461,11 @@ namespace BMSServices.Services.Features.DTSF
                             var upper = 0x01;
                             var lower = 0x00;
                             // In contactor mode, each in-range parameter adds eight rows, one per
-                            // loop pass. Each row takes its name from readContactor at the current
-                            // index.
+                            // loop pass, showing its bits from the lowest up. Each row takes its
+                            // name from readContactor at the current index.
                             for (var i = 0; i < 8; i++)
                             {
-                                value >>= 1;
-                                value &= upper;
-                                dtc.TryGetValue((byte)((upper << lower) & value), out string dtcValue);
+                                dtc.TryGetValue((byte)((upper << lower) & (value >> i)), out string dtcValue);
                                 gridItems.Add(new GridItem
                                 {
                                     Index = index + 1,
