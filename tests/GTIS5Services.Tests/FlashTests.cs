@@ -5,6 +5,7 @@ using System.Linq;
 using BaseServices.Services;
 using BaseServices.Services.Connection;
 using BaseServices.Services.DialogService;
+using BaseServices.Services.ECUFlashing.DataServices;
 using BaseServices.Services.ECUFlashing.ECUFlashServices;
 using BaseServices.Services.ECUFlashing.ECUFlashStateMachine.ECUFlashStateMachineStates;
 using BaseServices.Models;
@@ -222,6 +223,23 @@ namespace GTIS5Services.Tests
                     Assert.Equal(code, result.Status);
                     Assert.Same(states.Last(), states[step].NextState);
                     Assert.Equal((states[step].Description, code), (failures.Single().StateDescription, failures.Single().Data.Error));
+                }
+                finally { comm.CloseConnection(); }
+            }
+        }
+
+        /// <summary>A transfer given a progress callback reports each packet sent, up to the whole image.</summary>
+        [Fact]
+        public void ATransferReportsItsProgress()
+        {
+            var progress = new List<ITransferSegmentsResultDataOM>();
+            using (var sim = new SimGtis5())
+            {
+                var package = (GTIS5FlashPackageData)Prepared(sim, new byte[] { 0x99 }, new List<IFlashingProgressEventArgs>(), out GTIS5CommService comm).Install().FlashPackageData;
+                try
+                {
+                    Assert.True(new GTIS5DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).TransferSegments(package, 2000, progress.Add).Result);
+                    Assert.Equal((4d, 4d), (progress.Last().TotalDataSizeToTransfer, progress.Last().TransfferedSoFar));
                 }
                 finally { comm.CloseConnection(); }
             }

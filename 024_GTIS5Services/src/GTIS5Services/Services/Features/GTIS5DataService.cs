@@ -525,6 +525,7 @@ namespace GTIS5Services.Services.Features
                     await Task.Factory.StartNew(() =>
                     {
                         double totalBytesTransferred = 0;
+                        double totalBytesToTransfer = inteltHexFile.Memory.ContiguousMemoryBlocks.Sum(block => block.Value.Size);
 
                         for (int i = 0; i < inteltHexFile.Memory.ContiguousMemoryBlocks.Count; i++)
                         {
@@ -596,6 +597,7 @@ namespace GTIS5Services.Services.Features
                                 sourceIndex += (int)maximumBlockLength;
                                 totalBytesTransferred += blockSize;
                                 transferResult = true;
+                                statusMonitorCallback?.Invoke(new TransferSegmentsResultDataOM(TransferSegmentsSteps.TransferData, transferResult, totalBytesToTransfer, totalBytesTransferred));
                             }
 
                             // On a failed packet, the transfer exit request is not sent and the
