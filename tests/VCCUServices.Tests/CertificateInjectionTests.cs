@@ -126,6 +126,12 @@ namespace VCCUServices.Tests
         }
 
         [Fact]
+        public void AWriteOfAnIdWithoutPropertiesListsItFailed()
+        {
+            Assert.Equal(new[] { "R_Cert_NoSuchField" }, Data().Write(new Dictionary<string, object> { { "R_Cert_NoSuchField", 9 } }, ReadWriteFlags.None));
+        }
+
+        [Fact]
         public void SecurityAccessWhoseKeyTheUnitRefusesIsNotGranted()
         {
             var data = Data();

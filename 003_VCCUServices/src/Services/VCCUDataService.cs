@@ -7,6 +7,7 @@ using MetadataServices.Metadata;
 using MetadataServices.Models;
 using SimServices.Services.Comms;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Runtime.CompilerServices;
 using VCCUServices.Services.Comms;
@@ -313,12 +314,11 @@ namespace VCCUServices.Services
             }
             catch (System.Exception ex)
             {
-                // Any exception is logged and becomes an empty failure list, so callers cannot
-                // tell it apart from full success.
+                // Any exception is logged and every requested id is reported as failed.
                 MsgLogger.Instance.Log(ex);
             }
 
-            return new List<string>();
+            return values?.Keys.ToList() ?? new List<string>();
         }
 
         /// <summary>
