@@ -96,6 +96,13 @@ namespace CCU1Services.Tests
         }
 
         [Fact]
+        public void AWriteOfAnUnknownIdListsItFailed()
+        {
+            OpenEvccIdFeature();
+            Assert.Equal(new[] { "NoSuchParameter" }, new CCU1DataService(comm, comm.MetadataService, UnitGroup.UnitGroupMetric).Write(new Dictionary<string, object> { { "NoSuchParameter", 1 } }, ReadWriteFlags.None));
+        }
+
+        [Fact]
         public void EditingAFieldOfTheEvccIdEnablesSendToController()
         {
             var input = Input(OpenEvccIdFeature());

@@ -116,7 +116,7 @@ namespace CCU1Services.Services
                 foreach (string id in values.Keys)
                 {
                     // An unknown id leaves metadata null, which throws; the catch below then logs
-                    // it and returns an empty list, and nothing is sent.
+                    // it and lists every requested id as failed, and nothing is sent.
                     var metadata = GetProperties(id);
                     // A null unit family becomes an empty string so ConvertToBase gets a non-null
                     // family.
@@ -168,9 +168,8 @@ namespace CCU1Services.Services
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERR, "Failed to write parameters", _className, funcName, null, null, ex), LogLevel.ERR);
             }
 
-            // Reached only after an exception, so a caller sees an empty list both on full success
-            // and on an exception.
-            return new List<string>();
+            // Reached only after an exception: every requested id is reported as failed.
+            return values?.Keys.ToList() ?? new List<string>();
         }
     }
 }
