@@ -228,7 +228,8 @@ namespace EvsaNia.ViewModels
                 // service is shut down, the shown values and notification are cleared, and the
                 // serial number prompt may appear again on the next connection.
                 _dataplateService?.Shutdown();
-                _dataplateParameters?.Clear();
+                // The shown values are a bound collection, so they are cleared on the dispatcher.
+                TryInvokeActiveDispatcher(() => _dataplateParameters?.Clear());
                 CalibrationUpdateNotification = null;
 
                 _isBatteryPackSerialNumberDialogShown = false;
