@@ -621,8 +621,13 @@ namespace EvsaNia.ViewModels
                 dialogContext.ErrorCode = (int)CommonEventErrorCodes.UnknownErrorDataplate;
                 ApplicationContext.ServiceLocator.GetInstance<IActivityLogger>().Log("Dataplate", errorMessage, $"{dialogContext.ErrorCode}");
 
-                var diaIDialog = new ZenvivanDialogService().CreateDialog(dialogContext);
-                diaIDialog.ShowDialog();
+                // FetchParameters may run on a background task, so the dialog window is created
+                // and shown on the dispatcher.
+                TryInvokeActiveDispatcher(() =>
+                {
+                    var diaIDialog = new ZenvivanDialogService().CreateDialog(dialogContext);
+                    diaIDialog.ShowDialog();
+                });
 
                 MsgLogger.Instance.WriteLine(Conversions.BuildLogMsg(LogLevel.ERROR, "Exception occurred ", _className, functionName, exception: ex), LogLevel.ERROR);
             }
