@@ -199,17 +199,19 @@ public class DMLGraphViewSingleViewModel : ViewModel
 
             // Overwrites the white x axis built by the MaxLimitXAxis setter above with white name
             // and labels, so the colours seen depend on this assignment running last. MaxLimit
-            // here reads the property value already set from the monitoring settings.
+            // here reads the property value already set from the monitoring settings; as in the
+            // setter, zero or less leaves both limits unset so the chart scales the axis itself.
             XAxes = new Axis[]
             {
                 new Axis()
                 {
+                    Name = Convert.ToString(Application.Current.Resources["XAXIS"]),
                     NameTextSize = 10,
                     NamePaint = new SolidColorPaint(SKColors.White),
                     LabelsPaint = new SolidColorPaint(SKColors.White),
                     TextSize = 10,
-                    MaxLimit = MaxLimitXAxis,
-                    MinLimit = 0,
+                    MaxLimit = MaxLimitXAxis > 0 ? MaxLimitXAxis : (double?)null,
+                    MinLimit = MaxLimitXAxis > 0 ? 0 : (double?)null,
                     SeparatorsPaint = new SolidColorPaint(SKColors.LightSlateGray) { StrokeThickness = 1 }
 
                 }
