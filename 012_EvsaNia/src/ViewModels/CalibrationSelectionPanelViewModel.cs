@@ -3219,12 +3219,13 @@ namespace EvsaNia.ViewModels
                     Task<bool> searchTask = Task.Factory.StartNew(() =>
                     {
                         BaseServices.Services.ICalibrationDetailsContext calibrationDetailsContext = new ZenvivanCalibrationDetailsContext(_textBoxSCMCode, CalibrationSource.Online, ZenvivanCalibrationServers.TorlalorCalibrationOverWeb, "");
-                        // Runs on a worker thread. Closing the progress dialog depends on setting
-                        // Result, and the dialog is shown modally while this task runs.
+                        // Runs on a worker thread while the progress dialog is shown modally.
                         calRevisionUpdateResult = (ZenvivanCalibrationUpdateCheckResultDataOM)_zenvivanSpeedEcuCalibrationService.IsCalibrationRevisionAvailable(EvsaNiaRegistrableAssembly.Instance.Token, calibrationDetailsContext).Result;
-                        searchContext.Result = DialogResult.OK;
                         return true;
                     });
+                    // Setting Result closes the progress dialog. This continuation runs on the UI
+                    // thread, so only once the modal dialog is open, and also when the query throws.
+                    searchTask.ContinueWith(t => { searchContext.Result = DialogResult.OK; }, TaskScheduler.FromCurrentSynchronizationContext());
                     TryInvokeActiveDispatcher(() =>
                     {
                         searchDialog.ShowDialog();
@@ -3259,9 +3260,9 @@ namespace EvsaNia.ViewModels
                         Task<bool> localSearchTask = Task.Factory.StartNew(() =>
                         {
                             localCalibrationAvailabilityResult = _speedECUCalibrationLocalDBService.IsLocalCalibrationCopyAvailable("*", _lastSearchedAndAvailableBaseSCMCode).Result;
-                            localSearchContext.Result = DialogResult.OK;
                             return true;
                         });
+                        localSearchTask.ContinueWith(t => { localSearchContext.Result = DialogResult.OK; }, TaskScheduler.FromCurrentSynchronizationContext());
                         TryInvokeActiveDispatcher(() =>
                         {
                             localSearchDialog.ShowDialog();
