@@ -103,7 +103,7 @@ namespace EvsaNia.ViewModels
 
             // None means "nothing to validate". With this value,
             // ValidatePreviouslySelectedDomainPasswordString returns true without reading any
-            // input, so the first tab change can never be refused.
+            // input; a tab change first sets it to the tab being left.
             this.PreviousDomainSelected = SecurityDomain.None;
             this.CurrentDomainSelected = SecurityDomain.Master;
             // This must run after the four view models exist. The lock status of each enabled
@@ -483,8 +483,8 @@ namespace EvsaNia.ViewModels
             Items.Add(new DomainListItemViewModel(SecurityDomain.Adjustment, Application.Current.Resources["ADJUSTMENT"]?.ToString() ?? "Adjustment", GetLockStatus(SecurityDomain.Adjustment)));
             Items.Add(new DomainListItemViewModel(SecurityDomain.Reset, Application.Current.Resources["RESET"]?.ToString() ?? "Reset", GetLockStatus(SecurityDomain.Reset)));
             Items.Add(new DomainListItemViewModel(SecurityDomain.OEM, Application.Current.Resources["OEM"]?.ToString() ?? "OEM", GetLockStatus(SecurityDomain.OEM)));
-            // Setting ActiveItem here goes through the container's change hooks. The previous
-            // domain is still None at this point, so validation passes.
+            // Setting ActiveItem here goes through the container's change hooks. No domain is
+            // selected yet at this point, so validation reads no input and passes.
             ActiveItem = Items.FirstOrDefault(x => x.Domain == SecurityDomain.Master);
         }
         #endregion private methods
@@ -520,9 +520,9 @@ namespace EvsaNia.ViewModels
         /// <returns>Validation result object</returns>
         protected override ValidationResult OnActiveItemChanging(ICollectionItemViewModel current, ICollectionItemViewModel proposed)
         {
-            // The input checked is the one from previousDomainSelected, which OnActiveItemChanged
-            // records from the last switch. Returning a non-null message refuses the tab switch
-            // and keeps the user on the tab with bad input.
+            // The input checked is the one on the tab being left. Returning a non-null message
+            // refuses the tab switch and keeps the user on the tab with bad input.
+            previousDomainSelected = this.currentDomainSelected;
             if (!ValidatePreviouslySelectedDomainPasswordString())
             {
                 return new ValidationResult("Selection cancelled due to invalid or mismatched password input.");
