@@ -55,5 +55,17 @@ namespace RalviNex.Tests
                 Assert.Equal(new[] { nameof(GridItem.Mode), nameof(GridItem.Duration), nameof(GridItem.Source) }, log.Columns.Select(c => c.BindingPropertyName));
             }
         }
+
+        [Fact]
+        public void ChargeSessionHistoryShowsTheActiveChargeAndActiveSessionDurationsInTheirColumns()
+        {
+            using (var sim = new TelmerioSim(TelmerioSim.Feature("SF_ChargeSessionHistory", "{\"Id\":\"SF_ChargeSessionHistory\",\"SectionInfo\":[{\"Type\":\"Inputs\",\"Inputs\":[{\"Id\":\"SESSIONS\",\"Type\":\"GRID\",\"Columns\":[" +
+                "{\"Mnemonic\":\"TIDE_FSE_CHG_SESSN_HISTRY_HEAD_ACTIVECHRG\"},{\"Mnemonic\":\"TIDE_FSE_CHG_SESSN_HISTRY_HEAD_ACTIVSESN\"}]}]}]}")))
+            {
+                var test = ((OTISDTSFContainerService)new TELMERIOFeatureServiceFactory(sim.Dir).Get("SPECIALFEATURES", sim.Data, sim.Metadata)).GetService("SF_ChargeSessionHistory");
+                var sessions = (DTSFGRidInput)test.ReadInitialState().Sections.OfType<DTSFInputSection>().Single().Inputs.Single();
+                Assert.Equal(new[] { nameof(GridItem.ActiveChargeDuration), nameof(GridItem.Duration) }, sessions.Columns.Take(2).Select(c => c.BindingPropertyName));
+            }
+        }
     }
 }

@@ -811,7 +811,7 @@ namespace RalviNex.Services.Features.DTSF
                 }
                 else if (column.Name == _metadataService.TranslationMetadata.Get("TIDE_FSE_CHG_SESSN_HISTRY_HEAD_ACTIVECHRG", TargetMetadataType.OPTIONAL))
                 {
-                    column.BindingPropertyName = EMPTY_STRING + nameof(GridItem.Duration);
+                    column.BindingPropertyName = EMPTY_STRING + nameof(GridItem.ActiveChargeDuration);
                 }
                 else if (column.Name == _metadataService.TranslationMetadata.Get("TIDE_FSE_CHG_SESSN_HISTRY_HEAD_NETSTATECHG", TargetMetadataType.OPTIONAL))
                 {
@@ -819,7 +819,7 @@ namespace RalviNex.Services.Features.DTSF
                 }
                 else if (column.Name == _metadataService.TranslationMetadata.Get("TIDE_FSE_CHG_SESSN_HISTRY_HEAD_ACTIVSESN", TargetMetadataType.OPTIONAL))
                 {
-                    column.BindingPropertyName = EMPTY_STRING + nameof(GridItem.ActiveChargeDuration);
+                    column.BindingPropertyName = EMPTY_STRING + nameof(GridItem.Duration);
                 }
                 else if (column.Name == _metadataService.TranslationMetadata.Get("TIDE_FSE_CHG_SESSN_HISTRY_HEAD_NUM", TargetMetadataType.OPTIONAL))
                 {
