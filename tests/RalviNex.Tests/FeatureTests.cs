@@ -31,6 +31,13 @@ namespace RalviNex.Tests
         }
 
         [Fact]
+        public void TheCompressorOverrideIsServedByItsName()
+        {
+            using (var sim = new TelmerioSim())
+                Assert.IsType<BatteryRefrigerantCompressorOverrideTestService>(new OTISDTSFContainerService("DIAGNOSTICSTESTS", sim.Data, sim.Metadata).GetService("BatteryRefrigerantCompressorOverride"));
+        }
+
+        [Fact]
         public void RealTimeClockIsWrittenAsSecondsSince1985()
         {
             using (var sim = new TelmerioSim())

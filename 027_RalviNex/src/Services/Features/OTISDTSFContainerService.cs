@@ -78,10 +78,10 @@ namespace RalviNex.Services.Features
                     result = new CoolantHeaterResetTestService(id, _dataService, _metadataService);
                     break;
                 case "AftertreatmentInjectionValveControlTest":
+                case "BatteryRefrigerantCompressorOverride":
                 case RalviNex.Models.TELMERIOConstants.DTs.BatteryRefrigerantCompressorOverrideTest:
                     result = new BatteryRefrigerantCompressorOverrideTestService(id, _dataService, _metadataService);
                     break;
-                case "BatteryRefrigerantCompressorOverride":
                 case RalviNex.Models.TELMERIOConstants.SFs.BatteryPackIsolationReset:
                     result = new BatteryPackIsolationResetSFService(id, _dataService, _metadataService);
                     break;
