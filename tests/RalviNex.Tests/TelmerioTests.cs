@@ -125,6 +125,21 @@ namespace RalviNex.Tests
         }
 
         [Fact]
+        public void MultiLayerSecurityRuleBlocksWhenTheTelmerioModeReadHoldsNoList()
+        {
+            using (var sim = new TelmerioSim())
+                Assert.True(new Rules.TELMERIOComplexRuleEvaluator(new MlsModeAnsweredPlain(sim)).Evaluate(new EltaNia.Models.Rules.ComplexRule { Id = "2076", ParameterId = "276862753" }, ReadWriteFlags.None).IsBlocking);
+        }
+
+        /// <summary>The TELMERIO data service of a unit that answers its TELMERIO MLS mode (276862753) with a plain 0, no element list.</summary>
+        private sealed class MlsModeAnsweredPlain : TELMERIODataService
+        {
+            public MlsModeAnsweredPlain(TelmerioSim sim) : base(sim.Comm, sim.Metadata, UnitGroup.UnitGroupMetric, new EltaNia.Services.AcceleraSystemMetadataService(sim.Dir, sim.Metadata)) { }
+            public override IParameter Read(string id, ReadWriteFlags flags, bool updateCache = true) => id != "276862753" ? base.Read(id, flags, updateCache)
+                : new Parameter(null) { RawValue = new Common.Models.ParameterValue((byte[])null) { Id = id, Type = ValueDataType.UINT8, Value = "0" }, ReadStatus = new Common.Models.ReadWriteStatus { Status = Status.Success } };
+        }
+
+        [Fact]
         public void AServiceRuleAfterANonBlockingComplexOneStillBlocksTheWrite()
         {
             using (var sim = new TelmerioSim(TelmerioSim.Parameter("IDLE_SHUTDOWN", "UINT8", ",\"Rules\":[\"2068\",\"LOCKED\"]"),

@@ -134,8 +134,8 @@ namespace RalviNex.Rules
                     {
                         return new RuleEvaluationResult { IsBlocking = false };
                     }
+                    TELMERIO_MIK_nmbr = base.GetParameterValueAsRawValueOrDesiredValue(TELMERIO_MLS.RawValue.Elements[0].Value as IParameter);
                 }
-                TELMERIO_MIK_nmbr = base.GetParameterValueAsRawValueOrDesiredValue(TELMERIO_MLS.RawValue.Elements[0].Value as IParameter);
             }
 
             if (TELMERIO_MIK_nmbr == 128 || OEN_Manufacturing == 1)
