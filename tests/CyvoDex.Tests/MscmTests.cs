@@ -284,9 +284,20 @@ namespace CyvoDex.Tests
             Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 7, 1 }, SendScmOverride(9, (status, row) => status.SelectedOption = status.Options[1], low: 6));
         }
 
+        [Fact]
+        public void ATwelveBitOverrideIsSentWhole()
+        {
+            // 300 (0x12C) on a 12-bit parameter takes two value bytes.
+            Assert.Equal(new byte[] { 0x2E, 0x49, 0x10, 0x01, 0x2C, 1 }, SendScmOverride(400, (status, row) =>
+            {
+                status.SelectedOption = status.Options[1];
+                row.Items.SelectedOption = row.Items.Options.Single(o => o.Index == 300);
+            }, low: 300, bits: 12));
+        }
+
         /// <summary>The SCM override screen on the live module: one enum row (module value 7), edited, then sent; gives the write sent, or null when none.</summary>
         /// <param name="secondRowOnTheDid">A second row on the same DID, its status turned On.</param>
-        private byte[] SendScmOverride(int max, Action<DTSFDropdownInput, CyvoDex.Services.Features.DTSF.ModifiedOverrideValue> edit, bool refused = false, int low = 7, bool secondRowOnTheDid = false)
+        private byte[] SendScmOverride(int max, Action<DTSFDropdownInput, CyvoDex.Services.Features.DTSF.ModifiedOverrideValue> edit, bool refused = false, int low = 7, bool secondRowOnTheDid = false, int bits = 8)
         {
             const string id = "SelreBex.Services.Features.DTSF.SolmezaSCMOverride";
             new MetadataService(dir, "MSCM", "MSCM").SystemMetadata.GetAllParameterIds();
@@ -294,7 +305,7 @@ namespace CyvoDex.Tests
             {
                 db.Open();
                 foreach (var rowId in secondRowOnTheDid ? new[] { "S4910-01.1.1", "S4910-02.1.1" } : new[] { "S4910-01.1.1" })
-                    MscmSystem.Parameter(rowId, "ENUM", ",\"DID\":\"4910\",\"BitLength\":8,\"ScalarMultiplier\":1,\"Max\":" + max + ",\"Enumerations\":[{\"Key\":" + low + ",\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
+                    MscmSystem.Parameter(rowId, "ENUM", ",\"DID\":\"4910\",\"BitLength\":" + bits + ",\"ScalarMultiplier\":1,\"Max\":" + max + ",\"Enumerations\":[{\"Key\":" + low + ",\"Mnemonic\":\"LOW\"},{\"Key\":9,\"Mnemonic\":\"HIGH\"}]")(db);
             }
             Open();
             var writes = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();

@@ -311,10 +311,9 @@ namespace CyvoDex.Services.Features.DTSF
                 // cast the converted value back to ulong
                 ulong DesiredValueuInt64 = (ulong)(double)myValueObj;
 
-                // The byte count is the parameter bit length divided by 8, truncated; a 12-bit
-                // parameter gives 1 value byte, and under 8 bits gives 0, which still yields one
-                // value byte.
-                byte[] FinalValToReturn = this.ConvertUlongVToByteList((BindedParameter.Properties.BitLength / 8), DesiredValueuInt64, (byte)_DViStatus).ToArray();
+                // The byte count is the parameter bit length divided by 8, rounded up; a 12-bit
+                // parameter gives 2 value bytes, and under 8 bits gives 1.
+                byte[] FinalValToReturn = this.ConvertUlongVToByteList(((BindedParameter.Properties.BitLength + 7) / 8), DesiredValueuInt64, (byte)_DViStatus).ToArray();
 
                 return FinalValToReturn;
             }
