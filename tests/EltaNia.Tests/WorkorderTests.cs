@@ -173,6 +173,7 @@ namespace EltaNia.Tests
                 Assert.True(orders.CreateTemplate(template, image, "1"));
                 var saved = orders.TemplateServices.ReadTemplate(template);
                 Assert.Equal(("90", "90"), (saved["MAX_SPEED"].ToString(), saved["COOLANT_TEMP"].ToString()));
+                Assert.Equal(new[] { "COOLANT_TEMP", "MAX_SPEED" }, saved.Keys.OrderBy(k => k));   // only the parameters marked for templates
 
                 sim.Data.Write(new System.Collections.Generic.Dictionary<string, object> { ["MAX_SPEED"] = "80" }, BaseServices.Models.ReadWriteFlags.ForceDestinationWrite);   // changed since
                 Assert.Equal(Common.ErrorCodes.SUCCESS, orders.TransferTemplateToSCM(template, out var failed));

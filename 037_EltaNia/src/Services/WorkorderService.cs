@@ -545,7 +545,7 @@ namespace EltaNia.Services
                     List<IFnPElement> childParameters = null;
                     if (ParseTemplateData(item.ChildElements, out childParameters))
                     {
-                        templateParameters.Add(item);
+                        templateParameters.AddRange(childParameters);
                         hasParams = true;
                     }
                 }
