@@ -314,7 +314,7 @@ namespace RalviNex.Rules
             if (parameter2 != null && parameter2.ReadStatus.Status == Common.Status.Success)
             {
                 // An empty element list means there is nothing to compare, so the rule does not
-                // block. A null Elements list goes on to the indexing below.
+                // block. A null Elements list leaves parameterValue2 at 0.0, so on its own it blocks.
                 if (parameter2?.RawValue?.Elements != null && parameter2.RawValue.Elements.Count == 0)
                 {
                     result = new Common.Models.RuleEvaluationResult
@@ -330,7 +330,10 @@ namespace RalviNex.Rules
                 }
                 // The value is taken from the first element, which is itself expected to be an
                 // IParameter.
-                parameterValue2 = GetParameterValueAsRawValueOrDesiredValue(parameter2.RawValue.Elements[0].Value as IParameter);
+                if (parameter2.RawValue?.Elements != null)
+                {
+                    parameterValue2 = GetParameterValueAsRawValueOrDesiredValue(parameter2.RawValue.Elements[0].Value as IParameter);
+                }
             }
             // The rule passes when 320_1 equals 128 or 320 equals 1. In all other cases it blocks.
             // For example, 320 = 0 with 320_1 = 64 blocks, while 320 = 1 with 320_1 = 64 passes.
